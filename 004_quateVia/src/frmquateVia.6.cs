@@ -1,0 +1,412 @@
+using AkkaActors;
+using RentaVex.Types;
+using GaldaLin.Types;
+using VALRAVIA.RIS.Networking;
+using VALRAVIA.RIS.Sdk;
+using Newtonsoft.Json;
+using nsoftware.IPWorks;
+using System;
+using System.Data;
+using System.Linq;
+using System.Runtime.InteropServices.ComTypes;
+using System.Runtime.InteropServices.JavaScript;
+using System.Text.Json;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using quateVia;
+using Message = RentaVex.Types.Message;
+using Parallel = System.Threading.Tasks.Parallel;
+
+namespace quateVia
+{
+    public partial class frmquateVia : Form
+    {
+        private async void SelectCollection(object sender, EventArgs e)
+        {
+            if ((object)_selectedDataSetServer != null && _selectedDataSetServer.ConnectionState == RisConnectionState.Connected | _selectedDataSetServer.ConnectionState == RisConnectionState.Running && sender == (object)clbDataTypes)
+            {
+                // Each selection takes a new version number. After every await the handler
+                // compares it with the field, so a slower reply for an earlier selection can never
+                // overwrite the display for a later one.
+                var version = ++_typeSelectionVersion;
+
+                string fieldobjects;
+                // This switch and the count switch below must list the same type names as the
+                // items in clbDataTypes. A name missing from a switch falls to its default branch
+                // and shows nothing for that type.
+                switch (((ListBox)clbDataTypes).SelectedItem as string)
+                {
+                    case "Results":
+                        // Every schema and count call passes the same 15000 limit. Change them
+                        // together so one type does not wait longer than the others.
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Results>(SelectedDataSet.Identifier, (int?) 15000);
+                        break;
+                    case "Flag":
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Flag>(SelectedDataSet.Identifier, (int?)15000);
+                        break;
+                    case "Driver":
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Driver>(SelectedDataSet.Identifier, (int?)15000);
+                        break;
+                    case "Competitor":
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Competitor>(SelectedDataSet.Identifier, (int?)15000);
+                        break;
+                    case "EngineMileage":
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<EngineMileage>(SelectedDataSet.Identifier, (int?)15000);
+                        break;
+                    case "Entrant":
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Entrant>(SelectedDataSet.Identifier, (int?)15000);
+                        break;
+                    case "HeartBeat":
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<HeartBeat>(SelectedDataSet.Identifier, (int?) 15000);
+                        break;
+                    case "Lap":
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Lap>(SelectedDataSet.Identifier, (int?) 15000);
+                        break;
+                    case "LineCrossing":
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<LineCrossing>(SelectedDataSet.Identifier, (int?) 15000);
+                        break;
+                    case "Loop":
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Loop>(SelectedDataSet.Identifier, (int?) 15000);
+                        break;
+                    case "PitStop":
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<PitStop>(SelectedDataSet.Identifier, (int?) 15000);
+                        break;
+                    case "RacePass":
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<RacePass>(SelectedDataSet.Identifier, (int?) 15000);
+                        break;
+                    case "Run":
+                        fieldobjects =await _selectedDataSetServer.FindSchemaAsync<Run>(SelectedDataSet.Identifier, (int?) 15000);
+                        break;
+                    case "Section":
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Section>(SelectedDataSet.Identifier, (int?) 15000);
+                        break;
+                    case "SectionTime":
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<SectionTime>(SelectedDataSet.Identifier, (int?) 15000);
+                        break;
+                    case "Segment":
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Segment>(SelectedDataSet.Identifier, (int?) 15000);
+                        break;
+                    case "Sequence":
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Sequence>(SelectedDataSet.Identifier, (int?) 15000);
+                        break;
+                    case "Series":
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Series>(SelectedDataSet.Identifier, (int?) 15000);
+                        break;
+                    case "Team":
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Team>(SelectedDataSet.Identifier, (int?) 15000);
+                        break;
+                    case "Event":
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Event>(SelectedDataSet.Identifier, (int?) 15000);
+                        break;
+                    case "Track":
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Track>(SelectedDataSet.Identifier, (int?) 15000);
+                        break;
+                    case "TrackIndex":
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<TrackIndex>(SelectedDataSet.Identifier, (int?) 15000);
+                        break;
+                    case "TrackSolution":
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<TrackSolution>(SelectedDataSet.Identifier, (int?) 15000);
+                        break;
+                    case "TrackTemperature":
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<TrackTemperature>(SelectedDataSet.Identifier, (int?) 15000);
+                        break;
+                    case "Weather":
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Weather>(SelectedDataSet.Identifier, (int?) 15000);
+                        break;
+                    case "TireTypeStatus":
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<TireTypeStatus>(SelectedDataSet.Identifier, (int?) 15000);
+                        break;
+                    case "Message":
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Message>(SelectedDataSet.Identifier, (int?) 15000);
+                        break;
+                    case "TPMS":
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<TPMS>(SelectedDataSet.Identifier, (int?) 15000);
+                        break;
+                    case "BaseTelemetry":
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<BaseTelemetry>(SelectedDataSet.Identifier, (int?) 15000);
+                        break;
+                    case "ExtendedTelemetry":
+                        fieldobjects =  await _selectedDataSetServer.FindSchemaAsync<ExtendedTelemetry>(SelectedDataSet.Identifier, (int?) 15000);
+                        break;
+                    case "TelevisionTelemetry":
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<TelevisionTelemetry>(SelectedDataSet.Identifier, (int?) 15000);
+                        break;
+                    case "LocationTelemetry":
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<LocationTelemetry>(SelectedDataSet.Identifier, (int?) 15000);
+                        break;
+                    case "BaseTelemetryList":
+                        fieldobjects =  await _selectedDataSetServer.FindSchemaAsync<BaseTelemetryList>(SelectedDataSet.Identifier, (int?) 15000);
+                        break;
+                    case "ExtendedTelemetryList":
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<ExtendedTelemetryList>(SelectedDataSet.Identifier, (int?) 15000);
+                        break;
+                    case "TelevisionTelemetryList":
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<TelevisionTelemetryList>(SelectedDataSet.Identifier, (int?) 15000);
+                        break;
+                    case "LocationTelemetryList":
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<LocationTelemetryList>(SelectedDataSet.Identifier, (int?) 15000);
+                        break;
+                    case "HybridTelemetryList":
+                        fieldobjects =  await _selectedDataSetServer.FindSchemaAsync<HybridTelemetryList>(SelectedDataSet.Identifier, (int?) 15000);
+                        break;
+                    case "HybridStart":
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<HybridStart>(SelectedDataSet.Identifier, (int?) 15000);
+                        break;
+                    case "TrackMapList":
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<TrackMapList>(SelectedDataSet.Identifier, (int?) 15000);
+                        break;
+                    case "FuelUsage":
+                        // FuelUsage is spelled out in full so the nested ExtendedTelemetryTypes
+                        // class is used and the name cannot resolve to a different type.
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<global::GaldaLin.Types.ExtendedTelemetryTypes.FuelUsage>(SelectedDataSet.Identifier, (int?) 15000);
+                        break;
+                    case "TPMSList":
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<TPMSList>(SelectedDataSet.Identifier, (int?) 15000);
+                        break;
+                    case "Tire":
+                        fieldobjects =  await _selectedDataSetServer.FindSchemaAsync<Tire>(SelectedDataSet.Identifier, (int?) 15000);
+                        break;
+
+                    // An unrecognised item gives an empty schema string. The default branch of the
+                    // count switch then sets the text to empty, so the box ends up blank.
+                    default:
+                        fieldobjects ="";
+                        break;
+                }
+
+
+                // This is the first stale check, after the schema fetch. If the user picked
+                // another type while it ran, this call stops before touching lstData.
+                long typeSelectionVersion = version;
+                if (typeSelectionVersion != _typeSelectionVersion)
+                    return;
+
+                // The count text is written first and the schema is appended after it, so the box
+                // reads as, for example, "120 records" followed by the schema.
+                switch (((ListBox)clbDataTypes).SelectedItem as string)
+                {
+                    case "Results":
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Results>(SelectedDataSet.Identifier, new int?(15000))).ToString()+" records";
+                        break;
+                    case "Flag":
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Flag>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        break;
+                    case "Driver":
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Driver>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        break;
+                    case "Competitor":
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Competitor>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        break;
+                    case "EngineMileage":
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<EngineMileage>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        break;
+                    case "Entrant":
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Entrant>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        break;
+                    case "HeartBeat":
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<HeartBeat>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        break;
+                    case "Lap":
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Lap>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        break;
+                    case "LineCrossing":
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<LineCrossing>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        break;
+                    case "Loop":
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Loop>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        break;
+                    case "PitStop":
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<PitStop>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        break;
+                    case "RacePass":
+                        ((Control)lstData).Text = await _selectedDataSetServer.FindSchemaAsync<RacePass>(SelectedDataSet.Identifier, new int?(15000));
+                        break;
+                    case "Run":
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Run>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        break;
+                    case "Section":
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Section>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        break;
+                    case "SectionTime":
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<SectionTime>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        break;
+                    case "Segment":
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Segment>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        break;
+                    case "Sequence":
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Sequence>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        break;
+                    case "Series":
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Series>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        break;
+                    case "Team":
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Team>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        break;
+                    case "Event":
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Event>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        break;
+                    case "Track":
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Track>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        break;
+                    case "TrackIndex":
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<TrackIndex>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        break;
+                    case "TrackSolution":
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<TrackSolution>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        break;
+                    case "TrackTemperature":
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<TrackTemperature>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        break;
+                    case "Weather":
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Weather>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        break;
+                    case "TireTypeStatus":
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<TireTypeStatus>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        break;
+                    case "Message":
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Message>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        break;
+                    case "TPMS":
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<TPMS>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        break;
+                    case "BaseTelemetry":
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<BaseTelemetry>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        break;
+                    case "ExtendedTelemetry":
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<ExtendedTelemetry>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        break;
+                    case "TelevisionTelemetry":
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<TelevisionTelemetry>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        break;
+                    case "LocationTelemetry":
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<LocationTelemetry>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        break;
+                    case "BaseTelemetryList":
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<BaseTelemetryList>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        break;
+                    case "HybridTelemetryList":
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<HybridTelemetryList>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        break;
+                    case "HybridStart":
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<HybridStart>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        break;
+                    case "ExtendedTelemetryList":
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<ExtendedTelemetryList>(SelectedDataSet.Identifier, new int?(15000))).ToString()+" records";
+                        break;
+                    case "TelevisionTelemetryList":
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<TelevisionTelemetryList>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        break;
+                    case "LocationTelemetryList":
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<LocationTelemetryList>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        break;
+                    case "TrackMapList":
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<TrackMapList>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        break;
+                    case "FuelUsage":
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<global::GaldaLin.Types.ExtendedTelemetryTypes.FuelUsage>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        break;
+                    case "TPMSList":
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<TPMSList>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        break;
+                    case "Tire":
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Tire>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        break;
+                    default:
+                        ((Control)lstData).Text= "";
+                            break;
+                }
+
+                // This is the second stale check, after the count fetch. The count may already be
+                // on screen, but the schema is only appended if this selection is still current.
+                if (typeSelectionVersion != _typeSelectionVersion)
+                    return;
+
+                ((Control)lstData).Text += fieldobjects;
+
+                // If the name is not in CustomObjectTypesByName, customObjectType stays null and
+                // null is passed on.
+                CustomObjectTypesByName.TryGetValue(((ListBox)clbDataTypes).SelectedItem as string, out Type customObjectType);
+                // The version is passed along so the table tab can run the same stale check
+                // against _typeSelectionVersion.
+                await PopulateTableTab(customObjectType, typeSelectionVersion);
+            }
+        }
+        /// <summary>
+        /// This sends a newly connected client the connection settings and both server statuses
+        /// first. It then sends the timing data set code, every stored Event and every stored Run,
+        /// one at a time and only to this connection, in that order.
+        /// </summary>
+        private async void ipRISBridge_OnConnected(object sender, IpdaemonConnectedEventArgs e)
+        {
+            // The connection is looked up by ConnectionId. If no connection has that id, con is
+            // null.
+            Connection con = GetConnection(e.ConnectionId, ipRISBridge);
+            // The values come from the form fields and status labels as they read when this runs,
+            // so the client gets the current settings rather than any saved ones.
+            await SendToClientsAsync("*RISSERVER="+edtRISServer.Text, con, false).ConfigureAwait(false);
+            await SendToClientsAsync("*RISPORT=" + edtRISPort.Text, con, false).ConfigureAwait(false);
+            await SendToClientsAsync("*RISUser=" + edtUser.Text, con, false).ConfigureAwait(false);
+            await SendToClientsAsync("*RISStatus=" + labConnectionStatus.Text, con, false).ConfigureAwait(false);
+            await SendToClientsAsync("*RISSERVER2=" + edtRISServer2.Text, con, false).ConfigureAwait(false);
+            await SendToClientsAsync("*RISPORT2=" + edtRISPort2.Text, con, false).ConfigureAwait(false);
+            await SendToClientsAsync("*RISStatus2=" + labConnectionStatus2.Text, con, false).ConfigureAwait(false);
+            // Without a client data set, the client gets a single "*TimingDataSet Not Set" line
+            // and no events or runs.
+            if ((object)TimingClientDataSet != null)
+            {
+                if ((object)TimingDataSet != null)
+                {
+                    // The code is sent only when TimingDataSet is also set. Events and runs are
+                    // still sent even when it is not.
+                    await SendToClientsAsync("*TimingDataSet=" + TimingDataSet.Code, con, false).ConfigureAwait(false);
+                }
+                // ToArray takes a snapshot, so records added while the loop is sending are not
+                // included for this client.
+                var events = TimingClientDataSet.All<Event>().ToArray();
+                if (events != null & (object)events != null && events.Count() > 0)
+                {
+                    // Each entry is deconstructed into two parts and only the second, the stored
+                    // object, is sent.
+                    foreach (var (_, value) in events)
+                    {
+                        await SendObjectToClientsAsync(value, "*", con, false).ConfigureAwait(false);
+                        // This pauses sleeptime milliseconds after each object, so sending the
+                        // whole list takes about count × sleeptime. For example, 40 events with
+                        // sleeptime 50 take about 2 seconds before the runs start.
+                        await Task.Delay(sleeptime);
+                    }
+                }
+                // Runs are sent only after every event has been sent.
+                var runs = TimingClientDataSet.All<Run>().ToArray();
+                if (runs != null & (object)runs != null && runs.Count() > 0)
+                {
+                    foreach (var (_, value) in runs)
+                    {
+                        await SendObjectToClientsAsync(value, "*", con, false).ConfigureAwait(false);
+                        await Task.Delay(sleeptime);
+                    }
+                }
+            }
+            else
+            {
+                await SendToClientsAsync("*TimingDataSet Not Set", con, false).ConfigureAwait(false);
+            }
+        }
+        /// <summary>
+        /// This scans every connection on the server. If several match, the last one wins. It
+        /// returns null when none matches.
+        /// </summary>
+        private Connection GetConnection(string ConnectionId, Ipdaemon server)
+        {
+            Connection connection = null;
+            foreach (Connection connection1 in server.Connections.Values)
+            {
+                if (connection1.ConnectionId == ConnectionId)
+                {
+                    connection = connection1;
+                }
+            }
+            return connection;
+        }
+    }
+}

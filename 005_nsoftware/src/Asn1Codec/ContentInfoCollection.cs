@@ -1,0 +1,29 @@
+using System;
+namespace Asn1Codec {
+	/// <summary>
+	/// SEQUENCE whose children must all be PkcsCollection. Any other child type makes encoding
+	/// throw error 222, and decoding creates PkcsCollection children.
+	/// </summary>
+	class ContentInfoCollection : ConstructedElement {
+
+		public ContentInfoCollection() {
+			this.Tag = 48;
+		}
+
+		public override void Encode(BerCodec output) {
+			BerCodec content = new BerCodec();
+			for (int i = 0; i < this.children.Count(); i++) {
+				if (!(children.ItemAt(i) is PkcsCollection)) {
+					throw new MailException(222, "Type validation error in ContentInfos.");
+				}
+				((PkcsCollection) this.children.ItemAt(i)).Encode(content);
+			}
+			content.SetOffset(this.Tag);
+			output.WriteEncoded(content.BuildEncoded());
+		}
+
+		protected internal override Asn1Encoder CreateChild() {
+			return new PkcsCollection();
+		}
+	}
+}

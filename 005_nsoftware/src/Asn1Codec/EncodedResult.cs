@@ -1,0 +1,6 @@
+namespace Asn1Codec {
+	internal class EncodedResult {
+		internal byte[] EncodedBytes;
+		internal int PreambleSize;
+	}
+}

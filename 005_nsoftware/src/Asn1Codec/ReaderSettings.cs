@@ -1,0 +1,34 @@
+namespace Asn1Codec
+{
+	using Support;
+
+	/// <summary>
+	/// Settings bag; Clone is shallow, so the lists and byte arrays are shared with the copy.
+	/// </summary>
+	internal class ReaderSettings : CloneableBase
+	{
+		public string	Prefix		= "";
+		public string	Suffix		= "";
+
+		/// <summary>
+		/// These byte fields start out sharing one PlatformInfo instance.
+		/// </summary>
+		public byte[]	EmptyBytes		= PlatformInfo._j4c;
+
+		public ObjectList		Names		= new ObjectList();
+		public ObjectList		Aliases		= new ObjectList();
+
+		public int		Mode;
+		public byte[]	Header		= PlatformInfo._j4c;
+		public long		Timeout;
+		public byte[]	Footer		= PlatformInfo._j4c;
+		public long		MaxSize;
+		public long		Limit;
+		public long		Threshold;
+
+		public bool		Enabled;
+		public int		Priority;
+
+		public override object Clone() { return MemberwiseClone(); }
+	}
+}

@@ -1,0 +1,30 @@
+using System;
+namespace Asn1Codec {
+	/// <summary>The ASN.1 SafeContents object.</summary>
+	class SafeContentsCollection : ConstructedElement {
+
+		public SafeContentsCollection() {
+			this.Tag = 48;
+		}
+
+		/// <summary>
+		/// Every child must be a Pkcs12Attribute. Any other type throws error 222 before anything
+		/// is written to the output.
+		/// </summary>
+		public override void Encode(BerCodec output) {
+			BerCodec content = new BerCodec();
+			for (int i = 0; i < this.children.Count(); i++) {
+				if (!(children.ItemAt(i) is Pkcs12Attribute)) {
+					throw new MailException(222, "Type validation error in SafeContents.");
+				}
+				((Pkcs12Attribute) this.children.ItemAt(i)).Encode(content);
+			}
+			content.SetOffset(this.Tag);
+			output.WriteEncoded(content.BuildEncoded());
+		}
+
+		protected internal override Asn1Encoder CreateChild() {
+			return new Pkcs12Attribute();
+		}
+	}
+}

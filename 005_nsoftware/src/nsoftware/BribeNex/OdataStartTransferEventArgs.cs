@@ -1,0 +1,23 @@
+using System;
+using Support;
+using Asn1Codec;
+
+namespace nsoftware.BribeNex {
+  /// <summary>Fired when a document starts transferring from the remote host.</summary>
+  public class OdataStartTransferEventArgs : EventArgs {
+    /// <summary>
+    /// Plain int with no enum, so handlers compare against the raw numeric value.
+    /// </summary>
+    internal String Charset;
+    internal int _Direction;
+		public int Direction {
+			get {
+				return _Direction;
+			}
+		}
+
+    //dummy constructor for delegate
+    public OdataStartTransferEventArgs() {
+    }
+  }
+}

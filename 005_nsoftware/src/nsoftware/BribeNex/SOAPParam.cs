@@ -1,0 +1,404 @@
+namespace nsoftware.BribeNex {
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
+
+/// <summary>
+/// Wraps one SoapParameter record and rethrows its MailException as BribeNexException, so callers
+/// only ever see the library's own exception type.
+/// </summary>
+public class SOAPParam : System.ICloneable, System.IDisposable, Asn1Codec.IDescriptiveProperties {
+	private Asn1Codec.SoapParameter obj;
+
+	public SOAPParam() { 
+		obj = new Asn1Codec.SoapParameter();
+	}
+
+
+	public SOAPParam(string name, string value) {
+		obj = new Asn1Codec.SoapParameter(name, value);
+	}
+
+
+	/// <summary>
+	/// Shares the given record rather than copying it, so list wrappers and the list see the same
+	/// data.
+	/// </summary>
+	internal SOAPParam(Asn1Codec.SoapParameter obj) {
+		this.obj = obj;
+	}
+
+	internal Asn1Codec.SoapParameter Unwrap() {
+		return this.obj;
+	}
+
+
+
+
+
+	/// <summary>
+	/// Reads and writes the record's parameter type, not a separate attribute store.
+	/// </summary>
+	[DefaultValue("")]
+	public string Attrs
+	{
+		get {
+			try {
+				return obj.GetParameterType();
+			}
+			catch(Asn1Codec.MailException e) { throw new BribeNexException(e); }
+		}
+		set {
+			try {
+				obj.SetParameterType(value);
+			}
+			catch(Asn1Codec.MailException e) { throw new BribeNexException(e); }
+		}
+
+	}
+
+	[DefaultValue("")]
+	public string Name
+	{
+		get {
+			try {
+				return obj.GetName();
+			}
+			catch(Asn1Codec.MailException e) { throw new BribeNexException(e); }
+		}
+		set {
+			try {
+				obj.SetName(value);
+			}
+			catch(Asn1Codec.MailException e) { throw new BribeNexException(e); }
+		}
+
+	}
+
+	[DefaultValue("")]
+	public string Value
+	{
+		get {
+			try {
+				return obj.GetValue();
+			}
+			catch(Asn1Codec.MailException e) { throw new BribeNexException(e); }
+		}
+		set {
+			try {
+				obj.SetValue(value);
+			}
+			catch(Asn1Codec.MailException e) { throw new BribeNexException(e); }
+		}
+
+	}
+
+
+
+	/// <summary>
+	/// After this the wrapper holds no record, and a second call does nothing further.
+	/// </summary>
+	public void Dispose() {
+		if (obj != null && (obj is IDisposable)) {
+			((IDisposable) obj).Dispose();
+		}
+		obj = null;
+	}
+
+	/// <summary>
+	/// Clones the inner record, so edits to the copy never reach the original.
+	/// </summary>
+	public object Clone() {
+		return new SOAPParam((Asn1Codec.SoapParameter) obj.Clone());
+	}
+
+
+
+	/// <summary>
+	/// Reports an empty array when the record does not expose descriptive properties.
+	/// </summary>
+	[EditorBrowsable(EditorBrowsableState.Never)]
+	public string[] GetDescriptiveProps() {
+		if (obj is Asn1Codec.IDescriptiveProperties) {
+			return ((Asn1Codec.IDescriptiveProperties) obj).GetDescriptiveProps();
+		}
+		return new string[0];
+	}
+
+	[EditorBrowsable(EditorBrowsableState.Never)]
+	public bool GetShouldSerialize() {
+		return obj is Asn1Codec.IDescriptiveProperties && ((Asn1Codec.IDescriptiveProperties) obj).GetShouldSerialize();
+	}
+
+}
+
+/// <summary>
+/// Stores raw SoapParameter records; every read wraps a record in a new SOAPParam, so two reads of
+/// one slot give distinct wrappers that share a record.
+/// </summary>
+public sealed class SOAPParamList : System.ICloneable, IList<SOAPParam>, System.Collections.IList {
+	IList m_List;
+	bool readOnly;
+
+	/// <summary>
+	/// The flag is fixed here; every mutating member checks it and throws NotSupportedException
+	/// when set.
+	/// </summary>
+	internal SOAPParamList(IList list, bool readOnly) {
+		m_List = list;
+		this.readOnly = readOnly;
+	}
+
+	public void Add(SOAPParam value) {
+		if (readOnly) { throw new System.NotSupportedException("Operation prohibited: list is read-only."); }
+		m_List.Add(UnwrapHelper(value));
+	}
+
+	/// <summary>
+	/// Equality is tested on the unwrapped record, so any wrapper around the same record matches.
+	/// </summary>
+	public bool Contains(SOAPParam value) {
+		return m_List.Contains(UnwrapHelper(value));
+	}
+
+	public int IndexOf(SOAPParam value) {
+		return m_List.IndexOf(UnwrapHelper(value));
+	}
+
+	public void Insert(int index, SOAPParam value) {
+		if (readOnly) { throw new System.NotSupportedException("Operation prohibited: list is read-only."); }
+		m_List.Insert(index, UnwrapHelper(value));
+	}
+
+	/// <summary>
+	/// Reports whether the record was present before removal, since IList.Remove returns nothing.
+	/// </summary>
+	public bool Remove(SOAPParam value) {
+		if (readOnly) { throw new System.NotSupportedException("Operation prohibited: list is read-only."); }
+		bool contains = m_List.Contains(UnwrapHelper(value));
+		m_List.Remove(UnwrapHelper(value));
+		return contains;
+	}
+
+	/// <summary>
+	/// Copying stops at the end of the array instead of throwing, so with 5 items, index 3 and
+	/// length 6, only 3 are written.
+	/// </summary>
+	public void CopyTo(SOAPParam[] array, int index) {
+		IEnumerator e = this.GetEnumerator();
+		while (e.MoveNext() && index < array.Length) {
+			array.SetValue(WrapHelper(e.Current), index++);
+		}
+	}
+
+	public new IEnumerator<SOAPParam> GetEnumerator() {
+		return (IEnumerator<SOAPParam>) new SOAPParamEnumerator(m_List.GetEnumerator(), new Asn1Codec.ObjectTransform(Wrap));
+	}
+
+
+	// IList implementation
+	public int Add(object value) {
+		if (readOnly) { throw new System.NotSupportedException("Operation prohibited: list is read-only."); }
+		return m_List.Add(UnwrapHelper(value));
+	}
+
+	public bool Contains(object value) {
+		return m_List.Contains(UnwrapHelper(value));
+	}
+
+	public int IndexOf(object value) {
+		return m_List.IndexOf(UnwrapHelper(value));
+	}
+
+	public void Insert(int index, object value) {
+		if (readOnly) { throw new System.NotSupportedException("Operation prohibited: list is read-only."); }
+		m_List.Insert(index, UnwrapHelper(value));
+	}
+
+	object IList.this[int index] {
+		get {
+			return WrapHelper(m_List[index]);
+		}
+		set {
+			if (readOnly) { throw new System.NotSupportedException("Operation prohibited: list is read-only."); }
+			m_List[index] = UnwrapHelper(value);
+		}
+	}
+
+	public void Remove(object value) {
+		if (readOnly) { throw new System.NotSupportedException("Operation prohibited: list is read-only."); }
+		m_List.Remove(UnwrapHelper(value));
+	}
+
+	// ICollection implementation
+	public void CopyTo(Array array, int index){
+		IEnumerator e = m_List.GetEnumerator();
+		while (e.MoveNext() && index < array.Length) {
+			array.SetValue(WrapHelper(e.Current), index++);
+		}
+	}
+
+
+	// Helper methods
+	static object Wrap(object o) {
+		// Passes through items already wrapped, so a list holding wrappers still reads correctly.
+		if (o is SOAPParam) { return o; }
+		return new SOAPParam((Asn1Codec.SoapParameter) o);
+	}
+
+	static object Unwrap(object o) {
+		if (o is Asn1Codec.SoapParameter) { return o; }
+		return ((SOAPParam) o).Unwrap();
+	}
+
+	/// <summary>
+	/// Null slots stay null in both directions rather than being wrapped.
+	/// </summary>
+	object WrapHelper(object o) {
+		if (o != null) return Wrap(o);
+		return null;
+	}
+
+	object UnwrapHelper(object o) {
+		if (o != null) return Unwrap(o);
+		return null;
+	}
+
+
+	// ICollection Implementation
+
+
+
+
+	public new int Count { get { return m_List.Count; } }
+
+	int ICollection<SOAPParam>.Count { get { return this.Count; } }
+
+	int ICollection.Count { get { return this.Count; } }
+
+
+	public bool IsSynchronized { get { return m_List.IsSynchronized; } }
+
+	public object SyncRoot { get { return m_List.SyncRoot; } }
+
+
+	/// <summary>
+	/// Adds clones, so the two lists never share records afterwards.
+	/// </summary>
+	public void AddRange(SOAPParamList coll) {
+		foreach (SOAPParam o in coll) {
+			Add((SOAPParam) o.Clone());
+		}
+	}
+
+	public void Clear() {
+		if (readOnly) { throw new System.NotSupportedException("Operation prohibited: list is read-only."); }
+		m_List.Clear();
+	}
+
+	void IList.Clear() {
+		this.Clear();
+	}
+
+	void ICollection<SOAPParam>.Clear() {
+		this.Clear();
+	}
+
+
+	public new bool IsFixedSize { get { return m_List.IsFixedSize; } }
+
+	public new bool IsReadOnly { get { return readOnly; } }
+
+	bool ICollection<SOAPParam>.IsReadOnly { get { return this.IsReadOnly; } }
+
+	bool IList.IsReadOnly { get { return this.IsReadOnly; } }
+
+
+
+	public void RemoveAt(int index) {
+		if (readOnly) { throw new System.NotSupportedException("Operation prohibited: list is read-only."); }
+		m_List.RemoveAt(index);
+	}
+
+	void IList<SOAPParam>.RemoveAt(int index) {
+		this.RemoveAt(index);
+	}
+
+	void IList.RemoveAt(int index) {
+		this.RemoveAt(index);
+	}
+
+
+
+	public new SOAPParam this[int index] {
+		get {
+			return (SOAPParam) WrapHelper(m_List[index]);
+		}
+		set {
+			if (readOnly) { throw new System.NotSupportedException("Operation prohibited: list is read-only."); }
+			m_List[index] = UnwrapHelper(value);
+		}
+	}
+
+
+
+	// IEnumerable Implementation
+	IEnumerator IEnumerable.GetEnumerator() {
+		return new Asn1Codec.WrappingEnumerator(m_List.GetEnumerator(), new Asn1Codec.ObjectTransform(Wrap));
+	}
+
+
+
+
+	// ICloneable implementation
+	public object Clone() {
+		Support.ObjectList newList = new Support.ObjectList();
+		for (int i = 0; i < this.Count; i++) {
+			newList.Add((SOAPParam) this[i].Clone());
+		}
+		return new SOAPParamList(newList, readOnly);
+	}
+}
+
+/// <summary>
+/// Wraps each raw item on access to Current; a null item comes back as null.
+/// </summary>
+public class SOAPParamEnumerator : System.Collections.Generic.IEnumerator<SOAPParam> {
+	System.Collections.IEnumerator m_Enumerator;
+	Asn1Codec.ObjectTransform Wrap;
+
+	internal SOAPParamEnumerator(System.Collections.IEnumerator enumerator, Asn1Codec.ObjectTransform wrap) {
+		m_Enumerator = enumerator;
+		this.Wrap = wrap;
+	}
+
+	protected object WrapHelper(object o) {
+		if (o != null) return Wrap(o);
+		return null;
+	}
+
+
+
+	public new SOAPParam Current { get { return (SOAPParam) WrapHelper(m_Enumerator.Current); } }
+
+	object IEnumerator.Current { get { return WrapHelper(m_Enumerator.Current); } }
+
+
+	public bool MoveNext() {
+		return m_Enumerator.MoveNext();
+	}
+
+	public void Reset() {
+		m_Enumerator.Reset();
+	}
+
+	public new void Dispose() {
+		m_Enumerator = null;
+	}
+
+}
+
+
+
+}

@@ -1,0 +1,11 @@
+namespace nsoftware.IPWorks {
+/// <summary>
+/// sslAutomatic is zero and thus the default; sslNone is three.
+/// </summary>
+public enum FilemailerSSLStartModes {
+  sslAutomatic
+, sslImplicit
+, sslExplicit
+, sslNone
+}
+}

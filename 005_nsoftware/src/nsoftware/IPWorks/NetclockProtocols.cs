@@ -1,0 +1,9 @@
+namespace nsoftware.IPWorks {
+/// <summary>
+/// tpTime is zero and thus the default protocol.
+/// </summary>
+public enum NetclockProtocols {
+  tpTime
+, tpSNTP
+}
+}

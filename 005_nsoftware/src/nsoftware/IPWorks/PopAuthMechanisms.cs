@@ -1,0 +1,15 @@
+namespace nsoftware.IPWorks {
+/// <summary>
+/// amUserPassword is zero; amAPOP is three and amXOAUTH2 seven.
+/// </summary>
+public enum PopAuthMechanisms {
+  amUserPassword
+, amCRAMMD5
+, amNTLM
+, amAPOP
+, amSASLPlain
+, amSASLDigestMD5
+, amKerberos
+, amXOAUTH2
+}
+}

@@ -1,0 +1,14 @@
+namespace nsoftware.IPWorks {
+/// <summary>
+/// authBasic is zero and the default; authNone is three, authOAuth six.
+/// </summary>
+public enum WebformAuthSchemes {
+  authBasic
+, authDigest
+, authProprietary
+, authNone
+, authNtlm
+, authNegotiate
+, authOAuth
+}
+}

@@ -1,0 +1,10 @@
+namespace nsoftware.IPWorks {
+/// <summary>
+/// frNever is zero, so the default never follows redirects.
+/// </summary>
+public enum WebsocketFollowRedirects {
+  frNever
+, frAlways
+, frSameScheme
+}
+}

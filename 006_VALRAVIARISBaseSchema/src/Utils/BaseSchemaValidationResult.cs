@@ -1,0 +1,17 @@
+using NJsonSchema;
+using Newtonsoft.Json.Linq;
+using VALRAVIA.RIS.BaseSchema.Properties;
+using VALRAVIA.RIS.Sdk.Type;
+
+namespace VALRAVIA.RIS.BaseSchema.Utils
+{
+    /// <summary>
+    /// Ok is the default value, so an unassigned result reads as success.
+    /// </summary>
+    public enum BaseSchemaValidationResult
+    {
+        Ok,
+        DataSetDoesNotExist,
+        SchemaDoesNotMatch,
+    }
+}
