@@ -1,0 +1,11 @@
+using System;
+
+namespace VALRAVIA.RIS.Protocol
+{
+    public interface IProtocolTypesResolver
+    {
+        Type[] CommandMessageTypes { get; }
+        Type[] QueryMessageTypes { get; }
+        Type[] AllMessageTypes { get; }
+    }
+}
