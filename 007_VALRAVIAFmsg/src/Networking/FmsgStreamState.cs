@@ -1,0 +1,14 @@
+namespace VALRAVIA.Fmsg.Networking
+{
+    public enum FmsgStreamState
+    {
+        Idle,
+        Connecting,
+        Authenticating,
+        Connected,
+        Disconnecting,
+        Disconnected,
+        DisconnectedEndPoint,
+        Error
+    }
+}

@@ -1,0 +1,6 @@
+namespace VALRAVIA.Fmsg.Protocol
+{
+    public interface IFmsgEvent
+    {
+    }
+}
