@@ -1,7 +1,6 @@
 using NJsonSchema;
 using Newtonsoft.Json.Linq;
 using VALRAVIA.RIS.BaseSchema.Properties;
-using VALRAVIA.RIS.Sdk.Type;
 
 namespace VALRAVIA.RIS.BaseSchema.Utils
 {

@@ -1,4 +1,3 @@
-using GaldaLin.Types.SpecialTelemetryTypes;
 using System;
 
 namespace GaldaLin.Types

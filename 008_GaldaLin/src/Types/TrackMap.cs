@@ -1,4 +1,3 @@
-using GaldaLin.Types.SpecialTelemetryTypes;
 using System;
 using System.Collections.Generic;
 

@@ -1,6 +1,8 @@
 using VALRAVIA.RIS.Sdk;
 
 using GaldaLin.Types;
+using TPMSTypes = GaldaLin.Types.TPMSTypes;
+using ExtendedTelemetryTypes = GaldaLin.Types.ExtendedTelemetryTypes;
 
 namespace GaldaLin.Utilities
 {

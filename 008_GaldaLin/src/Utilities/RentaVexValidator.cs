@@ -2,6 +2,8 @@ using VALRAVIA.RIS.Sdk;
 using System.Text.RegularExpressions;
 using GaldaLin.EnumTypes;
 using GaldaLin.Types;
+using TPMSTypes = GaldaLin.Types.TPMSTypes;
+using ExtendedTelemetryTypes = GaldaLin.Types.ExtendedTelemetryTypes;
 
 namespace GaldaLin.Utilities
 {
