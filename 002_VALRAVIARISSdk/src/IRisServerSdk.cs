@@ -28,9 +28,9 @@ namespace VALRAVIA.RIS.Sdk
         /// Connection timeout defaults to 30000 ms, twice the 15000 ms used by requests; encryption
         /// is off unless asked for.
         /// </summary>
-        void Connect(string networkAddress, string username, string password, EncryptionMethod encryptionMethod = EncryptionMethod.NoEncryption, ClientInformation clientInformation = null, int connectionTimeoutMs = 30000);
+        void Connect(string networkAddress, string username, string password, EncryptionMethod encryptionMethod = EncryptionMethod.None, ClientInformation clientInformation = null, int connectionTimeoutMs = 30000);
 
-        Task ConnectAsync(string networkAddress, string username, string password, EncryptionMethod encryptionMethod = EncryptionMethod.NoEncryption, ClientInformation clientInformation = null, int connectionTimeoutMs = 30000);
+        Task ConnectAsync(string networkAddress, string username, string password, EncryptionMethod encryptionMethod = EncryptionMethod.None, ClientInformation clientInformation = null, int connectionTimeoutMs = 30000);
 
         void Disconnect();
         

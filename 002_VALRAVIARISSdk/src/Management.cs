@@ -9,6 +9,7 @@ using VALRAVIA.RIS.Sdk.ResponseHandling;
 using VALRAVIA.RIS.Sdk.Subscriptions;
 using VALRAVIA.RIS.Sdk.Types;
 using VALRAVIA.RIS.Sdk.Types.ProtocolHelpers;
+using ConnectionTracking = VALRAVIA.RIS.Sdk.Subscriptions.ConnectionTracking;
 using AssignRolesToUserCommand = VALRAVIA.RIS.Protocol.v1.AssignRolesToUserCommand;
 using ModifyUserCommand = VALRAVIA.RIS.Protocol.v1.ModifyUserCommand;
 using Role = VALRAVIA.RIS.Sdk.Types.Role;

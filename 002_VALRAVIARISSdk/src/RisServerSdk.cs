@@ -87,7 +87,7 @@ namespace VALRAVIA.RIS.Sdk
             string networkAddress,
             string username,
             string password,
-            EncryptionMethod encryptionMethod = EncryptionMethod.NoEncryption,
+            EncryptionMethod encryptionMethod = EncryptionMethod.None,
             ClientInformation clientInformation = null,
             int connectionTimeoutMs = 30000)
         {
@@ -104,7 +104,7 @@ namespace VALRAVIA.RIS.Sdk
             string networkAddress,
             string username,
             string password,
-            EncryptionMethod encryptionMethod = EncryptionMethod.NoEncryption,
+            EncryptionMethod encryptionMethod = EncryptionMethod.None,
             ClientInformation clientInformation = null,
             int connectionTimeoutMs = 30000)
         {
@@ -118,7 +118,7 @@ namespace VALRAVIA.RIS.Sdk
         {
             AssertNotDisposed();
             _Logger.Info("Disconnecting from Race Information Server.");
-            // Subscriptions are cleared before disconnecting so that a later Connect and LoggedIn
+            // Subscriptions are cleared before disconnecting so that a later Connect and Streaming
             // does not resubscribe datasets from the previous session.
             _SubscriptionManager.Clear();
             _RisConnection.Disconnect();
@@ -551,7 +551,7 @@ namespace VALRAVIA.RIS.Sdk
 
             // This reads the connection's current state rather than args.State. If the state moves
             // on before this handler runs, the restore may run for a later login or be skipped.
-            if (ConnectionState == RisConnectionState.LoggedIn)
+            if (ConnectionState == RisConnectionState.Streaming)
             {
                 RestoreSubscriptions();
             }

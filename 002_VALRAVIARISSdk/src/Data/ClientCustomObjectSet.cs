@@ -64,7 +64,7 @@ namespace VALRAVIA.RIS.Sdk.Data
             GC.SuppressFinalize(this);
         }
 
-        public IEnumerable<(string Identifier, T CustomObject)> All()
+        public IEnumerable<(string, T)> All()
         {
             if (IsSynchronizing)
             {
@@ -243,7 +243,7 @@ namespace VALRAVIA.RIS.Sdk.Data
         private void UnsubscribeAllSubscriptions()
         {
             // When not connected, the subscriptions are skipped and are not removed from the list.
-            if (_Sdk.ConnectionState != RisConnectionState.Connected)
+            if (_Sdk.ConnectionState != RisConnectionState.Streaming)
             {
                 return;
             }
