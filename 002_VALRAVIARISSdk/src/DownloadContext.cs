@@ -4,7 +4,7 @@ using VALRAVIA.RIS.Sdk.ErrorHandling;
 namespace VALRAVIA.RIS.Sdk
 {
     /// <summary>
-    /// Allows one download at a time; a new one may start only after the previous one was
+    /// Allows one download at a time; a new one may start only after the previous one ended or was
     /// cancelled.
     /// </summary>
     internal class DownloadContext

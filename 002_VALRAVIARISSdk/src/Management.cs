@@ -553,6 +553,8 @@ namespace VALRAVIA.RIS.Sdk
             finally
             {
                 fileStream?.Dispose();
+                // Marks the download as ended, so the next one may start.
+                _DownloadContext.CancelDownload();
             }
         }
 
@@ -593,6 +595,7 @@ namespace VALRAVIA.RIS.Sdk
             finally
             {
                 fileStream?.Dispose();
+                _DownloadContext.CancelDownload();
             }
         }
 
