@@ -29,7 +29,7 @@ namespace Asn1Codec {
 			output.WriteEncoded(content.BuildEncoded());
 		}
 
-		protected internal override int Decode(byte[] data, int offset) {
+		protected internal override int DecodeContent(byte[] data, int offset) {
 			offset = this.Version.Parse(data, offset);
 			if (!this.Version.Decoded) {
 				return offset;

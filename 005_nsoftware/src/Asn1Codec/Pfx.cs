@@ -32,7 +32,7 @@ namespace Asn1Codec {
 		/// Each part returns the offset it reached and reports through Decoded whether it finished.
 		/// The flag keeps the optional MAC check from running twice across calls.
 		/// </summary>
-		protected internal override int Decode(byte[] data, int offset) {
+		protected internal override int DecodeContent(byte[] data, int offset) {
 			offset = this.Version.Parse(data, offset);
 			if (!this.Version.Decoded) {
 				return offset;

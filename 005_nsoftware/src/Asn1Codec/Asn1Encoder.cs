@@ -1,0 +1,397 @@
+using System;
+
+namespace Asn1Codec
+{
+	/// <summary>
+	/// Base of the ASN.1 element classes: one tag-length-value element. Decoding runs over a byte
+	/// array from an offset and can resume: an element that runs out of input returns the offset it
+	/// reached with IsDecoded still false, and the next call with more data goes on from there.
+	/// A plain Asn1Encoder keeps its contents as bytes; the element classes override DecodeContent
+	/// (or DecodeContents) and Encode for their fields.
+	/// </summary>
+	internal class Asn1Encoder
+	{
+		internal int _6z;                 // tag to expect and to write
+		internal int _gKA;                // tag read from the input
+		internal byte[] _72A = new byte[0]; // contents octets
+		internal bool _Xdc;               // element fully decoded
+		internal int _76;                 // header length (tag and length octets)
+		internal int _sCc;                // contents length
+		internal bool _LIC;               // indefinite length
+		internal int StartOffset;         // offset of the tag in the decoded input
+		private bool strictTag = true;
+		private bool present = true;
+		private bool headerRead;
+		private bool contentsHookDone;
+		private int contentStart;
+
+		public Asn1Encoder()
+		{
+		}
+
+		internal int TypeTag { get { return _6z; } set { _6z = value; } }
+		internal int Tag { get { return _6z; } set { _6z = value; } }
+		internal int ContentLength { get { return _sCc; } set { _sCc = value; } }
+
+		internal byte[] Bytes { get { return _72A; } set { _72A = value; } }
+		internal byte[] Data { get { return _72A; } set { _72A = value; } }
+		internal byte[] RawBytes { get { return _72A; } set { _72A = value; } }
+		internal byte[] RawValue { get { return _72A; } set { _72A = value; } }
+		internal byte[] Value { get { return _72A; } set { _72A = value; } }
+
+		internal bool IsDecoded { get { return _Xdc; } set { _Xdc = value; } }
+		internal bool Decoded { get { return _Xdc; } set { _Xdc = value; } }
+
+		/// <summary>Whether an optional element is there (to be encoded, or found when decoding).</summary>
+		internal bool IsPresent { get { return present; } set { present = value; } }
+		internal bool _HrA { get { return present; } set { present = value; } }
+
+		public void SetPresent(bool value)
+		{
+			present = value;
+		}
+
+		public void SetTag(int tag)
+		{
+			_6z = tag;
+		}
+
+		public void _nl(int tag)
+		{
+			_6z = tag;
+		}
+
+		/// <summary>With false, any tag is accepted when decoding and becomes this element's tag.</summary>
+		public void SetExplicit(bool value)
+		{
+			strictTag = value;
+		}
+
+		public void _XjA(bool value)
+		{
+			strictTag = value;
+		}
+
+		public bool HasValue()
+		{
+			return _72A != null && _72A.Length > 0;
+		}
+
+		internal static int _aZc(byte[] data, int index)
+		{
+			return data[index] & 0xFF;
+		}
+
+		/// <summary>Tag byte at the offset, or -1 at the end of the input.</summary>
+		protected internal int PeekTag(byte[] data, int offset)
+		{
+			if (data == null || offset >= data.Length)
+			{
+				return -1;
+			}
+			return data[offset] & 0xFF;
+		}
+
+		/* Encoding */
+
+		public virtual void Encode(BerCodec codec)
+		{
+			codec.WriteBytesWithLength(_72A, _6z);
+		}
+
+		public byte[] Encode()
+		{
+			BerCodec codec = new BerCodec();
+			Encode(codec);
+			return codec.GetEncodedBytes();
+		}
+
+		public byte[] _j1()
+		{
+			return Encode();
+		}
+
+		/* Decoding */
+
+		/// <summary>Decodes a whole encoding; throws when it is incomplete.</summary>
+		public void Decode(byte[] data)
+		{
+			if (data == null)
+			{
+				throw new MailException(BerCodec.DecodeErrorCode, "Error decoding.");
+			}
+			_Xdc = false;
+			headerRead = false;
+			contentsHookDone = false;
+			Decode(data, 0);
+			if (!_Xdc)
+			{
+				throw new MailException(BerCodec.EndOfDataCode, "No more data.");
+			}
+		}
+
+		public void _1Wb(byte[] data)
+		{
+			Decode(data);
+		}
+
+		public int Parse(byte[] data, int offset)
+		{
+			return Decode(data, offset);
+		}
+
+		public int _l0(byte[] data, int offset)
+		{
+			return Decode(data, offset);
+		}
+
+		/// <summary>
+		/// Decodes from the offset and returns the offset reached. IsDecoded tells whether the
+		/// element is complete; if not, the call is repeated with more data from the offset returned.
+		/// </summary>
+		public virtual int Decode(byte[] data, int offset)
+		{
+			if (_Xdc)
+			{
+				return offset;
+			}
+			if (!headerRead)
+			{
+				int next = DecodeHeader(data, offset);
+				if (next == offset)
+				{
+					return offset;
+				}
+				offset = next;
+				if (!_LIC && _sCc == 0)
+				{
+					// Nothing inside: an empty value or an empty SEQUENCE/SET.
+					_72A = new byte[0];
+					_FoA();
+					_Xdc = true;
+					return offset;
+				}
+			}
+			return DecodeContent(data, offset);
+		}
+
+		/// <summary>Contents decoding of a structured element; by default the contents are kept as bytes.</summary>
+		protected internal virtual int DecodeContent(byte[] data, int offset)
+		{
+			return DecodeContents(data, offset);
+		}
+
+		protected internal virtual int DecodeContents(byte[] data, int offset)
+		{
+			int end;
+			int next;
+			if (_LIC)
+			{
+				end = FindEndOfContents(data, offset);
+				if (end < 0)
+				{
+					return offset;
+				}
+				next = end + 2;
+			}
+			else
+			{
+				if (offset + _sCc > data.Length)
+				{
+					return offset;
+				}
+				end = offset + _sCc;
+				next = end;
+			}
+			_72A = new byte[end - offset];
+			Array.Copy(data, offset, _72A, 0, _72A.Length);
+			if (_LIC)
+			{
+				_sCc = next - offset;
+			}
+			_FoA();
+			_Xdc = true;
+			return next;
+		}
+
+		/// <summary>Hook run once the contents octets are in; element classes turn them into their value.</summary>
+		protected internal virtual void Decode()
+		{
+		}
+
+		internal void _FoA()
+		{
+			if (!contentsHookDone)
+			{
+				contentsHookDone = true;
+				Decode();
+			}
+		}
+
+		/// <summary>
+		/// Ends a structured element once its fields are decoded: an indefinite length needs its
+		/// end-of-contents octets, which are consumed.
+		/// </summary>
+		protected internal int FinishDecode(byte[] data, int offset)
+		{
+			if (_LIC)
+			{
+				if (offset + 1 >= data.Length)
+				{
+					return offset;
+				}
+				if (data[offset] != 0 || data[offset + 1] != 0)
+				{
+					throw new MailException(BerCodec.DecodeErrorCode, "Error decoding.");
+				}
+				offset += 2;
+				_sCc = offset - contentStart;
+			}
+			else if (offset != contentStart + _sCc)
+			{
+				if (offset > contentStart + _sCc)
+				{
+					throw new MailException(BerCodec.DecodeErrorCode, "Error decoding.");
+				}
+				// Fields this class does not know are skipped up to the declared end.
+				if (contentStart + _sCc > data.Length)
+				{
+					return offset;
+				}
+				offset = contentStart + _sCc;
+			}
+			int contentEnd = _LIC ? offset - 2 : offset;
+			_72A = new byte[contentEnd - contentStart];
+			Array.Copy(data, contentStart, _72A, 0, _72A.Length);
+			_FoA();
+			_Xdc = true;
+			return offset;
+		}
+
+		/// <summary>Reads tag and length; returns the offset unchanged when they are not all there.</summary>
+		private int DecodeHeader(byte[] data, int offset)
+		{
+			if (data == null || offset + 1 >= data.Length)
+			{
+				return offset;
+			}
+			int pos = offset;
+			int tag = data[pos++] & 0xFF;
+			if ((tag & BerCodec.TagNumberMask) == BerCodec.TagNumberMask)
+			{
+				throw new MailException(BerCodec.UnsupportedVersionCode, "Unsupported version.");
+			}
+			int lengthByte = data[pos++] & 0xFF;
+			int length = 0;
+			bool indefinite = false;
+			if ((lengthByte & 0x80) != 0)
+			{
+				int count = lengthByte & 0x7F;
+				if (count == 0)
+				{
+					indefinite = true;
+				}
+				else
+				{
+					if (count > 4)
+					{
+						throw new MailException(BerCodec.DecodeErrorCode, "Error decoding.");
+					}
+					if (pos + count > data.Length)
+					{
+						return offset;
+					}
+					for (int i = 0; i < count; i++)
+					{
+						length = (length << 8) | (data[pos++] & 0xFF);
+					}
+					if (length < 0)
+					{
+						throw new MailException(BerCodec.DecodeErrorCode, "Error decoding.");
+					}
+				}
+			}
+			else
+			{
+				length = lengthByte;
+			}
+
+			if (strictTag && tag != _6z)
+			{
+				throw new MailException(Asn1ErrorCodes.TagMismatchError, "Error decoding: unexpected tag " + tag + ", expected " + _6z + ".");
+			}
+			_gKA = tag;
+			if (!strictTag)
+			{
+				_6z = tag;
+			}
+			StartOffset = offset;
+			_76 = pos - offset;
+			_LIC = indefinite;
+			_sCc = length;
+			contentStart = pos;
+			headerRead = true;
+			return pos;
+		}
+
+		/// <summary>Offset of the end-of-contents octets closing an indefinite length, or -1 if not there yet.</summary>
+		private static int FindEndOfContents(byte[] data, int offset)
+		{
+			int pos = offset;
+			while (pos + 1 < data.Length)
+			{
+				if (data[pos] == 0 && data[pos + 1] == 0)
+				{
+					return pos;
+				}
+				int next = SkipElement(data, pos);
+				if (next < 0)
+				{
+					return -1;
+				}
+				pos = next;
+			}
+			return -1;
+		}
+
+		/// <summary>Offset after the element at pos, or -1 when it is not complete.</summary>
+		private static int SkipElement(byte[] data, int pos)
+		{
+			if (pos + 1 >= data.Length)
+			{
+				return -1;
+			}
+			pos++;
+			int lengthByte = data[pos++] & 0xFF;
+			if ((lengthByte & 0x80) == 0)
+			{
+				return pos + lengthByte <= data.Length ? pos + lengthByte : -1;
+			}
+			int count = lengthByte & 0x7F;
+			if (count == 0)
+			{
+				int end = FindEndOfContents(data, pos);
+				return end < 0 ? -1 : end + 2;
+			}
+			if (count > 4 || pos + count > data.Length)
+			{
+				return count > 4 ? throw new MailException(BerCodec.DecodeErrorCode, "Error decoding.") : -1;
+			}
+			int length = 0;
+			for (int i = 0; i < count; i++)
+			{
+				length = (length << 8) | (data[pos++] & 0xFF);
+			}
+			return length >= 0 && pos + length <= data.Length ? pos + length : -1;
+		}
+	}
+
+	/// <summary>IsPresent() in the call form some element classes use.</summary>
+	internal static class Asn1EncoderPresence
+	{
+		internal static bool IsPresent(this Asn1Encoder element)
+		{
+			return element.IsPresent;
+		}
+	}
+}
