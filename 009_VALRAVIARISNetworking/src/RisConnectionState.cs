@@ -63,6 +63,11 @@ namespace VALRAVIA.RIS.Networking
         /// <summary>
         /// The connection with the server was lost but will try to reconnect.
         /// </summary>
-        ConnectionLost
+        ConnectionLost,
+
+        /// <summary>
+        /// Logged in again after a lost connection; data received before the loss must be reloaded.
+        /// </summary>
+        Resynchronizing
     }
 }
