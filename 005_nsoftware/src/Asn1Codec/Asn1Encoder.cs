@@ -51,6 +51,13 @@ namespace Asn1Codec
 			present = value;
 		}
 
+		public void _FTC(bool value)
+		{
+			present = value;
+		}
+
+		internal bool HeaderRead { get { return headerRead; } }
+
 		public void SetTag(int tag)
 		{
 			_6z = tag;
@@ -109,6 +116,12 @@ namespace Asn1Codec
 		public byte[] _j1()
 		{
 			return Encode();
+		}
+
+		/// <summary>The complete encoding of this element, as an element holding it in Bytes.</summary>
+		public Asn1Encoder GetEncoded()
+		{
+			return new Asn1Encoder { Bytes = Encode() };
 		}
 
 		/* Decoding */
@@ -226,6 +239,47 @@ namespace Asn1Codec
 				contentsHookDone = true;
 				Decode();
 			}
+		}
+
+		/// <summary>Whether the offset is at the end of this element's contents.</summary>
+		protected internal bool AtContentEnd(byte[] data, int offset)
+		{
+			if (_LIC)
+			{
+				return offset + 1 < data.Length && data[offset] == 0 && data[offset + 1] == 0;
+			}
+			return offset >= contentStart + _sCc;
+		}
+
+		/// <summary>
+		/// Decodes an optional field of a structured element: it is there when the contents go on
+		/// and the next tag is the given one (any tag when tag is negative). The caller goes on only
+		/// when the field is absent or decoded.
+		/// </summary>
+		protected internal int DecodeOptional(Asn1Encoder field, byte[] data, int offset, int tag)
+		{
+			if (field._Xdc)
+			{
+				return offset;
+			}
+			if (!field.headerRead)
+			{
+				if (AtContentEnd(data, offset))
+				{
+					field.present = false;
+					return offset;
+				}
+				if (offset >= data.Length)
+				{
+					return offset;
+				}
+				field.present = tag < 0 || PeekTag(data, offset) == tag;
+				if (!field.present)
+				{
+					return offset;
+				}
+			}
+			return field.Decode(data, offset);
 		}
 
 		/// <summary>

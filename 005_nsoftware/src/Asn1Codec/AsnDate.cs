@@ -6,6 +6,8 @@ namespace Asn1Codec
 	internal class UtcTimeElement : Asn1Encoder
 	{
 		internal string timeText = ""; // Time Value
+		internal string _SkA { get { return timeText; } set { timeText = value; } }
+		internal int TimeFormat { get { return _6z; } set { _6z = value; } }
 
 		public UtcTimeElement() : base()
 		{

@@ -1025,6 +1025,11 @@ internal CertVersion Version = new CertVersion();
 internal Asn1AlgorithmParameters Name = new Asn1AlgorithmParameters();
 internal PublicKeyInfo2 Reserved = new PublicKeyInfo2();
 internal AttributeList Tag = new AttributeList();
+internal Asn1AlgorithmParameters Subject { get { return Name; } set { Name = value; } }
+internal Asn1AlgorithmParameters _Mub { get { return Name; } set { Name = value; } }
+internal PublicKeyInfo2 PublicKeyInfo { get { return Reserved; } set { Reserved = value; } }
+internal PublicKeyInfo2 _Qqb { get { return Reserved; } set { Reserved = value; } }
+internal AttributeList _fhc { get { return Tag; } set { Tag = value; } }
 
 
 public SubjectKeyStructure()

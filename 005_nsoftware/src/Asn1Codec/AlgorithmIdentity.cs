@@ -1,0 +1,277 @@
+using System;
+using System.Text;
+
+namespace Asn1Codec
+{
+	/// <summary>OBJECT IDENTIFIER element; the value is the dotted text.</summary>
+	internal class AlgorithmIdentifierAsn : Asn1Encoder
+	{
+		private string oid = "";
+
+		public AlgorithmIdentifierAsn()
+		{
+			_6z = BerCodec.ObjectIdentifierTag;
+		}
+
+		internal string Oid { get { return oid; } set { oid = value ?? ""; } }
+		internal string OidValue { get { return oid; } set { oid = value ?? ""; } }
+		internal string OidText { get { return oid; } set { oid = value ?? ""; } }
+		internal string _HZ { get { return oid; } set { oid = value ?? ""; } }
+		internal new string Value { get { return oid; } set { oid = value ?? ""; } }
+
+		public override void Encode(BerCodec codec)
+		{
+			codec.WriteOidWithTag(oid, _6z);
+		}
+
+		protected internal override void Decode()
+		{
+			oid = DecodeOid(_72A);
+		}
+
+		internal static string DecodeOid(byte[] content)
+		{
+			StringBuilder text = new StringBuilder();
+			long value = 0;
+			bool first = true;
+			for (int i = 0; i < content.Length; i++)
+			{
+				if ((value & unchecked((long)0xFE00000000000000L)) != 0)
+				{
+					throw new MailException(BerCodec.DecodeErrorCode, "Error decoding: subidentifier too long.");
+				}
+				value = (value << 7) | (long)(content[i] & 0x7F);
+				if ((content[i] & 0x80) != 0)
+				{
+					continue;
+				}
+				if (first)
+				{
+					long top = value < 80 ? value / 40 : 2;
+					text.Append(top).Append('.').Append(value - top * 40);
+					first = false;
+				}
+				else
+				{
+					text.Append('.').Append(value);
+				}
+				value = 0;
+			}
+			return text.ToString();
+		}
+	}
+
+	/// <summary>AlgorithmIdentifier: SEQUENCE { algorithm OBJECT IDENTIFIER, parameters ANY OPTIONAL }.</summary>
+	internal class AlgorithmIdentity : Asn1Encoder
+	{
+		internal AlgorithmIdentifierAsn _2lC = new AlgorithmIdentifierAsn();
+		// Parameters default to NULL; callers mark them absent where the algorithm has none.
+		internal Asn1Encoder _lFc = new Asn1Encoder { Tag = BerCodec.NullTag };
+
+		public AlgorithmIdentity()
+		{
+			_6z = 0x30;
+		}
+
+		internal AlgorithmIdentifierAsn AlgorithmOid { get { return _2lC; } set { _2lC = value; } }
+		internal AlgorithmIdentifierAsn Oid { get { return _2lC; } set { _2lC = value; } }
+		internal AlgorithmIdentifierAsn AlgorithmId { get { return _2lC; } set { _2lC = value; } }
+		internal AlgorithmIdentifierAsn ObjectId { get { return _2lC; } set { _2lC = value; } }
+		internal Asn1Encoder Parameters { get { return _lFc; } set { _lFc = value; } }
+		internal Asn1Encoder Params { get { return _lFc; } set { _lFc = value; } }
+
+		public override void Encode(BerCodec codec)
+		{
+			BerCodec content = new BerCodec();
+			_2lC.Encode(content);
+			if (_lFc != null && _lFc.IsPresent)
+			{
+				_lFc.Encode(content);
+			}
+			content.SetOffset(_6z);
+			codec.WriteEncoded(content.BuildEncoded());
+		}
+
+		protected internal override int DecodeContent(byte[] data, int offset)
+		{
+			offset = _2lC.Decode(data, offset);
+			if (!_2lC.IsDecoded)
+			{
+				return offset;
+			}
+			if (!_lFc.IsDecoded && !_lFc.HeaderRead)
+			{
+				if (AtContentEnd(data, offset))
+				{
+					_lFc = new Asn1Encoder { Tag = BerCodec.NullTag, IsPresent = false };
+					return FinishDecode(data, offset);
+				}
+				if (offset >= data.Length)
+				{
+					return offset;
+				}
+				// A curve or other OID parameter is kept as an OID element, anything else as bytes.
+				if (PeekTag(data, offset) == BerCodec.ObjectIdentifierTag)
+				{
+					_lFc = new AlgorithmIdentifierAsn();
+				}
+				else
+				{
+					_lFc = new Asn1Encoder();
+					_lFc.SetExplicit(false);
+				}
+			}
+			if (_lFc.IsPresent)
+			{
+				offset = _lFc.Decode(data, offset);
+				if (!_lFc.IsDecoded)
+				{
+					return offset;
+				}
+			}
+			return FinishDecode(data, offset);
+		}
+	}
+
+	/// <summary>INTEGER element that keeps its contents octets (big values such as key parts).</summary>
+	internal class Asn1BigInteger : Asn1Encoder
+	{
+		public Asn1BigInteger()
+		{
+			_6z = BerCodec.IntegerTag;
+		}
+	}
+
+	/// <summary>INTEGER element with a small value read and written as an int.</summary>
+	internal class CertVersion : Asn1Encoder
+	{
+		public CertVersion()
+		{
+			_6z = BerCodec.IntegerTag;
+			_72A = new byte[] { 0 };
+		}
+
+		internal int Number { get { return _GyA; } set { _GyA = value; } }
+		internal int IntValue { get { return _GyA; } set { _GyA = value; } }
+
+		internal int _GyA
+		{
+			get
+			{
+				if (_72A == null || _72A.Length == 0)
+				{
+					return 0;
+				}
+				int value = (_72A[0] & 0x80) != 0 ? -1 : 0;
+				for (int i = 0; i < _72A.Length; i++)
+				{
+					value = (value << 8) | (_72A[i] & 0xFF);
+				}
+				return value;
+			}
+			set
+			{
+				int size = 4;
+				int shifted = value;
+				// Drop leading octets that only repeat the sign.
+				while (size > 1 && ((shifted >> 23) == 0 || (shifted >> 23) == -1))
+				{
+					shifted <<= 8;
+					size--;
+				}
+				byte[] bytes = new byte[size];
+				for (int i = 0; i < size; i++)
+				{
+					bytes[i] = (byte)(value >> (8 * (size - 1 - i)));
+				}
+				_72A = bytes;
+			}
+		}
+	}
+
+	/// <summary>INTEGER element, used where the field is optional.</summary>
+	internal class CertVersion2 : CertVersion
+	{
+		public CertVersion2()
+		{
+		}
+	}
+
+	/// <summary>DigestInfo: SEQUENCE { digestAlgorithm AlgorithmIdentifier, digest OCTET STRING }.</summary>
+	internal class IntegerElement : Asn1Encoder
+	{
+		internal AlgorithmIdentity DigestAlgorithm = new AlgorithmIdentity();
+		internal OctetStringElement Digest = new OctetStringElement();
+
+		public IntegerElement()
+		{
+			_6z = 0x30;
+		}
+
+		public override void Encode(BerCodec codec)
+		{
+			BerCodec content = new BerCodec();
+			DigestAlgorithm.Encode(content);
+			Digest.Encode(content);
+			content.SetOffset(_6z);
+			codec.WriteEncoded(content.BuildEncoded());
+		}
+
+		protected internal override int DecodeContent(byte[] data, int offset)
+		{
+			offset = DigestAlgorithm.Decode(data, offset);
+			if (!DigestAlgorithm.IsDecoded)
+			{
+				return offset;
+			}
+			offset = Digest.Decode(data, offset);
+			if (!Digest.IsDecoded)
+			{
+				return offset;
+			}
+			return FinishDecode(data, offset);
+		}
+	}
+
+	/// <summary>OCTET STRING element holding an encoded value (a certificate in a CertBag).</summary>
+	internal class BinaryValue : OctetStringElement
+	{
+		public BinaryValue()
+		{
+		}
+	}
+
+	/// <summary>OCTET STRING content of a PKCS#7 data ContentInfo.</summary>
+	internal class PlainBagValue : OctetStringElement
+	{
+		public PlainBagValue()
+		{
+		}
+	}
+
+	/// <summary>An element written as a complete encoding given by the caller.</summary>
+	internal class ExtensionSet : Asn1Encoder
+	{
+		private byte[] encoded;
+
+		public ExtensionSet()
+		{
+			_6z = 0x30;
+		}
+
+		public void SetEncoded(byte[] value)
+		{
+			encoded = value;
+		}
+
+		public override void Encode(BerCodec codec)
+		{
+			if (encoded == null)
+			{
+				base.Encode(codec);
+				return;
+			}
+			codec.WriteRawBytes(encoded);
+		}
+	}
+}
