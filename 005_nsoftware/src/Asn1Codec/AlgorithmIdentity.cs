@@ -17,6 +17,7 @@ namespace Asn1Codec
 		internal string OidValue { get { return oid; } set { oid = value ?? ""; } }
 		internal string OidText { get { return oid; } set { oid = value ?? ""; } }
 		internal string _HZ { get { return oid; } set { oid = value ?? ""; } }
+		internal string Text { get { return oid; } set { oid = value ?? ""; } }
 		internal new string Value { get { return oid; } set { oid = value ?? ""; } }
 
 		public override void Encode(BerCodec codec)

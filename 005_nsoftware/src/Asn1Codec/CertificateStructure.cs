@@ -15,6 +15,7 @@ namespace Asn1Codec
 		}
 
 		internal TbsCertificateInfo TbsCertificate { get { return _tPA; } set { _tPA = value; } }
+		internal TbsCertificateInfo ToBeSigned { get { return _tPA; } set { _tPA = value; } }
 		internal AlgorithmIdentity SignatureAlgorithm { get { return _B0b; } set { _B0b = value; } }
 		internal BitStringElement SignatureValue { get { return _SZA; } set { _SZA = value; } }
 
@@ -224,6 +225,12 @@ namespace Asn1Codec
 		}
 
 		internal Asn1Encoder PublicKey { get { return KeyElement; } }
+
+		/// <summary>The key size in bytes.</summary>
+		public int _6V()
+		{
+			return KeyFormatter.GetPublicKeyBits(this) / 8;
+		}
 
 		public override void Encode(BerCodec codec)
 		{

@@ -130,6 +130,8 @@ namespace Asn1Codec
 		}
 
 		internal DistinguishedName Entries { get { return _tUC; } set { _tUC = value; } }
+		internal DistinguishedName Names { get { return _tUC; } set { _tUC = value; } }
+		internal DistinguishedName Name { get { return _tUC; } set { _tUC = value; } }
 
 		/// <summary>The first common name (2.5.4.3) attribute, or an empty one.</summary>
 		internal AttributeTypeAndValue CommonName

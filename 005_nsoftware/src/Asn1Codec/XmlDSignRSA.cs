@@ -1030,6 +1030,7 @@ internal Asn1AlgorithmParameters _Mub { get { return Name; } set { Name = value;
 internal PublicKeyInfo2 PublicKeyInfo { get { return Reserved; } set { Reserved = value; } }
 internal PublicKeyInfo2 _Qqb { get { return Reserved; } set { Reserved = value; } }
 internal AttributeList _fhc { get { return Tag; } set { Tag = value; } }
+internal AttributeList Attributes { get { return Tag; } set { Tag = value; } }
 
 
 public SubjectKeyStructure()
