@@ -1,4 +1,4 @@
-using Asn1Codec.Support;
+using Support;
 namespace Asn1Codec {
 	/// <summary>
 	/// Wraps a stream and writes an extra dot before every dot that begins a line, e.g. "a\n.b"

@@ -3,7 +3,7 @@ using System;
 using System.Runtime.CompilerServices;
 using System.Diagnostics.CodeAnalysis;
 
-using Asn1Codec.Support;
+using Support;
 namespace Asn1Codec {
 	/// <summary>
 	/// Parses CRLF-separated header text into name and value pairs, joining folded continuation

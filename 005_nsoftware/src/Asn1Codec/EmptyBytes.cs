@@ -1,0 +1,396 @@
+using System;
+using System.Text;
+using Support;
+
+namespace Asn1Codec
+{
+	/// <summary>
+	/// Common base of the components' internal objects. It holds the lock object that the object
+	/// and its parts share, the options reached through Config, the last and the pending error,
+	/// the charset of the object's text, and the dispose steps that subclasses hook into. Its
+	/// static part holds shared byte constants and platform flags.
+	/// </summary>
+	internal class EmptyBytes : IDisposable
+	{
+		public static readonly byte[] Empty = new byte[0];
+		public static readonly byte[] Value = Empty;
+		public static readonly byte[] _1L = Empty;
+		public static readonly byte[] CrLf = new byte[] { 13, 10 };
+		public static readonly byte[] _jLB = CrLf;
+		public static readonly byte[] LineFeed = new byte[] { 10 };
+
+		/// <summary>
+		/// Restricts the crypto code to FIPS-approved algorithms when set.
+		/// </summary>
+		public static bool FipsMode = false;
+		public static bool _iKC = false;
+		/// <summary>
+		/// Certificates come from the system store when true, from the internal provider when
+		/// false. Off Windows only the internal provider exists.
+		/// </summary>
+		public static bool UseStoreProvider = IsWindowsPlatform();
+		public static bool AllowSha1 = true;
+		public static bool AllowDeprecatedPadding = true;
+		public static bool _orc = true;
+		public static bool NativeApiAvailable = IsWindowsPlatform();
+		public static int _U7b = 1;
+		public static string KnownCipherSuites = "*";
+
+		protected internal const int DefaultBufferSizeValue = 65536;
+		public const int CertificateError = 281;
+		public const int CertificateRequiredError = 281;
+		public const int ErrorNotSupported = 702;
+		public const int NotImplementedCode = 702;
+		public const int UnsupportedOperationCode = 473;
+		public const int ErrorCannotOpenFile = 4;
+		public const int ErrorOpenFile = 4;
+		public const int ErrorFileOpen = 4;
+		public const int _H2 = 4;
+		public const int ErrorReadFile = 5;
+		public const int ErrorFileRead = 5;
+		public const int ErrorStreamRead = 5;
+		public const int ErrorReadStream = 5;
+		public const int ErrorFileWrite = 6;
+		public const int ErrorCsrFailed = 303;
+		public const int ErrorInterrupted = 114;
+		public const int _tK = 10061;
+
+		/// <summary>
+		/// The line terminator for text lines sent by the object.
+		/// </summary>
+		protected internal readonly string LineTerminator = "\r\n";
+		protected internal readonly int DefaultBufferSize = DefaultBufferSizeValue;
+
+		protected internal object syncRoot;
+		protected internal MailException lastError;
+		protected internal MailException PendingError;
+		protected internal bool isDisposed;
+		protected internal int optionFlags;
+		private readonly TextEncoder textEncoder = new TextEncoder();
+		private bool instanceProvider;
+		private bool guiAvailable;
+
+		public EmptyBytes()
+			: this(null)
+		{
+		}
+
+		/// <summary>
+		/// The object passed in becomes the lock object; without one the object makes its own.
+		/// </summary>
+		public EmptyBytes(object owner)
+		{
+			syncRoot = owner ?? new object();
+		}
+
+		public object SyncRoot
+		{
+			get { return syncRoot; }
+		}
+
+		protected internal object _Jlb
+		{
+			get { return syncRoot; }
+		}
+
+		public object GetSyncRoot()
+		{
+			return syncRoot;
+		}
+
+		/// <summary>
+		/// Null keeps the current lock object, so locking always has an object to lock.
+		/// </summary>
+		public void SetSyncRoot(object value)
+		{
+			if (value != null)
+			{
+				AssignOwner(value);
+			}
+		}
+
+		public virtual void AssignOwner(object owner)
+		{
+			if (owner != null)
+			{
+				syncRoot = owner;
+			}
+		}
+
+		protected internal TextEncoder TextEncoder
+		{
+			get { return textEncoder; }
+		}
+
+		public string GetCharset()
+		{
+			return textEncoder.GetCharset();
+		}
+
+		public void SetCharset(string value)
+		{
+			textEncoder.SetCharset(value);
+		}
+
+		/// <summary>
+		/// The charset used to turn the object's text properties into bytes and back.
+		/// </summary>
+		public virtual string GetEncoding()
+		{
+			return textEncoder.GetCharset();
+		}
+
+		public virtual int GetEncodingMode()
+		{
+			return textEncoder.GetMode();
+		}
+
+		/// <summary>
+		/// Mode 1 selects ISO-2022-JP text; any other value selects plain mode 0.
+		/// </summary>
+		public virtual void SetEncodingMode(int value)
+		{
+			textEncoder.ApplyMode(value);
+		}
+
+		public bool Disposed
+		{
+			get { return isDisposed; }
+		}
+
+		protected internal bool Finished
+		{
+			get { return isDisposed; }
+		}
+
+		/// <summary>
+		/// Runs the dispose steps once: HandleInterruptRequest, Cleanup, then Release.
+		/// </summary>
+		public void Dispose()
+		{
+			Dispose(true);
+			GC.SuppressFinalize(this);
+		}
+
+		public virtual void Dispose(bool disposing)
+		{
+			if (isDisposed)
+			{
+				return;
+			}
+			try
+			{
+				HandleInterruptRequest(disposing);
+				Cleanup(disposing);
+				Release(disposing);
+			}
+			finally
+			{
+				isDisposed = true;
+			}
+		}
+
+		public virtual void HandleInterruptRequest(bool disposing)
+		{
+		}
+
+		public virtual void Cleanup(bool disposing)
+		{
+		}
+
+		public virtual void Release(bool disposing)
+		{
+		}
+
+		public virtual void SetGuiAvailable(bool value)
+		{
+			guiAvailable = value;
+		}
+
+		public virtual bool GetGuiAvailable()
+		{
+			return guiAvailable;
+		}
+
+		/// <summary>
+		/// Reads or writes one option given as "Name" or "Name=Value"; unknown names are left to
+		/// the subclasses, which handle their own options in ApplyOption.
+		/// </summary>
+		public string Config(string request)
+		{
+			if (request == null)
+			{
+				request = "";
+			}
+			return ApplyOption(new PropertyRequest(request));
+		}
+
+		protected internal virtual string ApplyOption(PropertyRequest request)
+		{
+			return GetOrSetConfig(request);
+		}
+
+		protected internal virtual string GetOrSetConfig(PropertyRequest request)
+		{
+			return Config(request);
+		}
+
+		/// <summary>
+		/// The last step of the option chain: a name that no subclass knows reads as "".
+		/// </summary>
+		protected internal virtual string Config(PropertyRequest request)
+		{
+			return "";
+		}
+
+		public MailException GetLastError()
+		{
+			return lastError;
+		}
+
+		public void SetLastError(MailException error)
+		{
+			lastError = error;
+		}
+
+		public void SetLastError(Exception error)
+		{
+			lastError = (error == null || error is MailException) ? (MailException) error : new MailException(error);
+		}
+
+		public MailException PendingException
+		{
+			get { return PendingError; }
+		}
+
+		public void SetPendingError(MailException error)
+		{
+			PendingError = error;
+		}
+
+		/// <summary>
+		/// Throws the pending error, if any, and clears it.
+		/// </summary>
+		public void ThrowPendingError()
+		{
+			MailException error = PendingError;
+			if (error != null)
+			{
+				PendingError = null;
+				throw error;
+			}
+		}
+
+		public void ThrowPendingException()
+		{
+			ThrowPendingError();
+		}
+
+		/// <summary>
+		/// Runs events that other threads left for the owning thread; the base object queues none.
+		/// </summary>
+		public virtual void ProcessPendingEvents()
+		{
+		}
+
+		/// <summary>
+		/// Reports an error raised while the object works, through OnStatus.
+		/// </summary>
+		public void RaiseError(MailException error)
+		{
+			if (error != null)
+			{
+				OnStatus(error.ErrorCode(), error.GetDescription());
+			}
+		}
+
+		public void OnError(Exception error)
+		{
+			MailException e = error as MailException ?? new MailException(error);
+			OnStatus(e.ErrorCode(), e.GetDescription());
+		}
+
+		/// <summary>
+		/// Hands an error that an event handler raised on to the object's own error reporting.
+		/// </summary>
+		public void ReportError(MailException error)
+		{
+			if (error != null)
+			{
+				ReportError(error.ErrorCode(), error.GetDescription());
+			}
+		}
+
+		public virtual void ReportError(int code, string description)
+		{
+		}
+
+		public virtual void OnStatus(int code, string description)
+		{
+		}
+
+		public bool IsInternalProvider()
+		{
+			return instanceProvider || !UseStoreProvider;
+		}
+
+		public void SetInstanceProvider(bool value)
+		{
+			instanceProvider = value;
+		}
+
+		/// <summary>
+		/// Shutdown on a listening socket fails off Windows, so it is skipped there.
+		/// </summary>
+		public static bool IsShutdownUnsupported()
+		{
+			return !IsWindowsPlatform();
+		}
+
+		/// <summary>
+		/// True when a failed implicit bind may be left to Connect.
+		/// </summary>
+		public static bool _v2B()
+		{
+			return true;
+		}
+
+		internal static bool IsWindowsPlatform()
+		{
+			PlatformID p = Environment.OSVersion.Platform;
+			return p == PlatformID.Win32NT || p == PlatformID.Win32Windows || p == PlatformID.Win32S || p == PlatformID.WinCE;
+		}
+
+		internal static bool IsMonoRuntime()
+		{
+			return Type.GetType("Mono.Runtime") != null;
+		}
+	}
+}
+
+namespace Asn1Codec
+{
+	/// <summary>
+	/// EmptyBytes.IsWindows as a property, beside the EmptyBytes.IsWindows() method.
+	/// </summary>
+	internal static class EmptyBytesPlatformProperties
+	{
+		extension(EmptyBytes)
+		{
+			public static bool IsWindows => EmptyBytes.IsWindowsPlatform();
+		}
+	}
+}
+
+/// <summary>
+/// EmptyBytes.IsWindows() and EmptyBytes.IsMono() as methods.
+/// </summary>
+internal static class EmptyBytesPlatformMethods
+{
+	extension(Asn1Codec.EmptyBytes)
+	{
+		public static bool IsWindows() => Asn1Codec.EmptyBytes.IsWindowsPlatform();
+
+		public static bool IsMono() => Asn1Codec.EmptyBytes.IsMonoRuntime();
+	}
+}

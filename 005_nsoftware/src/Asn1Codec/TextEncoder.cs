@@ -1,0 +1,93 @@
+using System.Text;
+
+namespace Asn1Codec
+{
+	/// <summary>
+	/// The text codec of one object (EmptyBytes.TextEncoder): the MIME header encoder with the
+	/// short names its callers use. Text goes out in the encoding name and comes in through the
+	/// charset; both default to UTF-8.
+	/// </summary>
+	internal class TextEncoder : MimeHeaderEncoder
+	{
+		internal byte[] GetBytes(string text)
+		{
+			return EncodeToBytes(text);
+		}
+
+		internal byte[] Encode(string text)
+		{
+			return EncodeToBytes(text);
+		}
+
+		internal byte[] _QLA(string text)
+		{
+			return EncodeToBytes(text);
+		}
+
+		internal string GetString(byte[] data)
+		{
+			return GetStringFromBytes(data);
+		}
+
+		internal string _3OB(byte[] data)
+		{
+			return GetStringFromBytes(data);
+		}
+
+		internal string _Lbc(byte[] data, int offset, int length)
+		{
+			return DecodeBytes(data, offset, length);
+		}
+
+		internal string _d4()
+		{
+			return GetEncodingName();
+		}
+
+		internal string _Dwc()
+		{
+			return GetCharset();
+		}
+
+		/// <summary>
+		/// The charset that incoming text is decoded with.
+		/// </summary>
+		internal string DefaultEncoding()
+		{
+			return GetCharset();
+		}
+
+		internal void _Kub(string charset)
+		{
+			SetCharset(charset);
+		}
+
+		internal void SetInputEncoding(string charset)
+		{
+			SetCharset(charset);
+		}
+
+		internal void SetOutputEncoding(string encoding)
+		{
+			SetEncodingName(encoding);
+		}
+
+		/// <summary>
+		/// The platform's default charset name.
+		/// </summary>
+		internal string GetDefaultCharset()
+		{
+			return Encoding.Default.WebName;
+		}
+
+		internal string _4Yc(string start, string value, int lineLength)
+		{
+			return EncodeHeaderFolded(start, value, lineLength);
+		}
+
+		internal string _enA(string text)
+		{
+			return DecodeHeader(text);
+		}
+	}
+}

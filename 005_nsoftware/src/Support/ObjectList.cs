@@ -1,0 +1,234 @@
+using System;
+using System.Collections;
+
+namespace Support
+{
+	/// <summary>
+	/// Growable list of objects (a vector), also used as a stack through Push, Peek and IsEmpty.
+	/// </summary>
+	internal class ObjectList : IEnumerable
+	{
+		private readonly ArrayList items;
+
+		public ObjectList()
+		{
+			items = new ArrayList();
+		}
+
+		public ObjectList(int capacity)
+		{
+			items = new ArrayList(capacity < 0 ? 0 : capacity);
+		}
+
+		public int Count
+		{
+			get { return items.Count; }
+		}
+
+		public object this[int index]
+		{
+			get { return items[index]; }
+			set { items[index] = value; }
+		}
+
+		public void Add(object item)
+		{
+			items.Add(item);
+		}
+
+		public void AddElement(object item)
+		{
+			items.Add(item);
+		}
+
+		public void _rUc(object item)
+		{
+			items.Add(item);
+		}
+
+		public void Push(object item)
+		{
+			items.Add(item);
+		}
+
+		/// <summary>
+		/// Appends every element of the other list.
+		/// </summary>
+		public void _qvB(ObjectList other)
+		{
+			items.AddRange(other.items);
+		}
+
+		public int GetCount()
+		{
+			return items.Count;
+		}
+
+		public int Size()
+		{
+			return items.Count;
+		}
+
+		public int GetSize()
+		{
+			return items.Count;
+		}
+
+		public int _PX()
+		{
+			return items.Count;
+		}
+
+		public bool IsEmpty()
+		{
+			return items.Count == 0;
+		}
+
+		public object Get(int index)
+		{
+			return items[index];
+		}
+
+		public object GetItem(int index)
+		{
+			return items[index];
+		}
+
+		public object GetElement(int index)
+		{
+			return items[index];
+		}
+
+		public object ItemAt(int index)
+		{
+			return items[index];
+		}
+
+		public object ElementAt(int index)
+		{
+			return items[index];
+		}
+
+		public object GetAt(int index)
+		{
+			return items[index];
+		}
+
+		public object _rcB(int index)
+		{
+			return items[index];
+		}
+
+		public object _Bwb(int index)
+		{
+			return items[index];
+		}
+
+		/// <summary>
+		/// The last element, or null when the list is empty.
+		/// </summary>
+		public object Peek()
+		{
+			return items.Count == 0 ? null : items[items.Count - 1];
+		}
+
+		public object _Yo()
+		{
+			return items[items.Count - 1];
+		}
+
+		public void Set(object item, int index)
+		{
+			items[index] = item;
+		}
+
+		public void SetAt(object item, int index)
+		{
+			items[index] = item;
+		}
+
+		public void _5MB(object item, int index)
+		{
+			items[index] = item;
+		}
+
+		public void Insert(object item, int index)
+		{
+			items.Insert(index, item);
+		}
+
+		public void InsertAt(object item, int index)
+		{
+			items.Insert(index, item);
+		}
+
+		public void _y3(object item, int index)
+		{
+			items.Insert(index, item);
+		}
+
+		public void RemoveAt(int index)
+		{
+			items.RemoveAt(index);
+		}
+
+		public void RemoveItemAt(int index)
+		{
+			items.RemoveAt(index);
+		}
+
+		public void RemoveItem(int index)
+		{
+			items.RemoveAt(index);
+		}
+
+		public void _RG(int index)
+		{
+			items.RemoveAt(index);
+		}
+
+		public void Clear()
+		{
+			items.Clear();
+		}
+
+		public bool Contains(object item)
+		{
+			return items.Contains(item);
+		}
+
+		public int IndexOf(object item)
+		{
+			return items.IndexOf(item);
+		}
+
+		/// <summary>
+		/// Copies the elements into the given array and returns it.
+		/// </summary>
+		public object[] ToArray(object[] target)
+		{
+			if (target == null || target.Length < items.Count)
+			{
+				target = (object[]) Array.CreateInstance(target == null ? typeof(object) : target.GetType().GetElementType(), items.Count);
+			}
+			items.CopyTo(target, 0);
+			return target;
+		}
+
+		public IEnumerator GetEnumerator()
+		{
+			return items.GetEnumerator();
+		}
+	}
+
+	/// <summary>
+	/// Lets callers write list.Count() beside the Count property.
+	/// </summary>
+	internal static class ObjectListExtensions
+	{
+		public static int Count(this ObjectList list)
+		{
+			return list.GetCount();
+		}
+	}
+}

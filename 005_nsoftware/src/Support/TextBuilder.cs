@@ -1,0 +1,177 @@
+using System.Globalization;
+using System.Text;
+
+namespace Support
+{
+	/// <summary>
+	/// Builds text piece by piece; the append calls return the builder so they can be chained.
+	/// </summary>
+	internal class TextBuilder
+	{
+		private readonly StringBuilder text;
+
+		public TextBuilder()
+		{
+			text = new StringBuilder();
+		}
+
+		public TextBuilder(string initial)
+		{
+			text = new StringBuilder(initial ?? "");
+		}
+
+		public TextBuilder(int capacity)
+		{
+			text = new StringBuilder(capacity > 0 ? capacity : 16);
+		}
+
+		public int Length
+		{
+			get { return text.Length; }
+		}
+
+		public int Count
+		{
+			get { return text.Length; }
+		}
+
+		public int _2JA
+		{
+			get { return text.Length; }
+		}
+
+		public TextBuilder Append(string value)
+		{
+			text.Append(value);
+			return this;
+		}
+
+		public TextBuilder Append(char value)
+		{
+			text.Append(value);
+			return this;
+		}
+
+		public TextBuilder Append(object value)
+		{
+			text.Append(value);
+			return this;
+		}
+
+		public TextBuilder _IPc(string value)
+		{
+			return Append(value);
+		}
+
+		public TextBuilder AppendString(string value)
+		{
+			return Append(value);
+		}
+
+		public TextBuilder AppendText(string value)
+		{
+			return Append(value);
+		}
+
+		public TextBuilder AppendChar(char value)
+		{
+			return Append(value);
+		}
+
+		public TextBuilder _ZbB(char value)
+		{
+			return Append(value);
+		}
+
+		public TextBuilder AppendNumber(long value)
+		{
+			text.Append(value.ToString(CultureInfo.InvariantCulture));
+			return this;
+		}
+
+		public TextBuilder AppendObject(object value)
+		{
+			text.Append(value);
+			return this;
+		}
+
+		/// <summary>
+		/// Appends bytes as Latin-1 text, one character a byte.
+		/// </summary>
+		public TextBuilder AppendBytes(byte[] value)
+		{
+			if (value != null)
+			{
+				foreach (byte b in value)
+				{
+					text.Append((char) b);
+				}
+			}
+			return this;
+		}
+
+		public char _v1A(int index)
+		{
+			return text[index];
+		}
+
+		public string _vN(int start, int count)
+		{
+			return text.ToString(start, count);
+		}
+
+		public void SetLength(int length)
+		{
+			text.Length = length;
+		}
+
+		public void SetValue(string value)
+		{
+			text.Length = 0;
+			text.Append(value);
+		}
+
+		public string GetValue()
+		{
+			return text.ToString();
+		}
+
+		public string GetText()
+		{
+			return text.ToString();
+		}
+
+		public string GetString()
+		{
+			return text.ToString();
+		}
+
+		public string ToText()
+		{
+			return text.ToString();
+		}
+
+		public string _1KB()
+		{
+			return text.ToString();
+		}
+
+		/// <summary>
+		/// The text as Latin-1 bytes.
+		/// </summary>
+		public byte[] ToByteArray()
+		{
+			byte[] bytes = new byte[text.Length];
+			for (int i = 0; i < text.Length; i++)
+			{
+				bytes[i] = (byte) text[i];
+			}
+			return bytes;
+		}
+
+		public override string ToString()
+		{
+			return text.ToString();
+		}
+	}
+}
