@@ -1,0 +1,50 @@
+namespace Asn1Codec
+{
+	/// <summary>
+	/// A key read from a key store or key file: RsaKey, DsaKey, CurveHelper (EC) or EdKey. It
+	/// hands out the private and public key objects (_lQB, _hGB) and carries the password and the
+	/// iteration count used when the key is written back.
+	/// </summary>
+	internal abstract class StoredKey
+	{
+		public const int DefaultIterations = 2048;
+
+		protected string password = "";
+		protected int iterations = DefaultIterations;
+
+		/// <summary>1 RSA, 2 DSA, 3 EC, 4 EdDSA.</summary>
+		public abstract int GetKeyType();
+
+		/// <summary>The private key object, or null when the key holds no private part.</summary>
+		public abstract AsymmetricKey _lQB();
+
+		/// <summary>The public key object, or null when the key holds no public part.</summary>
+		public abstract CryptoKey _hGB();
+
+		public int _KmA()
+		{
+			return GetKeyType();
+		}
+
+		public AsymmetricKey GetKey()
+		{
+			return _lQB();
+		}
+
+		public void SetPassword(string value)
+		{
+			password = value == null ? "" : value;
+		}
+
+		public string GetPassword()
+		{
+			return password;
+		}
+
+		/// <summary>The key-derivation iteration count for writing the key protected by its password.</summary>
+		public int _I3B()
+		{
+			return iterations;
+		}
+	}
+}
