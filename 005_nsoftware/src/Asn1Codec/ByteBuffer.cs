@@ -141,6 +141,11 @@ namespace Asn1Codec
 			return Append(CodecUtilities.EncodeLatin1Bytes(text ?? ""));
 		}
 
+		public ByteBuffer _wpA(string text)
+		{
+			return AppendString(text);
+		}
+
 		/// <summary>
 		/// Appends text in the buffer's charset.
 		/// </summary>

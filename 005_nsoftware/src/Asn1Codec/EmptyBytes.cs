@@ -38,7 +38,6 @@ namespace Asn1Codec
 
 		protected internal const int DefaultBufferSizeValue = 65536;
 		public const int CertificateError = 281;
-		public const int CertificateRequiredError = 281;
 		public const int ErrorNotSupported = 702;
 		public const int NotImplementedCode = 702;
 		public const int UnsupportedOperationCode = 473;
@@ -60,6 +59,7 @@ namespace Asn1Codec
 		/// </summary>
 		protected internal readonly string LineTerminator = "\r\n";
 		protected internal readonly int DefaultBufferSize = DefaultBufferSizeValue;
+		protected internal readonly int CertificateRequiredError = CertificateError;
 
 		protected internal object syncRoot;
 		protected internal MailException lastError;
@@ -306,6 +306,14 @@ namespace Asn1Codec
 
 		public void OnError(Exception error)
 		{
+			OnException(error);
+		}
+
+		/// <summary>
+		/// An exception caught while the object works in the background; reported through OnStatus.
+		/// </summary>
+		public virtual void OnException(Exception error)
+		{
 			MailException e = error as MailException ?? new MailException(error);
 			OnStatus(e.ErrorCode(), e.GetDescription());
 		}
@@ -329,9 +337,57 @@ namespace Asn1Codec
 		{
 		}
 
+		// Event hooks that the objects raise for their owner; the base object has no owner to
+		// tell.
+		public virtual void OnMessage(int code, string message)
+		{
+		}
+
+		public virtual void OnWarning(int code, string message)
+		{
+		}
+
+		public virtual void NotifyError(int code, string description)
+		{
+		}
+
+		public virtual void NotifyLogEvent(int level, string message)
+		{
+		}
+
+		public virtual void FireError(int code, string description)
+		{
+		}
+
+		/// <summary>
+		/// The longest line the object accepts; 0 means no limit of its own.
+		/// </summary>
+		protected internal virtual int GetMaxLineLength3()
+		{
+			return 0;
+		}
+
 		public bool IsInternalProvider()
 		{
 			return instanceProvider || !UseStoreProvider;
+		}
+
+		/// <summary>
+		/// Cipher suite names are checked strictly against the known list with the internal
+		/// provider only.
+		/// </summary>
+		public bool GetSslStrictMode()
+		{
+			return IsInternalProvider();
+		}
+
+		/// <summary>
+		/// The error a background step (such as a host name lookup) left for the waiting thread.
+		/// </summary>
+		protected internal MailException _IKA
+		{
+			get { return PendingError; }
+			set { PendingError = value; }
 		}
 
 		public void SetInstanceProvider(bool value)
@@ -379,11 +435,19 @@ namespace Asn1Codec
 		{
 			public static bool IsWindows => EmptyBytes.IsWindowsPlatform();
 		}
+
+		// Inside PlatformInfo subclasses the name EmptyBytes is PlatformInfo.EmptyBytes, a byte
+		// array, so the same facts are reachable from it too.
+		extension(byte[] bytes)
+		{
+			public bool IsWindows => EmptyBytes.IsWindowsPlatform();
+		}
 	}
 }
 
 /// <summary>
-/// EmptyBytes.IsWindows() and EmptyBytes.IsMono() as methods.
+/// EmptyBytes.IsWindows() and EmptyBytes.IsMono() as methods, on the type and on
+/// PlatformInfo.EmptyBytes.
 /// </summary>
 internal static class EmptyBytesPlatformMethods
 {
@@ -392,5 +456,12 @@ internal static class EmptyBytesPlatformMethods
 		public static bool IsWindows() => Asn1Codec.EmptyBytes.IsWindowsPlatform();
 
 		public static bool IsMono() => Asn1Codec.EmptyBytes.IsMonoRuntime();
+	}
+
+	extension(byte[] bytes)
+	{
+		public bool IsWindows() => Asn1Codec.EmptyBytes.IsWindowsPlatform();
+
+		public bool IsMono() => Asn1Codec.EmptyBytes.IsMonoRuntime();
 	}
 }

@@ -5141,5 +5141,111 @@ namespace Asn1Codec
 		{
 			return;
 		}
+
+		// The names under which TcpServer, PendingCall, the transport and Connection reach the
+		// members above.
+		private TcpServer acceptingServer;
+		internal int PreferredDhGroupBits = 1024;
+
+		internal FirewallSettings ProxySettings
+		{
+			get { return firewall; }
+		}
+
+		internal void SetProxySettings(FirewallSettings value)
+		{
+			firewall = (value != null) ? (FirewallSettings) value.Clone() : new FirewallSettings();
+		}
+
+		internal void SetAcceptMode(bool value)
+		{
+			SetFirewallListener(value);
+		}
+
+		internal void SetServer(TcpServer value)
+		{
+			acceptingServer = value;
+		}
+
+		public int GetSslOptions()
+		{
+			return sslSecurityFlags;
+		}
+
+		public void SetSslOptions(int value)
+		{
+			sslSecurityFlags = value;
+		}
+
+		public byte[] GetSslExtensions()
+		{
+			return sslExtensions;
+		}
+
+		public void SetSslExtensions(byte[] value)
+		{
+			sslExtensions = CodecUtilities.CopyBytesOrEmpty(value);
+		}
+
+		public string GetNegotiatedInfo(string name)
+		{
+			return ApplyOption(new PropertyRequest(name));
+		}
+
+		/// <summary>
+		/// Drops the received data that is still buffered.
+		/// </summary>
+		public void Purge()
+		{
+			lock (syncRoot)
+			{
+				lineBuffer.Clear();
+				blockBuffer.Clear();
+			}
+		}
+
+		public int GetRecordLength()
+		{
+			return GetBlockSize();
+		}
+
+		public void SetRecordLength(int value)
+		{
+			SetBlockSize(value);
+		}
+
+		public void SetCustomDataSegment(byte[] data, int offset, int length)
+		{
+			SetCustomDataRange(data, offset, length);
+		}
+
+		public void FireReadyToSend()
+		{
+			RaiseReadyToSend();
+		}
+
+		/// <summary>
+		/// A send found the socket full: the control is not ready to send until the transport
+		/// reports room again.
+		/// </summary>
+		public void FireWouldBlock()
+		{
+			readyToSend = false;
+		}
+
+		internal bool _NPb()
+		{
+			return firewall != null && firewall.GetFirewallType() != FirewallNone && firewall.IsEnabled();
+		}
+
+		public void OnSslServerAuthentication(byte[] certEncoded, string subject, string issuer, string status, bool[] accept)
+		{
+			FireSSLServerAuthentication(certEncoded, subject, issuer, status, accept);
+		}
+
+		internal void NotifyResult(MailException error, object first, object second)
+		{
+			OnSslClosed(error, first, second);
+		}
 	}
 }

@@ -28,6 +28,11 @@ namespace Support
 			return (long) (DateTime.UtcNow - Epoch).TotalMilliseconds;
 		}
 
+		public static long GetTimeMillis()
+		{
+			return CurrentTimeMillis();
+		}
+
 		public static long _AoA()
 		{
 			return CurrentTimeMillis();

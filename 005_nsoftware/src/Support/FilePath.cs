@@ -7,6 +7,8 @@ namespace Support
 	/// </summary>
 	internal class FilePath
 	{
+		public static readonly string Separator = Path.DirectorySeparatorChar.ToString();
+
 		private readonly string path;
 
 		public FilePath(string path)
@@ -39,6 +41,34 @@ namespace Support
 			return File.Exists(path) || Directory.Exists(path);
 		}
 
+		/// <summary>
+		/// True when the path names an existing file.
+		/// </summary>
+		public bool _XxC()
+		{
+			return File.Exists(path);
+		}
+
+		/// <summary>
+		/// True when the path is well formed.
+		/// </summary>
+		public bool IsValid()
+		{
+			if (path.Length == 0 || path.IndexOfAny(Path.GetInvalidPathChars()) >= 0)
+			{
+				return false;
+			}
+			try
+			{
+				Path.GetFullPath(path);
+				return true;
+			}
+			catch (System.Exception)
+			{
+				return false;
+			}
+		}
+
 		public bool IsDirectory()
 		{
 			return Directory.Exists(path);
@@ -50,6 +80,11 @@ namespace Support
 		public long Length
 		{
 			get { return File.Exists(path) ? new FileInfo(path).Length : 0L; }
+		}
+
+		public long _Ewb
+		{
+			get { return Length; }
 		}
 
 		public bool RenameTo(FilePath target)

@@ -25,6 +25,11 @@ namespace Support
 			memory.WriteByte((byte) value);
 		}
 
+		public void Append(byte value)
+		{
+			memory.WriteByte(value);
+		}
+
 		public void _EKb(long value)
 		{
 			memory.WriteByte((byte) value);

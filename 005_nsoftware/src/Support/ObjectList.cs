@@ -6,7 +6,7 @@ namespace Support
 	/// <summary>
 	/// Growable list of objects (a vector), also used as a stack through Push, Peek and IsEmpty.
 	/// </summary>
-	internal class ObjectList : IEnumerable
+	internal class ObjectList : IList
 	{
 		private readonly ArrayList items;
 
@@ -182,6 +182,14 @@ namespace Support
 			items.RemoveAt(index);
 		}
 
+		/// <summary>
+		/// Removes the first element equal to the given one.
+		/// </summary>
+		public void RemoveItem(object item)
+		{
+			items.Remove(item);
+		}
+
 		public void _RG(int index)
 		{
 			items.RemoveAt(index);
@@ -215,20 +223,66 @@ namespace Support
 			return target;
 		}
 
+		public Array ToArray(Type elementType)
+		{
+			return items.ToArray(elementType);
+		}
+
 		public IEnumerator GetEnumerator()
 		{
 			return items.GetEnumerator();
 		}
+
+		int IList.Add(object item)
+		{
+			return items.Add(item);
+		}
+
+		void IList.Insert(int index, object item)
+		{
+			items.Insert(index, item);
+		}
+
+		void IList.Remove(object item)
+		{
+			items.Remove(item);
+		}
+
+		bool IList.IsReadOnly
+		{
+			get { return false; }
+		}
+
+		bool IList.IsFixedSize
+		{
+			get { return false; }
+		}
+
+		void ICollection.CopyTo(Array array, int index)
+		{
+			items.CopyTo(array, index);
+		}
+
+		object ICollection.SyncRoot
+		{
+			get { return items.SyncRoot; }
+		}
+
+		bool ICollection.IsSynchronized
+		{
+			get { return false; }
+		}
 	}
 
-	/// <summary>
-	/// Lets callers write list.Count() beside the Count property.
-	/// </summary>
-	internal static class ObjectListExtensions
+}
+
+/// <summary>
+/// Lets callers write list.Count() beside the Count property, with or without "using Support".
+/// </summary>
+internal static class ObjectListExtensions
+{
+	public static int Count(this Support.ObjectList list)
 	{
-		public static int Count(this ObjectList list)
-		{
-			return list.GetCount();
-		}
+		return list.GetCount();
 	}
 }

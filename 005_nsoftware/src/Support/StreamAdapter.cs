@@ -46,6 +46,16 @@ namespace Support
 			return FromStream(stream);
 		}
 
+		public static StreamAdapter _9U(Stream stream)
+		{
+			return FromStream(stream);
+		}
+
+		public static Stream _cr(StreamAdapter stream)
+		{
+			return ToStream(stream);
+		}
+
 		public static Stream ToStream(StreamAdapter stream)
 		{
 			if (stream == null)
