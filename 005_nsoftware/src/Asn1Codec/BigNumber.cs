@@ -129,6 +129,7 @@ namespace Asn1Codec
 		public byte[] _XXb() { return value.ToByteArray(); }
 		/// <summary>Magnitude bytes without a sign byte.</summary>
 		public byte[] ToUnsignedBytes() { return value.ToByteArrayUnsigned(); }
+		public byte[] ToByteArrayUnsigned() { return value.ToByteArrayUnsigned(); }
 
 		public string _5u(int radix) { return value.ToString(radix); }
 		public override string ToString() { return value.ToString(); }

@@ -58,6 +58,8 @@ namespace Asn1Codec
 		public byte[] PrivateKeyBytes { get { return privateKey; } set { privateKey = value; } }
 		public byte[] _LA { get { return privateKey; } set { privateKey = value; } }
 		public byte[] _8zc { get { return privateKey; } set { privateKey = value; } }
+		/// <summary>The private key of an Edwards or Montgomery key, which RFC 8410 calls the seed.</summary>
+		public byte[] PrivateSeed { get { return privateKey; } set { privateKey = value; } }
 
 		/// <summary>
 		/// The raw public key of an Edwards or Montgomery key; on a Weierstrass curve the
@@ -96,6 +98,20 @@ namespace Asn1Codec
 		public void _vZB(byte[] value)
 		{
 			SetPublicKey(value);
+		}
+
+		public void SetPublicPoint(byte[] value)
+		{
+			SetPublicKey(value);
+		}
+
+		/// <summary>Derives the public key when only the private key is present.</summary>
+		public void CompleteKey()
+		{
+			if (!HasPublicKey() && HasPrivateKey())
+			{
+				ComputePublicKey();
+			}
 		}
 
 		//
@@ -198,6 +214,7 @@ namespace Asn1Codec
 		public int GetFieldSize() { return GetFieldLength(curveId); }
 		public int _9zb() { return GetFieldSize(); }
 		public int GetKeySize() { return GetFieldSize(); }
+		public int GetCoordinateSize() { return GetFieldSize(); }
 		public int GetKeyBits() { return GetFieldSize() * 8; }
 
 		/// <summary>

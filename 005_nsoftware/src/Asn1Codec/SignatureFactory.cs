@@ -1,0 +1,170 @@
+using System;
+using System.Security.Cryptography;
+using Org.BouncyCastle.Crypto;
+using Org.BouncyCastle.Crypto.Digests;
+
+namespace Asn1Codec
+{
+	/// <summary>
+	/// Creates the hash, HMAC, cipher, random and public-key algorithm objects by name. _QoB()
+	/// gives the default factory and _FwC(kind) the factory of a provider kind: kind 2 takes the
+	/// platform's own hash implementations where it has them, other kinds the library's managed
+	/// ones. Names are matched without regard to case; an unknown name throws
+	/// InvalidPaddingException.
+	/// </summary>
+	internal class SignatureFactory
+	{
+		private static readonly SignatureFactory DefaultFactory = new SignatureFactory(1);
+
+		private readonly int providerKind;
+
+		private SignatureFactory(int providerKind)
+		{
+			this.providerKind = providerKind;
+		}
+
+		public static SignatureFactory _QoB()
+		{
+			return DefaultFactory;
+		}
+
+		public static SignatureFactory _FwC(int providerKind)
+		{
+			return providerKind == DefaultFactory.providerKind ? DefaultFactory : new SignatureFactory(providerKind);
+		}
+
+		public static bool IsFipsMode()
+		{
+			return EmptyBytes.FipsMode;
+		}
+
+		private static string Normalize(string name)
+		{
+			return name == null ? "" : name.Replace("-", "").Replace("_", "").ToUpperInvariant();
+		}
+
+		/// <summary>A hash algorithm: SHA1, SHA224, SHA256, SHA384, SHA512, MD5, MD5SHA1, MD2, MD4, RIPEMD160, BLAKE2B.</summary>
+		public HashAlgorithm _3ob(string name)
+		{
+			string key = Normalize(name);
+			if (providerKind == 2)
+			{
+				HashAlgorithm platform = null;
+				try
+				{
+					platform = HashAlgorithm.Create(key == "SHA1" ? "SHA1" : key);
+				}
+				catch (Exception)
+				{
+				}
+				if (platform != null && key != "MD5SHA1")
+				{
+					return platform;
+				}
+			}
+			switch (key)
+			{
+				case "SHA": case "SHA1": return new Sha1Hash();
+				case "SHA224": return new Sha224Hash();
+				case "SHA256": return new Sha256Hash();
+				case "SHA384": return new Sha384Hash();
+				case "SHA512": return new Hash512Base();
+				case "MD5": return new Md5Hash();
+				case "MD5SHA1": return new Md5Sha1Hash();
+				case "MD2": return new DigestAdapter(new MD2Digest());
+				case "MD4": return new DigestAdapter(new MD4Digest());
+				case "RIPEMD160": return new DigestAdapter(new RipeMD160Digest());
+				case "BLAKE2B": return new DigestAdapter(new Blake2bDigest(512));
+			}
+			throw new InvalidPaddingException("Hash algorithm \"" + name + "\" is not supported.");
+		}
+
+		public HashAlgorithm _Kyb(string name)
+		{
+			return _3ob(name);
+		}
+
+		/// <summary>An HMAC: HMACMD5, HMACRIPEMD160, HMACSHA1, HMACSHA224, HMACSHA256, HMACSHA384, HMACSHA512.</summary>
+		public KeyedHashAlgorithm _YpB(string name)
+		{
+			switch (Normalize(name))
+			{
+				case "HMACMD5": return new HmacMd5();
+				case "HMACRIPEMD160": return new HmacRipemd160();
+				case "HMACSHA1": return new HmacSha1();
+				case "HMACSHA224": return new HmacSha224();
+				case "HMACSHA256": return new HmacSha256();
+				case "HMACSHA384": return new HmacSha384();
+				case "HMACSHA512": return new HmacSha512();
+			}
+			throw new InvalidPaddingException("Keyed hash algorithm \"" + name + "\" is not supported.");
+		}
+
+		/// <summary>A symmetric cipher by its base name (aes, rijndael, des, 3des, tripledes, rc2, idea, salsa20).</summary>
+		public SymmetricAlgorithm _61(string name)
+		{
+			switch (Normalize(name))
+			{
+				case "AES": case "RIJNDAEL": return Aes.Create();
+				case "DES": return new DesCipher();
+				case "3DES": case "TRIPLEDES": return TripleDES.Create();
+				case "RC2": return RC2.Create();
+				case "IDEA": return new IdeaCipher();
+				case "SALSA20": return new Salsa20Cipher();
+			}
+			throw new InvalidPaddingException("Symmetric algorithm \"" + name + "\" is not supported.");
+		}
+
+		/// <summary>A random generator: "hash_drbg" gives the SHA-based DRBG, anything else the platform generator.</summary>
+		public RandomNumberGenerator _xIb(string name)
+		{
+			if (Normalize(name) == "HASHDRBG")
+			{
+				return new HashDrbgRandom();
+			}
+			return new NativeRandomGenerator();
+		}
+
+		/// <summary>A public-key algorithm: RSA, DSA, ElGamal, or ECC (ECDSA, ECDH, EdDSA).</summary>
+		public AsymmetricAlgorithm _H3B(string name)
+		{
+			switch (Normalize(name))
+			{
+				case "RSA": return new RsaPkcs1KeyExchange(IsFipsMode());
+				case "DSA": return new ManagedDsa(IsFipsMode());
+				case "ELGAMAL": return new ElGamalImplementation();
+				case "ECC": case "ECDSA": case "ECDH": case "EDDSA": return CngEccKey.CreateDefault();
+			}
+			throw new InvalidPaddingException("Asymmetric algorithm \"" + name + "\" is not supported.");
+		}
+
+		/// <summary>A HashAlgorithm over a BouncyCastle digest.</summary>
+		private sealed class DigestAdapter : HashAlgorithm
+		{
+			private readonly IDigest digest;
+
+			public DigestAdapter(IDigest digest)
+			{
+				this.digest = digest;
+				HashSizeValue = digest.GetDigestSize() * 8;
+			}
+
+			public override void Initialize()
+			{
+				digest.Reset();
+			}
+
+			protected override void HashCore(byte[] array, int ibStart, int cbSize)
+			{
+				digest.BlockUpdate(array, ibStart, cbSize);
+			}
+
+			protected override byte[] HashFinal()
+			{
+				byte[] result = new byte[digest.GetDigestSize()];
+				digest.DoFinal(result, 0);
+				return result;
+			}
+		}
+	}
+}
