@@ -22,6 +22,5 @@ namespace Asn1Codec
 		protected virtual void ReleaseUnmanaged()
 		{
 		}
-
 	}
 }
