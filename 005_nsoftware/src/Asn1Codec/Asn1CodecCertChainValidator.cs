@@ -731,7 +731,7 @@ namespace Asn1Codec {
 		public override void OnData(int direction, long bytesTransferred, byte[] data) {
 			TransferBytes = data;
 			if (transferEvents != null) {
-				transferEvents.FireTransfer(direction, bytesTransferred, ProgressTrackers[direction].GetPercentDone(bytesTransferred));
+				transferEvents.FireTransfer(direction, bytesTransferred, ProgressTrackers[direction].GetPercent(bytesTransferred));
 			}
 		}
 

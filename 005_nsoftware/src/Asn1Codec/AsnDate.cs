@@ -155,6 +155,13 @@ namespace Asn1Codec
 			_72A = t;
 		}
 
+		/// <summary>The bits without the leading unused-bits octet (written as 0).</summary>
+		internal byte[] Bits
+		{
+			get { return _72A.Length > 0 ? CodecUtilities.SliceBytes(_72A, 1, _72A.Length - 1) : _72A; }
+			set { _72A = new byte[value.Length + 1]; System.Array.Copy(value, 0, _72A, 1, value.Length); }
+		}
+
 		public override void Encode(BerCodec codec)
 		{
 			codec.WriteBitStringBytes(_72A, _6z);

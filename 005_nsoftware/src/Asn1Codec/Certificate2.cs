@@ -1334,9 +1334,9 @@ namespace Asn1Codec
 						if (dsaKey != null)
 						{
 							buffer.WriteString("ssh-dss");
-							buffer.WriteBuffer(dsaKey.GetProviders().GetP().ToUnsignedBytes());
-							buffer.WriteBuffer(dsaKey.GetProviders().GetQ().ToUnsignedBytes());
-							buffer.WriteBuffer(dsaKey.GetProviders().GetG().ToUnsignedBytes());
+							buffer.WriteBuffer(dsaKey.GetProviders().GetPrimary().ToUnsignedBytes());
+							buffer.WriteBuffer(dsaKey.GetProviders().GetSecondary().ToUnsignedBytes());
+							buffer.WriteBuffer(dsaKey.GetProviders().GetFallback().ToUnsignedBytes());
 							buffer.WriteBuffer(dsaKey.GetMainProvider().ToUnsignedBytes());
 						}
 					}
@@ -1350,8 +1350,8 @@ namespace Asn1Codec
 							// X and Y are padded to the curve's field size so that the point
 							// encodes at a fixed length, even when a coordinate has leading zero
 							// bytes.
-							ecData.X = EcKeyData.PadTo(CurveHelper.ToBytes(ecKey.GetStore().GetAffineX()), ecData.GetFieldSize());
-							ecData.Y = EcKeyData.PadTo(CurveHelper.ToBytes(ecKey.GetStore().GetAffineY()), ecData.GetFieldSize());
+							ecData.X = EcKeyData.PadTo(CurveHelper.ToBytes(ecKey.GetStore().GetX()), ecData.GetFieldSize());
+							ecData.Y = EcKeyData.PadTo(CurveHelper.ToBytes(ecKey.GetStore().GetY()), ecData.GetFieldSize());
 							string curveName = CurveHelper.GetCurveName(ecData.Curve);
 							buffer.WriteString("ecdsa-sha2-" + curveName);
 							buffer.WriteString(curveName);

@@ -11,6 +11,7 @@ namespace Asn1Codec
 		internal class CertificateManager : EmptyBytes
 		{
 
+			internal const string NewLine = "\r\n";
 			public const string InfoCategory = "Info";
 
 			internal bool IsNativeStoreUsed()

@@ -11,6 +11,7 @@ namespace Asn1Codec
 	internal class CertificateStore : EmptyBytes, IProtocolSession, IDisposable
 	{
 		public const string OpenSshKeyMagic = "openssh-key-v1";
+		internal const int _ty = NotImplementedCode;
 
 		protected internal StoredKey PrivateKey = null;
 		protected internal int	EncodingType = 0;
@@ -1459,7 +1460,7 @@ namespace Asn1Codec
 			{
 				if (EncodingType == 22) 
 				{
-					return SystemUtil.GetDictionaryValue(Attributes, "PKCS11_PRIVATE_KEY_HANDLE") != 0;
+					return Convert.ToUInt64(SystemUtil.GetDictionaryValue(Attributes, "PKCS11_PRIVATE_KEY_HANDLE")) != 0;
 				}
 
 				if (PrivateKey == null) 

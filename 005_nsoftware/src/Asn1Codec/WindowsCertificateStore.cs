@@ -7,6 +7,7 @@ using Support;
 using Asn1Codec;
 namespace Asn1Codec {
    internal class WindowsCertificateStore : EmptyBytes, IProtocolSession, IDisposable {
+      internal const int _ty = NotImplementedCode;
       private EnvelopeOptions certificateInfo = null;
       private X509Store store = null;
       private String subjectName = "";
