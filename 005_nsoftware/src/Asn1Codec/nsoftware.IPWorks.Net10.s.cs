@@ -605,7 +605,7 @@ namespace Asn1Codec
                     BigNumber exponent2 = new BigNumber(1, rsaKey.Exponent2.Bytes);
                     BigNumber coefficient = new BigNumber(1, rsaKey.Coefficient.Bytes);
                     IKeySpec rsaSpec = new RsaPrivateCrtKeySpec(modulus, publicExponent, privateExponent, prime1, prime2, exponent1, exponent2, coefficient);
-                    return KeyFormatter.GetCryptoAlgorithm("RSA").CreatePrivateKey(rsaSpec);
+                    return KeyFormatter.GetCryptoAlgorithm("RSA").GeneratePrivate(rsaSpec);
                 }
                 if (keyAlgorithmOid.Equals("1.2.840.10040.4.1"))
                 {
@@ -620,7 +620,7 @@ namespace Asn1Codec
                     BigNumber q = new BigNumber(1, dsaParameters.Second.Bytes);
                     BigNumber g = new BigNumber(1, dsaParameters.Third.Bytes);
                     IKeySpec dsaSpec = new DsaPrivateKeySpec(x, p, q, g);
-                    return KeyFormatter.GetCryptoAlgorithm("DSA").CreatePrivateKey(dsaSpec);
+                    return KeyFormatter.GetCryptoAlgorithm("DSA").GeneratePrivate(dsaSpec);
                 }
                 if (keyAlgorithmOid.Equals("1.2.840.10045.2.1"))
                 {
