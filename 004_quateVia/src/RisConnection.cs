@@ -86,7 +86,7 @@ namespace quateVia
         {
             if (Server.ConnectionState == RisConnectionState.Disconnecting
                 || Server.ConnectionState == RisConnectionState.ConnectionLost
-                || Server.ConnectionState == RisConnectionState.Unauthenticated
+                || Server.ConnectionState == RisConnectionState.AuthenticationFailed
                 || Server.ConnectionState == RisConnectionState.ConnectionFailed
                 || Server.ConnectionState == RisConnectionState.Idle)
             {
@@ -125,13 +125,13 @@ namespace quateVia
                 case RisConnectionState.ConnectionFailed:
                     UpdateConnectionStatus("Connection failed to establish", "CONNECT", true);
                     break;
-                case RisConnectionState.Connected:
+                case RisConnectionState.Authenticating:
                     UpdateConnectionStatus("Connection is open, trying to authenticate", "", true);
                     break;
-                case RisConnectionState.Unauthenticated:
+                case RisConnectionState.AuthenticationFailed:
                     UpdateConnectionStatus("Failed to authenticate", "Connect", true);
                     break;
-                case RisConnectionState.Authenticated:
+                case RisConnectionState.Streaming:
                     UpdateConnectionStatus("Receiving streaming data", "Disconnect", true);
                     _reconnecting = false;
                     break;
@@ -176,7 +176,7 @@ namespace quateVia
 
             if (!_disableConnection && !_connectingInProgress && Server != null
                 && _edtServer.Text != "" && _edtPort.Text != "" && _edtPassword.Text != ""
-                && Server.ConnectionState != RisConnectionState.Authenticated
+                && Server.ConnectionState != RisConnectionState.Streaming
                 && Server.ConnectionState != RisConnectionState.Connecting)
             {
                 try
@@ -282,12 +282,12 @@ namespace quateVia
             }
             else if (_disableConnection && Server != null
                      && Server.ConnectionState != RisConnectionState.Idle
-                     && Server.ConnectionState != RisConnectionState.Closed
+                     && Server.ConnectionState != RisConnectionState.Disconnected && Server.ConnectionState != RisConnectionState.DisconnectedEndPoint
                      && Server.ConnectionState != RisConnectionState.Disconnecting)
             {
                 BeforeTeardown?.Invoke(this, EventArgs.Empty);
                 Server.ConnectionStateChanged -= OnConnectionStateChanged;
-                if (Server.ConnectionState == RisConnectionState.Authenticated)
+                if (Server.ConnectionState == RisConnectionState.Streaming)
                 {
                     Server.Disconnect();
                 }

@@ -1,18 +1,9 @@
 using RentaVex;
-using RentaVex.Alerts;
-using RentaVex.Entries;
-using RentaVex.ErrorHandling;
-using RentaVex.ErrorReporting;
-using RentaVex.Messages;
-using RentaVex.Miscellaneous;
-using RentaVex.NetStd;
 using RentaVex.Types;
-using RentaVex.UI;
 using GaldaLin.Types;
 using VALRAVIA.RIS.Networking;
 using VALRAVIA.RIS.Sdk;
 using VALRAVIA.RIS.Sdk.ErrorHandling;
-using VALRAVIA.RIS.Sdk.Requesting.Response;
 using VALRAVIA.RIS.Sdk.Types;
 using System;
 using System.Collections.Generic;
@@ -27,7 +18,6 @@ namespace quateVia
 {
     public partial class frmquateVia : Form
     {
-        delegate void LoadAvailableDataSetsDelegate();
         /// <summary>
         /// Entry point for loading the first server's data sets. When called off the UI thread it
         /// queues itself on the UI thread with BeginInvoke and returns at once, so callers cannot
@@ -411,12 +401,12 @@ namespace quateVia
         {
             switch (e.State)
             {
-                case RisConnectionState.CONNECTED:
+                case RisConnectionState.Streaming:
                     // Each CONNECTED state reloads and rebinds all data sets. This relies on the
                     // unhooking in the load method to avoid duplicate handlers.
                     LoadAvailableDataSets();
                     break;
-                case RisConnectionState.CLOSED:
+                case RisConnectionState.ConnectionLost: case RisConnectionState.DisconnectedEndPoint:
                     // The selected timing set is cleared before Disconnect, while SelectedDataSet
                     // is still available.
                     if (SelectedDataSet != null)
@@ -431,10 +421,10 @@ namespace quateVia
         {
             switch (e.State)
             {
-                case RisConnectionState.CONNECTED:
+                case RisConnectionState.Streaming:
                     LoadAvailableDataSets2();
                     break;
-                case RisConnectionState.CLOSED:
+                case RisConnectionState.ConnectionLost: case RisConnectionState.DisconnectedEndPoint:
                     // On CLOSED, the second connection tears down its bindings first. It then
                     // disconnects the server only if the connection still reports itself as
                     // connected.

@@ -2,7 +2,6 @@ using RentaVex;
 using RentaVex.Types;
 using GaldaLin;
 using GaldaLin.Types;
-using VALRAVIA.RIS.Networking.Protocol;
 using VALRAVIA.RIS.Sdk;
 using Newtonsoft.Json;
 using System;

@@ -1,4 +1,3 @@
-using Indy;
 using RentaVex.Types;
 using GaldaLin.Types;
 using Microsoft.Extensions.ObjectPool;
@@ -13,12 +12,10 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Reflection.PortableExecutable;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using Group = RentaVex.Types.Group;
 using IndyCarDataSet = VALRAVIA.RIS.Sdk.Types.DataSet;
 using Timer = System.Windows.Forms.Timer;
 
@@ -111,12 +108,12 @@ namespace quateVia
         {
             // Every selected data set on the timing schema is cleared first, so at most one timing
             // client data set stays subscribed to the custom object events.
-            foreach (VALRAVIA.RIS.Sdk.Types.DataSet _dataset in SelectedDataSets.Values)
+            foreach (VALRAVIA.RIS.Sdk.Types.DataSet _dataset in SelectedDataSets.Values.ToList())
             {
                 if (_dataset != null && await DataSetIsBasedOnTimingSchema(_dataset))
                 {
-                    // SelectedDataSets.Values is being enumerated while ClearSelectedClientDataSet
-                    // removes entries from that same dictionary.
+                    // The loop runs over a copy of SelectedDataSets.Values, because
+                    // ClearSelectedClientDataSet removes entries from that same dictionary.
                     ClearSelectedClientDataSet(_dataset.Identifier);
                 }
             }
@@ -208,7 +205,7 @@ namespace quateVia
                     {
                         if (t.IsFaulted)
                             LogSendIssue($"Delayed SendLineAsync for connection {connectionId} eventually faulted (after the timeout already fired): " + t.Exception?.GetBaseException().Message);
-                        else if (t.IsCompletedSuccessfully)
+                        else if (t.Status == TaskStatus.RanToCompletion)
                             LogSendIssue($"Delayed SendLineAsync for connection {connectionId} eventually completed on its own (after the timeout already fired).");
                     }, TaskScheduler.Default);
                     throw new TimeoutException($"SendLineAsync to connection {connectionId} timed out after {SendTimeoutMs}ms.");
@@ -341,10 +338,10 @@ namespace quateVia
         public bool Connected()
         {
             // Any state not listed here, including states during connecting, counts as connected.
-            if (_RISServer.ConnectionState == RisConnectionState.Failed ||
+            if (_RISServer.ConnectionState == RisConnectionState.ConnectionFailed ||
                 _RISServer.ConnectionState == RisConnectionState.Disconnecting ||
-                _RISServer.ConnectionState == RisConnectionState.Aborted ||
-                _RISServer.ConnectionState == RisConnectionState.ServerClosed ||
+                _RISServer.ConnectionState == RisConnectionState.ConnectionLost ||
+                _RISServer.ConnectionState == RisConnectionState.DisconnectedEndPoint ||
                 _RISServer.ConnectionState == RisConnectionState.Disconnected)
             {
                 return false;
@@ -379,7 +376,7 @@ namespace quateVia
                     labRunType.Text = "RunType:" + customObject.RunType.ToString();
                     // TimeToGo is in ticks of 100 ns; for example 36,000,000,000 ticks is one hour
                     // and shows as 01:00:00.000000.
-                    labTimeToGo.Text = "TimeToGo:" + (TimeSpan.FromTicks(customObject.TimeToGo)).ToString(@"hh\:mm\:ss\.ffffff");
+                    labTimeToGo.Text = "TimeToGo:" + (TimeSpan.FromTicks((long)customObject.TimeToGo)).ToString(@"hh\:mm\:ss\.ffffff");
                     if (customObject.ElapsedStartTimeAsDateTime() == customObject.StartTimeAsDateTime())
                     {
                         labStartTime.Text = "StartTime: " + customObject.StartTimeAsDateTime().ToString(@"hh\:mm\:ss\.ffff");
@@ -388,7 +385,7 @@ namespace quateVia
                     {
                         // An elapsed start more than one day after the Unix epoch is shown as a
                         // full date; a smaller value falls back to the start time.
-                        if (((TimeSpan)(customObject.ElapsedStartTimeAsDateTime() - DateTime.UnixEpoch)).TotalDays > 1.0)
+                        if (((TimeSpan)(customObject.ElapsedStartTimeAsDateTime() - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc))).TotalDays > 1.0)
                         {
                             labStartTime.Text = "ElapsedStartTime: " + customObject.ElapsedStartTimeAsDateTime().ToString("MMM' 'd', 'yyyy' 'HH':'mm':'ss'.'ffff");
                         }
@@ -575,7 +572,7 @@ namespace quateVia
             // connection is prepared for shutdown before its server is disconnected and disposed.
             risConnection.PrepareForShutdown();
 
-            if (_RISServer.ConnectionState == RisConnectionState.Connected)
+            if (_RISServer.ConnectionState == RisConnectionState.Streaming)
             {
                 _RISServer.Disconnect();
             }
@@ -590,7 +587,7 @@ namespace quateVia
 
             risConnection2.PrepareForShutdown();
 
-            if (risConnection2.Server.ConnectionState == RisConnectionState.Connected)
+            if (risConnection2.Server.ConnectionState == RisConnectionState.Streaming)
             {
                 risConnection2.Server.Disconnect();
             }
@@ -626,7 +623,7 @@ namespace quateVia
         {
             // A selection is allowed only when the state is Disconnected or Connected and the
             // index is within _DataSets.
-            if ((_RISServer.ConnectionState == RisConnectionState.Disconnected | _RISServer.ConnectionState == RisConnectionState.Connected) && lstDataSets.SelectedIndex > -1 && lstDataSets.SelectedIndex < _DataSets.Count())
+            if ((_RISServer.ConnectionState == RisConnectionState.Disconnected | _RISServer.ConnectionState == RisConnectionState.Streaming) && lstDataSets.SelectedIndex > -1 && lstDataSets.SelectedIndex < _DataSets.Count())
             {
                 long version = ++_dataSetSelectionVersion;
                 try
@@ -693,7 +690,7 @@ namespace quateVia
         }
         private async void SelectDataSet2(object sender, EventArgs e)
         {
-            if ((risConnection2.Server.ConnectionState == RisConnectionState.Disconnected | risConnection2.Server.ConnectionState == RisConnectionState.Connected) && lstDataSets2.SelectedIndex > -1 && lstDataSets2.SelectedIndex < _DataSets2.Count())
+            if ((risConnection2.Server.ConnectionState == RisConnectionState.Disconnected | risConnection2.Server.ConnectionState == RisConnectionState.Streaming) && lstDataSets2.SelectedIndex > -1 && lstDataSets2.SelectedIndex < _DataSets2.Count())
             {
                 // Shares the version counter with SelectDataSet, so a selection in either list
                 // makes a pending selection in the other one stale.

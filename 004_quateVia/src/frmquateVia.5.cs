@@ -1,18 +1,7 @@
-using IndyCar.IndyCar;
 using RentaVex;
 using GaldaLin;
-using VALRAVIA.Definitions.Json.Function.Services.DecoderService.Services.Rule.Impl;
-using VALRAVIA.Definitions.Json.Service.TransponderDataService;
-using VALRAVIA.Definitions.Json.Service.Shared.FileSync;
-using VALRAVIA.RIS.Controller.EquipmentController.Models.Functions;
-using VALRAVIA.RIS.Controller.EquipmentController.Models.Response;
 using VALRAVIA.RIS.Networking;
 using VALRAVIA.RIS.Sdk;
-using VALRAVIA.RIS.Sdk.Exceptions;
-using VALRAVIA.RIS.Sdk.Ftp;
-using VALRAVIA.RIS.Sdk.Memory;
-using VALRAVIA.RIS.Sdk.Tag;
-using VALRAVIA.RIS.Sdk.Telemetry;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Schema;
@@ -28,8 +17,6 @@ using System.Runtime.InteropServices.ComTypes;
 using System.Security.Cryptography;
 using System.Threading;
 using System.Windows.Forms;
-using static VALRAVIA.Definitions.Json.Service.TransponderDataService.MessageIndex1_16;
-using static VALRAVIA.Definitions.Json.Service.TransponderDataService.Multiday3Message;
 using static quateVia.frmquateVia;
 using Timer = System.Windows.Forms.Timer;
 

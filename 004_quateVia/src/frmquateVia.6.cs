@@ -1,4 +1,3 @@
-using AkkaActors;
 using RentaVex.Types;
 using GaldaLin.Types;
 using VALRAVIA.RIS.Networking;
@@ -9,8 +8,6 @@ using System;
 using System.Data;
 using System.Linq;
 using System.Runtime.InteropServices.ComTypes;
-using System.Runtime.InteropServices.JavaScript;
-using System.Text.Json;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using quateVia;
@@ -23,7 +20,7 @@ namespace quateVia
     {
         private async void SelectCollection(object sender, EventArgs e)
         {
-            if ((object)_selectedDataSetServer != null && _selectedDataSetServer.ConnectionState == RisConnectionState.Connected | _selectedDataSetServer.ConnectionState == RisConnectionState.Running && sender == (object)clbDataTypes)
+            if ((object)_selectedDataSetServer != null && _selectedDataSetServer.ConnectionState == RisConnectionState.Streaming && sender == (object)clbDataTypes)
             {
                 // Each selection takes a new version number. After every await the handler
                 // compares it with the field, so a slower reply for an earlier selection can never
@@ -39,132 +36,132 @@ namespace quateVia
                     case "Results":
                         // Every schema and count call passes the same 15000 limit. Change them
                         // together so one type does not wait longer than the others.
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Results>(SelectedDataSet.Identifier, (int?) 15000);
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Results>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "Flag":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Flag>(SelectedDataSet.Identifier, (int?)15000);
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Flag>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "Driver":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Driver>(SelectedDataSet.Identifier, (int?)15000);
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Driver>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "Competitor":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Competitor>(SelectedDataSet.Identifier, (int?)15000);
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Competitor>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "EngineMileage":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<EngineMileage>(SelectedDataSet.Identifier, (int?)15000);
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<EngineMileage>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "Entrant":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Entrant>(SelectedDataSet.Identifier, (int?)15000);
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Entrant>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "HeartBeat":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<HeartBeat>(SelectedDataSet.Identifier, (int?) 15000);
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<HeartBeat>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "Lap":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Lap>(SelectedDataSet.Identifier, (int?) 15000);
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Lap>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "LineCrossing":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<LineCrossing>(SelectedDataSet.Identifier, (int?) 15000);
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<LineCrossing>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "Loop":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Loop>(SelectedDataSet.Identifier, (int?) 15000);
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Loop>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "PitStop":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<PitStop>(SelectedDataSet.Identifier, (int?) 15000);
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<PitStop>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "RacePass":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<RacePass>(SelectedDataSet.Identifier, (int?) 15000);
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<RacePass>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "Run":
-                        fieldobjects =await _selectedDataSetServer.FindSchemaAsync<Run>(SelectedDataSet.Identifier, (int?) 15000);
+                        fieldobjects =await _selectedDataSetServer.FindSchemaAsync<Run>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "Section":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Section>(SelectedDataSet.Identifier, (int?) 15000);
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Section>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "SectionTime":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<SectionTime>(SelectedDataSet.Identifier, (int?) 15000);
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<SectionTime>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "Segment":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Segment>(SelectedDataSet.Identifier, (int?) 15000);
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Segment>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "Sequence":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Sequence>(SelectedDataSet.Identifier, (int?) 15000);
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Sequence>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "Series":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Series>(SelectedDataSet.Identifier, (int?) 15000);
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Series>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "Team":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Team>(SelectedDataSet.Identifier, (int?) 15000);
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Team>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "Event":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Event>(SelectedDataSet.Identifier, (int?) 15000);
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Event>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "Track":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Track>(SelectedDataSet.Identifier, (int?) 15000);
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Track>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "TrackIndex":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<TrackIndex>(SelectedDataSet.Identifier, (int?) 15000);
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<TrackIndex>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "TrackSolution":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<TrackSolution>(SelectedDataSet.Identifier, (int?) 15000);
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<TrackSolution>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "TrackTemperature":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<TrackTemperature>(SelectedDataSet.Identifier, (int?) 15000);
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<TrackTemperature>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "Weather":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Weather>(SelectedDataSet.Identifier, (int?) 15000);
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Weather>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "TireTypeStatus":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<TireTypeStatus>(SelectedDataSet.Identifier, (int?) 15000);
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<TireTypeStatus>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "Message":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Message>(SelectedDataSet.Identifier, (int?) 15000);
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Message>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "TPMS":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<TPMS>(SelectedDataSet.Identifier, (int?) 15000);
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<TPMS>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "BaseTelemetry":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<BaseTelemetry>(SelectedDataSet.Identifier, (int?) 15000);
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<BaseTelemetry>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "ExtendedTelemetry":
-                        fieldobjects =  await _selectedDataSetServer.FindSchemaAsync<ExtendedTelemetry>(SelectedDataSet.Identifier, (int?) 15000);
+                        fieldobjects =  await _selectedDataSetServer.FindSchemaAsync<ExtendedTelemetry>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "TelevisionTelemetry":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<TelevisionTelemetry>(SelectedDataSet.Identifier, (int?) 15000);
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<TelevisionTelemetry>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "LocationTelemetry":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<LocationTelemetry>(SelectedDataSet.Identifier, (int?) 15000);
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<LocationTelemetry>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "BaseTelemetryList":
-                        fieldobjects =  await _selectedDataSetServer.FindSchemaAsync<BaseTelemetryList>(SelectedDataSet.Identifier, (int?) 15000);
+                        fieldobjects =  await _selectedDataSetServer.FindSchemaAsync<BaseTelemetryList>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "ExtendedTelemetryList":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<ExtendedTelemetryList>(SelectedDataSet.Identifier, (int?) 15000);
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<ExtendedTelemetryList>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "TelevisionTelemetryList":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<TelevisionTelemetryList>(SelectedDataSet.Identifier, (int?) 15000);
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<TelevisionTelemetryList>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "LocationTelemetryList":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<LocationTelemetryList>(SelectedDataSet.Identifier, (int?) 15000);
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<LocationTelemetryList>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "HybridTelemetryList":
-                        fieldobjects =  await _selectedDataSetServer.FindSchemaAsync<HybridTelemetryList>(SelectedDataSet.Identifier, (int?) 15000);
+                        fieldobjects =  await _selectedDataSetServer.FindSchemaAsync<HybridTelemetryList>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "HybridStart":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<HybridStart>(SelectedDataSet.Identifier, (int?) 15000);
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<HybridStart>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "TrackMapList":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<TrackMapList>(SelectedDataSet.Identifier, (int?) 15000);
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<TrackMapList>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "FuelUsage":
                         // FuelUsage is spelled out in full so the nested ExtendedTelemetryTypes
                         // class is used and the name cannot resolve to a different type.
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<global::GaldaLin.Types.ExtendedTelemetryTypes.FuelUsage>(SelectedDataSet.Identifier, (int?) 15000);
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<global::GaldaLin.Types.ExtendedTelemetryTypes.FuelUsage>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "TPMSList":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<TPMSList>(SelectedDataSet.Identifier, (int?) 15000);
+                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<TPMSList>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "Tire":
-                        fieldobjects =  await _selectedDataSetServer.FindSchemaAsync<Tire>(SelectedDataSet.Identifier, (int?) 15000);
+                        fieldobjects =  await _selectedDataSetServer.FindSchemaAsync<Tire>(SelectedDataSet.Identifier, 15000);
                         break;
 
                     // An unrecognised item gives an empty schema string. The default branch of the
@@ -186,130 +183,130 @@ namespace quateVia
                 switch (((ListBox)clbDataTypes).SelectedItem as string)
                 {
                     case "Results":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Results>(SelectedDataSet.Identifier, new int?(15000))).ToString()+" records";
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Results>(SelectedDataSet.Identifier, 15000)).ToString()+" records";
                         break;
                     case "Flag":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Flag>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Flag>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "Driver":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Driver>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Driver>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "Competitor":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Competitor>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Competitor>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "EngineMileage":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<EngineMileage>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<EngineMileage>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "Entrant":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Entrant>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Entrant>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "HeartBeat":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<HeartBeat>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<HeartBeat>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "Lap":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Lap>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Lap>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "LineCrossing":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<LineCrossing>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<LineCrossing>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "Loop":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Loop>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Loop>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "PitStop":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<PitStop>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<PitStop>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "RacePass":
-                        ((Control)lstData).Text = await _selectedDataSetServer.FindSchemaAsync<RacePass>(SelectedDataSet.Identifier, new int?(15000));
+                        ((Control)lstData).Text = await _selectedDataSetServer.FindSchemaAsync<RacePass>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "Run":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Run>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Run>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "Section":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Section>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Section>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "SectionTime":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<SectionTime>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<SectionTime>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "Segment":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Segment>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Segment>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "Sequence":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Sequence>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Sequence>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "Series":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Series>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Series>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "Team":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Team>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Team>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "Event":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Event>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Event>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "Track":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Track>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Track>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "TrackIndex":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<TrackIndex>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<TrackIndex>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "TrackSolution":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<TrackSolution>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<TrackSolution>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "TrackTemperature":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<TrackTemperature>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<TrackTemperature>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "Weather":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Weather>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Weather>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "TireTypeStatus":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<TireTypeStatus>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<TireTypeStatus>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "Message":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Message>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Message>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "TPMS":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<TPMS>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<TPMS>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "BaseTelemetry":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<BaseTelemetry>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<BaseTelemetry>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "ExtendedTelemetry":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<ExtendedTelemetry>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<ExtendedTelemetry>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "TelevisionTelemetry":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<TelevisionTelemetry>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<TelevisionTelemetry>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "LocationTelemetry":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<LocationTelemetry>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<LocationTelemetry>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "BaseTelemetryList":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<BaseTelemetryList>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<BaseTelemetryList>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "HybridTelemetryList":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<HybridTelemetryList>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<HybridTelemetryList>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "HybridStart":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<HybridStart>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<HybridStart>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "ExtendedTelemetryList":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<ExtendedTelemetryList>(SelectedDataSet.Identifier, new int?(15000))).ToString()+" records";
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<ExtendedTelemetryList>(SelectedDataSet.Identifier, 15000)).ToString()+" records";
                         break;
                     case "TelevisionTelemetryList":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<TelevisionTelemetryList>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<TelevisionTelemetryList>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "LocationTelemetryList":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<LocationTelemetryList>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<LocationTelemetryList>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "TrackMapList":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<TrackMapList>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<TrackMapList>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "FuelUsage":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<global::GaldaLin.Types.ExtendedTelemetryTypes.FuelUsage>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<global::GaldaLin.Types.ExtendedTelemetryTypes.FuelUsage>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "TPMSList":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<TPMSList>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<TPMSList>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "Tire":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Tire>(SelectedDataSet.Identifier, new int?(15000))).ToString() + " records";
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Tire>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     default:
                         ((Control)lstData).Text= "";

@@ -25,12 +25,11 @@ using System.Runtime.CompilerServices;
 
 using static System.Windows.Forms.VisualStyles.VisualStyleElement;
 using static System.Windows.Forms.DataFormats;
-using RentaVex.EntityTypes;
 using GaldaLin.Types;
+using Message = RentaVex.Types.Message;
 using static System.Windows.Forms.LinkLabel;
 using static System.Windows.Forms.AxHost;
 using static System.Net.WebRequestMethods;
-using GettingStarted;
 
 namespace quateVia
 {
@@ -1814,7 +1813,7 @@ namespace quateVia
                         btnConnectRIS.Text = "Connect";
                     }, null);
                     if (_RISServer.ConnectionState == RisConnectionState.Disconnected) { ConnectToRIS(sender, null); }
-                    else if (_RISServer.ConnectionState == RisConnectionState.Connected) { _RISServer.Disconnect(); }
+                    else if (_RISServer.ConnectionState == RisConnectionState.Streaming) { _RISServer.Disconnect(); }
                 }
                 else if (recvstr == "$CONNECT")
                 {

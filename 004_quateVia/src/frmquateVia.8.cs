@@ -3,7 +3,6 @@ using System.Linq;
 using Newtonsoft.Json;
 using RentaVex;
 using System.Windows.Forms;
-using System.Text.Json;
 using nsoftware.IPWorks;
 using NJsonSchema;
 using RentaVex.Types;

@@ -115,7 +115,7 @@ public partial class frmquateVia
 
         // Turned on here, before the RIS connections and their timers are created, so that
         // timing-sensitive work sees 1 ms resolution from the start.
-        SetHighPrecisionTimer(true);
+        try { SetHighPrecisionTimer(true); } catch (DllNotFoundException) { }
 
         // Wire the RIS connection state machine. We do this after the UI is
         // initialized so that the first connect path can update the status label.
