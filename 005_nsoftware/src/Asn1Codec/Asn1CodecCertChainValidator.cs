@@ -565,7 +565,7 @@ namespace Asn1Codec {
 			}
 			if (GetAttachmentCount() > 0) {
 				if (useTempFile) {
-					tempFile = FilePath.CreateTempFile("ipw", "tmp");
+					tempFile = Support.FilePath.CreateTempFile("ipw", "tmp");
 					mimeMessage.SetRootData(CodecUtilities.EncodeUtf8Bytes(tempFile.GetFullPath()));
 					mimeMessage.RunAction(3);
 					mimeHeaders = mimeMessage.GetRootMarker();
