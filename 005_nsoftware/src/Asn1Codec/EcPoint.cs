@@ -33,6 +33,8 @@ namespace Asn1Codec
 		{
 			return this.y;
 		}
+		public BigNumber GetAffineX() { return this.x; }
+		public BigNumber GetAffineY() { return this.y; }
 		public override bool Equals(object o)
 		{
 			if(o == null)

@@ -56,12 +56,12 @@ namespace Asn1Codec
 			if (xml.IndexOf("DSAKeyValue", System.StringComparison.Ordinal) >= 0 || xml.IndexOf("RSAKeyValue", System.StringComparison.Ordinal) >= 0 || xml.IndexOf("X509Data", System.StringComparison.Ordinal) >= 0)
 			{
 				LenientXmlReader reader = new LenientXmlReader(null, new object());
-				reader.SetLenient(true);
+				reader.SetStrictMode(false);
 				reader.ProcessText(xml);
 				ObjectList pending = new ObjectList();
-				if (reader.RootNode != null)
+				if (reader.GetRootNode() != null)
 				{
-					pending.Add(reader.RootNode);
+					pending.Add(reader.GetRootNode());
 				}
 				// The nodes form a stack and each node is taken from the end of the list, so the
 				// tree is walked depth first. A matched element is handled whole and its children

@@ -456,7 +456,7 @@ namespace Asn1Codec
             {
                System.Security.Cryptography.DSAParameters dsaParams = (System.Security.Cryptography.DSAParameters)Asn1Codec.KeyFormatter.ExportDsaParameters(certificate);
                Asn1Codec.IntegerPair signaturePair = new Asn1Codec.IntegerPair();
-               signaturePair.DecodeAt(signature, 1);
+               signaturePair.Decode(signature, 1);
                byte[] array = new byte[signaturePair.Modulus.Bytes.Length + signaturePair.Exponent.Bytes.Length];
                Support.ArrayUtil.Copy(signaturePair.Modulus.Bytes, 0, array, 0, signaturePair.Modulus.Bytes.Length);
                Support.ArrayUtil.Copy(signaturePair.Exponent.Bytes, 0, array, signaturePair.Modulus.Bytes.Length, signaturePair.Exponent.Bytes.Length);
