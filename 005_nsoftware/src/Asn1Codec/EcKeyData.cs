@@ -40,9 +40,21 @@ namespace Asn1Codec
 		private byte[] publicKey;
 		private byte[] privateKey;
 
-		public int CurveId { get { return curveId; } set { curveId = value; } }
-		public int Curve { get { return curveId; } set { curveId = value; } }
-		public int _vLc { get { return curveId; } set { curveId = value; } }
+		public int CurveId { get { return curveId; } set { SetCurveId(value); } }
+		public int Curve { get { return curveId; } set { SetCurveId(value); } }
+		public int _vLc { get { return curveId; } set { SetCurveId(value); } }
+
+		/// <summary>Sets the curve; a point given before the curve was known is decoded now.</summary>
+		private void SetCurveId(int value)
+		{
+			curveId = value;
+			if (IsWeierstrass() && publicKey != null && publicKey.Length > 0 && (x == null || y == null))
+			{
+				byte[] point = publicKey;
+				publicKey = null;
+				DecodePoint(point);
+			}
+		}
 
 		public byte[] X { get { return x; } set { x = value; } }
 		public byte[] PublicX { get { return x; } set { x = value; } }
@@ -154,7 +166,7 @@ namespace Asn1Codec
 			{
 				throw new InvalidPaddingException("Unsupported curve: " + oid);
 			}
-			curveId = id;
+			SetCurveId(id);
 		}
 
 		public void _GoC(string oid)

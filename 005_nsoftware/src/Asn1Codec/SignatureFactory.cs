@@ -100,12 +100,15 @@ namespace Asn1Codec
 			throw new InvalidPaddingException("Keyed hash algorithm \"" + name + "\" is not supported.");
 		}
 
-		/// <summary>A symmetric cipher by its base name (aes, rijndael, des, 3des, tripledes, rc2, idea, salsa20).</summary>
+		/// <summary>
+		/// A symmetric cipher by its base name: aes, rijndael and aes-ccm (the managed AES, which also
+		/// does CCM), des, 3des, tripledes, rc2, idea, salsa20.
+		/// </summary>
 		public SymmetricAlgorithm _61(string name)
 		{
 			switch (Normalize(name))
 			{
-				case "AES": case "RIJNDAEL": return Aes.Create();
+				case "AES": case "RIJNDAEL": case "AESCCM": return new ManagedAesCipher();
 				case "DES": return new DesCipher();
 				case "3DES": case "TRIPLEDES": return TripleDES.Create();
 				case "RC2": return RC2.Create();
@@ -130,8 +133,8 @@ namespace Asn1Codec
 		{
 			switch (Normalize(name))
 			{
-				case "RSA": return new RsaPkcs1KeyExchange(IsFipsMode());
-				case "DSA": return new ManagedDsa(IsFipsMode());
+				case "RSA": return new RsaPkcs1KeyExchange();
+				case "DSA": return new ManagedDsa();
 				case "ELGAMAL": return new ElGamalImplementation();
 				case "ECC": case "ECDSA": case "ECDH": case "EDDSA": return CngEccKey.CreateDefault();
 			}
