@@ -7,7 +7,7 @@ namespace Asn1Codec
 	/// Arbitrary-precision signed integer with the Java-style API the key code calls; the
 	/// arithmetic is handed on to BouncyCastle's BigInteger.
 	/// </summary>
-	internal class BigNumber : IComparable
+	internal class BigNumber
 	{
 		private BcBigInteger value;
 
@@ -115,7 +115,6 @@ namespace Asn1Codec
 
 		public int _qF(BigNumber other) { return CompareTo(other); }
 		public int CompareTo(BigNumber other) { return value.CompareTo(other.value); }
-		int IComparable.CompareTo(object other) { return CompareTo((BigNumber)other); }
 
 		public int _HK() { return value.BitLength; }
 		public int BitLength() { return value.BitLength; }

@@ -38,17 +38,6 @@ namespace Asn1Codec
 			AlgorithmIdentifierHelper algorithm = new AlgorithmIdentifierHelper(KeyOids.EcPublicKeyOid, new DerObjectIdentifier(curveOid));
 			return new DerSequence(algorithm.ToAsn1(), new DerBitString(key.EncodePoint(false))).GetEncoded();
 		}
-
-		public override bool Equals(object other)
-		{
-			EcKeyHolder key = other as EcKeyHolder;
-			return key != null && w.Equals(key.w) && object.Equals(curveOid, key.curveOid);
-		}
-
-		public override int GetHashCode()
-		{
-			return w.GetHashCode();
-		}
 	}
 
 	/// <summary>An AlgorithmIdentifier (OID and optional parameters) for the DER key encodings.</summary>

@@ -36,11 +36,6 @@ namespace Asn1Codec
 			password = value == null ? "" : value;
 		}
 
-		public string GetPassword()
-		{
-			return password;
-		}
-
 		/// <summary>The key-derivation iteration count for writing the key protected by its password.</summary>
 		public int _I3B()
 		{
