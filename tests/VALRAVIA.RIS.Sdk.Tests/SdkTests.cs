@@ -185,6 +185,26 @@ namespace VALRAVIA.RIS.Sdk.Tests
         }
 
         [Fact]
+        public void AfterALostLinkSubscriptionsAreRestoredAndTheDataSetResynchronized()
+        {
+            using var standIn = new StandIn();
+            using var sdk = standIn.Connect();
+            var id = sdk.Management.CreateDataSet("R", "Reconnect", "");
+            using var dataSet = new ClientDataSet(sdk, id);
+            dataSet.Synchronize<Lap>();
+            var resynchronized = new ManualResetEventSlim();
+            dataSet.Resynchronized += (sender, e) => resynchronized.Set();
+
+            standIn.Server.Stop();
+            standIn.Server.Start(standIn.Server.Port, StandIn.User, StandIn.Password);
+            Assert.True(resynchronized.Wait(TimeSpan.FromSeconds(20)));
+
+            using var writer = standIn.Connect();
+            writer.CreateCustomObject("x", id, new Lap { Number = 5 });
+            WaitFor(() => dataSet.GetCustomObject<Lap>("x") != null);
+        }
+
+        [Fact]
         public void ConnectedClientsAreListedAndTracked()
         {
             using var sdk = _StandIn.Connect();
