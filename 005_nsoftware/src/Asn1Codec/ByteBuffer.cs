@@ -30,6 +30,15 @@ namespace Asn1Codec
 			Append(initial);
 		}
 
+		/// <summary>
+		/// A buffer holding a copy of count bytes of the array from offset on.
+		/// </summary>
+		public ByteBuffer(byte[] initial, int offset, int count)
+			: this(count > 0 ? count + 16 : 16)
+		{
+			Append(initial, offset, count);
+		}
+
 		private void EnsureCapacity(int needed)
 		{
 			if (needed > data.Length)
@@ -56,6 +65,73 @@ namespace Asn1Codec
 			length = 0;
 		}
 
+		public void Reset()
+		{
+			Clear();
+		}
+
+		public void _WxA()
+		{
+			Clear();
+		}
+
+		public void _yIB()
+		{
+			Clear();
+		}
+
+		public int _lpC()
+		{
+			return length;
+		}
+
+		/// <summary>
+		/// Makes room for at least the given number of bytes.
+		/// </summary>
+		public void _z9c(int capacity)
+		{
+			EnsureCapacity(capacity);
+		}
+
+		/// <summary>
+		/// Cuts the buffer to its first count bytes and returns it.
+		/// </summary>
+		public ByteBuffer Truncate(int count)
+		{
+			if (count >= 0 && count < length)
+			{
+				length = count;
+			}
+			return this;
+		}
+
+		/// <summary>
+		/// Replaces the contents with the given bytes.
+		/// </summary>
+		public ByteBuffer Assign(byte[] bytes)
+		{
+			Clear();
+			return Append(bytes);
+		}
+
+		public ByteBuffer SetBytes(byte[] bytes)
+		{
+			return Assign(bytes);
+		}
+
+		/// <summary>
+		/// Replaces the contents with the text, encoded as AppendString encodes it.
+		/// </summary>
+		public ByteBuffer SetString(string text)
+		{
+			Clear();
+			return AppendString(text);
+		}
+
+		public byte GetByteAt(int index)
+		{
+			return ByteAt(index);
+		}
 		public byte ByteAt(int index)
 		{
 			if (index < 0 || index >= length)
@@ -133,11 +209,49 @@ namespace Asn1Codec
 			return Append(bytes);
 		}
 
+		public ByteBuffer _tfb(byte[] bytes)
+		{
+			return Append(bytes);
+		}
+
+		public ByteBuffer _DXB(byte value)
+		{
+			return Append(value);
+		}
+
+		public ByteBuffer _LoB(byte[] bytes, int offset, int count)
+		{
+			return Append(bytes, offset, count);
+		}
+
+		public ByteBuffer _Vn(byte[] bytes, int offset, int count)
+		{
+			return Append(bytes, offset, count);
+		}
+
+		public ByteBuffer _j5c(byte[] bytes, int offset, int count)
+		{
+			return Append(bytes, offset, count);
+		}
+
 		/// <summary>
-		/// Appends text as Latin-1, one byte a character.
+		/// Appends the number as decimal text.
+		/// </summary>
+		public ByteBuffer AppendValue(long value)
+		{
+			return AppendString(value.ToString(System.Globalization.CultureInfo.InvariantCulture));
+		}
+
+		/// <summary>
+		/// Appends text in the charset set by SetCharset; without one, as Latin-1, one byte a
+		/// character.
 		/// </summary>
 		public ByteBuffer AppendString(string text)
 		{
+			if (charset.Length > 0)
+			{
+				return AppendText(text);
+			}
 			return Append(CodecUtilities.EncodeLatin1Bytes(text ?? ""));
 		}
 
@@ -159,6 +273,11 @@ namespace Asn1Codec
 			charset = charsetName ?? "";
 		}
 
+		public void SetCharset(string charsetName)
+		{
+			SetEncoding(charsetName);
+		}
+
 		public byte[] ToArray()
 		{
 			byte[] copy = new byte[length];
@@ -169,6 +288,32 @@ namespace Asn1Codec
 		public byte[] _NBA()
 		{
 			return ToArray();
+		}
+
+		public byte[] GetBuffer()
+		{
+			return ToArray();
+		}
+
+		/// <summary>
+		/// A copy of the bytes from start to the end.
+		/// </summary>
+		public byte[] GetBytesFrom(int start)
+		{
+			return Slice(start, length);
+		}
+
+		public byte[] ToArrayFrom(int start)
+		{
+			return Slice(start, length);
+		}
+
+		/// <summary>
+		/// A copy of count bytes from offset on.
+		/// </summary>
+		public byte[] _oeA(int offset, int count)
+		{
+			return Slice(offset, offset + count);
 		}
 
 		/// <summary>
@@ -185,6 +330,11 @@ namespace Asn1Codec
 		public string GetString()
 		{
 			return CodecUtilities.DecodeLatin1Bytes(ToArray());
+		}
+
+		public string _4U()
+		{
+			return ToText();
 		}
 
 		public override string ToString()
@@ -227,6 +377,45 @@ namespace Asn1Codec
 			Buffer.BlockCopy(data, start + count, data, start, length - start - count);
 			length -= count;
 			return this;
+		}
+
+		public ByteBuffer Remove(int start, int count)
+		{
+			return RemoveRange(start, count);
+		}
+
+		public ByteBuffer _sIb(int start, int count)
+		{
+			return RemoveRange(start, count);
+		}
+
+		public int IndexOf(byte[] pattern)
+		{
+			return _Gab(pattern);
+		}
+
+		public int IndexOfFrom(byte[] pattern, int start)
+		{
+			return _WUB(pattern, start);
+		}
+
+		/// <summary>
+		/// The last index of the pattern, or -1.
+		/// </summary>
+		public int LastIndexOf(byte[] pattern)
+		{
+			if (pattern == null || pattern.Length == 0 || pattern.Length > length)
+			{
+				return -1;
+			}
+			for (int i = length - pattern.Length; i >= 0; i--)
+			{
+				if (RegionMatches(data, i, pattern, 0, pattern.Length))
+				{
+					return i;
+				}
+			}
+			return -1;
 		}
 
 		/// <summary>
@@ -326,5 +515,16 @@ namespace Asn1Codec
 		{
 			return StartsWith(data, prefix);
 		}
+	}
+}
+
+/// <summary>
+/// Lets callers write buffer.Length() beside the Length property.
+/// </summary>
+internal static class ByteBufferExtensions
+{
+	public static int Length(this Asn1Codec.ByteBuffer buffer)
+	{
+		return buffer.GetLength();
 	}
 }

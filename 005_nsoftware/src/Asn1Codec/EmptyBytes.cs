@@ -15,6 +15,7 @@ namespace Asn1Codec
 		public static readonly byte[] Empty = new byte[0];
 		public static readonly byte[] Value = Empty;
 		public static readonly byte[] _1L = Empty;
+		public static readonly byte[] _CXb = Empty;
 		public static readonly byte[] CrLf = new byte[] { 13, 10 };
 		public static readonly byte[] _jLB = CrLf;
 		public static readonly byte[] LineFeed = new byte[] { 10 };
@@ -35,6 +36,10 @@ namespace Asn1Codec
 		public static bool NativeApiAvailable = IsWindowsPlatform();
 		public static int _U7b = 1;
 		public static string KnownCipherSuites = "*";
+		/// <summary>
+		/// The default provider choice handed to the cipher suite selection: none in particular.
+		/// </summary>
+		public static readonly object Default = null;
 
 		protected internal const int DefaultBufferSizeValue = 65536;
 		public const int CertificateError = 281;
@@ -53,6 +58,27 @@ namespace Asn1Codec
 		public const int ErrorCsrFailed = 303;
 		public const int ErrorInterrupted = 114;
 		public const int _tK = 10061;
+		public const int FileErrorCode = ErrorFileOpen;
+		public const int ConnectionClosedCode = 32000;
+		public const int WriteErrorCode = 304;
+		public const int _6Yc = WriteErrorCode;
+		public const int _WX = WriteErrorCode;
+		public const int ReadErrorCode = 305;
+		public const int _IsC = ReadErrorCode;
+		public const int WarningCode = 142;
+		/// <summary>
+		/// The line terminator of protocol lines.
+		/// </summary>
+		public const string _VhC = "\r\n";
+		/// <summary>
+		/// The default limit on the parts of a MIME message; -1 means no limit.
+		/// </summary>
+		public const int MaxParts = -1;
+
+		/// <summary>
+		/// The line break written between the lines of text the object formats.
+		/// </summary>
+		protected internal const string LineBreak = "\r\n";
 
 		/// <summary>
 		/// The line terminator for text lines sent by the object.
@@ -66,6 +92,14 @@ namespace Asn1Codec
 		protected internal MailException PendingError;
 		protected internal bool isDisposed;
 		protected internal int optionFlags;
+		/// <summary>
+		/// The step a session is in; subclasses give the values their meaning.
+		/// </summary>
+		protected internal int SessionState;
+		/// <summary>
+		/// The stream the object reads its input from, or null when the input is given as text.
+		/// </summary>
+		protected internal StreamAdapter InputStream;
 		private readonly TextEncoder textEncoder = new TextEncoder();
 		private bool instanceProvider;
 		private bool guiAvailable;
@@ -130,6 +164,11 @@ namespace Asn1Codec
 		public void SetCharset(string value)
 		{
 			textEncoder.SetCharset(value);
+		}
+
+		public void SetEncoding(string value)
+		{
+			SetCharset(value);
 		}
 
 		/// <summary>
@@ -253,6 +292,27 @@ namespace Asn1Codec
 			lastError = error;
 		}
 
+		public MailException LastError
+		{
+			get { return lastError; }
+		}
+
+		public void ClearLastError()
+		{
+			lastError = null;
+		}
+
+		/// <summary>
+		/// Throws the last error, if any.
+		/// </summary>
+		public void RethrowLastError()
+		{
+			if (lastError != null)
+			{
+				throw lastError;
+			}
+		}
+
 		public void SetLastError(Exception error)
 		{
 			lastError = (error == null || error is MailException) ? (MailException) error : new MailException(error);
@@ -266,6 +326,16 @@ namespace Asn1Codec
 		public void SetPendingError(MailException error)
 		{
 			PendingError = error;
+		}
+
+		public void SetPendingException(MailException error)
+		{
+			PendingError = error;
+		}
+
+		public void SetInput(StreamAdapter input)
+		{
+			InputStream = input;
 		}
 
 		/// <summary>
@@ -301,6 +371,17 @@ namespace Asn1Codec
 			if (error != null)
 			{
 				OnStatus(error.ErrorCode(), error.GetDescription());
+			}
+		}
+
+		/// <summary>
+		/// Reports a problem that does not stop the work, through OnWarning.
+		/// </summary>
+		public void RaiseWarning(MailException warning)
+		{
+			if (warning != null)
+			{
+				OnWarning(warning.ErrorCode(), warning.GetDescription());
 			}
 		}
 
@@ -345,6 +426,14 @@ namespace Asn1Codec
 
 		public virtual void OnWarning(int code, string message)
 		{
+		}
+
+		/// <summary>
+		/// A warning that a part (such as the XML reader) reports to the object that owns it.
+		/// </summary>
+		public virtual void ReportWarning(int code, string message)
+		{
+			OnWarning(code, message);
 		}
 
 		public virtual void NotifyError(int code, string description)
@@ -409,6 +498,11 @@ namespace Asn1Codec
 		public static bool _v2B()
 		{
 			return true;
+		}
+
+		public static bool _IlB()
+		{
+			return IsWindowsPlatform();
 		}
 
 		internal static bool IsWindowsPlatform()

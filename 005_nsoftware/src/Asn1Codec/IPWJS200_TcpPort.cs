@@ -51,7 +51,7 @@ namespace Asn1Codec
 		protected internal long IntervalStart;
 		protected internal bool UseDaemonThreads = true;
 		private bool useMasterThread = true;
-		private int logLevel = 1;
+		protected internal int logLevel = 1;
 		protected internal System.Threading.Thread CurrentThread;
 		private Support.ObjectList previousThreads = new Support.ObjectList();
 		protected internal bool SynchronizeEvents;

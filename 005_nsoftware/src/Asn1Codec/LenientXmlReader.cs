@@ -5,7 +5,7 @@ using System.Text;
 using Support;
 namespace Asn1Codec
 {
-	internal class LenientXmlReader : EmptyBytes
+	internal partial class LenientXmlReader : EmptyBytes
 	{
 		public const int BufferSize = 10000;
 		public const int ErrorUnbalancedTag = 201;

@@ -5,7 +5,7 @@ using System.Text.RegularExpressions;
 
 using Support;
 
-class PatternMatcher
+partial class PatternMatcher
 {
 	private RegexOptions options;
 	public PatternMatcher(String expr) : this(expr, OptionNone)

@@ -12,6 +12,7 @@ namespace Asn1Codec
 		internal static readonly byte[] EmptyArray = _j4c;
 		internal static readonly byte[] EmptyByteArray = _j4c;
 		internal static readonly byte[] EmptyBytes = _j4c;
+		internal static readonly byte[] DefaultPayload = _j4c;
 		internal const string DefaultText = "";
 		internal const string _JtC = "\r\n";
 		internal static readonly byte[] _XEc = new byte[] { 13, 10 };

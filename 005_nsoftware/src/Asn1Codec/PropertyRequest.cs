@@ -132,6 +132,34 @@ namespace Asn1Codec
 			return value;
 		}
 
+		public string _8Hc()
+		{
+			return value;
+		}
+
+		public string Value()
+		{
+			return value;
+		}
+
+		public string GetTextValue()
+		{
+			return value;
+		}
+
+		/// <summary>
+		/// The text inside the brackets after the name (a connection id), or "".
+		/// </summary>
+		public string Key()
+		{
+			return key;
+		}
+
+		public int _ICc()
+		{
+			return GetIndex();
+		}
+
 		/// <summary>
 		/// "true", "yes", "on" and any non-zero number are true.
 		/// </summary>
@@ -151,6 +179,21 @@ namespace Asn1Codec
 			return GetBool();
 		}
 
+		public bool GetBoolean()
+		{
+			return GetBool();
+		}
+
+		public bool BoolValue()
+		{
+			return GetBool();
+		}
+
+		public bool _Arb()
+		{
+			return GetBool();
+		}
+
 		public int GetInt()
 		{
 			return (int) GetLongValue();
@@ -164,6 +207,21 @@ namespace Asn1Codec
 		public int _sPb()
 		{
 			return GetInt();
+		}
+
+		public int IntValue()
+		{
+			return GetInt();
+		}
+
+		public long GetLong()
+		{
+			return GetLongValue();
+		}
+
+		public long _i3c()
+		{
+			return GetLongValue();
 		}
 
 		public long GetLongValue()

@@ -176,7 +176,7 @@ namespace Asn1Codec
 		/// (0) to SslImplicit (1) so that CompleteConnection only has to handle 1 and 2.
 		/// </summary>
 		protected internal int sslModeResolved = 3;
-		private Certificate2 sslCertificate;
+		protected internal Certificate2 sslCertificate;
 		protected internal Certificate2 trustedCertificate;
 		protected internal Certificate2 localCertificate;
 		protected internal int sslState;
@@ -5246,6 +5246,16 @@ namespace Asn1Codec
 		internal void NotifyResult(MailException error, object first, object second)
 		{
 			OnSslClosed(error, first, second);
+		}
+
+		internal void SendBytes(byte[] data, int offset, int length, int frameType)
+		{
+			SendRange(data, offset, length, frameType);
+		}
+
+		internal void SendData(byte[] data, int offset, int length, int frameType)
+		{
+			SendRange(data, offset, length, frameType);
 		}
 	}
 }

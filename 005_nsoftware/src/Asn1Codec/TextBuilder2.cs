@@ -126,6 +126,33 @@ namespace Asn1Codec
 			SetText(value);
 		}
 
+		public void Load(string value)
+		{
+			SetText(value);
+		}
+
+		/// <summary>
+		/// Drops every copy of the character from the end of the text.
+		/// </summary>
+		public void TrimEndChar(char value)
+		{
+			int end = text.Length;
+			while (end > 0 && text[end - 1] == value)
+			{
+				end--;
+			}
+			text.Length = end;
+		}
+
+		/// <summary>
+		/// Appends the character count times.
+		/// </summary>
+		public TextBuilder2 _35B(int count, char value)
+		{
+			text.Append(value, count > 0 ? count : 0);
+			return this;
+		}
+
 		public void CopyFrom(TextBuilder2 other)
 		{
 			SetText(other.ToString());
@@ -182,6 +209,11 @@ namespace Asn1Codec
 		}
 
 		public string ToText()
+		{
+			return text.ToString();
+		}
+
+		public string _ZDB()
 		{
 			return text.ToString();
 		}

@@ -15,6 +15,11 @@ namespace Support
 			Array.Copy(source, sourceIndex, destination, destinationIndex, length);
 		}
 
+		public static void _CRB(Array source, int sourceIndex, Array destination, int destinationIndex, int length)
+		{
+			Array.Copy(source, sourceIndex, destination, destinationIndex, length);
+		}
+
 		public static void BlockCopy(Array source, int sourceOffset, Array destination, int destinationOffset, int count)
 		{
 			Buffer.BlockCopy(source, sourceOffset, destination, destinationOffset, count);
@@ -26,6 +31,11 @@ namespace Support
 		public static long CurrentTimeMillis()
 		{
 			return (long) (DateTime.UtcNow - Epoch).TotalMilliseconds;
+		}
+
+		public static long GetCurrentTime()
+		{
+			return CurrentTimeMillis();
 		}
 
 		public static long GetTimeMillis()

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 
 namespace Support
@@ -8,6 +9,8 @@ namespace Support
 	internal class FilePath
 	{
 		public static readonly string Separator = Path.DirectorySeparatorChar.ToString();
+		public static readonly char _f5B = Path.DirectorySeparatorChar;
+		private static readonly DateTime Epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
 		private readonly string path;
 
@@ -109,6 +112,292 @@ namespace Support
 			{
 				return false;
 			}
+		}
+
+		public static FilePath _wd(string path)
+		{
+			return new FilePath(path);
+		}
+
+		/// <summary>
+		/// Creates a new empty file with a unique name in the temporary folder.
+		/// </summary>
+		public static FilePath CreateTempFile(string prefix, string suffix)
+		{
+			string name = Path.Combine(Path.GetTempPath(), prefix + Guid.NewGuid().ToString("N") + "." + suffix);
+			using (new FileStream(name, FileMode.CreateNew))
+			{
+			}
+			return new FilePath(name);
+		}
+
+		public static FilePath _73B(string prefix, string suffix)
+		{
+			return CreateTempFile(prefix, suffix);
+		}
+
+		/// <summary>
+		/// Opens the named file as a stream.
+		/// </summary>
+		public static Stream _tNb(string path, FileMode mode, FileAccess access, FileShare share)
+		{
+			return new FileStream(path, mode, access, share);
+		}
+
+		public string GetAbsolutePath()
+		{
+			return Path.GetFullPath(path);
+		}
+
+		public string GetFullPath()
+		{
+			return GetAbsolutePath();
+		}
+
+		public string GetCanonicalPath()
+		{
+			return GetAbsolutePath();
+		}
+
+		public string _0fc()
+		{
+			return GetAbsolutePath();
+		}
+
+		public string _O5()
+		{
+			return GetAbsolutePath();
+		}
+
+		public FilePath GetAbsoluteFile()
+		{
+			return new FilePath(GetAbsolutePath());
+		}
+
+		public string GetFileName()
+		{
+			return GetName();
+		}
+
+		public bool IsFile()
+		{
+			return File.Exists(path);
+		}
+
+		public bool _IoA()
+		{
+			return IsDirectory();
+		}
+
+		public long Size
+		{
+			get { return Length; }
+		}
+
+		/// <summary>
+		/// The time of the last change in milliseconds since 1970-01-01 UTC; 0 when the path does
+		/// not exist.
+		/// </summary>
+		public long LastModified()
+		{
+			if (!Exists())
+			{
+				return 0L;
+			}
+			return (long) (File.GetLastWriteTimeUtc(path) - Epoch).TotalMilliseconds;
+		}
+
+		public long GetLastModified()
+		{
+			return LastModified();
+		}
+
+		public long _uSB()
+		{
+			return LastModified();
+		}
+
+		public bool SetLastModified(long millis)
+		{
+			try
+			{
+				DateTime time = Epoch.AddMilliseconds(millis);
+				if (Directory.Exists(path))
+				{
+					Directory.SetLastWriteTimeUtc(path, time);
+				}
+				else
+				{
+					File.SetLastWriteTimeUtc(path, time);
+				}
+				return true;
+			}
+			catch (Exception)
+			{
+				return false;
+			}
+		}
+
+		public bool _f4(long millis)
+		{
+			return SetLastModified(millis);
+		}
+
+		/// <summary>
+		/// Deletes the file or the empty directory; false when that fails or nothing is there.
+		/// </summary>
+		public bool Delete()
+		{
+			try
+			{
+				if (Directory.Exists(path))
+				{
+					Directory.Delete(path, false);
+					return true;
+				}
+				if (File.Exists(path))
+				{
+					File.Delete(path);
+					return true;
+				}
+			}
+			catch (IOException)
+			{
+			}
+			catch (UnauthorizedAccessException)
+			{
+			}
+			return false;
+		}
+
+		public bool _9h()
+		{
+			return Delete();
+		}
+
+		/// <summary>
+		/// Creates the file when none of that name exists; false when it exists already.
+		/// </summary>
+		public bool CreateNewFile()
+		{
+			try
+			{
+				using (new FileStream(path, FileMode.CreateNew))
+				{
+				}
+				return true;
+			}
+			catch (IOException)
+			{
+				return false;
+			}
+		}
+
+		/// <summary>
+		/// Creates the directory, whose parent must exist.
+		/// </summary>
+		public bool MakeDirectory()
+		{
+			try
+			{
+				string parent = Path.GetDirectoryName(Path.GetFullPath(path));
+				if (Exists() || (parent != null && !Directory.Exists(parent)))
+				{
+					return false;
+				}
+				Directory.CreateDirectory(path);
+				return true;
+			}
+			catch (IOException)
+			{
+				return false;
+			}
+			catch (UnauthorizedAccessException)
+			{
+				return false;
+			}
+		}
+
+		/// <summary>
+		/// Creates the directory together with any missing parents.
+		/// </summary>
+		public bool CreateDirectories()
+		{
+			try
+			{
+				if (Exists())
+				{
+					return false;
+				}
+				Directory.CreateDirectory(path);
+				return true;
+			}
+			catch (IOException)
+			{
+				return false;
+			}
+			catch (UnauthorizedAccessException)
+			{
+				return false;
+			}
+		}
+
+		/// <summary>
+		/// The names of the entries of the directory, or null when it is no directory.
+		/// </summary>
+		public string[] List()
+		{
+			if (!Directory.Exists(path))
+			{
+				return null;
+			}
+			string[] entries = Directory.GetFileSystemEntries(path);
+			for (int i = 0; i < entries.Length; i++)
+			{
+				entries[i] = Path.GetFileName(entries[i]);
+			}
+			return entries;
+		}
+
+		/// <summary>
+		/// The names of the entries that the filter selects.
+		/// </summary>
+		public string[] _Zec(ICertificateSelector filter)
+		{
+			string[] names = List();
+			if (names == null)
+			{
+				return new string[0];
+			}
+			System.Collections.Generic.List<string> selected = new System.Collections.Generic.List<string>();
+			foreach (string name in names)
+			{
+				if (filter == null || filter.SelectCertificate(this, name))
+				{
+					selected.Add(name);
+				}
+			}
+			return selected.ToArray();
+		}
+
+		public FilePath[] ListFiles()
+		{
+			string[] names = List();
+			if (names == null)
+			{
+				return null;
+			}
+			FilePath[] files = new FilePath[names.Length];
+			for (int i = 0; i < names.Length; i++)
+			{
+				files[i] = new FilePath(this, names[i]);
+			}
+			return files;
+		}
+
+		public bool _m8c(FilePath target)
+		{
+			return RenameTo(target);
 		}
 
 		public override string ToString()

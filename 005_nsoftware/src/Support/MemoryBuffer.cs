@@ -50,6 +50,14 @@ namespace Support
 			return memory.ToArray();
 		}
 
+		/// <summary>
+		/// Drops everything written so far.
+		/// </summary>
+		public void _jlb()
+		{
+			memory.SetLength(0);
+		}
+
 		public long _mxB()
 		{
 			return memory.Length;

@@ -124,6 +124,16 @@ namespace Support
 			return items[index];
 		}
 
+		public object GetItemAt(int index)
+		{
+			return items[index];
+		}
+
+		public object GetObject(int index)
+		{
+			return items[index];
+		}
+
 		/// <summary>
 		/// The last element, or null when the list is empty.
 		/// </summary>
@@ -150,6 +160,36 @@ namespace Support
 		public void _5MB(object item, int index)
 		{
 			items[index] = item;
+		}
+
+		public void SetItem(object item, int index)
+		{
+			items[index] = item;
+		}
+
+		public void SetItemAt(object item, int index)
+		{
+			items[index] = item;
+		}
+
+		/// <summary>
+		/// Cuts the list to the given size, or fills it up to that size with nulls.
+		/// </summary>
+		public void SetSize(int size)
+		{
+			if (size < items.Count)
+			{
+				items.RemoveRange(size, items.Count - size);
+			}
+			while (items.Count < size)
+			{
+				items.Add(null);
+			}
+		}
+
+		public void _cO(int size)
+		{
+			SetSize(size);
 		}
 
 		public void Insert(object item, int index)
@@ -193,6 +233,14 @@ namespace Support
 		public void _RG(int index)
 		{
 			items.RemoveAt(index);
+		}
+
+		/// <summary>
+		/// Removes the first element equal to the given one.
+		/// </summary>
+		public void Remove(object item)
+		{
+			items.Remove(item);
 		}
 
 		public void Clear()
@@ -241,11 +289,6 @@ namespace Support
 		void IList.Insert(int index, object item)
 		{
 			items.Insert(index, item);
-		}
-
-		void IList.Remove(object item)
-		{
-			items.Remove(item);
 		}
 
 		bool IList.IsReadOnly

@@ -51,6 +51,46 @@ namespace Support
 			return FromStream(stream);
 		}
 
+		public static StreamAdapter FromInput(Stream stream)
+		{
+			return FromStream(stream);
+		}
+
+		public static Stream OpenOutput(StreamAdapter stream)
+		{
+			return ToStream(stream);
+		}
+
+		public Stream InnerStream
+		{
+			get { return BaseStream; }
+		}
+
+		public Stream _4UA
+		{
+			get { return BaseStream; }
+		}
+
+		public Stream Data
+		{
+			get { return BaseStream; }
+		}
+
+		public long GetLength()
+		{
+			return Length;
+		}
+
+		public bool _aEb()
+		{
+			return CanSeek;
+		}
+
+		public int _ruc()
+		{
+			return Available();
+		}
+
 		public static Stream _cr(StreamAdapter stream)
 		{
 			return ToStream(stream);
@@ -122,11 +162,12 @@ namespace Support
 		}
 
 		/// <summary>
-		/// Moves to an absolute offset and returns it.
+		/// Moves by offset bytes from the current position (back when negative) and returns the
+		/// new position.
 		/// </summary>
 		public virtual long Seek(long offset)
 		{
-			return Seek(offset, SeekOrigin.Begin);
+			return Seek(offset, SeekOrigin.Current);
 		}
 
 		public override void SetLength(long value)
@@ -312,6 +353,16 @@ namespace Support
 			Write(buffer, offset, count);
 		}
 
+		public void _9hA(byte[] buffer)
+		{
+			Write(buffer);
+		}
+
+		public void _RC(byte value)
+		{
+			WriteByte(value);
+		}
+
 		/// <summary>
 		/// Tells a writer how many bytes follow; plain streams ignore it.
 		/// </summary>
@@ -411,5 +462,16 @@ namespace Support
 				base.Close();
 			}
 		}
+	}
+}
+
+/// <summary>
+/// Lets callers write stream.CanSeek() beside the CanSeek property.
+/// </summary>
+internal static class StreamAdapterExtensions
+{
+	public static bool CanSeek(this Support.StreamAdapter stream)
+	{
+		return stream.CanSeek;
 	}
 }

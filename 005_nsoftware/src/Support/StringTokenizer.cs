@@ -49,6 +49,16 @@ namespace Support
 			return text.Substring(start, position - start);
 		}
 
+		public bool _hmb()
+		{
+			return HasMoreTokens();
+		}
+
+		public string _kx()
+		{
+			return NextToken();
+		}
+
 		public int CountTokens()
 		{
 			int saved = position;

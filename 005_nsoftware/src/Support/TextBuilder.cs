@@ -115,6 +115,21 @@ namespace Support
 			return text[index];
 		}
 
+		public char this[int index]
+		{
+			get { return text[index]; }
+		}
+
+		public void SetCharAt(int index, char value)
+		{
+			text[index] = value;
+		}
+
+		public TextBuilder _SGB(int value)
+		{
+			return AppendNumber(value);
+		}
+
 		public string _vN(int start, int count)
 		{
 			return text.ToString(start, count);
@@ -152,6 +167,11 @@ namespace Support
 		}
 
 		public string _1KB()
+		{
+			return text.ToString();
+		}
+
+		public string Build()
 		{
 			return text.ToString();
 		}
