@@ -68,7 +68,7 @@ internal class ArchiveComponent: ArchiveTaskBase, IArchiveComponent
 
    /* public methods */
 
-   public void WriteBuffer(byte[] buffer, int offset, int length) {
+   public void OnData(byte[] buffer, int offset, int length) {
       this.ReportProgress (buffer, length, ArchivePath, BytesProcessed);
    }
 

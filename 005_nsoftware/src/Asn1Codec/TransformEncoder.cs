@@ -62,13 +62,13 @@ internal class TransformEncoder : EncoderBase, IChainedHandler, IArchiveComponen
     next = handler;
   }
 
-  public void ReceiveBytes ( byte[] buffer, int offset, int length )
+  public void OnData ( byte[] buffer, int offset, int length )
   {
     if ( next != null )
     {
       try
       {
-        next.ReceiveBytes ( buffer, offset, length );
+        next.OnData ( buffer, offset, length );
       }
       catch ( Exception )
       {
