@@ -307,8 +307,8 @@ namespace Asn1Codec{
 			ResetSession();
 			FilePath file = null;
 			FileStreamOpener reader = null;
-			if (!dir.EndsWith(FilePath._l9)) {
-				dir+=FilePath._l9;
+			if (!dir.EndsWith(Support.FilePath.Separator)) {
+				dir+=Support.FilePath.Separator;
 			}
 			path = dir + fileName;
 			// The name without extension is used for the state files; for example "q/a.queued"
@@ -378,7 +378,7 @@ namespace Asn1Codec{
 		/// <summary>Writes the current message to the given file and renames it to a queued file.</summary>
 		public string EnqueueMessage(string fileName) {
 			FilePath file = null;
-			file = FilePath._wd(fileName);
+			file = Support.FilePath._wd(fileName);
 			string path = file._0fc();
 			try {
 				// Send runs with the queue stream open, so the whole transaction is written to the

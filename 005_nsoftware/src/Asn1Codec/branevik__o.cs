@@ -8,7 +8,7 @@ using Support;
 
 namespace Asn1Codec
 {
-	internal class TransferSession:TcpClientControl
+	internal partial class TransferSession:TcpClientControl
 	{	protected internal const int ModeDefault = 0;
 		protected internal const int ModeRaw = 1;
 		protected internal string ResponseText;
@@ -731,5 +731,7 @@ namespace Asn1Codec
 
 		internal long TotalSize;
 		private int percent = -1;
+		internal long _lac { get { return TotalSize; } set { TotalSize = value; } }
+		internal int _mcA(long done) { return GetPercent(done); }
 	}
 }

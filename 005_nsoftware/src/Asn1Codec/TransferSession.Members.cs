@@ -1,0 +1,145 @@
+namespace Asn1Codec
+{
+	/// <summary>
+	/// The base-class calls the protocol sessions (HTTP, IMAP, SMTP, LDAP, XMPP) make under their
+	/// own names: error hand-over, charset, authentication tokens, the raw send and the
+	/// connection flags.
+	/// </summary>
+	internal partial class TransferSession
+	{
+		/// <summary>
+		/// Keeps an error that happened while data came in, to be thrown when the action ends.
+		/// </summary>
+		protected internal void _5(MailException error)
+		{
+			SetPendingError(error);
+		}
+
+		/// <summary>
+		/// Reports an error that happened while data came in.
+		/// </summary>
+		protected internal void _lbA(MailException error)
+		{
+			ReportError(error);
+		}
+
+		/// <summary>
+		/// Throws the kept error, if any, at the end of an action.
+		/// </summary>
+		protected internal void _ne()
+		{
+			ThrowPendingError();
+		}
+
+		/// <summary>
+		/// The error that the last step recorded, or null.
+		/// </summary>
+		protected internal MailException LastError
+		{
+			get { return lastError; }
+		}
+
+		protected internal void RethrowLastError()
+		{
+			MailException error = lastError;
+			if (error != null)
+			{
+				lastError = null;
+				throw error;
+			}
+		}
+
+		protected internal string _7xB()
+		{
+			return GetCharset();
+		}
+
+		protected internal string _8hc()
+		{
+			return GetNegotiatedAlpn();
+		}
+
+		protected internal void _awA(string value)
+		{
+			SetNegotiatedAlpn(value);
+		}
+
+		protected internal string _IFc()
+		{
+			return GetKerberosSpn();
+		}
+
+		protected internal string GetServicePrincipalName()
+		{
+			return GetKerberosSpn();
+		}
+
+		protected internal string _VgC(string scheme, string user, string password, string host, string challenge)
+		{
+			return GetAuthToken(scheme, user, password, host, challenge);
+		}
+
+		protected internal string GenerateSaslToken(string scheme, string user, string password, string host, string challenge)
+		{
+			return GetAuthToken(scheme, user, password, host, challenge);
+		}
+
+		protected internal string _4Xc(string challenge, string user)
+		{
+			return BuildSecurityLayerResponse(challenge, user);
+		}
+
+		protected internal bool _nPA()
+		{
+			return IsInternalProvider();
+		}
+
+		/// <summary>
+		/// The domain of the NTLM and Negotiate credentials.
+		/// </summary>
+		protected internal string _tqB
+		{
+			get { return domain; }
+		}
+
+		protected internal int _u6B
+		{
+			get { return DefaultBufferSize; }
+		}
+
+		protected internal int _i7
+		{
+			get { return optionFlags; }
+			set { optionFlags = value; }
+		}
+
+		/// <summary>
+		/// Waits until the server has closed the connection.
+		/// </summary>
+		protected internal void _vVA()
+		{
+			while (IsConnected2() || IsDisconnecting())
+			{
+				WaitFor(100);
+			}
+		}
+
+		protected internal void _jCb(byte[] data, int offset, int count, int frameType)
+		{
+			SendData(data, offset, count, frameType);
+		}
+
+		protected internal string _l0A(string request)
+		{
+			return Config(request);
+		}
+
+		/// <summary>
+		/// The length of a text, 0 for null.
+		/// </summary>
+		protected internal static int _0X(string text)
+		{
+			return text == null ? 0 : text.Length;
+		}
+	}
+}
