@@ -52,6 +52,8 @@ internal class ArchiveComponent: ArchiveTaskBase, IArchiveComponent
    private const int StateIdle = 0;
    private const int StateReading = 1;
    private const int StateWriting = 2;
+   private const int HashErrorCode = 199;
+   private const int UnknownErrorCode = 199;
    private int compressionMethod; // compression method (int)
    private bool forceZip64; // forceZip64 (bool)
    private bool useIbm437;

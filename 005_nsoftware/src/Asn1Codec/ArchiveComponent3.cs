@@ -187,9 +187,9 @@ namespace Asn1Codec {
 		}
 
 		public override void HandleInterruptRequest(bool e) {
-			// Pending work is only finished when an interrupt is requested and _bM is false; any
-			// failure there is ignored so the base handler still runs.
-			if (e && !_bM) {
+			// Pending work is only finished when an interrupt is requested and the work was not
+			// aborted; any failure there is ignored so the base handler still runs.
+			if (e && !Aborted) {
 				try {
 					FinishOperation();
 				} catch (Exception) {

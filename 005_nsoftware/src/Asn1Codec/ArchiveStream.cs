@@ -91,14 +91,14 @@ namespace Asn1Codec
 		/// <summary>
 		/// The next byte; the end of the archive is an error here.
 		/// </summary>
-		public int _Nfc()
+		public byte _Nfc()
 		{
 			int value = ReadByte();
 			if (value < 0)
 			{
 				throw new EndOfStreamException("Unexpected end of the archive.");
 			}
-			return value;
+			return (byte) value;
 		}
 
 		/// <summary>

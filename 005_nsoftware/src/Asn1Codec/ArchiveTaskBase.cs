@@ -702,14 +702,14 @@ namespace Asn1Codec
                         // scan already walks it.
                         if (this.Recurse)
                         {
-                            if (base.PathMatches(strArray[i], p0))
+                            if (this.PathMatches(strArray[i], p0))
                             {
                                 this.AddEntry(str2, p2 + strArray[i] + "/", p3, file, flag, false);
                             }
                             this.ScanDirectory(p0, str2, p2 + strArray[i] + "/", p3);
                         }
                     }
-                    else if (base.PathMatches(strArray[i], p0))
+                    else if (this.PathMatches(strArray[i], p0))
                     {
                         this.AddEntry(str2, p2 + strArray[i], p3, file, flag, false);
                     }

@@ -12,7 +12,7 @@ namespace Asn1Codec
   /// StateStarting through StateWaiting or StateConnected to a send or receive state, then to
   /// StateClosed. Run leaves its loop on StateClosed and resets state to StateIdle.
   /// </summary>
-  internal class DataConnection : TcpServerBase
+  internal partial class DataConnection : TcpServerBase
   {
     public const int StateIdle = 0;
     public const int StateStarting = 1;
@@ -49,7 +49,7 @@ namespace Asn1Codec
       this.SetWaitInterval(100, 1);
       // Address reuse lets a new data connection bind a local port that an earlier transfer has
       // only just released.
-      this.transport.SetReuseAddress(true);
+      this.SetBindExclusively(false);
     }
 
     public bool GetUseModeZ()

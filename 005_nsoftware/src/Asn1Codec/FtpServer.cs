@@ -31,6 +31,7 @@ namespace Asn1Codec
     int idleTimeoutSeconds;
     ISslSessionEvents events;
     String lineTerminator = "\r\n";
+    private const long TimeUnitsPerSecond = TimeSpan.TicksPerSecond;
     String serverId = "";
     String welcomeMessage = "BribeNex! FTPServer 2020";
     String defaultUserRoot = "";
@@ -389,7 +390,7 @@ namespace Asn1Codec
         {
           // Line breaks are normalised to \n. For "Hi\r\nThere" the reply is "220-Hi" + terminator
           // + "220 There", a multi-line reply.
-          string[] lines = CodecUtilities.SplitByAnyChar(welcomeMessage.Replace(CrLf, "\n").Replace('\r', '\n'), "\n", false, true);
+          string[] lines = CodecUtilities.SplitByAnyChar(welcomeMessage.Replace(LineTerminator, "\n").Replace('\r', '\n'), "\n", false, true);
           String response = "";
           for (int i = 0; i < lines.Length - 1; i++)
           {

@@ -1,6 +1,6 @@
 namespace Asn1Codec;
 
-internal class FtpSession : ClientConnection
+internal partial class FtpSession : ClientConnection
 {
 	private const int ResultSuccess = 0;
 	private const int ResultFailed = 1;

@@ -113,6 +113,7 @@ namespace Asn1Codec
 
         private int protocolVersion = 3; // LDAPProtocolVersion 
         private int messageId = 1; // LDAPMessageID 
+        private int pendingCount;
         private int maxAttributes = -1; // LDAPMaxAttributes 
         private Support.ObjectList attributes = new Support.ObjectList(); // LDAPAttribute
         private Support.ObjectList pagedAttributeNames = new Support.ObjectList();

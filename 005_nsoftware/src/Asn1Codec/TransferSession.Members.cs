@@ -31,24 +31,6 @@ namespace Asn1Codec
 			ThrowPendingError();
 		}
 
-		/// <summary>
-		/// The error that the last step recorded, or null.
-		/// </summary>
-		protected internal MailException LastError
-		{
-			get { return lastError; }
-		}
-
-		protected internal void RethrowLastError()
-		{
-			MailException error = lastError;
-			if (error != null)
-			{
-				lastError = null;
-				throw error;
-			}
-		}
-
 		protected internal string _7xB()
 		{
 			return GetCharset();
@@ -87,6 +69,34 @@ namespace Asn1Codec
 		protected internal string _4Xc(string challenge, string user)
 		{
 			return BuildSecurityLayerResponse(challenge, user);
+		}
+
+		protected internal string BuildSaslToken(string scheme, string user, string password, string host, string challenge)
+		{
+			return GetAuthToken(scheme, user, password, host, challenge);
+		}
+
+		protected internal string ProcessGssapiChallenge(string challenge, string user)
+		{
+			return BuildSecurityLayerResponse(challenge, user);
+		}
+
+		/// <summary>
+		/// The error code of a protocol error that carries none.
+		/// </summary>
+		protected internal const int DefaultErrorCode = 0;
+
+		/// <summary>
+		/// Keeps an error to be reported and thrown when the action ends.
+		/// </summary>
+		protected internal void RaiseException(MailException error)
+		{
+			SetPendingError(error);
+		}
+
+		protected internal MailException pendingError
+		{
+			get { return PendingError; }
 		}
 
 		protected internal bool _nPA()

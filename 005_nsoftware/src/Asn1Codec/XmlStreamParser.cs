@@ -3,7 +3,7 @@ namespace Asn1Codec {
 	/// Feeds XML to the base reader one character at a time, so each direct child of the stream
 	/// element can be passed to the agent as raw text as soon as it closes.
 	/// </summary>
-	class XmlStreamParser : LenientXmlReader {
+	partial class XmlStreamParser : LenientXmlReader {
 
 		private XmppAgent agent;
 		private int depth;

@@ -764,7 +764,7 @@ namespace Asn1Codec
       this.SetResource("BribeNex XMPP Agent");
       this.SetLinger(true);
       this.SetTimeoutCount(20);
-      this.transferMode = 2;
+      this.ErrorAction = 2;
       this.SetServer("");
       this.SetSslMode(3);
       this.SetPort4(DefaultPort);
@@ -814,7 +814,7 @@ namespace Asn1Codec
         try
         {
           this.ResetStreams();
-          this.retryCount = 0;
+          this.RetryCount = 0;
           bool flag = this.GetSslMode() == 1 || this.GetSslMode() == 0 && this.GetRemotePort() != DefaultPort;
           this.OnMessage(2, "Connecting to server.");
           this.sslPhase = flag ? SslPhaseImplicit : SslPhaseNone;

@@ -53,9 +53,12 @@ namespace Support
 			return DateTime.UtcNow.Ticks;
 		}
 
+		/// <summary>
+		/// The current time in ticks (100 ns), like GetTicks.
+		/// </summary>
 		public static long GetTimestamp()
 		{
-			return CurrentTimeMillis();
+			return GetTicks();
 		}
 
 		public static int CreateRandomValue()
