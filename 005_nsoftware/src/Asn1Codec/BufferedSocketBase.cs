@@ -573,6 +573,11 @@ namespace Asn1Codec
             int next = readPosition;
             int skip = 0;
             byte[] line = null;
+            int limit = Mode();
+            if (Position() > 0)
+            {
+                limit = System.Math.Min(Position(), limit);
+            }
             while ((next = TryAdvance(readPosition, skip, 1)) != -1)
             {
                 readPosition = next;
@@ -595,6 +600,12 @@ namespace Asn1Codec
                     }
                     CopyFromRing(line, length);
                     lastTerminator = value;
+                    break;
+                }
+                // A line that reaches the limit without a terminator is left to the block rules,
+                // which hand on exactly limit bytes as a partial line.
+                if (limit > 0 && WrapIndex(readPosition, -readStart) >= limit)
+                {
                     break;
                 }
                 skip = 1;

@@ -5157,9 +5157,13 @@ namespace Asn1Codec
 			firewall = (value != null) ? (FirewallSettings) value.Clone() : new FirewallSettings();
 		}
 
+		/// <summary>
+		/// Whether line mode pauses reading after each line; the server turns it off on the
+		/// connections it accepts, so they keep reading.
+		/// </summary>
 		internal void SetAcceptMode(bool value)
 		{
-			SetFirewallListener(value);
+			SetPauseOnSingleLine(value);
 		}
 
 		internal void SetServer(TcpServer value)

@@ -88,6 +88,11 @@ namespace Asn1Codec
 			return AppendBytes(value);
 		}
 
+		public TextBuilder2 AppendAscii(string value)
+		{
+			return Append(value);
+		}
+
 		/// <summary>
 		/// Appends bytes as lower-case hexadecimal.
 		/// </summary>
