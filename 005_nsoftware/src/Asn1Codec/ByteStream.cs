@@ -12,8 +12,8 @@ namespace Asn1Codec
 	/// NetcodeFormats numbers): 0 UUEncode, 1 Base64, 2 quoted-printable, 3 URL, 6 MD5, 7 SHA-1
 	/// and 15 SHA-256 (encode only: the raw hash), 8 hex, 13 Base32, 14 Base64URL. Base64 and
 	/// quoted-printable output is broken into CRLF lines unless line breaks are off; Base64
-	/// lines are 76 characters long unless set otherwise. The streaming members move data from
-	/// _NiB to _OW for the MIME parts.
+	/// lines are 76 characters long unless set otherwise, and a CRLF follows each full line.
+	/// The streaming members move data from _NiB to _OW for the MIME parts.
 	/// </summary>
 	internal class ByteStream : EmptyBytes
 	{
@@ -54,7 +54,6 @@ namespace Asn1Codec
 		private int lineLength = 76;
 		private bool upperHex;
 		private bool modifiedUtf7;
-		private bool ignoreInvalid;
 		private readonly bool[] urlKeep = new bool[128];
 
 		public ByteStream(object events, object owner)
@@ -414,8 +413,7 @@ namespace Asn1Codec
 		/// </summary>
 		public void _D2c(bool ignoreInvalidEncoding)
 		{
-			ignoreInvalid = ignoreInvalidEncoding;
-			WriteOutput(QPDecode(ReadInput(), ignoreInvalid));
+			WriteOutput(QPDecode(ReadInput(), ignoreInvalidEncoding));
 		}
 
 		public void _yE()
@@ -681,18 +679,24 @@ namespace Asn1Codec
 		}
 
 		/// <summary>
-		/// The text in lines of length characters, each ended by CRLF.
+		/// The text in lines of length characters: a CRLF follows each full line, so text that
+		/// fits on one line comes back as it is.
 		/// </summary>
 		private static byte[] WrapLines(string text, int length)
 		{
-			if (length <= 0 || text.Length == 0)
+			if (length <= 0)
 			{
 				return Ascii(text);
 			}
-			StringBuilder output = new StringBuilder(text.Length + text.Length / length * 2 + 2);
+			StringBuilder output = new StringBuilder(text.Length + text.Length / length * 2);
 			for (int i = 0; i < text.Length; i += length)
 			{
-				output.Append(text, i, Math.Min(length, text.Length - i)).Append("\r\n");
+				int n = Math.Min(length, text.Length - i);
+				output.Append(text, i, n);
+				if (n == length)
+				{
+					output.Append("\r\n");
+				}
 			}
 			return Ascii(output.ToString());
 		}

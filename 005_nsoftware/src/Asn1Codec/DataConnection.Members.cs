@@ -9,10 +9,20 @@ namespace Asn1Codec
 		private const int FileCloseError = FtpServer.WriteFileError;
 		private const int ReadError = FtpServer.ReadFileError;
 
+		private CertificateCache sharedCache;
+
 		/// <summary>
-		/// The TLS settings shared with the control connection.
+		/// The TLS session cache shared with the control connection.
 		/// </summary>
-		internal object sslSettings;
+		internal CertificateCache sslSettings
+		{
+			get { return sharedCache; }
+			set
+			{
+				sharedCache = value;
+				SetCertificateCache(value);
+			}
+		}
 
 		private string endOfLine = "\r\n";
 

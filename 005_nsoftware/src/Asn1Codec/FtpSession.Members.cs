@@ -21,10 +21,16 @@ namespace Asn1Codec
 			get { return LineTerminator; }
 		}
 
+		private CertificateCache connectionSettings;
+
 		/// <summary>
-		/// The TLS settings the data connections share with the control connection.
+		/// The server's TLS session cache, which the data connections share with the control
+		/// connection.
 		/// </summary>
-		internal object sslSettings;
+		internal CertificateCache sslSettings
+		{
+			get { return connectionSettings; }
+		}
 
 		public string GetEndOfLine()
 		{
@@ -41,6 +47,7 @@ namespace Asn1Codec
 
 		public void SetConnectionSettings(CertificateCache cache)
 		{
+			connectionSettings = cache;
 			SetCertificateCache(cache);
 		}
 	}
