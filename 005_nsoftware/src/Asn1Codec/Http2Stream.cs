@@ -212,6 +212,10 @@ namespace Asn1Codec
 			{
 				case DataType:
 					unacknowledged += payload.Length;
+					if (unacknowledged >= connection.GetInitialWindowSize() / 2)
+					{
+						Flush();
+					}
 					if (id == streamId)
 					{
 						byte[] content = Unpad(payload, flags, 0);
@@ -223,10 +227,6 @@ namespace Asn1Codec
 						{
 							End();
 						}
-					}
-					if (unacknowledged >= connection.GetInitialWindowSize() / 2)
-					{
-						Flush();
 					}
 					break;
 				case HeadersType:
