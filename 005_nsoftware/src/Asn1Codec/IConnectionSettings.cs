@@ -157,8 +157,8 @@ namespace Asn1Codec
 		}
 
 		/// <summary>
-		/// True to get the token wrapped for SPNEGO (the Negotiate package), false for the plain
-		/// Kerberos token.
+		/// True to get the token for an HTTP Negotiate header: wrapped for SPNEGO (the Negotiate
+		/// package) and given as base64 text; false for the plain Kerberos token.
 		/// </summary>
 		public void _jg(bool value)
 		{
@@ -189,6 +189,10 @@ namespace Asn1Codec
 			try
 			{
 				token = DomainLocator.GetSspiToken(useSpnego ? "Negotiate" : "Kerberos", servicePrincipalName, name, domain, password, null, false, ref credentials, ref context, null, false, MutualAuthFlag, trace);
+				if (useSpnego)
+				{
+					token = System.Text.Encoding.ASCII.GetBytes(Convert.ToBase64String(token ?? new byte[0]));
+				}
 			}
 			catch (MailException)
 			{
