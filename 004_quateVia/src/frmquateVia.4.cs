@@ -616,7 +616,7 @@ namespace quateVia
             Properties.Settings.Default.RISPort2 = edtRISPort2.Text;
             Properties.Settings.Default.Save();
 
-            Application.Exit();
+            Application.ExitThread();
         }
 
         private async void SelectDataSet(object sender, EventArgs e)

@@ -1834,7 +1834,7 @@ namespace quateVia
                 else if (recvstr == "$QUIT")
                 {
                     risConnection.SetDisableConnection(true);
-                    Application.Exit();
+                    _syncContext.Post((_) => Application.Exit(), null);
                 }
                 else if (recvstr == "$RESETUI")
                 {
