@@ -1,7 +1,7 @@
 using System.Net.NetworkInformation;
 using System.Text;
 
-namespace Support
+namespace Asn1Codec
 {
 	/// <summary>
 	/// Identifies this machine: the hardware address of its first active network interface.
