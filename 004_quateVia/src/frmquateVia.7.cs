@@ -1834,7 +1834,7 @@ namespace quateVia
                 else if (recvstr == "$QUIT")
                 {
                     risConnection.SetDisableConnection(true);
-                    _syncContext.Post((_) => Application.Exit(), null);
+                    Application.Exit();
                 }
                 else if (recvstr == "$RESETUI")
                 {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -10,6 +11,8 @@ using RisStandInServer;
 using VALRAVIA.RIS.Networking;
 using VALRAVIA.RIS.Sdk;
 using Xunit;
+using Xunit.Abstractions;
+using Xunit.Sdk;
 
 namespace quateVia.Tests
 {
@@ -22,7 +25,6 @@ namespace quateVia.Tests
         public readonly int BridgePort = FreePort();
         public readonly StandInServer Ris = new StandInServer();
         readonly Thread _ui;
-        frmquateVia _form;
 
         public BridgeFixture()
         {
@@ -35,10 +37,10 @@ namespace quateVia.Tests
             var shown = new ManualResetEventSlim();
             _ui = new Thread(() =>
             {
-                _form = new frmquateVia("127.0.0.1", true, true);
-                _form.ipRISBridge.LocalPort = BridgePort;
-                _form.Shown += (s, e) => shown.Set();
-                _form.Show();
+                var form = new frmquateVia("127.0.0.1", true, true);
+                form.ipRISBridge.LocalPort = BridgePort;
+                form.Shown += (s, e) => shown.Set();
+                form.Show();
                 Application.Run();
             }) { IsBackground = true };
             _ui.SetApartmentState(ApartmentState.STA);
@@ -74,19 +76,30 @@ namespace quateVia.Tests
 
         public void Dispose()
         {
-            // Closing would save the settings of the test runner; stopping the bridge and the
-            // message loop is enough here.
-            _form?.BeginInvoke(new MethodInvoker(() =>
-            {
-                _form.ipRISBridge.Listening = false;
-                _form.Dispose();
-                Application.ExitThread();
-            }));
-            _ui.Join(30000);
+            if (_ui.IsAlive) Quit();
             Ris.Stop();
+        }
+
+        /// <summary>Sends $QUIT as a client does; true when the form's message loop has ended.</summary>
+        public bool Quit()
+        {
+            var (client, _, writer, _) = Connect();
+            using (client) writer.WriteLine("$QUIT");
+            return _ui.Join(30000);
         }
     }
 
+    /// <summary>
+    /// Runs the $QUIT test last: a Mono process has one Windows Forms synchronization context, so
+    /// the fixture's form is the only one and must stay open for the other tests.
+    /// </summary>
+    public class QuitLastOrderer : ITestCaseOrderer
+    {
+        public IEnumerable<TTestCase> OrderTestCases<TTestCase>(IEnumerable<TTestCase> testCases) where TTestCase : ITestCase =>
+            testCases.OrderBy(t => t.TestMethod.Method.Name == nameof(BridgeTests.QuitClosesTheFormAndEndsItsMessageLoop));
+    }
+
+    [TestCaseOrderer("quateVia.Tests.QuitLastOrderer", "quateVia.Tests")]
     public class BridgeTests : IClassFixture<BridgeFixture>
     {
         readonly BridgeFixture _fixture;
@@ -145,6 +158,12 @@ namespace quateVia.Tests
                 Assert.StartsWith("*DATASETS=VALRAVIA.RIS.Sdk.Types.DataSet[]:[{", dataSets);
                 Assert.Contains("\"Code\":\"T1\"", dataSets);
             }
+        }
+
+        [Fact]
+        public void QuitClosesTheFormAndEndsItsMessageLoop()
+        {
+            Assert.True(_fixture.Quit());
         }
     }
 }
