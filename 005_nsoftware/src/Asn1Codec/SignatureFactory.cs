@@ -71,10 +71,10 @@ namespace Asn1Codec
 				case "SHA512": return new Hash512Base();
 				case "MD5": return new Md5Hash();
 				case "MD5SHA1": return new Md5Sha1Hash();
-				case "MD2": return new DigestAdapter(new MD2Digest());
+				case "MD2": return new Md2Hash();
 				case "MD4": return new DigestAdapter(new MD4Digest());
-				case "RIPEMD160": return new DigestAdapter(new RipeMD160Digest());
-				case "BLAKE2B": return new DigestAdapter(new Blake2bDigest(512));
+				case "RIPEMD160": return new Ripemd160Hash();
+				case "BLAKE2B": return new Blake2b();
 			}
 			throw new InvalidPaddingException("Hash algorithm \"" + name + "\" is not supported.");
 		}
@@ -142,31 +142,10 @@ namespace Asn1Codec
 		}
 
 		/// <summary>A HashAlgorithm over a BouncyCastle digest.</summary>
-		private sealed class DigestAdapter : HashAlgorithm
+		private sealed class DigestAdapter : DigestHashAlgorithm
 		{
-			private readonly IDigest digest;
-
-			public DigestAdapter(IDigest digest)
+			public DigestAdapter(IDigest digest) : base(digest)
 			{
-				this.digest = digest;
-				HashSizeValue = digest.GetDigestSize() * 8;
-			}
-
-			public override void Initialize()
-			{
-				digest.Reset();
-			}
-
-			protected override void HashCore(byte[] array, int ibStart, int cbSize)
-			{
-				digest.BlockUpdate(array, ibStart, cbSize);
-			}
-
-			protected override byte[] HashFinal()
-			{
-				byte[] result = new byte[digest.GetDigestSize()];
-				digest.DoFinal(result, 0);
-				return result;
 			}
 		}
 	}
