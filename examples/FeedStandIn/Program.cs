@@ -1,16 +1,19 @@
 // Example of the libraries: feeds a RIS server (such as the stand-in RIS server in stubs/) through
-// the SDK the way a timing system would. It connects, creates a "Timing" and a "Track" data set,
-// registers the timing and track schemas, creates an Event, a Run, Competitors and Results, and
-// then modifies the Run and the Results every few seconds so that clients see live events.
+// the SDK with the parts' own schema creators. It connects, creates the timing, track, team,
+// telemetry and base data sets that are missing, registers their schemas, prints what the
+// validators report, creates the objects of data.json that are missing, modifies the Run, deletes
+// one Results record and disconnects.
 //   mono FeedStandIn.exe [host:port] [user] [password]      (defaults: 127.0.0.1:23232 admin secret)
 using System;
+using System.IO;
 using System.Linq;
-using System.Threading;
-using RentaVex.EnumTypes;
+using Newtonsoft.Json.Linq;
 using RentaVex.Types;
 using RentaVex.Utilities;
+using VALRAVIA.RIS.BaseSchema.Utils;
 using VALRAVIA.RIS.Networking;
 using VALRAVIA.RIS.Sdk;
+using Telemetry = GaldaLin.Utilities;
 
 namespace FeedStandIn
 {
@@ -23,51 +26,57 @@ namespace FeedStandIn
             string password = args.Length > 2 ? args[2] : "secret";
 
             IRisServerSdk sdk = RisServerSdkFactory.Create();
-            sdk.Connect(address, user, password, EncryptionMethod.None, new ClientInformation { Name = "FeedStandIn", Description = "timing feed example" });
+            sdk.Connect(address, user, password, EncryptionMethod.None, new ClientInformation { Name = "FeedStandIn", Description = "feed example" });
             Console.WriteLine("Connected to " + address);
 
-            string timing = DataSet(sdk, "Timing", out bool fresh);
-            string track = DataSet(sdk, "Track", out _);
-            Console.WriteLine("Registering the timing and track schemas (about 15 s)...");
-            RentaVexCreator.CreateTimingData(sdk, timing);
-            RentaVexCreator.CreateTrackData(sdk, track);
+            // The program skips team-schema sets whose name begins with "Telemetry-": that is how it
+            // tells telemetry sets from the team set.
+            string timing = DataSet(sdk, "Timing", out bool newTiming);
+            string track = DataSet(sdk, "Track", out bool newTrack);
+            string team = DataSet(sdk, "Team", out bool newTeam);
+            string telemetry = DataSet(sdk, "Telemetry-TV", out bool newTelemetry);
+            string baseData = DataSet(sdk, "Base", out bool newBase);
+            Console.WriteLine("Registering the schemas of the new data sets (half a second a type)...");
+            if (newTiming) RentaVexCreator.CreateTimingData(sdk, timing);
+            if (newTrack) RentaVexCreator.CreateTrackData(sdk, track);
+            if (newTeam) Telemetry.RentaVexCreator.CreateTireTelemetry(sdk, team);
+            if (newTelemetry) Telemetry.RentaVexCreator.CreateTelevisionTelemetry(sdk, telemetry);
+            if (newBase) BaseSchemaCreator.Create(sdk, baseData);
 
-            long start = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-            var ev = new Event { Id = 1, UniqueEventId = 1, Name = "Example Grand Prix", BeginDate = DateTimeOffset.UtcNow, EndDate = DateTimeOffset.UtcNow.AddDays(1) };
-            var run = new Run { Id = 1, UniqueRunId = 1, EventId = 1, UniqueEventId = 1, Name = "Race", RunType = RunType.Race, Active = true, StartTime = start, ElapsedStartTime = start * TimeSpan.TicksPerSecond, TimeToGo = (ulong)TimeSpan.FromMinutes(30).Ticks, CurrentFlagState = FlagState.Green, CurrentTrackState = FlagState.Green };
-            string[] cars = { "3", "7", "12", "27" };
-            var results = cars.Select((car, i) => new Results { Id = (uint)i + 1, RunId = 1, CarNo = car, StartPosition = (uint)i + 1, Rank = (uint)i + 1, LiveRank = (uint)i + 1, LastUpdate = DateTimeOffset.UtcNow }).ToArray();
+            Console.WriteLine("Timing: " + RentaVexValidator.ValidateTimingData(sdk, "Timing"));
+            Console.WriteLine("Track: " + RentaVexValidator.ValidateTrackData(sdk, "Track"));
+            Console.WriteLine("Team: " + Telemetry.RentaVexValidator.ValidateTireTelemetry(sdk, "Team"));
+            Console.WriteLine("Telemetry-TV: " + Telemetry.RentaVexValidator.ValidateTelevisionTelemetry(sdk, "Telemetry-TV"));
+            Console.WriteLine("Base: " + BaseSchemaValidator.Validate(sdk, baseData));
 
-            Put(sdk, timing, fresh, "event-1", ev);
-            Put(sdk, timing, fresh, "run-1", run);
-            for (int i = 0; i < cars.Length; i++)
+            // data.json: for each data set code, a list of { "Type": <RentaVex.Types name>, "Id", "Object" }.
+            var data = JObject.Parse(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data.json")));
+            var create = typeof(IRisServerSdk).GetMethod(nameof(IRisServerSdk.CreateCustomObject));
+            int created = 0;
+            foreach (var set in data.Properties())
             {
-                Put(sdk, timing, fresh, "competitor-" + cars[i], new Competitor { Id = (uint)i + 1, RunId = 1, CarNo = cars[i], IsActive = true, Transponder = 1000 + (uint)i });
-                Put(sdk, timing, fresh, "results-" + cars[i], results[i]);
-            }
-            Console.WriteLine("Created an Event, a Run, " + cars.Length + " Competitors and Results; modifying them every 3 s (Ctrl+C stops).");
-
-            var random = new Random();
-            for (int tick = 1; ; tick++)
-            {
-                Thread.Sleep(3000);
-                run.TimeToGo = run.TimeToGo > (ulong)TimeSpan.FromSeconds(3).Ticks ? run.TimeToGo - (ulong)TimeSpan.FromSeconds(3).Ticks : 0;
-                run.CurrentFlagState = tick % 10 == 0 ? FlagState.Yellow : FlagState.Green;
-                sdk.ModifyCustomObject("run-1", timing, run);
-
-                // One car passes the car ahead of it; every car completes a lap now and then.
-                int passer = random.Next(1, results.Length);
-                var order = results.OrderBy(r => r.Rank).ToArray();
-                (order[passer].Rank, order[passer - 1].Rank) = (order[passer - 1].Rank, order[passer].Rank);
-                foreach (var r in results)
+                string dataSet = set.Name == "Timing" ? timing : track;
+                foreach (JObject entry in set.Value)
                 {
-                    r.LiveRank = r.Rank;
-                    if (tick % 2 == 0) r.Laps++;
-                    r.LastUpdate = DateTimeOffset.UtcNow;
-                    sdk.ModifyCustomObject("results-" + r.CarNo, timing, r);
+                    var type = typeof(Run).Assembly.GetType("RentaVex.Types." + (string)entry["Type"], true);
+                    string id = (string)entry["Id"];
+                    if (sdk.GetCustomObjects(dataSet, type.Name, 0, 1000).Any(o => o.ObjectIdentifier == id)) continue;
+                    create.MakeGenericMethod(type).Invoke(sdk, new[] { id, dataSet, entry["Object"].ToObject(type), 15000 });
+                    created++;
                 }
-                Console.WriteLine($"tick {tick}: car {order[passer].CarNo} takes P{order[passer].Rank}; flag {run.CurrentFlagState}");
             }
+            Console.WriteLine("Created " + created + " objects of data.json.");
+
+            var run = sdk.GetCustomObject<Run>("run-1", timing);
+            run.TimeToGo = run.TimeToGo > (ulong)TimeSpan.FromMinutes(1).Ticks ? run.TimeToGo - (ulong)TimeSpan.FromMinutes(1).Ticks : 0;
+            sdk.ModifyCustomObject("run-1", timing, run);
+            Console.WriteLine("Modified run-1: time to go " + TimeSpan.FromTicks((long)run.TimeToGo));
+            sdk.DeleteCustomObject("results-12", timing, typeof(Results));
+            Console.WriteLine("Deleted results-12.");
+
+            sdk.Disconnect();
+            sdk.Dispose();
+            Console.WriteLine("Disconnected.");
         }
 
         /// <summary>Returns the identifier of the data set with this code, creating it when it is missing.</summary>
@@ -76,12 +85,6 @@ namespace FeedStandIn
             var existing = sdk.Management.GetDataSets().FirstOrDefault(d => d.Code == code);
             created = existing == null;
             return existing?.Identifier ?? sdk.Management.CreateDataSet(code, code, code + " data set of the feed example");
-        }
-
-        static void Put<T>(IRisServerSdk sdk, string dataSet, bool create, string id, T obj)
-        {
-            if (create) sdk.CreateCustomObject(id, dataSet, obj);
-            else sdk.ModifyCustomObject(id, dataSet, obj);
         }
     }
 }
