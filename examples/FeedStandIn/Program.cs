@@ -50,7 +50,7 @@ namespace FeedStandIn
             Console.WriteLine("Base: " + BaseSchemaValidator.Validate(sdk, baseData));
 
             // data.json: for each data set code, a list of { "Type": <RentaVex.Types name>, "Id", "Object" }.
-            var data = JObject.Parse(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data.json")));
+            var data = JObject.Parse(File.ReadAllText(Path.Combine(Path.GetDirectoryName(typeof(Program).Assembly.Location), "data.json")));
             var create = typeof(IRisServerSdk).GetMethod(nameof(IRisServerSdk.CreateCustomObject));
             int created = 0;
             foreach (var set in data.Properties())

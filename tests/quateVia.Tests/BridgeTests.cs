@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using quateVia;
@@ -18,29 +19,27 @@ namespace quateVia.Tests
 {
     /// <summary>
     /// Starts the form as Program.Main does (visible, on an STA thread with its own message loop)
-    /// with the bridge on a free port, and a stand-in RIS server holding one data set.
+    /// with the bridge on a free port, and a stand-in RIS server fed by the libraries' example.
     /// </summary>
     public sealed class BridgeFixture : IDisposable
     {
         public readonly int BridgePort = FreePort();
         public readonly StandInServer Ris = new StandInServer();
+        public frmquateVia Form;
         readonly Thread _ui;
 
         public BridgeFixture()
         {
             Ris.Start(0, "admin", "secret");
-            var sdk = RisServerSdkFactory.Create();
-            sdk.Connect("127.0.0.1:" + Ris.Port, "admin", "secret", EncryptionMethod.None, new ClientInformation());
-            sdk.Management.CreateDataSet("T1", "T1", "test set");
-            sdk.Disconnect();
+            Feed();
 
             var shown = new ManualResetEventSlim();
             _ui = new Thread(() =>
             {
-                var form = new frmquateVia("127.0.0.1", true, true);
-                form.ipRISBridge.LocalPort = BridgePort;
-                form.Shown += (s, e) => shown.Set();
-                form.Show();
+                Form = new frmquateVia("127.0.0.1", true, true);
+                Form.ipRISBridge.LocalPort = BridgePort;
+                Form.Shown += (s, e) => shown.Set();
+                Form.Show();
                 Application.Run();
             }) { IsBackground = true };
             _ui.SetApartmentState(ApartmentState.STA);
@@ -48,8 +47,12 @@ namespace quateVia.Tests
             Assert.True(shown.Wait(30000), "the form did not show");
         }
 
+        /// <summary>Runs the libraries' example against the stand-in, as the README does.</summary>
+        public void Feed() =>
+            Assembly.Load("FeedStandIn").EntryPoint.Invoke(null, new object[] { new[] { "127.0.0.1:" + Ris.Port, "admin", "secret" } });
+
         /// <summary>Connects a bridge client and reads lines until the greeting's last line.</summary>
-        public (TcpClient Client, StreamReader Reader, StreamWriter Writer, List<string> Greeting) Connect()
+        public BridgeClient Connect()
         {
             var client = new TcpClient();
             for (var deadline = DateTime.UtcNow.AddSeconds(20); ; Thread.Sleep(200))
@@ -57,13 +60,28 @@ namespace quateVia.Tests
                 try { client.Connect(IPAddress.Loopback, BridgePort); break; }
                 catch (SocketException) when (DateTime.UtcNow < deadline) { }
             }
-            client.ReceiveTimeout = 20000;
-            var reader = new StreamReader(client.GetStream());
-            var writer = new StreamWriter(client.GetStream()) { NewLine = "\r\n", AutoFlush = true };
-            var greeting = new List<string>();
-            do greeting.Add(reader.ReadLine()); while (!greeting[greeting.Count - 1].StartsWith("*TimingDataSet"));
-            return (client, reader, writer, greeting);
+            return new BridgeClient(client);
         }
+
+        /// <summary>Connects RIS server 1 over the bridge unless it is connected.</summary>
+        public void EnsureConnected()
+        {
+            using (var client = Connect())
+            {
+                if (client.Ask("$HEARTBEAT") == "*RISStatus=Connected") return;
+                client.Send("$RISSERVER PORT " + Ris.Port);
+                client.Send("$RISSERVER PASSWORD secret");
+                client.Send("$RISSERVER CONNECT");
+                client.ReadUntil(l => l.StartsWith("*TIMINGSETS="));
+            }
+        }
+
+        /// <summary>Runs on the form's thread, as its own handlers do.</summary>
+        public T OnUi<T>(Func<T> function) => (T)Form.Invoke(function);
+
+        /// <summary>One of the form's controls or fields, by its name in the form.</summary>
+        public T Field<T>(string name) =>
+            (T)typeof(frmquateVia).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(Form);
 
         static int FreePort()
         {
@@ -83,10 +101,48 @@ namespace quateVia.Tests
         /// <summary>Sends $QUIT as a client does; true when the form's message loop has ended.</summary>
         public bool Quit()
         {
-            var (client, _, writer, _) = Connect();
-            using (client) writer.WriteLine("$QUIT");
+            using (var client = Connect()) client.Send("$QUIT");
             return _ui.Join(30000);
         }
+    }
+
+    /// <summary>A TCP client of the bridge: CRLF lines, the greeting read on connect.</summary>
+    public sealed class BridgeClient : IDisposable
+    {
+        readonly TcpClient _client;
+        readonly StreamReader _reader;
+        readonly StreamWriter _writer;
+        public readonly List<string> Greeting;
+
+        public BridgeClient(TcpClient client)
+        {
+            _client = client;
+            client.ReceiveTimeout = 20000;
+            _reader = new StreamReader(client.GetStream());
+            _writer = new StreamWriter(client.GetStream()) { NewLine = "\r\n", AutoFlush = true };
+            Greeting = ReadUntil(l => l.StartsWith("*TimingDataSet"));
+        }
+
+        public void Send(string line) => _writer.WriteLine(line);
+
+        public string ReadLine() => _reader.ReadLine();
+
+        /// <summary>Sends a line and returns the first line of the reply.</summary>
+        public string Ask(string line)
+        {
+            Send(line);
+            return ReadLine();
+        }
+
+        /// <summary>Reads lines up to and including the first that matches.</summary>
+        public List<string> ReadUntil(Predicate<string> last)
+        {
+            var lines = new List<string>();
+            do lines.Add(ReadLine()); while (!last(lines[lines.Count - 1]));
+            return lines;
+        }
+
+        public void Dispose() => _client.Dispose();
     }
 
     /// <summary>
@@ -99,8 +155,13 @@ namespace quateVia.Tests
             testCases.OrderBy(t => t.TestMethod.Method.Name == nameof(BridgeTests.QuitClosesTheFormAndEndsItsMessageLoop));
     }
 
+    /// <summary>
+    /// The jobs of the program, through the form as Program creates it and TCP clients of its
+    /// bridge. The class is split over several files, one a group of jobs; all share the fixture's
+    /// one form, so a test that changes the connection puts it back.
+    /// </summary>
     [TestCaseOrderer("quateVia.Tests.QuitLastOrderer", "quateVia.Tests")]
-    public class BridgeTests : IClassFixture<BridgeFixture>
+    public partial class BridgeTests : IClassFixture<BridgeFixture>
     {
         readonly BridgeFixture _fixture;
 
@@ -109,54 +170,43 @@ namespace quateVia.Tests
         [Fact]
         public void BridgeListensAndGreetsAClient()
         {
-            var (client, _, _, greeting) = _fixture.Connect();
-            using (client)
+            using (var client = _fixture.Connect())
             {
-                Assert.Equal("*RISSERVER=127.0.0.1", greeting[0]);
-                Assert.StartsWith("*RISPORT=", greeting[1]);
-                Assert.Equal("*TimingDataSet Not Set", greeting[greeting.Count - 1]);
+                Assert.Equal("*RISSERVER=127.0.0.1", client.Greeting[0]);
+                Assert.StartsWith("*RISPORT=", client.Greeting[1]);
+                Assert.StartsWith("*TimingDataSet", client.Greeting[client.Greeting.Count - 1]);
             }
         }
 
         [Fact]
         public void RisServerCommandsAreParsedByTheirRules()
         {
-            var (client, reader, writer, _) = _fixture.Connect();
-            using (client)
+            using (var client = _fixture.Connect())
             {
-                string Ask(string line)
-                {
-                    writer.WriteLine(line);
-                    return reader.ReadLine();
-                }
-
-                Assert.Equal("*PORT=4711", Ask("$RISSERVER PORT  4711 "));
-                Assert.Equal("*AUTOSUBSCRIBE=False", Ask("$RISSERVER AUTOSUBSCRIBE False"));
-                Assert.Equal("*AUTOSUBSCRIBE=True", Ask("$RISSERVER AUTOSUBSCRIBE false"));
-                Assert.Equal("*AUTOSERIES=True", Ask("$RISSERVER AUTOSERIES"));
-                Assert.Equal("*activeRunId=0", Ask("$RISSERVER RUNID abc"));
-                Assert.Equal("*activeRunId=7", Ask("$RISSERVER RUNID 7"));
-                Assert.Equal("*SUBSCRIBE lap", Ask("$RISSERVER SUBSCRIBE lap"));
-                Assert.Equal("*SUBSCRIBE NOSUCH convert to -> ALL", Ask("$RISSERVER SUBSCRIBE NOSUCH"));
-                Assert.Equal("*UNKNOWN RISSERVER command: server x", Ask("$RISSERVER server x"));
-                Assert.Equal("Command: $risserver PORT 1 not found.", Ask("$risserver PORT 1"));
+                Assert.Equal("*PORT=4711", client.Ask("$RISSERVER PORT  4711 "));
+                Assert.Equal("*AUTOSUBSCRIBE=False", client.Ask("$RISSERVER AUTOSUBSCRIBE False"));
+                Assert.Equal("*AUTOSUBSCRIBE=True", client.Ask("$RISSERVER AUTOSUBSCRIBE false"));
+                Assert.Equal("*AUTOSERIES=True", client.Ask("$RISSERVER AUTOSERIES"));
+                Assert.Equal("*activeRunId=0", client.Ask("$RISSERVER RUNID abc"));
+                Assert.Equal("*activeRunId=7", client.Ask("$RISSERVER RUNID 7"));
+                Assert.Equal("*UNKNOWN RISSERVER command: server x", client.Ask("$RISSERVER server x"));
+                Assert.Equal("Command: $risserver PORT 1 not found.", client.Ask("$risserver PORT 1"));
+                client.Send("$RISSERVER PORT " + _fixture.Ris.Port);
+                client.Send("$RISSERVER AUTOSUBSCRIBE False");
+                client.Ask("$RISSERVER RUNID 0");
             }
         }
 
         [Fact]
         public void ConnectOverTheBridgeRelaysTheDataSets()
         {
-            var (client, reader, writer, _) = _fixture.Connect();
-            using (client)
+            _fixture.EnsureConnected();
+            using (var client = _fixture.Connect())
             {
-                writer.WriteLine("$RISSERVER PORT " + _fixture.Ris.Port);
-                writer.WriteLine("$RISSERVER PASSWORD secret");
-                writer.WriteLine("$RISSERVER CONNECT");
-                var lines = new List<string>();
-                do lines.Add(reader.ReadLine()); while (!lines[lines.Count - 1].StartsWith("*TIMINGSETS="));
-                var dataSets = lines.Find(l => l.StartsWith("*DATASETS="));
+                client.Send("$DATASETS");
+                var dataSets = client.ReadUntil(l => l.StartsWith("*DATASETS=")).Last();
                 Assert.StartsWith("*DATASETS=VALRAVIA.RIS.Sdk.Types.DataSet[]:[{", dataSets);
-                Assert.Contains("\"Code\":\"T1\"", dataSets);
+                Assert.Contains("\"Code\":\"Timing\"", dataSets);
             }
         }
 
