@@ -403,7 +403,9 @@ namespace quateVia
             {
                 case RisConnectionState.Streaming:
                     // Each CONNECTED state reloads and rebinds all data sets. This relies on the
-                    // unhooking in the load method to avoid duplicate handlers.
+                    // unhooking in the load method to avoid duplicate handlers. The timing client
+                    // data set of an earlier connection is disposed, so the load selects anew.
+                    TimingClientDataSet = null;
                     LoadAvailableDataSets();
                     break;
                 case RisConnectionState.ConnectionLost: case RisConnectionState.DisconnectedEndPoint:
