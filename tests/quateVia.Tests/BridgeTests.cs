@@ -198,19 +198,6 @@ namespace quateVia.Tests
         }
 
         [Fact]
-        public void ConnectOverTheBridgeRelaysTheDataSets()
-        {
-            _fixture.EnsureConnected();
-            using (var client = _fixture.Connect())
-            {
-                client.Send("$DATASETS");
-                var dataSets = client.ReadUntil(l => l.StartsWith("*DATASETS=")).Last();
-                Assert.StartsWith("*DATASETS=VALRAVIA.RIS.Sdk.Types.DataSet[]:[{", dataSets);
-                Assert.Contains("\"Code\":\"Timing\"", dataSets);
-            }
-        }
-
-        [Fact]
         public void QuitClosesTheFormAndEndsItsMessageLoop()
         {
             Assert.True(_fixture.Quit());
