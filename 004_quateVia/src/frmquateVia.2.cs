@@ -307,6 +307,7 @@ namespace quateVia
                 TimingClientDataSet.OnCustomObjectModified -= OnCustomObjectModifiedEvent;
 
                 TimingClientDataSet.Dispose();
+                TimingClientDataSet = null;
             }
 
             if (TrackClientDataSet != null)
@@ -331,9 +332,11 @@ namespace quateVia
             // order.
             _syncContext.Post(_ => { lstDataSets.SelectedIndex = -1; }, null);
 
-            // Clearing the map makes the next load create fresh ClientDataSet objects rather than
-            // reuse disposed ones.
+            // Clearing the maps makes the next load create fresh ClientDataSet objects, the timing
+            // one included, rather than reuse disposed ones.
             ClientDataSets?.Clear();
+            SelectedClientDataSets?.Clear();
+            SelectedDataSets?.Clear();
 
             _syncContext.Post(_ => { lstDataSets.Items.Clear(); }, null);
             _syncContext.Post(_ => { clbDataTypes.Items.Clear(); }, null);
@@ -412,6 +415,7 @@ namespace quateVia
                     if (SelectedDataSet != null)
                     {
                         ClearSelectedClientDataSet(SelectedDataSet.Identifier);
+                        TimingClientDataSet = null;
                     }
                     Disconnect();
                     break;

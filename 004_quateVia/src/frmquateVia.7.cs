@@ -1818,7 +1818,7 @@ namespace quateVia
                 else if (recvstr == "$CONNECT")
                 {
                     risConnection.SetDisableConnection(false);
-                    if (_RISServer.ConnectionState != RisConnectionState.Disconnected)
+                    if (_RISServer.ConnectionState != RisConnectionState.StoppedStreaming)
                     {
                         if (btnConnectRIS.Text == "RETRY")
                         {
