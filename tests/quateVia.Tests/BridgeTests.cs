@@ -104,6 +104,13 @@ namespace quateVia.Tests
             using (var client = Connect()) client.Send("$QUIT");
             return _ui.Join(30000);
         }
+
+        /// <summary>Closes the window as its close box does; true when the form's message loop has ended.</summary>
+        public bool CloseWindow()
+        {
+            Form.BeginInvoke(new MethodInvoker(Form.Close));
+            return _ui.Join(30000);
+        }
     }
 
     /// <summary>A TCP client of the bridge: CRLF lines, the greeting read on connect.</summary>
@@ -146,13 +153,14 @@ namespace quateVia.Tests
     }
 
     /// <summary>
-    /// Runs the $QUIT test last: a Mono process has one Windows Forms synchronization context, so
-    /// the fixture's form is the only one and must stay open for the other tests.
+    /// Runs the test that closes the window last: a Mono process has one Windows Forms
+    /// synchronization context, so the fixture's form is the only one and must stay open for the
+    /// other tests ($QUIT is sent to a program of its own, in ProgramProcessTests).
     /// </summary>
-    public class QuitLastOrderer : ITestCaseOrderer
+    public class CloseLastOrderer : ITestCaseOrderer
     {
         public IEnumerable<TTestCase> OrderTestCases<TTestCase>(IEnumerable<TTestCase> testCases) where TTestCase : ITestCase =>
-            testCases.OrderBy(t => t.TestMethod.Method.Name == nameof(BridgeTests.QuitClosesTheFormAndEndsItsMessageLoop));
+            testCases.OrderBy(t => t.TestMethod.Method.Name == nameof(BridgeTests.ClosingTheWindowSavesTheSettingsAndEndsTheProgram));
     }
 
     /// <summary>
@@ -160,7 +168,7 @@ namespace quateVia.Tests
     /// bridge. The class is split over several files, one a group of jobs; all share the fixture's
     /// one form, so a test that changes the connection puts it back.
     /// </summary>
-    [TestCaseOrderer("quateVia.Tests.QuitLastOrderer", "quateVia.Tests")]
+    [TestCaseOrderer("quateVia.Tests.CloseLastOrderer", "quateVia.Tests")]
     public partial class BridgeTests : IClassFixture<BridgeFixture>
     {
         readonly BridgeFixture _fixture;
@@ -208,12 +216,6 @@ namespace quateVia.Tests
                 Assert.StartsWith("*DATASETS=VALRAVIA.RIS.Sdk.Types.DataSet[]:[{", dataSets);
                 Assert.Contains("\"Code\":\"Timing\"", dataSets);
             }
-        }
-
-        [Fact]
-        public void QuitClosesTheFormAndEndsItsMessageLoop()
-        {
-            Assert.True(_fixture.Quit());
         }
     }
 }
