@@ -179,7 +179,7 @@ namespace VALRAVIA.RIS.Sdk.Tests
             writer.DeleteCustomObject("b", id, typeof(Lap));
 
             WaitFor(() => seen.Count == 3);
-            Assert.Equal(new[] { "created b 2", "modified a 3", "deleted b True" }, seen);
+            Assert.Equal(new[] { "created b 2", "modified a 3", "deleted b False" }, seen);
             Assert.Equal(3, dataSet.GetCustomObject<Lap>("a").Number);
             Assert.Null(dataSet.GetCustomObject<Lap>("b"));
         }

@@ -291,9 +291,9 @@ namespace VALRAVIA.RIS.Sdk.Data
                 return;
             }
 
-            RemoveFromCache(args.CustomObjectIdentifier);
+            _Cache.TryRemove(args.CustomObjectIdentifier, out var customObject);
 
-            CustomObjectDeleted?.Invoke(args.CustomObjectIdentifier, _Type, args.CustomObject);
+            CustomObjectDeleted?.Invoke(args.CustomObjectIdentifier, _Type, customObject);
         }
 
         /// <summary>
