@@ -141,7 +141,7 @@ namespace quateVia
             {
                 if (cmbDataSets.Items.Count > 0)
                 {
-                    cmbDataSets.Text = cmbDataSets.Items[0].ToString();
+                    cmbDataSets.Text = cmbDataSets.GetItemText(cmbDataSets.Items[0]);
                     cmbDataSets_SelectionChangeCommitted(cmbDataSets, null);
                 }
             }
