@@ -60,7 +60,12 @@ namespace quateVia.Tests
                 try { client.Connect(IPAddress.Loopback, BridgePort); break; }
                 catch (SocketException) when (DateTime.UtcNow < deadline) { }
             }
-            return new BridgeClient(client);
+            var bridge = new BridgeClient(client);
+            // With a timing set, the greeting goes on with its Events and Runs; they are read and left out.
+            if (bridge.Greeting.Last() != "*TimingDataSet Not Set")
+                for (var n = OnUi(() => Form.TimingClientDataSet.All<RentaVex.Types.Event>().Count() + Form.TimingClientDataSet.All<RentaVex.Types.Run>().Count()); n > 0; n--)
+                    bridge.ReadLine();
+            return bridge;
         }
 
         /// <summary>Connects RIS server 1 over the bridge unless it is connected.</summary>
