@@ -71,9 +71,9 @@ namespace quateVia.Tests
         /// <summary>Connects RIS server 1 over the bridge unless it is connected.</summary>
         public void EnsureConnected()
         {
+            if (OnUi(() => Field<Button>("btnConnectRIS").Text) == "Disconnect") return;
             using (var client = Connect())
             {
-                if (client.Ask("$HEARTBEAT") == "*RISStatus=Connected") return;
                 client.Send("$RISSERVER PORT " + Ris.Port);
                 client.Send("$RISSERVER PASSWORD secret");
                 client.Send("$RISSERVER CONNECT");
@@ -146,11 +146,24 @@ namespace quateVia.Tests
             return ReadLine();
         }
 
+        /// <summary>Sends a line and returns the first line of the reply that starts so, past lines broadcast meanwhile.</summary>
+        public string Reply(string line, string start)
+        {
+            Send(line);
+            return ReadUntil(l => l.StartsWith(start)).Last();
+        }
+
         /// <summary>Reads lines up to and including the first that matches.</summary>
         public List<string> ReadUntil(Predicate<string> last)
         {
             var lines = new List<string>();
-            do lines.Add(ReadLine()); while (!last(lines[lines.Count - 1]));
+            var deadline = DateTime.UtcNow.AddSeconds(60);
+            do
+            {
+                Assert.True(DateTime.UtcNow < deadline, "no matching line in 60 s; read: " + string.Join(" | ", lines));
+                lines.Add(ReadLine());
+            }
+            while (!last(lines[lines.Count - 1]));
             return lines;
         }
 
@@ -179,6 +192,13 @@ namespace quateVia.Tests
         readonly BridgeFixture _fixture;
 
         public BridgeTests(BridgeFixture fixture) => _fixture = fixture;
+
+        /// <summary>Waits up to 20 s for the condition.</summary>
+        static void Until(Func<bool> condition)
+        {
+            for (var deadline = DateTime.UtcNow.AddSeconds(20); !condition(); Thread.Sleep(100))
+                Assert.True(DateTime.UtcNow < deadline, "timed out");
+        }
 
         [Fact]
         public void BridgeListensAndGreetsAClient()

@@ -21,35 +21,13 @@ namespace quateVia.Tests
 
         void Click(string button) => _fixture.OnUi(() => { _fixture.Field<Button>(button).PerformClick(); return 0; });
 
-        static void Until(Func<bool> condition)
-        {
-            for (var deadline = DateTime.UtcNow.AddSeconds(20); !condition(); Thread.Sleep(200))
-                Assert.True(DateTime.UtcNow < deadline, "timed out");
-        }
-
-        /// <summary>Reads lines up to the first that matches, for 30 seconds at most.</summary>
-        static List<string> Read(BridgeClient client, Predicate<string> last)
-        {
-            var lines = new List<string>();
-            for (var deadline = DateTime.UtcNow.AddSeconds(30); lines.Count == 0 || !last(lines[lines.Count - 1]); lines.Add(client.ReadLine()))
-                Assert.True(DateTime.UtcNow < deadline, "timed out");
-            return lines;
-        }
-
-        /// <summary>Sends a line and reads up to the reply, past lines broadcast meanwhile.</summary>
-        static void Reply(BridgeClient client, string line, string reply)
-        {
-            client.Send(line);
-            Read(client, l => l == reply);
-        }
-
         /// <summary>Subscribes the timing set, once it is bound, until $HEARTBEAT lists its run.</summary>
         static void TimingSetListsItsRun(BridgeClient client) =>
             Until(() =>
             {
                 client.Send("$RISSERVER SUBSCRIBE ALL");
                 client.Send("$HEARTBEAT");
-                return Read(client, l => l.StartsWith("*liveRunId=")).Any(l => l.StartsWith("*RentaVex.Types.Run:"));
+                return client.ReadUntil(l => l.StartsWith("*liveRunId=")).Any(l => l.StartsWith("*RentaVex.Types.Run:"));
             });
 
         [Fact]
@@ -61,20 +39,20 @@ namespace quateVia.Tests
                 Click("btnConnectRIS");
                 Until(() => State() == "Connect|Disconnected");
                 Click("btnConnectRIS");
-                Read(client, l => l.StartsWith("*TIMINGSETS="));
+                client.ReadUntil(l => l.StartsWith("*TIMINGSETS="));
                 Until(() => State() == "Disconnect|Connected");
                 TimingSetListsItsRun(client);
 
                 client.Send("$DISCONNECT");
                 Until(() => State() == "Connect|Stopped receiving streaming data");
                 client.Send("$CONNECT");
-                Read(client, l => l.StartsWith("*TIMINGSETS="));
+                client.ReadUntil(l => l.StartsWith("*TIMINGSETS="));
                 Until(() => State() == "Disconnect|Connected");
 
-                Reply(client, "$RISSERVER DISCONNECT", "*DISCONNECT");
+                client.Reply("$RISSERVER DISCONNECT", "*DISCONNECT");
                 Until(() => State() == "Connect|Disconnected");
-                Reply(client, "$RISSERVER CONNECT", "*CONNECT");
-                Read(client, l => l.StartsWith("*TIMINGSETS="));
+                client.Reply("$RISSERVER CONNECT", "*CONNECT");
+                client.ReadUntil(l => l.StartsWith("*TIMINGSETS="));
                 Until(() => State() == "Disconnect|Connected");
             }
         }
@@ -85,23 +63,23 @@ namespace quateVia.Tests
             _fixture.EnsureConnected();
             using (var client = _fixture.Connect())
             {
-                Reply(client, "$RISSERVER DISCONNECT", "*DISCONNECT");
+                client.Reply("$RISSERVER DISCONNECT", "*DISCONNECT");
                 Until(() => State() == "Connect|Disconnected");
 
                 _fixture.OnUi(() => _fixture.Field<TextBox>("edtPassword").Text = "");
                 Click("btnConnectRIS");
                 Assert.Equal("Connect|Disconnected", State());
 
-                Reply(client, "$RISSERVER SERVER 127.0.0.1", "*SERVER=127.0.0.1");
-                Reply(client, "$RISSERVER USER admin", "*USER=admin");
-                Reply(client, "$RISSERVER PASSWORD wrong", "*PASSWORD=wrong");
-                Reply(client, "$RISSERVER CONNECT", "*CONNECT");
+                client.Reply("$RISSERVER SERVER 127.0.0.1", "*SERVER=127.0.0.1");
+                client.Reply("$RISSERVER USER admin", "*USER=admin");
+                client.Reply("$RISSERVER PASSWORD wrong", "*PASSWORD=wrong");
+                client.Reply("$RISSERVER CONNECT", "*CONNECT");
                 Until(() => State().Contains("Login as 'admin' refused: Authentication failed for user 'admin'."));
                 Assert.StartsWith("Connect|", State());
 
-                Reply(client, "$RISSERVER PASSWORD secret", "*PASSWORD=secret");
+                client.Reply("$RISSERVER PASSWORD secret", "*PASSWORD=secret");
                 client.Send("$RISSERVER CONNECT");
-                Read(client, l => l.StartsWith("*TIMINGSETS="));
+                client.ReadUntil(l => l.StartsWith("*TIMINGSETS="));
             }
         }
 
@@ -117,18 +95,18 @@ namespace quateVia.Tests
                 _fixture.Ris.Stop();
                 Until(() => State() == "CONNECT|Trying to reconnect...");
                 _fixture.Ris.Start(port, "admin", "secret");
-                Read(client, l => l.StartsWith("*TIMINGSETS="));
+                client.ReadUntil(l => l.StartsWith("*TIMINGSETS="));
                 Until(() => State() == "Disconnect|Receiving streaming data");
                 TimingSetListsItsRun(client);
 
                 // Away when connecting: the status timer retries with its backoff.
-                Reply(client, "$RISSERVER DISCONNECT", "*DISCONNECT");
+                client.Reply("$RISSERVER DISCONNECT", "*DISCONNECT");
                 Until(() => State() == "Connect|Disconnected");
                 _fixture.Ris.Stop();
                 client.Send("$RISSERVER CONNECT");
                 Until(() => State().StartsWith("RETRY|VALRAVIA.RIS.Networking.NetworkingException"));
                 _fixture.Ris.Start(port, "admin", "secret");
-                Read(client, l => l.StartsWith("*TIMINGSETS="));
+                client.ReadUntil(l => l.StartsWith("*TIMINGSETS="));
                 Until(() => State() == "Disconnect|Connected");
             }
         }
@@ -140,10 +118,10 @@ namespace quateVia.Tests
             var port2 = _fixture.OnUi(() => _fixture.Field<TextBox>("edtRISPort2").Text);
             using (var client = _fixture.Connect())
             {
-                Reply(client, "$RISSERVER2 SERVER 127.0.0.1", "*SERVER2=127.0.0.1");
-                Reply(client, "$RISSERVER2 PORT " + _fixture.Ris.Port, "*PORT2=" + _fixture.Ris.Port);
-                Reply(client, "$RISSERVER2 CONNECT", "*CONNECT2");
-                Assert.Contains("\"Code\":\"Telemetry-TV\"", Read(client, l => l.StartsWith("*DATASETS2=")).Last());
+                client.Reply("$RISSERVER2 SERVER 127.0.0.1", "*SERVER2=127.0.0.1");
+                client.Reply("$RISSERVER2 PORT " + _fixture.Ris.Port, "*PORT2=" + _fixture.Ris.Port);
+                client.Reply("$RISSERVER2 CONNECT", "*CONNECT2");
+                Assert.Contains("\"Code\":\"Telemetry-TV\"", client.ReadUntil(l => l.StartsWith("*DATASETS2=")).Last());
                 Until(() => State("btnConnectRIS2", "labConnectionStatus2") == "Disconnect|Connected");
                 Assert.True(_fixture.OnUi(() => _fixture.Form.TelevisionTelemetryClientDataSet != null));
 
@@ -151,11 +129,11 @@ namespace quateVia.Tests
                 Until(() => State("btnConnectRIS2", "labConnectionStatus2") == "Connect|Disconnected");
                 Assert.True(_fixture.OnUi(() => _fixture.Form.TelevisionTelemetryClientDataSet == null));
                 Click("btnConnectRIS2");
-                Read(client, l => l.StartsWith("*DATASETS2="));
+                client.ReadUntil(l => l.StartsWith("*DATASETS2="));
 
-                Reply(client, "$RISSERVER2 DISCONNECT", "*DISCONNECT2");
+                client.Reply("$RISSERVER2 DISCONNECT", "*DISCONNECT2");
                 Until(() => State("btnConnectRIS2", "labConnectionStatus2") == "Connect|Disconnected");
-                Reply(client, "$RISSERVER2 PORT " + port2, "*PORT2=" + port2);
+                client.Reply("$RISSERVER2 PORT " + port2, "*PORT2=" + port2);
             }
         }
 
@@ -165,7 +143,7 @@ namespace quateVia.Tests
         {
             var password = Guid.NewGuid().ToString("N");
             using (var client = _fixture.Connect())
-                Reply(client, "$RISSERVER PASSWORD " + password, "*PASSWORD=" + password);
+                client.Reply("$RISSERVER PASSWORD " + password, "*PASSWORD=" + password);
 
             Assert.True(_fixture.CloseWindow());
             var settings = (ApplicationSettingsBase)typeof(frmquateVia).Assembly

@@ -23,7 +23,7 @@ namespace quateVia.Tests
             var earlierTiming = _fixture.OnUi(() => form.TimingClientDataSet);
             using (var client = _fixture.Connect())
             {
-                DataSetSteps.Reply(client, "$RISSERVER DISCONNECT", "*DISCONNECT");
+                client.Reply("$RISSERVER DISCONNECT", "*DISCONNECT");
                 client.Send("$RISSERVER CONNECT");
                 var load = client.ReadUntil(l => l.StartsWith("*TIMINGSETS="));
                 Assert.Contains(load, l => l.StartsWith("*DATASETS=VALRAVIA.RIS.Sdk.Types.DataSet[]:[{") && l.Contains("\"Code\":\"Telemetry-TV\""));
@@ -31,15 +31,15 @@ namespace quateVia.Tests
 
                 // The timing set is selected anew on this connection; the track set is bound and
                 // subscribed, and the team set (not "Telemetry-TV") is bound.
-                DataSetSteps.UntilOnUi(_fixture, () => form.TimingClientDataSet != null && form.TimingClientDataSet != earlierTiming
-                    && form.TrackClientDataSet.All<Track>().Any());
+                Until(() => _fixture.OnUi(() => form.TimingClientDataSet != null && form.TimingClientDataSet != earlierTiming
+                    && form.TrackClientDataSet.All<Track>().Any()));
                 var team = _fixture.Field<VALRAVIA.RIS.Sdk.Types.DataSet[]>("_DataSets").Single(d => d.Code == "Team");
                 Assert.True(_fixture.OnUi(() => form.TeamClientDataSet == form.ClientDataSets[team.Identifier]));
                 var combo = _fixture.Field<ComboBox>("cmbDataSets");
                 Assert.Equal("Timing", _fixture.OnUi(() => combo.GetItemText(combo.SelectedItem)));
 
-                Assert.StartsWith("*TIMINGDATASET=Timing=VALRAVIA.RIS.Sdk.ClientDataSet:{", DataSetSteps.Reply(client, "$TIMINGDATASET", "*TIMINGDATASET="));
-                Assert.StartsWith("*TRACKDATASET=Track=VALRAVIA.RIS.Sdk.ClientDataSet:{", DataSetSteps.Reply(client, "$TRACKDATASET", "*TRACKDATASET="));
+                Assert.StartsWith("*TIMINGDATASET=Timing=VALRAVIA.RIS.Sdk.ClientDataSet:{", client.Reply("$TIMINGDATASET", "*TIMINGDATASET="));
+                Assert.StartsWith("*TRACKDATASET=Track=VALRAVIA.RIS.Sdk.ClientDataSet:{", client.Reply("$TRACKDATASET", "*TRACKDATASET="));
                 client.Send("$OBJECTTYPES");
                 var types = client.ReadUntil(l => l == "*OBJECTTYPES=Timing.Run");
                 Assert.Contains("*OBJECTTYPES=Track.Loop", types);
@@ -73,11 +73,11 @@ namespace quateVia.Tests
             var table = _fixture.Field<DataGridView>("dgvTable");
             _fixture.OnUi(() => sets.SelectedIndex = -1);
             _fixture.OnUi(() => sets.SelectedIndex = sets.Items.IndexOf("Timing"));
-            DataSetSteps.UntilOnUi(_fixture, () => types.Items.Contains("Competitor"));
+            Until(() => _fixture.OnUi(() => types.Items.Contains("Competitor")));
             Assert.True(_fixture.OnUi(() => types.Items.Contains("Results") && types.Items.Contains("Run")));
 
             _fixture.OnUi(() => types.SelectedIndex = types.Items.IndexOf("Competitor"));
-            DataSetSteps.UntilOnUi(_fixture, () => table.DataSource is DataTable);
+            Until(() => _fixture.OnUi(() => table.DataSource is DataTable));
             Assert.StartsWith("3 records{", _fixture.OnUi(() => schema.Text));
             Assert.Contains("\"title\": \"Competitor\"", _fixture.OnUi(() => schema.Text));
             var rows = _fixture.OnUi(() => ((DataTable)table.DataSource).Rows.Cast<DataRow>().Select(r => r["Transponder"].ToString()).ToList());
@@ -100,18 +100,18 @@ namespace quateVia.Tests
                         combo.SelectedIndex = combo.FindStringExact("Timing2");
                         return typeof(ComboBox).GetMethod("OnSelectionChangeCommitted", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(combo, new object[] { EventArgs.Empty });
                     });
-                    DataSetSteps.UntilOnUi(_fixture, () => form.TimingDataSet.Code == "Timing2");
-                    Assert.StartsWith("*TIMINGDATASET=Timing2=", DataSetSteps.Reply(client, "$TIMINGDATASET", "*TIMINGDATASET="));
+                    Until(() => _fixture.OnUi(() => form.TimingDataSet.Code == "Timing2"));
+                    Assert.StartsWith("*TIMINGDATASET=Timing2=", client.Reply("$TIMINGDATASET", "*TIMINGDATASET="));
 
                     // The second switch clears the first's client data set and selects anew.
                     var timing2 = _fixture.OnUi(() => form.TimingClientDataSet);
-                    Assert.Equal("*DATASET=Timing", DataSetSteps.Reply(client, "$RISSERVER DATASET Timing", "*DATASET="));
-                    DataSetSteps.UntilOnUi(_fixture, () => form.TimingDataSet.Code == "Timing" && form.TimingClientDataSet != timing2);
-                    Assert.StartsWith("*TIMINGDATASET=Timing=", DataSetSteps.Reply(client, "$TIMINGDATASET", "*TIMINGDATASET="));
+                    Assert.Equal("*DATASET=Timing", client.Reply("$RISSERVER DATASET Timing", "*DATASET="));
+                    Until(() => _fixture.OnUi(() => form.TimingDataSet.Code == "Timing" && form.TimingClientDataSet != timing2));
+                    Assert.StartsWith("*TIMINGDATASET=Timing=", client.Reply("$TIMINGDATASET", "*TIMINGDATASET="));
                 });
 
-                Assert.Equal("*SUBSCRIBE NOSUCH convert to -> ALL", DataSetSteps.Reply(client, "$RISSERVER SUBSCRIBE NOSUCH", "*SUBSCRIBE"));
-                DataSetSteps.UntilOnUi(_fixture, () => form.TimingClientDataSet.All<Results>().Any() && form.TimingClientDataSet.All<Competitor>().Any());
+                Assert.Equal("*SUBSCRIBE NOSUCH convert to -> ALL", client.Reply("$RISSERVER SUBSCRIBE NOSUCH", "*SUBSCRIBE"));
+                Until(() => _fixture.OnUi(() => form.TimingClientDataSet.All<Results>().Any() && form.TimingClientDataSet.All<Competitor>().Any()));
                 client.Send("$REFRESH RESULTS ALL");
                 Assert.Contains(client.ReadUntil(l => l.EndsWith(" Results sent.")), l => l.StartsWith("*RentaVex.Types.Results:{\"Id\":"));
             }
@@ -120,20 +120,6 @@ namespace quateVia.Tests
 
     static class DataSetSteps
     {
-        /// <summary>Sends a line and returns the first line of the reply with this prefix.</summary>
-        public static string Reply(BridgeClient client, string line, string prefix)
-        {
-            client.Send(line);
-            return client.ReadUntil(l => l.StartsWith(prefix)).Last();
-        }
-
-        /// <summary>Waits, on the form's thread, until the condition holds.</summary>
-        public static void UntilOnUi(BridgeFixture fixture, Func<bool> condition)
-        {
-            for (var deadline = DateTime.UtcNow.AddSeconds(20); !fixture.OnUi(condition); Thread.Sleep(100))
-                Assert.True(DateTime.UtcNow < deadline, "the form did not reach the state in time");
-        }
-
         /// <summary>
         /// Creates a data set with these schemas on the stand-in and reloads the program's lists
         /// with $DATASETS, runs the action with the reload's lines, then deletes the set and

@@ -36,7 +36,7 @@ namespace quateVia.Tests
 
                 Assert.Equal(created + 2, _fixture.Field<int>("createcount"));
                 Assert.Equal(deleted + 2, _fixture.Field<int>("deletecount"));
-                WaitFor(() => _fixture.OnUi(() => _fixture.Field<Label>("labRunName").Text == "RunName:Race"
+                Until(() => _fixture.OnUi(() => _fixture.Field<Label>("labRunName").Text == "RunName:Race"
                     && _fixture.Field<Label>("labTOD").Text.StartsWith("TOD: ")
                     && _fixture.Field<Label>("labInputCount").Text.EndsWith("Delete:" + (deleted + 2))));
             }
@@ -70,29 +70,29 @@ namespace quateVia.Tests
                     writer.Management.RegisterSchema(other, type, "{\"type\":\"object\"}");
                 try
                 {
-                    Reply(client, "$RISSERVER AUTOSERIES False", "*AUTOSERIES=");
-                    Reply(client, "$DATASETS", "*TIMINGSETS=");
+                    client.Reply("$RISSERVER AUTOSERIES False", "*AUTOSERIES=");
+                    client.Reply("$DATASETS", "*TIMINGSETS=");
                     // Choosing a data set that is not a timing set leaves the program without one; the tick picks the first.
                     _fixture.OnUi(() => _fixture.Field<ListBox>("lstDataSets").SelectedItem = "Track");
-                    WaitFor(() => _fixture.Form.TimingClientDataSet == null);
+                    Until(() => _fixture.Form.TimingClientDataSet == null);
                     HealthTick();
-                    WaitFor(() => _fixture.Form.TimingClientDataSet != null && _fixture.Form.TimingDataSet.Code == "Timing");
+                    Until(() => _fixture.Form.TimingClientDataSet != null && _fixture.Form.TimingDataSet.Code == "Timing");
 
                     // With Auto Select on, the tick follows the active Series away from the set chosen by hand.
-                    Assert.Equal("*DATASET=Timing2", Reply(client, "$RISSERVER DATASET Timing2", "*DATASET="));
-                    WaitFor(() => _fixture.Form.TimingDataSet.Code == "Timing2");
-                    Reply(client, "$RISSERVER AUTOSERIES True", "*AUTOSERIES=");
+                    Assert.Equal("*DATASET=Timing2", client.Reply("$RISSERVER DATASET Timing2", "*DATASET="));
+                    Until(() => _fixture.Form.TimingDataSet.Code == "Timing2");
+                    client.Reply("$RISSERVER AUTOSERIES True", "*AUTOSERIES=");
                     HealthTick();
                     Assert.Equal("*SERIES=RentaVex.Types.Series:{\"Id\":1,\"Preamble\":null,\"Name\":\"Timing\",\"Active\":true}",
                         client.ReadUntil(l => l.StartsWith("*SERIES=")).Last());
-                    WaitFor(() => _fixture.Form.TimingDataSet.Code == "Timing");
+                    Until(() => _fixture.Form.TimingDataSet.Code == "Timing");
                 }
                 finally
                 {
-                    Reply(client, "$RISSERVER AUTOSERIES False", "*AUTOSERIES=");
+                    client.Reply("$RISSERVER AUTOSERIES False", "*AUTOSERIES=");
                     _fixture.OnUi(() => _fixture.Field<ListBox>("lstDataSets").SelectedIndex = -1);
                     writer.Management.DeleteDataSet(other);
-                    Reply(client, "$DATASETS", "*TIMINGSETS=");
+                    client.Reply("$DATASETS", "*TIMINGSETS=");
                     EnsureSubscribed();
                 }
             }
@@ -108,8 +108,8 @@ namespace quateVia.Tests
         {
             _fixture.EnsureConnected();
             using (var client = _fixture.Connect())
-                Reply(client, "$RISSERVER SUBSCRIBE ALL", "*SUBSCRIBE ");
-            WaitFor(() => _fixture.OnUi(() => _fixture.Form.TimingClientDataSet?.All<Run>().Any() == true
+                client.Reply("$RISSERVER SUBSCRIBE ALL", "*SUBSCRIBE ");
+            Until(() => _fixture.OnUi(() => _fixture.Form.TimingClientDataSet?.All<Run>().Any() == true
                 && _fixture.Form.TimingClientDataSet.All<Event>().Any() && _fixture.Form.TimingClientDataSet.All<Results>().Any()
                 && _fixture.Form.TrackClientDataSet?.All<Series>().Any() == true && _fixture.Form.TrackClientDataSet.All<HeartBeat>().Any()));
         }
@@ -122,25 +122,12 @@ namespace quateVia.Tests
             return sdk;
         }
 
-        /// <summary>Sends a line and returns the first line of the reply that starts so; other lines (the greeting's objects, a health tick's Series) are passed over.</summary>
-        static string Reply(BridgeClient client, string line, string start)
-        {
-            client.Send(line);
-            return client.ReadUntil(l => l.StartsWith(start)).Last();
-        }
-
         /// <summary>Reads lines until each start has begun one of them, for at most 20 s.</summary>
         static void ReadAll(BridgeClient client, params string[] starts)
         {
             var lines = new List<string>();
             for (var deadline = DateTime.UtcNow.AddSeconds(20); !starts.All(s => lines.Any(l => l.StartsWith(s))); lines.Add(client.ReadLine()))
                 Assert.True(DateTime.UtcNow < deadline, "missing " + string.Join(" ", starts.Where(s => !lines.Any(l => l.StartsWith(s)))));
-        }
-
-        static void WaitFor(Func<bool> condition)
-        {
-            for (var deadline = DateTime.UtcNow.AddSeconds(20); !condition(); Thread.Sleep(100))
-                Assert.True(DateTime.UtcNow < deadline, "timed out");
         }
     }
 }
