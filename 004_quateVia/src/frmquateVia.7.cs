@@ -379,7 +379,7 @@ namespace quateVia
                     Connection con = GetConnection(e.ConnectionId, ipRISBridge);
                     if (TimingClientDataSet != null)
                     {
-                        var resultsData = TimingClientDataSet.All<Flag>().ToArray();
+                        var resultsData = TimingClientDataSet.All<Flag>().Where(x => x.Item2.RunId == selectedRunId).ToArray();
                         if (resultsData != null && resultsData.Count() > 0)
                         {
                             foreach (var resultdata in resultsData)
@@ -400,7 +400,7 @@ namespace quateVia
                     Connection con = GetConnection(e.ConnectionId, ipRISBridge);
                     if (TimingClientDataSet != null)
                     {
-                        var resultsData = TimingClientDataSet.All<Flag>().Where(x => x.Item2.RunId == selectedRunId).ToArray();
+                        var resultsData = TimingClientDataSet.All<Flag>().ToArray();
                         if (resultsData != null && resultsData.Count() > 0)
                         {
                             foreach (var resultdata in resultsData)
