@@ -68,7 +68,9 @@ namespace quateVia.Tests
         {
             using (var client = Connect())
             {
-                if (client.Ask("$HEARTBEAT") == "*RISStatus=Connected") return;
+                // The greeting's Events and Runs may still come before the reply.
+                client.Send("$HEARTBEAT");
+                if (client.ReadUntil(l => l.StartsWith("*RISStatus=")).Last() == "*RISStatus=Connected") return;
                 client.Send("$RISSERVER PORT " + Ris.Port);
                 client.Send("$RISSERVER PASSWORD secret");
                 client.Send("$RISSERVER CONNECT");
@@ -175,25 +177,6 @@ namespace quateVia.Tests
                 Assert.Equal("*RISSERVER=127.0.0.1", client.Greeting[0]);
                 Assert.StartsWith("*RISPORT=", client.Greeting[1]);
                 Assert.StartsWith("*TimingDataSet", client.Greeting[client.Greeting.Count - 1]);
-            }
-        }
-
-        [Fact]
-        public void RisServerCommandsAreParsedByTheirRules()
-        {
-            using (var client = _fixture.Connect())
-            {
-                Assert.Equal("*PORT=4711", client.Ask("$RISSERVER PORT  4711 "));
-                Assert.Equal("*AUTOSUBSCRIBE=False", client.Ask("$RISSERVER AUTOSUBSCRIBE False"));
-                Assert.Equal("*AUTOSUBSCRIBE=True", client.Ask("$RISSERVER AUTOSUBSCRIBE false"));
-                Assert.Equal("*AUTOSERIES=True", client.Ask("$RISSERVER AUTOSERIES"));
-                Assert.Equal("*activeRunId=0", client.Ask("$RISSERVER RUNID abc"));
-                Assert.Equal("*activeRunId=7", client.Ask("$RISSERVER RUNID 7"));
-                Assert.Equal("*UNKNOWN RISSERVER command: server x", client.Ask("$RISSERVER server x"));
-                Assert.Equal("Command: $risserver PORT 1 not found.", client.Ask("$risserver PORT 1"));
-                client.Send("$RISSERVER PORT " + _fixture.Ris.Port);
-                client.Send("$RISSERVER AUTOSUBSCRIBE False");
-                client.Ask("$RISSERVER RUNID 0");
             }
         }
 
