@@ -81,6 +81,14 @@ namespace quateVia.Tests
             }
         }
 
+        /// <summary>A second client of the stand-in, to change and check objects on the server.</summary>
+        public IRisServerSdk Sdk()
+        {
+            var sdk = RisServerSdkFactory.Create();
+            sdk.Connect("127.0.0.1:" + Ris.Port, "admin", "secret");
+            return sdk;
+        }
+
         /// <summary>Runs on the form's thread, as its own handlers do.</summary>
         public T OnUi<T>(Func<T> function) => (T)Form.Invoke(function);
 
@@ -192,6 +200,15 @@ namespace quateVia.Tests
         readonly BridgeFixture _fixture;
 
         public BridgeTests(BridgeFixture fixture) => _fixture = fixture;
+
+        /// <summary>Subscribes the timing set, once it is bound, until $HEARTBEAT lists its run.</summary>
+        static void TimingSetListsItsRun(BridgeClient client) =>
+            Until(() =>
+            {
+                client.Send("$RISSERVER SUBSCRIBE ALL");
+                client.Send("$HEARTBEAT");
+                return client.ReadUntil(l => l.StartsWith("*liveRunId=")).Any(l => l.StartsWith("*RentaVex.Types.Run:"));
+            });
 
         /// <summary>Waits up to 20 s for the condition.</summary>
         static void Until(Func<bool> condition)

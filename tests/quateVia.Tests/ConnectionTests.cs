@@ -21,15 +21,6 @@ namespace quateVia.Tests
 
         void Click(string button) => _fixture.OnUi(() => { _fixture.Field<Button>(button).PerformClick(); return 0; });
 
-        /// <summary>Subscribes the timing set, once it is bound, until $HEARTBEAT lists its run.</summary>
-        static void TimingSetListsItsRun(BridgeClient client) =>
-            Until(() =>
-            {
-                client.Send("$RISSERVER SUBSCRIBE ALL");
-                client.Send("$HEARTBEAT");
-                return client.ReadUntil(l => l.StartsWith("*liveRunId=")).Any(l => l.StartsWith("*RentaVex.Types.Run:"));
-            });
-
         [Fact]
         public void ConnectButtonAndCommandsConnectAndDisconnectServer1()
         {

@@ -127,8 +127,7 @@ namespace quateVia.Tests
         /// </summary>
         public static void WithDataSet(BridgeFixture fixture, BridgeClient client, string code, Type[] schemas, Action<List<string>> action)
         {
-            var sdk = RisServerSdkFactory.Create();
-            sdk.Connect("127.0.0.1:" + fixture.Ris.Port, "admin", "secret");
+            var sdk = fixture.Sdk();
             try
             {
                 var id = sdk.Management.CreateDataSet(code, code, code);

@@ -19,7 +19,7 @@ namespace quateVia.Tests
         public void ServerChangesReachEveryClientAndTheLabelsFollow()
         {
             EnsureSubscribed();
-            using (var writer = Writer())
+            using (var writer = _fixture.Sdk())
             using (var first = _fixture.Connect())
             using (var second = _fixture.Connect())
             {
@@ -61,7 +61,7 @@ namespace quateVia.Tests
         public void HealthTickSendsTheActiveSeriesAndChoosesTheTimingSet()
         {
             EnsureSubscribed();
-            using (var writer = Writer())
+            using (var writer = _fixture.Sdk())
             using (var client = _fixture.Connect())
             {
                 // A second timing set: the combo then starts with no choice. The active Series names the first set.
@@ -112,14 +112,6 @@ namespace quateVia.Tests
             Until(() => _fixture.OnUi(() => _fixture.Form.TimingClientDataSet?.All<Run>().Any() == true
                 && _fixture.Form.TimingClientDataSet.All<Event>().Any() && _fixture.Form.TimingClientDataSet.All<Results>().Any()
                 && _fixture.Form.TrackClientDataSet?.All<Series>().Any() == true && _fixture.Form.TrackClientDataSet.All<HeartBeat>().Any()));
-        }
-
-        /// <summary>A second client of the stand-in, to change objects on the server.</summary>
-        IRisServerSdk Writer()
-        {
-            var sdk = RisServerSdkFactory.Create();
-            sdk.Connect("127.0.0.1:" + _fixture.Ris.Port, "admin", "secret");
-            return sdk;
         }
 
         /// <summary>Reads lines until each start has begun one of them, for at most 20 s.</summary>
