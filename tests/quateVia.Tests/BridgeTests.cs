@@ -147,13 +147,6 @@ namespace quateVia.Tests
 
         public string ReadLine() => _reader.ReadLine();
 
-        /// <summary>Sends a line and returns the first line of the reply.</summary>
-        public string Ask(string line)
-        {
-            Send(line);
-            return ReadLine();
-        }
-
         /// <summary>Sends a line and returns the first line of the reply that starts so, past lines broadcast meanwhile.</summary>
         public string Reply(string line, string start)
         {

@@ -61,41 +61,37 @@ namespace quateVia.Tests
         public void HealthTickSendsTheActiveSeriesAndChoosesTheTimingSet()
         {
             EnsureSubscribed();
-            using (var writer = _fixture.Sdk())
             using (var client = _fixture.Connect())
             {
                 // A second timing set: the combo then starts with no choice. The active Series names the first set.
-                var other = writer.Management.CreateDataSet("Timing2", "Timing2", "");
-                foreach (var type in new[] { typeof(Run), typeof(Results), typeof(Competitor) })
-                    writer.Management.RegisterSchema(other, type, "{\"type\":\"object\"}");
-                try
+                DataSetSteps.WithDataSet(_fixture, client, "Timing2", new[] { typeof(Run), typeof(Results), typeof(Competitor) }, load =>
                 {
-                    client.Reply("$RISSERVER AUTOSERIES False", "*AUTOSERIES=");
-                    client.Reply("$DATASETS", "*TIMINGSETS=");
-                    // Choosing a data set that is not a timing set leaves the program without one; the tick picks the first.
-                    _fixture.OnUi(() => _fixture.Field<ListBox>("lstDataSets").SelectedItem = "Track");
-                    Until(() => _fixture.Form.TimingClientDataSet == null);
-                    HealthTick();
-                    Until(() => _fixture.Form.TimingClientDataSet != null && _fixture.Form.TimingDataSet.Code == "Timing");
+                    try
+                    {
+                        client.Reply("$RISSERVER AUTOSERIES False", "*AUTOSERIES=");
+                        // Choosing a data set that is not a timing set leaves the program without one; the tick picks the first.
+                        _fixture.OnUi(() => _fixture.Field<ListBox>("lstDataSets").SelectedItem = "Track");
+                        Until(() => _fixture.Form.TimingClientDataSet == null);
+                        HealthTick();
+                        Until(() => _fixture.Form.TimingClientDataSet != null && _fixture.Form.TimingDataSet.Code == "Timing");
 
-                    // With Auto Select on, the tick follows the active Series away from the set chosen by hand.
-                    Assert.Equal("*DATASET=Timing2", client.Reply("$RISSERVER DATASET Timing2", "*DATASET="));
-                    Until(() => _fixture.Form.TimingDataSet.Code == "Timing2");
-                    client.Reply("$RISSERVER AUTOSERIES True", "*AUTOSERIES=");
-                    HealthTick();
-                    Assert.Equal("*SERIES=RentaVex.Types.Series:{\"Id\":1,\"Preamble\":null,\"Name\":\"Timing\",\"Active\":true}",
-                        client.ReadUntil(l => l.StartsWith("*SERIES=")).Last());
-                    Until(() => _fixture.Form.TimingDataSet.Code == "Timing");
-                }
-                finally
-                {
-                    client.Reply("$RISSERVER AUTOSERIES False", "*AUTOSERIES=");
-                    _fixture.OnUi(() => _fixture.Field<ListBox>("lstDataSets").SelectedIndex = -1);
-                    writer.Management.DeleteDataSet(other);
-                    client.Reply("$DATASETS", "*TIMINGSETS=");
-                    EnsureSubscribed();
-                }
+                        // With Auto Select on, the tick follows the active Series away from the set chosen by hand.
+                        Assert.Equal("*DATASET=Timing2", client.Reply("$RISSERVER DATASET Timing2", "*DATASET="));
+                        Until(() => _fixture.Form.TimingDataSet.Code == "Timing2");
+                        client.Reply("$RISSERVER AUTOSERIES True", "*AUTOSERIES=");
+                        HealthTick();
+                        Assert.Equal("*SERIES=RentaVex.Types.Series:{\"Id\":1,\"Preamble\":null,\"Name\":\"Timing\",\"Active\":true}",
+                            client.ReadUntil(l => l.StartsWith("*SERIES=")).Last());
+                        Until(() => _fixture.Form.TimingDataSet.Code == "Timing");
+                    }
+                    finally
+                    {
+                        client.Reply("$RISSERVER AUTOSERIES False", "*AUTOSERIES=");
+                        _fixture.OnUi(() => _fixture.Field<ListBox>("lstDataSets").SelectedIndex = -1);
+                    }
+                });
             }
+            EnsureSubscribed();
         }
 
         /// <summary>The health timer's own handler, on the form's thread as a Windows Forms timer runs it.</summary>
