@@ -86,6 +86,7 @@ public partial class frmquateVia
         bool disableConnection = false,
         bool startVisible = false)
     {
+        Font = new Font("Segoe UI", 9F);
         InitializeComponent();
 
         showform = startVisible;
