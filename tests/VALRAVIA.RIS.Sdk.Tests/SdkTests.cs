@@ -315,5 +315,13 @@ namespace VALRAVIA.RIS.Sdk.Tests
             var error = Assert.Throws<RaceInformationServerException>(() => service.WaitForResponse<QueryResponse>("other", 50));
             Assert.Equal(ErrorCodes.ResponseException.ToString(), error.Code);
         }
+
+        [Fact]
+        public async Task ManyPendingAsyncRequestsAreAllAnswered()
+        {
+            using var sdk = _StandIn.Connect();
+            var replies = await Task.WhenAll(Enumerable.Range(0, 48).Select(_ => sdk.GetServerInformationAsync()));
+            Assert.All(replies, information => Assert.False(string.IsNullOrEmpty(information.Version)));
+        }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Concurrent;
-using System.Threading;
 using System.Threading.Tasks;
 using Google.Protobuf;
 using VALRAVIA.RIS.Networking;
@@ -27,13 +26,14 @@ namespace VALRAVIA.RIS.Sdk.ResponseHandling
             try
             {
                 // The default timeout is 15000 ms, which is 15 seconds.
-                if (!waitingForResponse.EventWaitHandle.WaitOne(TimeSpan.FromMilliseconds(millisecondsTimeout)))
+                var reply = waitingForResponse.Reply.Task;
+                if (!reply.Wait(TimeSpan.FromMilliseconds(millisecondsTimeout)))
                 {
                     throw new TimeoutException();
                 }
 
-                CheckForExceptionResponseAndThrow(waitingForResponse.Response);
-                return ExpectedResponseType<T>(waitingForResponse.Response);
+                CheckForExceptionResponseAndThrow(reply.Result);
+                return ExpectedResponseType<T>(reply.Result);
             }
             finally
             {
@@ -55,14 +55,15 @@ namespace VALRAVIA.RIS.Sdk.ResponseHandling
 
             try
             {
-                // The wait cannot be cancelled, so it always ends by a signal or by the timeout.
-                if (!await waitingForResponse.EventWaitHandle.WaitOneAsync(millisecondsTimeout, CancellationToken.None).ConfigureAwait(false))
+                // The wait ends by the reply or by the timeout, and holds no thread meanwhile.
+                var reply = waitingForResponse.Reply.Task;
+                if (await Task.WhenAny(reply, Task.Delay(millisecondsTimeout)).ConfigureAwait(false) != reply)
                 {
                     throw new TimeoutException();
                 }
 
-                CheckForExceptionResponseAndThrow(waitingForResponse.Response);
-                return ExpectedResponseType<T>(waitingForResponse.Response);
+                CheckForExceptionResponseAndThrow(reply.Result);
+                return ExpectedResponseType<T>(reply.Result);
             }
             finally
             {
@@ -103,8 +104,8 @@ namespace VALRAVIA.RIS.Sdk.ResponseHandling
         }
 
         /// <summary>
-        /// Called when a reply is received. If it arrives before anyone waits, the handle is
-        /// created already signalled, so the later wait returns at once.
+        /// Called when a reply is received. If it arrives before anyone waits, the entry is
+        /// created already completed, so the later wait returns at once.
         /// </summary>
         internal void Handle(string conversationId, IMessage message)
         {
@@ -113,24 +114,25 @@ namespace VALRAVIA.RIS.Sdk.ResponseHandling
 
         private WaitingConversation AddOrUpdateWaitingForResponse(string conversationId, IMessage response = null)
         {
-            return _WaitHandles.AddOrUpdate(conversationId, x => new WaitingConversation
+            return _WaitHandles.AddOrUpdate(conversationId, x => new WaitingConversation(response), (x, waitingConversation) =>
             {
-                EventWaitHandle = new EventWaitHandle(!(response is null), EventResetMode.AutoReset),
-                Response = response
-            }, (x, waitingConversation) =>
-            {
-                // The first reply stored wins. Later replies for the same id only signal the
-                // handle again.
-                waitingConversation.Response ??= response;
-                waitingConversation.EventWaitHandle.Set();
+                // The first reply stored wins. Later replies for the same id change nothing.
+                waitingConversation.Reply.TrySetResult(response);
                 return waitingConversation;
             });
         }
 
         class WaitingConversation
         {
-            public EventWaitHandle EventWaitHandle { get; set; }
-            public IMessage Response { get; set; }
+            public WaitingConversation(IMessage response)
+            {
+                if (!(response is null))
+                {
+                    Reply.TrySetResult(response);
+                }
+            }
+
+            public TaskCompletionSource<IMessage> Reply { get; } = new TaskCompletionSource<IMessage>(TaskCreationOptions.RunContinuationsAsynchronously);
         }
     }
 }
