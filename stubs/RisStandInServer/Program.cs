@@ -1,6 +1,8 @@
 // Stand-in RIS server, written for this project because no real Race Information Server can be
 // had: the command line that starts it.
-//   mono RisStandInServer.exe --port 23232 --user admin --password secret [--log-dir <folder>]
+//   mono RisStandInServer.exe --port 23232 --user admin --password secret [--log-dir <folder>] [--data-dir <folder>]
+// With --data-dir it keeps users, roles, data sets, schemas, custom objects and the configuration
+// in a file in that folder over a restart; without it, in memory only.
 using System;
 using System.Threading;
 
@@ -14,6 +16,7 @@ namespace RisStandInServer
             string user = null;
             string password = null;
             string logDirectory = null;
+            string dataDirectory = null;
             for (var i = 0; i + 1 < args.Length; i += 2)
             {
                 switch (args[i])
@@ -22,6 +25,7 @@ namespace RisStandInServer
                     case "--user": user = args[i + 1]; break;
                     case "--password": password = args[i + 1]; break;
                     case "--log-dir": logDirectory = args[i + 1]; break;
+                    case "--data-dir": dataDirectory = args[i + 1]; break;
                     default:
                         user = null;
                         i = args.Length;
@@ -31,11 +35,11 @@ namespace RisStandInServer
 
             if (user == null || password == null || args.Length % 2 != 0)
             {
-                Console.Error.WriteLine("usage: RisStandInServer --port <port> --user <name> --password <password> [--log-dir <folder>]");
+                Console.Error.WriteLine("usage: RisStandInServer --port <port> --user <name> --password <password> [--log-dir <folder>] [--data-dir <folder>]");
                 return 2;
             }
 
-            var server = new StandInServer(logDirectory);
+            var server = new StandInServer(logDirectory, dataDirectory);
             server.Start(port, user, password);
             Console.WriteLine($"Stand-in RIS server listening on 127.0.0.1:{server.Port}; request log {server.RequestLogPath}. Ctrl+C stops it.");
 

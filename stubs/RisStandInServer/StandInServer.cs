@@ -1,17 +1,20 @@
 // Stand-in RIS server, written for this project because no real Race Information Server can be
 // had. It speaks the client's Fmsg framing and protocol messages on a loopback port, keeps its
-// state in memory and answers every request from it. Used by the program, by the SDK's and the
-// networking part's tests (in-process: Start/Stop) and from the command line (Program.cs).
+// state in memory (and, given a data folder, in a file there over a restart) and answers every
+// request from it. Used by the program, by the SDK's and the networking part's tests (in-process:
+// Start/Stop) and from the command line (Program.cs).
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using Google.Protobuf;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Serialization;
 using VALRAVIA.Fmsg.Networking;
 using VALRAVIA.Fmsg.Protocol;
 using VALRAVIA.RIS.Protocol;
@@ -26,6 +29,10 @@ namespace RisStandInServer
         public const int LogBlockSize = 1024 * 1024;
 
         const string RequestLogName = "requests.log";
+        const string StateName = "state.json";
+
+        /// <summary>The state file holds what the answers leave out too (passwords, object types).</summary>
+        static readonly JsonSerializerSettings StateSettings = new JsonSerializerSettings { ContractResolver = new WriteAll(), Formatting = Formatting.Indented };
 
         readonly object _Sync = new object();
         readonly ProtocolTypesResolver _Types = new ProtocolTypesResolver();
@@ -44,6 +51,8 @@ namespace RisStandInServer
         readonly List<EventLogEntry> _EventLog = new List<EventLogEntry>();
         readonly ConfigurationInfo _Configuration = new ConfigurationInfo();
 
+        readonly string _DataDirectory;
+        string _SavedState;
         TcpListener _Listener;
         Thread _AcceptThread;
         DateTime _StartedAt;
@@ -52,10 +61,26 @@ namespace RisStandInServer
         long _EventsSent;
 
         /// <param name="logDirectory">Where the request log is written; a new temporary folder when null.</param>
-        public StandInServer(string logDirectory = null)
+        /// <param name="dataDirectory">
+        /// Where users, roles, data sets, schemas, custom objects and the configuration are kept over a
+        /// restart: read from there when the file is there, written after each request that changes them.
+        /// In memory only when null.
+        /// </param>
+        public StandInServer(string logDirectory = null, string dataDirectory = null)
         {
             LogDirectory = logDirectory ?? Path.Combine(Path.GetTempPath(), "RisStandInServer-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(LogDirectory);
+            _DataDirectory = dataDirectory;
+            if (_DataDirectory != null)
+            {
+                Directory.CreateDirectory(_DataDirectory);
+                if (File.Exists(StatePath))
+                {
+                    _SavedState = File.ReadAllText(StatePath);
+                    JsonConvert.PopulateObject(_SavedState, PersistedState, StateSettings);
+                }
+            }
+
             _Configuration.FileLocation = LogDirectory;
         }
 
@@ -66,6 +91,11 @@ namespace RisStandInServer
 
         /// <summary>One line a request: time, connection id, user, conversation id, message type.</summary>
         public string RequestLogPath => Path.Combine(LogDirectory, RequestLogName);
+
+        string StatePath => Path.Combine(_DataDirectory, StateName);
+
+        /// <summary>What the data folder keeps; connections, subscriptions, the event log and the counters start afresh.</summary>
+        State PersistedState => new State { Users = _Users, Roles = _Roles, DataSets = _DataSets, Configuration = _Configuration };
 
         /// <summary>
         /// Listens on 127.0.0.1:port (0 picks a free port) and accepts the given user and password
@@ -273,6 +303,35 @@ namespace RisStandInServer
             {
                 _ResponsesSent++;
             }
+
+            if (reply is CommandResponse && _DataDirectory != null)
+            {
+                SaveState();
+            }
+        }
+
+        /// <summary>Writes the state file when the state differs from the one last read or written.</summary>
+        void SaveState()
+        {
+            var json = JsonConvert.SerializeObject(PersistedState, StateSettings);
+            if (json == _SavedState)
+            {
+                return;
+            }
+
+            // Written aside and moved over the old file, so a stop halfway leaves the old file whole.
+            var written = StatePath + ".new";
+            File.WriteAllText(written, json);
+            if (File.Exists(StatePath))
+            {
+                File.Replace(written, StatePath, null);
+            }
+            else
+            {
+                File.Move(written, StatePath);
+            }
+
+            _SavedState = json;
         }
 
         IMessage ReadMessage(RisRequest request)
@@ -292,7 +351,8 @@ namespace RisStandInServer
         {
             if (message is LoginCommand login)
             {
-                if (!_Users.TryGetValue(login.Username, out var user) || user.Password != login.Password)
+                var user = _Users.Values.FirstOrDefault(u => u.Name == login.Username);
+                if (user == null || user.Password != login.Password)
                 {
                     AddEvent(EventLevel.Warning, $"Login as '{login.Username}' from {client.Info.ClientIpAddress} refused.");
                     throw new RequestException("AuthenticationFailed", $"Authentication failed for user '{login.Username}'.");
@@ -353,7 +413,9 @@ namespace RisStandInServer
                     GetUser(change.UserIdentifier).Password = change.Password;
                     return "";
                 case ChangeMyPasswordCommand changeMine:
-                    GetUser(client.Info.Username).Password = changeMine.Password;
+                    var me = _Users.Values.FirstOrDefault(u => u.Name == client.Info.Username)
+                             ?? throw new RequestException("UserNotFound", $"There is no user named {client.Info.Username}.");
+                    me.Password = changeMine.Password;
                     return "";
                 case AssignRolesToUserCommand assign:
                     var assignTo = GetUser(assign.UserIdentifier);
@@ -718,6 +780,25 @@ namespace RisStandInServer
             public bool Tracking;
             public FmsgMessage CloseAfter;
             public readonly HashSet<string> Subscriptions = new HashSet<string>();
+        }
+
+        class State
+        {
+            public Dictionary<string, UserInfo> Users { get; set; }
+            public Dictionary<string, RoleInfo> Roles { get; set; }
+            public Dictionary<string, DataSetState> DataSets { get; set; }
+            public ConfigurationInfo Configuration { get; set; }
+        }
+
+        /// <summary>Leaves out no property, not even those marked JsonIgnore.</summary>
+        class WriteAll : DefaultContractResolver
+        {
+            protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
+            {
+                var property = base.CreateProperty(member, memberSerialization);
+                property.Ignored = false;
+                return property;
+            }
         }
 
         class DataSetState

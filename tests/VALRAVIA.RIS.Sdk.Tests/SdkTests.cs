@@ -117,6 +117,14 @@ namespace VALRAVIA.RIS.Sdk.Tests
             Assert.False(user.IsAdministrator);
             Assert.Empty(user.RoleIdentifiers);
 
+            sdk.Management.ModifyUser("u1", "user 1");
+            sdk.Management.ChangePassword("u1", "pw2");
+            using (var asUser = RisServerSdkFactory.Create())
+            {
+                asUser.Connect(_StandIn.Address, "user 1", "pw2");
+                Assert.Equal(RisConnectionState.Streaming, asUser.ConnectionState);
+            }
+
             sdk.Management.DeleteRole("viewer");
             sdk.Management.DeleteUser("u1");
             Assert.DoesNotContain(sdk.Management.GetUsers(), u => u.Identifier == "u1");
