@@ -78,7 +78,7 @@ namespace nsoftware.IPWorks.Tests
 			return d;
 		}
 
-		private static int FreePort()
+		internal static int FreePort()
 		{
 			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
 			probe.Start();
