@@ -72,7 +72,6 @@ namespace Asn1Codec {
                 ResetSession();
 
                 state = StateBusy;
-                Query = domain;
             }
 
             try {
@@ -189,7 +188,7 @@ namespace Asn1Codec {
                 catch (MailException ex) {
                     // Losing the connection is the normal end of a WHOIS reply; any other error is
                     // thrown again.
-                    if (ex.ErrorCode() != ErrorConnectionLost)
+                    if (ex.ErrorCode() != ConnectionClosedCode)
                         throw ex;
                 }
             } finally {
