@@ -42,7 +42,7 @@ namespace nsoftware.IPWorks {
         /// set before the handler reads this property.
         /// </summary>
         public string PDU {
-            get {return  Support.TextCodec.DecodeBytes(PDUB, Charset);}
+            get {return  Support.TextCodec.Decode(PDUB, Charset);}
         }
         
         internal int _CommandLength;
