@@ -109,7 +109,7 @@ namespace nsoftware.IPWorks.Tests
 			return e;
 		}
 
-		private static string ReadLine(TcpClient client)
+		internal static string ReadLine(TcpClient client)
 		{
 			StringBuilder line = new StringBuilder();
 			NetworkStream stream = client.GetStream();

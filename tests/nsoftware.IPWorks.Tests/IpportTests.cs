@@ -1,0 +1,45 @@
+using System.Collections.Concurrent;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using Xunit;
+
+namespace nsoftware.IPWorks.Tests
+{
+	public class IpportTests
+	{
+		[Fact]
+		public void TalksLineByLineUntilTheServerCloses()
+		{
+			BlockingCollection<IpportDataInEventArgs> dataIn = new BlockingCollection<IpportDataInEventArgs>();
+			BlockingCollection<IpportDisconnectedEventArgs> disconnected = new BlockingCollection<IpportDisconnectedEventArgs>();
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			using (Ipport port = new Ipport())
+			{
+				port.EOL = "\r\n";
+				port.OnDataIn += (s, e) => dataIn.Add(e);
+				port.OnDisconnected += (s, e) => disconnected.Add(e);
+				port.Connect("127.0.0.1", ((IPEndPoint) listener.LocalEndpoint).Port);
+				Assert.True(port.Connected);
+				using (TcpClient server = listener.AcceptTcpClient())
+				{
+					server.ReceiveTimeout = 5000;
+					port.SendLine("hello");
+					Assert.Equal("hello\r\n", IpdaemonTests.ReadLine(server));
+
+					byte[] line = Encoding.ASCII.GetBytes("welcome\r\n");
+					server.GetStream().Write(line, 0, line.Length);
+					IpportDataInEventArgs e;
+					Assert.True(dataIn.TryTake(out e, 5000), "OnDataIn did not fire");
+					Assert.Equal("welcome", e.Text);
+					Assert.True(e.EOL);
+				}
+				listener.Stop();
+				IpportDisconnectedEventArgs closed;
+				Assert.True(disconnected.TryTake(out closed, 5000), "OnDisconnected did not fire");
+				Assert.False(port.Connected);
+			}
+		}
+	}
+}
