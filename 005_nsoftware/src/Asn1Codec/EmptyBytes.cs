@@ -15,7 +15,7 @@ namespace Asn1Codec
 		public static readonly byte[] Empty = new byte[0];
 		public static readonly byte[] Value = Empty;
 		public static readonly byte[] _1L = Empty;
-		public static readonly byte[] _CXb = Empty;
+		public static readonly byte[] _CXb = new byte[] { 13, 10, 13, 10 };
 		public static readonly byte[] CrLf = new byte[] { 13, 10 };
 		public static readonly byte[] _jLB = CrLf;
 		public static readonly byte[] LineFeed = new byte[] { 10 };

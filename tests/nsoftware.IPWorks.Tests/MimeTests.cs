@@ -1,0 +1,44 @@
+using System;
+using nsoftware.BribeNex;
+using nsoftware.IPWorks;
+using Xunit;
+
+namespace nsoftware.IPWorks.Tests
+{
+	public class MimeTests
+	{
+		/// <summary>
+		/// Encodes two parts, then decodes the result in a new component, with the headers given
+		/// apart or inside the message.
+		/// </summary>
+		[Theory]
+		[InlineData(false)]
+		[InlineData(true)]
+		public void DecodesWhatItEncodes(bool headersInMessage)
+		{
+			Mime encoder = new Mime();
+			encoder.Parts.Add(new MIMEPart { ContentType = "text/plain", DecodedString = "first part" });
+			encoder.Parts.Add(new MIMEPart { ContentType = "application/json", DecodedString = "{\"second\":2}" });
+			encoder.EncodeToString();
+
+			Mime decoder = new Mime();
+			if (headersInMessage)
+			{
+				decoder.Message = encoder.MessageHeadersString + encoder.Message;
+			}
+			else
+			{
+				decoder.MessageHeadersString = encoder.MessageHeadersString;
+				decoder.Message = encoder.Message;
+			}
+			decoder.DecodeFromString();
+
+			Assert.Equal(encoder.Boundary, decoder.Boundary);
+			Assert.Equal(2, decoder.Parts.Count);
+			Assert.Equal("text/plain", decoder.Parts[0].ContentType);
+			Assert.Equal("first part", decoder.Parts[0].DecodedString);
+			Assert.Equal("application/json", decoder.Parts[1].ContentType);
+			Assert.Equal("{\"second\":2}", decoder.Parts[1].DecodedString);
+		}
+	}
+}
