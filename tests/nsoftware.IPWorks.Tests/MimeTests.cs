@@ -1,6 +1,4 @@
-using System;
 using nsoftware.BribeNex;
-using nsoftware.IPWorks;
 using Xunit;
 
 namespace nsoftware.IPWorks.Tests
