@@ -486,14 +486,14 @@ namespace Asn1Codec
 					this.WaitRemaining();
 				}
 				// Iterates a copy because disconnect handlers remove entries from Connections
-				// during the loop; the ContainsKey check skips ones already gone.
+				// during the loop; a connection is read once, and one already gone is skipped.
 				System.Collections.IEnumerator enumerator = SystemUtil.GetDictionaryKeyEnumerator((System.Collections.Hashtable) this.Connections.Clone());
 				while (enumerator.MoveNext()) 
 				{
-					object @object = enumerator.Current;
-					if (this.Connections.ContainsKey(@object)) 
+					TcpClientControl connection = (TcpClientControl) SystemUtil.GetDictionaryValue(this.Connections, enumerator.Current);
+					if (connection != null) 
 					{
-						this.GetConnection(@object).DisconnectInternal(false, false);
+						connection.DisconnectInternal(false, false);
 					}
 				}
 				while (SystemUtil.GetDictionaryCount(this.Connections) > 0) 
