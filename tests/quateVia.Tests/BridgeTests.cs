@@ -26,6 +26,7 @@ namespace quateVia.Tests
         public readonly int BridgePort = FreePort();
         public readonly StandInServer Ris = new StandInServer();
         public frmquateVia Form;
+        SynchronizationContext _context;
         readonly Thread _ui;
 
         public BridgeFixture()
@@ -37,6 +38,7 @@ namespace quateVia.Tests
             _ui = new Thread(() =>
             {
                 Form = new frmquateVia("127.0.0.1", true, true);
+                _context = SynchronizationContext.Current;
                 Form.ipRISBridge.LocalPort = BridgePort;
                 Form.Shown += (s, e) => shown.Set();
                 Form.Show();
@@ -89,8 +91,16 @@ namespace quateVia.Tests
             return sdk;
         }
 
-        /// <summary>Runs on the form's thread, as its own handlers do.</summary>
-        public T OnUi<T>(Func<T> function) => (T)Form.Invoke(function);
+        /// <summary>
+        /// Runs on the form's thread, as its own handlers do, through the thread's context: the form's
+        /// own handle is made anew while it hides or shows (ShowInTaskbar), and can't be invoked then.
+        /// </summary>
+        public T OnUi<T>(Func<T> function)
+        {
+            var result = default(T);
+            _context.Send(_ => result = function(), null);
+            return result;
+        }
 
         /// <summary>One of the form's controls or fields, by its name in the form.</summary>
         public T Field<T>(string name) =>
