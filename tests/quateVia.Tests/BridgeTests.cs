@@ -131,7 +131,7 @@ namespace quateVia.Tests
         /// <summary>Closes the window as its close box does; true when the form's message loop has ended.</summary>
         public bool CloseWindow()
         {
-            Form.BeginInvoke(new MethodInvoker(Form.Close));
+            _context.Post(_ => Form.Close(), null);
             return _ui.Join(30000);
         }
     }
