@@ -29,7 +29,7 @@ namespace RentaVex.Types
         {
             // DateTimeOffset equality compares the instant, so the same moment expressed with
             // different offsets still matches.
-            return other != null && Id == other.Id && TrackId == other.TrackId && SeriesId == other.SeriesId && Name == other.Name && BeginDate == other.BeginDate && EndDate == other.EndDate && Round.SequenceEqual(other.Round) && UniqueEventId == other.UniqueEventId;
+            return other != null && Id == other.Id && TrackId == other.TrackId && SeriesId == other.SeriesId && Name == other.Name && BeginDate == other.BeginDate && EndDate == other.EndDate && (Round == other.Round || (Round != null && other.Round != null && Round.SequenceEqual(other.Round))) && UniqueEventId == other.UniqueEventId;
         }
 
         public override int GetHashCode()
