@@ -81,7 +81,7 @@ public class Results : RIS_Type, IEquatable<Results>
         return other != null &&
                Id == other.Id &&
                RunId == other.RunId &&
-               Transponder.SequenceEqual(other.Transponder) &&
+               (Transponder == other.Transponder || (Transponder != null && other.Transponder != null && Transponder.SequenceEqual(other.Transponder))) &&
                CarNo == other.CarNo &&
                EqualityComparer<Driver>.Default.Equals(Driver, other.Driver) &&
                Equipment == other.Equipment &&
@@ -112,7 +112,7 @@ public class Results : RIS_Type, IEquatable<Results>
                EqualityComparer<NonTow>.Default.Equals(NonTow, other.NonTow) &&
                EqualityComparer<RacePasses>.Default.Equals(RacePasses, other.RacePasses) &&
                EqualityComparer<ResultsTelemetry>.Default.Equals(Telemetry, other.Telemetry) &&
-               Indy500Qualifying.SequenceEqual(other.Indy500Qualifying) &&
+               (Indy500Qualifying == other.Indy500Qualifying || (Indy500Qualifying != null && other.Indy500Qualifying != null && Indy500Qualifying.SequenceEqual(other.Indy500Qualifying))) &&
                LastUpdate == other.LastUpdate;
     }
 
@@ -123,8 +123,8 @@ public class Results : RIS_Type, IEquatable<Results>
         int hashCode = -503080135;
         hashCode = hashCode * -1521134295 + Id.GetHashCode();
         hashCode = hashCode * -1521134295 + RunId.GetHashCode();
-        // The default comparer for an array hashes the array instance, not its elements.
-        hashCode = hashCode * -1521134295 + EqualityComparer<string[]>.Default.GetHashCode(Transponder);
+        // Array elements are hashed in order, matching the comparison in Equals.
+        hashCode = hashCode * -1521134295 + SequenceHash(Transponder);
         hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(CarNo);
         hashCode = hashCode * -1521134295 + EqualityComparer<Driver>.Default.GetHashCode(Driver);
         hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(Equipment);
@@ -155,9 +155,23 @@ public class Results : RIS_Type, IEquatable<Results>
         hashCode = hashCode * -1521134295 + EqualityComparer<NonTow>.Default.GetHashCode(NonTow);
         hashCode = hashCode * -1521134295 + EqualityComparer<RacePasses>.Default.GetHashCode(RacePasses);
         hashCode = hashCode * -1521134295 + EqualityComparer<ResultsTelemetry>.Default.GetHashCode(Telemetry);
-        hashCode = hashCode * -1521134295 + Indy500Qualifying.GetHashCode();
+        hashCode = hashCode * -1521134295 + SequenceHash(Indy500Qualifying);
         hashCode = hashCode * -1521134295 + LastUpdate.GetHashCode();
         return hashCode;
+    }
+
+    private static int SequenceHash<T>(IEnumerable<T> items)
+    {
+        if (items == null)
+        {
+            return 0;
+        }
+        int hash = 17;
+        foreach (T item in items)
+        {
+            hash = hash * 31 + EqualityComparer<T>.Default.GetHashCode(item);
+        }
+        return hash;
     }
 
     /// <summary>
