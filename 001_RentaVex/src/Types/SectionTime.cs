@@ -82,7 +82,7 @@ public class SectionTime : RIS_Type, IEquatable<SectionTime?>
         hashCode = hashCode * -1521134295 + FlagState.GetHashCode();
         hashCode = hashCode * -1521134295 + TrackState.GetHashCode();
         hashCode = hashCode * -1521134295 + TireType.GetHashCode();
-        hashCode = hashCode * -1521134295 + CarNo.GetHashCode();
+        hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(CarNo);
         return hashCode;
     }
 
