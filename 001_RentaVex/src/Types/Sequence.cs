@@ -26,10 +26,9 @@ public class Sequence : RIS_Type, IEquatable<Sequence?>
 
     public bool Equals(Sequence? other)
     {
-        // SegmentOrder goes through the default comparer for Dictionary, which compares the
-        // instances rather than their entries.
+        // SegmentOrder is compared by its entries rather than by instance.
         return other != null && Id == other.Id && TrackSolutionId == other.TrackSolutionId && Name == other.Name && Description == other.Description && Weight == other.Weight
-            && EqualityComparer<Dictionary<uint, uint>>.Default.Equals(SegmentOrder, other.SegmentOrder);
+            && SegmentOrderEquals(SegmentOrder, other.SegmentOrder);
     }
 
     public override int GetHashCode()
@@ -42,8 +41,30 @@ public class Sequence : RIS_Type, IEquatable<Sequence?>
         hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(Name);
         hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(Description);
         hashCode = hashCode * -1521134295 + Weight.GetHashCode();
-        hashCode = hashCode * -1521134295 + EqualityComparer<Dictionary<uint, uint>>.Default.GetHashCode(SegmentOrder);
+        hashCode = hashCode * -1521134295 + SegmentOrderHash(SegmentOrder);
         return hashCode;
+    }
+
+    private static bool SegmentOrderEquals(Dictionary<uint, uint>? first, Dictionary<uint, uint>? second)
+    {
+        if (ReferenceEquals(first, second)) return true;
+        if (first == null || second == null || first.Count != second.Count) return false;
+        foreach (KeyValuePair<uint, uint> pair in first)
+        {
+            if (!second.TryGetValue(pair.Key, out uint value) || value != pair.Value) return false;
+        }
+        return true;
+    }
+
+    private static int SegmentOrderHash(Dictionary<uint, uint>? segmentOrder)
+    {
+        if (segmentOrder == null) return 0;
+        int hash = 0;
+        foreach (KeyValuePair<uint, uint> pair in segmentOrder)
+        {
+            hash += (pair.Key.GetHashCode() * 397) ^ pair.Value.GetHashCode();
+        }
+        return hash;
     }
 
     /// <summary>
