@@ -25,7 +25,7 @@ namespace RentaVex.Types
                    Description == other.Description &&
                    Length == other.Length &&
                    Active == other.Active &&
-                   LapCounter!.SequenceEqual(other.LapCounter!);
+                   (LapCounter == other.LapCounter || (LapCounter != null && other.LapCounter != null && LapCounter.SequenceEqual(other.LapCounter)));
 
         /// <summary>
         /// Mixes the same fields that Equals compares; keep the two in step.
@@ -39,7 +39,9 @@ namespace RentaVex.Types
             hashCode = hashCode * -1521134295 + EqualityComparer<string?>.Default.GetHashCode(Description);
             hashCode = hashCode * -1521134295 + Length.GetHashCode();
             hashCode = hashCode * -1521134295 + Active.GetHashCode();
-            hashCode = hashCode * -1521134295 + LapCounter!.GetHashCode();
+            if (LapCounter != null)
+                foreach (uint lap in LapCounter)
+                    hashCode = hashCode * -1521134295 + lap.GetHashCode();
             return hashCode;
         }
 
