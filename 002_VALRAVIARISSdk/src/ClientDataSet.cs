@@ -30,9 +30,8 @@ namespace VALRAVIA.RIS.Sdk
             new ConcurrentDictionary<Type, IClientCustomObjectSet>();
 
         /// <summary>
-        /// A type is added here before its set is built and synchronized, so if building or
-        /// synchronizing throws, the type stays marked and a retry throws
-        /// TypeAlreadySynchronizedException.
+        /// A type is added here before its set is built and synchronized, and removed again if
+        /// building or synchronizing throws, so a later call for that type can try again.
         /// </summary>
         private readonly HashSet<Type> _SynchronizedTypes = new HashSet<Type>();
 
@@ -119,19 +118,27 @@ namespace VALRAVIA.RIS.Sdk
 
             _SynchronizedTypes.Add(type);
 
-            var customObjectSet = _CustomObjectSetBuilder.BuildCustomObjectSet<TCustomObject>();
-            customObjectSet.CustomObjectCreated += CustomObjectSet_OnCustomObjectCreated;
-            customObjectSet.CustomObjectModified += CustomObjectSet_OnCustomObjectModified;
-            customObjectSet.CustomObjectDeleted += CustomObjectSet_OnCustomObjectDeleted;
+            try
+            {
+                var customObjectSet = _CustomObjectSetBuilder.BuildCustomObjectSet<TCustomObject>();
+                customObjectSet.CustomObjectCreated += CustomObjectSet_OnCustomObjectCreated;
+                customObjectSet.CustomObjectModified += CustomObjectSet_OnCustomObjectModified;
+                customObjectSet.CustomObjectDeleted += CustomObjectSet_OnCustomObjectDeleted;
 
-            // The set is synchronized before it is stored, so All and GetCustomObject return
-            // nothing for this type until synchronization completes, although
-            // AssertTypeIsSynchronized already passes.
-            customObjectSet.Synchronize();
+                // The set is synchronized before it is stored, so All and GetCustomObject return
+                // nothing for this type until synchronization completes, although
+                // AssertTypeIsSynchronized already passes.
+                customObjectSet.Synchronize();
 
-            // Stored only after synchronization, so a resynchronize during the initial synchronize
-            // skips this set.
-            _ClientCustomObjectSets.TryAdd(type, customObjectSet);
+                // Stored only after synchronization, so a resynchronize during the initial synchronize
+                // skips this set.
+                _ClientCustomObjectSets.TryAdd(type, customObjectSet);
+            }
+            catch
+            {
+                _SynchronizedTypes.Remove(type);
+                throw;
+            }
         }
 
         public async Task SynchronizeAsync<TCustomObject>()
@@ -144,14 +151,22 @@ namespace VALRAVIA.RIS.Sdk
 
             _SynchronizedTypes.Add(type);
 
-            var customObjectSet = _CustomObjectSetBuilder.BuildCustomObjectSet<TCustomObject>();
-            customObjectSet.CustomObjectCreated += CustomObjectSet_OnCustomObjectCreated;
-            customObjectSet.CustomObjectModified += CustomObjectSet_OnCustomObjectModified;
-            customObjectSet.CustomObjectDeleted += CustomObjectSet_OnCustomObjectDeleted;
+            try
+            {
+                var customObjectSet = _CustomObjectSetBuilder.BuildCustomObjectSet<TCustomObject>();
+                customObjectSet.CustomObjectCreated += CustomObjectSet_OnCustomObjectCreated;
+                customObjectSet.CustomObjectModified += CustomObjectSet_OnCustomObjectModified;
+                customObjectSet.CustomObjectDeleted += CustomObjectSet_OnCustomObjectDeleted;
 
-            await customObjectSet.SynchronizeAsync().ConfigureAwait(false);
+                await customObjectSet.SynchronizeAsync().ConfigureAwait(false);
 
-            _ClientCustomObjectSets.TryAdd(type, customObjectSet);
+                _ClientCustomObjectSets.TryAdd(type, customObjectSet);
+            }
+            catch
+            {
+                _SynchronizedTypes.Remove(type);
+                throw;
+            }
         }
 
         /// <summary>

@@ -169,6 +169,21 @@ namespace VALRAVIA.RIS.Sdk.Tests
         }
 
         [Fact]
+        public void ASynchronizeThatFailedCanBeTriedAgain()
+        {
+            using var sdk = _StandIn.Connect();
+            var id = sdk.Management.CreateDataSet("F", "Failed", "");
+            sdk.CreateCustomObject("a", id, new Lap { Number = 1 });
+            using var dataSet = new ClientDataSet(sdk, id);
+            sdk.Disconnect();
+            Assert.ThrowsAny<Exception>(() => dataSet.Synchronize<Lap>());
+
+            sdk.Connect(_StandIn.Address, StandIn.User, StandIn.Password);
+            dataSet.Synchronize<Lap>();
+            Assert.Equal(1, dataSet.GetCustomObject<Lap>("a").Number);
+        }
+
+        [Fact]
         public void ClientDataSetRaisesEventsForAnotherClientsChanges()
         {
             using var writer = _StandIn.Connect();
