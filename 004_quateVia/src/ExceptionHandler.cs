@@ -52,7 +52,8 @@ namespace quateVia
         {
             if (exception is AggregateException aggregateException)
             {
-                exception = aggregateException.Flatten().InnerExceptions.SingleOrDefault();
+                var innerExceptions = aggregateException.Flatten().InnerExceptions;
+                exception = innerExceptions.Count == 1 ? innerExceptions[0] : aggregateException;
             }
 
             return exception;
