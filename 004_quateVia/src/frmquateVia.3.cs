@@ -123,7 +123,7 @@ namespace quateVia
                     // "activeRunId=0".
                     selectedRunId = uint.Parse(request.Trim());
                     this.liveMode = (selectedRunId == liveRunId);
-                } catch (FormatException) {
+                } catch (Exception e) when (e is FormatException || e is OverflowException) {
                     selectedRunId = 0;
                 }
                 return "activeRunId=" + selectedRunId.ToString();

@@ -27,6 +27,7 @@ namespace quateVia.Tests
                 Assert.Equal("*AUTOSUBSCRIBE=True", Answer(client, "$RISSERVER AUTOSUBSCRIBE false"));
                 Assert.Equal("*AUTOSERIES=True", Answer(client, "$RISSERVER AUTOSERIES"));
                 Assert.Equal("*activeRunId=0", Answer(client, "$RISSERVER RUNID abc"));
+                Assert.Equal("*activeRunId=0", Answer(client, "$RISSERVER RUNID 99999999999"));
                 Assert.Equal("*activeRunId=7", Answer(client, "$RISSERVER RUNID 7"));
                 Assert.Equal("*UNKNOWN RISSERVER command: server x", Answer(client, "$RISSERVER server x"));
                 Assert.Equal("Command: $risserver PORT 1 not found.", Answer(client, "$risserver PORT 1"));
