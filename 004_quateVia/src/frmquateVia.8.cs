@@ -113,7 +113,7 @@ namespace quateVia
                                 // Every active series is pushed to all bridge clients on each
                                 // health tick, prefixed with "*SERIES=", whether or not it
                                 // changed.
-                                await SendObjectToClientsAsync(resultdata.Item2, "*SERIES=").ConfigureAwait(false);
+                                await SendObjectToClientsAsync(resultdata.Item2, "*SERIES=");
                                 if (ckAutoSelectSeries.Checked)
                                 {
                                     // Only a differing name triggers a switch, so the same active
