@@ -99,7 +99,7 @@ namespace Asn1Codec {
 		}
 
 		public override int GetHashCode() {
-			return base.GetHashCode();
+			return StringComparer.OrdinalIgnoreCase.GetHashCode(this.BaseAddress);
 		}
 
 	}
