@@ -932,9 +932,9 @@ internal class ArchiveComponent: ArchiveTaskBase, IArchiveComponent
             {
                 ((ZipFileWriter)this.Reader).WriteFlag (true);
             }
-            // The entry count is doubled here. For example, 32768 entries gives 65536, which
-            // exceeds 65534 and enables Zip64.
-            if (this.Entries.GetCount() + this.Entries.GetCount() > 65534)
+            // The existing entry count plus the items being added is compared with 65534, and a
+            // larger total enables Zip64.
+            if (this.Reader.EntryCount + added > 65534)
             {
                 ((ZipFileWriter)this.Reader).WriteFlag(true);
             }
