@@ -223,6 +223,9 @@ namespace Asn1Codec {
         State = 3;
         bool[] cancel = new bool[1];
         RequestWarning(0, cancel);
+        if (cancel[0]) {
+          return;
+        }
         TotalSize = input._ruc();
         LzwCodec._0MC(input, output, Callbacks, TotalSize);
         NotifyStage(0);
