@@ -486,12 +486,6 @@ namespace Asn1Codec {
 		}
 		
 		private string BuildEntryName() {
-			// With neither a base folder nor an input name there is nothing to build from, and an
-			// empty name is returned before "noname" applies.
-			if ( baseDirectory.Length == 0 && inputFileName.Length == 0 ) {
-				return "";
-			}
-			
 			string entryName = "";
 			if ( baseDirectory.Length > 0 ) {
 				CreateOutputDirectory( baseDirectory );
