@@ -522,12 +522,12 @@ namespace Asn1Codec
         private void RunExtract(bool eExcludeExisting, string itemFilter)
         {
             int i;
+            if (this.IsBusy())
+            {
+                base.ThrowError(0x7d, "Component is busy.");
+            }
             try {
                 this.Aborted = false;
-                if (this.IsBusy())
-                {
-                    base.ThrowError(0x7d, "Component is busy.");
-                }
                 if (this.State != 1)
                 {
                     // BeginRun runs only when not already in state 1, so a component that is
@@ -610,6 +610,7 @@ namespace Asn1Codec
             }
             if (!p2.Contains(str))
             {
+                p2.Add(str);
                 // A directory with an empty entry name (the root of a scan) gets no entry of its
                 // own, but its children are still added when recursing.
                 if (!p4 || (p1.Length > 0))
