@@ -481,9 +481,9 @@ namespace Asn1Codec
 				current = issuer;
 				chain.Insert(current, 0);
 			}
-			// The walk down to subjects starts again from the head of the chain, after all issuers
+			// The walk down to subjects continues from the tail of the chain, after all issuers
 			// have been added in front.
-			current = (CertificateEntry)chain.Get(0);
+			current = (CertificateEntry)chain.Get(chain.Count() - 1);
 			while (true)
 			{
 				CertificateEntry subject = FindLinked(current, list, false);
