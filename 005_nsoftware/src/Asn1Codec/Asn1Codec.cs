@@ -337,7 +337,7 @@ namespace Asn1Codec
             // Same padding layout as SHA-256: a 0x80 marker, zeros up to byte 56, then the 64-bit
             // bit length in big-endian.
             buffer[bufferOffset++] = 128;
-            if (bufferOffset > 55)
+            if (bufferOffset > 56)
             {
                 while (bufferOffset < 64)
                 {
@@ -583,7 +583,7 @@ namespace Asn1Codec
             // The 1-byte marker has been written. If fewer than 8 bytes are left for the length
             // field, this block is zero-filled and processed, and the length goes into a fresh
             // block.
-            if (bufferOffset > 55)
+            if (bufferOffset > 56)
             {
                 while (bufferOffset < BlockSize)
                 {
