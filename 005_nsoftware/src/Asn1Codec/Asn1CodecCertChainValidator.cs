@@ -48,7 +48,7 @@ namespace Asn1Codec {
 		public const string Rfc822MailboxOid = "0.9.2342.19200300.100.1.3";
 
 		public const string EmailOid = "1.2.840.113549.1.9.1";
-		public const string DomainComponentOid = "0.9.2342.19200300.100.1.2.25";
+		public const string DomainComponentOid = "0.9.2342.19200300.100.1.25";
 		public const string UnstructuredNameOid = "1.2.840.113549.1.9.2";
 		public const string Pkcs9Reserved8Oid = "1.2.840.113549.1.9.8";
 
@@ -60,6 +60,7 @@ namespace Asn1Codec {
 		public int Validate(Certificate2 e) {
 			// The argument is a semicolon-separated list of CA bundle paths handed to
 			// SetCaCertFilePaths.
+			validationOptions = 0;
 			return RunValidation(e, "/etc/ssl/ca-bundle.pem;/etc/pki/tls/certs/ca-bundle.crt;/etc/ssl/certs/ca-certificates.crt;/etc/pki/tls/cacert.pem");
 		}
 
@@ -73,6 +74,7 @@ namespace Asn1Codec {
 		/// value is whatever the last processed chain callback left there.
 		/// </summary>
 		public int RunValidation(Certificate2 e, string o) {
+			chainVerified = false;
 			CertificateManager manager = new CertificateManager(this, this, true);
 			manager.SetCaCertFilePaths(o);
 			manager.SetCertificate(e);

@@ -217,7 +217,7 @@ namespace Asn1Codec
       SystemUtil.SetDictionaryValue(OidNameMap, "2.5.4.4", "SN");
       SystemUtil.SetDictionaryValue(OidNameMap, "2.5.4.42", "G");
       SystemUtil.SetDictionaryValue(OidNameMap, "2.5.4.43", "I");
-      SystemUtil.SetDictionaryValue(OidNameMap, "0.9.2342.19200300.100.1.2.25", "DC");
+      SystemUtil.SetDictionaryValue(OidNameMap, "0.9.2342.19200300.100.1.25", "DC");
       SystemUtil.SetDictionaryValue(OidNameMap, "0.9.2342.19200300.100.1.1", "UID");
       SystemUtil.SetDictionaryValue(OidNameMap, "2.5.4.5", "SERIALNUMBER");
     }
@@ -485,7 +485,7 @@ namespace Asn1Codec
     /// </summary>
     private static int GetStringTagForOid(string oid)
     {
-      if (oid.Equals("1.2.840.113549.1.9.1") || oid.Equals("0.9.2342.19200300.100.1.2.25") || oid.Equals("0.9.2342.19200300.100.1.3") || oid.Equals("1.2.840.113549.1.9.2"))
+      if (oid.Equals("1.2.840.113549.1.9.1") || oid.Equals("0.9.2342.19200300.100.1.25") || oid.Equals("0.9.2342.19200300.100.1.3") || oid.Equals("1.2.840.113549.1.9.2"))
       {
         return SecurityKeyFormat;
       }
