@@ -215,6 +215,16 @@ namespace Asn1Codec
 				}
 				else
 				{
+					// An indefinite-length element may end before any further child, so look for
+					// the end-of-contents marker (or wait for more input) before starting one.
+					if (_LIC)
+					{
+						len = CheckEndOfContents(0, data, len);
+						if (_Xdc || len + 1 >= data.Length)
+						{
+							return len;
+						}
+					}
 					tlv = CreateChild();
 					children.Add(tlv);
 				}
