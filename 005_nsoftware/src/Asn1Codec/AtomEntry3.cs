@@ -20,7 +20,7 @@ namespace Asn1Codec
 		}
 	
 		// Constants
-		public const string AtomNamespace = "http://www.w3.org/2005/Atom/";
+		public const string AtomNamespace = "http://www.w3.org/2005/Atom";
 
 		protected internal const int TextKind = 0;
 		protected internal const int HtmlKind = 1;
@@ -720,14 +720,14 @@ namespace Asn1Codec
 			for (int i = 0; i < element.GetChildCount(); i++)
 			{
 				XPathNode child = element.GetChildAt(i);
-				// GetPrefix is used as the element name here. Attribute values are written without
-				// escaping.
+				// GetPrefix is used as the element name here. Attribute values are escaped,
+				// quotes included.
 				buffer._wpA("\r\n" + indent + "<" + child.GetPrefix());
 				for (int j = 0; j < child.Attributes._PX(); j++)
 				{
 					PrefixedAttribute attribute = (PrefixedAttribute) child.Attributes._Bwb(j);
 					string name = attribute.GetPrefix().Length > 0 ? attribute.GetPrefix() + ":" + attribute.GetLocalName() : attribute.GetLocalName();
-					buffer._wpA(" " + name + "=\"" + attribute.GetValue() + "\"");
+					buffer._wpA(" " + name + "=\"" + EscapeXml(attribute.GetValue(), true) + "\"");
 				}
 				// An element with neither children nor text is written self-closed.
 				if (child.GetChildCount() == 0 && child.GetText().Length == 0)
