@@ -492,7 +492,7 @@ internal class AtomFeed:CloneableBase
 				else 
 				{
 					XPathNode child=new XPathNode();
-					child.SetInfo("",part,"http://www.w3.org/2005/Atom/");
+					child.SetInfo("",part,"http://www.w3.org/2005/Atom");
 					node.AppendChild(child);
 					// Re-finds the child by name after appending it. If an earlier sibling with
 					// the same name exists, this returns that sibling rather than the new node.
@@ -634,8 +634,8 @@ internal class AtomFeed:CloneableBase
 					{
 						PrefixedAttribute attribute=(PrefixedAttribute)child.Attributes.ElementAt(j);
 						string attributeName=(attribute.GetPrefix().Length>0) ? attribute.GetPrefix()+":"+attribute.GetLocalName() : attribute.GetLocalName();
-						// Attribute values are written without escaping.
-						buffer.Append(" " + attributeName + "=\"" + attribute.GetValue() + "\"");
+						// Attribute values are escaped, including quotes.
+						buffer.Append(" " + attributeName + "=\"" + EscapeXml(attribute.GetValue(),true) + "\"");
 					}
 
 					// An element with neither children nor text is written as a self-closing tag.
