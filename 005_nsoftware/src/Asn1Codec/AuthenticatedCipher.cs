@@ -29,14 +29,14 @@ namespace Asn1Codec
       this.BlockSizeValue = 128;
       this.FeedbackSizeValue = 128;
       this.tagFirst = false;
-      // This is set before IsValidTagSize is consulted, and that override accepts only 64 or 96.
+      // This is set before IsValidTagSize is consulted, and that override accepts only 128.
       this.SetTagSize(128);
 	  }
 
     protected override bool IsValidTagSize(int size)
     {
-      // Only 64 and 96 are accepted here, although LegalTagSizesValue lists 128.
-      return size == 64 || size == 96;
+      // Only 128 is accepted here, matching LegalTagSizesValue.
+      return size == 128;
 	  }
 
     public override void GenerateKey()
