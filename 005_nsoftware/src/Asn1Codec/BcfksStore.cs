@@ -119,6 +119,12 @@ namespace Asn1Codec
                     Certificates.Add(cert);
                 }
             }
+            else if (entryType == EntryTypeCertificate)
+            {
+                CertificateBlob cert = new CertificateBlob();
+                cert.Decode(entryData);
+                Certificates.Add(cert);
+            }
             else if (entryType == 2 || entryType == 4)
             {
                 BerCodec secretReader = new BerCodec(entryData);
