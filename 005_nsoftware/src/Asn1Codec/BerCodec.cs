@@ -727,6 +727,7 @@ namespace Asn1Codec
 			}
 			else
 			{
+				IsIndefinite = false;
 				ContentLength = lengthByte;
 			}
 
@@ -1111,7 +1112,7 @@ namespace Asn1Codec
 				throw new MailException(EncodeErrorCode, "Error encoding.");
 			}
 
-			bool padded = bytes.Length > 1 && !(((bytes[0] & ByteMask) < 0x80));
+			bool padded = bytes.Length > 0 && !(((bytes[0] & ByteMask) < 0x80));
 
 			try
 			{
