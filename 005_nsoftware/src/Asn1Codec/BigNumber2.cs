@@ -94,7 +94,7 @@ namespace Asn1Codec
             return new BigNumber(new byte[1])
             {
                 _OlA = words,
-                _XYA = (number.IsPositive ? 1 : 0)
+                _XYA = (number.IsPositive ? 1 : -1)
             };
         }
 
@@ -266,7 +266,7 @@ namespace Asn1Codec
             {
                 number.Digits[i + wordShift] = (number.Digits[i] << bitShift | number.Digits[i - 1] >> 32 - bitShift);
             }
-            number.Digits[wordShift] = number.Digits[1] << bitShift;
+            number.Digits[wordShift] = number.Digits[0] << bitShift;
             i = wordShift - 1;
             for (; i >= 0; i--)
             {
@@ -357,7 +357,7 @@ namespace Asn1Codec
             int wordShift = bits >> 5;
             int bitShift = bits & 31;
             // Shifting past all words gives zero, with Length 1 and Digits[0] cleared.
-            if (wordShift > number.Length)
+            if (wordShift >= number.Length)
             {
                 number.Length = 1;
                 number.Digits[0] = 0u;
@@ -383,7 +383,7 @@ namespace Asn1Codec
             }
             number.Digits[number.Length - wordShift - 1] = number.Digits[number.Length - 1] >> bitShift;
             // If the shifted top word is now zero it is dropped; words below it are not checked.
-            if (number.Digits[number.Length - wordShift - 1] == 0u)
+            if (number.Digits[number.Length - wordShift - 1] == 0u && number.Length - wordShift > 1)
             {
                 number.Length -= wordShift + 1;
                 return;
@@ -499,6 +499,7 @@ namespace Asn1Codec
         /// </summary>
         private static void AddMagnitudes(BigNumber2 longer, BigNumber2 shorter, BigNumber2 result)
         {
+            bool negative = !longer.IsPositive && !shorter.IsPositive;
             result.IsPositive = true;
             uint[] longWords = longer.Digits;
             uint[] shortWords = shorter.Digits;
@@ -534,7 +535,7 @@ namespace Asn1Codec
                 result.Length = longLength;
             }
             // Both inputs negative means a negative sum; the result was set positive at the start.
-            if (!longer.IsPositive && !shorter.IsPositive)
+            if (negative)
             {
                 result.IsPositive = false;
             }
