@@ -26,7 +26,7 @@ internal class BitOutputBuffer {
 
   public void ResetBuffer ()
   {
-    readIndex = writeIndex = bitCount = 0;
+    readIndex = writeIndex = bitCount = bitAccumulator = 0;
   }
 
   public void GrowBuffer ()
