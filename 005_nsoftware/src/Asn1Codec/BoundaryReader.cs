@@ -40,9 +40,9 @@ namespace Asn1Codec{
 			while(true){
 				index = Asn1Codec.ByteBuffer.IndexOf(buffer,boundaryBytes,index,dataEnd); 
 				// When requireBoundaryEnd is set, a match counts only if the next byte is '-', CR,
-				// LF, space or tab. A match at the very end of the buffer is accepted without that
+				// LF, space or tab. A match at the very end of the valid data is accepted without that
 				// check.
-				if(!requireBoundaryEnd || index == -1 || buffer.Length <= index+boundaryBytes.Length) break;
+				if(!requireBoundaryEnd || index == -1 || dataEnd <= index+boundaryBytes.Length) break;
 				var next = buffer[index+boundaryBytes.Length];
 				if(next==(byte)'-' || next == (byte)'\r' || next == (byte)'\n' || next == (byte)' ' || next == (byte)'\t') break;
 				index+=boundaryBytes.Length;
@@ -120,7 +120,7 @@ namespace Asn1Codec{
 				boundaryFound = true;
 				return -2;
 			}
-			if(position == searchLimit){ 
+			if(position >= searchLimit){ 
 				RefillBuffer();
 				FindBoundary();
 				return ReadByte();
