@@ -35,7 +35,7 @@ namespace Asn1Codec
                 this.chunks.Add(CodecUtilities.SliceBytes(buffer, offset, count));
                 this.bufferedLength += count;
                 SystemUtil.PulseAll(this.syncRoot);
-                while (this.bufferedLength > (long)8388608)
+                while (!this.closed && this.bufferedLength > (long)8388608)
                 {
                     SystemUtil.WaitWithTimeout(this.syncRoot, 20);
                 }
@@ -86,8 +86,8 @@ namespace Asn1Codec
                         this.session.Reset2();
                     }
                 }
+                this.bufferedLength -= (long)total;
             }
-            this.bufferedLength -= (long)total;
             return total;
         }
 
