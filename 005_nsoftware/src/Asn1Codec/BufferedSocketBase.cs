@@ -204,7 +204,17 @@ namespace Asn1Codec
             {
                 // The buffer only grows, and always to size + 1, so a chunk of bufferSize bytes
                 // fits while the one reserved empty slot stays free.
-                if (size >= ringBuffer.Length) ringBuffer = new byte[size + 1];
+                if (size >= ringBuffer.Length)
+                {
+                    int used = WrapIndex(writePosition, -readStart);
+                    int scanned = WrapIndex(readPosition, -readStart);
+                    byte[] grown = new byte[size + 1];
+                    CopyFromRing(grown, used);
+                    ringBuffer = grown;
+                    readStart = 0;
+                    readPosition = scanned;
+                    writePosition = used;
+                }
                 bufferSize = size;
                 if (autoFlush) Reset2();
             }
