@@ -29,15 +29,16 @@ namespace Asn1Codec {
 		}
 
 		public override void Write(byte[] e, int o, int @as) {
-			// The buffer grows to ReadPosition plus the write length, but the write starts at
-			// ReadPosition and so replaces unread bytes rather than appending after them.
-			if (@as + ReadPosition > Buffer.Length) {
+			// The buffer grows by the write length and the new bytes are appended after the
+			// bytes already held, so unread data is kept.
+			int end = Buffer.Length;
+			if (@as + end > Buffer.Length) {
 				byte[] array = new byte[Buffer.Length];
 				ArrayUtil._CRB(Buffer, 0, array, 0, Buffer.Length);
-				Buffer = new byte[@as + ReadPosition];
+				Buffer = new byte[@as + end];
 				ArrayUtil._CRB(array, 0, Buffer, 0, array.Length);
 			}
-			ArrayUtil._CRB(e, o, Buffer, ReadPosition, @as);
+			ArrayUtil._CRB(e, o, Buffer, end, @as);
 		}
 
 		public override int ReadByte() {
