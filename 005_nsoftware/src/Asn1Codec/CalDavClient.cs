@@ -425,7 +425,9 @@ internal class CalDavClient : DavClient {
     }
     public void PostEvent(string resourceUrl) {
         EnsureClientBinding();
+        string eventUrl = url;
         ClearResponse();
+        url = eventUrl;
         PrepareRequest();
         SetContentType("text/calendar");
         SetUrlBase(CreateRequestBuffer().GetText());
@@ -1241,7 +1243,7 @@ internal class CalDavClient : DavClient {
                         data = reader.GetRawText();
                     }
                     ReadComponent(reader, componentPath);
-                    RaiseEventDetails(url.Length > 0 ? url : resourceUrl, status, currentEtag, data);
+                    RaiseEventDetails(resourceUrl, status, currentEtag, data);
                     ProcessPending();
                 }
             }
