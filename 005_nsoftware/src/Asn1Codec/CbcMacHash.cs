@@ -22,11 +22,11 @@ namespace Asn1Codec
 	  }
 
     /// <summary>
-    /// Defaults to a 16-byte all-zero IV, zero padding and a hash size of half the cipher's block
+    /// Defaults to a 16-byte all-zero IV, zero padding and a hash size of the cipher's block
     /// size in bits.
     /// </summary>
     public CbcMacHash(SymmetricAlgorithmBase cipher, byte[] key)
-      : this(cipher, key, new byte[16], cipher.GetBlockSize() / 2, System.Security.Cryptography.PaddingMode.Zeros)
+      : this(cipher, key, new byte[16], cipher.GetBlockSize(), System.Security.Cryptography.PaddingMode.Zeros)
     {
 	  }
 
