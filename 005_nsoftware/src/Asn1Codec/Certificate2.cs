@@ -476,15 +476,16 @@ namespace Asn1Codec
 			// failure while reading, ends in error 288.
 			if (_pkcs12 == null)
 			{
-				_pkcs12 = new Pkcs12Store2();
+				Pkcs12Store2 pkcs12 = new Pkcs12Store2();
 				if (_store is WindowsCertificateStore)
 				{
 					WindowsCertificateStore windowsStore = (WindowsCertificateStore)_store;
 					try
 					{
 						byte[] data = windowsStore.ReadData(_storePassword);
-						_pkcs12.LoadWithPassword(data, _storePassword);
-						_pkcs12.SelectBySubject(_subject);
+						pkcs12.LoadWithPassword(data, _storePassword);
+						pkcs12.SelectBySubject(_subject);
+						_pkcs12 = pkcs12;
 						return _pkcs12;
 					}
 					catch (Exception)
