@@ -1820,6 +1820,10 @@ namespace Asn1Codec
 					}
 				}
 				// same one not found: add new one
+				if (value == null || value.Length == 0)
+				{
+					return;
+				}
 				customExtensions.Add((object)new BinaryAttachment(oid, value, false));
 			}
 
