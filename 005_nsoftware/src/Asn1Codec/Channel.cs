@@ -342,20 +342,19 @@ namespace Asn1Codec {
 			// The image block is written only when title, URL and link are all non-empty;
 			// description, height and width are optional.
 			if(!((GetImageTitle().Length==0  ||  GetImageUrl().Length==0  ||  GetImageLink().Length==0))) {
-				// Values are appended as they are, without escaping, so markup in them lands in
-				// the output unchanged.
+				// Values are escaped before they are appended, so markup in them is written as text.
 				sb.Append("<image>\r\n"+
-						"<title>"+GetImageTitle()+"</title>\r\n");
-				sb.Append("<url>"+GetImageUrl()+"</url>\r\n");
-				sb.Append("<link>"+GetImageLink()+"</link>\r\n");
+						"<title>"+XmlEscape(GetImageTitle())+"</title>\r\n");
+				sb.Append("<url>"+XmlEscape(GetImageUrl())+"</url>\r\n");
+				sb.Append("<link>"+XmlEscape(GetImageLink())+"</link>\r\n");
 				if(GetImageDescription().Length>0) {
-					sb.Append("<description>"+GetImageDescription()+"</description>\r\n");
+					sb.Append("<description>"+XmlEscape(GetImageDescription())+"</description>\r\n");
 				}
 				if(GetImageHeight().Length>0) {
-					sb.Append("<height>"+GetImageHeight()+"</height>\r\n");
+					sb.Append("<height>"+XmlEscape(GetImageHeight())+"</height>\r\n");
 				}
 				if(GetImageWidth().Length>0) {
-					sb.Append("<width>"+GetImageWidth()+"</width>\r\n");
+					sb.Append("<width>"+XmlEscape(GetImageWidth())+"</width>\r\n");
 				}
 				sb.Append("</image>\r\n");
 			}
@@ -368,11 +367,15 @@ namespace Asn1Codec {
 				// The element is written in lowercase as textinput, though values are addressed as
 				// textInput.
 				sb.Append("<textinput>\r\n"+
-						"<description>"+GetTextInputDescription()+"</description>\r\n");
-				sb.Append("<link>"+GetTextInputLink()+"</link>\r\n");
-				sb.Append("<name>"+GetTextInputName()+"</name>\r\n");
-				sb.Append("<title>"+GetTextInputTitle()+"</title>\r\n</textinput>\r\n");
+						"<description>"+XmlEscape(GetTextInputDescription())+"</description>\r\n");
+				sb.Append("<link>"+XmlEscape(GetTextInputLink())+"</link>\r\n");
+				sb.Append("<name>"+XmlEscape(GetTextInputName())+"</name>\r\n");
+				sb.Append("<title>"+XmlEscape(GetTextInputTitle())+"</title>\r\n</textinput>\r\n");
 			}
+		}
+
+		private static string XmlEscape(string s) {
+			return s.Replace("&","&amp;").Replace("<","&lt;").Replace(">","&gt;");
 		}
 
 		/// <summary>
