@@ -35,6 +35,7 @@ namespace Asn1Codec
 			IntPtr prependPointer = IntPtr.Zero;
 			IntPtr appendPointer = IntPtr.Zero;
 			IntPtr hashNamePointer = IntPtr.Zero;
+			GCHandle parametersHandle = default(GCHandle);
 
 			// Three descriptors in order: hash name, prepend bytes, append bytes. They are filled
 			// only for the hash KDF.
@@ -140,9 +141,10 @@ namespace Asn1Codec
 					parameters[2].ParamPointer = appendPointer;
 	
 					kdfParameters.BufferType = parameters.Length;
-					// Takes the address of the managed parameters array and hands it to native
+					// Pins the managed parameters array and hands its address to native
 					// code.
-					kdfParameters.BufferPointer = Marshal.UnsafeAddrOfPinnedArrayElement(parameters, 0);
+					parametersHandle = GCHandle.Alloc(parameters, GCHandleType.Pinned);
+					kdfParameters.BufferPointer = parametersHandle.AddrOfPinnedObject();
 					kdfParameters.BufferLength = 0;
 				}
 
@@ -169,6 +171,9 @@ namespace Asn1Codec
 			}
 			finally
 			{
+				if(parametersHandle.IsAllocated)
+					parametersHandle.Free();
+
 				if(hashNamePointer != IntPtr.Zero)
 					Marshal.FreeCoTaskMem(hashNamePointer);
 
