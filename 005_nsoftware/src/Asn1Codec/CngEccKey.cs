@@ -1420,6 +1420,8 @@ internal class CngEccKey: AsymmetricAlgorithm{
     if (derivationFunction >= 7 && derivationFunction <= 11) {
       ((KeyedHashAlgorithm)hash).Key = kdfParams;
     }
+    if (prependagreement == null) prependagreement = EmptyBytes;
+    if (appenddata == null) appenddata = EmptyBytes;
     hash.TransformBlock(prependagreement, 0, prependagreement.Length, prependagreement, 0);
     hash.TransformBlock(secAgreement, 0, secAgreement.Length, secAgreement, 0);
     hash.TransformFinalBlock(appenddata, 0, appenddata.Length);
@@ -1583,7 +1585,7 @@ internal class CngEccKey: AsymmetricAlgorithm{
     if (applyCofactor && curve.Cofactor > 1) {
       BigNumber2 d1 = new BigNumber2();
       BigNumber2.CopyFrom(ref d1, d);
-      for (int i = 2; i < curve.Cofactor; i++) {
+      for (int i = 1; i < curve.Cofactor; i++) {
         BigNumber2.Add(d, d1, d);
       }
     }
@@ -1893,7 +1895,7 @@ internal class CngEccKey: AsymmetricAlgorithm{
       if (blocks > 0) {
         dst = new byte[blocks * blockSize];
         int dstIndex = 0;
-        _hmac.TransformBlock(src, srcIndex, dst.Length, src, 0);
+        _hmac.TransformBlock(src, srcIndex, dst.Length, src, srcIndex);
         while (blocks > 0) {
           int done;
           try {
@@ -1903,11 +1905,12 @@ internal class CngEccKey: AsymmetricAlgorithm{
             throw new InvalidPaddingException(ex.Message);
           }
           dstIndex += done;
-          srcIndex += done;
-          srcLength -= done;
-          available -= done;
+          srcIndex += dst.Length;
+          srcLength -= dst.Length;
+          available -= dst.Length;
           blocks = available / blockSize - 1;
         }
+        Array.Resize(ref dst, dstIndex);
       }
     }
     _pending = new byte[srcLength];
@@ -1927,17 +1930,19 @@ internal class CngEccKey: AsymmetricAlgorithm{
     int num2 = _pending.Length - num1;
     byte[] dst = EmptyBytes;
     if (num2 > 0) {
+      _hmac.TransformBlock(_pending, 0, num2, _pending, 0);
+    }
+    byte[] numArray = ComputeMac(_hmac, _macSharedInfo, _includeEphemeralKey);
+    if (!MacEquals(numArray, 0, _pending, num2, numArray.Length)) {
+      throw new InvalidPaddingException("Failed to decrypt.");
+    }
+    if (num2 > 0) {
       try {
         dst = _cipherTransform.TransformFinalBlock(_pending, 0, num2);
       }
       catch (Exception ex) {
         throw new InvalidPaddingException(ex.Message);
       }
-      _hmac.TransformBlock(_pending, 0, num2, _pending, 0);
-    }
-    byte[] numArray = ComputeMac(_hmac, _macSharedInfo, _includeEphemeralKey);
-    if (!MacEquals(numArray, 0, _pending, num2, numArray.Length)) {
-      throw new InvalidPaddingException("Failed to decrypt.");
     }
     return dst;
   }
@@ -2245,7 +2250,7 @@ internal class CngEccKey: AsymmetricAlgorithm{
       digest.TransformFinalBlock(otherInfo, 0, otherInfo.Length);
       byte[] digestBytes = CryptoHelper.GetHashValue(digest);
       if(i == iterations) {
-        Array.Copy(digestBytes, 0, rgbOutput, outOffset, length - (outputLength * (i - 1)));
+        Array.Copy(digestBytes, 0, rgbOutput, outOffset, length - outOffset);
       }
       else {
         Array.Copy(digestBytes, 0, rgbOutput, outOffset, outputLength);
