@@ -90,7 +90,7 @@ internal class CodecStream : ScriptedSession {
       }
       if ( result != null )
       {
-        result.SetCloseUnderlying ( leaveOpen );
+        result.SetCloseUnderlying ( !leaveOpen );
       }
       return result;
     }
@@ -332,6 +332,7 @@ internal class CodecStream : ScriptedSession {
       inputQueue = null;
     }
     input = null;
+    headerSkipper = null;
     collected._WxA ();
     collecting = false;
   }
