@@ -225,7 +225,7 @@ builder._IPc("\r\n");break;case '\t':case ' ':switch(previous){case '\n':case '\
 break;}
 previous='\0';continue;default:builder._ZbB(current);break;}
 previous=current;}return builder._1KB();}
-public static string TrimChars(string text,char[] trimChars){if(IsNullOrEmpty(text)){return EmptyString;}if((trimChars==null)||(trimChars.Length==0)){return text;}int start=0;for(int i=0;i<text.Length;i++){char current=text[i];bool found=false;for(int j=0;j<trimChars.Length;j++){if(current==trimChars[j]){found=true;break;}}
+public static string TrimChars(string text,char[] trimChars){if(IsNullOrEmpty(text)){return EmptyString;}if((trimChars==null)||(trimChars.Length==0)){return text;}int start=text.Length;for(int i=0;i<text.Length;i++){char current=text[i];bool found=false;for(int j=0;j<trimChars.Length;j++){if(current==trimChars[j]){found=true;break;}}
 if(!found){start=i;break;}}
 int last=text.Length-1;for(int i=text.Length-1;i>=0;i--){char current=text[i];bool found=false;for(int j=0;j<trimChars.Length;j++){if(current==trimChars[j]){found=true;break;}}
 if(!found){last=i;break;}}
@@ -237,7 +237,7 @@ return SubstringRange(text,start,last+1);}
 public static int RoundUpToMultiple(int value,int multiple){int remainder=value%multiple;if(remainder!=0){return value+(multiple-remainder);}
 return value;}
 public static string JoinWithSeparator(string separator,string[] items){return JoinWithSeparatorRange(separator,items,0,(items!=null)?items.Length:0);}
-public static string JoinWithSeparatorRange(string separator,string[] items,int start,int limit){if(items==null){return EmptyString;}limit=System.Math.Min(limit,items.Length-start);TextBuilder builder=new TextBuilder();for(;start<limit;start++){if(start!=0){builder._IPc(separator);}
+public static string JoinWithSeparatorRange(string separator,string[] items,int start,int limit){if(items==null){return EmptyString;}limit=System.Math.Min(limit,items.Length-start);int first=start;limit+=start;TextBuilder builder=new TextBuilder();for(;start<limit;start++){if(start!=first){builder._IPc(separator);}
 builder._IPc(items[start]);}return builder._1KB();}
 /// <summary>
 /// A delimiter ends a part; trim strips whitespace from both ends of each part. Empty parts are
