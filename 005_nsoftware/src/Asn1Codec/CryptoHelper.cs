@@ -509,7 +509,7 @@ namespace Asn1Codec {
 					rsa.ImportParameters((RSAParameters)key);
 					return rsa.VerifyHashCore(hash, hashAlgorithm, signature, flag, mgfHashAlgorithm, saltLength, useHashName);
 				} else if (key is EcKeyData ) {
-					CngEccKey eccKey = (CngEccKey)CreateAsymmetricAlgorithm("ECDSA");
+					CngEccKey eccKey = (CngEccKey)CreateAsymmetricAlgorithm(((EcKeyData)key)._HXB() ? "EdDSA" : "ECDSA");
 					eccKey.ImportKey((EcKeyData)key);
 					return eccKey.VerifyHash(hash, signature);
 				}
@@ -772,7 +772,7 @@ namespace Asn1Codec {
 
 			for (int i = 0; i < legalSizes.Length; i++) {
 				KeySizes sizes = legalSizes[i];
-				if (size >= GetMinSize(sizes) && size <= GetMaxSize(sizes) && (size - GetMinSize(sizes)) % GetSkipSize(sizes) == 0) {
+				if (size >= GetMinSize(sizes) && size <= GetMaxSize(sizes) && (GetSkipSize(sizes) == 0 ? size == GetMinSize(sizes) : (size - GetMinSize(sizes)) % GetSkipSize(sizes) == 0)) {
 					return true;
 				}
 			}
@@ -851,7 +851,7 @@ namespace Asn1Codec {
 				if (lastLength == 0) {
 					lastLength = Math.Min(available, lastBlock.Length);
 				}
-				Array.Copy(buffer, available - lastLength, lastBlock, 0, lastLength);
+				Array.Copy(buffer, offset + available - lastLength, lastBlock, 0, lastLength);
 				available -= lastLength;
 				hasLastBlock = true;
 				written = transform.TransformBlock(buffer, offset, available, buffer, 0);
