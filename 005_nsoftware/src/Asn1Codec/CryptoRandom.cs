@@ -15,7 +15,7 @@ namespace Asn1Codec
 		public override int Next()
 		{
 			NextBytes(scratch);
-			return BitConverter.ToInt32(scratch, 0);
+			return (int)(BitConverter.ToUInt32(scratch, 0) % int.MaxValue);
 		}
 
 		public override int Next(int maxValue)
