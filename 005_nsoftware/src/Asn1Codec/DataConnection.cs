@@ -621,10 +621,10 @@ namespace Asn1Codec
                     }
                     if (this.compressor != null)
                     {
-                      // The compressed result replaces buffer. The next Read then fills the buffer
-                      // that CompressChunk returned, whose length can differ from the first one.
-                      buffer = this.compressor.CompressChunk(buffer, 0, read);
-                      this.SendData(buffer, 0, buffer.Length, 3);
+                      // The compressed result goes to its own array, so the next Read fills the
+                      // original buffer.
+                      byte[] compressed = this.compressor.CompressChunk(buffer, 0, read);
+                      this.SendData(compressed, 0, compressed.Length, 3);
                     }
                     else
                     {
