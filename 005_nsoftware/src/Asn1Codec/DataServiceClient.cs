@@ -738,6 +738,7 @@ namespace Asn1Codec
           if (this.jsonParser.GetCurrentDepth() == 1)
           {
             this.entries.Clear();
+            this.skipToken = "";
             int childIndex = 1;
             // The children of the JSON root are walked by position, so the "value" array and
             // "@odata.nextLink" are both found whatever order they come in.
@@ -848,6 +849,7 @@ namespace Asn1Codec
         if (EqualsIgnoreCase(rootName, "feed"))
         {
           this.entries.Clear();
+          this.skipToken = "";
           this.xmlReader.SetXPath("/feed");
           this.queryState.SetRoot(this.xmlReader.CurrentNode);
           XPathNode current = this.xmlReader.CurrentNode.GetFirstChild();
@@ -890,12 +892,14 @@ namespace Asn1Codec
                   try
                   {
                     // A count that cannot be parsed becomes zero and does not fail the whole feed.
+                    this.xmlReader.SetXPath("/feed/count");
                     this.totalCount = CodecUtilities.ParseTrimmedInt(this.xmlReader.GetXText());
                   }
                   catch (System.Exception)
                   {
                     this.totalCount = 0;
                   }
+                  this.xmlReader.SetXPath("/feed");
                 }
               }
             }
@@ -1156,9 +1160,9 @@ namespace Asn1Codec
             {
               return null;
             }
-            if (b && index >= 0 && index < this.GetEntryCount())
+            if (b && index > 0 && index <= this.GetEntryCount())
             {
-              return (AtomEntry2) this.entries.Get(index);
+              return (AtomEntry2) this.entries.Get(index - 1);
             }
             else if (!b && index > 0 && index <= this.GetEntryCount())
             {
@@ -1482,7 +1486,18 @@ namespace Asn1Codec
           }
         }
       }
-      this.SendTextRequest(action, o, a);
+      try
+      {
+        this.SendTextRequest(action, o, a);
+      }
+      finally
+      {
+        // A method name override set above applies to this request only.
+        if (EqualsIgnoreCase(e, "MERGE") || (action == 1 && !EqualsIgnoreCase(e, "GET")))
+        {
+          this.SetHttpMethod("");
+        }
+      }
     }
 
     //delete entity from server
@@ -1499,7 +1514,10 @@ namespace Asn1Codec
       this.SendTextRequest(6, str1, "");
       // The local entry is removed only after the request succeeded, since a failed request throws
       // before reaching this line.
-      this.entries.RemoveAt(this.entryIndex);
+      if (this.entryIndex < this.entries.Count())
+      {
+        this.entries.RemoveAt(this.entryIndex);
+      }
       if (this.entryIndex >= this.entries.Count())
       {
           // Removing the last entry calls SetEntryIndex(-1), which clears the list and gives a
