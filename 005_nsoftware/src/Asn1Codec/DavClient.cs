@@ -216,7 +216,7 @@ namespace Asn1Codec {
         throw new MailException(202,"Invalid DAVPropertyIndex.");
       }
       if(properties.Get(e)==null) {
-        properties.SetAt(new LockInfo(),e);
+        properties.SetAt(new DavProperty(),e);
       }
     }
     internal void ClearProperties() {
@@ -385,7 +385,7 @@ namespace Asn1Codec {
       // A lock token means a refresh of an existing lock, sent with only the If header; a new lock
       // needs the lockinfo body.
       if(lockToken.Length==0) {
-        SetPostData(CodecUtilities.EncodeLatin1Bytes(BuildLockInfo()));
+        SetPostData(CodecUtilities.EncodeUtf8Direct(BuildLockInfo()));
       }
       try {
         base.ExecuteAction(2);
@@ -707,7 +707,7 @@ namespace Asn1Codec {
       SetContentType("text/xml; charset=\"utf-8\"");
       SetHttpMethod(o);
       base.SetUrl(e);
-      SetPostData(CodecUtilities.EncodeLatin1Bytes(@as));
+      SetPostData(CodecUtilities.EncodeUtf8Direct(@as));
       // While requestState is 1, OnData passes the incoming body text to the multistatus parser;
       // the finally block sets it back to 0 so later transfers are not parsed as multistatus.
       requestState=1;
