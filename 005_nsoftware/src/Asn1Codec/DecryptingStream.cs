@@ -44,11 +44,12 @@ namespace Asn1Codec {
 				return;
 			}
 
+			int read;
 			if (tailOffset > -1) {
 				Support.ArrayUtil.Copy(buffer, tailOffset, buffer, 0, tailLength);
 				// The held-back tail moves to the front, and new ciphertext is read after it so
 				// block alignment holds.
-				count = inner.Read(buffer, tailLength, buffer.Length - tailLength);
+				read = count = inner.Read(buffer, tailLength, buffer.Length - tailLength);
 				if (count < 0) {
 					count = 0;
 				}
@@ -64,7 +65,7 @@ namespace Asn1Codec {
 
 				tailOffset = count == 0 ? 0 : count - tailLength;
 			} else {
-				count = inner.Read(buffer, 0, buffer.Length);
+				read = count = inner.Read(buffer, 0, buffer.Length);
 				tailLength = count % blockSize;
 				if (tailLength == 0) {
 					tailLength = blockSize;
@@ -74,7 +75,7 @@ namespace Asn1Codec {
 			}
 
 			// Only the data before the tail is decrypted now. When nothing precedes the tail,
-			// input has ended and Finish handles the final block.
+			// more input is read, or Finish handles the final block once input has ended.
 			if (count > 0 && tailOffset > 0) {
 				byte[] decrypted = new byte[tailOffset];
 				try {
@@ -89,6 +90,9 @@ namespace Asn1Codec {
 					Fill();
 					return;
 				}
+			} else if (read > 0) {
+				Fill();
+				return;
 			} else {
 				Finish();
 			}
