@@ -183,10 +183,13 @@ namespace Asn1Codec {
 					quoteDepth--;
 				}
 			}
-			// With no closing comma the value runs to the last character; SubstringRange decides
-			// whether that character is included.
+			// With no closing comma the value runs to the end of the challenge, less a closing
+			// quote if there is one.
 			if (end == -1) {
-				end = challenge.Length - 1;
+				end = challenge.Length;
+				if (end > start && challenge[end - 1] == '"') {
+					end--;
+				}
 			}
 			return CodecUtilities.SubstringRange(challenge, start, end);
 		}
