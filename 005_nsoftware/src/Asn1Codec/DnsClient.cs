@@ -134,6 +134,15 @@ namespace Asn1Codec {
 		}
 
 		public ObjectList CurrentRecordSet() {
+			if (recordSource == SourceAll) {
+				ObjectList all = new ObjectList();
+				for (int i = 0; i < recordSets.Length; i++) {
+					for (int j = 0; j < recordSets[i].GetCount(); j++) {
+						all.Add(recordSets[i].ItemAt(j));
+					}
+				}
+				return all;
+			}
 			return recordSets[recordSource];
 		}
 
@@ -543,7 +552,7 @@ namespace Asn1Codec {
 				PathNode questions = GetJsonNode(json, "/json/Question");
 				PathNode answers = GetJsonNode(json, "/json/Answer");
 				PathNode additional = GetJsonNode(json, "/json/Additional");
-				PathNode authority = GetJsonNode(json, "/json/authority");
+				PathNode authority = GetJsonNode(json, "/json/Authority");
 				// list the counts of each section
 				Log("\t\tquestions = ").Log("" + questions.GetItemCount()).Log(", answers = ").Log("" + answers.GetItemCount());
 				Log(", authority records = ").Log("" + authority.GetItemCount()).Log(", additional = ").Log("" + additional.GetItemCount());
@@ -908,6 +917,7 @@ namespace Asn1Codec {
 		private TcpClientControl tcp;
 		private int remainingLength;
 		private int lengthBytesRead;
+		private ByteBuffer pending = new ByteBuffer();
 
 		public ClientEventAdapter(DnsClient client, TcpClientControl tcp) {
 			this.client = client;
@@ -919,6 +929,7 @@ namespace Asn1Codec {
 		public void SendMessage(byte[] message) {
 			remainingLength = 0;
 			lengthBytesRead = 0;
+			pending.Clear();
 
 			ByteBuffer packet = new ByteBuffer();
 			packet.AppendByte((byte)((message.Length >> 8) & 255));
@@ -951,9 +962,12 @@ namespace Asn1Codec {
 					Array.Copy(text, offset, payload, 0, payload.Length);
 					text = payload;
 				}
-				client.OnDataIn(text, tcp.GetRemoteHost(), tcp.GetRemotePort());
+				pending.AppendBytes(text);
 				remainingLength -= text.Length;
 				if (remainingLength <= 0) {
+					byte[] message = pending.GetBytes();
+					pending.Clear();
+					client.OnDataIn(message, tcp.GetRemoteHost(), tcp.GetRemotePort());
 					try {
 						tcp.DisconnectInternal(false, false);
 					}
