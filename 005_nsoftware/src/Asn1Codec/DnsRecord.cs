@@ -126,7 +126,7 @@ internal class DnsRecord : CloneableBase {
 		return CodecUtilities.EncodeUtf8Bytes(textData);
 	}
 	public string GetName() {
-		if (messageData != null) {
+		if (messageData != null || values.Count > 0) {
 			return messageName;
 		}
 		return textName;
@@ -159,13 +159,13 @@ internal class DnsRecord : CloneableBase {
 		return recordTypes[GetRecordType()].FieldNames[fieldIndex];
 	}
 	public int GetClass() {
-		if (messageData != null) {
+		if (messageData != null || values.Count > 0) {
 			return messageClass;
 		}
 		return textClass;
 	}
 	public int GetRecordType() {
-		if (messageData != null) {
+		if (messageData != null || values.Count > 0) {
 			return messageType;
 		}
 		return textType;
@@ -183,7 +183,10 @@ internal class DnsRecord : CloneableBase {
 		string[] names = recordTypes[GetRecordType()].FieldNames;
 		for (int index = 0; index < names.Length; index++) {
 			if (CodecUtilities.EqualsIgnoreCase(fieldName, names[index])) {
-				return GetFieldBytes(index);
+				fieldBuffer.Clear();
+				byte[] bytes = GetFieldBytes(index);
+				fieldBuffer.Clear();
+				return bytes;
 			}
 		}
 		throw new MailException(221, "No such field exists for this record type.");
@@ -419,7 +422,7 @@ internal class DnsRecord : CloneableBase {
 							fieldBuffer.Clear();
 							byte mask = 128;
 							int port = 0;
-							for (; offset < messageData.Length; offset++) {
+							for (; offset < dataOffset + dataLength; offset++) {
 								for (int bit = 0; bit < 8; bit++) {
 									if ((messageData[offset] & mask >> bit) != 0) {
 										if (fieldBuffer.Length() > 0) {
@@ -458,11 +461,11 @@ internal class DnsRecord : CloneableBase {
 						fieldBuffer.Append(CodecUtilities.EncodeUtf8Bytes(CodecUtilities.DecodeIntBigEndian(messageData, offset, 2) + ""));
 						offset += 2;
 						if (index != 1) {
-							offset = ReadName(messageData, offset, fieldBuffer);
+							offset = ReadCharacterString(messageData, offset, fieldBuffer);
 							if (index != 2) {
-								offset = ReadName(messageData, offset, fieldBuffer);
+								offset = ReadCharacterString(messageData, offset, fieldBuffer);
 								if (index != 3) {
-									offset = ReadName(messageData, offset, fieldBuffer);
+									offset = ReadCharacterString(messageData, offset, fieldBuffer);
 									if (index != 4) {
 										offset = ReadName(messageData, offset, fieldBuffer);
 									}
@@ -495,10 +498,11 @@ internal class DnsRecord : CloneableBase {
 					fieldBuffer.Append(CodecUtilities.EncodeUtf8Bytes(prefixLength + ""));
 					if (index != 0) {
 						offset++;
+						int suffixLength = (128 - prefixLength + 7) / 8;
 						fieldBuffer.Clear();
-						fieldBuffer.Append(CodecUtilities.EncodeUtf8Bytes(CodecUtilities.DecodeLatin1Range(messageData, offset, RecordTypeTxt - prefixLength) + ""));
+						fieldBuffer.Append(CodecUtilities.EncodeUtf8Bytes(CodecUtilities.DecodeLatin1Range(messageData, offset, suffixLength) + ""));
 						if (index != 1) {
-							ReadName(messageData, RecordTypeTxt, fieldBuffer);
+							ReadName(messageData, offset + suffixLength, fieldBuffer);
 						}
 					}
 					break;
@@ -521,6 +525,11 @@ internal class DnsRecord : CloneableBase {
 	private static int ReadName(byte[] data, int offset, ByteBuffer output) {
 		output.Clear();
 		return ReadNameCore(data, offset, output, true);
+	}
+	private static int ReadCharacterString(byte[] data, int offset, ByteBuffer output) {
+		output.Clear();
+		output.Append(CodecUtilities.SliceBytes(data, offset + 1, data[offset] & 255));
+		return offset + 1 + (data[offset] & 255);
 	}
 	private static int ReadNameCore(byte[] data, int offset, ByteBuffer output, bool recurse) {
 		// position just past the first compression pointer, once one has been followed
