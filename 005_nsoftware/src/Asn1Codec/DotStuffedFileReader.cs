@@ -39,12 +39,12 @@ namespace Asn1Codec {
 				// The position stays put, so the next pass copies the original dot after the
 				// inserted one.
 				if ((buffer[bufferPosition] == Dot) && atLineStart) {
-					destination[i++] = Dot;
+					destination[offset + i++] = Dot;
 					atLineStart = false;
 				}
 				else {
 					atLineStart = (buffer[bufferPosition] == LineFeed);
-					destination[i++] = buffer[bufferPosition++];
+					destination[offset + i++] = buffer[bufferPosition++];
 				}
 			}
 			bufferedCount = max - bufferPosition;
