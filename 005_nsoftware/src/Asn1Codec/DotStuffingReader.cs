@@ -51,12 +51,12 @@ namespace Asn1Codec {
 				// bufferPosition is not advanced here, so the same dot is copied again on the next
 				// pass with atLineStart now false.
 				if ((buffer[bufferPosition] == Dot) && atLineStart) {
-					destination[i++] = Dot;
+					destination[offset + i++] = Dot;
 					atLineStart = false;
 				}
 				else {
 					atLineStart = (buffer[bufferPosition] == LineFeed);
-					destination[i++] = buffer[bufferPosition++];
+					destination[offset + i++] = buffer[bufferPosition++];
 				}
 			}
 
