@@ -365,6 +365,13 @@ namespace Asn1Codec {
     }
     public override void GetNonZeroBytes(System.Byte[] data) {
       GetBytes(data);
+      System.Byte[] single = new System.Byte[1];
+      for (System.Int32 i = 0; i < data.Length; i++) {
+        while (data[i] == 0) {
+          GetBytes(single);
+          data[i] = single[0];
+        }
+      }
     }
     public override void GetBytes(System.Byte[] data) {
       Generate(data, null);
