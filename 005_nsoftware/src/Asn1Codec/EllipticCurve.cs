@@ -75,8 +75,8 @@ namespace Asn1Codec
 				return false;
 			}
 			EllipticCurve curve = (EllipticCurve)o;
-			// The seed arrays are compared with object.Equals.
-			return this.field.Equals(curve.field) && this.a.Equals(curve.a) && this.b.Equals(curve.b) && object.Equals(this.seed, curve.seed);
+			// The seed arrays are compared by content.
+			return this.field.Equals(curve.field) && this.a.Equals(curve.a) && this.b.Equals(curve.b) && (this.seed == null ? curve.seed == null : curve.seed != null && System.Linq.Enumerable.SequenceEqual(this.seed, curve.seed));
 		}
 		public override int GetHashCode()
 		{
