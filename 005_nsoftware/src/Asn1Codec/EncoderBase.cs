@@ -101,7 +101,7 @@ internal abstract class EncoderBase {
 
   protected internal int ReadInputByte ()
   {
-    if ( IsInputConsumed () )
+    if ( inputPos == inputEnd )
     {
       return -1;
     }
