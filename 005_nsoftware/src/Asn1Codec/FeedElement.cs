@@ -54,7 +54,7 @@ namespace Asn1Codec {
 				for (XPathNode child = current.GetFirstChild(); child != null; child = child.GetNextSibling()) {
 					// Each child's raw source range is appended unparsed, so nested markup ends up
 					// inside text rather than as child elements.
-					content.Append(reader.GetRange(child.End, child.Line));
+					content.Append(reader.GetRange(child.Start, child.Index));
 				}
 			}
 			text = content.Build();
