@@ -2503,7 +2503,7 @@ namespace Asn1Codec
 							}
 							finally
 							{
-								if (stopSslBeforeDisconnecting && activeSslMode == SslModeNone)
+								if (stopSslBeforeDisconnecting && activeSslMode != SslModeNone)
 								{
 									StopSsl();
 								}
