@@ -364,6 +364,16 @@ internal partial class FtpSession : ClientConnection
 			SendResponse(503, "Bad sequence of commands.");
 			return;
 		}
+		if (currentUser == null && !(command.Equals("USER") || command.Equals("PASS") || command.Equals("AUTH") || command.Equals("PBSZ") || command.Equals("PROT") || command.Equals("FEAT") || command.Equals("SYST") || command.Equals("HELP") || command.Equals("NOOP") || command.Equals("QUIT") || command.Equals("OPTS") || command.Equals("CLNT") || command.Equals("ABOR")))
+		{
+			SendResponse(530, "Please log in with USER and PASS.");
+			return;
+		}
+		if (dataConnection == null && (command.Equals("RETR") || command.Equals("STOR") || command.Equals("APPE") || command.Equals("STOU") || command.Equals("NLST") || command.Equals("LIST") || command.Equals("MLSD")))
+		{
+			SendResponse(425, "Use PORT or PASV first.");
+			return;
+		}
 		if (command.Equals("ABOR"))
 		{
 			if (CloseDataConnection(-1, "Connection closed; transfer aborted."))
