@@ -351,8 +351,14 @@ namespace Asn1Codec {
         pos++;
       }
 
-      // Returns to phase 0. The inputBlock and initVector contents are not cleared here.
+      // Returns to phase 0 with the gathering state cleared for the next message.
       ctx.roundCount = 0;
+      ctx.inputBlock = new byte[16];
+      ctx.initVector = new byte[16];
+      ctx.counter = 0;
+      ctx.isFinal = true;
+      ctx.low64 = 0;
+      ctx.high64 = 0;
     }
 
     private static ulong ReadUInt32(byte[] buffer, int offset) {
