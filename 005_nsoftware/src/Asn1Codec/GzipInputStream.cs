@@ -102,7 +102,7 @@ internal class GzipInputStream : DecoderStream {
     try
     {
       long position = sourceStream._4UA.Position;
-      sourceStream._4UA.Seek ( -4L, SeekOrigin.End );
+      sourceStream._4UA.Seek ( -8L, SeekOrigin.End );
       byte[] trailer = new byte[4];
       sourceStream.Read ( trailer, 0, 4 );
       expectedCrc = ConvertLittleEndian ( trailer, 0, 4 ) & 0xffffffffL;
