@@ -82,7 +82,7 @@ namespace Asn1Codec {
 		/// <summary>Update a block of this message digest.</summary>
 		public void UpdateRange(byte[] data, int offset, int count) {
 			try {
-				this.Algorithm.TransformBlock(data, offset, count, data, 0);
+				this.Algorithm.TransformBlock(data, offset, count, data, offset);
 			} catch (InvalidPaddingException ise) {
 				throw new MailException(ise);
 			}
