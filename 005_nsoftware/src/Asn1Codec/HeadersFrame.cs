@@ -352,7 +352,7 @@ namespace Asn1Codec
                     table.Add(name, value);
                     table.Resize(stream.GetConnection().GetHeaderTableSize());
                 }
-                else if ((first & 16) == 16)
+                else if ((first & 0xF0) == 16)
                 {
                     if (first != 16)
                     {
