@@ -198,8 +198,8 @@ namespace Asn1Codec {
         }
 
         /// <summary>
-        /// Only adds parts; a count smaller than the current size leaves the list as it is, so
-        /// Reset with 0 does not clear file variables.
+        /// Adds parts up to the count; a count smaller than the current size truncates the list,
+        /// so Reset with 0 clears file variables.
         /// </summary>
         private void GrowFileVariables(int count) {
             if (count < 0)
@@ -209,6 +209,8 @@ namespace Asn1Codec {
             if (count > fileVariables.Size())
                 for (int i = fileVariables.Size(); i < count; i++)
                     fileVariables.Add(new FormDataPart());
+            else
+                fileVariables.SetSize(count);
         }
 
         public void AppendFileVariable(FormDataPart part) {
