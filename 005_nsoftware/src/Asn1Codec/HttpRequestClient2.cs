@@ -552,7 +552,7 @@ namespace Asn1Codec
             // the total size is unknown, and PUT is used only when HttpMethod says so.
             if (!IsConnected2())
             {
-                string method = httpMethod;
+                string method = httpMethod.Length > 0 ? httpMethod : "POST";
                 pendingAction = method.Equals("PUT") ? ActionPut : ActionPost;
                 useChunkedEncoding = true;
                 keepAlive = true;
@@ -1027,8 +1027,6 @@ namespace Asn1Codec
             // 8443 gives "srv:8443".
             if (port == DefaultHttpPort) ret.Add(host);
             else ret.Add(host + ":" + port);
-
-            requestBytes = EncodeRequest(method);
             // The normal headers come from the HTTP/1 builder without its status line. Host is
             // dropped because :authority already carries it.
             foreach (string line in CodecUtilities.SplitByChars(BuildRequestHeadersCore(method, false), _VhC))
@@ -1109,7 +1107,9 @@ namespace Asn1Codec
 
                 long contentLength = 0;
 
+                string pendingCookies = httpCookies;
                 requestBytes = EncodeRequest(verb);
+                httpCookies = pendingCookies;
                 Support.ObjectList hdrs = new Support.ObjectList();
                 // Headers are built by the same code as the socket path, so both send the same
                 // set. They are then mapped onto the platform request.
@@ -1558,7 +1558,7 @@ namespace Asn1Codec
                 Support.ObjectList headers = BuildHttp2Headers(method);
 
                 // END_STREAM is sent with the headers only when no body follows
-                http2.OpenStream(headers, contentLength == 0);
+                http2.OpenStream(headers, contentLength == 0 && !(useChunkedEncoding && UploadStream != null));
 
                 // A chunked upload with no known length still sends DATA frames.
                 hasBody = (contentLength > 0 || (useChunkedEncoding && UploadStream != null));
