@@ -151,10 +151,10 @@ namespace Asn1Codec
 
 			actionText = path + "/ATTACH";
 			try {
-				// The attachment format is read as the FMTTYPE attribute at the alarm path itself;
+				// The attachment format is read as the FMTTYPE attribute at the attachment path;
 				// a missing attribute raises MailException, which is ignored so the format keeps
 				// its earlier value.
-				xml.SetXPath(path);
+				xml.SetXPath(actionText);
 
 				this.SetAttachmentFormat(xml.GetAttribute("FMTTYPE"));
 			}
@@ -202,7 +202,7 @@ namespace Asn1Codec
 			switch (this.GetAction()) {
 				case ActionAudio:
 					CalDavClient.WriteProperty(builder, "ACTION", "AUDIO");
-					CalDavClient.WriteIcalProperty(builder, "ATTACHMENT", this.GetAttachment(), parameters);
+					CalDavClient.WriteIcalProperty(builder, "ATTACH", this.GetAttachment(), parameters);
 					break;
 				case ActionDisplay:
 					CalDavClient.WriteProperty(builder, "ACTION", "DISPLAY");
@@ -213,7 +213,7 @@ namespace Asn1Codec
 					CalDavClient.WriteProperty(builder, "SUMMARY", this.GetSummary());
 					CalDavClient.WriteProperty(builder, "DESCRIPTION", this.GetDescription());
 					CalDavClient.WriteProperty(builder, "ATTENDEE", this.GetAttendee());
-					CalDavClient.WriteIcalProperty(builder, "ATTACHMENT", this.GetAttachment(), parameters);
+					CalDavClient.WriteIcalProperty(builder, "ATTACH", this.GetAttachment(), parameters);
 					break;
 				default:
 					throw new MailException(222, "Invalid action encountered when building an alarm.");
