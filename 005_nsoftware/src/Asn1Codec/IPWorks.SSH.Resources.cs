@@ -1168,6 +1168,7 @@ namespace Asn1Codec
             throw new MailException(271, MailException.GetMessageText(ex));
           }
           CryptoHelper.SetCipherMode(cipher, System.Security.Cryptography.CipherMode.CBC);
+          CryptoHelper.SetPaddingMode(cipher, System.Security.Cryptography.PaddingMode.None);
           try
           {
             byte[] key = new byte[32];
