@@ -109,11 +109,11 @@ namespace Asn1Codec
 		/// <summary>
 		/// While flags is armed, a chunk starting 20, 0, 0, 12 is dropped without reaching the
 		/// server. Any chunk clears flags, so only the first chunk after UpdateFlags is checked.
-		/// The check reads data[0..3], so that first chunk needs at least four bytes.
+		/// The check reads data[0..3] only when that first chunk holds at least four bytes.
 		/// </summary>
 		public override void RaiseDataIn(byte[] data, bool endOfMessage)
 		{
-			if (flags > 0 && data[0] == 20 && data[1] == 0 && data[2] == 0 && data[3] == 12)
+			if (flags > 0 && data.Length >= 4 && data[0] == 20 && data[1] == 0 && data[2] == 0 && data[3] == 12)
 			{
 				flags = 0;
 			}
