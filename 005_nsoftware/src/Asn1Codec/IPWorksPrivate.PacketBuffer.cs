@@ -95,14 +95,14 @@ namespace Asn1Codec
 		{
 			// Position and Length are both set to the new array length, so a later write appends
 			// after all remaining bytes.
-			if (start + count > Data.Length)
+			if (start + count > Length)
 			{
 				throw new MailException("");
 			}
 
 			// For example, Data of 10 bytes with start 2 and count 3 yields 7 bytes: 0-1 kept,
 			// then 5-9 shifted to 2-6.
-			byte[] result = new byte[Data.Length - count];
+			byte[] result = new byte[Length - count];
 			if (start > 0)
 			{
 				Support.ArrayUtil.Copy(Data, 0, result, 0, start);
@@ -701,12 +701,12 @@ namespace Asn1Codec
 			end = Position;
 
 			// The scan stops at Length; if no zero is found, end equals Length and the check below
-			// does not fire, so the whole rest is decoded and Position moves one past Length.
+			// throws.
 			for (; end < Length && Data[end] != (byte)0; end++)
 			{
 			}
 
-			if (end > Length)
+			if (end >= Length)
 			{
 				String message = "Could not find null terminator for string.";
 				throw new MailException(0, message);
