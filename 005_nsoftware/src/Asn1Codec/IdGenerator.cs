@@ -25,8 +25,8 @@ namespace Asn1Codec
 		
 		public static string NormalizeEmail(string address, string reference)
 		{
-			// > 0 means a "<" at position 0 is ignored, so "<a@b>" keeps its brackets.
-			if (reference.IndexOf("<", StringComparison.Ordinal) > 0)
+			// >= 0 means a "<" at any position, including 0, is stripped, so "<a@b>" loses its brackets.
+			if (reference.IndexOf("<", StringComparison.Ordinal) >= 0)
 			{
 				int start = reference.IndexOf("<", StringComparison.Ordinal) + 1;
 				if (start > 0)
