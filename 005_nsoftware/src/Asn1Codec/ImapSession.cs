@@ -1963,6 +1963,7 @@ namespace Asn1Codec {
 				// hex digits. A "%" near the end is copied as is.
 				if (b == '%' && i + 2 < bytes.Length) {
 					dec._DXB((byte)(CodecUtilities.ParseHexInt(TextEncoder._Lbc(bytes, i + 1, 2)) & 0xff));
+					i += 2;
 				}
 				else {
 					dec._DXB(b);
@@ -2447,7 +2448,7 @@ namespace Asn1Codec {
 			OnMessage(0, GetMaskSensitive() ? "********" : rsp);
 			SendCommand(rsp, _VhC);
 			OnMessage(1, ResponseText);
-			if (checkResult && !ResponseText.StartsWith(commandTag + " OK ", System.StringComparison.Ordinal)) {
+			if (checkResult && !ResponseText.StartsWith(CodecUtilities.FormatHexUpper(commandTag) + " OK ", System.StringComparison.Ordinal)) {
 				throw new MailException(ProtocolErrorCode, "IMAP protocol error. " + ResponseText + ".");
 			}
 		}
@@ -3106,6 +3107,7 @@ namespace Asn1Codec {
 
 					case ActionListSubscribed:
 					{
+						mailboxes.Clear();
 						RunCommand("LSUB \"\"", EncodeMailbox(mailbox));
 						break;
 					}
