@@ -494,7 +494,7 @@ using Support;
 			if (_inputFormat == 0 && _state != StateEnd) {
 				throw new MailException(ErrorSyntax, "Invalid end state for parser.");
 			}
-			if (_inputFormat == 0 || _inputFormat == 3) {
+			if (_inputFormat == 1 || _inputFormat == 3) {
 				if (_state != StateEnd && _state != StateDocumentDone) {
 					throw new MailException(ErrorSyntax, "Invalid end state for parser.");
 				}
@@ -713,7 +713,7 @@ using Support;
 					_state = StateSeparator;
 					_position--;
 					ProcessChar();
-					break;
+					return;
 				}
 				throw new MailException(ErrorSyntax, "Invalid JSON markup.");
 			case StateElement:
@@ -748,6 +748,7 @@ using Support;
 					_state = StateSeparator;
 					_position--;
 					ProcessChar();
+					return;
 				}
 				else {
 					_state = StateLiteral;
