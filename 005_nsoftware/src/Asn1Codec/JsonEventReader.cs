@@ -130,11 +130,16 @@ internal class JsonEventReader: ScriptedSession {
     private void ReadObject() {
 
         Skip("{"); //skip '{'
+        ReadWhitespace();
+        if (position < bufferLength && buffer[position] == '}') {
+            Skip("}"); //Skip '}'
+            return;
+        }
 
         char ch;
         while (true) {
-            // ReadString consumes leading whitespace itself; an empty object "{}" fails here
-            // because a key string is required.
+            // ReadString consumes leading whitespace itself; an empty object "{}" is handled
+            // before this loop, so a key string is required here.
             ReadString();
             ReadWhitespace(); // Skip blank
             Skip(":"); // skip ':'
@@ -160,10 +165,15 @@ internal class JsonEventReader: ScriptedSession {
     private void ReadArray() {
 
         Skip("["); //Skip '['
+        ReadWhitespace();
+        if (position < bufferLength && buffer[position] == ']') {
+            Skip("]"); // Skip ']'
+            return;
+        }
 
         char ch;
         while (true) {
-            // An empty array "[]" reaches NextTokenType on ']' and throws, because ']' is not a
+            // An empty array "[]" is handled before this loop, because ']' is not a
             // value start.
             ReadValue();
             ReadWhitespace();
@@ -184,8 +194,10 @@ internal class JsonEventReader: ScriptedSession {
     private int NextTokenType() {
         ReadWhitespace();
         
-		// The end of the stream is seen as '\0' only if the decoded text held one; otherwise
-		// indexing past the buffer throws.
+		if (position >= bufferLength) {
+			return TokenEnd;
+		}
+		// The end of the stream is also seen as '\0' if the decoded text held one.
 		switch (buffer[position])
 		{
 		case '{' :
@@ -419,7 +431,9 @@ internal class JsonEventReader: ScriptedSession {
         // Extract throws if the buffer holds fewer characters than str.
         String s = Extract(position, position + length);
         if (s.Equals(str)) {
-            position += str.Length;
+            for (int i = 0; i < length; i++) {
+                Advance();
+            }
             Emit(TokenPunctuation, s);
         } else {
             throw new MailException("Failed to skip string.");
