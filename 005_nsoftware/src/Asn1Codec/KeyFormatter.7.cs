@@ -798,7 +798,11 @@ namespace Asn1Codec
               }
             }
           }
-          if (issuer != null && !VerifySignatureData(crl._vTc, crl._zic, crl._cX, issuer))
+          if (issuer == null)
+          {
+            throw new MailException(280, "Unable to find the issuer certificate of the CRL.");
+          }
+          if (!VerifySignatureData(crl._vTc, crl._zic, crl._cX, issuer))
           {
             throw new MailException(280, "Server CRL cert signature mismatched.");
           }
@@ -827,6 +831,8 @@ namespace Asn1Codec
         string[] parts = CodecUtilities.SplitByAnyChar(entries[i], "-", true, true);
         if (parts.Length == 2)
         {
+          hashOk = false;
+          signatureOk = false;
           string hashName = parts[0].Trim().ToLower(System.Globalization.CultureInfo.InvariantCulture);
           string signatureName = parts[1].Trim().ToLower(System.Globalization.CultureInfo.InvariantCulture);
           if (!hashOk)
@@ -937,6 +943,8 @@ namespace Asn1Codec
         current = subject;
         ordered.Add(current);
       }
+      for (int i = 0; i < certs._PX(); i++)
+        ordered.Add(certs._rcB(i));
       certs.Clear();
       for (int i = 0; i < ordered._PX(); i++)
         certs.Add(ordered._rcB(i));
