@@ -103,6 +103,8 @@ namespace nsoftware.IPWorks.Tests
 			Send(Alice, ldap.Add, new LDAPAttribute("objectClass", "inetOrgPerson"), new LDAPAttribute("cn", "alice"),
 				new LDAPAttribute("sn", "Liddell"), new LDAPAttribute("mail", "alice@example.com"));
 			Assert.Equal(new[] { Alice + ": objectClass=inetOrgPerson, cn=alice, sn=Liddell, mail=alice@example.com" }, SearchAlice());
+			// The server answers no abandon, so the call returns as soon as it is sent.
+			ldap.Abandon(ldap.MessageId);
 
 			Send(Alice, ldap.Modify, new LDAPAttribute("mail", "alice@example.org", LDAPAttributeModOps.amoReplace));
 			Assert.Equal(new[] { Alice + ": objectClass=inetOrgPerson, cn=alice, sn=Liddell, mail=alice@example.org" }, SearchAlice());

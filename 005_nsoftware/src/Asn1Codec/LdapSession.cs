@@ -1222,8 +1222,8 @@ namespace Asn1Codec
             byte[] encoded = message.GetEncodedBytes();
             SendRaw2(encoded);
             RaisePiTrail(0, trail.GetText(), FormatHexDump(encoded));
-            // Unbind gets no response. Without a token, the request is fire-and-forget.
-            if (action == ActionUnbind || token == null)
+            // Unbind and abandon get no response. Without a token, the request is fire-and-forget.
+            if (action == ActionUnbind || action == ActionAbandon || token == null)
             {
                 return;
             }
@@ -1809,6 +1809,10 @@ namespace Asn1Codec
             encoder.SetEncodingFormat(8);
             for (int index = 0; index < oids.Size(); index++)
             {
+                if (index > 0)
+                {
+                    result.AppendChar(' ');
+                }
                 encoder.SetInputBytes((byte[])values.GetItem(index));
                 encoder.Transform(2);
                 result.Append(CodecUtilities.DecodeLatin1Bytes((byte[])oids.GetItem(index)));
@@ -2128,13 +2132,13 @@ namespace Asn1Codec
                     BerCodec message = receiveBuffer.ReadSequenceReader();
                     int responseId = message.SkipAndReadInt(0);
                     // With IgnoreUnidentifiedPackets set, a message is skipped if its ID does not
-                    // match the pending token or the token has already completed. Returning here
-                    // also skips DiscardConsumed, so the skipped message stays in the buffer.
+                    // match the pending token or the token has already completed. Parsing then
+                    // goes on with any further messages in the buffer.
                     if (ignoreUnidentifiedPackets && Token != null)
                     {
                         if (Token.GetId() != responseId || Token.IsActive())
                         {
-                            return;
+                            continue;
                         }
                     }
                     BerCodec operation = message.ReadChildReaderAt(1);
