@@ -1084,10 +1084,11 @@ namespace Asn1Codec
 			{
 				this.EnsureOwnCharClasses();
 			}
-			// Digits get the name-start bit, so names such as "1a" are accepted.
+			// Digits get the name-start bit, so names such as "1a" are accepted, or lose it when
+			// disabled.
 			for (int i = 48; i < 58; i++)
 			{
-				this.charClasses[i] |= 2;
+				this.charClasses[i] = (byte)(value ? (this.charClasses[i] | 2) : (this.charClasses[i] & ~2));
 			}
 			this.allowLeadingDigit = value;
 		}
@@ -1876,7 +1877,7 @@ namespace Asn1Codec
 						for (int i = 0; i < scope.Count; i++)
 						{
 							node = scope[i];
-							this.OnEndPrefixMapping(node.GetNamespaceUri());
+							this.OnEndPrefixMapping(node.GetPrefix());
 						}
 					}
 					this.namespaceStack.PopScope();
