@@ -47,9 +47,9 @@ namespace Asn1Codec
         return;
       }
       file = new FileStreamOpener(localFile, "rw");
-      // In append mode the length is set to the current position. This step relies on the position
-      // FileStreamOpener starts at.
-      this.SetLength(this.GetPosition());
+      // In append mode the position is moved to the current end of the file, so new data follows
+      // the existing bytes.
+      file.Seek(file.GetLength());
     }
 
     public override void WriteByte(int value)
