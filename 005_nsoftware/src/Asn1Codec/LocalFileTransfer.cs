@@ -204,7 +204,7 @@ namespace Asn1Codec
                     // terminator.
                     if (i == a.Length - 1 && !s.EndsWith(LineTerminator, StringComparison.Ordinal))
                     {
-                        partialLine = a[i];
+                        partialLine = (i == 0 && partialLine != null) ? partialLine + a[i] : a[i];
                     }
                     else
                     {
