@@ -119,6 +119,7 @@ namespace Asn1Codec {
 				int bestPreference;
 				bestServer = "";
 				bestPreference = 65535;
+				bool mxFound = false;
 
 				for (int answer = 0; answer < answerCount; answer++)
 				{
@@ -135,6 +136,7 @@ namespace Asn1Codec {
 					if (recordType == 15 && recordClass == 1)
 					{
 						int preference = CodecUtilities.ReadBigEndianInt(data, offset, 0x002);
+						mxFound = true;
 						exchange = new TextBuilder();
 						ReadDomainName(data, offset + 2, exchange);
 						if (preference < bestPreference) {
@@ -144,6 +146,11 @@ namespace Asn1Codec {
 						RaiseResponse(responseId, domain._1KB(), exchange._1KB(), preference, timeToLive, responseCode, "OK", false);
 					}
 					offset += dataLength;
+				}
+				if (!mxFound) {
+					errorText = "No mail servers were found.";
+					RaiseResponse(responseId, domain._1KB(), "", 0, 0, 100, errorText, false);
+					return;
 				}
 				bestMailServer = bestServer;
 				errorText = "OK";
