@@ -257,8 +257,12 @@ internal class ManagedDsa  : DsaBase {
 		if (parameters.Y != null) {
 			y = new BigNumber(1, parameters.Y);
 		}
+		x = null;
 		if (parameters.X != null) {
 			x = new BigNumber(1, parameters.X);
+		}
+		if (parameters.Y == null) {
+			y = g._eSA(x, p); // g^x mod p
 		}
 	}
 
@@ -371,16 +375,16 @@ internal class ManagedDsa  : DsaBase {
 			}
 		} else {
 			// copy sig r
-			rBytes = new byte[rgbHash.Length];
-			Array.Copy(rgbSignature, 0, rBytes, 0, rgbHash.Length);
+			rBytes = new byte[rgbSignature.Length / 2];
+			Array.Copy(rgbSignature, 0, rBytes, 0, rBytes.Length);
 
 			// copy sig s
-			int length = rgbSignature.Length - rgbHash.Length;
+			int length = rgbSignature.Length - rBytes.Length;
 			if (length <= 0) {
 				return false;
 			}
 			sBytes = new byte[length];
-			Array.Copy(rgbSignature, rgbHash.Length, sBytes, 0, rgbSignature.Length - rgbHash.Length);
+			Array.Copy(rgbSignature, rBytes.Length, sBytes, 0, length);
 		}
 
 		BigNumber rBig = new BigNumber(1, rBytes);
