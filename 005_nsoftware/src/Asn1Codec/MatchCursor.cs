@@ -129,6 +129,10 @@ class MatchCursor
 
 	public string ReplaceAllMatches(String replacement)
 	{
+		if(!HasAnyMatch())
+		{
+			return input;
+		}
 		TextBuilder sb = new TextBuilder();
 		AppendAllReplacements(sb, replacement);
 		return sb.GetText();
