@@ -186,6 +186,10 @@ class MimeHeaderEncoder : CodecUtilities
             byte[] lw;
 
             lineEnd = Math.Max(curLine.LastIndexOf(PlatformInfo.SpaceBytes), curLine.LastIndexOf(PlatformInfo.TabBytes));
+            if(lineEnd < 0)
+            {
+                return len;
+            }
             // If only whitespace lies between the break point and an existing line break, the line
             // is left as is so no empty folded line is produced.
             for(int i = lineEnd - 1;i > 0;i--)
@@ -337,6 +341,7 @@ class MimeHeaderEncoder : CodecUtilities
             }
             catch(Exception)
             {
+                break;
             }
         }
     }
@@ -565,6 +570,7 @@ class MimeHeaderEncoder : CodecUtilities
                 break;
             }
 
+            sret = sret + CodecUtilities.SubstringRange(ret, end, start);
             end = ret.IndexOf("\u001B(B", start, StringComparison.Ordinal);
 
             if(end == -1)
@@ -676,9 +682,8 @@ class MimeHeaderEncoder : CodecUtilities
             i = 1;
         }
 
-        // A match at index 0 returns 0 and ends the loop; that case is handled by the leading-dot
-        // check above.
-        while((markerPos = input.IndexOfFrom(marker, i)) > 0)
+        // A match at index 0 is stuffed like any other line break followed by a dot.
+        while((markerPos = input.IndexOfFrom(marker, i)) >= 0)
         {
             dest.Append(input.Slice(i, markerPos)).Append(marker).Append(marker2);
             i = markerPos + 2;
