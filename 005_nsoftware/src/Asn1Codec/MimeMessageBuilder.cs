@@ -365,7 +365,7 @@ namespace Asn1Codec
 							if((data != null) && (data.Length > 0))
 							{
 								outerMime.WritePartData(partIndex, ((DataBlob)images._Bwb(i)).GetBytes());
-								outerMime.SetPartContentType(partIndex, "image/bmp");
+								outerMime.SetPartContentType(partIndex, ((ResourceEntry)images._Bwb(i)).GetMimeType());
 							}
 							else
 							{
@@ -414,11 +414,9 @@ namespace Asn1Codec
 							if
 							(path.LastIndexOf(".") >= 0)
 							{
-								// The extension starts at the first dot in the whole path, not the
-								// last. A directory name containing a dot therefore yields an
-								// extension that is not ".css". The comparison is also
-								// case-sensitive.
-								extension = CodecUtilities.SubstringFrom(path, path.IndexOf("."));
+								// The extension starts at the last dot in the whole path. The
+								// comparison is case-sensitive.
+								extension = CodecUtilities.SubstringFrom(path, path.LastIndexOf("."));
 							}
 
 
