@@ -333,7 +333,7 @@ namespace Asn1Codec{
 			for(int i = 0; i < list.Size(); i++){
 				// Header fields are matched by name without regard to the order they appear in.
 				FtpCommand header = (FtpCommand)list.ElementAt(i);
-				bool keep = true;
+				bool keep = false;
 				if(header.MatchesCommand("Content-Type")){
 					if(applyContentHeaders) SetContentType(header.GetArgument());
 				}
@@ -350,9 +350,6 @@ namespace Asn1Codec{
 					keep = true;
 				}
 				if(keep){
-					headers.Add(header);
-				}
-				else{
 					otherHeaders.AddElement(header);
 				}
 			}	
