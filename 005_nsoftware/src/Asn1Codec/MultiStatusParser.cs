@@ -86,7 +86,7 @@ namespace Asn1Codec {
 				PrefixedAttribute attribute = (PrefixedAttribute)attributes.GetAt(j);
 				try 
 				{
-					result.Append(attribute.GetLocalName()).Append("=\"").Append(attribute.GetValue()).Append("\"");
+					result.Append(" ").Append(attribute.GetLocalName()).Append("=\"").Append(attribute.GetValue()).Append("\"");
 				} catch (MailException error) 
 				{
 					ReportError(error);
@@ -220,6 +220,7 @@ namespace Asn1Codec {
 			if (skipDepth > 0 && state != 4) 
 			{
 				skipDepth--;
+				currentText = null;
 				return;
 			}
 			switch (state) 
@@ -242,7 +243,10 @@ namespace Asn1Codec {
 					state = 2;
 					if (client.AllPropInProgress) 
 					{
-						client.OnDirectoryEntry(href.GetText(), displayName.GetText(), contentLanguage.GetText(), contentLength.GetText(), contentType.GetText(), lastModified.GetText(), isCollection);
+						if (ParseStatusCode(status.GetText()).Equals("200")) 
+						{
+							client.OnDirectoryEntry(href.GetText(), displayName.GetText(), contentLanguage.GetText(), contentLength.GetText(), contentType.GetText(), lastModified.GetText(), isCollection);
+						}
 					}
 					else 
 					{
@@ -353,7 +357,7 @@ namespace Asn1Codec {
 								prefix = qualifiedName.IndexOf(":", System.StringComparison.Ordinal) >= 0 ? CodecUtilities.SubstringRange(qualifiedName, 0, qualifiedName.IndexOf(":", System.StringComparison.Ordinal)) : "";
 								property.SetDescription(description);
 								property.SetHref(localName);
-								property.SetXmlNamespace(LookupNamespace(prefix));
+								property.SetXmlNamespace(namespaceUri);
 								xml = propertyXml.GetText();
 								// Keeps only the inner content of the captured property XML,
 								// between the first '>' and the last '<'. For "<a:x>5</a:x>",
@@ -370,6 +374,7 @@ namespace Asn1Codec {
 						} catch (MailException) 
 						{
 						}
+						currentText = null;
 					}
 					else if (skipDepth == 1 && client.AllPropInProgress && (namespaceUri + localName).Equals("DAV:collection")) 
 					{
