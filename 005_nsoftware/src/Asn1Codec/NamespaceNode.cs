@@ -60,7 +60,7 @@ namespace Asn1Codec
 				// against this prefix and URI; any other string is compared with the URI alone.
 				if (s.IndexOf(":", StringComparison.Ordinal) > 0)
 				{
-					return (prefix + ":" + s).Equals(prefix + ":" + namespaceUri);
+					return s.Equals(prefix + ":" + namespaceUri);
 				}
 				else
 				{
