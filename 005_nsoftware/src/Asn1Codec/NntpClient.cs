@@ -1352,6 +1352,7 @@ namespace Asn1Codec
 
 						_receiveState = StateBody;
 						_linesReceived = 0;
+						_lineComplete = true;
 
 						if (data.Length == 0)
 							break;
