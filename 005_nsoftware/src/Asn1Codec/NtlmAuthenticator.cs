@@ -910,17 +910,17 @@ namespace Asn1Codec
                 byte[] keyPart = CodecUtilities.SliceBytes(lmHash, 0, 7);
                 byte[] responsePart = CodecUtilities.SliceBytes(lmResponse, 0, 8);
                 byte[] first = new byte[8];
-                DesEncrypt(keyPart, responsePart, first, 0);
+                DesEncrypt(ExpandDesKey(keyPart), responsePart, first, 0);
 
                 byte[] second = new byte[8];
-                DesEncrypt(CodecUtilities.ConcatBytes(keyPart, new byte[] { 0xBD, 0xBD, 0xBD, 0xBD }), responsePart, second, 0);
+                DesEncrypt(ExpandDesKey(new byte[] { lmHash[7], 0xBD, 0xBD, 0xBD, 0xBD, 0xBD, 0xBD }), responsePart, second, 0);
 
                 key = CodecUtilities.ConcatBytes(first, second);
             }
             else if ((_flags & RequestNonNtSessionKey) == RequestNonNtSessionKey)
             {
                 // Use 8 bytes padding with null characters.
-                key = CodecUtilities.ConcatBytes(CodecUtilities.SliceBytes(lmHash, 0, 7), new byte[8]);
+                key = CodecUtilities.ConcatBytes(CodecUtilities.SliceBytes(lmHash, 0, 8), new byte[8]);
             }
             else
             {
