@@ -1515,7 +1515,8 @@ namespace Asn1Codec
                 // PKCE?
                 if (grantType == AuthorizationCodeGrant && codeChallengeMethod != NoCodeChallenge)
                 {
-                    AddRequestParam("code_challenge", CreateCodeChallenge());
+                    string codeChallenge = CreateCodeChallenge();
+                    if (!IsEmpty(codeChallenge)) SetResponseField("code_challenge", codeChallenge);
                     if (codeChallengeMethod == S256CodeChallenge)
                         AddRequestParam("code_challenge_method", "S256");
                 }
