@@ -472,7 +472,7 @@ namespace Asn1Codec
 					else if ((annotatedName != null) && (name.Equals(annotatedName)))
 					{
 						typeName = annotatedType;
-						if (typeName.StartsWith("#", System.StringComparison.Ordinal))
+						if ((typeName != null) && typeName.StartsWith("#", System.StringComparison.Ordinal))
 						{
 							typeName = CodecUtilities.SubstringFrom(typeName, 1);
 						}
@@ -681,7 +681,7 @@ namespace Asn1Codec
 			for (System.Int32 i = 0; i < properties.GetCount(); i++)
 			{
 				EntityProperty property = (EntityProperty)properties.GetItem(i);
-				NamedValue value = new NamedValue(property.Name(), property.Value(), property.GetEdmKind());
+				NamedValue value = new NamedValue(property.Name(), (property.IsNull() ? "null" : property.Value()), (property.IsNull() ? 0 : property.GetEdmKind()));
 				values.Add(value);
 			}
 			return writer.SerializeProperties(values);
@@ -1116,13 +1116,22 @@ namespace Asn1Codec
 			}
 			needsComma = false;
 			buffer.AppendChar('"');
-			buffer.AppendText(name);
+			buffer.AppendText(EscapeText(name));
 			buffer.AppendText("\":");
 		}
 		
 		public void WriteStringValue(System.String value)
 		{
 			WriteValueWithQuotes(value, true);
+		}
+		
+		private static System.String EscapeText(System.String text)
+		{
+			if (text == null)
+			{
+				return text;
+			}
+			return JsonDomParser.EscapeStringWith(text, false, false);
 		}
 		
 		public void WriteValueWithQuotes(System.String value, System.Boolean quoted)
@@ -1134,6 +1143,7 @@ namespace Asn1Codec
 			if (quoted)
 			{
 				buffer.AppendChar('"');
+				value = EscapeText(value);
 			}
 			buffer.AppendText(value);
 			if (quoted)
@@ -1163,8 +1173,7 @@ namespace Asn1Codec
 					{
 						// Type codes 0, 1, 3, 4 and 5 are written bare, without quotes; GetEdmKind
 						// returns 3 for numeric Edm types and 4 for Edm.Boolean. Every other code
-						// is written as a quoted string, and the value text is appended as it is,
-						// without escaping.
+						// is written as a quoted string, with the value text escaped.
 						case 0:
 						case 1:
 						case 3:
@@ -1539,11 +1548,12 @@ namespace Asn1Codec
 		{
 			if (!CodecUtilities.IsNullOrEmpty(typeName))
 			{
-				if (typeName.IndexOf("Edm.Double", System.StringComparison.Ordinal) >= 0 || typeName.IndexOf("Edm.Float", System.StringComparison.Ordinal) >= 0 || typeName.IndexOf("Edm.Int", System.StringComparison.Ordinal) >= 0)
+				System.String edmName = (typeName.IndexOf('.') < 0) ? ("Edm." + typeName) : typeName;
+				if (edmName.IndexOf("Edm.Double", System.StringComparison.Ordinal) >= 0 || edmName.IndexOf("Edm.Float", System.StringComparison.Ordinal) >= 0 || edmName.IndexOf("Edm.Int", System.StringComparison.Ordinal) >= 0)
 				{
 					return 3;
 				}
-				else if (typeName.IndexOf("Edm.Boolean", System.StringComparison.Ordinal) >= 0)
+				else if (edmName.IndexOf("Edm.Boolean", System.StringComparison.Ordinal) >= 0)
 				{
 					return 4;
 				}
