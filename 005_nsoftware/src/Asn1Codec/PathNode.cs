@@ -537,7 +537,7 @@ namespace Asn1Codec
 		/// <summary>
 		/// Mode 0 inserts before this node and mode 1 after it; both need a parent and place the
 		/// node among this node's siblings. Mode 2 puts it first among this node's children and
-		/// mode 3 last. Any mode sets node.parent to this node, even in the sibling cases.
+		/// mode 3 last. Modes 0 and 1 set node.parent to this node's parent, modes 2 and 3 to this node.
 		/// </summary>
 		public bool InsertAt(PathNode node, int mode)
 		{
@@ -549,6 +549,7 @@ namespace Asn1Codec
 				{
 					return false;
 				}
+				node.parent = parent;
 				parent.InsertAfter(previousSibling, node);
 				break;
 			case 1:
@@ -556,10 +557,11 @@ namespace Asn1Codec
 				{
 					return false;
 				}
+				node.parent = parent;
 				parent.InsertAfter(this, node);
 				break;
 			case 2:
-				InsertFirst(node);
+				InsertAfter(null, node);
 				break;
 			case 3:
 				InsertAfter(lastChild, node);
@@ -587,6 +589,10 @@ namespace Asn1Codec
 			{
 				lastChild = node;
 			}
+			else
+			{
+				following.previousSibling = node;
+			}
 		}
 
 		private void InsertFirst(PathNode node)
@@ -613,7 +619,10 @@ namespace Asn1Codec
 		public void RemoveByPath(string path)
 		{
 			PathNode node = SelectPath(path);
-			RemoveChild(node);
+			if (node != null)
+			{
+				RemoveChild(node);
+			}
 		}
 
 		public void RemoveChild(PathNode node)
