@@ -49,6 +49,9 @@ namespace Asn1Codec {
 			}
 			if (this.MacData.IsPresent()) {
 				offset = this.MacData.Parse(data, offset);
+				if (!this.MacData.Decoded) {
+					return offset;
+				}
 			}
 			offset = this.FinishDecode(data, offset);
 			return offset;
