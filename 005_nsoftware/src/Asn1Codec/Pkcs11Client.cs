@@ -250,6 +250,7 @@ namespace Asn1Codec
         /// </summary>
         public  void Reset()
         {
+            SetEventMonitoring(false);
             initializeFunc = null;
             getSlotListFunc = null;
             getSlotInfoFunc = null;
@@ -439,9 +440,9 @@ namespace Asn1Codec
 
             int count = (int)slotCount;
             slotList = new uint[count];
-            // This second call passes true, which asks only for slots with a token present. It may
-            // return fewer ids than count, but the loop below still walks count entries.
-            status = getSlotListFunc(true, slotList, ref slotCount);
+            // This second call passes false as well, so it fills all count entries that the loop
+            // below walks.
+            status = getSlotListFunc(false, slotList, ref slotCount);
             CheckResult(status, "C_GetSlotList");
 
             // This check comes after both calls, so that a library reporting zero slots ends with
@@ -483,7 +484,7 @@ namespace Asn1Codec
                     String sModel = (token.Model == null) ? "" : CodecUtilities.TrimChars(CodecUtilities.DecodeLatin1Bytes(token.Model), new char[] { ' ' });
                     String sSerial = (token.SerialNumber == null) ? "" : CodecUtilities.TrimChars(CodecUtilities.DecodeLatin1Bytes(token.SerialNumber), new char[] { ' ' });
 
-                    Boolean bTokenPresent = (flags & 2L) != 0;
+                    Boolean bTokenPresent = (flags & SlotTokenPresentFlag) != 0;
 
                     NotifySlotEntry((int)slotList[i], sSlotDesc, sManf, bTokenPresent, sLabel, sModel, sSerial);
                     slotIds.Add((int)slotList[i]);
@@ -523,10 +524,10 @@ namespace Asn1Codec
                 tplt = new AttributeStruct[] { item1, item2 };
 
                 ulong[] hOjbs = FindObjects(tplt);
-                // Requested attributes: class, key type, id, label and value. Reading a sensitive
-                // value can fail on the device, and CheckResult turns that failure into an
-                // exception.
-                int[] typeList = { 0, 256, 258, 3, AttrValueId };
+                // Requested attributes: class, key type, id and label. The value is read on its
+                // own below, because reading a sensitive value fails on the device; such a key is
+                // then reported with an empty value.
+                int[] typeList = { 0, 256, 258, 3 };
                 for (int i = 0; i < hOjbs.Length; i++)
                 {
                     AttributeStruct[] tplt2 = null;
@@ -542,8 +543,19 @@ namespace Asn1Codec
                         byte[] key_label = new byte[tplt2[3].Length];
                         Marshal.Copy(tplt2[3].Value, key_label, 0, tplt2[3].Length);
 
-                        byte[] key_value = new byte[tplt2[4].Length];
-                        Marshal.Copy(tplt2[4].Value, key_value, 0, key_value.Length);
+                        byte[] key_value = EmptyBytes._1L;
+                        AttributeStruct[] tplt3 = null;
+                        try
+                        {
+                            tplt3 = GetAttributeValues(hOjbs[i], new int[] { AttrValueId });
+                            key_value = new byte[tplt3[0].Length];
+                            Marshal.Copy(tplt3[0].Value, key_value, 0, key_value.Length);
+                        }
+                        catch (MailException) { }
+                        finally
+                        {
+                            if (tplt3 != null) { FreeAttributes(tplt3); }
+                        }
 
                         String label = CodecUtilities.DecodeLatin1Bytes(key_label);
 
@@ -1120,6 +1132,7 @@ namespace Asn1Codec
             outputData = EmptyBytes._1L;
 
             IntPtr key = new IntPtr((long)(GetPublicKeyHandle(selectedKeyIndex)));
+            IntPtr signKey = new IntPtr((long)(GetPrivateKeyHandle(selectedKeyIndex)));
 
             MechanismStruct mech = new MechanismStruct();
             IntPtr mechPtr = IntPtr.Zero;
@@ -1130,10 +1143,10 @@ namespace Asn1Codec
                 mechPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(MechanismStruct)));
                 Marshal.StructureToPtr(mech, mechPtr, false);
 
-                // Signing and encryption are both initialized with the same mechanism and key
-                // handle. C_SignEncryptUpdate then runs both operations, which is why its delegate
-                // takes no key.
-                int status = signInitFunc(sessionHandle, mechPtr, key);
+                // Signing and encryption are both initialized with the same mechanism; signing
+                // uses the private key handle and encryption the public one. C_SignEncryptUpdate
+                // then runs both operations, which is why its delegate takes no key.
+                int status = signInitFunc(sessionHandle, mechPtr, signKey);
                 CheckResult(status, "C_SignInit");
 
                 status = encryptInitFunc(sessionHandle, mechPtr, key);
@@ -1188,6 +1201,7 @@ namespace Asn1Codec
             outputData = EmptyBytes._1L;
 
             IntPtr key = new IntPtr((long)(GetPrivateKeyHandle(selectedKeyIndex)));
+            IntPtr verifyKey = new IntPtr((long)(GetPublicKeyHandle(selectedKeyIndex)));
 
             MechanismStruct mech = new MechanismStruct();
             IntPtr mechPtr = IntPtr.Zero;
@@ -1203,7 +1217,7 @@ namespace Asn1Codec
                 int status = decryptInitFunc(sessionHandle, mechPtr, key);
                 CheckResult(status, "C_DecryptInit");
 
-                status = verifyInitFunc(sessionHandle, mechPtr, key);
+                status = verifyInitFunc(sessionHandle, mechPtr, verifyKey);
                 CheckResult(status, "C_VerifyInit");
 
                 IntPtr decryptDataLen = IntPtr.Zero;
@@ -1258,7 +1272,7 @@ namespace Asn1Codec
 
                 // The template creates a persistent secret key (class 4, token true) with CKA_ID
                 // taken from KeyId. CKA_VALUE_LEN is included only when KeyLength is positive;
-                // otherwise the attribute is sent with no value.
+                // otherwise the attribute is omitted.
                 AttributeStruct item1 = CreateAttribute(0, BitConverter.GetBytes(4));
                 AttributeStruct item2 = CreateAttribute(258, currentKeyId);
                 AttributeStruct item3 = CreateAttribute(1, new byte[] { 1 });
@@ -1273,7 +1287,9 @@ namespace Asn1Codec
 
                 // Attribute order in the array does not matter to C_GenerateKey. The array is kept
                 // so FreeAttributes can release every value buffer.
-                templateArr = new AttributeStruct[] { item1, item3, item2, item4, item5, item6, item7, item8, item9, item10, item11 };
+                templateArr = keyLength > 0
+                    ? new AttributeStruct[] { item1, item3, item2, item4, item5, item6, item7, item8, item9, item10, item11 }
+                    : new AttributeStruct[] { item1, item3, item2, item4, item5, item6, item7, item8, item9, item10 };
                 templatePtr = MarshalTemplate(templateArr);
 
                 int status = generateKeyFunc(sessionHandle, mechPtr, templatePtr, new IntPtr( templateArr.Length),  ref newKey);
@@ -1332,10 +1348,10 @@ namespace Asn1Codec
                 // That shared id lets FindKeyHandle pair the two halves later.
                 AttributeStruct item1priv = CreateAttribute(0, BitConverter.GetBytes(3));
                 AttributeStruct item2priv = CreateAttribute(1, new byte[] {  1 });
-                AttributeStruct item3priv = CreateAttribute(AttrSensitiveId, new byte[] { 1 });
+                AttributeStruct item3priv = CreateAttribute(259, new byte[] { 1 });
                 AttributeStruct item4priv = CreateAttribute(AttrDecryptId, new byte[] { 1 });
                 AttributeStruct item5priv = CreateAttribute(AttrSignId, new byte[] { 1 });
-                AttributeStruct item6priv = CreateAttribute(AttrWrapId, new byte[] { 1 });
+                AttributeStruct item6priv = CreateAttribute(261, new byte[] { 1 });
                 AttributeStruct item7priv = CreateAttribute(258, currentKeyId);
 
                 templateArr_priv = new AttributeStruct[] { item1priv, item2priv, item3priv, item4priv, item5priv, item6priv, item7priv };
@@ -3001,6 +3017,7 @@ namespace Asn1Codec
             public byte[] Model;
             [MarshalAs(UnmanagedType.ByValArray, SizeConst = 16)]
             public byte[] SerialNumber;
+            public IntPtr Flags;
             public IntPtr MaxSessionCount;
             public IntPtr SessionCount;
             public IntPtr MaxRwSessionCount;
