@@ -975,6 +975,7 @@ namespace Asn1Codec {
 						OnMessageListItem(number, size);
 					} catch (Exception) {
 						receiveState = ReceiveNone;
+						SystemUtil.PulseAll(SyncRoot);
 					}
 					break;
 				}
@@ -987,6 +988,7 @@ namespace Asn1Codec {
 						OnUidlItem(number, uid);
 					} catch (Exception) {
 						receiveState = ReceiveNone;
+						SystemUtil.PulseAll(SyncRoot);
 					}
 					break;
 				}
