@@ -101,22 +101,24 @@ namespace Asn1Codec {
 
 
 			//Another chanllenge, we need to convert the bytes to uint32 to get the aggregate size(which is the first 4 chars)
-			if (byteList.GetLength() < 4) {
-				return;
-			}
-			byte[] buffered = byteList.ToArray();
-			int aggregateSize = CodecUtilities.ReadBigEndianInt(buffered, 0, 4);
-			if (aggregateSize < 0) {
-				//not a usable length prefix; drop what was collected for this peer
-				remoteBuffers.Remove(remoteHost);
-				return;
-			}
-			if (byteList.GetLength() - 4 >= aggregateSize) {
-				//extract this aggregate, fire event, then remove it from the list
-				byte[] newRemoteData = new byte[aggregateSize];
-				System.Array.Copy(buffered, 4, newRemoteData, 0, aggregateSize);
-				settings.DeliverData(newRemoteData, host, port);
-				byteList.RemoveRange(0, aggregateSize + 4);	//removed size + 4 to account for the size characters at the beggining
+			while (byteList.GetLength() >= 4) {
+				byte[] buffered = byteList.ToArray();
+				int aggregateSize = CodecUtilities.ReadBigEndianInt(buffered, 0, 4);
+				if (aggregateSize < 0) {
+					//not a usable length prefix; drop what was collected for this peer
+					remoteBuffers.Remove(remoteHost);
+					return;
+				}
+				if (byteList.GetLength() - 4 >= aggregateSize) {
+					//extract this aggregate, fire event, then remove it from the list
+					byte[] newRemoteData = new byte[aggregateSize];
+					System.Array.Copy(buffered, 4, newRemoteData, 0, aggregateSize);
+					settings.DeliverData(newRemoteData, host, port);
+					byteList.RemoveRange(0, aggregateSize + 4);	//removed size + 4 to account for the size characters at the beggining
+				}
+				else {
+					return;
+				}
 			}
 		}
 
