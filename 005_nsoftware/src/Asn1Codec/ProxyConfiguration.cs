@@ -347,7 +347,7 @@ namespace Asn1Codec
                   }
                   int starIndex = pattern.IndexOf("*", StringComparison.Ordinal);
                   string segment = starIndex < 0?pattern:CodecUtilities.SubstringRange(pattern, 0, starIndex);
-                  int found = remaining.IndexOf(segment, StringComparison.Ordinal);
+                  int found = starIndex < 0?remaining.LastIndexOf(segment, StringComparison.Ordinal):remaining.IndexOf(segment, StringComparison.Ordinal);
                   if (found < 0)
                   {
                     break;
