@@ -59,7 +59,7 @@ namespace Asn1Codec {
 			// Only a completely full buffer is transformed inside the loop, so TransformBlock
 			// always gets whole blocks. A short read ends the loop, and the remainder goes to
 			// TransformFinalBlock, which adds the padding.
-			while ((count += input.ReadBlock(inputBuffer, count, inputBuffer.Length - count)) > 0) {
+			while ((count += Math.Max(0, input.ReadBlock(inputBuffer, count, inputBuffer.Length - count))) > 0) {
 				if (count != inputBuffer.Length) {
 					break;
 				}
