@@ -161,7 +161,7 @@ namespace Asn1Codec
 					localFile = new FileSource(GetFilePath());
 				}
 				catch (IOException) {
-					_5(new MailException(_WX, "Cannot write to file \"" + GetFilePath() + "\".")); }
+					throw new MailException(_WX, "Cannot write to file \"" + GetFilePath() + "\"."); }
 				// NUL acknowledges the header and asks the server to start sending file bytes.
 				SetCustomData(EmptyBytes._1L);
 				SendBytesChecked(NulTextBytes);
@@ -219,7 +219,11 @@ namespace Asn1Codec
 	public override void RaiseDataIn(byte[] data, bool endOfMessage) {
 		if (bytesRemaining == -1) { base.RaiseDataIn(data, endOfMessage); return; }
 		try {
-			localFile._9hA(data); }
+			byte[] chunk = data;
+			if (data.Length > bytesRemaining) {
+				chunk = new byte[Math.Max(bytesRemaining, 0)];
+				Array.Copy(data, chunk, chunk.Length); }
+			localFile._9hA(chunk); }
 		catch (IOException) {
 			_5(new MailException(_WX, "Cannot write to file."));
 			try { DisconnectInternal(false, false); }
