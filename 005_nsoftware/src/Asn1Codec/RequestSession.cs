@@ -37,6 +37,7 @@ namespace Asn1Codec {
 			if (!CodecUtilities.IsNullOrEmpty(sHost)) {
 				SetLocalHost(sHost);
 			}
+			SetLocalPort(sPort);
 
 			SetLogEnabled(true);
 			SetListening(true);
@@ -73,7 +74,7 @@ namespace Asn1Codec {
 				if (_buffer.StartsWith("GET ")) {
 					// Keeps the text between "GET " and the next space, the requested path, e.g.
 					// "GET /cb?code=x HTTP/1.1" gives "/cb?code=x".
-					_buffer.Slice(4, _buffer.IndexOf(" "));
+					_buffer.Slice(4, _buffer.GetString().IndexOf(' ', 4));
 					_client.HandleRedirect(address, _buffer.GetString());
 				}
 
