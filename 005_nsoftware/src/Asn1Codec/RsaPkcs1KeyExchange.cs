@@ -332,7 +332,7 @@ namespace Asn1Codec
 			}
 			else
 			{
-				labelHash = EmptySha1Hash;
+				labelHash = SHA1.Create().ComputeHash(label);
 			}
 
 			int position = 0;
@@ -504,7 +504,7 @@ namespace Asn1Codec
 			}
 			else
 			{
-				labelHash = EmptySha1Hash;
+				labelHash = SHA1.Create().ComputeHash(label);
 			}
 
 
@@ -658,15 +658,15 @@ namespace Asn1Codec
 			}
 
 			RSAParameters parameters = default(RSAParameters);
-			parameters.Modulus = this.modulus._XXb();
+			parameters.Modulus = CryptoHelper.GetTrimmedKeyBytes(this.modulus);
 			parameters.Exponent = CryptoHelper.GetTrimmedKeyBytes(this.publicExponent);
-			parameters.P = CryptoHelper.GetTrimmedKeyBytes(this.primeP);
-			parameters.Q = CryptoHelper.GetTrimmedKeyBytes(this.primeQ);
-			parameters.DP = CryptoHelper.GetTrimmedKeyBytes(this.exponentP);
-			parameters.DQ = CryptoHelper.GetTrimmedKeyBytes(this.exponentQ);
-			parameters.InverseQ = CryptoHelper.GetTrimmedKeyBytes(this.inverseQ);
 			if (includePrivateParameters)
 			{
+				parameters.P = CryptoHelper.GetTrimmedKeyBytes(this.primeP);
+				parameters.Q = CryptoHelper.GetTrimmedKeyBytes(this.primeQ);
+				parameters.DP = CryptoHelper.GetTrimmedKeyBytes(this.exponentP);
+				parameters.DQ = CryptoHelper.GetTrimmedKeyBytes(this.exponentQ);
+				parameters.InverseQ = CryptoHelper.GetTrimmedKeyBytes(this.inverseQ);
 				parameters.D = CryptoHelper.GetTrimmedKeyBytes(this.privateExponent);
 			}
 			return parameters;
@@ -726,6 +726,11 @@ namespace Asn1Codec
 			this.modulus = newModulus;
 			this.publicExponent = newExponent;
 			this.privateExponent = newPrivateExponent;
+			this.primeP = null;
+			this.primeQ = null;
+			this.exponentP = null;
+			this.exponentQ = null;
+			this.inverseQ = null;
 			
 			if (parameters.P != null && parameters.P.Length != 0)
 			{
