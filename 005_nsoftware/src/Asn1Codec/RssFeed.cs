@@ -161,10 +161,29 @@ namespace Asn1Codec {
 		/// </summary>
 		/// <param name="data">The RSS data stream.</param>
 		public void SetRawText(string data) {
-			// The text is stored as UTF-8 bytes; ParseFeed may later decode them with another
-			// charset if the prolog declares one.
-			feed = CodecUtilities.EncodeUtf8Bytes(data);
+			// The text is stored in the charset its prolog declares, so ParseFeed decodes it with
+			// that same charset; without a declaration it is stored as UTF-8 bytes.
+			string charset = DeclaredCharset(data);
+			if (charset != null) {
+				TextEncoder.SetCharset(charset);
+				feed = TextEncoder.GetBytes(data);
+			} else {
+				feed = CodecUtilities.EncodeUtf8Bytes(data);
+			}
 			ParseFeed();
+		}
+
+		private static string DeclaredCharset(string dataStr) {
+			if (dataStr == null) {
+				return null;
+			}
+			int prologStart = dataStr.IndexOf("<?xml", StringComparison.Ordinal);
+			int encodingValueStart = dataStr.IndexOf("encoding=\"", StringComparison.Ordinal);
+			encodingValueStart = encodingValueStart>0? encodingValueStart+10:encodingValueStart;
+			if(prologStart>=0 && encodingValueStart>0 && encodingValueStart<dataStr.IndexOf(">", prologStart, StringComparison.Ordinal)) {
+				return CodecUtilities.SubstringRange(dataStr, encodingValueStart, dataStr.IndexOf("\"", encodingValueStart, StringComparison.Ordinal));
+			}
+			return null;
 		}
 
 		/// <summary>
