@@ -41,9 +41,9 @@ return - 1 ;
 Source.Seek( CurrentPosition ) ;
 int read = Source.Read( buffer, offset, count ) ;
 if ( read > 0 ) {
-// Advances by the requested count, not by the bytes actually read, so a short read skips the rest
-// of that range.
-CurrentPosition = checked( CurrentPosition + count ) ;
+// Advances by the bytes actually read, so a short read leaves the rest
+// of that range for the next call.
+CurrentPosition = checked( CurrentPosition + read ) ;
  }
 return read ;
  }
