@@ -1173,22 +1173,40 @@ namespace Asn1Codec {
     }
 
     private static string DecodeGsm7bit(byte[] data, int offset, int length, int fillBits, bool packed) {
-      byte[] septets = CodecUtilities.SliceBytes(data, offset, length);
+      byte[] septets = packed ? UnpackSeptets(data, offset, length, fillBits) : CodecUtilities.SliceBytes(data, offset, length);
       System.Text.StringBuilder text = new System.Text.StringBuilder();
       for (int i = 0; i < septets.Length; i++) {
-        byte code = septets[i];
+        int code = septets[i] & 127;
         if (code == 27) {
+          if (i + 1 >= septets.Length) {
+            break;
+          }
           i++;
-          code = septets[i];
-          int extended = GsmExtensionCodes[(int)(code)];
+          code = septets[i] & 127;
+          int extended = GsmExtensionCodes[code];
           text.Append((char)(extended));
         }
         else {
-          int character = GsmCharCodes[(int)(code)] & 255;
-          text.Append((char)(character & 255));
+          int character = GsmCharCodes[code];
+          text.Append((char)(character));
         }
       }
       return text.ToString();
+    }
+
+    private static byte[] UnpackSeptets(byte[] data, int offset, int length, int fillBits) {
+      int count = System.Math.Max(0, (length * 8 - fillBits) / 7);
+      byte[] septets = new byte[count];
+      for (int i = 0; i < count; i++) {
+        int bit = fillBits + i * 7;
+        int index = offset + bit / 8;
+        int value = (data[index] & 255) >> (bit % 8);
+        if (bit % 8 > 1) {
+          value |= (data[index + 1] & 255) << (8 - bit % 8);
+        }
+        septets[i] = (byte)(value & 127);
+      }
+      return septets;
     }
 
     private static byte[] EncodeGsm7bit(string text, int start, int count, int fillBits, int maxBytes, int[] consumed, bool pack) {
@@ -1755,7 +1773,7 @@ namespace Asn1Codec {
         CodecUtilities.WriteBigEndian(packet.Length, packet, 0, 4);
         CodecUtilities.WriteBigEndian(commandId, packet, 4, 4);
         CodecUtilities.WriteBigEndian(_sequence++, packet, 12, 4);
-        return CodecUtilities.DecodeUtf8Bytes(CodecUtilities.TransformBytesNoFlag(8, _pdu.ToArray()));
+        return CodecUtilities.DecodeUtf8Bytes(CodecUtilities.TransformBytesNoFlag(8, packet));
       }
       else if (!_synchronous) {
         int sequence = _sequence;
@@ -2091,19 +2109,23 @@ namespace Asn1Codec {
       int partCount = 0;
       int reference = 0;
       byte[] message = reader.ReadLengthPrefixedBytes();
+      _msgInMessage = "";
       if (_gsmFeatures == 1) {
-        if (message != null && 6 <= message.Length && message[0] == 5 && message[1] == 0 && message[2] == 3) {
-          reference = message[3];
-          partCount = message[4];
-          partNumber = message[5];
+        if (message != null && 0 < message.Length && message[0] < message.Length) {
+          int headerLength = message[0] + 1;
+          if (6 <= message.Length && message[0] == 5 && message[1] == 0 && message[2] == 3) {
+            reference = message[3];
+            partCount = message[4];
+            partNumber = message[5];
+          }
           if (eightBit) {
-            _msgInMessage = CodecUtilities.DecodeUtf8Range(message, 6, message.Length - 6);
+            _msgInMessage = CodecUtilities.DecodeUtf8Range(message, headerLength, message.Length - headerLength);
           }
           else if (ucs2) {
-            _msgInMessage = CodecUtilities.DecodeBytesRangeWithCharset(message, 6, message.Length - 6, "UTF-16BE");
+            _msgInMessage = CodecUtilities.DecodeBytesRangeWithCharset(message, headerLength, message.Length - headerLength, "UTF-16BE");
           }
           else {
-            _msgInMessage = DecodeGsm7bit(message, 6, message.Length - 6, 0, compressed);
+            _msgInMessage = DecodeGsm7bit(message, headerLength, message.Length - headerLength, (7 - headerLength * 8 % 7) % 7, compressed);
           }
         }
       }
@@ -2142,7 +2164,7 @@ namespace Asn1Codec {
       }
       int[] errorCode = new int[1];
       if (MessageInHandler != null) {
-        errorCode[0] = MaxSubmitLength;
+        errorCode[0] = 0;
       }
       OnMessageIn(_msgInSourceAddress, _msgInScheduledDelivery, _msgInValidityPeriod, _msgInMessage, partNumber, partCount, reference, _msgInDestinationAddress, errorCode);
       return errorCode[0];
