@@ -739,10 +739,10 @@ using Support;
 						attributes = "";
 					}
 					else if (attributes.Length>0) {
-					// Type attributes are escaped, quotes included, only for encoding 1; with
+					// Type attributes are escaped, quotes excluded, only for encoding 1; with
 					// other encodings they are written as given.
 					if (parameterEncoding == 1) {
-						attributes = EscapeXml(attributes, true);
+						attributes = EscapeXml(attributes, false);
 					}
 
 					attributes = " " + attributes;
