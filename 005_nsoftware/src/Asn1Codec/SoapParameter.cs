@@ -75,11 +75,16 @@ using Support;
 		}
 
 		/// <summary>
-		/// This is a shallow copy, so the clone shares the same data buffer and writing a value
-		/// through one changes the other.
+		/// The clone gets its own data buffer holding a copy of the bytes, so writing a value
+		/// through one does not change the other.
 		/// </summary>
 		public override object Clone() {
-			return MemberwiseClone();
+			SoapParameter copy = (SoapParameter)MemberwiseClone();
+			int length = data._lpC();
+			copy.data = new ByteBuffer();
+			copy.data._rGB("UTF-8");
+			copy.data._MH(data._oeA(0, length), length);
+			return copy;
 		}
 	}
 
