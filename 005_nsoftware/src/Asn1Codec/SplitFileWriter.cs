@@ -43,8 +43,8 @@ internal class SplitFileWriter : StreamAdapter
         // Position counts bytes in the current file only, so it restarts with each new file.
         position = 0;
 
-        // Numbering needs a positive limit and a '?' after the first character; otherwise every
-        // rollover reopens the same unnumbered path.
+        // Numbering needs a positive limit and a '?' after the first character; otherwise all
+        // output goes to the single unnumbered path.
         if (maxSize > 0 && path.IndexOf("?", StringComparison.Ordinal) > 0) {
             int markerStart = path.IndexOf("?", StringComparison.Ordinal);
             int markerLength = 0;
@@ -76,6 +76,11 @@ internal class SplitFileWriter : StreamAdapter
         } catch (System.IO.IOException ioe) {
             throw new MailException(3, "Cannot create file \"" + path + "\".");
         }
+    }
+
+    private bool IsNumbered()
+    {
+        return (maxSize > 0) && (fileName.IndexOf("?", StringComparison.Ordinal) > 0);
     }
 
     public override void WriteString(String text) 
@@ -112,7 +117,7 @@ internal class SplitFileWriter : StreamAdapter
 
         while (count > 0) {
             int chunk = (int) count;
-            if (maxSize > 0) {
+            if (IsNumbered()) {
                 // Never writes past the limit; with maxSize 100, position 90 and count 25, this
                 // writes 10, rolls over, then writes 15.
                 chunk = (int) Math.Min(count, maxSize - position);
@@ -124,7 +129,7 @@ internal class SplitFileWriter : StreamAdapter
 
             // Rolls over as soon as the limit is hit, so a new file can be opened even if no more
             // bytes follow.
-            if ((maxSize > 0) && (position >= maxSize)) {
+            if (IsNumbered() && (position >= maxSize)) {
                 OpenNextFile(fileName);
             }
         }
@@ -143,7 +148,7 @@ internal class SplitFileWriter : StreamAdapter
     public override void WriteByte(int value) 
     {
         // WriteByte rolls over before writing, unlike WriteRange, which rolls over after.
-        if ((maxSize > 0) && (position >= maxSize)) {
+        if (IsNumbered() && (position >= maxSize)) {
             OpenNextFile(fileName);
         }
         
