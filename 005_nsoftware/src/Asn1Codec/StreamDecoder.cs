@@ -45,7 +45,9 @@ internal class StreamDecoder {
   public int Process ( byte[] data, int offset, int length )
   {
     int position = offset;
-    accumulator._YDC ( data, length );
+    byte[] chunk = new byte[length];
+    System.Array.Copy ( data, offset, chunk, 0, length );
+    accumulator._YDC ( chunk, length );
     while ( pendingCount > 0 && length > 0 )
     {
       // Bytes accumulated but not yet emitted.
