@@ -28,7 +28,7 @@ namespace Asn1Codec
     /// </summary>
     internal string NextToken()
     {
-      start = end + 1;
+      start = NextStart();
 
       if (start < text.Length)
       {
@@ -44,16 +44,19 @@ namespace Asn1Codec
       return EmptyValue;
     }
 
-
+    private int NextStart()
+    {
+      return end == -1 ? 0 : end + Math.Max(delimiter.Length, 1);
+    }
 
   /// <summary>
   /// Returns the text after the last token read, or the whole text if none has been read yet.
   /// </summary>
   internal string Remainder()
   {
-    if(end + 1 < text.Length)
+    if(NextStart() < text.Length)
     {
-      return(CodecUtilities.SubstringFrom(text, end+1));
+      return(CodecUtilities.SubstringFrom(text, NextStart()));
     }
     else
     {
