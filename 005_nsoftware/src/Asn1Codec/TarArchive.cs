@@ -432,8 +432,8 @@ namespace Asn1Codec {
 					owner.Write(buf, 0, len);
 				}
 
-				stot = len;
-				spadbytes = 512 - ((spadbytes + stot) % 512);			
+				stot += len;
+				spadbytes = 512 - (stot % 512);			
 				WaitFor(0);
 			}
 
@@ -774,7 +774,7 @@ namespace Asn1Codec {
 		}
 
 		private FilePath CreateTempFile(string pre, string suf) {
-			if (! CodecUtilities.IsNullOrEmpty(GetTempPath())) {
+			if (CodecUtilities.IsNullOrEmpty(GetTempPath())) {
 				FilePath f = FilePath.CreateTempFile(pre, suf);
 				tempFiles.Add(f);
 				return f;
