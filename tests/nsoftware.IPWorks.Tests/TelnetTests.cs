@@ -17,11 +17,13 @@ namespace nsoftware.IPWorks.Tests
 			BlockingCollection<int> connected = new BlockingCollection<int>();
 			BlockingCollection<int> doOption = new BlockingCollection<int>();
 			BlockingCollection<byte[]> dataIn = new BlockingCollection<byte[]>();
+			BlockingCollection<byte[]> subOption = new BlockingCollection<byte[]>();
 			using (Telnet telnet = new Telnet())
 			{
 				telnet.OnConnected += (s, e) => connected.Add(e.StatusCode);
 				telnet.OnDo += (s, e) => doOption.Add(e.OptionCode);
 				telnet.OnDataIn += (s, e) => dataIn.Add(e.TextB);
+				telnet.OnSubOption += (s, e) => subOption.Add(e.SubOptionB);
 				telnet.RemotePort = ((IPEndPoint) listener.LocalEndpoint).Port;
 				telnet.Connect("127.0.0.1");
 				using (TcpClient server = listener.AcceptTcpClient())
@@ -40,6 +42,19 @@ namespace nsoftware.IPWorks.Tests
 					byte[] text;
 					Assert.True(dataIn.TryTake(out text, 5000), "OnDataIn did not fire");
 					Assert.Equal("login: ", Encoding.ASCII.GetString(text));
+
+					// A subnegotiation split over two reads is held until its IAC SE, not given as data.
+					byte[] subOptionStart = { (byte) 'a', 255, 250, 24, 1 };
+					server.GetStream().Write(subOptionStart, 0, subOptionStart.Length);
+					Assert.True(dataIn.TryTake(out text, 5000), "OnDataIn did not fire");
+					Assert.Equal("a", Encoding.ASCII.GetString(text));
+					byte[] subOptionEnd = { 255, 240, (byte) 'b' };
+					server.GetStream().Write(subOptionEnd, 0, subOptionEnd.Length);
+					byte[] sub;
+					Assert.True(subOption.TryTake(out sub, 5000), "OnSubOption did not fire");
+					Assert.Equal(new byte[] { 24, 1 }, sub);
+					Assert.True(dataIn.TryTake(out text, 5000), "OnDataIn did not fire");
+					Assert.Equal("b", Encoding.ASCII.GetString(text));
 
 					telnet.WontOption = 24;
 					Assert.Equal(new byte[] { 255, 252, 24 }, fromClient.ReadBytes(3));

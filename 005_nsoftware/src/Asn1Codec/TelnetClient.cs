@@ -318,7 +318,10 @@ namespace Asn1Codec
 
       // Delivers any plain data left at the end of the read, so data is not held back waiting for
       // the next packet.
-      this.FlushData();
+      if (state != StateSubOption && state != StateSubOptionIac)
+      {
+        this.FlushData();
+      }
     }
 
 
