@@ -611,6 +611,7 @@ namespace Asn1Codec
     {
     // Streams opened here are always closed; streams given by the caller are closed only if
     // CloseStreamAfterTransfer is set.
+    MailException closeError = null;
     if (outputStream == null || closeStreamAfterTransfer)
         {
           if (output != null)
@@ -622,7 +623,7 @@ namespace Asn1Codec
             catch (System.IO.IOException ex)
             {
               string message = "Cannot write to local file: " + MailException.GetMessageText(ex);
-              throw new MailException(LocalWriteError, message);
+              closeError = new MailException(LocalWriteError, message);
           }
       }
         }
@@ -647,6 +648,7 @@ namespace Asn1Codec
           currentAction = ActionIdle;
           this._ne();
         }
+      if (closeError != null) throw closeError;
     }
 
     }
@@ -792,7 +794,7 @@ namespace Asn1Codec
 
         // Timeout is in seconds; for example 5 gives a 5000 ms deadline per try.
         long deadline = ArrayUtil._AoA()+ (timeout * 1000);
-        while (!responseReceived && tries > 0)
+        while (!responseReceived)
         {
           this._ne();
 
@@ -802,6 +804,10 @@ namespace Asn1Codec
           }
         if (ArrayUtil._AoA() >= deadline)
           {
+            if (tries <= 0)
+            {
+              break;
+            }
             this._7xC(sendBuffer, 0, sendLength);
             deadline = ArrayUtil._AoA()+ (timeout * 1000);
             tries--;
