@@ -201,7 +201,7 @@ namespace Asn1Codec {
 			utcTime = utcTime.AddMilliseconds(seconds * 1000);
 			DateTime localTime = utcTime.ToLocalTime();
 			try {
-				if (currentAction == ActionQuery)
+				if (currentAction == ActionSetSystemTime)
 					throw new MailException(_tK, "Operation not supported on this buid");
 			}
 			catch (Exception ex) {
