@@ -736,7 +736,7 @@ internal class TlsConnection : IStreamHandler
 			return accept[0];
 		}
 
-		return true;
+		return (status == TlsConstants.NoErrorCode);
 	}
 
 	private void NotifyHandshakeResult(MailException error)
@@ -785,7 +785,7 @@ internal class TlsConnection : IStreamHandler
 
 	private	 void	 PumpHandshake()
 	{
-		if (this.sslEvents !=	null)
+		if (this.filter !=	null)
 		{
 			this.filter.Reset();
 		}
@@ -3752,14 +3752,17 @@ CultureInfo.InvariantCulture)))
 
 		PacketBuffer extension = new PacketBuffer();
 
+		message.ReadInt16();
+		length -= 2;
+
 		while ( length > 0 )
 		{
-			int extensionLength = message.ReadInt16();
+			int extensionLength = message.GetInt16At(message.GetPosition() + 2) + 4;
 
 			extension.SetData
 				(message.ReadBytes(extensionLength));
 
-			length = ( length	-  2	-	extensionLength );
+			length = ( length	-	extensionLength );
 
 			if ( length < 0 )
 			{
@@ -5457,7 +5460,7 @@ CultureInfo.InvariantCulture));
 				.cipher.IsAnonymous()
 				)
 		{
-			string hashName = "MD5SHA1";
+			string hashName = this.pendingContext.ReadState.cipher.IsRsaSigned() ? "MD5SHA1" : "SHA1";
 		    	if ( this.pendingContext.IsTls12() )
 			{
 				int hash;
