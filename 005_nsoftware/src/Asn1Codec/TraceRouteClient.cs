@@ -402,7 +402,17 @@ namespace Asn1Codec
 				}
 				OnHopResolved(hop + 1, 0, record.GetHostName());
 			}
-			++completedCount;
+			lock (syncRoot)
+			{
+				++completedCount;
+				SystemUtil.PulseAll(syncRoot);
+			}
+		}
+
+		private bool IsIPv6Target()
+		{
+			return useIPv6 || (remoteAddress != null && remoteAddress.AddressFamily ==
+				AddressFamily.InterNetworkV6);
 		}
 
 
@@ -442,7 +452,7 @@ namespace Asn1Codec
 						if (data.Length < 32) return;
 						// The trace id is read from the quoted probe. IPv6 places it PayloadLength
 						// bytes further on. The hop index is the byte just before the id.
-						int offset = 29 + (useIPv6?PayloadLength:0);
+						int offset = 29 + (IsIPv6Target()?PayloadLength:0);
 						if ((data[offset] |
 							((data[(offset + 1)]) << 8) +
 							((data[(offset + 2)]) << 16))
@@ -458,7 +468,7 @@ namespace Asn1Codec
 					if (!IsHopInRange(hop)) return;
 					// Destination unreachable becomes state 2 and anything else becomes state 3,
 					// taking the codes for the family in use.
-					hopStates[hop] =(useIPv6) ? (messageType == 1 ? 2 : 3) :
+					hopStates[hop] =(IsIPv6Target()) ? (messageType == 1 ? 2 : 3) :
 						(messageType == 3 ? 2 : 3);
 					break;
 				default:
