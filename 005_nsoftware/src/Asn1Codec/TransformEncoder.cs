@@ -72,6 +72,7 @@ internal class TransformEncoder : EncoderBase, IChainedHandler, IArchiveComponen
       }
       catch ( Exception )
       {
+        throw;
       }
     }
     totalBytes += length;
