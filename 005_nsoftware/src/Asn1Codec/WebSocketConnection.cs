@@ -390,7 +390,7 @@ namespace Asn1Codec
 
 			byte[] payload = CryptoHelper.GenerateRandomBytes(4);
 			pongData = EmptyBytes.Empty;
-			SendFrame(new WebSocketFrame(13, OpcodePing, false, payload, 0, payload.Length, -1));
+			SendFrame(new WebSocketFrame(13, OpcodePing, true, payload, 0, payload.Length, -1));
 
 			// wait for the pong
 			while (!ByteBuffer.BytesEqual(payload, pongData))
@@ -695,6 +695,7 @@ namespace Asn1Codec
 
 				byte[] readBuffer = new byte[maxFrameSize];
 				int bytesRead = -1;
+				int lastRead = 0;
 				WebSocketFrame pendingFrame = null;
 				int opcode = OpcodeBinary;
 				switch (messageType)
@@ -728,6 +729,7 @@ namespace Asn1Codec
 
 						// Create a new packet
 						pendingFrame = new WebSocketFrame(13, opcode, true, readBuffer, 0, bytesRead, -1);
+						lastRead = bytesRead;
 
 						// Use the developer-set opcode only on the first read. The rest are CONTINUATION FRAMES
 						opcode = OpcodeContinuation;
@@ -740,9 +742,9 @@ namespace Asn1Codec
 					// Set the FIN bit before sending the last packet to complete the fragment or transfer.
 					pendingFrame.SetFinal(true);
 					SendFrame(pendingFrame);
-					// bytesRead here is the size of the last positive read kept in the pending
+					// lastRead here is the size of the last positive read kept in the pending
 					// frame, since the loop condition failed on the read after it.
-					bytesSent += bytesRead;
+					bytesSent += lastRead;
 				}
 				return;
 			}
