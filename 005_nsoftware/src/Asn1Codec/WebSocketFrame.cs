@@ -419,14 +419,16 @@ namespace Asn1Codec {
                                 "Invalid data packet.");
                         }
 
+                        if (!IsBitSet(current, 7))
+                            break;
+
                         // If the length bytes run past the buffer, the offset goes back to its
-                        // value before them, but state stays 2 and the first length byte has
-                        // already been consumed.
+                        // value before them and state stays 2, so they are read again next call.
                         if (position < data.Length)
                             current = data[position++];
                         else
-                            return offset;
-                    } while (IsBitSet(current, 7));
+                            return offset - 1;
+                    } while (true);
 
                     offset = position;
                 }
@@ -435,7 +437,7 @@ namespace Asn1Codec {
             }
 
             if (state == 4 /* LOOKING_FOR_DATA */) {
-                if (payloadLength > 0) {
+                if (!isFinal) {
                     if (data.Length - offset < payloadLength)
                         return offset;
 
