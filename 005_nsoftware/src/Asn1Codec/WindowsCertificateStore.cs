@@ -293,8 +293,10 @@ namespace Asn1Codec {
                certificate = candidate;
             }  
          }
-         // This reads the CSP container through the public key object. It works only when that
-         // object is a CSP-backed algorithm.
+         // This reads the CSP container through the private key object when there is one, and
+         // otherwise through the public key object. It works only when that object is a
+         // CSP-backed algorithm.
+         if (certificate != null && certificate.HasPrivateKey) return ((ICspAsymmetricAlgorithm)certificate.PrivateKey).CspKeyContainerInfo.KeyContainerName;
          if (certificate != null) return ((ICspAsymmetricAlgorithm)certificate.PublicKey.Key).CspKeyContainerInfo.KeyContainerName;
          return "";
       }
@@ -705,9 +707,8 @@ namespace Asn1Codec {
          // Only the TBS part is signed, using the hash chosen for the requested signature
          // algorithm.
          signature = rsa.SignData(tbsCertificate._tPA._j1(), SignatureFactory._QoB()._3ob(signatureAlgorithm));
-         // A zero unused-bits octet is added in front when the signature does not already start
-         // with a zero byte.
-         if (signature != null && signature.Length != 0 && signature[0] != 0) {
+         // A zero unused-bits octet is added in front of the signature.
+         if (signature != null && signature.Length != 0) {
             Byte[] array = new Byte[signature.Length + 1];
             ArrayUtil._CRB(signature, 0, array, 1, signature.Length);
             tbsCertificate._SZA._72A = array;
