@@ -642,7 +642,7 @@ namespace Asn1Codec
 		{
 			childCount++;
 			// A null position or an empty list puts the item at the front, so InsertAt with index
-			// 0 prepends nothing after the first child but inserts after it.
+			// 0 prepends the item.
 			if (firstChild == null || lastChild == null || pos == null)
 			{
 				InsertFirst(item);
@@ -655,6 +655,10 @@ namespace Asn1Codec
 			if (n == null)
 			{
 				lastChild = item;
+			}
+			else
+			{
+				n.previousSibling = item;
 			}
 			childCache = null;
 			return;
@@ -671,6 +675,7 @@ namespace Asn1Codec
 			else
 			{
 				item.nextSibling = firstChild;
+				item.previousSibling = null;
 				firstChild.previousSibling = item;
 				firstChild = item;
 			}
@@ -680,7 +685,10 @@ namespace Asn1Codec
 		public void RemoveByPath(string path)
 		{
 			XPathNode n = SelectNode(path);
-			Unlink(n);
+			if (n != null && n.parent != null)
+			{
+				n.parent.Unlink(n);
+			}
 		}
 
 		/// <summary>
@@ -769,7 +777,7 @@ namespace Asn1Codec
 		/// <param name="index">index in child collection</param>
 		public void InsertAt(XPathNode item, int index)
 		{
-			XPathNode n = GetChildAt(index);
+			XPathNode n = index > 0 ? GetChildAt(index - 1) : null;
 			InsertAfter(n, item);
 		}
 
@@ -814,7 +822,10 @@ namespace Asn1Codec
 		public override object Clone()
 		{
 			// Child links, lists and the name record are shared with the copy, not duplicated.
-			return MemberwiseClone();
+			XPathNode c = (XPathNode) MemberwiseClone();
+			ownsInfo = false;
+			c.ownsInfo = false;
+			return c;
 		}
 	}
 }
