@@ -256,7 +256,7 @@ public override int Decode(byte[] e, int o)
 	Asn1Encoder t = null;
 	
 	// Only the low four bits of the context tag choose the name form; tags 3, 4, 5 and 8 to 15
-	// leave t null, so the SetTag call below throws.
+	// are read as a generic element and their content bytes are kept as text.
 	int tag = PeekTag(e, o) & 0xf;
 	NameType = tag;
 	
@@ -285,6 +285,10 @@ public override int Decode(byte[] e, int o)
 		case 7:
 			// iPAddress
 			t = new OctetStringElement();
+			break;
+		
+		default:
+			t = new Asn1Encoder();
 			break;
 	}
 	
