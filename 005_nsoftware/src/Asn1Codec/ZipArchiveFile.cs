@@ -1240,7 +1240,7 @@ namespace Asn1Codec
 				Reader._X8B(oldpos + 28);
 				int fnlen = ReadUInt16(); //fnlen for copy
 				Reader._X8B(oldpos + 32);
-				ReadUInt16(); //ignore comment length;
+				int oldComLen = ReadUInt16(); //comment length for skip
 				Reader._X8B(oldpos + 30);
 				int exlen = ReadUInt16(); //ex for copy
 				Reader._X8B(oldpos + 42);
@@ -1265,6 +1265,7 @@ namespace Asn1Codec
 				}
 				_OutStream._9hA(Entries[i].GetExtraData());
 				Reader._BQc(exlen);
+				Reader._BQc(oldComLen);
 				
 				_OutStream._9hA(comment);
 				numRecords += 46 + fenc.Length + comment.Length + Entries[i].GetExtraData().Length + saveExtraLen;
