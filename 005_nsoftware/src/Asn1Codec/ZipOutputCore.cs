@@ -109,10 +109,14 @@ flags |= 2 ;
  }
 return flags ;
  }
+private int restoreEntryCount ;
+private long restoreArchiveOffset ;
 public void MarkRestorePoint(  ) {
 if ( outputSink is NonSeekableZipSink )
 {
  ( (NonSeekableZipSink)outputSink ).Prepare( "restore" ) ;
+restoreEntryCount = entries == null ? 0 : entries.Size(  ) ;
+restoreArchiveOffset = ArchiveOffset ;
  }
  }
 public void RollbackToRestorePoint(  ) {
@@ -125,6 +129,16 @@ if ( !( (NonSeekableZipSink)outputSink ).IsBusy( "restore" ) ) {
 throw new MailException( 199 , "Unable to restore file." ) ;
  }
 ( (NonSeekableZipSink)outputSink ).CommitRestore(  ) ;
+if ( entries != null ) {
+ObjectList kept = new ObjectList(  ) ;
+for ( int i = 0 ;
+i < restoreEntryCount ;
+i = checked( i + 1 ) ) {
+kept.Add( entries.Get( i ) ) ;
+ }
+entries = kept ;
+ }
+ArchiveOffset = restoreArchiveOffset ;
 FinishBlocks(  ) ;
  }
 else
@@ -251,6 +265,9 @@ bool patchable = outputSink.IsBusy( "descriptor" ) ;
 long storedSize = currentEntry.GetOffset(  ) ;
 EntryBytesWritten = currentEntry.GetUncompressedSize(  ) ;
 if ( currentEntry.IsStreamed(  ) || ! patchable ) {
+if ( patchable ) {
+outputSink.Sync(  ) ;
+ }
 WriteInt32( 134695760 ) ;
 WriteInt32( ( int )currentEntry.GetCompressedSize(  ) ) ;
 if ( zip64 ) {
@@ -333,6 +350,7 @@ try {
 ApplyCipherAndWrite( buffer, count ) ;
  }
 catch ( Exception ) {
+throw ;
  }
  }
 private byte[] EncodeName( String text ) {
