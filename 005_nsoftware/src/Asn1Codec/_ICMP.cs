@@ -479,7 +479,10 @@ namespace Asn1Codec
 
 			// If the call threw an exception up there, now is when we'll know
 			if (request.Error != null)
+			{
+				DomainLocator._8O(ref request.ReplyBuffer);
 				throw request.Error;
+			}
 
 			// Replies lie one after another in the unmanaged reply buffer, and each one is read at
 			// current, which then advances by step.
