@@ -360,6 +360,7 @@ namespace Asn1Codec {
 
 	    public void Initialize (byte[] key, byte[] nonce, long ic) {
 			SetupState (_ws, key, nonce, ic);
+			_off = 0;
 		}
 
 		/// <summary>
