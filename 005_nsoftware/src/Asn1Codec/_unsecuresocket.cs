@@ -175,6 +175,9 @@ namespace Asn1Codec {
 			// Challenges after that are counted but ignored.
 			if (step == 1) {
 				charset = HeaderParameter.GetParameterValue(parameters, "charset");
+				if (charset.Length == 0) {
+					charset = "utf-8";
+				}
 				qop = HeaderParameter.GetParameterValue(parameters, "qop");
 				algorithm = HeaderParameter.GetParameterValue(parameters, "algorithm");
 				if (algorithm.Length == 0) {
@@ -201,8 +204,8 @@ namespace Asn1Codec {
 				}
 
 				// A session key starting with "*" is a fixed client nonce supplied by the caller
-				// and is not replaced. Otherwise a cnonce is derived from the challenge fields and
-				// a timestamp.
+				// and is not replaced. Otherwise a cnonce is derived from the challenge fields, a
+				// timestamp and random bytes.
 				if (qop.Length > 0 && !sessionKey.StartsWith("*",StringComparison.Ordinal)) {
 					ByteBuffer seed = new ByteBuffer();
 					seed.SetCharset(charset);
@@ -212,6 +215,11 @@ namespace Asn1Codec {
 					seed.AppendString(nonce);
 					seed.AppendString(opaque);
 					seed.AppendValue(Support.ArrayUtil.GetTimestamp());
+					byte[] randomBytes = new byte[16];
+					using (RandomNumberGenerator rng = RandomNumberGenerator.Create()) {
+						rng.GetBytes(randomBytes);
+					}
+					seed.AppendBytes(randomBytes);
 					SetSessionKey(EncodeToString(1, Digest(6, seed.ToArray()), charset));
 				}
 			} else if (step == 2) {
