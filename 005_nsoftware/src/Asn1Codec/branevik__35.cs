@@ -184,7 +184,7 @@ internal class AtomFeedClient : HttpRequestClient2 {
     TextBuilder headers = new TextBuilder(otherHeaders);
     // The slug header is added to a copy of the user headers, so the stored headers never collect
     // repeated Slug lines.
-    if (slug.Length > 0) headers.Append("Slug: " + slug + Crlf);
+    if (slug.Length > 0) headers.Append((otherHeaders.Length > 0 ? Crlf : "") + "Slug: " + slug + Crlf);
     base.SetOtherHeaders(headers.Build());
   }
 
@@ -220,7 +220,10 @@ internal class AtomFeedClient : HttpRequestClient2 {
     String value = "";
     if (attributeName.Length > 0) {
       PrefixedAttribute attribute = FindAttribute(FeedTree.Attributes, attributeName);
-      if (attribute == null) throw new MailException(InvalidArgumentCode, "Invalid property name");
+      if (attribute == null) {
+        FeedTree.SetXPath("/");
+        throw new MailException(InvalidArgumentCode, "Invalid property name");
+      }
       value = attribute.GetValue();
     }else {
       value = FeedTree.GetText();
@@ -602,7 +605,7 @@ internal class EntryCollection : ObjectList, ICloneable {
   internal override void RemoveAtInternal(int index) {
     int offset = FindFirstEntryIndex();
     Root.RemoveAt(offset + index);
-    base.RemoveInternal(index);
+    base.RemoveAtInternal(index);
   }
   internal override void InsertItem(object item, int index) {
     int offset = FindFirstEntryIndex();
