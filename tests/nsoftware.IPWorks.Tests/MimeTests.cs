@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using nsoftware.BribeNex;
 using Xunit;
 
@@ -20,6 +21,8 @@ namespace nsoftware.IPWorks.Tests
 			encoder.EncodeToString();
 
 			Mime decoder = new Mime();
+			var contentTypes = new List<string>();
+			decoder.OnHeader += (sender, e) => { if (e.Field == "Content-Type") contentTypes.Add(e.PartIndex + " " + e.Value); };
 			if (headersInMessage)
 			{
 				decoder.Message = encoder.MessageHeadersString + encoder.Message;
@@ -37,6 +40,7 @@ namespace nsoftware.IPWorks.Tests
 			Assert.Equal("first part", decoder.Parts[0].DecodedString);
 			Assert.Equal("application/json", decoder.Parts[1].ContentType);
 			Assert.Equal("{\"second\":2}", decoder.Parts[1].DecodedString);
+			Assert.Equal(new[] { "0 text/plain", "1 application/json" }, contentTypes.GetRange(contentTypes.Count - 2, 2));
 		}
 	}
 }

@@ -925,9 +925,9 @@ namespace Asn1Codec
                 FtpCommand header = (FtpCommand)headers._Bwb(i);
                 header.SetArgument(TextEncoder._enA(header.GetArgument()));
             }
-            // A child part is reported with index parts count minus one, because ParseHeaders runs
+            // A child part is reported with index parts count, because ParseHeaders runs
             // before AddPart. The root is reported as -1.
-            int partIndex = parts._PX() - 1;
+            int partIndex = parts._PX();
             if (part == rootPart)
             {
                 partIndex = -1;
