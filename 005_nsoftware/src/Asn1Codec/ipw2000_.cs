@@ -999,7 +999,7 @@ namespace Asn1Codec
 
             // Copies only as much input as the remaining room allows. The rest waits for later
             // calls.
-            count = System.Math.Min(SixteenBitMask - primaryIndex, inputEnd - inputPos);
+            count = System.Math.Min(SixteenBitMask - secondaryIndex, inputEnd - inputPos);
             ArrayUtil.Copy(inputData, inputPos, outputBuffer, secondaryIndex, count);
             secondaryIndex += count;
             inputPos += count;
