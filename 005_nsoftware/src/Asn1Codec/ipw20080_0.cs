@@ -782,8 +782,8 @@ internal class Compressor : ArchiveComponent3, IArchiveComponent {
 
 internal class LzwCodec {
 	/// <summary>
-	/// The hash tables are static and shared by every call, so concurrent Compress calls would
-	/// overwrite each other's tables. Each call clears hashKeys before use.
+	/// Each Compress call works on its own hash tables, so concurrent calls do not share them.
+	/// Each call clears hashKeys before use.
 	/// </summary>
 	private static int[] hashKeys = new int[69019], hashCodes = new int[69019];
 
@@ -795,6 +795,7 @@ internal class LzwCodec {
 		output.WriteByte(31);
 		output.WriteByte(157);
 		output.WriteByte(144);
+		int[] hashKeys = new int[HashSize], hashCodes = new int[HashSize];
 		for (int i = 0; i < HashSize; i++) {
 			hashKeys[i] = -1;
 		}
