@@ -356,7 +356,7 @@ internal class EncryptedStream : Support.StreamAdapter {
   private bool FillBuffer() {
     byte[] input = new byte[65536];
     int read = this.baseStream.Read(input, 0, input.Length);
-    if (read < 0) {
+    if (read <= 0) {
       return false;
     }
     this.totalRead += read;
