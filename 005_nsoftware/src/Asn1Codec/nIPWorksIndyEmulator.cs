@@ -787,7 +787,7 @@ namespace Asn1Codec
   }
     public string GetGroupName()
     {
-      return owner;
+      return ownerGroup;
     }
 
 	public bool IsAttachedToFileSystem()
