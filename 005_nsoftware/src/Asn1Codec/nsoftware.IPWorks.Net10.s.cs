@@ -426,7 +426,7 @@ namespace Asn1Codec
             }
             try
             {
-                byte[] encodedKey = EncodePrivateKey(entry.EncryptedKey);
+                byte[] encodedKey = EncodePrivateKey(entry.EncryptedKey, entry.PlainKey);
                 if (keyAlgorithmOid.Equals("1.2.840.113549.1.1.1") || keyAlgorithmOid.Equals("1.2.840.10040.4.1") || keyAlgorithmOid.Equals("1.2.840.10045.2.1") || keyAlgorithmOid.Equals("1.3.101.112") || keyAlgorithmOid.Equals("1.3.101.113"))
                 {
                     return CodecUtilities.DecodeUtf8Bytes(CodecUtilities.EncodePemLabeled(encodedKey, "PRIVATE KEY"));
@@ -443,7 +443,7 @@ namespace Asn1Codec
         /// Decrypts the key and re-encodes it as a new key info with version 0, or 1 for EdDSA,
         /// keeping the algorithm identifier and key bytes.
         /// </summary>
-        private byte[] EncodePrivateKey(PrivateKeyInfo encryptedKey)
+        private byte[] EncodePrivateKey(PrivateKeyInfo encryptedKey, KeyBag plainKey)
         {
             byte[] decrypted = null;
             if (encryptedKey != null)
@@ -451,6 +451,10 @@ namespace Asn1Codec
                 string algorithmOid = encryptedKey.EncryptionAlgorithm.ObjectId.Text;
                 Asn1Encoder parameters = encryptedKey.EncryptionAlgorithm.Parameters;
                 decrypted = DecryptContent(encryptedKey.EncryptedData.Bytes, algorithmOid, parameters);
+            }
+            else if (plainKey != null)
+            {
+                decrypted = plainKey.Encode();
             }
             SignedInfoSequence keyInfo = new SignedInfoSequence();
             keyInfo.Decode(decrypted);
@@ -534,9 +538,16 @@ namespace Asn1Codec
             {
                 PrivateKeyInfo encryptedKey = ((KeyEntry)keys.Get(0)).EncryptedKey;
                 byte[] decrypted = null;
-                string algorithmOid = encryptedKey.EncryptionAlgorithm.ObjectId.Text;
-                Asn1Encoder parameters = encryptedKey.EncryptionAlgorithm.Parameters;
-                decrypted = DecryptContent(encryptedKey.EncryptedData.Bytes, algorithmOid, parameters);
+                if (encryptedKey != null)
+                {
+                    string algorithmOid = encryptedKey.EncryptionAlgorithm.ObjectId.Text;
+                    Asn1Encoder parameters = encryptedKey.EncryptionAlgorithm.Parameters;
+                    decrypted = DecryptContent(encryptedKey.EncryptedData.Bytes, algorithmOid, parameters);
+                }
+                else if (((KeyEntry)keys.Get(0)).PlainKey != null)
+                {
+                    decrypted = ((KeyEntry)keys.Get(0)).PlainKey.Encode();
+                }
                 SignedInfoSequence keyInfo = new SignedInfoSequence();
                 keyInfo.Decode(decrypted);
                 keyAlgorithmOid = keyInfo.Name.ObjectId.Text;
@@ -583,6 +594,7 @@ namespace Asn1Codec
                     if (entry.PlainKey != null)
                     {
                         keyInfo = entry.PlainKey;
+                        decrypted = entry.PlainKey.Encode();
                     }
                 }
                 if (keyInfo == null)
@@ -625,8 +637,7 @@ namespace Asn1Codec
                 if (keyAlgorithmOid.Equals("1.2.840.10045.2.1"))
                 {
                     KeyContainer ecContainer = new KeyContainer();
-                    // EC and EdDSA keys are loaded from the decrypted bytes, so these branches
-                    // depend on the key having been encrypted.
+                    // EC and EdDSA keys are loaded from the decrypted or plain key bytes.
                     KeyFormatter.LoadKeyFromDer(ecContainer, 3, decrypted);
                     return KeyFormatter.ToDotNetKey(ecContainer, Alias).GetKey();
                 }
