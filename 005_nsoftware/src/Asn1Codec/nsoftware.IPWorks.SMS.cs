@@ -42,11 +42,11 @@ namespace Asn1Codec
 
 		public override void WriteBuffer(byte[] obj)
 		{
-			// The length prefix is a single byte, so only the low 8 bits of the length are
-			// written: a 300-byte array is prefixed 44, yet all 300 bytes are still written after
-			// it.
-			WriteUInt8(obj.Length & 255);
-			WriteBytesRange(obj, 0, obj.Length);
+			// The length prefix is a single byte, so at most 255 bytes are written: a 300-byte
+			// array is prefixed 255 and only its first 255 bytes follow.
+			int n = Math.Min(obj.Length, 255);
+			WriteUInt8(n);
+			WriteBytesRange(obj, 0, n);
 		}
 
 		public override byte[] ReadLengthPrefixedBytes()
