@@ -625,8 +625,7 @@ namespace Asn1Codec {
 
 		private String GetDirectory(String path) {
 			int slash = path.LastIndexOf('/');
-			// A slash at index 0 counts as no directory, so "/x.xml" gives "" for both directory
-			// and file name.
+			// A slash at index 0 counts as no directory, so "/x.xml" gives "" as the directory.
 			if (slash > 0) {
 				return CodecUtilities.SubstringRange(path, 0, slash);
 			}
@@ -635,10 +634,10 @@ namespace Asn1Codec {
 
 		private String GetFileName(String path) {
 			int slash = path.LastIndexOf('/');
-			if (slash > 0) {
+			if (slash >= 0) {
 				return CodecUtilities.SubstringRange(path, slash + 1, path.Length);
 			}
-			return "";
+			return path;
 		}
 
 		public void FireBatchResult(int code, String[] results) {
