@@ -463,7 +463,7 @@ namespace nsoftware.BribeNex {
 		public object Clone() {
 			Support.ObjectList vals = new Support.ObjectList();
 			for(int i = 0; i < this.Count; i++) {
-				vals.Add(this[i].Clone());
+				vals.Add(this.UnwrapHelper(this[i].Clone()));
 			}
 			return new HTTPCookieList(vals, readOnly);
 		}
