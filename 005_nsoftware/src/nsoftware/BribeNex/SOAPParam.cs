@@ -355,7 +355,7 @@ public sealed class SOAPParamList : System.ICloneable, IList<SOAPParam>, System.
 	public object Clone() {
 		Support.ObjectList newList = new Support.ObjectList();
 		for (int i = 0; i < this.Count; i++) {
-			newList.Add((SOAPParam) this[i].Clone());
+			newList.Add(((SOAPParam) this[i].Clone()).Unwrap());
 		}
 		return new SOAPParamList(newList, readOnly);
 	}
