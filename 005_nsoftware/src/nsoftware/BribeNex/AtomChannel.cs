@@ -922,7 +922,7 @@ namespace nsoftware.BribeNex {
 		public object Clone() {
 			Support.ObjectList vals = new Support.ObjectList();
 			for(int i = 0; i < this.Count; i++) {
-				vals.Add(this[i].Clone());
+				vals.Add(UnwrapHelper(this[i].Clone()));
 			}
 			return new AtomChannelList(vals, readOnly);
 		}

@@ -343,7 +343,7 @@ public sealed class SMPPRecipientList : System.ICloneable, IList<SMPPRecipient>,
 	public object Clone() {
 		Support.ObjectList newList = new Support.ObjectList();
 		for (int i = 0; i < this.Count; i++) {
-			newList.Add((SMPPRecipient) this[i].Clone());
+			newList.Add(UnwrapHelper(this[i].Clone()));
 		}
 		return new SMPPRecipientList(newList, readOnly);
 	}

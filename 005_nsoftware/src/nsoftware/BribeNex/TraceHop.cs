@@ -353,7 +353,7 @@ public sealed class TraceHopList : System.ICloneable, IList<TraceHop>, System.Co
 	public object Clone() {
 		Support.ObjectList newList = new Support.ObjectList();
 		for (int i = 0; i < this.Count; i++) {
-			newList.Add((TraceHop) this[i].Clone());
+			newList.Add(((TraceHop) this[i].Clone()).Unwrap());
 		}
 		return new TraceHopList(newList, readOnly);
 	}
