@@ -409,7 +409,7 @@ namespace nsoftware.IPWorks {
       ArrayList newList = new ArrayList();
 
       for (int i = 0; i < this.Count; i++) 
-        newList.Add(this[i].Clone());
+        newList.Add(UnwrapHelper(this[i].Clone()));
 
       // The copy keeps the read-only flag of the original.
       return new ArticleInfoList(newList, this.readOnly);

@@ -1046,7 +1046,7 @@ namespace nsoftware.IPWorks {
 		public object Clone() {
 			ObjectList new_list = new ObjectList();
 			for (int i = 0; i < this.Count; i++)
-				new_list.Add(this[i].Clone());
+				new_list.Add(UnwrapHelper(this[i].Clone()));
 			return new AtomEntryList(new_list, this.readOnly);
 		}
 	}

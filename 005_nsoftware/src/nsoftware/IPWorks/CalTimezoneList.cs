@@ -207,7 +207,7 @@ IEnumerator IEnumerable.GetEnumerator() {
 public object Clone() {
  Support.ObjectList coll = new Support.ObjectList();
  for (int i = 0; i < Count; i++) {
-  coll.Add(this[i].Clone());
+  coll.Add(UnwrapHelper(this[i].Clone()));
  }
  return new CalTimezoneList(coll, readOnly);
 }

@@ -257,7 +257,7 @@ internal GroupInfoList(IList list, bool readOnly) {
         for (int i = 0; i < this.Count; i++) {
           // this[i] is null for a null element, so Clone throws NullReferenceException on that
           // element.
-          retlist.Add(this[i].Clone());
+          retlist.Add(UnwrapHelper(this[i].Clone()));
         }
 
         return new GroupInfoList(retlist, readOnly);

@@ -186,7 +186,7 @@ public sealed class HTMLImageList
   /// </summary>
   public object Clone() {
     ObjectList clone = new ObjectList();
-    for (int i = 0; i < this.Count; i++) clone.Add(this[i].Clone());
+    for (int i = 0; i < this.Count; i++) clone.Add(UnwrapHelper(this[i].Clone()));
     return new HTMLImageList(clone, readOnly);
   }
 }

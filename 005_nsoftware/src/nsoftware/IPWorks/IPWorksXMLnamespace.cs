@@ -266,7 +266,7 @@ namespace nsoftware.IPWorks {
     public object Clone() {
       Support.ObjectList cloned = new Support.ObjectList();
       for (int i = 0; i < this.Count; i++)
-        cloned.Add(this[i].Clone());
+        cloned.Add(UnwrapHelper(this[i].Clone()));
       return new XMLNamespaceList(cloned, this.readOnly);
     }
   }

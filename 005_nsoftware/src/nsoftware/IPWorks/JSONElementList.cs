@@ -229,7 +229,7 @@ namespace nsoftware.IPWorks
 		{
 			ArrayList tempList = new ArrayList();
 			for(int i = 0; i < this.Count; i++)
-				tempList.Add(this[i].Clone());
+				tempList.Add(UnwrapHelper(this[i].Clone()));
 			return new JSONElementList(tempList, this.readOnly);
 		}
 	}

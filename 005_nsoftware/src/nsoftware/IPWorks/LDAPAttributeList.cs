@@ -225,7 +225,7 @@ namespace nsoftware.IPWorks
 		{
 			ArrayList tempList = new ArrayList();
 			for(int i = 0; i < this.Count; i++)
-				tempList.Add(this[i].Clone());
+				tempList.Add(UnwrapHelper(this[i].Clone()));
 			return new LDAPAttributeList(tempList, this.readOnly);
 		}
 	}

@@ -180,7 +180,7 @@ public sealed class MailboxList
   /// </summary>
   public object Clone() {
     ObjectList clone = new ObjectList();
-    for (int i = 0; i < this.Count; i++) clone.Add(this[i].Clone());
+    for (int i = 0; i < this.Count; i++) clone.Add(UnwrapHelper(this[i].Clone()));
     return new MailboxList(clone, readOnly);
   }
 }

@@ -246,7 +246,7 @@ namespace nsoftware.IPWorks {
     public object Clone() {
       ObjectList l = new ObjectList();
       for (int i = 0;i < Count;i++) {
-        l.Add(this[i].Clone());
+        l.Add(UnwrapHelper(this[i].Clone()));
       }
       return new MessagePartList(l, readOnly);
     }

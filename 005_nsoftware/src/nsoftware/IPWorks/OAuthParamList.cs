@@ -239,7 +239,7 @@ internal OAuthParamList(IList list, bool readOnly) {
         ObjectList retlist = new ObjectList();
 
         for (int i = 0; i < this.Count; i++) {
-          retlist.Add(this[i].Clone());
+          retlist.Add(UnwrapHelper(this[i].Clone()));
         }
 
         return new OAuthParamList(retlist, readOnly);

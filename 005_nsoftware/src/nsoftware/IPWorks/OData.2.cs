@@ -374,7 +374,7 @@ namespace nsoftware.IPWorks
             ArrayList newList = new ArrayList();
             for (int i = 0; i < this.Count; i++)
             {
-                newList.Add(this[i].Clone());
+                newList.Add(UnwrapHelper(this[i].Clone()));
             }
             return new nsoftware.IPWorks.ODataEntryPropertyList(newList, this.readOnly);
         }
@@ -1259,7 +1259,7 @@ namespace nsoftware.IPWorks
             ArrayList newList = new ArrayList();
             for (int i = 0; i < this.Count; i++)
             {
-                newList.Add(this[i].Clone());
+                newList.Add(UnwrapHelper(this[i].Clone()));
             }
             return new nsoftware.IPWorks.ODataSchemaAssociationList(newList, this.readOnly);
         }
@@ -1781,7 +1781,7 @@ namespace nsoftware.IPWorks
             ArrayList newList = new ArrayList();
             for (int i = 0; i < this.Count; i++)
             {
-                newList.Add(this[i].Clone());
+                newList.Add(UnwrapHelper(this[i].Clone()));
             }
             return new nsoftware.IPWorks.ODataSchemaEntityList(newList, this.readOnly);
         }

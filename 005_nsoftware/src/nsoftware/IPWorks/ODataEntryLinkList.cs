@@ -238,7 +238,7 @@ internal ODataEntryLinkList(IList list, bool readOnly) {
         ObjectList retlist = new ObjectList();
 
         for (int i = 0; i < this.Count; i++) {
-          retlist.Add(this[i].Clone());
+          retlist.Add(UnwrapHelper(this[i].Clone()));
         }
 
         return new ODataEntryLinkList(retlist, readOnly);

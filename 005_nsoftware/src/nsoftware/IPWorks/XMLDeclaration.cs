@@ -375,7 +375,7 @@ public sealed class XMLDeclarationList : System.ICloneable, System.Collections.G
         // This is a deep copy that keeps the read-only flag.
         ObjectList newList = new ObjectList();
         for(int i=0; i<(this.Count); i++) {
-            newList.Add(this[i].Clone());
+            newList.Add(UnwrapHelper(this[i].Clone()));
         }
         return new XMLDeclarationList(newList, this.readOnly);
     }
