@@ -297,7 +297,7 @@ IEnumerator IEnumerable.GetEnumerator() {
 public object Clone() {
  Support.ObjectList coll = new Support.ObjectList();
  for (int i = 0; i < Count; i++) {
-  coll.Add(this[i].Clone());
+  coll.Add(UnwrapHelper(this[i].Clone()));
  }
  return new CertExtensionList(coll, readOnly);
 }
