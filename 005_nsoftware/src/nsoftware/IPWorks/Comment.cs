@@ -334,7 +334,7 @@ public sealed class CommentList : System.ICloneable, System.Collections.Generic.
         // This is a deep copy, and the clone keeps the read-only flag.
         ObjectList newList = new ObjectList();
         for(int i=0; i<(this.Count); i++) {
-            newList.Add(this[i].Clone());
+            newList.Add(UnwrapHelper(this[i].Clone()));
         }
         return new CommentList(newList, this.readOnly);
     }
