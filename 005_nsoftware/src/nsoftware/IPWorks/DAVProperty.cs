@@ -359,7 +359,7 @@ namespace nsoftware.IPWorks {
         public object Clone() {
             Support.ObjectList l = new Support.ObjectList();
             for (int i = 0; i < Count; i++) {
-                l.Add(this[i].Clone());
+                l.Add(UnwrapHelper(this[i].Clone()));
             }
             return new DAVPropertyList(l, this.readOnly);
         }
