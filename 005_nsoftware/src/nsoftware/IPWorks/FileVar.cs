@@ -446,7 +446,7 @@ public sealed class FileVarList : System.ICloneable, System.Collections.Generic.
         // flag.
         ObjectList newList = new ObjectList();
         for(int i=0; i<(this.Count); i++) {
-            newList.Add(this[i].Clone());
+            newList.Add(UnwrapHelper(this[i].Clone()));
         }
         return new FileVarList(newList, this.readOnly);
     }
