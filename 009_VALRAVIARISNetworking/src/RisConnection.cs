@@ -378,13 +378,19 @@ namespace VALRAVIA.RIS.Networking
             }
 
             var conversationId = Guid.NewGuid().ToString();
+            // Checked again and sent under the lock in which Disconnect clears _LoggedIn before its
+            // logout, so no ping follows the logout.
             lock (_Sync)
             {
+                if (!_LoggedIn)
+                {
+                    return;
+                }
+
                 _PingConversationId = conversationId;
                 _PingWatch.Restart();
+                Send(stream, new PingQuery { Type = PingQuery.Types.PingType.Normal }, conversationId);
             }
-
-            Send(stream, new PingQuery { Type = PingQuery.Types.PingType.Normal }, conversationId);
         }
 
         void Enqueue(object sender, ISdkMessage message)
