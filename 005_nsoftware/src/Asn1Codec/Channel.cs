@@ -344,17 +344,17 @@ namespace Asn1Codec {
 			if(!((GetImageTitle().Length==0  ||  GetImageUrl().Length==0  ||  GetImageLink().Length==0))) {
 				// Values are escaped before they are appended, so markup in them is written as text.
 				sb.Append("<image>\r\n"+
-						"<title>"+XmlEscape(GetImageTitle())+"</title>\r\n");
-				sb.Append("<url>"+XmlEscape(GetImageUrl())+"</url>\r\n");
-				sb.Append("<link>"+XmlEscape(GetImageLink())+"</link>\r\n");
+						"<title>"+Escape(GetImageTitle(), false)+"</title>\r\n");
+				sb.Append("<url>"+Escape(GetImageUrl(), false)+"</url>\r\n");
+				sb.Append("<link>"+Escape(GetImageLink(), false)+"</link>\r\n");
 				if(GetImageDescription().Length>0) {
-					sb.Append("<description>"+XmlEscape(GetImageDescription())+"</description>\r\n");
+					sb.Append("<description>"+Escape(GetImageDescription(), false)+"</description>\r\n");
 				}
 				if(GetImageHeight().Length>0) {
-					sb.Append("<height>"+XmlEscape(GetImageHeight())+"</height>\r\n");
+					sb.Append("<height>"+Escape(GetImageHeight(), false)+"</height>\r\n");
 				}
 				if(GetImageWidth().Length>0) {
-					sb.Append("<width>"+XmlEscape(GetImageWidth())+"</width>\r\n");
+					sb.Append("<width>"+Escape(GetImageWidth(), false)+"</width>\r\n");
 				}
 				sb.Append("</image>\r\n");
 			}
@@ -367,15 +367,11 @@ namespace Asn1Codec {
 				// The element is written in lowercase as textinput, though values are addressed as
 				// textInput.
 				sb.Append("<textinput>\r\n"+
-						"<description>"+XmlEscape(GetTextInputDescription())+"</description>\r\n");
-				sb.Append("<link>"+XmlEscape(GetTextInputLink())+"</link>\r\n");
-				sb.Append("<name>"+XmlEscape(GetTextInputName())+"</name>\r\n");
-				sb.Append("<title>"+XmlEscape(GetTextInputTitle())+"</title>\r\n</textinput>\r\n");
+						"<description>"+Escape(GetTextInputDescription(), false)+"</description>\r\n");
+				sb.Append("<link>"+Escape(GetTextInputLink(), false)+"</link>\r\n");
+				sb.Append("<name>"+Escape(GetTextInputName(), false)+"</name>\r\n");
+				sb.Append("<title>"+Escape(GetTextInputTitle(), false)+"</title>\r\n</textinput>\r\n");
 			}
-		}
-
-		private static string XmlEscape(string s) {
-			return s.Replace("&","&amp;").Replace("<","&lt;").Replace(">","&gt;");
 		}
 
 		/// <summary>

@@ -260,7 +260,7 @@ namespace Asn1Codec {
 		}
 
 		/// <summary>Escapes XML special chars.</summary>
-		private static string Escape(string value, bool escapeQuotes) {
+		protected static string Escape(string value, bool escapeQuotes) {
 			Support.TextBuilder result = new Support.TextBuilder();
 
 			for (int i = 0; i < value.Length; i++) {

@@ -179,7 +179,10 @@ namespace Asn1Codec {
 			}
 			int prologStart = dataStr.IndexOf("<?xml", StringComparison.Ordinal);
 			int encodingValueStart = dataStr.IndexOf("encoding=\"", StringComparison.Ordinal);
+			// Skips past the ten characters of encoding=" to point at the value's first character.
 			encodingValueStart = encodingValueStart>0? encodingValueStart+10:encodingValueStart;
+			// The encoding is honored only when it appears inside the first '<?xml ... >'
+			// declaration.
 			if(prologStart>=0 && encodingValueStart>0 && encodingValueStart<dataStr.IndexOf(">", prologStart, StringComparison.Ordinal)) {
 				return CodecUtilities.SubstringRange(dataStr, encodingValueStart, dataStr.IndexOf("\"", encodingValueStart, StringComparison.Ordinal));
 			}
@@ -755,14 +758,9 @@ namespace Asn1Codec {
 		private void ParseFeed() {
 			string dataStr = TextEncoder.GetString(feed);
 
-			int prologStart = dataStr.IndexOf("<?xml", StringComparison.Ordinal);
-			int encodingValueStart = dataStr.IndexOf("encoding=\"", StringComparison.Ordinal);
-			// Skips past the ten characters of encoding=" to point at the value's first character.
-			encodingValueStart = encodingValueStart>0? encodingValueStart+10:encodingValueStart;
-			// The encoding is honored only when it appears inside the first '<?xml ... >'
-			// declaration; after switching, the bytes are decoded again.
-			if(prologStart>=0 && encodingValueStart>0 && encodingValueStart<dataStr.IndexOf(">", prologStart, StringComparison.Ordinal)) {
-				string encodingValue = CodecUtilities.SubstringRange(dataStr, encodingValueStart, dataStr.IndexOf("\"", encodingValueStart, StringComparison.Ordinal));
+			// After switching to a declared charset, the bytes are decoded again.
+			string encodingValue = DeclaredCharset(dataStr);
+			if(encodingValue != null) {
 				TextEncoder.SetCharset(encodingValue);
 				dataStr = TextEncoder.GetString(feed);
 			}
