@@ -224,7 +224,7 @@ namespace nsoftware.IPWorks
 			}
 			// The result is taken before the removal so the method can report whether an item was
 			// present. Removing an absent item leaves the list unchanged and returns false.
-			bool contains = m_List.Contains(value);
+			bool contains = m_List.Contains(UnwrapHelper(value));
 			m_List.Remove(UnwrapHelper(value));
 			return contains;
 		}
