@@ -153,10 +153,13 @@ public Task<string> AttrAsync(string attrName) {
           ce._Description = cve.GetDescription();
         }
         AttrCompleted(this, ce);
+      } else if (cve != null) {
+        throw new IPWorksRestException(cve);
       }
     }
-    // On failure the task completes normally with null rather than faulting. Callers must check
-    // the AttrCompleted error fields to tell a failed lookup from a null result.
+    // With an AttrCompleted handler subscribed, a failure completes the task normally with null
+    // rather than faulting, and callers must check the AttrCompleted error fields to tell a failed
+    // lookup from a null result. Without a handler the task faults.
     return retVal;
   }
   );
@@ -207,8 +210,8 @@ public Task GetAsync(string URL) {
     throw new InvalidOperationException("The previous call to '"+asyncMethodName+"' has not yet completed.");
   }
   asyncMethodName = "GetAsync";
-  // Same pattern as DeleteAsync: on failure the task does not fault, and the error appears only in
-  // GetCompleted.
+  // Same pattern as DeleteAsync, except that on failure the task does not fault only when a
+  // GetCompleted handler is subscribed, and the error then appears only in GetCompleted.
   return Task.Run(() => {
     MailException cve = null;
     try {
@@ -224,6 +227,8 @@ public Task GetAsync(string URL) {
           ce._Description = cve.GetDescription();
         }
         GetCompleted(this, ce);
+      } else if (cve != null) {
+        throw new IPWorksRestException(cve);
       }
     }
   }
