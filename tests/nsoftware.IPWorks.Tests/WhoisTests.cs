@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Net;
@@ -73,12 +74,14 @@ namespace nsoftware.IPWorks.Tests
 		[Fact]
 		public void RefusesWithoutAReferral()
 		{
-			using (Whois whois = Responder("No match for \"EXAMPLE.TEST\".\r\n"))
+			using (Whois whois = Responder("No match for \"EXAMPLE.TEST\".\r\n", "No match for \"EXAMPLE.TEST\".\r\n"))
 			{
 				whois.DefaultServer = "127.0.0.1";
 				IPWorksWhoisException e = Assert.Throws<IPWorksWhoisException>(() => whois.Query("example.test"));
 				Assert.Equal("domain example.test", Query());
 				Assert.StartsWith("Can't find registrar server for domain.", e.Message);
+				AggregateException failed = Assert.Throws<AggregateException>(() => whois.QueryAsync("example.test").Wait());
+				Assert.IsType<IPWorksWhoisException>(failed.InnerException);
 			}
 		}
 	}

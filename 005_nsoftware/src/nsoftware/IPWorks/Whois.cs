@@ -720,6 +720,7 @@ namespace nsoftware.IPWorks {
 						QueryCompleted(this, args);
 					}
             }
+				if (ex != null) throw new IPWorksWhoisException(ex);
 			});
       }
 
