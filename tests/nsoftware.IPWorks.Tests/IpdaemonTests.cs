@@ -143,6 +143,7 @@ namespace nsoftware.IPWorks.Tests
 			{
 				Assert.Equal(2, daemon.Connections.Count);
 				Assert.All(daemon.Connections.Values, c => Assert.Equal("127.0.0.1", c.RemoteHost));
+				Assert.Equal(new[] { id1, id2 }.OrderBy(i => i), daemon.Connections.ToArray().Select(p => p.Value.ConnectionId).OrderBy(i => i));
 
 				Send(first, "one\r\ntwo\r\n");
 				IpdaemonDataInEventArgs a = NextLine(), b = NextLine();

@@ -476,7 +476,7 @@ namespace nsoftware.IPWorks {
     /// IndexOutOfRangeException.
     /// </summary>
     public void CopyTo(KeyValuePair<object,Connection>[] array,int index) {
-      foreach(KeyValuePair<object, Connection> item in this) {
+      foreach(KeyValuePair<object, Connection> item in (IEnumerable<KeyValuePair<object, Connection>>) this) {
         array.SetValue(item, index++);
       }
     }

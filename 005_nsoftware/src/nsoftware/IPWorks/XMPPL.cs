@@ -592,7 +592,7 @@ namespace nsoftware.IPWorks {
 		public void CopyTo(System.Collections.Generic.KeyValuePair<object, XMPPUserInfo>[] array, int index) {
 			// There is no bound check here, unlike the list copies; an array too small makes
 			// SetValue throw.
-			foreach(System.Collections.Generic.KeyValuePair<object, XMPPUserInfo> o in this) {
+			foreach(System.Collections.Generic.KeyValuePair<object, XMPPUserInfo> o in (System.Collections.Generic.IEnumerable<System.Collections.Generic.KeyValuePair<object, XMPPUserInfo>>) this) {
 				array.SetValue(o, index++);
 			}
 		}
