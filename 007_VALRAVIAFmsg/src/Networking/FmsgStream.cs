@@ -147,7 +147,7 @@ namespace VALRAVIA.Fmsg.Networking
                 if (_IsEncrypted)
                 {
                     UpdateState(FmsgStreamState.Authenticating);
-                    ((SslStream) _SocketStream).BeginAuthenticateAsServer(_Certificate, false, SslProtocols.Tls, false, EndAuthenticate, null);
+                    ((SslStream) _SocketStream).BeginAuthenticateAsServer(_Certificate, false, SslProtocols.Tls12 | SslProtocols.Tls11 | SslProtocols.Tls, false, EndAuthenticate, null);
                     return;
                 }
 
@@ -262,7 +262,7 @@ namespace VALRAVIA.Fmsg.Networking
                         UpdateState(FmsgStreamState.Authenticating);
                         var sslStream = (SslStream) _SocketStream;
                         var certs = new X509Certificate2Collection(new[] { new X509Certificate2() });
-                        sslStream.BeginAuthenticateAsClient(_Host, certs, SslProtocols.Tls, false, EndAuthenticate, null);
+                        sslStream.BeginAuthenticateAsClient(_Host, certs, SslProtocols.Tls12 | SslProtocols.Tls11 | SslProtocols.Tls, false, EndAuthenticate, null);
                     }
                     else
                     {
