@@ -14,8 +14,8 @@ namespace VALRAVIA.RIS.Networking
             // back at the end.
             address = address.Replace("localhost", "127.0.0.1");
 
-            // A string with no dot and at most one colon, such as "server:8080", is treated as a
-            // hostname.
+            // A string with at most one colon whose host part is not a dotted IP, such as
+            // "server:8080" or "example.com:8080", is treated as a hostname.
             if (AddressLooksLikeAHostname(address))
             {
                 ParseHostnameAndPort(address);
@@ -47,7 +47,8 @@ namespace VALRAVIA.RIS.Networking
         private static bool AddressLooksLikeAHostname(string address)
         {
             // A null or blank address fails this test, and the later steps then throw.
-            return !string.IsNullOrWhiteSpace(address) && !address.Contains(".") && address.Split(':').Length <= 2;
+            return !string.IsNullOrWhiteSpace(address) && address.Split(':').Length <= 2
+                && (!address.Contains(".") || !IPAddress.TryParse(address.Split(':')[0], out _));
         }
 
         private void ParseHostnameAndPort(string address)

@@ -129,6 +129,7 @@ namespace VALRAVIA.RIS.Networking.Tests
         [Theory]
         [InlineData("server", "server", 0)]
         [InlineData("server:8080", "server", 8080)]
+        [InlineData("ris.example.com:8080", "ris.example.com", 8080)]
         [InlineData("10.0.0.5", "10.0.0.5", 0)]
         [InlineData("10.0.0.5:4000", "10.0.0.5", 4000)]
         [InlineData("127.0.0.1:23232", "localhost", 23232)]
