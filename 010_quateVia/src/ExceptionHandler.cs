@@ -7,18 +7,18 @@ namespace quateVia
 {
     internal static class ExceptionHandler {
         public static void Handle( Exception exception ) {
-            // An AggregateException is unwrapped to its single flattened inner exception before it
+            // An AggregateException is unwrapped to its first flattened inner exception before it
             // is matched.
             exception = FlattenException( exception );
             // Checks run in order: RIS error, then timeout, then a recursive pass on the inner
             // exception.
             if ( TryHandleAsRisException( exception ) ) return;
             if ( TryHandleAsTimeoutException( exception ) ) return;
-            TryHandleInnerException( exception );
+            if ( !TryHandleInnerException( exception ) ) HandleAsInternalError();
         }
 
         private static Exception FlattenException( Exception exception ) {
-            if ( exception is AggregateException aggregateException ) exception = aggregateException.Flatten().InnerExceptions.SingleOrDefault();
+            if ( exception is AggregateException aggregateException ) exception = aggregateException.Flatten().InnerExceptions.FirstOrDefault() ?? exception;
             return exception;
         }
 
