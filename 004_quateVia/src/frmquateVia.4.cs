@@ -120,7 +120,15 @@ namespace quateVia
             InitializeNewDataSetSelection(dataSetId);
             // Throws if dataSetId is already a key in SelectedDataSets;
             // InitializeNewDataSetSelection has the same rule for SelectedClientDataSets.
-            SelectedDataSets.Add(dataSetId, await SelectedClientDataSets[dataSetId].GetDataSetAsync());
+            try
+            {
+                SelectedDataSets.Add(dataSetId, await SelectedClientDataSets[dataSetId].GetDataSetAsync());
+            }
+            catch
+            {
+                ClearSelectedClientDataSet(dataSetId);
+                throw;
+            }
             TimingClientDataSet = SelectedClientDataSets[dataSetId];
             if (ckAutoSubscribe.Checked)
             {

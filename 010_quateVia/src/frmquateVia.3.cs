@@ -135,7 +135,7 @@ namespace quateVia
                     selectedRunId = uint.Parse(request.Trim());
                     liveMode = selectedRunId == liveRunId;
                 }
-                catch (System.FormatException e)
+                catch (Exception e) when (e is System.FormatException || e is System.OverflowException)
                 {
                     // On unparsable text the run id falls back to 0, and liveMode keeps its
                     // previous value.
@@ -571,7 +571,15 @@ namespace quateVia
             // Both dictionaries are filled with Add, so dataSetId must not already be present in
             // either. A duplicate throws, and InitializeTimingDataSet swallows that.
             InitializeNewDataSetSelection(dataSetId);
-            SelectedDataSets.Add(dataSetId, await SelectedClientDataSets[dataSetId].GetDataSetAsync());
+            try
+            {
+                SelectedDataSets.Add(dataSetId, await SelectedClientDataSets[dataSetId].GetDataSetAsync());
+            }
+            catch
+            {
+                ClearSelectedClientDataSet(dataSetId);
+                throw;
+            }
             TimingClientDataSet = SelectedClientDataSets[dataSetId];
             // Auto subscribe runs SUBSCRIBE ALL right after selection. This continuation runs on
             // the UI thread, so the request is handled directly and not re-queued.
@@ -680,7 +688,6 @@ namespace quateVia
             if (_RISServer.ConnectionState == RisConnectionState.Faulted ||
                 _RISServer.ConnectionState == RisConnectionState.Uninitialized ||
                 _RISServer.ConnectionState == RisConnectionState.SocketConnected ||
-                _RISServer.ConnectionState == RisConnectionState.Subscribed ||
                 _RISServer.ConnectionState == RisConnectionState.Closed
                 )
                 return false;
