@@ -216,7 +216,7 @@ namespace quateVia
                         ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<PitStop>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "RacePass":
-                        ((Control)lstData).Text = await _selectedDataSetServer.FindSchemaAsync<RacePass>(SelectedDataSet.Identifier, 15000);
+                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<RacePass>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "Run":
                         ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Run>(SelectedDataSet.Identifier, 15000)).ToString() + " records";

@@ -176,7 +176,7 @@ namespace quateVia
         {
             if (InvokeRequired)
             {
-                BeginInvoke(new HandleUpdateHeartBeatEventDelegate(HandleCreatedRunEvent), new object[] { customObject });
+                BeginInvoke(new HandleHeartBeatEventDelegate(HandleUpdateHeartBeatEvent), new object[] { customObject });
             }
             else
             {
@@ -511,7 +511,7 @@ namespace quateVia
                         lstData.Text = _RISServer.CountCustomObjects<RentaVex.Types.PitStop>(SelectedDataSet.Identifier, 15000).ToString() + " records";
                         break;
                     case "RacePass":
-                        lstData.Text = _RISServer.FindSchema<RentaVex.Types.RacePass>(SelectedDataSet.Identifier, 15000);
+                        lstData.Text = _RISServer.CountCustomObjects<RentaVex.Types.RacePass>(SelectedDataSet.Identifier, 15000).ToString() + " records";
                         break;
                     case "Run":
                         lstData.Text = _RISServer.CountCustomObjects<RentaVex.Types.Run>(SelectedDataSet.Identifier, 15000).ToString() + " records";
