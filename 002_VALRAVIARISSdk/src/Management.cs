@@ -629,18 +629,18 @@ namespace VALRAVIA.RIS.Sdk
             // The server command is sent first, and a failure there throws before any local
             // subscription is made. Calling this twice overwrites the stored subscriptions without
             // unsubscribing the earlier ones.
-            _ClientConnectedEventSubscription     = _SubscriptionManager.Subscribe((EventKind)ConnectionTracking.ConnectionTrackingEventKind.ClientConnected,     callback);
-            _ClientDisconnectedEventSubscription  = _SubscriptionManager.Subscribe((EventKind)ConnectionTracking.ConnectionTrackingEventKind.ClientDisconnected,  callback);
-            _ClientLoggedInEventSubscription      = _SubscriptionManager.Subscribe((EventKind)ConnectionTracking.ConnectionTrackingEventKind.ClientLoggedIn,      callback);
+            _ClientConnectedEventSubscription     = _SubscriptionManager.Subscribe(ConnectionTracking.ConnectionTrackingEventKind.ClientConnected,     callback);
+            _ClientDisconnectedEventSubscription  = _SubscriptionManager.Subscribe(ConnectionTracking.ConnectionTrackingEventKind.ClientDisconnected,  callback);
+            _ClientLoggedInEventSubscription      = _SubscriptionManager.Subscribe(ConnectionTracking.ConnectionTrackingEventKind.ClientLoggedIn,      callback);
         }
 
         public async Task TrackClientConnectionsAsync<T>(Action<EventSubscriptionCallbackArgs<T>> callback, int millisecondsTimeout = DefaultTimeoutMs)
         {
             var trackClientConnectionsCommand = new TrackClientConnectionsCommand();
             await LogAndSendAsync<CommandResponse>("Tracking client connections.", trackClientConnectionsCommand, millisecondsTimeout).ConfigureAwait(false);
-            _ClientConnectedEventSubscription     = _SubscriptionManager.Subscribe((EventKind)ConnectionTracking.ConnectionTrackingEventKind.ClientConnected,    callback);
-            _ClientDisconnectedEventSubscription  = _SubscriptionManager.Subscribe((EventKind)ConnectionTracking.ConnectionTrackingEventKind.ClientDisconnected, callback);
-            _ClientLoggedInEventSubscription      = _SubscriptionManager.Subscribe((EventKind)ConnectionTracking.ConnectionTrackingEventKind.ClientLoggedIn,     callback);
+            _ClientConnectedEventSubscription     = _SubscriptionManager.Subscribe(ConnectionTracking.ConnectionTrackingEventKind.ClientConnected,    callback);
+            _ClientDisconnectedEventSubscription  = _SubscriptionManager.Subscribe(ConnectionTracking.ConnectionTrackingEventKind.ClientDisconnected, callback);
+            _ClientLoggedInEventSubscription      = _SubscriptionManager.Subscribe(ConnectionTracking.ConnectionTrackingEventKind.ClientLoggedIn,     callback);
         }
 
         public void StopTrackingClientConnections(int millisecondsTimeout = DefaultTimeoutMs)
