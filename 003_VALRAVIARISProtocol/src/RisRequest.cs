@@ -17,8 +17,7 @@ namespace VALRAVIA.RIS.Protocol
                 throw new InvalidOperationException($"Message should be assignable to a Google Protocol Buffer RisRequest.");
             }
 
-            IMessage actualMessage = (IMessage)message;
-            _Message = (VALRAVIA.RIS.Protocol.v1.RisRequest)actualMessage;
+            _Message = (VALRAVIA.RIS.Protocol.v1.RisRequest)message;
         }
 
         public string ConversationId => _Message.ConversationId;
