@@ -567,8 +567,7 @@ namespace VALRAVIA.Fmsg.Networking
                     }
                 }
 
-                var e = new FmsgStreamStateChangedEventArgs(State, message);
-                StateChanged?.Invoke(this, e);
+                StateChanged?.Invoke(this, new FmsgStreamStateChangedEventArgs(State, message));
             }
         }
 
