@@ -345,16 +345,16 @@ namespace VALRAVIA.RIS.Sdk.Data
 
         private void ProcessPublishedCachedEvents()
         {
-            while (_PublishedEventCache.TryDequeue(out var pce))
+            while (_PublishedEventCache.TryDequeue(out var publishedEvent))
             {
                 // A null object means a delete. Anything else is an upsert.
-                if (pce.CustomObject is null)
+                if (publishedEvent.CustomObject is null)
                 {
-                    RemoveFromCache(pce.Identifier);
+                    RemoveFromCache(publishedEvent.Identifier);
                 }
                 else
                 {
-                    Cache(pce.Identifier, pce.CustomObject);
+                    Cache(publishedEvent.Identifier, publishedEvent.CustomObject);
                 }
             }
         }

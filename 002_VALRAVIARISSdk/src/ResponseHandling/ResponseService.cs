@@ -17,7 +17,7 @@ namespace VALRAVIA.RIS.Sdk.ResponseHandling
         /// There is at most one entry per conversation id. A second concurrent waiter on the same
         /// id shares the first waiter's entry.
         /// </summary>
-        readonly ConcurrentDictionary<string, WaitingConversation> _WaitHandles = new ConcurrentDictionary<string, WaitingConversation>();
+        readonly ConcurrentDictionary<string, WaitingConversation> _WaitingConversations = new ConcurrentDictionary<string, WaitingConversation>();
 
         public T WaitForResponse<T>(string conversationId, int millisecondsTimeout = 15000) where T : class, IMessage
         {
@@ -39,7 +39,7 @@ namespace VALRAVIA.RIS.Sdk.ResponseHandling
             {
                 // The entry is removed even after a timeout or a thrown error. A reply that
                 // arrives later creates a fresh entry that nothing waits on.
-                var removed = _WaitHandles.TryRemove(conversationId, out _);
+                var removed = _WaitingConversations.TryRemove(conversationId, out _);
                 if (!removed)
                 {
                     // An exception thrown here inside finally replaces any exception already
@@ -67,7 +67,7 @@ namespace VALRAVIA.RIS.Sdk.ResponseHandling
             }
             finally
             {
-                var removed = _WaitHandles.TryRemove(conversationId, out _);
+                var removed = _WaitingConversations.TryRemove(conversationId, out _);
                 if (!removed)
                 {
                     throw new RaceInformationServerException("Unable to remove processed EventWaitHandle.");
@@ -114,7 +114,7 @@ namespace VALRAVIA.RIS.Sdk.ResponseHandling
 
         private WaitingConversation AddOrUpdateWaitingForResponse(string conversationId, IMessage response = null)
         {
-            return _WaitHandles.AddOrUpdate(conversationId, x => new WaitingConversation(response), (x, waitingConversation) =>
+            return _WaitingConversations.AddOrUpdate(conversationId, x => new WaitingConversation(response), (x, waitingConversation) =>
             {
                 // The first reply stored wins. Later replies for the same id change nothing.
                 waitingConversation.Reply.TrySetResult(response);
