@@ -3,7 +3,7 @@ using System;
 namespace VALRAVIA.RIS.Sdk.Events
 {
     /// <summary>
-    /// Encapsulates the arguments used by <see cref="RisServerSdk.DownloadProgressedEvent" />.
+    /// Encapsulates the arguments used by <see cref="IManagement.DownloadProgressed" />.
     /// </summary>
     public class DownloadProgressedEventArgs : EventArgs
     {
