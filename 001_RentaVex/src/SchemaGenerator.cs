@@ -24,10 +24,10 @@ namespace RentaVex
                 SchemaNameGenerator = new DefaultSchemaNameGenerator(),
                 TypeNameGenerator = new DefaultTypeNameGenerator()
             };
-            var schemaComplex = new JsonSchemaGenerator(settings);
+            var generator = new JsonSchemaGenerator(settings);
             // Generation runs on a thread-pool task and the caller blocks on Result until the
             // schema is ready.
-            var schemaTask = Task.Run(() => { return schemaComplex.Generate(typeof(T)); });
+            var schemaTask = Task.Run(() => { return generator.Generate(typeof(T)); });
             // A failure inside Generate comes out here wrapped in an AggregateException.
             return schemaTask.Result;
         }
