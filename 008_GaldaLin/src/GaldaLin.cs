@@ -17,22 +17,22 @@ namespace GaldaLin
         /// </summary>
         internal static NJsonSchema.JsonSchema GenerateAutomaticSchema<T>()
         {
-            NJsonSchema.Generation.JsonSchemaGeneratorSettings g = new ();
+            NJsonSchema.Generation.JsonSchemaGeneratorSettings settings = new ();
             // Base class properties are copied into each type's schema, so a type deriving from
             // RIS_Telemetry_Type gets one self-contained definition.
-            g.FlattenInheritanceHierarchy = true;
-            g.GenerateKnownTypes = true;
-            g.GenerateXmlObjects = false;
+            settings.FlattenInheritanceHierarchy = true;
+            settings.GenerateKnownTypes = true;
+            settings.GenerateXmlObjects = false;
             // Reference-type properties without a nullable marker are allowed to be null in the
             // schema.
-            g.DefaultReferenceTypeNullHandling = NJsonSchema.Generation.ReferenceTypeNullHandling.Null;
-            g.SchemaNameGenerator = new NJsonSchema.Generation.DefaultSchemaNameGenerator();
-            g.TypeNameGenerator = new NJsonSchema.DefaultTypeNameGenerator();
-            NJsonSchema.Generation.JsonSchemaGenerator test = new (g);
+            settings.DefaultReferenceTypeNullHandling = NJsonSchema.Generation.ReferenceTypeNullHandling.Null;
+            settings.SchemaNameGenerator = new NJsonSchema.Generation.DefaultSchemaNameGenerator();
+            settings.TypeNameGenerator = new NJsonSchema.DefaultTypeNameGenerator();
+            NJsonSchema.Generation.JsonSchemaGenerator generator = new (settings);
             // Generation runs on a thread-pool task and the caller blocks on Result, so this
             // method is synchronous, and an exception from Generate reaches the caller wrapped in
             // an AggregateException.
-            return System.Threading.Tasks.Task.Run(() => test.Generate(typeof(T))).Result;
+            return System.Threading.Tasks.Task.Run(() => generator.Generate(typeof(T))).Result;
         }
     }
 }
