@@ -27,9 +27,8 @@ namespace RentaVex
             var generator = new JsonSchemaGenerator(settings);
             // Generation runs on a thread-pool task and the caller blocks on Result until the
             // schema is ready.
-            var schemaTask = Task.Run(() => { return generator.Generate(typeof(T)); });
             // A failure inside Generate comes out here wrapped in an AggregateException.
-            return schemaTask.Result;
+            return Task.Run(() => { return generator.Generate(typeof(T)); }).Result;
         }
     }
 }
