@@ -35,36 +35,36 @@ namespace GaldaLin.Utilities
                 {
 
                     string generatedSchema = SchemaGenerator.GenerateAutomaticSchema<TPMSList>().ToJson();
-                    var regisSchema = _sdk.FindSchema<TPMSList>(_dataSet.Identifier);
+                    var registeredSchema = _sdk.FindSchema<TPMSList>(_dataSet.Identifier);
 
                     // The regex lazily cuts each "oneOf" through its first closing brace down to
                     // an empty placeholder, so oneOf contents never count in the comparison. Any
                     // other whitespace or ordering difference still counts as a mismatch.
-                    if (Regex.Replace(generatedSchema, @"oneOf.*?}", "oneOf\":[{}") != regisSchema)
+                    if (Regex.Replace(generatedSchema, @"oneOf.*?}", "oneOf\":[{}") != registeredSchema)
                     {
                         return RentaVexValidationResult.SchemaDoesNotMatch;
                     }
 
                     generatedSchema = SchemaGenerator.GenerateAutomaticSchema<Tire>().ToJson();
-                    regisSchema = _sdk.FindSchema<Tire>(_dataSet.Identifier);
+                    registeredSchema = _sdk.FindSchema<Tire>(_dataSet.Identifier);
 
-                    if (Regex.Replace(generatedSchema, @"oneOf.*?}", "oneOf\":[{}") != regisSchema)
+                    if (Regex.Replace(generatedSchema, @"oneOf.*?}", "oneOf\":[{}") != registeredSchema)
                     {
                         return RentaVexValidationResult.SchemaDoesNotMatch;
                     }
 
                     generatedSchema = SchemaGenerator.GenerateAutomaticSchema<TPMSTypes.SidewallShoulderTempList>().ToJson();
-                    regisSchema = _sdk.FindSchema<TPMSTypes.SidewallShoulderTempList>(_dataSet.Identifier);
+                    registeredSchema = _sdk.FindSchema<TPMSTypes.SidewallShoulderTempList>(_dataSet.Identifier);
 
-                    if (Regex.Replace(generatedSchema, @"oneOf.*?}", "oneOf\":[{}") != regisSchema)
+                    if (Regex.Replace(generatedSchema, @"oneOf.*?}", "oneOf\":[{}") != registeredSchema)
                     {
                         return RentaVexValidationResult.SchemaDoesNotMatch;
                     }
 
                     generatedSchema = SchemaGenerator.GenerateAutomaticSchema<TPMSTypes.TireStint>().ToJson();
-                    regisSchema = _sdk.FindSchema<TPMSTypes.TireStint>(_dataSet.Identifier);
+                    registeredSchema = _sdk.FindSchema<TPMSTypes.TireStint>(_dataSet.Identifier);
 
-                    if (Regex.Replace(generatedSchema, @"oneOf.*?}", "oneOf\":[{}") != regisSchema)
+                    if (Regex.Replace(generatedSchema, @"oneOf.*?}", "oneOf\":[{}") != registeredSchema)
                     {
                         return RentaVexValidationResult.SchemaDoesNotMatch;
                     }
@@ -92,12 +92,12 @@ namespace GaldaLin.Utilities
                 {
                     // The stored schema is fetched before generating here. The order has no effect
                     // on the result.
-                    var regisSchema = _sdk.FindSchema<BaseTelemetryList>(_dataSet.Identifier);
+                    var registeredSchema = _sdk.FindSchema<BaseTelemetryList>(_dataSet.Identifier);
                     string generatedSchema = SchemaGenerator.GenerateAutomaticSchema<BaseTelemetryList>().ToJson();
                     
                     // The text comparison is exact after the oneOf rewrite, so one added property
                     // on BaseTelemetry or Hybrid reports the whole set as mismatched.
-                    if (Regex.Replace(generatedSchema, @"oneOf.*?}", "oneOf\":[{}") != regisSchema)
+                    if (Regex.Replace(generatedSchema, @"oneOf.*?}", "oneOf\":[{}") != registeredSchema)
                     {
                         return RentaVexValidationResult.SchemaDoesNotMatch;
                     }
@@ -123,17 +123,17 @@ namespace GaldaLin.Utilities
                 // only the first.
                 if (dataSetCode == _dataSet.Code) { 
                     string generatedSchema = SchemaGenerator.GenerateAutomaticSchema<ExtendedTelemetryList>().ToJson();
-                    var regisSchema = _sdk.FindSchema<ExtendedTelemetryList>(_dataSet.Identifier);
+                    var registeredSchema = _sdk.FindSchema<ExtendedTelemetryList>(_dataSet.Identifier);
 
-                    if (Regex.Replace(generatedSchema, @"oneOf.*?}", "oneOf\":[{}") != regisSchema)
+                    if (Regex.Replace(generatedSchema, @"oneOf.*?}", "oneOf\":[{}") != registeredSchema)
                     {
                         return RentaVexValidationResult.SchemaDoesNotMatch;
                     }
 
                     generatedSchema = SchemaGenerator.GenerateAutomaticSchema<ExtendedTelemetryTypes.FuelUsage>().ToJson();
-                    regisSchema = _sdk.FindSchema<ExtendedTelemetryTypes.FuelUsage>(_dataSet.Identifier);
+                    registeredSchema = _sdk.FindSchema<ExtendedTelemetryTypes.FuelUsage>(_dataSet.Identifier);
 
-                    if (Regex.Replace(generatedSchema, @"oneOf.*?}", "oneOf\":[{}") != regisSchema)
+                    if (Regex.Replace(generatedSchema, @"oneOf.*?}", "oneOf\":[{}") != registeredSchema)
                     {
                         return RentaVexValidationResult.SchemaDoesNotMatch;
                     }
@@ -161,17 +161,17 @@ namespace GaldaLin.Utilities
                 {
 
                     string generatedSchema = SchemaGenerator.GenerateAutomaticSchema<TelevisionTelemetryList>().ToJson();
-                    var regisSchema = _sdk.FindSchema<TelevisionTelemetryList>(_dataSet.Identifier);
+                    var registeredSchema = _sdk.FindSchema<TelevisionTelemetryList>(_dataSet.Identifier);
 
-                    if (Regex.Replace(generatedSchema, @"oneOf.*?}", "oneOf\":[{}") != regisSchema)
+                    if (Regex.Replace(generatedSchema, @"oneOf.*?}", "oneOf\":[{}") != registeredSchema)
                     {
                         return RentaVexValidationResult.SchemaDoesNotMatch;
                     }
 
                     generatedSchema = SchemaGenerator.GenerateAutomaticSchema<TrackMapList>().ToJson();
-                    regisSchema = _sdk.FindSchema<TrackMapList>(_dataSet.Identifier);
+                    registeredSchema = _sdk.FindSchema<TrackMapList>(_dataSet.Identifier);
 
-                    if (Regex.Replace(generatedSchema, @"oneOf.*?}", "oneOf\":[{}") != regisSchema)
+                    if (Regex.Replace(generatedSchema, @"oneOf.*?}", "oneOf\":[{}") != registeredSchema)
                     {
                         return RentaVexValidationResult.SchemaDoesNotMatch;
                     }
@@ -196,9 +196,9 @@ namespace GaldaLin.Utilities
                     // SpecialTelemetry holds value tuples, and how they appear in the generated
                     // schema is part of the comparison.
                     string generatedSchema = SchemaGenerator.GenerateAutomaticSchema<SpecialTelemetry>().ToJson();
-                    var regisSchema = _sdk.FindSchema<SpecialTelemetry>(_dataSet.Identifier);
+                    var registeredSchema = _sdk.FindSchema<SpecialTelemetry>(_dataSet.Identifier);
 
-                    if (Regex.Replace(generatedSchema, @"oneOf.*?}", "oneOf\":[{}") != regisSchema)
+                    if (Regex.Replace(generatedSchema, @"oneOf.*?}", "oneOf\":[{}") != registeredSchema)
                     {
                         return RentaVexValidationResult.SchemaDoesNotMatch;
                     }
@@ -223,16 +223,16 @@ namespace GaldaLin.Utilities
                 if (dataSetCode == _dataSet.Code)
                 {
                     string generatedSchema = SchemaGenerator.GenerateAutomaticSchema<HybridTelemetryList>().ToJson();
-                    var regisSchema = _sdk.FindSchema<HybridTelemetryList>(_dataSet.Identifier);
+                    var registeredSchema = _sdk.FindSchema<HybridTelemetryList>(_dataSet.Identifier);
 
-                    if (Regex.Replace(generatedSchema, @"oneOf.*?}", "oneOf\":[{}") != regisSchema)
+                    if (Regex.Replace(generatedSchema, @"oneOf.*?}", "oneOf\":[{}") != registeredSchema)
                     {
                         return RentaVexValidationResult.SchemaDoesNotMatch;
                     }
                     // HybridStart is compared only after HybridTelemetryList matches.
                     generatedSchema = SchemaGenerator.GenerateAutomaticSchema<HybridStart>().ToJson();
-                    regisSchema = _sdk.FindSchema<HybridStart>(_dataSet.Identifier);
-                    if (Regex.Replace(generatedSchema, @"oneOf.*?}", "oneOf\":[{}") != regisSchema)
+                    registeredSchema = _sdk.FindSchema<HybridStart>(_dataSet.Identifier);
+                    if (Regex.Replace(generatedSchema, @"oneOf.*?}", "oneOf\":[{}") != registeredSchema)
                     {
                         return RentaVexValidationResult.SchemaDoesNotMatch;
                     }
@@ -257,10 +257,10 @@ namespace GaldaLin.Utilities
                 {
                     // The obsolete LocationTelemetry members are still generated into this schema,
                     // so removing them causes a mismatch.
-                    var regisSchema = _sdk.FindSchema<LocationTelemetryList>(_dataSet.Identifier);
+                    var registeredSchema = _sdk.FindSchema<LocationTelemetryList>(_dataSet.Identifier);
                     string generatedSchema = SchemaGenerator.GenerateAutomaticSchema<LocationTelemetryList>().ToJson();
 
-                    if (Regex.Replace(generatedSchema, @"oneOf.*?}", "oneOf\":[{}") != regisSchema)
+                    if (Regex.Replace(generatedSchema, @"oneOf.*?}", "oneOf\":[{}") != registeredSchema)
                     {
                         return RentaVexValidationResult.SchemaDoesNotMatch;
                     }
