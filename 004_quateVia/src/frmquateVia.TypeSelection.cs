@@ -27,7 +27,7 @@ namespace quateVia
                 // overwrite the display for a later one.
                 var version = ++_typeSelectionVersion;
 
-                string fieldobjects;
+                string schema;
                 // This switch and the count switch below must list the same type names as the
                 // items in clbDataTypes. A name missing from a switch falls to its default branch
                 // and shows nothing for that type.
@@ -36,138 +36,138 @@ namespace quateVia
                     case "Results":
                         // Every schema and count call passes the same 15000 limit. Change them
                         // together so one type does not wait longer than the others.
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Results>(SelectedDataSet.Identifier, 15000);
+                        schema = await _selectedDataSetServer.FindSchemaAsync<Results>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "Flag":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Flag>(SelectedDataSet.Identifier, 15000);
+                        schema = await _selectedDataSetServer.FindSchemaAsync<Flag>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "Driver":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Driver>(SelectedDataSet.Identifier, 15000);
+                        schema = await _selectedDataSetServer.FindSchemaAsync<Driver>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "Competitor":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Competitor>(SelectedDataSet.Identifier, 15000);
+                        schema = await _selectedDataSetServer.FindSchemaAsync<Competitor>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "EngineMileage":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<EngineMileage>(SelectedDataSet.Identifier, 15000);
+                        schema = await _selectedDataSetServer.FindSchemaAsync<EngineMileage>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "Entrant":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Entrant>(SelectedDataSet.Identifier, 15000);
+                        schema = await _selectedDataSetServer.FindSchemaAsync<Entrant>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "HeartBeat":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<HeartBeat>(SelectedDataSet.Identifier, 15000);
+                        schema = await _selectedDataSetServer.FindSchemaAsync<HeartBeat>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "Lap":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Lap>(SelectedDataSet.Identifier, 15000);
+                        schema = await _selectedDataSetServer.FindSchemaAsync<Lap>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "LineCrossing":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<LineCrossing>(SelectedDataSet.Identifier, 15000);
+                        schema = await _selectedDataSetServer.FindSchemaAsync<LineCrossing>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "Loop":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Loop>(SelectedDataSet.Identifier, 15000);
+                        schema = await _selectedDataSetServer.FindSchemaAsync<Loop>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "PitStop":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<PitStop>(SelectedDataSet.Identifier, 15000);
+                        schema = await _selectedDataSetServer.FindSchemaAsync<PitStop>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "RacePass":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<RacePass>(SelectedDataSet.Identifier, 15000);
+                        schema = await _selectedDataSetServer.FindSchemaAsync<RacePass>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "Run":
-                        fieldobjects =await _selectedDataSetServer.FindSchemaAsync<Run>(SelectedDataSet.Identifier, 15000);
+                        schema =await _selectedDataSetServer.FindSchemaAsync<Run>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "Section":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Section>(SelectedDataSet.Identifier, 15000);
+                        schema = await _selectedDataSetServer.FindSchemaAsync<Section>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "SectionTime":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<SectionTime>(SelectedDataSet.Identifier, 15000);
+                        schema = await _selectedDataSetServer.FindSchemaAsync<SectionTime>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "Segment":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Segment>(SelectedDataSet.Identifier, 15000);
+                        schema = await _selectedDataSetServer.FindSchemaAsync<Segment>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "Sequence":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Sequence>(SelectedDataSet.Identifier, 15000);
+                        schema = await _selectedDataSetServer.FindSchemaAsync<Sequence>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "Series":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Series>(SelectedDataSet.Identifier, 15000);
+                        schema = await _selectedDataSetServer.FindSchemaAsync<Series>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "Team":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Team>(SelectedDataSet.Identifier, 15000);
+                        schema = await _selectedDataSetServer.FindSchemaAsync<Team>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "Event":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Event>(SelectedDataSet.Identifier, 15000);
+                        schema = await _selectedDataSetServer.FindSchemaAsync<Event>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "Track":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Track>(SelectedDataSet.Identifier, 15000);
+                        schema = await _selectedDataSetServer.FindSchemaAsync<Track>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "TrackIndex":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<TrackIndex>(SelectedDataSet.Identifier, 15000);
+                        schema = await _selectedDataSetServer.FindSchemaAsync<TrackIndex>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "TrackSolution":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<TrackSolution>(SelectedDataSet.Identifier, 15000);
+                        schema = await _selectedDataSetServer.FindSchemaAsync<TrackSolution>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "TrackTemperature":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<TrackTemperature>(SelectedDataSet.Identifier, 15000);
+                        schema = await _selectedDataSetServer.FindSchemaAsync<TrackTemperature>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "Weather":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Weather>(SelectedDataSet.Identifier, 15000);
+                        schema = await _selectedDataSetServer.FindSchemaAsync<Weather>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "TireTypeStatus":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<TireTypeStatus>(SelectedDataSet.Identifier, 15000);
+                        schema = await _selectedDataSetServer.FindSchemaAsync<TireTypeStatus>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "Message":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<Message>(SelectedDataSet.Identifier, 15000);
+                        schema = await _selectedDataSetServer.FindSchemaAsync<Message>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "TPMS":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<TPMS>(SelectedDataSet.Identifier, 15000);
+                        schema = await _selectedDataSetServer.FindSchemaAsync<TPMS>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "BaseTelemetry":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<BaseTelemetry>(SelectedDataSet.Identifier, 15000);
+                        schema = await _selectedDataSetServer.FindSchemaAsync<BaseTelemetry>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "ExtendedTelemetry":
-                        fieldobjects =  await _selectedDataSetServer.FindSchemaAsync<ExtendedTelemetry>(SelectedDataSet.Identifier, 15000);
+                        schema =  await _selectedDataSetServer.FindSchemaAsync<ExtendedTelemetry>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "TelevisionTelemetry":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<TelevisionTelemetry>(SelectedDataSet.Identifier, 15000);
+                        schema = await _selectedDataSetServer.FindSchemaAsync<TelevisionTelemetry>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "LocationTelemetry":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<LocationTelemetry>(SelectedDataSet.Identifier, 15000);
+                        schema = await _selectedDataSetServer.FindSchemaAsync<LocationTelemetry>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "BaseTelemetryList":
-                        fieldobjects =  await _selectedDataSetServer.FindSchemaAsync<BaseTelemetryList>(SelectedDataSet.Identifier, 15000);
+                        schema =  await _selectedDataSetServer.FindSchemaAsync<BaseTelemetryList>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "ExtendedTelemetryList":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<ExtendedTelemetryList>(SelectedDataSet.Identifier, 15000);
+                        schema = await _selectedDataSetServer.FindSchemaAsync<ExtendedTelemetryList>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "TelevisionTelemetryList":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<TelevisionTelemetryList>(SelectedDataSet.Identifier, 15000);
+                        schema = await _selectedDataSetServer.FindSchemaAsync<TelevisionTelemetryList>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "LocationTelemetryList":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<LocationTelemetryList>(SelectedDataSet.Identifier, 15000);
+                        schema = await _selectedDataSetServer.FindSchemaAsync<LocationTelemetryList>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "HybridTelemetryList":
-                        fieldobjects =  await _selectedDataSetServer.FindSchemaAsync<HybridTelemetryList>(SelectedDataSet.Identifier, 15000);
+                        schema =  await _selectedDataSetServer.FindSchemaAsync<HybridTelemetryList>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "HybridStart":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<HybridStart>(SelectedDataSet.Identifier, 15000);
+                        schema = await _selectedDataSetServer.FindSchemaAsync<HybridStart>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "TrackMapList":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<TrackMapList>(SelectedDataSet.Identifier, 15000);
+                        schema = await _selectedDataSetServer.FindSchemaAsync<TrackMapList>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "FuelUsage":
                         // FuelUsage is spelled out in full so the nested ExtendedTelemetryTypes
                         // class is used and the name cannot resolve to a different type.
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<global::GaldaLin.Types.ExtendedTelemetryTypes.FuelUsage>(SelectedDataSet.Identifier, 15000);
+                        schema = await _selectedDataSetServer.FindSchemaAsync<global::GaldaLin.Types.ExtendedTelemetryTypes.FuelUsage>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "TPMSList":
-                        fieldobjects = await _selectedDataSetServer.FindSchemaAsync<TPMSList>(SelectedDataSet.Identifier, 15000);
+                        schema = await _selectedDataSetServer.FindSchemaAsync<TPMSList>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "Tire":
-                        fieldobjects =  await _selectedDataSetServer.FindSchemaAsync<Tire>(SelectedDataSet.Identifier, 15000);
+                        schema =  await _selectedDataSetServer.FindSchemaAsync<Tire>(SelectedDataSet.Identifier, 15000);
                         break;
 
                     // An unrecognised item gives an empty schema string. The default branch of the
                     // count switch then sets the text to empty, so the box ends up blank.
                     default:
-                        fieldobjects ="";
+                        schema ="";
                         break;
                 }
 
@@ -318,7 +318,7 @@ namespace quateVia
                 if (typeSelectionVersion != _typeSelectionVersion)
                     return;
 
-                ((Control)lstData).Text += fieldobjects;
+                ((Control)lstData).Text += schema;
 
                 // If the name is not in CustomObjectTypesByName, customObjectType stays null and
                 // null is passed on.

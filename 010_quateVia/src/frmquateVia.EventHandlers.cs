@@ -368,109 +368,109 @@ namespace quateVia
             if ((_RISServer.ConnectionState == RisConnectionState.Connected || _RISServer.ConnectionState == RisConnectionState.LoggedIn) && 
                 sender == clbDataTypes)
             {
-                string response2;
+                string schema;
                 // The type name is matched to a generated schema type. Any name without a match
                 // gives an empty schema text. Each lookup waits up to 15000 ms.
                 switch (clbDataTypes.SelectedItem as string)
                 {
                     case "Results":
-                        response2 = _RISServer.FindSchema<RentaVex.Types.Results>(SelectedDataSet.Identifier, 15000);
+                        schema = _RISServer.FindSchema<RentaVex.Types.Results>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "Flag":
-                        response2 = _RISServer.FindSchema<RentaVex.Types.Flag>(SelectedDataSet.Identifier, 15000);
+                        schema = _RISServer.FindSchema<RentaVex.Types.Flag>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "Driver":
-                        response2 = _RISServer.FindSchema<RentaVex.Types.Driver>(SelectedDataSet.Identifier, 15000);
+                        schema = _RISServer.FindSchema<RentaVex.Types.Driver>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "Competitor":
-                        response2 = _RISServer.FindSchema<RentaVex.Types.Competitor>(SelectedDataSet.Identifier, 15000);
+                        schema = _RISServer.FindSchema<RentaVex.Types.Competitor>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "EngineMileage":
-                        response2 = _RISServer.FindSchema<RentaVex.Types.EngineMileage>(SelectedDataSet.Identifier, 15000);
+                        schema = _RISServer.FindSchema<RentaVex.Types.EngineMileage>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "Entrant":
-                        response2 = _RISServer.FindSchema<RentaVex.Types.Entrant>(SelectedDataSet.Identifier, 15000);
+                        schema = _RISServer.FindSchema<RentaVex.Types.Entrant>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "HeartBeat":
-                        response2 = _RISServer.FindSchema<RentaVex.Types.HeartBeat>(SelectedDataSet.Identifier, 15000);
+                        schema = _RISServer.FindSchema<RentaVex.Types.HeartBeat>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "Lap":
-                        response2 = _RISServer.FindSchema<RentaVex.Types.Lap>(SelectedDataSet.Identifier, 15000);
+                        schema = _RISServer.FindSchema<RentaVex.Types.Lap>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "LineCrossing":
-                        response2 = _RISServer.FindSchema<RentaVex.Types.LineCrossing>(SelectedDataSet.Identifier, 15000);
+                        schema = _RISServer.FindSchema<RentaVex.Types.LineCrossing>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "Loop":
-                        response2 = _RISServer.FindSchema<RentaVex.Types.Loop>(SelectedDataSet.Identifier, 15000);
+                        schema = _RISServer.FindSchema<RentaVex.Types.Loop>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "PitStop":
-                        response2 = _RISServer.FindSchema<RentaVex.Types.PitStop>(SelectedDataSet.Identifier, 15000);
+                        schema = _RISServer.FindSchema<RentaVex.Types.PitStop>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "RacePass":
-                        response2 = _RISServer.FindSchema<RentaVex.Types.RacePass>(SelectedDataSet.Identifier, 15000);
+                        schema = _RISServer.FindSchema<RentaVex.Types.RacePass>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "Run":
-                        response2 = _RISServer.FindSchema<RentaVex.Types.Run>(SelectedDataSet.Identifier, 15000);
+                        schema = _RISServer.FindSchema<RentaVex.Types.Run>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "Section":
-                        response2 = _RISServer.FindSchema<RentaVex.Types.Section>(SelectedDataSet.Identifier, 15000);
+                        schema = _RISServer.FindSchema<RentaVex.Types.Section>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "SectionTime":
-                        response2 = _RISServer.FindSchema<RentaVex.Types.SectionTime>(SelectedDataSet.Identifier, 15000);
+                        schema = _RISServer.FindSchema<RentaVex.Types.SectionTime>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "Segment":
-                        response2 = _RISServer.FindSchema<RentaVex.Types.Segment>(SelectedDataSet.Identifier, 15000);
+                        schema = _RISServer.FindSchema<RentaVex.Types.Segment>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "Sequence":
-                        response2 = _RISServer.FindSchema<RentaVex.Types.Sequence>(SelectedDataSet.Identifier, 15000);
+                        schema = _RISServer.FindSchema<RentaVex.Types.Sequence>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "Series":
-                        response2 = _RISServer.FindSchema<RentaVex.Types.Series>(SelectedDataSet.Identifier, 15000);
+                        schema = _RISServer.FindSchema<RentaVex.Types.Series>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "Team":
-                        response2 = _RISServer.FindSchema<RentaVex.Types.Team>(SelectedDataSet.Identifier, 15000);
+                        schema = _RISServer.FindSchema<RentaVex.Types.Team>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "Event":
-                        response2 = _RISServer.FindSchema<RentaVex.Types.Event>(SelectedDataSet.Identifier, 15000);
+                        schema = _RISServer.FindSchema<RentaVex.Types.Event>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "Track":
-                        response2 = _RISServer.FindSchema<RentaVex.Types.Track>(SelectedDataSet.Identifier, 15000);
+                        schema = _RISServer.FindSchema<RentaVex.Types.Track>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "TrackIndex":
-                        response2 = _RISServer.FindSchema<RentaVex.Types.TrackIndex>(SelectedDataSet.Identifier, 15000);
+                        schema = _RISServer.FindSchema<RentaVex.Types.TrackIndex>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "TrackSolution":
-                        response2 = _RISServer.FindSchema<RentaVex.Types.TrackSolution>(SelectedDataSet.Identifier, 15000);
+                        schema = _RISServer.FindSchema<RentaVex.Types.TrackSolution>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "TrackTemperature":
-                        response2 = _RISServer.FindSchema<RentaVex.Types.TrackTemperature>(SelectedDataSet.Identifier, 15000);
+                        schema = _RISServer.FindSchema<RentaVex.Types.TrackTemperature>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "Weather":
-                        response2 = _RISServer.FindSchema<RentaVex.Types.Weather>(SelectedDataSet.Identifier, 15000);
+                        schema = _RISServer.FindSchema<RentaVex.Types.Weather>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "TireTypeStatus":
-                        response2 = _RISServer.FindSchema<RentaVex.Types.TireTypeStatus>(SelectedDataSet.Identifier, 15000);
+                        schema = _RISServer.FindSchema<RentaVex.Types.TireTypeStatus>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "Message":
-                        response2 = _RISServer.FindSchema<RentaVex.Types.Message>(SelectedDataSet.Identifier, 15000);
+                        schema = _RISServer.FindSchema<RentaVex.Types.Message>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "TPMS":
-                        response2 = _RISServer.FindSchema<GaldaLin.Types.TPMS>(SelectedDataSet.Identifier, 15000);
+                        schema = _RISServer.FindSchema<GaldaLin.Types.TPMS>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "BaseTelemetry":
-                        response2 = _RISServer.FindSchema<GaldaLin.Types.BaseTelemetry>(SelectedDataSet.Identifier, 15000);
+                        schema = _RISServer.FindSchema<GaldaLin.Types.BaseTelemetry>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "ExtendedTelemetry":
-                        response2 = _RISServer.FindSchema<GaldaLin.Types.ExtendedTelemetry>(SelectedDataSet.Identifier, 15000);
+                        schema = _RISServer.FindSchema<GaldaLin.Types.ExtendedTelemetry>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "TelevisionTelemetry":
-                        response2 = _RISServer.FindSchema<GaldaLin.Types.TelevisionTelemetry>(SelectedDataSet.Identifier, 15000);
+                        schema = _RISServer.FindSchema<GaldaLin.Types.TelevisionTelemetry>(SelectedDataSet.Identifier, 15000);
                         break;
                     case "Tire":
-                        response2 = _RISServer.FindSchema<GaldaLin.Types.Tire>(SelectedDataSet.Identifier, 15000);
+                        schema = _RISServer.FindSchema<GaldaLin.Types.Tire>(SelectedDataSet.Identifier, 15000);
                         break;
                     default:
-                        response2 = "";
+                        schema = "";
                         break;
                 }
                 // A second pass over the same names produces the record count text, which is
@@ -581,7 +581,7 @@ namespace quateVia
                 }
                 // The final text is the count text followed directly by the schema text, with no
                 // separator between them.
-                lstData.Text = lstData.Text + response2;
+                lstData.Text = lstData.Text + schema;
             }
         }
 
