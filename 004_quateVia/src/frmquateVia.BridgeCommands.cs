@@ -94,7 +94,7 @@ namespace quateVia
 
                             if (TimingClientDataSet != null)
                             {
-                                int myndatareturn = 0;
+                                int postError = 0;
                                 try
                                 {
                                     if (TimingClientDataSet.All<TireTypeStatus>() == null)
@@ -119,9 +119,9 @@ namespace quateVia
                                 }
                                 catch
                                 {
-                                    myndatareturn = 1;
+                                    postError = 1;
                                 }
-                                if (myndatareturn == 1)
+                                if (postError == 1)
                                 {
                                     Connection cone = GetConnection(e.ConnectionId, ipRISBridge);
                                     await SendToClientsAsync("*ERROR - Please reconnect to RIS Server.", cone).ConfigureAwait(false);
@@ -526,7 +526,7 @@ namespace quateVia
                             await Task.Delay(sleeptime);
                             foreach (var resultdata in resultsData)
                             {
-                                int myreturncode = 0;
+                                int sendError = 0;
                                 try
                                 {
                                     await SendObjectToClientsAsync(resultdata.Item2, "*", con).ConfigureAwait(false);
@@ -534,9 +534,9 @@ namespace quateVia
                                 }
                                 catch
                                 {
-                                    myreturncode = 1;
+                                    sendError = 1;
                                 }
-                                if (myreturncode == 1)
+                                if (sendError == 1)
                                 {
                                     await SendObjectToClientsAsync(null, "Error", con).ConfigureAwait(false);
                                 }
@@ -562,7 +562,7 @@ namespace quateVia
                             await Task.Delay(sleeptime);
                             foreach (var resultdata in resultsData)
                             {
-                                int myreturncode = 0;
+                                int sendError = 0;
                                 try
                                 {
                                     await SendObjectToClientsAsync(resultdata.Item2, "*", con).ConfigureAwait(false);
@@ -570,9 +570,9 @@ namespace quateVia
                                 }
                                 catch
                                 {
-                                    myreturncode = 1;
+                                    sendError = 1;
                                 }
-                                if (myreturncode == 1)
+                                if (sendError == 1)
                                 {
                                     await SendObjectToClientsAsync(null, "Error", con).ConfigureAwait(false);
                                 }
@@ -599,7 +599,7 @@ namespace quateVia
                             await Task.Delay(sleeptime);
                             foreach (var resultdata in resultsData)
                             {
-                                int myreturncode = 0;
+                                int sendError = 0;
                                 try
                                 {
                                     await SendObjectToClientsAsync(resultdata.Item2, "*", con).ConfigureAwait(false);
@@ -607,9 +607,9 @@ namespace quateVia
                                 }
                                 catch
                                 {
-                                    myreturncode = 1;
+                                    sendError = 1;
                                 }
-                                if (myreturncode == 1)
+                                if (sendError == 1)
                                 {
                                     await SendObjectToClientsAsync(null, "Error", con).ConfigureAwait(false);
                                 }
@@ -638,7 +638,7 @@ namespace quateVia
                                 await Task.Delay(sleeptime);
                                 foreach (var resultdata in resultsData)
                                 {
-                                    int myreturncode = 0;
+                                    int sendError = 0;
                                     try
                                     {
                                         await SendObjectToClientsAsync(resultdata.Item2, "*", con).ConfigureAwait(false);
@@ -646,9 +646,9 @@ namespace quateVia
                                     }
                                     catch
                                     {
-                                        myreturncode = 1;
+                                        sendError = 1;
                                     }
-                                    if (myreturncode == 1)
+                                    if (sendError == 1)
                                     {
                                         await SendObjectToClientsAsync(null, "Error", con).ConfigureAwait(false);
                                     }
@@ -1556,7 +1556,7 @@ namespace quateVia
                     await SendToClientsAsync("#Comment Sending all data.", con, true).ConfigureAwait(false);
                     //Event with track name, track length, track direction is sent by TIMING dataset.
 
-                    int myreturn = 0;
+                    int refreshError = 0;
                     Exception refreshException = null;
                     try
                     {
@@ -1787,9 +1787,9 @@ namespace quateVia
                     catch (Exception ex)
                     {
                         refreshException = ex;
-                        myreturn = 1;
+                        refreshError = 1;
                     }
-                    if (myreturn == 1)
+                    if (refreshError == 1)
                     {
                         await SendToClientsAsync("*ERROR - $REFRESH incomplete: " + refreshException.Message, con).ConfigureAwait(false);
                         ExceptionHandler.Handle(refreshException);
