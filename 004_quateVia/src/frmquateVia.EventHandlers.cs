@@ -638,12 +638,12 @@ namespace quateVia
                 {
                     SelectedDataSet = _DataSets[lstDataSets.SelectedIndex];
                     _selectedDataSetServer = _RISServer;
-                    string[] fields = null;
+                    string[] objectTypes = null;
                     try
                     {
-                        // A timeout leaves fields null, so the type list is just cleared and the
+                        // A timeout leaves objectTypes null, so the type list is just cleared and the
                         // method goes on to the schema check.
-                        fields = await _RISServer.GetCustomObjectTypeNamesAsync(SelectedDataSet.Identifier, 15000);
+                        objectTypes = await _RISServer.GetCustomObjectTypeNamesAsync(SelectedDataSet.Identifier, 15000);
                     }
                     catch (TimeoutException) { }
                     // Each selection bumps the shared version counter; if another selection began
@@ -653,9 +653,9 @@ namespace quateVia
 
                     clbDataTypes.Items.Clear();
                     dgvTable.DataSource = null;
-                    if (fields != null)
+                    if (objectTypes != null)
                     {
-                        foreach (string s in fields)
+                        foreach (string s in objectTypes)
                         {
                             clbDataTypes.Items.Add(s);
 
@@ -707,18 +707,18 @@ namespace quateVia
                 {
                     SelectedDataSet = _DataSets2[lstDataSets2.SelectedIndex];
                     _selectedDataSetServer = risConnection2.Server;
-                    string[] _fields = null;
+                    string[] objectTypes = null;
                     try
                     {
-                        _fields = await risConnection2.Server.GetCustomObjectTypeNamesAsync(SelectedDataSet.Identifier, 15000);
+                        objectTypes = await risConnection2.Server.GetCustomObjectTypeNamesAsync(SelectedDataSet.Identifier, 15000);
                     }
                     catch (TimeoutException) { }
                     if (_version != _dataSetSelectionVersion) return;
                     clbDataTypes.Items.Clear();
                     dgvTable.DataSource = null;
-                    if (_fields != null)
+                    if (objectTypes != null)
                     {
-                        foreach (string s in _fields)
+                        foreach (string s in objectTypes)
                         {
                             clbDataTypes.Items.Add(s);
                         }
