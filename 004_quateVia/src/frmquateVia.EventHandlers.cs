@@ -393,7 +393,7 @@ namespace quateVia
                     {
                         // An elapsed start more than one day after the Unix epoch is shown as a
                         // full date; a smaller value falls back to the start time.
-                        if (((TimeSpan)(customObject.ElapsedStartTimeAsDateTime() - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc))).TotalDays > 1.0)
+                        if ((customObject.ElapsedStartTimeAsDateTime() - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalDays > 1.0)
                         {
                             labStartTime.Text = "ElapsedStartTime: " + customObject.ElapsedStartTimeAsDateTime().ToString("MMM' 'd', 'yyyy' 'HH':'mm':'ss'.'ffff");
                         }

@@ -20,7 +20,7 @@ namespace quateVia
     {
         private async void SelectCollection(object sender, EventArgs e)
         {
-            if ((object)_selectedDataSetServer != null && _selectedDataSetServer.ConnectionState == RisConnectionState.Streaming && sender == (object)clbDataTypes)
+            if (_selectedDataSetServer != null && _selectedDataSetServer.ConnectionState == RisConnectionState.Streaming && sender == clbDataTypes)
             {
                 // Each selection takes a new version number. After every await the handler
                 // compares it with the field, so a slower reply for an earlier selection can never
@@ -31,7 +31,7 @@ namespace quateVia
                 // This switch and the count switch below must list the same type names as the
                 // items in clbDataTypes. A name missing from a switch falls to its default branch
                 // and shows nothing for that type.
-                switch (((ListBox)clbDataTypes).SelectedItem as string)
+                switch (clbDataTypes.SelectedItem as string)
                 {
                     case "Results":
                         // Every schema and count call passes the same 15000 limit. Change them
@@ -180,136 +180,136 @@ namespace quateVia
 
                 // The count text is written first and the schema is appended after it, so the box
                 // reads as, for example, "120 records" followed by the schema.
-                switch (((ListBox)clbDataTypes).SelectedItem as string)
+                switch (clbDataTypes.SelectedItem as string)
                 {
                     case "Results":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Results>(SelectedDataSet.Identifier, 15000)).ToString()+" records";
+                        lstData.Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Results>(SelectedDataSet.Identifier, 15000)).ToString()+" records";
                         break;
                     case "Flag":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Flag>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
+                        lstData.Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Flag>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "Driver":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Driver>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
+                        lstData.Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Driver>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "Competitor":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Competitor>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
+                        lstData.Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Competitor>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "EngineMileage":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<EngineMileage>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
+                        lstData.Text = (await _selectedDataSetServer.CountCustomObjectsAsync<EngineMileage>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "Entrant":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Entrant>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
+                        lstData.Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Entrant>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "HeartBeat":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<HeartBeat>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
+                        lstData.Text = (await _selectedDataSetServer.CountCustomObjectsAsync<HeartBeat>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "Lap":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Lap>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
+                        lstData.Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Lap>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "LineCrossing":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<LineCrossing>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
+                        lstData.Text = (await _selectedDataSetServer.CountCustomObjectsAsync<LineCrossing>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "Loop":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Loop>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
+                        lstData.Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Loop>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "PitStop":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<PitStop>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
+                        lstData.Text = (await _selectedDataSetServer.CountCustomObjectsAsync<PitStop>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "RacePass":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<RacePass>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
+                        lstData.Text = (await _selectedDataSetServer.CountCustomObjectsAsync<RacePass>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "Run":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Run>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
+                        lstData.Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Run>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "Section":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Section>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
+                        lstData.Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Section>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "SectionTime":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<SectionTime>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
+                        lstData.Text = (await _selectedDataSetServer.CountCustomObjectsAsync<SectionTime>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "Segment":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Segment>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
+                        lstData.Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Segment>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "Sequence":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Sequence>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
+                        lstData.Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Sequence>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "Series":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Series>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
+                        lstData.Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Series>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "Team":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Team>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
+                        lstData.Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Team>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "Event":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Event>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
+                        lstData.Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Event>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "Track":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Track>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
+                        lstData.Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Track>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "TrackIndex":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<TrackIndex>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
+                        lstData.Text = (await _selectedDataSetServer.CountCustomObjectsAsync<TrackIndex>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "TrackSolution":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<TrackSolution>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
+                        lstData.Text = (await _selectedDataSetServer.CountCustomObjectsAsync<TrackSolution>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "TrackTemperature":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<TrackTemperature>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
+                        lstData.Text = (await _selectedDataSetServer.CountCustomObjectsAsync<TrackTemperature>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "Weather":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Weather>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
+                        lstData.Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Weather>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "TireTypeStatus":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<TireTypeStatus>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
+                        lstData.Text = (await _selectedDataSetServer.CountCustomObjectsAsync<TireTypeStatus>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "Message":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Message>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
+                        lstData.Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Message>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "TPMS":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<TPMS>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
+                        lstData.Text = (await _selectedDataSetServer.CountCustomObjectsAsync<TPMS>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "BaseTelemetry":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<BaseTelemetry>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
+                        lstData.Text = (await _selectedDataSetServer.CountCustomObjectsAsync<BaseTelemetry>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "ExtendedTelemetry":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<ExtendedTelemetry>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
+                        lstData.Text = (await _selectedDataSetServer.CountCustomObjectsAsync<ExtendedTelemetry>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "TelevisionTelemetry":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<TelevisionTelemetry>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
+                        lstData.Text = (await _selectedDataSetServer.CountCustomObjectsAsync<TelevisionTelemetry>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "LocationTelemetry":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<LocationTelemetry>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
+                        lstData.Text = (await _selectedDataSetServer.CountCustomObjectsAsync<LocationTelemetry>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "BaseTelemetryList":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<BaseTelemetryList>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
+                        lstData.Text = (await _selectedDataSetServer.CountCustomObjectsAsync<BaseTelemetryList>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "HybridTelemetryList":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<HybridTelemetryList>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
+                        lstData.Text = (await _selectedDataSetServer.CountCustomObjectsAsync<HybridTelemetryList>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "HybridStart":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<HybridStart>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
+                        lstData.Text = (await _selectedDataSetServer.CountCustomObjectsAsync<HybridStart>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "ExtendedTelemetryList":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<ExtendedTelemetryList>(SelectedDataSet.Identifier, 15000)).ToString()+" records";
+                        lstData.Text = (await _selectedDataSetServer.CountCustomObjectsAsync<ExtendedTelemetryList>(SelectedDataSet.Identifier, 15000)).ToString()+" records";
                         break;
                     case "TelevisionTelemetryList":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<TelevisionTelemetryList>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
+                        lstData.Text = (await _selectedDataSetServer.CountCustomObjectsAsync<TelevisionTelemetryList>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "LocationTelemetryList":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<LocationTelemetryList>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
+                        lstData.Text = (await _selectedDataSetServer.CountCustomObjectsAsync<LocationTelemetryList>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "TrackMapList":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<TrackMapList>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
+                        lstData.Text = (await _selectedDataSetServer.CountCustomObjectsAsync<TrackMapList>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "FuelUsage":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<global::GaldaLin.Types.ExtendedTelemetryTypes.FuelUsage>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
+                        lstData.Text = (await _selectedDataSetServer.CountCustomObjectsAsync<global::GaldaLin.Types.ExtendedTelemetryTypes.FuelUsage>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "TPMSList":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<TPMSList>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
+                        lstData.Text = (await _selectedDataSetServer.CountCustomObjectsAsync<TPMSList>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     case "Tire":
-                        ((Control)lstData).Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Tire>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
+                        lstData.Text = (await _selectedDataSetServer.CountCustomObjectsAsync<Tire>(SelectedDataSet.Identifier, 15000)).ToString() + " records";
                         break;
                     default:
-                        ((Control)lstData).Text= "";
+                        lstData.Text= "";
                             break;
                 }
 
@@ -318,11 +318,11 @@ namespace quateVia
                 if (typeSelectionVersion != _typeSelectionVersion)
                     return;
 
-                ((Control)lstData).Text += schema;
+                lstData.Text += schema;
 
                 // If the name is not in CustomObjectTypesByName, customObjectType stays null and
                 // null is passed on.
-                CustomObjectTypesByName.TryGetValue(((ListBox)clbDataTypes).SelectedItem as string, out Type customObjectType);
+                CustomObjectTypesByName.TryGetValue(clbDataTypes.SelectedItem as string, out Type customObjectType);
                 // The version is passed along so the table tab can run the same stale check
                 // against _typeSelectionVersion.
                 await PopulateTableTab(customObjectType, typeSelectionVersion);
@@ -349,9 +349,9 @@ namespace quateVia
             await SendToClientsAsync("*RISStatus2=" + labConnectionStatus2.Text, con, false).ConfigureAwait(false);
             // Without a client data set, the client gets a single "*TimingDataSet Not Set" line
             // and no events or runs.
-            if ((object)TimingClientDataSet != null)
+            if (TimingClientDataSet != null)
             {
-                if ((object)TimingDataSet != null)
+                if (TimingDataSet != null)
                 {
                     // The code is sent only when TimingDataSet is also set. Events and runs are
                     // still sent even when it is not.
