@@ -174,8 +174,7 @@ namespace quateVia
 
                 // This is the first stale check, after the schema fetch. If the user picked
                 // another type while it ran, this call stops before touching lstData.
-                long typeSelectionVersion = version;
-                if (typeSelectionVersion != _typeSelectionVersion)
+                if (version != _typeSelectionVersion)
                     return;
 
                 // The count text is written first and the schema is appended after it, so the box
@@ -315,7 +314,7 @@ namespace quateVia
 
                 // This is the second stale check, after the count fetch. The count may already be
                 // on screen, but the schema is only appended if this selection is still current.
-                if (typeSelectionVersion != _typeSelectionVersion)
+                if (version != _typeSelectionVersion)
                     return;
 
                 lstData.Text += schema;
@@ -325,7 +324,7 @@ namespace quateVia
                 CustomObjectTypesByName.TryGetValue(clbDataTypes.SelectedItem as string, out Type customObjectType);
                 // The version is passed along so the table tab can run the same stale check
                 // against _typeSelectionVersion.
-                await PopulateTableTab(customObjectType, typeSelectionVersion);
+                await PopulateTableTab(customObjectType, version);
             }
         }
         /// <summary>
