@@ -47,10 +47,10 @@ namespace quateVia
             }
 
             // get unique mutex
-            string appGuid = Path.GetFileNameWithoutExtension(Application.ExecutablePath);
+            string mutexName = Path.GetFileNameWithoutExtension(Application.ExecutablePath);
             // The mutex name is the executable's file name, so a renamed copy is treated as a
             // separate app. The static field keeps the mutex alive until the process exits.
-            mutex = new Mutex(true, appGuid, out bool newAppInstance);
+            mutex = new Mutex(true, mutexName, out bool newAppInstance);
             if (!newAppInstance)
             {
                 // A second copy exits silently without signalling the running one.
