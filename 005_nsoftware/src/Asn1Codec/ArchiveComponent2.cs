@@ -71,20 +71,20 @@ namespace Asn1Codec {
 
 
     protected internal override String ApplyOption(PropertyRequest request) {
-      if (request._TKc("writetoprogressevent")) {
+      if (request.NameEquals("writetoprogressevent")) {
         // This branch reads the option; the other branch stores the value and returns an empty
         // string.
-        if (request._7Uc()) {
+        if (request.IsGetRequest()) {
           return IsStreamingEnabled().ToString() ?? "";
         } else {
-          SetStreaming(request._Arb());
+          SetStreaming(request.AsBool());
           return "";
         }
-      } else if (request._TKc("FileComment")) {
-        if (request._7Uc()) {
+      } else if (request.NameEquals("FileComment")) {
+        if (request.IsGetRequest()) {
           return fileComment;
         } else {
-          fileComment = request._Krc();
+          fileComment = request.RawValue();
           return "";
         }
       } else {

@@ -486,62 +486,62 @@ namespace Asn1Codec {
 		}
 
 		protected internal override string ApplyOption(PropertyRequest e) {
-			if (e._TKc("encoding")) {
-				if (e._7Uc()) {
+			if (e.NameEquals("encoding")) {
+				if (e.IsGetRequest()) {
 					return EncodingName;
 				}
-				SetEncodingName(e._8Hc());
+				SetEncodingName(e.ValueText());
 				return "";
-			} else if (e._TKc("overwritereadonlyfiles")) {
-				if (e._7Uc()) {
+			} else if (e.NameEquals("overwritereadonlyfiles")) {
+				if (e.IsGetRequest()) {
 					return OverwriteReadOnlyFiles.ToString();
 				}
-				OverwriteReadOnlyFiles = e._Arb();
+				OverwriteReadOnlyFiles = e.AsBool();
 				return "";
-			} else if (e._TKc("DeleteOnAbort")) {
-				if (e._7Uc()) {
+			} else if (e.NameEquals("DeleteOnAbort")) {
+				if (e.IsGetRequest()) {
 					return DeleteOnAbort.ToString();
 				}
-				DeleteOnAbort = e._Arb();
+				DeleteOnAbort = e.AsBool();
 				return "";
-			} else if (e._TKc("CloseStreamAfterCompress")) {
-				if (e._7Uc()) {
+			} else if (e.NameEquals("CloseStreamAfterCompress")) {
+				if (e.IsGetRequest()) {
 					return CloseStreamAfterCompress.ToString();
 				}
-				CloseStreamAfterCompress = e._Arb();
+				CloseStreamAfterCompress = e.AsBool();
 				return "";
-			} else if (e._TKc("CloseStreamAfterExtract")) {
-				if (e._7Uc()) {
+			} else if (e.NameEquals("CloseStreamAfterExtract")) {
+				if (e.IsGetRequest()) {
 					return CloseStreamAfterExtract.ToString();
 				}
-				CloseStreamAfterExtract = e._Arb();
+				CloseStreamAfterExtract = e.AsBool();
 				return "";
-			} else if (e._TKc("WriteToFile")) {
-				if (e._7Uc()) {
+			} else if (e.NameEquals("WriteToFile")) {
+				if (e.IsGetRequest()) {
 					return WriteToFile.ToString();
 				}
-				WriteToFile = e._Arb();
+				WriteToFile = e.AsBool();
 				return "";
-			} else if (e._TKc("PreserveModifiedTime")) {
-				if (e._7Uc()) {
+			} else if (e.NameEquals("PreserveModifiedTime")) {
+				if (e.IsGetRequest()) {
 					return PreserveModifiedTime.ToString();
 				}
-				PreserveModifiedTime = e._Arb();
+				PreserveModifiedTime = e.AsBool();
 				return "";
-			} else if (e._TKc("fileHashAlgorithm")) {
-				if (e._7Uc()) {
+			} else if (e.NameEquals("fileHashAlgorithm")) {
+				if (e.IsGetRequest()) {
 					return FileHashAlgorithm ?? "";
 				}
-				FileHashAlgorithm = e._Krc();
+				FileHashAlgorithm = e.RawValue();
 				return "";
 			} else {
-				if (!e._TKc("CheckForFileLocks")) {
+				if (!e.NameEquals("CheckForFileLocks")) {
 					return base.ApplyOption(e);
 				}
-				if (e._7Uc()) {
+				if (e.IsGetRequest()) {
 					return CheckFileLocks.ToString();
 				}
-				CheckFileLocks = e._Arb();
+				CheckFileLocks = e.AsBool();
 				return "";
 			}
 		}

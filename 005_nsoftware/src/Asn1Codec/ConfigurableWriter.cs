@@ -343,188 +343,188 @@ namespace Asn1Codec {
 		protected internal override string GetProperty(PropertyRequest request) {
 
 			if (
-				request._TKc("HTMLComments")||
-				request._TKc("ErrorOnEmptyAttr")||
-				request._TKc("CheckPendingException")||
-				request._TKc("CurrentElementOffset") ||
-				request._TKc("ValidateLessThanSign") ||
-				request._TKc("AllowReservedCharacters")) {
+				request.NameEquals("HTMLComments")||
+				request.NameEquals("ErrorOnEmptyAttr")||
+				request.NameEquals("CheckPendingException")||
+				request.NameEquals("CurrentElementOffset") ||
+				request.NameEquals("ValidateLessThanSign") ||
+				request.NameEquals("AllowReservedCharacters")) {
 				return this.reader._KrA(request);
 
-			} else if (request._TKc("IgnoreBadAttributePrefixes")) {
+			} else if (request.NameEquals("IgnoreBadAttributePrefixes")) {
 				// Each option either returns its current value as text or, when the request is a
 				// set, applies it; a set falls through and returns "".
-				if (request._7Uc()) {
+				if (request.IsGetRequest()) {
 					return this.reader._Lmb().ToString()??"";
 				} else {
-					this.reader._VPB(request._Arb());
+					this.reader._VPB(request.AsBool());
 
 				}
 
-			} else if (request._TKc("IgnoreBadElementPrefixes")) {
-				if (request._7Uc()) {
+			} else if (request.NameEquals("IgnoreBadElementPrefixes")) {
+				if (request.IsGetRequest()) {
 					return this.reader._ENB().ToString()??"";
 				} else {
-					this.reader._WBb(request._Arb());
+					this.reader._WBb(request.AsBool());
 				}
 
-			} else if (request._TKc("CacheContent")) {
+			} else if (request.NameEquals("CacheContent")) {
 
-				if (request._7Uc()) {
+				if (request.IsGetRequest()) {
 					return this.reader._lVC().ToString()??"";
 				} else {
-					this.reader._hHc(request._Arb());
+					this.reader._hHc(request.AsBool());
 				}
 
-			} else if (request._TKc("ResolveXPathOnSet")) {
-				if (request._7Uc()) {
+			} else if (request.NameEquals("ResolveXPathOnSet")) {
+				if (request.IsGetRequest()) {
 					return this.reader._VBb().ToString()??"";
 				} else {
-					this.reader._BSB(request._Arb());
+					this.reader._BSB(request.AsBool());
 				}
 
-			} else if (request._TKc("CustomNamespace")) {
+			} else if (request.NameEquals("CustomNamespace")) {
 
 				// This option can only be set; reading it always gives "".
-				if (request._7Uc()) {
+				if (request.IsGetRequest()) {
 					return "";
 				} else {
-					this.reader._KvB(request._8Hc());
+					this.reader._KvB(request.ValueText());
 				}
 
-			} else if (request._TKc("PreserveWhitespace")) {
-				if (request._7Uc()) {
+			} else if (request.NameEquals("PreserveWhitespace")) {
+				if (request.IsGetRequest()) {
 					return this.reader._AVB().ToString()??"";
 				} else {
-					this.reader._LPC(request._Arb());
+					this.reader._LPC(request.AsBool());
 
 				}
 
-			} else if (request._TKc("HasXPath") && !request._7Uc()) {
-				return this.reader._aYB(request._8Hc()).ToString()??"";
+			} else if (request.NameEquals("HasXPath") && !request.IsGetRequest()) {
+				return this.reader._aYB(request.ValueText()).ToString()??"";
 
-			} else if (request._TKc("AllowLeadingDigit")) {
+			} else if (request.NameEquals("AllowLeadingDigit")) {
 
-				if (request._7Uc()) {
+				if (request.IsGetRequest()) {
 					return this.reader._guc().ToString()??"";
 				} else {
-					this.reader._cFb(request._Arb());
+					this.reader._cFb(request.AsBool());
 				}
 
-			} else if (request._TKc("FlushOnEOL")) {
+			} else if (request.NameEquals("FlushOnEOL")) {
 
-				if (request._7Uc()) {
+				if (request.IsGetRequest()) {
 					return this.reader._5vb().ToString()??"";
 				} else {
-					this.reader._ZP(request._Arb());
+					this.reader._ZP(request.AsBool());
 				}
 
-			} else if (request._TKc("XContents") && request._7Uc()) {
+			} else if (request.NameEquals("XContents") && request.IsGetRequest()) {
 				return this.reader._EE();
-			} else if (request._TKc("CloseInputStreamAfterProcess")) {
+			} else if (request.NameEquals("CloseInputStreamAfterProcess")) {
 
-				if (request._7Uc()) {
+				if (request.IsGetRequest()) {
 					return this.closeInputStream.ToString()??"";
 				} else {
-					this.closeInputStream= request._Arb();
+					this.closeInputStream= request.AsBool();
 				}
 
-			} else if (request._TKc("CloseStream") || request._TKc("CloseOutputStreamAfterProcess")) {
+			} else if (request.NameEquals("CloseStream") || request.NameEquals("CloseOutputStreamAfterProcess")) {
 
-				if (request._7Uc()) {
+				if (request.IsGetRequest()) {
 					return this.closeOutputStream.ToString()??"";
 				} else {
-					this.closeOutputStream= request._Arb();
+					this.closeOutputStream= request.AsBool();
 				}
 
-			} else if (request._TKc("QuoteChar")) {
+			} else if (request.NameEquals("QuoteChar")) {
 
-				if (request._7Uc()) {
+				if (request.IsGetRequest()) {
 					return this.writer.GetQuoteChar().ToString()??"";
 				} else {
 					// Only the first character of the value is used; an empty value throws here.
-					this.writer.SetQuoteChar(request._8Hc()[0]);
+					this.writer.SetQuoteChar(request.ValueText()[0]);
 				}
 
-			} else if (request._TKc("EOL")) {
+			} else if (request.NameEquals("EOL")) {
 
-				if (request._7Uc()) {
+				if (request.IsGetRequest()) {
 					return this.writer.GetNewLineChars()??"";
 				} else {
-					this.writer.SetNewLineChars(request._8Hc());
+					this.writer.SetNewLineChars(request.ValueText());
 
 				}
 
-			} else if (request._TKc("IncludeXMLDeclaration")) {
+			} else if (request.NameEquals("IncludeXMLDeclaration")) {
 
-				if (request._7Uc()) {
+				if (request.IsGetRequest()) {
 					return this.includeDeclaration.ToString()??"";
 				} else {
-					this.includeDeclaration= request._Arb();
+					this.includeDeclaration= request.AsBool();
 				}
 
-			} else if (request._TKc("Indent")) {
+			} else if (request.NameEquals("Indent")) {
 
-				if (request._7Uc()) {
+				if (request.IsGetRequest()) {
 					return this.writer.GetIndentChars()??"";
 				} else {
-					this.writer.SetIndentChars(request._8Hc());
+					this.writer.SetIndentChars(request.ValueText());
 				}
 
-			} else if (request._TKc("ExtraSpaceChars")) {
+			} else if (request.NameEquals("ExtraSpaceChars")) {
 
-				if (request._7Uc()) {
+				if (request.IsGetRequest()) {
 					return this.reader._lub()??"";
 				} else {
-					this.reader._3JC(request._8Hc());
+					this.reader._3JC(request.ValueText());
 				}
 
-			} else if (request._TKc("ExtraNameChars")) {
+			} else if (request.NameEquals("ExtraNameChars")) {
 
-				if (request._7Uc()) {
+				if (request.IsGetRequest()) {
 					return this.reader._Ve()??"";
 				} else {
-					this.reader._Fzb(request._8Hc());
+					this.reader._Fzb(request.ValueText());
 				}
 
 
-			} else if (request._TKc("Offset")) {
+			} else if (request.NameEquals("Offset")) {
 				// Read-only; a set is accepted and ignored.
-				if (request._7Uc()) {
+				if (request.IsGetRequest()) {
 					return this.reader._rkC() + "";
 				}
-			} else if (request._TKc("IncludeElementPrefix")) {
+			} else if (request.NameEquals("IncludeElementPrefix")) {
 
-				if (request._7Uc()) {
+				if (request.IsGetRequest()) {
 					return this.reader._GjC().ToString()??"";
 				} else {
-					this.reader._XnC(request._Arb());
+					this.reader._XnC(request.AsBool());
 				}
-			} else if (request._TKc("DisableEvalEntityEvent")) {
+			} else if (request.NameEquals("DisableEvalEntityEvent")) {
 
-				if (request._7Uc()) {
+				if (request.IsGetRequest()) {
 					return this.reader._SnB().ToString()??"";
 				} else {
-					this.reader._TDb(request._Arb());
+					this.reader._TDb(request.AsBool());
 				}
 
-			} else if (request._TKc("FireAttributeEvent")) {
+			} else if (request.NameEquals("FireAttributeEvent")) {
 
-				if (request._7Uc()) {
+				if (request.IsGetRequest()) {
 					return this.reader._2tA().ToString()??"";
 				} else {
-					this.reader._ZNA(request._Arb());
+					this.reader._ZNA(request.AsBool());
 				}
 
-			} else if (request._TKc("StringProcessingOptions")) {
+			} else if (request.NameEquals("StringProcessingOptions")) {
 
-				if (request._7Uc()) {
+				if (request.IsGetRequest()) {
 					return this.reader._2AB() + "";
 				} else {
-					this.reader._GJb(request._sPb());
+					this.reader._GJb(request.AsInt());
 				}
 
-			} else if (request._TKc("RawText") && request._7Uc()) {
+			} else if (request.NameEquals("RawText") && request.IsGetRequest()) {
 				return this.reader._udC();
 
 			} else {

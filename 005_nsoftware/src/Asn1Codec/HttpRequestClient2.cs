@@ -3825,447 +3825,447 @@ namespace Asn1Codec
 
         protected internal override string ApplyOption(PropertyRequest e)
         {
-            if (e._TKc("UsePlatformHTTPClient"))
+            if (e.NameEquals("UsePlatformHTTPClient"))
             {
-                if (e._7Uc()) return GetUsePlatformHttpClient().ToString();
-                else SetUsePlatformHttpClient(e._Arb());
+                if (e.IsGetRequest()) return GetUsePlatformHttpClient().ToString();
+                else SetUsePlatformHttpClient(e.AsBool());
             }
-            else if (e._TKc("HttpVersion"))
+            else if (e.NameEquals("HttpVersion"))
             {
-                if (e._7Uc()) return GetHttpVersion();
-                else SetHttpVersion(e._Krc());
+                if (e.IsGetRequest()) return GetHttpVersion();
+                else SetHttpVersion(e.RawValue());
             }
-            else if (e._TKc("UseChunkedEncoding"))
+            else if (e.NameEquals("UseChunkedEncoding"))
             {
-                if (e._7Uc()) return GetUseChunkedEncoding().ToString();
-                else SetUseChunkedEncoding(e._Arb());
+                if (e.IsGetRequest()) return GetUseChunkedEncoding().ToString();
+                else SetUseChunkedEncoding(e.AsBool());
             }
-            else if (e._TKc("IgnoreInvalidChunkHeaders"))
+            else if (e.NameEquals("IgnoreInvalidChunkHeaders"))
             {
             }
-            else if (e._TKc("AllowHTTPCompression"))
+            else if (e.NameEquals("AllowHTTPCompression"))
             {
-                if (e._7Uc()) return GetAllowCompression().ToString();
-                else SetAllowCompression(e._Arb());
+                if (e.IsGetRequest()) return GetAllowCompression().ToString();
+                else SetAllowCompression(e.AsBool());
             }
-            else if (e._TKc("UserAgent"))
+            else if (e.NameEquals("UserAgent"))
             {
-                if (e._7Uc()) return GetUserAgent();
-                else SetUserAgent(e._Krc());
+                if (e.IsGetRequest()) return GetUserAgent();
+                else SetUserAgent(e.RawValue());
             }
-            else if (e._TKc("Authorization"))
+            else if (e.NameEquals("Authorization"))
             {
-                if (e._7Uc()) return GetAuthorization();
-                else SetAuthorization(e._Krc());
+                if (e.IsGetRequest()) return GetAuthorization();
+                else SetAuthorization(e.RawValue());
             }
-            else if (e._TKc("AuthorizationString"))
+            else if (e.NameEquals("AuthorizationString"))
             {
-                if (e._7Uc()) return GetAuthorizationString();
-                else SetAuthorizationString(e._Krc());
+                if (e.IsGetRequest()) return GetAuthorizationString();
+                else SetAuthorizationString(e.RawValue());
             }
-            else if (e._TKc("TransferredDataLimit") || e._TKc("MaxTransferredData"))
+            else if (e.NameEquals("TransferredDataLimit") || e.NameEquals("MaxTransferredData"))
             {
-                if (e._7Uc()) return transferredDataLimit + "";
-                else transferredDataLimit = e._i3c();
+                if (e.IsGetRequest()) return transferredDataLimit + "";
+                else transferredDataLimit = e.AsLong();
             }
-            else if (e._TKc("TransferredData") && e._7Uc())
+            else if (e.NameEquals("TransferredData") && e.IsGetRequest())
             {
                 return CodecUtilities.DecodeUtf8Bytes(GetTransferredData());
             }
-            else if (e._TKc("ResetTransferredData") && e._7Uc())
+            else if (e.NameEquals("ResetTransferredData") && e.IsGetRequest())
             {
                 ResetReceivedData();
             }
-            else if (e._TKc("TransferredHeaders") && e._7Uc())
+            else if (e.NameEquals("TransferredHeaders") && e.IsGetRequest())
             {
                 return GetTransferredHeaders();
             }
-            else if (e._TKc("StatusLine") && e._7Uc())
+            else if (e.NameEquals("StatusLine") && e.IsGetRequest())
             {
                 return GetStatusLine();
             }
-            else if (e._TKc("TransferredRequest"))
+            else if (e.NameEquals("TransferredRequest"))
             {
-                if (e._7Uc()) return GetTransferredRequest();
-                else SetTransferredRequest(CodecUtilities.EqualsIgnoreCase(e._8Hc(), "On"));
+                if (e.IsGetRequest()) return GetTransferredRequest();
+                else SetTransferredRequest(CodecUtilities.EqualsIgnoreCase(e.ValueText(), "On"));
             }
-            else if (e._TKc("SentHeaders") && e._7Uc())
+            else if (e.NameEquals("SentHeaders") && e.IsGetRequest())
             {
                 if (requestBytes != null) return MaskSecureHeaders(CodecUtilities.DecodeUtf8Bytes(requestBytes), secureHeaderFields);
                 else return "";
             }
-            else if (e._TKc("SecureHeaderFields"))
+            else if (e.NameEquals("SecureHeaderFields"))
             {
-                if (e._7Uc()) return secureHeaderFields;
-                else secureHeaderFields = e._8Hc();
+                if (e.IsGetRequest()) return secureHeaderFields;
+                else secureHeaderFields = e.ValueText();
             }
-            else if (e._TKc("ReturnedContentType") && e._7Uc())
+            else if (e.NameEquals("ReturnedContentType") && e.IsGetRequest())
             {
                 return GetResponseContentType();
             }
-            else if (e._TKc("KeepAlive"))
+            else if (e.NameEquals("KeepAlive"))
             {
-                if (e._7Uc()) return GetTcpKeepAlive().ToString();
-                else SetTcpKeepAlive(e._Arb());
+                if (e.IsGetRequest()) return GetTcpKeepAlive().ToString();
+                else SetTcpKeepAlive(e.AsBool());
             }
-            else if (e._TKc("ProxyAuthScheme"))
+            else if (e.NameEquals("ProxyAuthScheme"))
             {
-                if (e._7Uc()) return proxySettings.GetAuthScheme() + "";
-                else proxySettings.SetAuthScheme(e._sPb());
+                if (e.IsGetRequest()) return proxySettings.GetAuthScheme() + "";
+                else proxySettings.SetAuthScheme(e.AsInt());
             }
-            else if (e._TKc("ProxyAuthorization"))
+            else if (e.NameEquals("ProxyAuthorization"))
             {
-                if (e._7Uc()) return proxySettings.GetAuthorization();
-                else proxySettings.SetProprietaryAuthorization(e._Krc());
+                if (e.IsGetRequest()) return proxySettings.GetAuthorization();
+                else proxySettings.SetProprietaryAuthorization(e.RawValue());
             }
-            else if (e._TKc("ProxyPassword"))
+            else if (e.NameEquals("ProxyPassword"))
             {
-                if (e._7Uc()) return proxySettings.GetPassword();
-                else proxySettings.SetPassword(e._Krc());
+                if (e.IsGetRequest()) return proxySettings.GetPassword();
+                else proxySettings.SetPassword(e.RawValue());
             }
-            else if (e._TKc("ProxyUser"))
+            else if (e.NameEquals("ProxyUser"))
             {
-                if (e._7Uc()) return proxySettings.GetUserName();
-                else proxySettings.SetUserName(e._Krc());
+                if (e.IsGetRequest()) return proxySettings.GetUserName();
+                else proxySettings.SetUserName(e.RawValue());
             }
-            else if (e._TKc("ProxyServer"))
+            else if (e.NameEquals("ProxyServer"))
             {
-                if (e._7Uc()) return proxySettings.GetHost();
-                else proxySettings.SetHost(e._Krc());
+                if (e.IsGetRequest()) return proxySettings.GetHost();
+                else proxySettings.SetHost(e.RawValue());
             }
-            else if (e._TKc("ProxyPort"))
+            else if (e.NameEquals("ProxyPort"))
             {
-                if (e._7Uc()) return proxySettings.GetPort() + "";
-                else proxySettings.SetPort(e._sPb());
+                if (e.IsGetRequest()) return proxySettings.GetPort() + "";
+                else proxySettings.SetPort(e.AsInt());
             }
-            else if (e._TKc("ProxySSL"))
+            else if (e.NameEquals("ProxySSL"))
             {
-                if (e._7Uc()) return proxySettings.GetAuthLevel() + "";
-                else proxySettings.SetAuthLevel(e._sPb());
+                if (e.IsGetRequest()) return proxySettings.GetAuthLevel() + "";
+                else proxySettings.SetAuthLevel(e.AsInt());
             }
-            else if (e._TKc("ProxyKerberosSPN"))
+            else if (e.NameEquals("ProxyKerberosSPN"))
             {
-                if (e._7Uc()) return proxySettings.GetDomain();
-                else proxySettings.SetDomain(e._Krc());
+                if (e.IsGetRequest()) return proxySettings.GetDomain();
+                else proxySettings.SetDomain(e.RawValue());
             }
-            else if (e._TKc("IfModifiedSince"))
+            else if (e.NameEquals("IfModifiedSince"))
             {
-                if (e._7Uc()) return GetIfModifiedSince();
-                else SetIfModifiedSince(e._8Hc());
+                if (e.IsGetRequest()) return GetIfModifiedSince();
+                else SetIfModifiedSince(e.ValueText());
             }
-            else if (e._TKc("LocalFile"))
+            else if (e.NameEquals("LocalFile"))
             {
-                if (e._7Uc()) return GetFilePath();
-                else SetFilePath(e._8Hc());
+                if (e.IsGetRequest()) return GetFilePath();
+                else SetFilePath(e.ValueText());
             }
-            else if (e._TKc("MaxHTTPCookies"))
+            else if (e.NameEquals("MaxHTTPCookies"))
             {
-                if (e._7Uc()) return maxCookies + "";
-                else maxCookies = e._sPb();
+                if (e.IsGetRequest()) return maxCookies + "";
+                else maxCookies = e.AsInt();
             }
-            else if (e._TKc("MaxHeaders"))
+            else if (e.NameEquals("MaxHeaders"))
             {
-                if (e._7Uc()) return maxHeaders + "";
-                else maxHeaders = e._sPb();
+                if (e.IsGetRequest()) return maxHeaders + "";
+                else maxHeaders = e.AsInt();
             }
-            else if (e._TKc("AcceptEncoding"))
+            else if (e.NameEquals("AcceptEncoding"))
             {
-                if (e._7Uc()) return acceptEncoding ?? "";
-                else acceptEncoding = e._Krc();
+                if (e.IsGetRequest()) return acceptEncoding ?? "";
+                else acceptEncoding = e.RawValue();
             }
-            else if (e._TKc("EncodeURL"))
+            else if (e.NameEquals("EncodeURL"))
             {
-                if (e._7Uc()) return GetEncodeUrl().ToString();
-                else SetEncodeUrl(e._Arb());
+                if (e.IsGetRequest()) return GetEncodeUrl().ToString();
+                else SetEncodeUrl(e.AsBool());
             }
-            else if (e._TKc("EncodeQueryString"))
+            else if (e.NameEquals("EncodeQueryString"))
             {
-                if (e._7Uc()) return encodeQueryString.ToString();
-                else encodeQueryString = e._Arb();
+                if (e.IsGetRequest()) return encodeQueryString.ToString();
+                else encodeQueryString = e.AsBool();
             }
-            else if (e._TKc("EncodeRedirectLocation"))
+            else if (e.NameEquals("EncodeRedirectLocation"))
             {
-                if (e._7Uc()) return encodeRedirectLocation.ToString();
-                else encodeRedirectLocation = e._Arb();
+                if (e.IsGetRequest()) return encodeRedirectLocation.ToString();
+                else encodeRedirectLocation = e.AsBool();
             }
-            else if (e._TKc("GetOn302Redirect"))
+            else if (e.NameEquals("GetOn302Redirect"))
             {
-                if (e._7Uc()) return getOn302Redirect.ToString();
-                else getOn302Redirect = e._Arb();
+                if (e.IsGetRequest()) return getOn302Redirect.ToString();
+                else getOn302Redirect = e.AsBool();
             }
-            else if (e._TKc("AbsoluteURI"))
+            else if (e.NameEquals("AbsoluteURI"))
             {
-                if (e._7Uc()) return absoluteUri.ToString();
-                else absoluteUri = e._Arb();
+                if (e.IsGetRequest()) return absoluteUri.ToString();
+                else absoluteUri = e.AsBool();
             }
-            else if (e._TKc("AuthenticateAfterHeader"))
+            else if (e.NameEquals("AuthenticateAfterHeader"))
             {
                 // AuthenticateAfterHeader is the inverse of PreAuthenticate and stored in the same
                 // field.
-                if (e._7Uc()) return (!preAuthenticate).ToString();
-                else preAuthenticate = !e._Arb();
+                if (e.IsGetRequest()) return (!preAuthenticate).ToString();
+                else preAuthenticate = !e.AsBool();
             }
-            else if (e._TKc("PreAuthenticate"))
+            else if (e.NameEquals("PreAuthenticate"))
             {
-                if (e._7Uc()) return preAuthenticate.ToString();
-                else preAuthenticate = e._Arb();
+                if (e.IsGetRequest()) return preAuthenticate.ToString();
+                else preAuthenticate = e.AsBool();
             }
-            else if (e._TKc("Append"))
+            else if (e.NameEquals("Append"))
             {
-                if (e._7Uc()) return append.ToString();
-                else append = e._Arb();
+                if (e.IsGetRequest()) return append.ToString();
+                else append = e.AsBool();
             }
-            else if (e._TKc("PostDataAfterNegotiate"))
+            else if (e.NameEquals("PostDataAfterNegotiate"))
             {
-                if (e._7Uc()) return postDataAfterNegotiate.ToString();
-                else postDataAfterNegotiate = e._Arb();
+                if (e.IsGetRequest()) return postDataAfterNegotiate.ToString();
+                else postDataAfterNegotiate = e.AsBool();
             }
-            else if (e._TKc("DontClearCookiesOnUrlChange"))
+            else if (e.NameEquals("DontClearCookiesOnUrlChange"))
             {
-                if (e._7Uc()) return keepCookiesOnUrlChange.ToString();
-                else keepCookiesOnUrlChange = e._Arb();
+                if (e.IsGetRequest()) return keepCookiesOnUrlChange.ToString();
+                else keepCookiesOnUrlChange = e.AsBool();
             }
-            else if (e._TKc("FollowRedirects"))
+            else if (e.NameEquals("FollowRedirects"))
             {
-                if (e._7Uc()) return GetFollowRedirects() + "";
-                else SetFollowRedirects(e._sPb());
+                if (e.IsGetRequest()) return GetFollowRedirects() + "";
+                else SetFollowRedirects(e.AsInt());
             }
-            else if (e._TKc("MaxRedirectAttempts"))
+            else if (e.NameEquals("MaxRedirectAttempts"))
             {
-                if (e._7Uc()) return maxRedirectAttempts + "";
-                else maxRedirectAttempts = e._sPb();
+                if (e.IsGetRequest()) return maxRedirectAttempts + "";
+                else maxRedirectAttempts = e.AsInt();
             }
-            else if (e._TKc("HttpCookies"))
+            else if (e.NameEquals("HttpCookies"))
             {
-                if (e._7Uc()) return httpCookies ?? "";
-                else httpCookies = e._Krc();
+                if (e.IsGetRequest()) return httpCookies ?? "";
+                else httpCookies = e.RawValue();
             }
-            else if (e._TKc("BytesTransferred") && e._7Uc())
+            else if (e.NameEquals("BytesTransferred") && e.IsGetRequest())
             {
                 return bytesReceived + "";
             }
-            else if (e._TKc("ChunkSize"))
+            else if (e.NameEquals("ChunkSize"))
             {
-                if (e._7Uc()) return chunkSize + "";
+                if (e.IsGetRequest()) return chunkSize + "";
                 else
                 {
-                    chunkSize = e._sPb();
+                    chunkSize = e.AsInt();
                     // ChunkSize also sets the HTTP/2 maximum frame size, so uploads use the same
                     // piece size on both protocols.
                     http2.SetMaxFrameSize(chunkSize);
                 }
             }
-            else if (e._TKc("AllowIdenticalRedirectURL"))
+            else if (e.NameEquals("AllowIdenticalRedirectURL"))
             {
-                if (e._7Uc()) return allowIdenticalRedirectUrl.ToString();
-                else allowIdenticalRedirectUrl = e._Arb();
+                if (e.IsGetRequest()) return allowIdenticalRedirectUrl.ToString();
+                else allowIdenticalRedirectUrl = e.AsBool();
             }
-            else if (e._TKc("ProxyAuthenticateAfterHeader"))
+            else if (e.NameEquals("ProxyAuthenticateAfterHeader"))
             {
-                if (e._7Uc()) return (!proxyPreAuthenticate).ToString();
-                else proxyPreAuthenticate = !e._Arb();
+                if (e.IsGetRequest()) return (!proxyPreAuthenticate).ToString();
+                else proxyPreAuthenticate = !e.AsBool();
             }
-            else if (e._TKc("SpnegoSecurityData"))
+            else if (e.NameEquals("SpnegoSecurityData"))
             {
                 // Only setting the option to "kerberos" runs the Kerberos exchange. Reading it, or
                 // setting any other value, runs NTLM.
-                if (!e._7Uc() && CodecUtilities.EqualsIgnoreCase(e._Krc(), "kerberos"))
+                if (!e.IsGetRequest() && CodecUtilities.EqualsIgnoreCase(e.RawValue(), "kerberos"))
                 {
                     return GetKerberosSecurityData();
                 }
                 else
                     return GetNtlmSecurityData();
             }
-            else if (e._TKc("OtherHeaders"))
+            else if (e.NameEquals("OtherHeaders"))
             {
-                if (e._7Uc()) return GetOtherHeaders() ?? "";
-                else SetOtherHeaders(e._Krc());
+                if (e.IsGetRequest()) return GetOtherHeaders() ?? "";
+                else SetOtherHeaders(e.RawValue());
             }
-            else if (e._TKc("KerberosToken") && !e._7Uc())
+            else if (e.NameEquals("KerberosToken") && !e.IsGetRequest())
             {
                 SetAuthScheme(AuthProprietary);
-                SetAuthorization("Negotiate " + e._8Hc());
+                SetAuthorization("Negotiate " + e.ValueText());
             }
-            else if (e._TKc("NegotiatedHTTPVersion") && e._7Uc())
+            else if (e.NameEquals("NegotiatedHTTPVersion") && e.IsGetRequest())
             {
                 return negotiatedHttpVersion;
             }
-            else if (e._TKc("LogLevel"))
+            else if (e.NameEquals("LogLevel"))
             {
-                if (e._7Uc()) return GetLogLevel() + "";
-                else SetLogLevel(e._sPb());
+                if (e.IsGetRequest()) return GetLogLevel() + "";
+                else SetLogLevel(e.AsInt());
             }
-            else if (e._TKc("AllowNTLMFallback"))
+            else if (e.NameEquals("AllowNTLMFallback"))
             {
-                if (e._7Uc()) return allowNtlmFallback.ToString();
-                else allowNtlmFallback = e._Arb();
+                if (e.IsGetRequest()) return allowNtlmFallback.ToString();
+                else allowNtlmFallback = e.AsBool();
             }
-            else if (e._TKc("AllowHTTPFallback"))
+            else if (e.NameEquals("AllowHTTPFallback"))
             {
-                if (e._7Uc()) return allowHttpFallback.ToString();
-                else allowHttpFallback = e._Arb();
+                if (e.IsGetRequest()) return allowHttpFallback.ToString();
+                else allowHttpFallback = e.AsBool();
             }
-            else if (e._TKc("HTTP2HeadersWithoutIndexing"))
+            else if (e.NameEquals("HTTP2HeadersWithoutIndexing"))
             {
-                if (e._7Uc()) return http2.GetConnectionHeader();
-                else http2.SetConnectionHeader(e._Krc());
+                if (e.IsGetRequest()) return http2.GetConnectionHeader();
+                else http2.SetConnectionHeader(e.RawValue());
             }
-            else if (e._TKc("UseInternalKerberos"))
+            else if (e.NameEquals("UseInternalKerberos"))
             {
-                if (e._7Uc()) return useInternalKerberos.ToString();
-                else useInternalKerberos = e._Arb();
+                if (e.IsGetRequest()) return useInternalKerberos.ToString();
+                else useInternalKerberos = e.AsBool();
             }
-            else if (e._TKc("KerberosKeytabFile"))
+            else if (e.NameEquals("KerberosKeytabFile"))
             {
                 return kerberos._KrA(e);
             }
-            else if (e._TKc("KerberosEncryptionTypes"))
+            else if (e.NameEquals("KerberosEncryptionTypes"))
             {
                 return kerberos._KrA(e);
             }
-            else if (e._TKc("KerberosUseTCP"))
+            else if (e.NameEquals("KerberosUseTCP"))
             {
-                if (e._7Uc()) return kerberos._Doc().ToString();
-                else kerberos._ssb(e._Arb());
+                if (e.IsGetRequest()) return kerberos._Doc().ToString();
+                else kerberos._ssb(e.AsBool());
             }
-            else if (e._TKc("KerberosCredentialsCacheFile"))
+            else if (e.NameEquals("KerberosCredentialsCacheFile"))
             {
-                if (e._7Uc()) return kerberos._FkB();
-                else kerberos._LtB(e._Krc());
+                if (e.IsGetRequest()) return kerberos._FkB();
+                else kerberos._LtB(e.RawValue());
             }
-            else if (e._TKc("KerberosTGSKDCHost"))
+            else if (e.NameEquals("KerberosTGSKDCHost"))
             {
-                if (e._7Uc()) return kerberos._hkC();
-                else kerberos._WyA(e._Krc());
+                if (e.IsGetRequest()) return kerberos._hkC();
+                else kerberos._WyA(e.RawValue());
             }
-            else if (e._TKc("KerberosTGSKDCPort"))
+            else if (e.NameEquals("KerberosTGSKDCPort"))
             {
-                if (e._7Uc()) return kerberos._PFb() + "";
-                else kerberos._MLb(e._sPb());
+                if (e.IsGetRequest()) return kerberos._PFb() + "";
+                else kerberos._MLb(e.AsInt());
             }
-            else if (e._TKc("KerberosTGSRealm") || e._TKc("KerberosServiceRealm"))
+            else if (e.NameEquals("KerberosTGSRealm") || e.NameEquals("KerberosServiceRealm"))
             {
-                if (e._7Uc()) return kerberos._q6c();
-                else kerberos._gW(e._Krc());
+                if (e.IsGetRequest()) return kerberos._q6c();
+                else kerberos._gW(e.RawValue());
             }
-            else if (e._TKc("KerberosKDCPort"))
+            else if (e.NameEquals("KerberosKDCPort"))
             {
-                if (e._7Uc()) return kerberos._KU() + "";
-                else kerberos._2CB(e._sPb());
+                if (e.IsGetRequest()) return kerberos._KU() + "";
+                else kerberos._2CB(e.AsInt());
             }
-            else if (e._TKc("KerberosAutoRefreshToken"))
+            else if (e.NameEquals("KerberosAutoRefreshToken"))
             {
-                if (e._7Uc()) return kerberos._xs().ToString();
-                else kerberos._eVA(e._Arb());
+                if (e.IsGetRequest()) return kerberos._xs().ToString();
+                else kerberos._eVA(e.AsBool());
             }
-            else if (e._TKc("KerberosMaxAuthRetryCount"))
+            else if (e.NameEquals("KerberosMaxAuthRetryCount"))
             {
-                if (e._7Uc()) return kerberos._tJB() + "";
-                else kerberos._2IA(e._sPb());
+                if (e.IsGetRequest()) return kerberos._tJB() + "";
+                else kerberos._2IA(e.AsInt());
             }
-            else if (e._TKc("KerberosGSSChecksum"))
+            else if (e.NameEquals("KerberosGSSChecksum"))
             {
-                if (e._7Uc()) return kerberos._l0A("GSSChecksum");
-                else kerberos._l0A("GSSChecksum=" + e._Krc());
+                if (e.IsGetRequest()) return kerberos._l0A("GSSChecksum");
+                else kerberos._l0A("GSSChecksum=" + e.RawValue());
             }
-            else if (e._TKc("KerberosIncludePAC"))
+            else if (e.NameEquals("KerberosIncludePAC"))
             {
-                if (e._7Uc()) return kerberos._l0A("IncludePAC");
+                if (e.IsGetRequest()) return kerberos._l0A("IncludePAC");
                 else
                 {
                     // Including the PAC needs the internal Kerberos client over TCP, so both are
                     // switched on.
                     useInternalKerberos = true;
                     kerberos._ssb(true);
-                    kerberos._l0A("IncludePAC=" + e._Arb().ToString());
+                    kerberos._l0A("IncludePAC=" + e.AsBool().ToString());
                 }
             }
-            else if (e._TKc("KerberosIntermediateTGSCount"))
+            else if (e.NameEquals("KerberosIntermediateTGSCount"))
             {
-                if (e._7Uc()) return kerberos._l0A("IntermediateTGSCount");
-                else kerberos._l0A("IntermediateTGSCount=" + e._sPb());
+                if (e.IsGetRequest()) return kerberos._l0A("IntermediateTGSCount");
+                else kerberos._l0A("IntermediateTGSCount=" + e.AsInt());
             }
-            else if (e._TKc("KerberosIntermediateTGSKDCHosts"))
+            else if (e.NameEquals("KerberosIntermediateTGSKDCHosts"))
             {
-                if (e._7Uc()) return kerberos._l0A("IntermediateTGSKDCHosts");
-                else kerberos._l0A("IntermediateTGSKDCHosts=" + e._Krc());
+                if (e.IsGetRequest()) return kerberos._l0A("IntermediateTGSKDCHosts");
+                else kerberos._l0A("IntermediateTGSKDCHosts=" + e.RawValue());
             }
-            else if (e._TKc("KerberosIntermediateTGSKDCPorts"))
+            else if (e.NameEquals("KerberosIntermediateTGSKDCPorts"))
             {
-                if (e._7Uc()) return kerberos._l0A("IntermediateTGSKDCPorts");
-                else kerberos._l0A("IntermediateTGSKDCPorts=" + e._sPb());
+                if (e.IsGetRequest()) return kerberos._l0A("IntermediateTGSKDCPorts");
+                else kerberos._l0A("IntermediateTGSKDCPorts=" + e.AsInt());
             }
-            else if (e._TKc("KerberosIntermediateTGSRealms"))
+            else if (e.NameEquals("KerberosIntermediateTGSRealms"))
             {
-                if (e._7Uc()) return kerberos._l0A("IntermediateTGSRealms");
-                else kerberos._l0A("IntermediateTGSRealms=" + e._Krc());
+                if (e.IsGetRequest()) return kerberos._l0A("IntermediateTGSRealms");
+                else kerberos._l0A("IntermediateTGSRealms=" + e.RawValue());
             }
-            else if (e._TKc("RetryErrorCodes"))
+            else if (e.NameEquals("RetryErrorCodes"))
             {
-                if (e._7Uc()) return retryErrorCodes;
-                else retryErrorCodes = e._8Hc();
+                if (e.IsGetRequest()) return retryErrorCodes;
+                else retryErrorCodes = e.ValueText();
             }
-            else if (e._TKc("UseIDNs"))
+            else if (e.NameEquals("UseIDNs"))
             {
-                if (e._7Uc()) return useIdns.ToString();
-                else useIdns = e._Arb();
+                if (e.IsGetRequest()) return useIdns.ToString();
+                else useIdns = e.AsBool();
             }
-            else if (e._TKc("PreserveConnection"))
+            else if (e.NameEquals("PreserveConnection"))
             {
-                if (e._7Uc()) return preserveConnection.ToString();
-                else preserveConnection = e._Arb();
+                if (e.IsGetRequest()) return preserveConnection.ToString();
+                else preserveConnection = e.AsBool();
             }
-            else if (e._TKc("FireTransferForProxyAuthErrors"))
+            else if (e.NameEquals("FireTransferForProxyAuthErrors"))
             {
-                if (e._7Uc()) return fireTransferForProxyAuthErrors.ToString();
-                else fireTransferForProxyAuthErrors = e._Arb();
+                if (e.IsGetRequest()) return fireTransferForProxyAuthErrors.ToString();
+                else fireTransferForProxyAuthErrors = e.AsBool();
             }
-            else if (e._TKc("AlwaysFireStartTransfer"))
+            else if (e.NameEquals("AlwaysFireStartTransfer"))
             {
-                if (e._7Uc()) return alwaysFireStartTransfer.ToString();
-                else alwaysFireStartTransfer = e._Arb();
+                if (e.IsGetRequest()) return alwaysFireStartTransfer.ToString();
+                else alwaysFireStartTransfer = e.AsBool();
             }
-            else if (e._TKc("UsePlatformDeflate"))
+            else if (e.NameEquals("UsePlatformDeflate"))
             {
-                if (e._7Uc()) return contentDecoder.IsRawDeflate().ToString();
-                else contentDecoder.SetRawDeflate(e._Arb());
+                if (e.IsGetRequest()) return contentDecoder.IsRawDeflate().ToString();
+                else contentDecoder.SetRawDeflate(e.AsBool());
             }
-            else if (e._TKc("CompressHTTPRequest"))
+            else if (e.NameEquals("CompressHTTPRequest"))
             {
-                if (e._7Uc()) return contentDecoder.IsComplete().ToString();
-                else contentDecoder.SetComplete(e._Arb());
+                if (e.IsGetRequest()) return contentDecoder.IsComplete().ToString();
+                else contentDecoder.SetComplete(e.AsBool());
             }
-            else if (e._TKc("CalculateAuthorization"))
+            else if (e.NameEquals("CalculateAuthorization"))
             {
-                if (e._7Uc()) return calculateAuthorization.ToString();
-                else calculateAuthorization = e._Arb();
+                if (e.IsGetRequest()) return calculateAuthorization.ToString();
+                else calculateAuthorization = e.AsBool();
             }
-            else if (e._TKc("InBufferSize"))
+            else if (e.NameEquals("InBufferSize"))
             {
                 // The receive buffer is resized here too, and the option is then also passed to
                 // the base class.
-                if (!e._7Uc()) transferredData._z9c(e._sPb());
+                if (!e.IsGetRequest()) transferredData._z9c(e.AsInt());
                 return base.ApplyOption(e);
             }
-            else if (e._TKc("HTTP2LocalWindowSize"))
+            else if (e.NameEquals("HTTP2LocalWindowSize"))
             {
-                if (e._7Uc()) return http2.GetInitialWindowSize() + "";
-                else http2.SetInitialWindowSize(e._sPb());
+                if (e.IsGetRequest()) return http2.GetInitialWindowSize() + "";
+                else http2.SetInitialWindowSize(e.AsInt());
             }
-            else if (e._TKc("ReuseDigest"))
+            else if (e.NameEquals("ReuseDigest"))
             {
-                if (e._7Uc()) return reuseDigest.ToString();
-                else reuseDigest = e._Arb();
+                if (e.IsGetRequest()) return reuseDigest.ToString();
+                else reuseDigest = e.AsBool();
             }
-            else if (e._TKc("HTTP2KeepaliveInterval"))
+            else if (e.NameEquals("HTTP2KeepaliveInterval"))
             {
-                if (e._7Uc()) return http2.GetReadTimeout() + "";
-                else http2.SetReadTimeout(e._sPb());
+                if (e.IsGetRequest()) return http2.GetReadTimeout() + "";
+                else http2.SetReadTimeout(e.AsInt());
             }
-            else if (e._TKc("FallBackToHttpProxy"))
+            else if (e.NameEquals("FallBackToHttpProxy"))
             {
-                if (e._7Uc()) return fallBackToHttpProxy.ToString();
-                else fallBackToHttpProxy = e._Arb();
+                if (e.IsGetRequest()) return fallBackToHttpProxy.ToString();
+                else fallBackToHttpProxy = e.AsBool();
             }
             else return base.ApplyOption(e);
             return "";

@@ -141,54 +141,54 @@ namespace Asn1Codec
 
 		protected internal override string HandleOption(PropertyRequest request)
 		{
-			if (request._TKc("UseICMPDLL"))
+			if (request.NameEquals("UseICMPDLL"))
 			{
-				if(request._7Uc()) return IsIcmpDllEnabled().ToString() ?? "";
-				if (!EmptyBytes._IlB() && request._Arb())
+				if(request.IsGetRequest()) return IsIcmpDllEnabled().ToString() ?? "";
+				if (!EmptyBytes._IlB() && request.AsBool())
 					throw new MailException(_ty, "UseICMPDLL is not supported on this operating system.");
 
-				SetIcmpDllEnabled(request._Arb());
+				SetIcmpDllEnabled(request.AsBool());
 			}
-			else if (request._TKc("UseIPHLPDLL"))
+			else if (request.NameEquals("UseIPHLPDLL"))
 			{
-				if (request._7Uc()) return IsIphlpDllEnabled().ToString() ?? "";
-				if (!EmptyBytes._IlB() && request._Arb())
+				if (request.IsGetRequest()) return IsIphlpDllEnabled().ToString() ?? "";
+				if (!EmptyBytes._IlB() && request.AsBool())
 					throw new MailException(_ty, "UseIPHLPDLL is not supported on this operating system.");
 
-				SetIphlpDllEnabled(request._Arb());
+				SetIphlpDllEnabled(request.AsBool());
 			}
-			else if (request._TKc("IcmpDllTimeout") || request._TKc("IphlpDllTimeout"))
+			else if (request.NameEquals("IcmpDllTimeout") || request.NameEquals("IphlpDllTimeout"))
 			{
-				if (request._7Uc()) return (_bAA() + "") ?? "";
+				if (request.IsGetRequest()) return (_bAA() + "") ?? "";
 				if (!EmptyBytes._IlB())
 					throw new MailException(_ty, request._iz() + " is not supported on this operating system.");
 
-				_JOB(request._sPb());
+				_JOB(request.AsInt());
 			}
-			else if (request._TKc("MaxMessageSize"))
+			else if (request.NameEquals("MaxMessageSize"))
 			{
-				if (request._7Uc()) return GetMaxMessageSize() + "";
-				SetMaxMessageSize(request._sPb());
+				if (request.IsGetRequest()) return GetMaxMessageSize() + "";
+				SetMaxMessageSize(request.AsInt());
 			}
-			else if (request._TKc("MulticastTTL"))
+			else if (request.NameEquals("MulticastTTL"))
 			{
-				if (request._7Uc()) return GetMulticastTtl() + "";
-				SetMulticastTtl(request._sPb());
+				if (request.IsGetRequest()) return GetMulticastTtl() + "";
+				SetMulticastTtl(request.AsInt());
 			}
-			else if (request._TKc("UseThreads"))
+			else if (request.NameEquals("UseThreads"))
 			{
-				if (request._7Uc()) return useThreads.ToString() ?? "";
-				useThreads = request._Arb();
+				if (request.IsGetRequest()) return useThreads.ToString() ?? "";
+				useThreads = request.AsBool();
 			}
-			else if (request._TKc("ReceiveAllMode"))
+			else if (request.NameEquals("ReceiveAllMode"))
 			{
-				if (request._7Uc()) return GetReceiveAllMode() + "";
-				SetReceiveAllMode(request._sPb());
+				if (request.IsGetRequest()) return GetReceiveAllMode() + "";
+				SetReceiveAllMode(request.AsInt());
 			}
-			else if (request._TKc("UseConnection"))
+			else if (request.NameEquals("UseConnection"))
 			{
-				if (request._7Uc()) return _tic().ToString() ?? "";
-				_6EB(request._Arb());
+				if (request.IsGetRequest()) return _tic().ToString() ?? "";
+				_6EB(request.AsBool());
 			}
 			else
 				return base.HandleOption(request);

@@ -315,263 +315,263 @@ namespace Asn1Codec {
 
 		protected internal override string ApplyOption(PropertyRequest e) {
 			// Set this property or call the appropriate method.
-			if (e._TKc("AlwaysReturnUIDs")) {
-				if (e._7Uc()) {
+			if (e.NameEquals("AlwaysReturnUIDs")) {
+				if (e.IsGetRequest()) {
 					return (alwaysReturnUids).ToString() ?? "";
 				} else {
-					alwaysReturnUids = e._Arb(); 
+					alwaysReturnUids = e.AsBool(); 
 				}
 			}
-			else if (e._TKc("PrivateSimpleSearch")) {
-				if (e._7Uc()) {
+			else if (e.NameEquals("PrivateSimpleSearch")) {
+				if (e.IsGetRequest()) {
 					return SimpleSearch();
 				}
 			}
-			else if (e._TKc("FetchOption")) {
-				if (e._7Uc()) {
+			else if (e.NameEquals("FetchOption")) {
+				if (e.IsGetRequest()) {
 					return fetchItems;
 				} else {
-					fetchItems = e._8Hc(); 
+					fetchItems = e.ValueText(); 
 				}
 			}
-			else if (e._TKc("EnableIMAPIDLE")) {
-				if (e._7Uc()) {
+			else if (e.NameEquals("EnableIMAPIDLE")) {
+				if (e.IsGetRequest()) {
 					return (enableIdle).ToString() ?? "";
 				} else {
-					enableIdle = e._Arb(); 
+					enableIdle = e.AsBool(); 
 				}
 			}
-			else if (e._TKc("MessagePartLimit")) {
-				if (e._7Uc()) {
+			else if (e.NameEquals("MessagePartLimit")) {
+				if (e.IsGetRequest()) {
 					return (messagePartLimit).ToString() ?? "";
 				} else {
-					messagePartLimit = e._sPb(); 
+					messagePartLimit = e.AsInt(); 
 				}
 			}
-			else if (e._TKc("MessageInfoLimit")) {
-				if (e._7Uc()) {
+			else if (e.NameEquals("MessageInfoLimit")) {
+				if (e.IsGetRequest()) {
 					return (messageInfoLimit).ToString() ?? "";
 				} else {
-					messageInfoLimit = e._sPb(); 
+					messageInfoLimit = e.AsInt(); 
 				}
 			}
-			else if (e._TKc("MailboxLimit")) {
-				if (e._7Uc()) {
+			else if (e.NameEquals("MailboxLimit")) {
+				if (e.IsGetRequest()) {
 					return (mailboxLimit).ToString() ?? "";
 				} else {
-					mailboxLimit = e._sPb(); 
+					mailboxLimit = e.AsInt(); 
 				}
 			}
-			else if (e._TKc("HeaderLimit")) {
-				if (e._7Uc()) {
+			else if (e.NameEquals("HeaderLimit")) {
+				if (e.IsGetRequest()) {
 					return (headerLimit).ToString() ?? "";
 				} else {
-					headerLimit = e._sPb(); 
+					headerLimit = e.AsInt(); 
 				}
 			}
-			else if (e._TKc("IgnoreEmptyHeaderFields")) {
-				if (e._7Uc()) {
+			else if (e.NameEquals("IgnoreEmptyHeaderFields")) {
+				if (e.IsGetRequest()) {
 					return (ignoreEmptyHeaderFields).ToString() ?? "";
 				} else {
-					ignoreEmptyHeaderFields = e._Arb(); 
+					ignoreEmptyHeaderFields = e.AsBool(); 
 				}
 			}
-			else if (e._TKc("AuthorizationIdentity")) {
-				if (e._7Uc()) {
+			else if (e.NameEquals("AuthorizationIdentity")) {
+				if (e.IsGetRequest()) {
 					return authorizationId ?? "";
 				} else {
-					authorizationId = e._8Hc(); 
+					authorizationId = e.ValueText(); 
 				}
 			}
-			else if (e._TKc("AutoDecodeText")) {
-				if (e._7Uc()) {
+			else if (e.NameEquals("AutoDecodeText")) {
+				if (e.IsGetRequest()) {
 					return (autoDecodeText).ToString() ?? "";
 				} else {
-					autoDecodeText = e._Arb(); 
+					autoDecodeText = e.AsBool(); 
 				}
 			}
-			else if (e._TKc("AutoDecodeHeaders")) {
-				if (e._7Uc()) {
+			else if (e.NameEquals("AutoDecodeHeaders")) {
+				if (e.IsGetRequest()) {
 					return (GetDecodeHeaders()).ToString() ?? "";
 				} else {
-					SetDecodeHeaders(e._Arb()); 
+					SetDecodeHeaders(e.AsBool()); 
 				}
 			}
-			else if (e._TKc("FetchAfterSearch")) {
-				if (e._7Uc()) {
+			else if (e.NameEquals("FetchAfterSearch")) {
+				if (e.IsGetRequest()) {
 					return (!skipFetchAfterSearch).ToString() ?? "";
 				} else {
-					skipFetchAfterSearch = !e._Arb(); 
+					skipFetchAfterSearch = !e.AsBool(); 
 				}
 			}
-			else if (e._TKc("MessageSizeLong")) {
-				if (e._7Uc()) {
+			else if (e.NameEquals("MessageSizeLong")) {
+				if (e.IsGetRequest()) {
 					return (messageSizeLong).ToString() ?? "";
 				} else {
-					messageSizeLong = e._i3c(); 
+					messageSizeLong = e.AsLong(); 
 				}
 			}
-			else if (e._TKc("FetchMessageMIMEPartHeaders")) {
-				if (e._7Uc()) {
+			else if (e.NameEquals("FetchMessageMIMEPartHeaders")) {
+				if (e.IsGetRequest()) {
 					return "";
 				}
 				else {
-					FetchMimePartHeaders(e._Krc());
+					FetchMimePartHeaders(e.RawValue());
 					return mimePartHeaders;
 				}
 			}
-			else if (e._TKc("UTF7MailboxNames")) {
-				if (e._7Uc()) {
+			else if (e.NameEquals("UTF7MailboxNames")) {
+				if (e.IsGetRequest()) {
 					return (utf7MailboxNames).ToString() ?? "";
 				} else {
-					utf7MailboxNames = e._Arb(); 
+					utf7MailboxNames = e.AsBool(); 
 				}
 			}
-			else if (e._TKc("AppendToMailboxDateTime")) {
-				if (e._7Uc()) {
+			else if (e.NameEquals("AppendToMailboxDateTime")) {
+				if (e.IsGetRequest()) {
 					return appendDateTime;
 				}
 				else {
-					appendDateTime = e._8Hc();
+					appendDateTime = e.ValueText();
 				}
 			}
-			else if (e._TKc("UseAttachmentNameParam")) {
-				if (e._7Uc()) {
+			else if (e.NameEquals("UseAttachmentNameParam")) {
+				if (e.IsGetRequest()) {
 					return (useAttachmentNameParam).ToString() ?? "";
 				} else {
-					useAttachmentNameParam = e._Arb(); 
+					useAttachmentNameParam = e.AsBool(); 
 				}
 			}
-			else if (e._TKc("AuthMechanism")) {
-				if (e._7Uc()) {
+			else if (e.NameEquals("AuthMechanism")) {
+				if (e.IsGetRequest()) {
 					return (GetRetryCount()).ToString() ?? "";
 				} else {
-					SetRetryCount(e._sPb()); 
+					SetRetryCount(e.AsInt()); 
 				}
 			}
-			else if (e._TKc("IncludeHeaders")) {
-				if (e._7Uc()) {
+			else if (e.NameEquals("IncludeHeaders")) {
+				if (e.IsGetRequest()) {
 					return (includeHeaders).ToString() ?? "";
 				} else {
-					includeHeaders = e._Arb(); 
+					includeHeaders = e.AsBool(); 
 				}
 			}
-			else if (e._TKc("FetchTextAndHeaders")) {
-				if (e._7Uc()) {
+			else if (e.NameEquals("FetchTextAndHeaders")) {
+				if (e.IsGetRequest()) {
 					return (fetchTextAndHeaders).ToString() ?? "";
 				} else {
-					fetchTextAndHeaders = e._Arb(); 
+					fetchTextAndHeaders = e.AsBool(); 
 				}
 			}
-			else if (e._TKc("SendIDCommand")) {
-				if (e._7Uc()) {
+			else if (e.NameEquals("SendIDCommand")) {
+				if (e.IsGetRequest()) {
 					return (sendIdCommand).ToString() ?? "";
 				} else {
-					sendIdCommand = e._Arb(); 
+					sendIdCommand = e.AsBool(); 
 				}
 			}
-			else if (e._TKc("CharsetAlias")) {
-				if (e._7Uc()) {
+			else if (e.NameEquals("CharsetAlias")) {
+				if (e.IsGetRequest()) {
 					return GetCharsetAliases();
 				} else {
-					SetCharsetAliases(e._8Hc()); 
+					SetCharsetAliases(e.ValueText()); 
 				}
 			}
-			else if (e._TKc("FetchMessageInfoResp")) {
-				if (e._7Uc()) {
+			else if (e.NameEquals("FetchMessageInfoResp")) {
+				if (e.IsGetRequest()) {
 					return GetLastFetchResponse();
 				} else {
-					ParseFetchInfoResponse(e._8Hc()); 
+					ParseFetchInfoResponse(e.ValueText()); 
 				}
 			}
-			else if (e._TKc("MessageHeadersStringFolded")) {
-				if (e._7Uc()) {
+			else if (e.NameEquals("MessageHeadersStringFolded")) {
+				if (e.IsGetRequest()) {
 					return headersFolded ? "True" : "False";
 				} else {
-					headersFolded = e._Arb(); 
+					headersFolded = e.AsBool(); 
 				}
 			}
-			else if (e._TKc("IsIDLING") && e._7Uc()) {
+			else if (e.NameEquals("IsIDLING") && e.IsGetRequest()) {
 				if (IsConnected2() && (currentAction == ActionIdle || currentAction == StateIdling)) {
 					return "True";
 				}
 				return "False";
 			}
-			else if (e._TKc("Profile")) {
-				if (e._7Uc()) {
+			else if (e.NameEquals("Profile")) {
+				if (e.IsGetRequest()) {
 					return profile;
 				} else {
-					SetProfile(e._Krc()); 
+					SetProfile(e.RawValue()); 
 				}
 			}
-			else if (e._TKc("GmailMessageLabels")) {
-				if (e._7Uc()) {
+			else if (e.NameEquals("GmailMessageLabels")) {
+				if (e.IsGetRequest()) {
 					return gmailMessageLabels;
 				} else {
-					gmailMessageLabels = e._Krc(); 
+					gmailMessageLabels = e.RawValue(); 
 				}
 			}
-			else if (e._TKc("GmailMessageId")) {
-				if (e._7Uc()) {
+			else if (e.NameEquals("GmailMessageId")) {
+				if (e.IsGetRequest()) {
 					return gmailMessageId;
 				} else {
-					gmailMessageId = e._Krc(); 
+					gmailMessageId = e.RawValue(); 
 				}
 			}
-			else if (e._TKc("GmailMessageThreadId")) {
-				if (e._7Uc()) {
+			else if (e.NameEquals("GmailMessageThreadId")) {
+				if (e.IsGetRequest()) {
 					return gmailMessageThreadId;
 				} else {
-					gmailMessageThreadId = e._Krc(); 
+					gmailMessageThreadId = e.RawValue(); 
 				}
 			}
-			else if (e._TKc("GmailSearchCriteriaString")) {
-				if (e._7Uc()) {
+			else if (e.NameEquals("GmailSearchCriteriaString")) {
+				if (e.IsGetRequest()) {
 					return gmailSearchRaw;
 				} else {
-					gmailSearchRaw = e._Krc(); 
+					gmailSearchRaw = e.RawValue(); 
 				}
 			}
-			else if (e._TKc("GmailSearchCriteriaId")) {
-				if (e._7Uc()) {
+			else if (e.NameEquals("GmailSearchCriteriaId")) {
+				if (e.IsGetRequest()) {
 					return gmailSearchMsgId;
 				} else {
-					gmailSearchMsgId = e._Krc(); 
+					gmailSearchMsgId = e.RawValue(); 
 				}
 			}
-			else if (e._TKc("GmailSearchCriteriaThreadId")) {
-				if (e._7Uc()) {
+			else if (e.NameEquals("GmailSearchCriteriaThreadId")) {
+				if (e.IsGetRequest()) {
 					return gmailSearchThreadId;
 				}
 				else {
-					gmailSearchThreadId = e._Krc();
+					gmailSearchThreadId = e.RawValue();
 				}
 			}
-			else if (e._TKc("GmailSearchCriteriaLabels")) {
-				if (e._7Uc()) {
+			else if (e.NameEquals("GmailSearchCriteriaLabels")) {
+				if (e.IsGetRequest()) {
 					return gmailSearchLabels;
 				}
 				else {
-					gmailSearchLabels = e._Krc();
+					gmailSearchLabels = e.RawValue();
 				}
 			}
-			else if (e._TKc("GmailResetMessageLabels") && e._7Uc()) {
+			else if (e.NameEquals("GmailResetMessageLabels") && e.IsGetRequest()) {
 				ResetGmailLabels();
 			}
-			else if (e._TKc("GmailAddMessageLabels") && !e._7Uc()) {
-				AddGmailLabels(e._Krc());
+			else if (e.NameEquals("GmailAddMessageLabels") && !e.IsGetRequest()) {
+				AddGmailLabels(e.RawValue());
 			}
-			else if (e._TKc("GmailUnsetMessageLabels") && e._7Uc()) {
+			else if (e.NameEquals("GmailUnsetMessageLabels") && e.IsGetRequest()) {
 				RemoveGmailLabels();
 			}
-			else if (e._TKc("GmailId") && e._7Uc()) {
-				return ((EntryRecord2)messageInfos._rcB(e._ICc())).GetComment();
+			else if (e.NameEquals("GmailId") && e.IsGetRequest()) {
+				return ((EntryRecord2)messageInfos._rcB(e.IndexValue())).GetComment();
 			}
-			else if (e._TKc("GmailLabels") && e._7Uc()) {
-				return ((EntryRecord2)messageInfos._rcB(e._ICc())).GetExtra();
+			else if (e.NameEquals("GmailLabels") && e.IsGetRequest()) {
+				return ((EntryRecord2)messageInfos._rcB(e.IndexValue())).GetExtra();
 			}
-			else if (e._TKc("GmailThreadId") && e._7Uc()) {
-				return ((EntryRecord2)messageInfos._rcB(e._ICc())).GetTag();
+			else if (e.NameEquals("GmailThreadId") && e.IsGetRequest()) {
+				return ((EntryRecord2)messageInfos._rcB(e.IndexValue())).GetTag();
 			}
 			else {
 				return base.ApplyOption(e);

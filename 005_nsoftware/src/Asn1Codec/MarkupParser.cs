@@ -37,26 +37,26 @@ namespace Asn1Codec {
 		base.HandleInterruptRequest(value); }
 
 	protected internal override string ApplyOption(PropertyRequest request) {
-		if (request._TKc("From")) {
-			if (request._7Uc()) { return GetFromHeader() != null ? GetFromHeader() : ""; }
-			SetFromHeader(request._Krc());
+		if (request.NameEquals("From")) {
+			if (request.IsGetRequest()) { return GetFromHeader() != null ? GetFromHeader() : ""; }
+			SetFromHeader(request.RawValue());
 		} else 
-		if (request._TKc("CacheContent")) {
-			if (request._7Uc()) { return xmlParser._lVC().ToString() != null ? xmlParser._lVC().ToString() : ""; }
-			xmlParser._hHc(request._Arb());
+		if (request.NameEquals("CacheContent")) {
+			if (request.IsGetRequest()) { return xmlParser._lVC().ToString() != null ? xmlParser._lVC().ToString() : ""; }
+			xmlParser._hHc(request.AsBool());
 		} else 
-		if (request._TKc("ParseJSON")) {		
+		if (request.NameEquals("ParseJSON")) {		
 			// Setting ParseJSON reparses the current body as JSON; reading it returns an empty
 			// string.
-			if (!request._7Uc()) { ParseJson(); }
+			if (!request.IsGetRequest()) { ParseJson(); }
 		} else 
-		if (request._TKc("AttachedFile")) {
-			if (request._7Uc()) { return GetFileName(); }
-			SetFileName(request._8Hc());
+		if (request.NameEquals("AttachedFile")) {
+			if (request.IsGetRequest()) { return GetFileName(); }
+			SetFileName(request.ValueText());
 		} else 
-		if (request._TKc("StringProcessingOptions")) {
-			if (request._7Uc()) { return (GetStringProcessingOptions() + "") != null ? (GetStringProcessingOptions() + "") : ""; }
-			SetStringProcessingOptions(request._sPb());
+		if (request.NameEquals("StringProcessingOptions")) {
+			if (request.IsGetRequest()) { return (GetStringProcessingOptions() + "") != null ? (GetStringProcessingOptions() + "") : ""; }
+			SetStringProcessingOptions(request.AsInt());
 		} else {
 			return base.ApplyOption(request); }
 		return "";

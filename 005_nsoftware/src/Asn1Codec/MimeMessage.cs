@@ -158,85 +158,85 @@ namespace Asn1Codec
 
         protected internal override string ApplyOption(PropertyRequest request)
         {
-            if (request._TKc("TempFilePath"))
+            if (request.NameEquals("TempFilePath"))
             {
-                if (request._7Uc()) return GetTempFilePath();
-                else SetTempFilePath(request._8Hc());
+                if (request.IsGetRequest()) return GetTempFilePath();
+                else SetTempFilePath(request.ValueText());
             }
-            else if (request._TKc("MaxParts"))
+            else if (request.NameEquals("MaxParts"))
             {
-                if (request._7Uc()) return GetMaxParts() + "";
-                else SetMaxParts(request._sPb());
+                if (request.IsGetRequest()) return GetMaxParts() + "";
+                else SetMaxParts(request.AsInt());
             }
-            else if (request._TKc("IncludeHeaders"))
+            else if (request.NameEquals("IncludeHeaders"))
             {
-                if (request._7Uc()) return includeHeaders + "";
-                else includeHeaders = request._Arb();
+                if (request.IsGetRequest()) return includeHeaders + "";
+                else includeHeaders = request.AsBool();
             }
-            else if (request._TKc("RequireVersionHeader"))
+            else if (request.NameEquals("RequireVersionHeader"))
             {
-                if (request._7Uc()) return requireVersionHeader + "";
-                else requireVersionHeader = request._Arb();
+                if (request.IsGetRequest()) return requireVersionHeader + "";
+                else requireVersionHeader = request.AsBool();
             }
-            else if (request._TKc("DontFoldHeaders"))
+            else if (request.NameEquals("DontFoldHeaders"))
             {
-                if (request._7Uc()) return IsDontFoldHeaders() + "";
-                else SetDontFoldHeaders(request._Arb());
+                if (request.IsGetRequest()) return IsDontFoldHeaders() + "";
+                else SetDontFoldHeaders(request.AsBool());
             }
-            else if (request._TKc("FoldHeaders"))
+            else if (request.NameEquals("FoldHeaders"))
             {
-                if (request._7Uc()) return !IsDontFoldHeaders() + "";
-                else SetDontFoldHeaders(!request._Arb());
+                if (request.IsGetRequest()) return !IsDontFoldHeaders() + "";
+                else SetDontFoldHeaders(!request.AsBool());
             }
-            else if (request._TKc("DontQuoteBoundary"))
+            else if (request.NameEquals("DontQuoteBoundary"))
             {
-                if (request._7Uc()) return IsDontQuoteBoundary() + "";
-                else SetDontQuoteBoundary(request._Arb());
+                if (request.IsGetRequest()) return IsDontQuoteBoundary() + "";
+                else SetDontQuoteBoundary(request.AsBool());
             }
-            else if (request._TKc("AllowBlankLineBeforeHeaders"))
+            else if (request.NameEquals("AllowBlankLineBeforeHeaders"))
             {
-                if (request._7Uc()) return IsAllowBlankLineBeforeHeaders() + "";
-                else SetAllowBlankLineBeforeHeaders(request._Arb());
+                if (request.IsGetRequest()) return IsAllowBlankLineBeforeHeaders() + "";
+                else SetAllowBlankLineBeforeHeaders(request.AsBool());
             }
-            else if (request._TKc("IgnoreInvalidQPEncoding"))
+            else if (request.NameEquals("IgnoreInvalidQPEncoding"))
             {
-                if (request._7Uc()) return ignoreInvalidQPEncoding + "";
-                else ignoreInvalidQPEncoding = request._Arb();
+                if (request.IsGetRequest()) return ignoreInvalidQPEncoding + "";
+                else ignoreInvalidQPEncoding = request.AsBool();
             }
-            else if (request._TKc("AutoJapaneseCharset"))
+            else if (request.NameEquals("AutoJapaneseCharset"))
             {
-                if (request._7Uc()) return IsAutoJapaneseCharset() + "";
-                else SetAutoJapaneseCharset(request._Arb());
+                if (request.IsGetRequest()) return IsAutoJapaneseCharset() + "";
+                else SetAutoJapaneseCharset(request.AsBool());
             }
-            else if (request._TKc("AllowMissingBoundary"))
+            else if (request.NameEquals("AllowMissingBoundary"))
             {
-                if (request._7Uc()) return IsAllowMissingBoundary() + "";
-                else SetAllowMissingBoundary(request._Arb());
+                if (request.IsGetRequest()) return IsAllowMissingBoundary() + "";
+                else SetAllowMissingBoundary(request.AsBool());
             }
-            else if (request._TKc("SanitizeFilename"))
+            else if (request.NameEquals("SanitizeFilename"))
             {
-                if (request._7Uc()) return IsSanitizeFilename() + "";
-                else SetSanitizeFilename(request._Arb());
+                if (request.IsGetRequest()) return IsSanitizeFilename() + "";
+                else SetSanitizeFilename(request.AsBool());
             }
-            else if (request._TKc("AlternateCharsetNames"))
+            else if (request.NameEquals("AlternateCharsetNames"))
             {
-                if (request._7Uc()) return alternateCharsetNames;
-                else alternateCharsetNames = request._Krc();
+                if (request.IsGetRequest()) return alternateCharsetNames;
+                else alternateCharsetNames = request.RawValue();
             }
-            else if (request._TKc("BodyOffset") && request._7Uc())
+            else if (request.NameEquals("BodyOffset") && request.IsGetRequest())
             {
                 if (rootPart == null) return "";
                 else return rootPart.bodyStart + "";
             }
-            else if (request._TKc("PartsOffset") && request._7Uc())
+            else if (request.NameEquals("PartsOffset") && request.IsGetRequest())
             {
-                MimePart part = GetPart(request._ICc());
+                MimePart part = GetPart(request.IndexValue());
                 if (part == null) return "";
                 else return part.expectedSize + "";
             }
-            else if (request._TKc("PartsLength") && request._7Uc())
+            else if (request.NameEquals("PartsLength") && request.IsGetRequest())
             {
-                MimePart part = GetPart(request._ICc());
+                MimePart part = GetPart(request.IndexValue());
                 if (part == null) return "";
                 else return part.cachedSize + "";
             }

@@ -542,115 +542,115 @@ namespace Asn1Codec
 
 		protected internal override string ApplyOption(PropertyRequest e)
 		{
-			if(e._TKc("CurrentDirectory"))
+			if(e.NameEquals("CurrentDirectory"))
 			{
-				if(e._7Uc())
+				if(e.IsGetRequest())
 				{
 					return GetCurrentDirectory();
 				}
 				else
 				{
-					SetCurrentDirectory(e._8Hc());
+					SetCurrentDirectory(e.ValueText());
 				}
 			}
-			else if(e._TKc("TempFilePath"))
+			else if(e.NameEquals("TempFilePath"))
 			{
-				if(e._7Uc())
+				if(e.IsGetRequest())
 				{
 					return GetTempFilePath();
 				}
 				else
 				{
-					SetTempFilePath(e._8Hc());
+					SetTempFilePath(e.ValueText());
 				}
 			}
-			else if(e._TKc("OuterMimeContentType"))
+			else if(e.NameEquals("OuterMimeContentType"))
 			{
-				if(e._7Uc())
+				if(e.IsGetRequest())
 				{
 					return GetOuterMimeContentType();
 				}
 				else
 				{
-					SetOuterMimeContentType(e._8Hc());
+					SetOuterMimeContentType(e.ValueText());
 				}
 			}
-			else if(e._TKc("OverrideFilename"))
+			else if(e.NameEquals("OverrideFilename"))
 			{
-				if(e._7Uc())
+				if(e.IsGetRequest())
 				{
 					return GetOverrideFilename().ToString();
 				}
 				else
 				{
-					SetOverrideFilename(e._Arb());
+					SetOverrideFilename(e.AsBool());
 				}
 
 			}
-			else if(e._TKc("AttachmentType"))
+			else if(e.NameEquals("AttachmentType"))
 			{
-				int index = e._ICc();
-				if(e._7Uc())
+				int index = e.IndexValue();
+				if(e.IsGetRequest())
 				{
 					return ((MailAttachment)attachments._rcB(index)).GetContentType();
 				}
 				else
 				{
-					((MailAttachment)attachments._rcB(index)).SetContentType(e._8Hc());
+					((MailAttachment)attachments._rcB(index)).SetContentType(e.ValueText());
 				}
 			}
-			else if(e._TKc("MessageTextEncoding"))
+			else if(e.NameEquals("MessageTextEncoding"))
 			{
-				if(e._7Uc())
+				if(e.IsGetRequest())
 				{
 					return messageTextEncoding + "";
 				}
 
 				// Setting falls through to the shared empty return. Getting returns early.
-				messageTextEncoding = e._sPb();
+				messageTextEncoding = e.AsInt();
 			}
-			else if(e._TKc("HTMLComments"))
+			else if(e.NameEquals("HTMLComments"))
 			{
 				// HTMLComments is forwarded to the HTML reader and not stored here.
 				return htmlReader.ApplyOption(e);
 			}
-			else if(e._TKc("UseTempFile"))
+			else if(e.NameEquals("UseTempFile"))
 			{
-				if(e._7Uc())
+				if(e.IsGetRequest())
 				{
 					return GetUseTempFile().ToString();
 				}
 
-				SetUseTempFile(e._Arb());
+				SetUseTempFile(e.AsBool());
 			}
-			else if(e._TKc("AttachmentEncoding"))
+			else if(e.NameEquals("AttachmentEncoding"))
 			{
-				int index = e._ICc();
+				int index = e.IndexValue();
 
-				if(e._7Uc())
+				if(e.IsGetRequest())
 				{
 					return ((MailAttachment)attachments._rcB(index)).GetTransferEncodingIndex() + "";
 				}
 
-				((MailAttachment)attachments._rcB(index)).SetTransferEncodingIndex(e._sPb());
+				((MailAttachment)attachments._rcB(index)).SetTransferEncodingIndex(e.AsInt());
 			}
-			else if(e._TKc("ConvertImgData2CID"))
+			else if(e.NameEquals("ConvertImgData2CID"))
 			{
-				if(e._7Uc())
+				if(e.IsGetRequest())
 				{
 					return convertImgDataToCid.ToString();
 				}
 
-				convertImgDataToCid = e._Arb();
+				convertImgDataToCid = e.AsBool();
 			}
-			else if(e._TKc("RemoveStyleContent"))
+			else if(e.NameEquals("RemoveStyleContent"))
 			{
-				if(e._7Uc())
+				if(e.IsGetRequest())
 				{
 					return removeStyleContent.ToString();
 				}
 
-				removeStyleContent = e._Arb();
+				removeStyleContent = e.AsBool();
 			}
 
 			else

@@ -325,26 +325,26 @@ namespace Asn1Codec
         {
             // These three options are stored as Latin-1 text so that arbitrary bytes survive the
             // string round trip one to one.
-            if (request._TKc("AlgorithmParameter")) {
-                if (request._7Uc()) {
+            if (request.NameEquals("AlgorithmParameter")) {
+                if (request.IsGetRequest()) {
                     return CodecUtilities.EncodeBytesToLatin1Text(algorithmParameter);
                 } else {
-                    algorithmParameter = CodecUtilities.DecodeLatin1ToBytes(request._Krc());
+                    algorithmParameter = CodecUtilities.DecodeLatin1ToBytes(request.RawValue());
                     return "";
-                }			}else if (request._TKc("KeyId")) {
-				    if(request._7Uc()){
+                }			}else if (request.NameEquals("KeyId")) {
+				    if(request.IsGetRequest()){
 					    return CodecUtilities.EncodeBytesToLatin1Text(currentKeyId);
 				    }else{
-					    currentKeyId = CodecUtilities.DecodeLatin1ToBytes(request._Krc());
+					    currentKeyId = CodecUtilities.DecodeLatin1ToBytes(request.RawValue());
                         return "";
                 }
-			}else if (request._TKc("KeyLength")) {
-				    if (request._7Uc()) {
+			}else if (request.NameEquals("KeyLength")) {
+				    if (request.IsGetRequest()) {
 					    return "" + keyLength;
 				    } else {
 					    // KeyLength <= 0 means unset. Secret key generation then omits the length,
 					    // and key pair generation uses 1024 bits.
-					    keyLength = request._sPb();
+					    keyLength = request.AsInt();
                         return "";
                     }
             }else {

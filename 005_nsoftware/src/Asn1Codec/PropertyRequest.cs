@@ -50,7 +50,7 @@ namespace Asn1Codec
 			return isQuery;
 		}
 
-		public bool _7Uc()
+		public bool IsGetRequest()
 		{
 			return isQuery;
 		}
@@ -75,7 +75,7 @@ namespace Asn1Codec
 			return Matches(other);
 		}
 
-		public bool _TKc(string other)
+		public bool NameEquals(string other)
 		{
 			return Matches(other);
 		}
@@ -127,12 +127,12 @@ namespace Asn1Codec
 			return value;
 		}
 
-		public string _Krc()
+		public string RawValue()
 		{
 			return value;
 		}
 
-		public string _8Hc()
+		public string ValueText()
 		{
 			return value;
 		}
@@ -155,7 +155,7 @@ namespace Asn1Codec
 			return key;
 		}
 
-		public int _ICc()
+		public int IndexValue()
 		{
 			return GetIndex();
 		}
@@ -189,7 +189,7 @@ namespace Asn1Codec
 			return GetBool();
 		}
 
-		public bool _Arb()
+		public bool AsBool()
 		{
 			return GetBool();
 		}
@@ -204,7 +204,7 @@ namespace Asn1Codec
 			return GetInt();
 		}
 
-		public int _sPb()
+		public int AsInt()
 		{
 			return GetInt();
 		}
@@ -219,7 +219,7 @@ namespace Asn1Codec
 			return GetLongValue();
 		}
 
-		public long _i3c()
+		public long AsLong()
 		{
 			return GetLongValue();
 		}

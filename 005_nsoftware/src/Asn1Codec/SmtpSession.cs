@@ -148,117 +148,117 @@ namespace Asn1Codec{
 		}
 		/// <summary>Gets/sets attributes of the class.</summary>
 		protected internal override string ApplyOption(PropertyRequest request) {
-			if(request._TKc("KeepQueue")) {
-				if(request._7Uc()) {
+			if(request.NameEquals("KeepQueue")) {
+				if(request.IsGetRequest()) {
 					return keepQueue.ToString() ?? "";
 				}
 				else {
-					keepQueue = request._Arb();
+					keepQueue = request.AsBool();
 					return "";
 				}
-			} else if(request._TKc("MaxHeaderLength")) {
-				if(request._7Uc()) {
+			} else if(request.NameEquals("MaxHeaderLength")) {
+				if(request.IsGetRequest()) {
 					return(GetMaxHeaderLength()) + "" ?? "";
 				}
 				else {
-					SetMaxHeaderLength(request._sPb());
+					SetMaxHeaderLength(request.AsInt());
 					return "";
 				}
-			} else if(request._TKc("AllowEmptyTo")) {
-				if(request._7Uc()) {
+			} else if(request.NameEquals("AllowEmptyTo")) {
+				if(request.IsGetRequest()) {
 					return GetAllowEmptyTo().ToString() ?? "";
 				}
 				else {
-					SetAllowEmptyTo(request._Arb());
+					SetAllowEmptyTo(request.AsBool());
 					return "";
 				}
-			} else if(request._TKc("Hello")) {
-				if(request._7Uc()) {
+			} else if(request.NameEquals("Hello")) {
+				if(request.IsGetRequest()) {
 					return GetHelloName() ?? "";
 				}
 				else {
-					SetHelloName(request._8Hc());
+					SetHelloName(request.ValueText());
 					return "";
 				}
-			} else if(request._TKc("StopOnBccErrors")) {
-				if(request._7Uc()) {
+			} else if(request.NameEquals("StopOnBccErrors")) {
+				if(request.IsGetRequest()) {
 					return stopOnBccErrors.ToString() ?? "";
 				}
 				else {
-					stopOnBccErrors = request._Arb();
+					stopOnBccErrors = request.AsBool();
 					return "";
 				}
-			} else if(request._TKc("StopOnToErrors")) {
-				if(request._7Uc()) {
+			} else if(request.NameEquals("StopOnToErrors")) {
+				if(request.IsGetRequest()) {
 					return stopOnToErrors.ToString() ?? "";
 				}
 				else {
-					stopOnToErrors = request._Arb();
+					stopOnToErrors = request.AsBool();
 					return "";
 				}
-			} else if(request._TKc("StopOnCcErrors")) {
-				if(request._7Uc()) {
+			} else if(request.NameEquals("StopOnCcErrors")) {
+				if(request.IsGetRequest()) {
 					return stopOnCcErrors.ToString() ?? "";
 				}
 				else {
-					stopOnCcErrors = request._Arb();
+					stopOnCcErrors = request.AsBool();
 					return "";
 				}
-			} else if(request._TKc("OtherHeaders")) {
-				if(request._7Uc()) {
+			} else if(request.NameEquals("OtherHeaders")) {
+				if(request.IsGetRequest()) {
 					return GetOtherHeaders();
 				}
 				else {
-					SetOtherHeaders(request._Krc());
+					SetOtherHeaders(request.RawValue());
 					return "";
 				}
-			} else if(request._TKc("ReturnPath")) {
-				if(request._7Uc()) {
+			} else if(request.NameEquals("ReturnPath")) {
+				if(request.IsGetRequest()) {
 					return GetReturnPath();
 				}
 				else {
-					SetReturnPath(request._Krc());
+					SetReturnPath(request.RawValue());
 					return "";
 				}
-			} else if(request._TKc("FoldHeaders")) {
-				if(request._7Uc()) {
+			} else if(request.NameEquals("FoldHeaders")) {
+				if(request.IsGetRequest()) {
 					return foldHeaders.ToString() ?? "";
 				}
 				else {
-					foldHeaders = request._Arb();
+					foldHeaders = request.AsBool();
 					return "";
 				}
-			} else if(request._TKc("AuthorizationIdentity")) {
-				if(request._7Uc()) {
+			} else if(request.NameEquals("AuthorizationIdentity")) {
+				if(request.IsGetRequest()) {
 					return authorizationIdentity ?? "";
 				}
 				else {
-					authorizationIdentity = request._8Hc();
+					authorizationIdentity = request.ValueText();
 					return "";
 				}
-			} else if(request._TKc("MessageIdAlgorithm")) {
-				if(request._7Uc()) {
+			} else if(request.NameEquals("MessageIdAlgorithm")) {
+				if(request.IsGetRequest()) {
 					return messageIdAlgorithm;
 				}
 				else {
-					messageIdAlgorithm = request._8Hc();
+					messageIdAlgorithm = request.ValueText();
 					return "";
 				}
 					
-			} else if(request._TKc("SendRSET")) {
-				if(request._7Uc()) {
+			} else if(request.NameEquals("SendRSET")) {
+				if(request.IsGetRequest()) {
 					return sendRset.ToString() ?? "";
 				}
 				else {
-					sendRset = request._Arb();
+					sendRset = request.AsBool();
 					return "";
 				}
-			} else if(request._TKc("MessageHeadersString")) { // read-only
-				if(request._7Uc()) {
+			} else if(request.NameEquals("MessageHeadersString")) { // read-only
+				if(request.IsGetRequest()) {
 					return GetHeadersString();
 				}
-			}else if(request._TKc("TransferText")) { // read-only
-				if(request._7Uc()) {
+			}else if(request.NameEquals("TransferText")) { // read-only
+				if(request.IsGetRequest()) {
 					return CodecUtilities.DecodeLatin1Bytes(TransferBytes);
 				}
 			}

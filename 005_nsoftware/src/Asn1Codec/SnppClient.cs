@@ -59,19 +59,19 @@ using Support;
 		}
 
 		protected internal override string ApplyOption(PropertyRequest request) {
-			if (request._TKc("SingleLineMessage")) {
-				if (request._7Uc()) {
+			if (request.NameEquals("SingleLineMessage")) {
+				if (request.IsGetRequest()) {
 					return (singleLineMessage).ToString();
 				}
 
-				singleLineMessage = request._Arb();
+				singleLineMessage = request.AsBool();
 			}
-			else if (request._TKc("LoginId")) {
-				if (request._7Uc()) {
+			else if (request.NameEquals("LoginId")) {
+				if (request.IsGetRequest()) {
 					return loginId;
 				}
 
-				loginId = request._8Hc();
+				loginId = request.ValueText();
 			}
 			else {
 					return base.ApplyOption(request);

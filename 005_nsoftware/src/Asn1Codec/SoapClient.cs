@@ -83,43 +83,43 @@ using Support;
 		}
 
 		protected internal override string ApplyOption(PropertyRequest request) {
-			if (request._TKc("IgnoreBadAttributePrefixes") || request._TKc("IgnoreBadElementPrefixes") || request._TKc("CacheContent") || request._TKc("PreserveWhitespace")) {
+			if (request.NameEquals("IgnoreBadAttributePrefixes") || request.NameEquals("IgnoreBadElementPrefixes") || request.NameEquals("CacheContent") || request.NameEquals("PreserveWhitespace")) {
 				return xmlReader._KrA(request);
 			}
 
-			if (request._TKc("MethodNamespacePrefix")) {
-				if (request._7Uc()) {
+			if (request.NameEquals("MethodNamespacePrefix")) {
+				if (request.IsGetRequest()) {
 					return methodNamespacePrefix;
 				}
 
-				methodNamespacePrefix = request._Krc();
+				methodNamespacePrefix = request.RawValue();
 			}
-			else if (request._TKc("EncodingStyleNamespacePrefix")) {
-				if (request._7Uc()) {
+			else if (request.NameEquals("EncodingStyleNamespacePrefix")) {
+				if (request.IsGetRequest()) {
 					return encodingStyleNamespacePrefix;
 				}
 
-				encodingStyleNamespacePrefix = request._Krc();
+				encodingStyleNamespacePrefix = request.RawValue();
 			}
-			else if (request._TKc("XSubTree") && request._7Uc()) {
+			else if (request.NameEquals("XSubTree") && request.IsGetRequest()) {
 				return GetSubTreeXml();
 			}
-			else if (request._TKc("RequestPacket") && request._7Uc()) {
+			else if (request.NameEquals("RequestPacket") && request.IsGetRequest()) {
 				return GetRequestPacket();
 			}
-			else if (request._TKc("MethodAttributes")) {
-				if (request._7Uc()) {
+			else if (request.NameEquals("MethodAttributes")) {
+				if (request.IsGetRequest()) {
 					return methodAttributes;
 				}
 
-				methodAttributes = request._Krc();
+				methodAttributes = request.RawValue();
 			}
-			else if (request._TKc("ParseResponse")) {
-				if (request._7Uc()) {
+			else if (request.NameEquals("ParseResponse")) {
+				if (request.IsGetRequest()) {
 					return (parseResponse).ToString();
 				}
 
-				parseResponse = request._Arb();
+				parseResponse = request.AsBool();
 			}
 			else {
 					return base.ApplyOption(request);

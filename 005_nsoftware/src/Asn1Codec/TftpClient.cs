@@ -173,60 +173,60 @@ namespace Asn1Codec
 
   protected internal override string HandleSetting(PropertyRequest request)
   {
-    if (request._TKc("CloseStreamAfterTransfer"))
+    if (request.NameEquals("CloseStreamAfterTransfer"))
     {
-      if(request._7Uc())
+      if(request.IsGetRequest())
       {
         return ""+closeStreamAfterTransfer;
       }
       else
       {
-        closeStreamAfterTransfer = request._Arb();
+        closeStreamAfterTransfer = request.AsBool();
         return "";
       }
     }
-  else  if (request._TKc("TransferMode"))
+  else  if (request.NameEquals("TransferMode"))
     {
-     if(request._7Uc())
+     if(request.IsGetRequest())
       {
         return ""+GetTransferMode();
       }
       else
       {
-        SetTransferMode(request._sPb());
+        SetTransferMode(request.AsInt());
       }
     }
-  else if (request._TKc("BlockSize"))
+  else if (request.NameEquals("BlockSize"))
     {
-     if(request._7Uc())
+     if(request.IsGetRequest())
       {
         return ""+GetBlockSize();
       }
       else
       {
-        SetBlockSize(request._sPb());
+        SetBlockSize(request.AsInt());
       }
     }
- else  if (request._TKc("RollOverNumber"))
+ else  if (request.NameEquals("RollOverNumber"))
     {
-     if(request._7Uc())
+     if(request.IsGetRequest())
       {
         return ""+GetRolloverNumber();
       }
       else
       {
-        SetRolloverNumber(request._sPb());
+        SetRolloverNumber(request.AsInt());
       }
     }
-  else if (request._TKc("SendRolloverOption"))
+  else if (request.NameEquals("SendRolloverOption"))
     {
-     if(request._7Uc())
+     if(request.IsGetRequest())
       {
         return ""+IsSendRolloverOption();
       }
       else
       {
-        SetSendRolloverOption(request._Arb());
+        SetSendRolloverOption(request.AsBool());
       }
     }
     else

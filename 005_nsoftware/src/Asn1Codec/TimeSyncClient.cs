@@ -70,9 +70,9 @@ namespace Asn1Codec {
 		}
 
 		protected internal override string HandleSetting(PropertyRequest request) {
-			if (request._TKc("ReturnSecondsFraction")) {
-				if (request._7Uc()) return returnSecondsFraction.ToString();
-				returnSecondsFraction = request._Arb();
+			if (request.NameEquals("ReturnSecondsFraction")) {
+				if (request.IsGetRequest()) return returnSecondsFraction.ToString();
+				returnSecondsFraction = request.AsBool();
 			} else return base.HandleSetting(request);
 			return "";
 		}
