@@ -28,11 +28,11 @@ namespace Asn1Codec
     {
       int index;
 
-      for(index = args._PX()-1; index >= 0; index--)
+      for(index = args.Length()-1; index >= 0; index--)
       {
-        if(((NamedAddress) args._rcB(index)).GetKind() == opCode)
+        if(((NamedAddress) args.At(index)).GetKind() == opCode)
         {
-          args._RG(index);
+          args.RemoveElementAt(index);
         }
       }
 
@@ -52,22 +52,22 @@ namespace Asn1Codec
       TextBuilder builder = new TextBuilder();
 
 
-      for(int index = 0; index < entries._PX(); index++)
+      for(int index = 0; index < entries.Length(); index++)
       {
-        NamedAddress entry = (NamedAddress) entries._Bwb(index);
+        NamedAddress entry = (NamedAddress) entries.ObjectAt(index);
 
         if(entry.GetKind() == opCode)
         {
           if(builder._2JA != 0)
           {
-            builder._IPc(", ");
+            builder.Add(", ");
           }
 
-          builder._IPc(entry.FormatAddress());
+          builder.Add(entry.FormatAddress());
         }
       }
 
-      return builder._1KB();
+      return builder.Result();
     }
 
   internal AddressListParser(string value)

@@ -122,11 +122,11 @@ namespace Asn1Codec
 	
 		protected internal PrefixedAttribute FindAttribute(ObjectList attributes, string name)
 		{
-			for (int i = 0; i < attributes._PX(); i++)
+			for (int i = 0; i < attributes.Length(); i++)
 			{
-				if (((PrefixedAttribute) attributes._Bwb(i)).GetLocalName().Equals(name))
+				if (((PrefixedAttribute) attributes.ObjectAt(i)).GetLocalName().Equals(name))
 				{
-					return (PrefixedAttribute) attributes._Bwb(i);
+					return (PrefixedAttribute) attributes.ObjectAt(i);
 				}
 			}
 			return null;
@@ -610,7 +610,7 @@ namespace Asn1Codec
 			{
 				// && binds tighter than ||: a node is kept when it has children, or when it has
 				// any attribute besides "type".
-				if (node.GetChildCount() != 0 || node.Attributes._PX() != 0 && ! HasOnlyTypeAttributes(node.Attributes))
+				if (node.GetChildCount() != 0 || node.Attributes.Length() != 0 && ! HasOnlyTypeAttributes(node.Attributes))
 				{
 					break;
 				}
@@ -628,9 +628,9 @@ namespace Asn1Codec
 		private bool HasOnlyTypeAttributes(ObjectList attributes)
 		{
 			bool onlyType = true;
-			for (int i = 0; i < attributes._PX(); i++)
+			for (int i = 0; i < attributes.Length(); i++)
 			{
-				if (! ((PrefixedAttribute) attributes._rcB(i)).GetLocalName().Equals("type"))
+				if (! ((PrefixedAttribute) attributes.At(i)).GetLocalName().Equals("type"))
 				{
 					onlyType = false;
 				}
@@ -695,9 +695,9 @@ namespace Asn1Codec
 				indent = "\t";
 			}
 			buffer._wpA("\r\n" + indent + "<entry");
-			for (int i = 0; i < namespaceDeclarations._PX(); i++)
+			for (int i = 0; i < namespaceDeclarations.Length(); i++)
 			{
-				NamespaceNode declaration = (NamespaceNode) namespaceDeclarations._rcB(i);
+				NamespaceNode declaration = (NamespaceNode) namespaceDeclarations.At(i);
 				buffer._wpA(" xmlns");
 				// A declaration whose prefix is "xmlns" is the default namespace and is written as
 				// xmlns="..." with no prefix part.
@@ -723,9 +723,9 @@ namespace Asn1Codec
 				// GetPrefix is used as the element name here. Attribute values are escaped,
 				// quotes included.
 				buffer._wpA("\r\n" + indent + "<" + child.GetPrefix());
-				for (int j = 0; j < child.Attributes._PX(); j++)
+				for (int j = 0; j < child.Attributes.Length(); j++)
 				{
-					PrefixedAttribute attribute = (PrefixedAttribute) child.Attributes._Bwb(j);
+					PrefixedAttribute attribute = (PrefixedAttribute) child.Attributes.ObjectAt(j);
 					string name = attribute.GetPrefix().Length > 0 ? attribute.GetPrefix() + ":" + attribute.GetLocalName() : attribute.GetLocalName();
 					buffer._wpA(" " + name + "=\"" + EscapeXml(attribute.GetValue(), true) + "\"");
 				}
@@ -802,26 +802,26 @@ namespace Asn1Codec
 				switch (c)
 				{
 				case '<':
-					builder._IPc("&lt;");
+					builder.Add("&lt;");
 					continue;
 				case '>':
-					builder._IPc("&gt;");
+					builder.Add("&gt;");
 					continue;
 				case '&':
-					builder._IPc("&amp;");
+					builder.Add("&amp;");
 					continue;
 				case '"':
 					if (escapeQuotes)
 					{
-						builder._IPc("&quot;");
+						builder.Add("&quot;");
 						continue;
 					}
-					builder._ZbB(c);
+					builder.AddChar(c);
 					continue;
 				}
-				builder._ZbB(c);
+				builder.AddChar(c);
 			}
-			return builder._1KB();
+			return builder.Result();
 		}
 
 		

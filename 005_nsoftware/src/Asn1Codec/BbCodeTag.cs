@@ -65,9 +65,9 @@ namespace Asn1Codec
     public override string ToString()
     {
     string result = "[" + name;
-    for (int index = 0; index < attributeNames._PX(); index++)
+    for (int index = 0; index < attributeNames.Length(); index++)
     {
-      result = result + " " + (string)(attributeNames._rcB(index)) + "=\"" + (string)(attributeValues._rcB(index)) + "\"";
+      result = result + " " + (string)(attributeNames.At(index)) + "=\"" + (string)(attributeValues.At(index)) + "\"";
     }
     result = result + "]";
     return result;
@@ -76,26 +76,26 @@ namespace Asn1Codec
 
     public string GetAttributeName(int index)
     {
-    return ((string)(attributeNames._rcB(index)));
+    return ((string)(attributeNames.At(index)));
     }
 
 
     public void SetAttributeName(string value, int index)
     {
-    attributeNames._5MB(value, index);
+    attributeNames.Put(value, index);
 
     }
 
 
     public string GetAttributeValue(int index)
     {
-    return ((string)(attributeValues._rcB(index)));
+    return ((string)(attributeValues.At(index)));
     }
 
 
     public void SetAttributeValue(string value, int index)
     {
-    attributeValues._5MB(value, index);
+    attributeValues.Put(value, index);
 
     }
 
@@ -114,7 +114,7 @@ namespace Asn1Codec
 
     public int GetAttributeCount()
     {
-    return(attributeNames._PX());
+    return(attributeNames.Length());
     }
 
 
@@ -124,8 +124,8 @@ namespace Asn1Codec
     /// </summary>
     public void RemoveAttribute(int index)
     {
-    attributeNames._cO(index);
-    attributeValues._cO(index);
+    attributeNames.Resize(index);
+    attributeValues.Resize(index);
     }
 
 

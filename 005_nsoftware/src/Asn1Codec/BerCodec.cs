@@ -1535,14 +1535,14 @@ namespace Asn1Codec
 		{
 			if (children != null)
 			{
-				return children._PX();
+				return children.Length();
 			}
 			return 0;
 		}
 
 		public BerCodec GetChild(int index)
 		{
-			return (BerCodec)children._rcB(index);
+			return (BerCodec)children.At(index);
 		}
 
 		public BerCodec FindChildByTag(int tag)
@@ -1776,12 +1776,12 @@ namespace Asn1Codec
 		}
 		private int PopOffset()
 		{
-			if (pendingOffsets._PX() <= 0)
+			if (pendingOffsets.Length() <= 0)
 			{
 				throw new MailException(EncodeErrorCode, "Asn encoding error.");
 			}
-			int offset = (int)pendingOffsets._Yo();
-			pendingOffsets._RG(pendingOffsets._PX() - 1);
+			int offset = (int)pendingOffsets.Last();
+			pendingOffsets.RemoveElementAt(pendingOffsets.Length() - 1);
 			return offset;
 		}
 	}

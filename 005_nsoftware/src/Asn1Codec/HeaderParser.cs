@@ -24,13 +24,13 @@ namespace Asn1Codec {
 		public void SetText(string value) { text = value; }
 
 		public int GetCount() {
-			return headers._PX(); }
+			return headers.Length(); }
 
 		public string GetName(int index) {
-			return ((FtpCommand)headers._Bwb(index)).GetCommand(); }
+			return ((FtpCommand)headers.ObjectAt(index)).GetCommand(); }
 
 		public string GetValue(int index) {
-			return ((FtpCommand)headers._Bwb(index)).GetArgument(); }
+			return ((FtpCommand)headers.ObjectAt(index)).GetArgument(); }
 		
 		public void ParseHeaders() { ParseHeaderList(headers, text); }
 
@@ -100,28 +100,28 @@ namespace Asn1Codec {
 				// An empty name appends its value to the previous header; it would fail if no
 				// header came before it.
 				if (strName.Length == 0) {		
-					((FtpCommand)list._Yo()).AppendArgument(strValue); }
+					((FtpCommand)list.Last()).AppendArgument(strValue); }
 				else {
-					list._rUc(new FtpCommand(strName, strValue)); } } }
+					list.Append(new FtpCommand(strName, strValue)); } } }
 
 		public static string FormatHeaders(ObjectList list) {
 			string t = "";
-			for (int j = 0; j < list._PX(); j++) {
-				FtpCommand k = (FtpCommand)list._Bwb(j);
+			for (int j = 0; j < list.Length(); j++) {
+				FtpCommand k = (FtpCommand)list.ObjectAt(j);
 				// Entries with no name are written as a space-prefixed continuation line.
 				if (k.GetCommand().Length > 0) { t = t + k.GetCommand() + ":"; }
 				t = t + " " + k.GetArgument() + "\r\n"; }
 			return t; }
 		
 		public static bool ContainsHeader(ObjectList list, string name) {
-			for (int j = 0; j < list._PX(); j++) {
-				if (((FtpCommand)list._Bwb(j)).MatchesCommand(name)) { return true; } }
+			for (int j = 0; j < list.Length(); j++) {
+				if (((FtpCommand)list.ObjectAt(j)).MatchesCommand(name)) { return true; } }
 			return false; }
 
 		public static FtpCommand FindHeader(ObjectList list, string name) {
 			if (list == null) { return null; }
-			for (int j = 0; j < list._PX(); j++) {
-				FtpCommand k = (FtpCommand)list._Bwb(j);
+			for (int j = 0; j < list.Length(); j++) {
+				FtpCommand k = (FtpCommand)list.ObjectAt(j);
 				if (k.MatchesCommand(name)) { return k; } }
 			return null; }
 		

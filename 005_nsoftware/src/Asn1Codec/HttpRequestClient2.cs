@@ -449,9 +449,9 @@ namespace Asn1Codec
 
         public int IndexOfCookie(Cookie e)
         {
-            for (int o = 0; o < cookies._PX(); o++)
+            for (int o = 0; o < cookies.Length(); o++)
             {
-                if (e.Equals(cookies._Bwb(o))) return o;
+                if (e.Equals(cookies.ObjectAt(o))) return o;
             }
             return -1;
         }
@@ -460,13 +460,13 @@ namespace Asn1Codec
         {
             // With DontClearCookiesOnUrlChange set, or no cookies stored, nothing is pruned.
             // Otherwise only cookies whose own check passes are kept.
-            if (keepCookiesOnUrlChange || cookies._PX() == 0) return;
+            if (keepCookiesOnUrlChange || cookies.Length() == 0) return;
 
             Support.ObjectList kept = new Support.ObjectList();
-            for (int index = 0; index < cookies._PX(); index++)
+            for (int index = 0; index < cookies.Length(); index++)
             {
-                Cookie cookie = (Cookie)cookies._rcB(index);
-                if (cookie._ccb()) kept._rUc(cookie);
+                Cookie cookie = (Cookie)cookies.At(index);
+                if (cookie._ccb()) kept.Append(cookie);
             }
             cookies = kept;
         }
@@ -479,11 +479,11 @@ namespace Asn1Codec
             int index = IndexOfCookie(o);
             if (index == -1)
             {
-                cookies._rUc(o);
+                cookies.Append(o);
             }
             else
             {
-                cookies._5MB(o, index);
+                cookies.Put(o, index);
             }
         }
 
@@ -823,71 +823,71 @@ namespace Asn1Codec
 
             if (appendStatusLine)
             {
-                sb._IPc(method + " ");
+                sb.Add(method + " ");
 
                 bool bypassProxy = ProxyConfiguration.IsInBypassList(GetProxyExceptions(), host, port, scheme);
                 if (proxySettings.GetHost().Length > 0 && proxySettings.ResolveAuthLevel(CodecUtilities.EqualsIgnoreCase(scheme, httpsScheme)) != ProxySslTunnel && !bypassProxy)
                 {
-                    sb._IPc(scheme + "://" + host);
-                    if (!defaultPort) sb._IPc(":" + port);
+                    sb.Add(scheme + "://" + host);
+                    if (!defaultPort) sb.Add(":" + port);
                 }
 
-                if (absoluteUri) sb._IPc(url);
-                else sb._IPc(path);
+                if (absoluteUri) sb.Add(url);
+                else sb.Add(path);
 
                 // After a fallback, the version actually in use (for example 1.1 when 2.0 was
                 // asked for) goes in the request line.
-                sb._IPc(" HTTP/" + (CodecUtilities.IsNullOrEmpty(negotiatedHttpVersion) ? httpVersion : negotiatedHttpVersion) + _VhC);
+                sb.Add(" HTTP/" + (CodecUtilities.IsNullOrEmpty(negotiatedHttpVersion) ? httpVersion : negotiatedHttpVersion) + _VhC);
             }
 
             // A Host line in OtherHeaders replaces the built one, but only when it is the first
             // header there, because only the first five characters are checked.
             if (!CodecUtilities.EqualsIgnoreCase(otherHeaders.Length > 4 ? CodecUtilities.SubstringRange(otherHeaders, 0, 5) : "", "host:") && !absoluteUri)
             {
-                sb._IPc("Host: " + host);
-                if (!defaultPort) sb._IPc(":" + port);
-                sb._IPc(_VhC);
+                sb.Add("Host: " + host);
+                if (!defaultPort) sb.Add(":" + port);
+                sb.Add(_VhC);
             }
 
-            if (authorization.Length > 0) sb._IPc("Authorization: " + authorization + _VhC);
-            if (proxySettings.GetAuthorization().Length > 0) sb._IPc("Proxy-Authorization: " + proxySettings.GetAuthorization() + _VhC);
+            if (authorization.Length > 0) sb.Add("Authorization: " + authorization + _VhC);
+            if (proxySettings.GetAuthorization().Length > 0) sb.Add("Proxy-Authorization: " + proxySettings.GetAuthorization() + _VhC);
 
-            if (acceptTypes.Length > 0) sb._IPc("Accept: " + acceptTypes + _VhC);
-            if (allowCompression && acceptEncoding.Length > 0) sb._IPc("Accept-Encoding: " + acceptEncoding + _VhC);
+            if (acceptTypes.Length > 0) sb.Add("Accept: " + acceptTypes + _VhC);
+            if (allowCompression && acceptEncoding.Length > 0) sb.Add("Accept-Encoding: " + acceptEncoding + _VhC);
 
-            if (fromHeader.Length > 0) sb._IPc("From: " + fromHeader + _VhC);
-            if (userAgent.Length > 0) sb._IPc("User-Agent: " + userAgent + _VhC);
+            if (fromHeader.Length > 0) sb.Add("From: " + fromHeader + _VhC);
+            if (userAgent.Length > 0) sb.Add("User-Agent: " + userAgent + _VhC);
 
-            if (ifModifiedSince.Length > 0) sb._IPc("If-Modified-Since: " + ifModifiedSince + _VhC);
-            if (referer.Length > 0) sb._IPc("Referer: " + referer + _VhC);
-            if (pragma.Length > 0) sb._IPc("Pragma: " + pragma + _VhC);
+            if (ifModifiedSince.Length > 0) sb.Add("If-Modified-Since: " + ifModifiedSince + _VhC);
+            if (referer.Length > 0) sb.Add("Referer: " + referer + _VhC);
+            if (pragma.Length > 0) sb.Add("Pragma: " + pragma + _VhC);
 
             if (httpVersion.Equals(Http11Version) || httpVersion.Equals(Http20Version))
             {
-                if (rangeBytes.Length > 0) sb._IPc("Range: bytes=" + rangeBytes + _VhC);
+                if (rangeBytes.Length > 0) sb.Add("Range: bytes=" + rangeBytes + _VhC);
 
                 // "Connection: close" is left out while an NTLM or Negotiate handshake may be
                 // running and when a proxy is in use, because both need the socket kept or leave
                 // the choice to the proxy.
-                if (!keepAlive && !persistentAuth && proxySettings.GetHost().Length == 0) sb._IPc("Connection: close\r\n");
+                if (!keepAlive && !persistentAuth && proxySettings.GetHost().Length == 0) sb.Add("Connection: close\r\n");
             }
             else if (httpVersion.Equals(Http10Version))
             {
-                if (keepAlive) sb._IPc("Connection: Keep-Alive\r\n");
+                if (keepAlive) sb.Add("Connection: Keep-Alive\r\n");
             }
 
             // HttpCookies is a one-shot override: it is sent on the next request in place of the
             // stored cookies, then cleared.
             if (httpCookies.Length > 0)
             {
-                sb._IPc("Cookie: ")._IPc(httpCookies)._IPc(_VhC);
+                sb.Add("Cookie: ").Add(httpCookies).Add(_VhC);
                 httpCookies = "";
             }
-            else if (cookies._PX() > 0)
+            else if (cookies.Length() > 0)
             {
-                sb._IPc("Cookie: ")._IPc(GetCookie(0).ToString());
-                for (int count = cookies._PX(), index = 1; index < count; index++) sb._IPc("; ")._IPc(GetCookie(index).ToString());
-                sb._IPc(_VhC);
+                sb.Add("Cookie: ").Add(GetCookie(0).ToString());
+                for (int count = cookies.Length(), index = 1; index < count; index++) sb.Add("; ").Add(GetCookie(index).ToString());
+                sb.Add(_VhC);
             }
 
             OnBuildHeaders(sb);
@@ -898,22 +898,22 @@ namespace Asn1Codec
             {
                 if (pendingAction != ActionGet && pendingAction != ActionHead && pendingAction != ActionDelete)
                 {
-                    if (!ShouldSendBody()) sb._IPc("Content-Length: 0\r\n");
+                    if (!ShouldSendBody()) sb.Add("Content-Length: 0\r\n");
                     else
                     {
-                        if (contentType.Length > 0) sb._IPc("Content-Type: " + contentType + _VhC);
+                        if (contentType.Length > 0) sb.Add("Content-Type: " + contentType + _VhC);
 
-                        if (useChunkedEncoding) sb._IPc("Transfer-Encoding: chunked\r\n");
+                        if (useChunkedEncoding) sb.Add("Transfer-Encoding: chunked\r\n");
                         else if (contentDecoder.IsComplete()) {
-                            sb._IPc("Content-encoding: gzip\r\n");
-                            sb._IPc("Content-Length: " + GetCompressedLength() + _VhC);
+                            sb.Add("Content-encoding: gzip\r\n");
+                            sb.Add("Content-Length: " + GetCompressedLength() + _VhC);
                         }
                         else
                         {
                             // The uncompressed length is post data plus the upload source. For
                             // example, 10 bytes of post data and a 90-byte file give
                             // "Content-Length: 100".
-                            sb._IPc("Content-Length: " + (postData.Length + GetUploadSize()) + _VhC);
+                            sb.Add("Content-Length: " + (postData.Length + GetUploadSize()) + _VhC);
                         }
                     }
                 }
@@ -921,10 +921,10 @@ namespace Asn1Codec
 
             // OtherHeaders are appended as given and then the blank line ends the block, so they
             // must already end in CRLF. TrimToHeader in SetOtherHeaders is relied on for that.
-            if (otherHeaders.Length > 0) sb._IPc(otherHeaders);
-            sb._IPc(_VhC);
+            if (otherHeaders.Length > 0) sb.Add(otherHeaders);
+            sb.Add(_VhC);
 
-            return sb._1KB();
+            return sb.Result();
         }
 
         private bool ShouldSendBody()
@@ -973,8 +973,8 @@ namespace Asn1Codec
 
                 bool found = false;
 
-                for (int i = 0; i < list._PX(); i++) {
-                    FtpCommand h = (FtpCommand)list._rcB(i);
+                for (int i = 0; i < list.Length(); i++) {
+                    FtpCommand h = (FtpCommand)list.At(i);
                     for (int j = 0; j < header.Length; j++) {
                         if (h.MatchesCommand(header[j])) {
                             // Only the value is masked, so the header names stay visible in the
@@ -991,18 +991,18 @@ namespace Asn1Codec
                 if (!found) return str;
 
                 Support.TextBuilder rv = new Support.TextBuilder();
-                rv._IPc(prefix);
+                rv.Add(prefix);
 
-                for (int i = 0; i < list._PX(); i++) {
-                    FtpCommand h = (FtpCommand)list._rcB(i);
-                    rv._IPc(h.GetCommand());
-                    rv._IPc(": ");
-                    rv._IPc(h.GetArgument());
-                    rv._IPc(_VhC);
+                for (int i = 0; i < list.Length(); i++) {
+                    FtpCommand h = (FtpCommand)list.At(i);
+                    rv.Add(h.GetCommand());
+                    rv.Add(": ");
+                    rv.Add(h.GetArgument());
+                    rv.Add(_VhC);
                 }
 
-                rv._IPc(_VhC);
-                return rv._1KB();
+                rv.Add(_VhC);
+                return rv.Result();
 
             } catch (Exception) {
                 return str;
@@ -1045,9 +1045,9 @@ namespace Asn1Codec
             }
 
             string sentHeaders = "";
-            for (int i = 0; i < ret._PX(); i += 2)
+            for (int i = 0; i < ret.Length(); i += 2)
             {
-                sentHeaders = sentHeaders + (string)ret._rcB(i) + ": " + (string)ret._rcB(i + 1) + _VhC;
+                sentHeaders = sentHeaders + (string)ret.At(i) + ": " + (string)ret.At(i + 1) + _VhC;
             }
             // requestBytes is replaced with the text form of what HTTP/2 actually sends, so
             // SentHeaders shows the pseudo-headers as well.
@@ -2334,8 +2334,8 @@ namespace Asn1Codec
             // end of headers, 2 for a DATA payload and 3 for the end of the stream.
             if (kind == 0)
             {
-                string name = (string)((Support.ObjectList)data)._rcB(0);
-                string value = (string)((Support.ObjectList)data)._rcB(1);
+                string name = (string)((Support.ObjectList)data).At(0);
+                string value = (string)((Support.ObjectList)data).At(1);
                 byte[] line = CodecUtilities.EncodeUtf8Direct(name + ":" + value);
                 transferredHeaders._tfb(line)._PfC(EmptyBytes._jLB);
                 if (logLevel >= 3) LogData(CodecUtilities.DecodeUtf8TrimNull(line), LogCategoryResponseHeaders);
@@ -3533,21 +3533,21 @@ namespace Asn1Codec
 
         public int GetCookieCount()
         {
-            return cookies._PX();
+            return cookies.Length();
         }
 
         public Cookie GetCookie(int index)
         {
             EnsureCookie(index);
-            return (Cookie)cookies._Bwb(index);
+            return (Cookie)cookies.ObjectAt(index);
         }
 
         internal void EnsureCookie(int index)
         {
-            if (index < 0 || index >= cookies._PX()) throw new MailException(InvalidCookieErrorCode, "Invalid cookie index.");
+            if (index < 0 || index >= cookies.Length()) throw new MailException(InvalidCookieErrorCode, "Invalid cookie index.");
             // A null slot is filled with an empty cookie, so the caller always gets an object
             // back.
-            if (cookies._Bwb(index) == null) cookies._5MB(new Cookie(), index);
+            if (cookies.ObjectAt(index) == null) cookies.Put(new Cookie(), index);
         }
 
         public void AddCookie(Cookie e)
@@ -3557,7 +3557,7 @@ namespace Asn1Codec
 
         public void RemoveCookie(int index)
         {
-            cookies._RG(index);
+            cookies.RemoveElementAt(index);
         }
 
         public Support.ObjectList GetResponseHeaders()
@@ -3567,7 +3567,7 @@ namespace Asn1Codec
 
         public int GetResponseHeaderCount()
         {
-            return responseHeaders._PX();
+            return responseHeaders.Length();
         }
 
         public string GetHttpMethod()
@@ -3711,13 +3711,13 @@ namespace Asn1Codec
             reader._gOB("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedSecurityToken/SecurityContextToken");
             // The result is a ';'-joined list: the key, the token's first attribute, its
             // identifier, its expiry and the response's first attribute.
-            result = result + ";" + ((PrefixedAttribute)reader._2Mc()._rcB(0)).GetValue();
+            result = result + ";" + ((PrefixedAttribute)reader._2Mc().At(0)).GetValue();
             reader._gOB("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedSecurityToken/SecurityContextToken/Identifier");
             result = result + ";" + reader._Hnb();
             reader._gOB("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/Lifetime/Expires");
             result = result + ";" + reader._Hnb();
             reader._gOB("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse");
-            return result + ";" + ((PrefixedAttribute)reader._2Mc()._rcB(0)).GetValue();
+            return result + ";" + ((PrefixedAttribute)reader._2Mc().At(0)).GetValue();
         }
 
         private string GetNtlmSecurityData()
@@ -3752,13 +3752,13 @@ namespace Asn1Codec
             byte[] cipher = CodecUtilities.Base64ToBytes(reader._Hnb());
             string result = CodecUtilities.EncodeBase64ToString(ntlm.UnwrapMessage(cipher, 0, secure));
             reader._gOB("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedSecurityToken/SecurityContextToken");
-            result = result + ";" + ((PrefixedAttribute)reader._2Mc()._rcB(0)).GetValue();
+            result = result + ";" + ((PrefixedAttribute)reader._2Mc().At(0)).GetValue();
             reader._gOB("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedSecurityToken/SecurityContextToken/Identifier");
             result = result + ";" + reader._Hnb();
             reader._gOB("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/Lifetime/Expires");
             result = result + ";" + reader._Hnb();
             reader._gOB("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse");
-            return result + ";" + ((PrefixedAttribute)reader._2Mc()._rcB(0)).GetValue();
+            return result + ";" + ((PrefixedAttribute)reader._2Mc().At(0)).GetValue();
         }
 
         public void LogInfo(string message)
@@ -4328,11 +4328,11 @@ namespace Asn1Codec
                 // An empty name marks a folded continuation line, which is appended to the
                 // previous header. -1 means no limit on headers. The check allows a continuation
                 // at exactly the limit, so the last kept header can still be completed.
-                if (maxHeaders == -1 || responseHeaders._PX() <= maxHeaders) ((FtpCommand)responseHeaders._Yo()).AppendArgument(o);
+                if (maxHeaders == -1 || responseHeaders.Length() <= maxHeaders) ((FtpCommand)responseHeaders.Last()).AppendArgument(o);
             }
             else
             {
-                if (maxHeaders == -1 || responseHeaders._PX() < maxHeaders) responseHeaders._rUc(new FtpCommand(e, o));
+                if (maxHeaders == -1 || responseHeaders.Length() < maxHeaders) responseHeaders.Append(new FtpCommand(e, o));
             }
 
             FireHeader(e, o);
@@ -4358,8 +4358,8 @@ namespace Asn1Codec
             int index = IndexOfCookie(e);
             // A cookie that is already stored is always replaced, and MaxHTTPCookies only stops
             // new ones. The event fires even when the cookie is dropped.
-            if (index != -1) cookies._5MB(e, index);
-            else if (maxCookies == -1 || cookies._PX() < maxCookies) cookies._rUc(e);
+            if (index != -1) cookies.Put(e, index);
+            else if (maxCookies == -1 || cookies.Length() < maxCookies) cookies.Append(e);
 
             FireSetCookie(e._9g(), e._VPC(), e._NC(), e._oVc(), e._qgA(), e._2n());
         }

@@ -565,13 +565,13 @@ namespace Asn1Codec {
 				RemoveGmailLabels();
 			}
 			else if (e.NameEquals("GmailId") && e.IsGetRequest()) {
-				return ((EntryRecord2)messageInfos._rcB(e.IndexValue())).GetComment();
+				return ((EntryRecord2)messageInfos.At(e.IndexValue())).GetComment();
 			}
 			else if (e.NameEquals("GmailLabels") && e.IsGetRequest()) {
-				return ((EntryRecord2)messageInfos._rcB(e.IndexValue())).GetExtra();
+				return ((EntryRecord2)messageInfos.At(e.IndexValue())).GetExtra();
 			}
 			else if (e.NameEquals("GmailThreadId") && e.IsGetRequest()) {
-				return ((EntryRecord2)messageInfos._rcB(e.IndexValue())).GetTag();
+				return ((EntryRecord2)messageInfos.At(e.IndexValue())).GetTag();
 			}
 			else {
 				return base.ApplyOption(e);
@@ -947,16 +947,16 @@ namespace Asn1Codec {
 		public NamedAddress GetRecipient(int recipientIndexA)
 		{
 			EnsureRecipient(recipientIndexA);
-			return (NamedAddress)recipients._Bwb(recipientIndexA);
+			return (NamedAddress)recipients.ObjectAt(recipientIndexA);
 		}
 
 		internal void EnsureRecipient(int index)
 		{
-			if (index < 0 ||  index >= recipients._PX()) {
+			if (index < 0 ||  index >= recipients.Length()) {
 				throw new MailException(202, "Invalid RecipientIndex.");
 			}
-			if (recipients._Bwb(index) == null) {
-				recipients._5MB(new NamedAddress(), index);
+			if (recipients.ObjectAt(index) == null) {
+				recipients.Put(new NamedAddress(), index);
 			}
 		}
 
@@ -977,17 +977,17 @@ namespace Asn1Codec {
 
 		public int GetRecipientCount()
 		{
-			return recipients._PX();
+			return recipients.Length();
 		}
 
 		public void SetRecipientCount(int value)
 		{
 			if (value >= 0) {
-				if (value <= recipients._PX()) {
-					recipients._cO(value);
+				if (value <= recipients.Length()) {
+					recipients.Resize(value);
 				}
 				else  {
-					for (int i = recipients._PX(); i < value; i++) {
+					for (int i = recipients.Length(); i < value; i++) {
 						recipients.Add(new NamedAddress());
 					}
 				}
@@ -1001,7 +1001,7 @@ namespace Asn1Codec {
 
 		public int GetMessageInfoCount()
 		{
-			return messageInfos._PX();
+			return messageInfos.Length();
 		}
 
 		public Support.ObjectList GetMessageParts()
@@ -1011,22 +1011,22 @@ namespace Asn1Codec {
 
 		public int GetMessagePartCount()
 		{
-			return messageParts._PX();
+			return messageParts.Length();
 		}
 
 		public StringTriple GetMailbox(int mailboxInfoIndexA)
 		{
 			EnsureMailbox(mailboxInfoIndexA);
-			return (StringTriple)mailboxes._Bwb(mailboxInfoIndexA);
+			return (StringTriple)mailboxes.ObjectAt(mailboxInfoIndexA);
 		}
 
 		internal void EnsureMailbox(int index)
 		{
-			if (index < 0 ||  index >= mailboxes._PX()) {
+			if (index < 0 ||  index >= mailboxes.Length()) {
 				throw new MailException(202, "Invalid MailboxIndex.");
 			}
-			if (mailboxes._Bwb(index) == null) {
-				mailboxes._5MB(new StringTriple(), index);
+			if (mailboxes.ObjectAt(index) == null) {
+				mailboxes.Put(new StringTriple(), index);
 			}
 		}
 
@@ -1036,17 +1036,17 @@ namespace Asn1Codec {
 
 		public int GetMailboxCount()
 		{
-			return mailboxes._PX();
+			return mailboxes.Length();
 		}
 
 		public void SetMailboxCount(int value)
 		{
 			if (value >= 0) {
-				if (value <= mailboxes._PX()) {
-					mailboxes._cO(value);
+				if (value <= mailboxes.Length()) {
+					mailboxes.Resize(value);
 				}
 				else {
-					for (int i = mailboxes._PX(); i < value; i++) {
+					for (int i = mailboxes.Length(); i < value; i++) {
 						mailboxes.Add(new StringTriple());
 					}
 				}
@@ -1398,7 +1398,7 @@ namespace Asn1Codec {
 				Support.TextBuilder sb2 = new Support.TextBuilder();
 				while (true) {
 					base.ReceiveResponse();
-					sb2._IPc(ResponseText);
+					sb2.Add(ResponseText);
 					// A line ending in "{n}" announces an IMAP literal of n bytes. The loop keeps
 					// reading and appending until the server sends a line with no trailing literal
 					// marker.
@@ -1411,7 +1411,7 @@ namespace Asn1Codec {
 					int n = int.Parse(CodecUtilities.SubstringRange(ResponseText, i, ResponseText.Length - 1));
 					// A CRLF is put back between the announcing line and the literal so that later
 					// parsing sees the literal as it was sent.
-					sb2._IPc(_VhC);
+					sb2.Add(_VhC);
 					ProgressTrackers[1]._lac = n;
 					if (n > 0) {
 						if (currentAction != ActionFetchInfo) {
@@ -1442,7 +1442,7 @@ namespace Asn1Codec {
 									if (currentAction != ActionFetchInfo) {
 										OnTransfer(1, total, ss);
 									}
-                                    sb2._IPc(ss);
+                                    sb2.Add(ss);
 								}
 							}
 							SetAutoRead(false);
@@ -1457,7 +1457,7 @@ namespace Asn1Codec {
 				}
 				// ResponseText ends up as the whole logical response: every line plus every
 				// literal joined together.
-				ResponseText = sb2._1KB();
+				ResponseText = sb2.Result();
 			}
 			finally {
 				transport._TEc(false);
@@ -1703,10 +1703,10 @@ namespace Asn1Codec {
             sb = el.ReadNextToken(false);
             // ReadNextToken gives an empty array once the list runs out, and that ends the loop.
             while (sb.Length != 0) {
-				ret._IPc(", ")._IPc(ParseAddress(sb).FormatAddress());
+				ret.Add(", ").Add(ParseAddress(sb).FormatAddress());
                 sb = el.ReadNextToken(false);
 			}
-			return ret._1KB();
+			return ret.Result();
 		}
 
 		private Support.ObjectList ParseAddressList(byte[] buffer)
@@ -1718,9 +1718,9 @@ namespace Asn1Codec {
 			}
 			ImapTokenizer el = new ImapTokenizer(buffer, true);
 			byte[] sb = el.ReadNextToken(false);
-			ret._rUc(ParseAddress(sb));
+			ret.Append(ParseAddress(sb));
 			while ((sb = el.ReadNextToken(false)).Length != 0) {
-				ret._rUc(ParseAddress(sb));
+				ret.Append(ParseAddress(sb));
 			}
 			return ret;
 		}
@@ -1743,20 +1743,20 @@ namespace Asn1Codec {
 			// Recipient kinds are 0 for To, 1 for Cc and 2 for Bcc, and GetToHeader and
 			// GetCcHeader filter on them. They are added to the current recipients list, which
 			// ClearMessageInfo replaces for each message.
-			for (int i = 0; i < hTo._PX(); i++)  {
-				NamedAddress r = (NamedAddress)hTo._Bwb(i);
+			for (int i = 0; i < hTo.Length(); i++)  {
+				NamedAddress r = (NamedAddress)hTo.ObjectAt(i);
 				r.SetKind(0);
 				recipients.Add(r);
 			}
 			hCc = ParseAddressList(el.ReadNextToken(false));
-			for (int i = 0; i < hCc._PX(); i++) {
-				NamedAddress r = (NamedAddress)hCc._Bwb(i);
+			for (int i = 0; i < hCc.Length(); i++) {
+				NamedAddress r = (NamedAddress)hCc.ObjectAt(i);
 				r.SetKind(1);
 				recipients.Add(r);
 			}
 			hBcc = ParseAddressList(el.ReadNextToken(false));
-			for (int i = 0; i < hBcc._PX(); i++) {
-				NamedAddress r = (NamedAddress)hBcc._Bwb(i);
+			for (int i = 0; i < hBcc.Length(); i++) {
+				NamedAddress r = (NamedAddress)hBcc.ObjectAt(i);
 				r.SetKind(2);
 				recipients.Add(r);
 			}
@@ -2021,8 +2021,8 @@ namespace Asn1Codec {
 						}
 						else if (CodecUtilities.EqualsIgnoreCase(sName, "Content-Type")) {
 							Support.ObjectList he2 = HeaderParameter.ParseParameters(hdrs.GetValue(i));
-							for (int j = 0; j < he2._PX(); j++) {
-								HeaderParameter he = (HeaderParameter)he2._Bwb(j);
+							for (int j = 0; j < he2.Length(); j++) {
+								HeaderParameter he = (HeaderParameter)he2.ObjectAt(j);
 								if (he.MatchesName("charset")) {
 									partCharset = he.GetValue();
 								}
@@ -2464,34 +2464,34 @@ namespace Asn1Codec {
 			// Tags are increasing upper-case hex numbers. StartIdle and SendAuthLine read
 			// commandTag afterwards to match the tagged reply.
 			string tag = CodecUtilities.FormatHexUpper(++commandTag);
-			os._IPc(tag)._ZbB(' ');
-			os._IPc(cmd);
+			os.Add(tag).AddChar(' ');
+			os.Add(cmd);
 			if (arg1 != null) {
 				// An empty argument is sent as "" so the server still sees an argument in that
 				// position.
-				os._IPc(" ")._IPc(arg1.Length > 0 ? arg1 : "\"\"");
+				os.Add(" ").Add(arg1.Length > 0 ? arg1 : "\"\"");
 			}
 			if (arg2 != null) {
-				os._IPc(" ");
+				os.Add(" ");
 				// For LOGIN with masking, the trace copy ends with asterisks matching the password
 				// length, or 2 when it is empty. The real text is what gets sent.
 				if (cmd.Equals("LOGIN") && GetMaskSensitive()) {
-					sb._IPc(os._1KB());
+					sb.Add(os.Result());
 					for (int i = arg2.Length > 0 ? arg2.Length : 2; i > 0; i--) {
-						sb._ZbB('*');
+						sb.AddChar('*');
 	    			}
 				}
-				os._IPc(arg2.Length > 0 ? arg2 : "\"\"");
+				os.Add(arg2.Length > 0 ? arg2 : "\"\"");
 			}
 			if (literal != null) {
 				// The literal count is in encoded bytes, not chars, because the server counts
 				// bytes.
 				int length = TextEncoder._QLA(literal).Length;
-				os._IPc(" {")._SGB(length)._IPc("}");
+				os.Add(" {").AddNumber(length).Add("}");
 			}
-			string rsp = os._1KB();
+			string rsp = os.Result();
 			if (cmd.Equals("LOGIN") && GetMaskSensitive()) {
-				OnMessage(0, sb._1KB());
+				OnMessage(0, sb.Result());
 			}
 			else {
 				OnMessage(0, rsp);
@@ -3012,7 +3012,7 @@ namespace Asn1Codec {
 
 						// Headers, when present, come before the body and are folded, with a CRLF
 						// between headers and body.
-						string data = (headers._PX() > 0 ? BuildHeaderText(true) + _VhC : "") + GetDecodedMessage();
+						string data = (headers.Length() > 0 ? BuildHeaderText(true) + _VhC : "") + GetDecodedMessage();
 						string extra = null;
 
 						if (messageFlags != null && messageFlags.Length > 0) {
@@ -3367,8 +3367,8 @@ namespace Asn1Codec {
 		internal string BuildHeaderText(bool folded)
 		{
 			string hdr_val = "";
-			for (int i = 0; i < headers._PX(); i++) {
-				FtpCommand jfhd = (FtpCommand)headers._Bwb(i);
+			for (int i = 0; i < headers.Length(); i++) {
+				FtpCommand jfhd = (FtpCommand)headers.ObjectAt(i);
 				if (folded) {
 					// Folded output wraps each header at 72 columns.
 					hdr_val = hdr_val + TextEncoder._4Yc(jfhd.GetCommand() + ": ", jfhd.GetArgument(), 72) + _VhC;
@@ -3494,14 +3494,14 @@ namespace Asn1Codec {
 		/// even for headers that were dropped.
 		/// </summary>
 		private void AddHeader(string key, string val, bool wasUnencoded) {
-			if (key.Length == 0 && headers._PX() > 0) {
-				if (headerLimit == -1 || headers._PX() <= headerLimit) {
-					((FtpCommand)headers._Yo()).AppendArgumentSpaced(val, wasUnencoded);
+			if (key.Length == 0 && headers.Length() > 0) {
+				if (headerLimit == -1 || headers.Length() <= headerLimit) {
+					((FtpCommand)headers.Last()).AppendArgumentSpaced(val, wasUnencoded);
 				}
 			}
 			else if (key.Length > 0) {
-				if (headerLimit == -1 || headers._PX() < headerLimit) {
-					headers._rUc(new FtpCommand(key, val));
+				if (headerLimit == -1 || headers.Length() < headerLimit) {
+					headers.Append(new FtpCommand(key, val));
 				}
 			}
 			OnHeader(key, val);
@@ -3526,7 +3526,7 @@ namespace Asn1Codec {
 			// -1 means no limit and 0 stores none. Events fire either way.
 			if (mailboxLimit == -1 || mailboxLimit > 0 && GetMailboxCount() < mailboxLimit) {
 				StringTriple he = new StringTriple(m, s, d);
-				mailboxes._rUc(he);
+				mailboxes.Append(he);
 			}
 			if (events != null) {
 				events.FireMailboxList(m, s, d);
@@ -3540,7 +3540,7 @@ namespace Asn1Codec {
 			gmailMessageLabels = gl;
 			if (messageInfoLimit == -1 || messageInfoLimit > 0 && GetMessageInfoCount() < messageInfoLimit) {
 				EntryRecord2 im = new EntryRecord2(mid, mt, ct, ar, f, ps, gm, gt, gl);
-				messageInfos._rUc(im);
+				messageInfos.Append(im);
 			}
 			if (events != null && !suppressInfoEvents) {
 				events.FireMessageInfo(mid, mt, ct, ar, f, ps);
@@ -3550,7 +3550,7 @@ namespace Asn1Codec {
 		public virtual void OnMessagePart(string c, long s, string ct, string n, string c2, string id, string pi, string p, string d) {
 			if (messagePartLimit == -1 || messagePartLimit > 0 && GetMessagePartCount() < messagePartLimit) {
 				DocumentRecord im = new DocumentRecord(c, s, ct, n, c2, id, pi, p, d);
-				messageParts._rUc(im);
+				messageParts.Append(im);
 			}
 			if (events != null && !suppressInfoEvents) {
 				events.FireMessagePart(c, s, ct, n, c2, id, pi, p, d);

@@ -43,12 +43,12 @@ namespace Asn1Codec
           log._oTC("Parsed PEM input data successfully.\r\n");
         BcfksEntry certificate = null;
         KeyContainer privateKey = null;
-        for (int i = 0; i < tags._PX(); i++)
+        for (int i = 0; i < tags.Length(); i++)
         {
           KeyContainer key = new KeyContainer();
-          string tag = (string) tags._rcB(i);
-          Hashtable header = (Hashtable) headers._rcB(i);
-          byte[] body = (byte[]) bodies._rcB(i);
+          string tag = (string) tags.At(i);
+          Hashtable header = (Hashtable) headers.At(i);
+          byte[] body = (byte[]) bodies.At(i);
           if (log != null)
             log._oTC("current tag: " + tag + "\r\n");
           if (tag.Equals("PKCS7"))
@@ -227,7 +227,7 @@ namespace Asn1Codec
               log._oTC("Unknown PEM tag (" + tag + ") was ignored.\r\n");
           }
         }
-        if (tags._PX() == 2 && certificate != null && privateKey != null)
+        if (tags.Length() == 2 && certificate != null && privateKey != null)
         {
           byte[] pfx = ExportPkcs12(certificate._Zb._HAC, password, privateKey, null);
           ImportKeyBlob(store, pfx, password);
@@ -329,17 +329,17 @@ namespace Asn1Codec
         ImportXmlKeyValue(text, xmlCerts, xmlKeys);
         if (format != null)
           format[0] = isEncoded ? TagSet : BlockSize;
-        for (int i = 0; i < xmlCerts._PX(); i++)
+        for (int i = 0; i < xmlCerts.Length(); i++)
         {
           StoreBag bag = new StoreBag();
-          bag.CertificateEntry = (BcfksEntry) xmlCerts._rcB(i);
+          bag.CertificateEntry = (BcfksEntry) xmlCerts.At(i);
           bag.EncodedBytes = CodecUtilities.EncodePemLabeled(bag.CertificateEntry._1K(), "CERTIFICATE");
           store.AddBag(bag);
         }
-        for (int j = 0; j < xmlKeys._PX(); j++)
+        for (int j = 0; j < xmlKeys.Length(); j++)
         {
           StoreBag bag = new StoreBag();
-          bag.KeyEntry = (KeyContainer) xmlKeys._rcB(j);
+          bag.KeyEntry = (KeyContainer) xmlKeys.At(j);
           bag.EncodedBytes = CodecUtilities.EncodeLatin1Bytes(ExportPkcs8Pem(bag.KeyEntry));
           store.AddBag(bag);
         }
@@ -622,17 +622,17 @@ namespace Asn1Codec
         result = TlsConstants.ErrorCodeFirst;
       }
       string chainText = "";
-      for (int i = 0; i < chain._PX(); i++)
+      for (int i = 0; i < chain.Length(); i++)
       {
         if (chainText.Length > 0)
           chainText += "\r\n";
-        chainText += (string) chain._rcB(i);
+        chainText += (string) chain.At(i);
       }
       try
       {
         CertChainValidator validator = new CertChainValidator();
         Certificate2 target = certificate;
-        if (chain._PX() > 1 && chainText.Length > 0)
+        if (chain.Length() > 1 && chainText.Length > 0)
           target = new Certificate2(9, chainText, "", certificate.GetPrivateKeyName());
         if (result == TlsConstants.NoErrorCode)
         {
@@ -657,8 +657,8 @@ namespace Asn1Codec
             try
             {
               CheckRevocation(certificate, 0, target, chain, trustedCerts);
-              for (int k = 1; k < chain._PX(); k++)
-                CheckRevocation(new Certificate2(9, (string) chain._rcB(k), "", "*"), k, target, chain, trustedCerts);
+              for (int k = 1; k < chain.Length(); k++)
+                CheckRevocation(new Certificate2(9, (string) chain.At(k), "", "*"), k, target, chain, trustedCerts);
               if (!CodecUtilities.IsNullOrEmpty(trustedCerts))
               {
                 string[] trustedPem = SplitPemCertificates(trustedCerts);
@@ -758,16 +758,16 @@ namespace Asn1Codec
     private static void CheckRevocation(Certificate2 certificate, int chainIndex, Certificate2 chainCert, Support.ObjectList chain, string trustedCerts)
     {
       Support.ObjectList distributionPoints = certificate.GetCrlDistributionPoints();
-      for (int i = 0; i < distributionPoints._PX(); i++)
+      for (int i = 0; i < distributionPoints.Length(); i++)
       {
-        string url = ((string) distributionPoints._rcB(i)).Trim();
+        string url = ((string) distributionPoints.At(i)).Trim();
         if (url.StartsWith("http://", StringComparison.Ordinal) || url.StartsWith("https://", StringComparison.Ordinal))
         {
           RevocationList crl = new RevocationList();
           crl._CcC(DownloadUrlBytes(url));
           Certificate2 issuer = null;
           byte[] serial;
-          if (chain._PX() > 1)
+          if (chain.Length() > 1)
           {
             Certificate2[] chainCerts = chainCert.GetCertificateChain();
             for (int j = chainIndex; j < chainCerts.Length; j++)
@@ -806,14 +806,14 @@ namespace Asn1Codec
           {
             throw new MailException(280, "Server CRL cert signature mismatched.");
           }
-          if (crl._uIC._PX() != 0)
+          if (crl._uIC.Length() != 0)
           {
             serial = CodecUtilities.DecodeLatin1ToBytes(certificate.GetSerialNumber());
-            for (int r = 0; r < crl._uIC._PX(); r++)
+            for (int r = 0; r < crl._uIC.Length(); r++)
             {
-              if (IntegerBytesEqual((byte[]) crl._uIC._rcB(r), serial))
+              if (IntegerBytesEqual((byte[]) crl._uIC.At(r), serial))
               {
-                throw new MailException(280, "The certificate was revoked. The revocation date is: " + crl._7zb._rcB(r));
+                throw new MailException(280, "The certificate was revoked. The revocation date is: " + crl._7zb.At(r));
               }
             }
           }
@@ -905,26 +905,26 @@ namespace Asn1Codec
     {
       Support.ObjectList original = new Support.ObjectList();
       Support.ObjectList certs = new Support.ObjectList();
-      for (int i = 0; i < entries._PX(); i++)
+      for (int i = 0; i < entries.Length(); i++)
       {
-        certs.Add(((CertificateEntry) entries._rcB(i)).Certificate);
-        original.Add(entries._rcB(i));
+        certs.Add(((CertificateEntry) entries.At(i)).Certificate);
+        original.Add(entries.At(i));
       }
       OrderChain(certs);
-      for (int j = 0; j < entries._PX(); j++)
+      for (int j = 0; j < entries.Length(); j++)
       {
-        int index = certs.IndexOf(((CertificateEntry) original._rcB(j)).Certificate);
-        entries._5MB(original._rcB(j), index);
+        int index = certs.IndexOf(((CertificateEntry) original.At(j)).Certificate);
+        entries.Put(original.At(j), index);
       }
     }
 
     public static void OrderChain(Support.ObjectList certs)
     {
-      if (certs._PX() <= 1)
+      if (certs.Length() <= 1)
         return;
       Support.ObjectList ordered = new Support.ObjectList();
-      CertificateBlob current = (CertificateBlob) certs._rcB(0);
-      certs._RG(0);
+      CertificateBlob current = (CertificateBlob) certs.At(0);
+      certs.RemoveElementAt(0);
       ordered.Add(current);
       while (true)
       {
@@ -932,9 +932,9 @@ namespace Asn1Codec
         if (issuer == null)
           break;
         current = issuer;
-        ordered._y3(current, 0);
+        ordered.InsertItem(current, 0);
       }
-      current = (CertificateBlob) ordered._rcB(ordered._PX() - 1);
+      current = (CertificateBlob) ordered.At(ordered.Length() - 1);
       while (true)
       {
         CertificateBlob subject = FindNextInChain(current, certs, false);
@@ -943,11 +943,11 @@ namespace Asn1Codec
         current = subject;
         ordered.Add(current);
       }
-      for (int i = 0; i < certs._PX(); i++)
-        ordered.Add(certs._rcB(i));
+      for (int i = 0; i < certs.Length(); i++)
+        ordered.Add(certs.At(i));
       certs.Clear();
-      for (int i = 0; i < ordered._PX(); i++)
-        certs.Add(ordered._rcB(i));
+      for (int i = 0; i < ordered.Length(); i++)
+        certs.Add(ordered.At(i));
     }
 
     private static CertificateBlob FindNextInChain(CertificateBlob cert, Support.ObjectList candidates, bool findIssuer)
@@ -956,26 +956,26 @@ namespace Asn1Codec
       string issuerName = FormatDistinguishedName(cert._HAC._tPA._TQc._tUC);
       if (findIssuer)
       {
-        for (int i = 0; i < candidates._PX(); i++)
+        for (int i = 0; i < candidates.Length(); i++)
         {
-          CertificateBlob candidate = (CertificateBlob) candidates._rcB(i);
+          CertificateBlob candidate = (CertificateBlob) candidates.At(i);
           string candidateSubject = FormatDistinguishedName(candidate._HAC._tPA._6Yb._tUC);
           if (issuerName.Equals(candidateSubject))
           {
-            candidates._RG(i);
+            candidates.RemoveElementAt(i);
             return candidate;
           }
         }
       }
       else
       {
-        for (int j = 0; j < candidates._PX(); j++)
+        for (int j = 0; j < candidates.Length(); j++)
         {
-          CertificateBlob candidate = (CertificateBlob) candidates._rcB(j);
+          CertificateBlob candidate = (CertificateBlob) candidates.At(j);
           string candidateIssuer = FormatDistinguishedName(candidate._HAC._tPA._TQc._tUC);
           if (subjectName.Equals(candidateIssuer))
           {
-            candidates._RG(j);
+            candidates.RemoveElementAt(j);
             return candidate;
           }
         }

@@ -166,8 +166,8 @@ namespace Asn1Codec {
 		if (useXmlParser) { return xmlParser._mTC(); }
 		ObjectList locations = jsonParser.GetSelectedLocation();
 		ObjectList entries = new ObjectList();
-		for (int i = 0; i < locations._PX(); i++) {
-			PathNode p = (PathNode)locations._rcB(i);
+		for (int i = 0; i < locations.Length(); i++) {
+			PathNode p = (PathNode)locations.At(i);
 			XPathNode node = new XPathNode(null, "", p.GetName(), "", "", new ObjectList(), new ObjectList(), 0, 0);
 			node.SetText(p.GetNameText());
 			entries.Add(node); }

@@ -251,7 +251,7 @@ namespace Asn1Codec
             maxParts = value;
             // Lowering the limit below the current count removes one stored part through _cO; -1
             // removes nothing.
-            if (parts._PX() > value && value != -1) parts._cO(value);
+            if (parts.Length() > value && value != -1) parts.Resize(value);
         }
         public int GetMaxParts()
         {
@@ -428,11 +428,11 @@ namespace Asn1Codec
         }
         public MimePart GetPart(int index)
         {
-            if (index < 0 || index >= parts._PX())
+            if (index < 0 || index >= parts.Length())
             {
                 throw new MailException(202, "MIMEPart index was outside the bounds of the array.");
             }
-            return (MimePart)parts._rcB(index);
+            return (MimePart)parts.At(index);
         }
         public string GetPartName(int index)
         {
@@ -681,15 +681,15 @@ namespace Asn1Codec
         }
         public int GetPartCount()
         {
-            return parts._PX();
+            return parts.Length();
         }
         public void RemovePart(int index)
         {
-            if (index < 0 || index >= parts._PX())
+            if (index < 0 || index >= parts.Length())
             {
                 throw new MailException(ErrorInvalidPartIndex, "Invalid PartIdx index.");
             }
-            parts._cO(index);
+            parts.Resize(index);
         }
         #endregion
         #region Private
@@ -716,9 +716,9 @@ namespace Asn1Codec
             {
                 Support.ObjectList headers = rootPart.GetHeaders();
                 string version = "";
-                for (int i = 0; i < headers._PX(); i++)
+                for (int i = 0; i < headers.Length(); i++)
                 {
-                    FtpCommand header = (FtpCommand)headers._Bwb(i);
+                    FtpCommand header = (FtpCommand)headers.ObjectAt(i);
                     if (header.MatchesCommand("MIME-Version"))
                     {
                         version = header.GetArgument();
@@ -760,7 +760,7 @@ namespace Asn1Codec
                 // A maxParts of -1 means no limit; otherwise parsing stops quietly once that many
                 // parts are stored.
                 while (maxParts == -1 ||
-                       parts._PX() < maxParts)
+                       parts.Length() < maxParts)
                 {
                     reader.SetRequireBoundaryEnd(false);
                     reader.SetBoundary(EmptyBytes._CXb);
@@ -893,48 +893,48 @@ namespace Asn1Codec
                 Support.ObjectList rootHeaders = part.GetHeaders();
                 if (!HeaderParser.ContainsHeader(rootHeaders, "MIME-Version"))
                 {
-                    rootHeaders._y3(new FtpCommand("MIME-Version",
+                    rootHeaders.InsertItem(new FtpCommand("MIME-Version",
                     "1.0"), 0);
                 }
             }
-            for (int i = 0; i < headers._PX(); i++)
+            for (int i = 0; i < headers.Length(); i++)
             {
-                FtpCommand header = (FtpCommand)headers._Bwb(i);
+                FtpCommand header = (FtpCommand)headers.ObjectAt(i);
                 string name = header.GetCommand() + ": ";
                 if (!dontFoldHeaders)
                 {
                     // Folded headers wrap at 70 columns; int.MaxValue keeps each header on one
                     // line.
-                    builder._IPc(TextEncoder._4Yc(name, header.GetArgument(), 70));
+                    builder.Add(TextEncoder._4Yc(name, header.GetArgument(), 70));
                 }
                 else
                 {
-                    builder._IPc(TextEncoder._4Yc(name, header.GetArgument(), int.MaxValue));
+                    builder.Add(TextEncoder._4Yc(name, header.GetArgument(), int.MaxValue));
                 }
-                builder._IPc(_VhC);
+                builder.Add(_VhC);
             }
-            return builder._1KB();
+            return builder.Result();
         }
         private void ParseHeaders(MimePart part)
         {
             string text = TextEncoder._3OB(headerBytes);
             Support.ObjectList headers = new Support.ObjectList();
             HeaderParser.ParseHeaderList(headers, text);
-            for (int i = 0; i < headers._PX(); i++)
+            for (int i = 0; i < headers.Length(); i++)
             {
-                FtpCommand header = (FtpCommand)headers._Bwb(i);
+                FtpCommand header = (FtpCommand)headers.ObjectAt(i);
                 header.SetArgument(TextEncoder._enA(header.GetArgument()));
             }
             // A child part is reported with index parts count, because ParseHeaders runs
             // before AddPart. The root is reported as -1.
-            int partIndex = parts._PX();
+            int partIndex = parts.Length();
             if (part == rootPart)
             {
                 partIndex = -1;
             }
-            for (int i = 0; i < headers._PX(); i++)
+            for (int i = 0; i < headers.Length(); i++)
             {
-                FtpCommand header = (FtpCommand)headers._Bwb(i);
+                FtpCommand header = (FtpCommand)headers.ObjectAt(i);
                 OnHeaderParsed(partIndex, header.GetCommand(), CodecUtilities.EncodeUtf8Bytes(header.GetArgument()));
             }
             part.LoadHeadersFrom(headers, true, part == rootPart);
@@ -1088,7 +1088,7 @@ namespace Asn1Codec
                 WriteBytes(target, CodecUtilities.EncodeLatin1Bytes(headerText));
             }
             // A message with no parts writes only the optional headers, with no boundary lines.
-            if (parts._PX() > 0)
+            if (parts.Length() > 0)
             {
                 if (emitLeadingNewline)
                 {
@@ -1098,11 +1098,11 @@ namespace Asn1Codec
                 WriteBytes(target, boundaryBytes);
                 progressPosition = 0;
                 totalLength = 1;
-                for (int i = 0; i < parts._PX(); i++)
+                for (int i = 0; i < parts.Length(); i++)
                 {
                     totalLength += GetPartLength(i);
                 }
-                for (int i = 0; i < parts._PX(); i++)
+                for (int i = 0; i < parts.Length(); i++)
                 {
                     MimePart part = GetPart(i);
                     WriteBytes(target, EmptyBytes._jLB);

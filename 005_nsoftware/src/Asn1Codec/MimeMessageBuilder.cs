@@ -242,12 +242,12 @@ namespace Asn1Codec
 				MimeMessage outerMime = new MimeMessage(null, _Jlb);
 				// One part is reserved for the body, and one more for each image, attachment and
 				// stylesheet. For example, 2 images and 1 attachment with no stylesheets give 4.
-				int partCount = 1 + images._PX() + attachments._PX() + stylesheets._PX(); // total mimes
+				int partCount = 1 + images.Length() + attachments.Length() + stylesheets.Length(); // total mimes
 				// With no extra parts and no HTML, the plain text is sent as is, without MIME
 				// wrapping.
 				if(partCount == 1 && htmlBuffer._2JA == 0)
 				{
-					base.SetMessageText(textBuffer._1KB());
+					base.SetMessageText(textBuffer.Result());
 					SetOtherHeadersRaw(GetOtherHeaders());
 				}
 				else
@@ -275,12 +275,12 @@ namespace Asn1Codec
 						mimeout._tjA(_uK());
 						mimeout.SetContentType("multipart/alternative");
 
-						mimeout.WritePartData(0, TextEncoder._QLA(textBuffer._1KB()));
+						mimeout.WritePartData(0, TextEncoder._QLA(textBuffer.Result()));
 						mimeout.SetPartContentType(0, "text/plain");
 						mimeout.SetPartEncoding(0, messageTextEncoding);
 
 
-						mimeout.WritePartData(1, TextEncoder._QLA(htmlBuffer._1KB()));
+						mimeout.WritePartData(1, TextEncoder._QLA(htmlBuffer.Result()));
 						mimeout.SetPartEncoding(1, messageTextEncoding);
 						mimeout.SetPartContentType(1, "text/html");
 
@@ -324,13 +324,13 @@ namespace Asn1Codec
 							outerMime.SetPartContentId(0, "charset=\"" + TextEncoder._HGb() + "\"");
 						}
 
-						outerMime.WritePartData(0, (textBuffer == null) ? EmptyBytes._1L : TextEncoder._QLA(textBuffer._1KB()));
+						outerMime.WritePartData(0, (textBuffer == null) ? EmptyBytes._1L : TextEncoder._QLA(textBuffer.Result()));
 						outerMime.SetPartContentType(0, "text/plain");
 						outerMime.SetPartEncoding(0, messageTextEncoding);
 					}
 					else
 					{
-						base.SetMessageText(textBuffer._1KB());
+						base.SetMessageText(textBuffer.Result());
 					}
 
 					if(partCount > 1)
@@ -340,7 +340,7 @@ namespace Asn1Codec
 						{
 							outerMime.SetContentType(outerMimeContentType);
 						}
-						else if(images._PX() > 0)
+						else if(images.Length() > 0)
 						{
 							outerMime.SetContentType("multipart/related");
 						}
@@ -353,7 +353,7 @@ namespace Asn1Codec
 						// attachments, then stylesheets. The count at the top must match this
 						// order.
 						int partIndex = 1; // mime index
-						for(int i = 0; i < images._PX(); i++)
+						for(int i = 0; i < images.Length(); i++)
 						{ // each image
 							string path = GetInlineImage(i).GetTitle();
 							path = ResolvePath(path);
@@ -364,8 +364,8 @@ namespace Asn1Codec
 							// path, which must exist.
 							if((data != null) && (data.Length > 0))
 							{
-								outerMime.WritePartData(partIndex, ((DataBlob)images._Bwb(i)).GetBytes());
-								outerMime.SetPartContentType(partIndex, ((ResourceEntry)images._Bwb(i)).GetMimeType());
+								outerMime.WritePartData(partIndex, ((DataBlob)images.ObjectAt(i)).GetBytes());
+								outerMime.SetPartContentType(partIndex, ((ResourceEntry)images.ObjectAt(i)).GetMimeType());
 							}
 							else
 							{
@@ -383,7 +383,7 @@ namespace Asn1Codec
 						for(int i = 0; i < this.GetAttachmentCount(); i++)
 						{
 							ObjectList parts = outerMime.GetParts();
-							MailAttachment attachment = ((MailAttachment)attachments._rcB(i));
+							MailAttachment attachment = ((MailAttachment)attachments.At(i));
 							// OverrideFilename copies each attachment's name into its file name
 							// before the attachment is placed into its part slot.
 							if(overrideFilename == true)
@@ -391,11 +391,11 @@ namespace Asn1Codec
 								attachment.SetFileName(attachment.GetName());
 							}
 
-							parts._5MB(attachment, partIndex);
+							parts.Put(attachment, partIndex);
 							partIndex++;
 						}
 
-						for(int i = 0; i < stylesheets._PX(); i++)
+						for(int i = 0; i < stylesheets.Length(); i++)
 						{ /* each stylesheet */
 							string path = GetStylesheetLocation(i);
 							// Looks up the existing entry for this location and returns its
@@ -592,11 +592,11 @@ namespace Asn1Codec
 				int index = e.IndexValue();
 				if(e.IsGetRequest())
 				{
-					return ((MailAttachment)attachments._rcB(index)).GetContentType();
+					return ((MailAttachment)attachments.At(index)).GetContentType();
 				}
 				else
 				{
-					((MailAttachment)attachments._rcB(index)).SetContentType(e.ValueText());
+					((MailAttachment)attachments.At(index)).SetContentType(e.ValueText());
 				}
 			}
 			else if(e.NameEquals("MessageTextEncoding"))
@@ -629,10 +629,10 @@ namespace Asn1Codec
 
 				if(e.IsGetRequest())
 				{
-					return ((MailAttachment)attachments._rcB(index)).GetTransferEncodingIndex() + "";
+					return ((MailAttachment)attachments.At(index)).GetTransferEncodingIndex() + "";
 				}
 
-				((MailAttachment)attachments._rcB(index)).SetTransferEncodingIndex(e.AsInt());
+				((MailAttachment)attachments.At(index)).SetTransferEncodingIndex(e.AsInt());
 			}
 			else if(e.NameEquals("ConvertImgData2CID"))
 			{
@@ -682,29 +682,29 @@ namespace Asn1Codec
 		public MailAttachment GetAttachment(int e)
 		{
 			EnsureAttachment(e);
-			return ((MailAttachment)attachments._Bwb(e));
+			return ((MailAttachment)attachments.ObjectAt(e));
 		} // GetAttachment
 
 		// --------
 		internal void EnsureAttachment(int e)
 		{
-			if((e < 0) || (e >= attachments._PX()))
+			if((e < 0) || (e >= attachments.Length()))
 			{
 				throw new MailException(202, "Invalid AttachmentIndex.");
 			}
 
-			if(attachments._Bwb(e) == null)
+			if(attachments.ObjectAt(e) == null)
 			{
 				// Null slots are filled lazily, so index access always yields an attachment
 				// object.
-				attachments._5MB(new MailAttachment(), e);
+				attachments.Put(new MailAttachment(), e);
 			}
 		} // EnsureAttachment
 
 		// --------
 		public int GetAttachmentCount()
 		{
-			return attachments._PX();
+			return attachments.Length();
 		} // GetAttachmentCount
 
 		// --------
@@ -712,7 +712,7 @@ namespace Asn1Codec
 		{
 			if(e >= 0)
 			{
-				attachments._cO(e);
+				attachments.Resize(e);
 			}
 		} // ResizeAttachments
 
@@ -839,19 +839,19 @@ namespace Asn1Codec
 		public DataBlob GetInlineImage(int e)
 		{
 			EnsureInlineImage(e);
-			return ((DataBlob)images._Bwb(e));
+			return ((DataBlob)images.ObjectAt(e));
 		} // GetInlineImage
 
 		internal void EnsureInlineImage(int e)
 		{
-			if((e < 0) || (e >= images._PX()))
+			if((e < 0) || (e >= images.Length()))
 			{
 				throw new MailException(202, "Inavlid ImageIndex.");
 			}
 
-			if(images._Bwb(e) == null)
+			if(images.ObjectAt(e) == null)
 			{
-				images._5MB(new DataBlob(), e);
+				images.Put(new DataBlob(), e);
 			}
 		} // EnsureInlineImage
 
@@ -865,7 +865,7 @@ namespace Asn1Codec
 		public string GetPlainText()
 		{
 			// Despite its name, this returns the HTML buffer.
-			return htmlBuffer._1KB();
+			return htmlBuffer.Result();
 		} // GetPlainText
 
 		// --------
@@ -931,7 +931,7 @@ namespace Asn1Codec
 
 		/// <summary>
 		/// Builds a content id from letters and digits only. Every other character is replaced by
-		/// its numeric code through _SGB, so ids contain no MIME-special characters.
+		/// its numeric code through AddNumber, so ids contain no MIME-special characters.
 		/// </summary>
 		private string ToContentId(string e)
 		{
@@ -941,21 +941,21 @@ namespace Asn1Codec
 				char c = e[i];
 				if(Char.IsLetterOrDigit(c))
 				{
-					result._ZbB(c);
+					result.AddChar(c);
 				}
 				else
 				{
-					result._SGB((int) c);
+					result.AddNumber((int) c);
 				}
 			}
-			return result._1KB();
+			return result.Result();
 		} // ToContentId
 
 		private int FindResource(string e, ObjectList o)
 		{
-			for(int i = 0; i < o._PX(); i++)
+			for(int i = 0; i < o.Length(); i++)
 			{
-				if(((ResourceEntry)o._Bwb(i)).GetLocation().Equals(e))
+				if(((ResourceEntry)o.ObjectAt(i)).GetLocation().Equals(e))
 				{
 					return i;
 				}
@@ -970,7 +970,7 @@ namespace Asn1Codec
 			// Looking for an existing entry by location means a resource referenced twice gets one
 			// part and one content id.
 			location = CodecUtilities.TransformUtf8ToText(3, location);
-			if((index == -1) || (index >= list._PX()))
+			if((index == -1) || (index >= list.Length()))
 			{
 				// see if it has already been added
 				index = FindResource(location, list);
@@ -1005,14 +1005,14 @@ namespace Asn1Codec
 				}
 
 
-				index = list._PX() - 1;
+				index = list.Length() - 1;
 			}
 
-			id = ((DataBlob)list._Bwb(index)).GetContentId();
+			id = ((DataBlob)list.ObjectAt(index)).GetContentId();
 			if
 			(id == null)
 			{	// name isn't set, create one
-				((DataBlob)list._Bwb(index)).SetContentId(id = ToContentId(location));
+				((DataBlob)list.ObjectAt(index)).SetContentId(id = ToContentId(location));
 
 			}
 
@@ -1064,7 +1064,7 @@ namespace Asn1Codec
 			if((pos = FindResource(id, this.images)) >= 0)
 			{
 				// The same image data was already added.
-				return ((DataBlob)this.images._rcB(pos)).GetContentId();
+				return ((DataBlob)this.images.At(pos)).GetContentId();
 			}
 
 			this.images.Add(new DataBlob(data, id, mediaType));
@@ -1089,13 +1089,13 @@ namespace Asn1Codec
 		// --------
 		private string GetStylesheetLocation(int e)
 		{
-			return ((ResourceEntry)stylesheets._Bwb(e)).GetLocation();
+			return ((ResourceEntry)stylesheets.ObjectAt(e)).GetLocation();
 		} // GetStylesheetLocation
 
 		// --------
 		private string GetStylesheetMimeType(int e)
 		{
-			return ((ResourceEntry)stylesheets._Bwb(e)).GetMimeType();
+			return ((ResourceEntry)stylesheets.ObjectAt(e)).GetMimeType();
 		} // GetStylesheetMimeType
 
 
@@ -1103,7 +1103,7 @@ namespace Asn1Codec
 		// --------
 		public override string GetMessageText()
 		{
-			return textBuffer._1KB();
+			return textBuffer.Result();
 		} // GetMessageText
 
 		// --------
@@ -1112,7 +1112,7 @@ namespace Asn1Codec
 			textBuffer._zCc(0);
 			if(e != null)
 			{
-				textBuffer._IPc(e);
+				textBuffer.Add(e);
 			}
 		} // SetMessageText
 
@@ -1223,43 +1223,43 @@ namespace Asn1Codec
 				switch(c)
 				{
 					case LtMarker:
-						textBuffer._ZbB('<');
+						textBuffer.AddChar('<');
 						lastWasSpace = false;
-						htmlBuffer._IPc("&lt;");
+						htmlBuffer.Add("&lt;");
 						continue;
 					case GtMarker:
-						textBuffer._ZbB('>');
+						textBuffer.AddChar('>');
 						lastWasSpace = false;
-						htmlBuffer._IPc("&gt;");
+						htmlBuffer.Add("&gt;");
 						continue;
 					case AmpMarker:
-						textBuffer._ZbB('&');
+						textBuffer.AddChar('&');
 						lastWasSpace = false;
-						htmlBuffer._IPc("&amp;");
+						htmlBuffer.Add("&amp;");
 						continue;
 					case NbspMarker:
-						textBuffer._ZbB(' ');
+						textBuffer.AddChar(' ');
 						// Non-breaking space counts as whitespace, so following spaces collapse
 						// onto it.
 						lastWasSpace = true;
-						htmlBuffer._IPc("&nbsp;");
+						htmlBuffer.Add("&nbsp;");
 						continue;
 					case QuotMarker:
-						textBuffer._ZbB('"');
+						textBuffer.AddChar('"');
 						lastWasSpace = false;
-						htmlBuffer._IPc("&quot;");
+						htmlBuffer.Add("&quot;");
 						continue;
 				}
 
 				if((c == '\t') || (c == '\n') || (c == '\r') || (c == ' '))
 				{
-					htmlBuffer._ZbB(c);
+					htmlBuffer.AddChar(c);
 					// Inside PRE, whitespace is kept literally in the plain text. Elsewhere, a run
 					// collapses to a single space. The HTML buffer keeps the original whitespace
 					// either way.
 					if(inPreTag)
 					{
-						textBuffer._ZbB(c);
+						textBuffer.AddChar(c);
 					}
 					else if(lastWasSpace)
 					{ /* previous character is a space; trim */
@@ -1267,16 +1267,16 @@ namespace Asn1Codec
 					}
 					else
 					{
-						textBuffer._ZbB(' ');
+						textBuffer.AddChar(' ');
 					}
 
 					lastWasSpace = true;
 					continue;
 				}
 
-				textBuffer._ZbB(c);
+				textBuffer.AddChar(c);
 				lastWasSpace = false;
-				htmlBuffer._ZbB(c);
+				htmlBuffer.AddChar(c);
 			}
 		} // CreateFolder
 		private static char LastChar(TextBuilder e)
@@ -1305,10 +1305,10 @@ namespace Asn1Codec
 			{
 				char last = CodecUtilities.CharAtBuilder(textBuffer, textBuffer._2JA - 1);
 				if((last != ' ') && (last != '\n'))
-					textBuffer._ZbB(' ');
+					textBuffer.AddChar(' ');
 			}
 
-			htmlBuffer._IPc(e);
+			htmlBuffer.Add(e);
 		} // ListItems
 
 		// Maps an entity name to its marker character.
@@ -1351,7 +1351,7 @@ namespace Asn1Codec
 			bool isBody = CodecUtilities.EqualsIgnoreCase(tagName, "BODY");
 			bool isBase = CodecUtilities.EqualsIgnoreCase(tagName, "BASE");
 
-			htmlBuffer._IPc("<")._IPc(tagName);
+			htmlBuffer.Add("<").Add(tagName);
 
 			if(CodecUtilities.EqualsIgnoreCase(tagName, "PRE"))
 			{
@@ -1374,7 +1374,7 @@ namespace Asn1Codec
 					value = CodecUtilities.SubstringFrom(value, 8);
 				}
 
-				htmlBuffer._IPc(" " + name);
+				htmlBuffer.Add(" " + name);
 
 				if(value.Length > 0)
 				{
@@ -1393,7 +1393,7 @@ namespace Asn1Codec
 					// character.
 					char quote = value.IndexOf("\"") > 0 ? '\'' : '"';
 
-					htmlBuffer._IPc("=" + quote);
+					htmlBuffer.Add("=" + quote);
 
 					if(isImg && !isAbsolute && CodecUtilities.EqualsIgnoreCase(name, "SRC") == true)
 					{
@@ -1408,34 +1408,34 @@ namespace Asn1Codec
 								}
 								else
 								{
-									htmlBuffer._IPc("cid:" + cid);
+									htmlBuffer.Add("cid:" + cid);
 								}
 
 							}
 							else
 							{
-								htmlBuffer._IPc(value);
+								htmlBuffer.Add(value);
 							}
 
 						}
 						else
 						{
-							htmlBuffer._IPc("cid:" + AddImage(-1, CombinePaths(this.baseHref, value)));
+							htmlBuffer.Add("cid:" + AddImage(-1, CombinePaths(this.baseHref, value)));
 						}
 					}
 					else if(isLink && !isAbsolute && CodecUtilities.EqualsIgnoreCase(name, "HREF") == true && value[0] != '/')
 					{
-						htmlBuffer._IPc("cid:" + AddStylesheet(-1, CombinePaths(this.baseHref, value)));
+						htmlBuffer.Add("cid:" + AddStylesheet(-1, CombinePaths(this.baseHref, value)));
 					}
 					else if(isBody && !isAbsolute && CodecUtilities.EqualsIgnoreCase(name, "BACKGROUND") == true)
 					{
 						if(IsImageFile(value) == true)
 						{
-							htmlBuffer._IPc("cid:" + AddImage(-1, CombinePaths(this.baseHref, value)));
+							htmlBuffer.Add("cid:" + AddImage(-1, CombinePaths(this.baseHref, value)));
 						}
 						else
 						{
-							htmlBuffer._IPc("cid:" + AddStylesheet(-1, CombinePaths(this.baseHref, value)));
+							htmlBuffer.Add("cid:" + AddStylesheet(-1, CombinePaths(this.baseHref, value)));
 						}
 
 					}
@@ -1444,7 +1444,7 @@ namespace Asn1Codec
 						// BASE applies only to attributes parsed after it, so resources that
 						// appear earlier are resolved without it.
 						this.baseHref = value;
-						htmlBuffer._IPc(value);
+						htmlBuffer.Add(value);
 
 					}
 					else
@@ -1455,47 +1455,47 @@ namespace Asn1Codec
 							switch(chars[j])
 							{
 								case LtMarker:
-									htmlBuffer._IPc("&lt;");
+									htmlBuffer.Add("&lt;");
 									continue;
 								case GtMarker:
-									htmlBuffer._IPc("&gt;");
+									htmlBuffer.Add("&gt;");
 									continue;
 								case AmpMarker:
-									htmlBuffer._IPc("&amp;");
+									htmlBuffer.Add("&amp;");
 									continue;
 								case NbspMarker:
-									htmlBuffer._IPc("&nbsp;");
+									htmlBuffer.Add("&nbsp;");
 									continue;
 								case QuotMarker:
-									htmlBuffer._IPc("&quot;");
+									htmlBuffer.Add("&quot;");
 									continue;
 							}
 
-							htmlBuffer._ZbB(chars[j]);
+							htmlBuffer.AddChar(chars[j]);
 						}
 					}
 
-					htmlBuffer._ZbB(quote);
+					htmlBuffer.AddChar(quote);
 				}
 			}
 
-			htmlBuffer._IPc(">");
+			htmlBuffer.Add(">");
 
 			// Only insert a little bit of whitespace to the plain text.
 			if(CodecUtilities.EqualsIgnoreCase(tagName, "P"))
 			{
 				// Paragraph starts add a blank line. Other block tags add _VhC, and list and cell
 				// tags also add a two-space indent.
-				textBuffer._IPc("\r\n\r\n");
+				textBuffer.Add("\r\n\r\n");
 			}
 			else if(CodecUtilities.EqualsIgnoreCase(tagName, "BR") || CodecUtilities.EqualsIgnoreCase(tagName, "LI") || CodecUtilities.EqualsIgnoreCase(tagName, "DT") || CodecUtilities.EqualsIgnoreCase(tagName, "DD") || CodecUtilities.EqualsIgnoreCase(tagName, "UL") || CodecUtilities.EqualsIgnoreCase(tagName, "H1") || CodecUtilities.EqualsIgnoreCase(tagName, "H2") || CodecUtilities.EqualsIgnoreCase(tagName, "H3") || CodecUtilities.EqualsIgnoreCase(tagName, "H4") || CodecUtilities.EqualsIgnoreCase(tagName, "H5") || CodecUtilities.EqualsIgnoreCase(tagName, "H6") || CodecUtilities.EqualsIgnoreCase(tagName, "H7") || CodecUtilities.EqualsIgnoreCase(tagName, "H8") || CodecUtilities.EqualsIgnoreCase(tagName, "H9") || CodecUtilities.EqualsIgnoreCase(tagName, "DIV") || CodecUtilities.EqualsIgnoreCase(tagName, "OL") || CodecUtilities.EqualsIgnoreCase(tagName, "TR"))
 			{
-				textBuffer._IPc(_VhC);
+				textBuffer.Add(_VhC);
 			}
 
 			if(CodecUtilities.EqualsIgnoreCase(tagName, "TD") || CodecUtilities.EqualsIgnoreCase(tagName, "TH") || CodecUtilities.EqualsIgnoreCase(tagName, "LI") || CodecUtilities.EqualsIgnoreCase(tagName, "DT") || CodecUtilities.EqualsIgnoreCase(tagName, "DD"))
 			{
-				textBuffer._IPc("  ");
+				textBuffer.Add("  ");
 			}
 
 		} // CopyItem
@@ -1516,20 +1516,20 @@ namespace Asn1Codec
 
 			if(!isEmpty)
 			{
-				htmlBuffer._IPc("</" + tagName + ">");
+				htmlBuffer.Add("</" + tagName + ">");
 			}
 		} // Upload
 
 		// --------
 		public void GoToParent(string e)
 		{
-			htmlBuffer._IPc("<?" + e + ">");
+			htmlBuffer.Add("<?" + e + ">");
 		} // GoToParent
 
 		// --------
 		public void DeleteFolder(string e)
 		{
-			htmlBuffer._IPc("<!--" + e + "-->");
+			htmlBuffer.Add("<!--" + e + "-->");
 		} // DeleteFolder
 
 		// --------
@@ -1540,12 +1540,12 @@ namespace Asn1Codec
 			if(e.ToLower(CultureInfo.InvariantCulture).StartsWith("if") || CodecUtilities.EqualsIgnoreCase(e, "endif") == true)
 			{
 				// check if it's an "endif" or an "if" clause
-				htmlBuffer._IPc("<![" + e + "]>");
+				htmlBuffer.Add("<![" + e + "]>");
 
 			}
 			else
 			{
-				htmlBuffer._IPc("<![ " + e + " [" + o + "]]>");
+				htmlBuffer.Add("<![ " + e + " [" + o + "]]>");
 
 			}
 
@@ -1554,7 +1554,7 @@ namespace Asn1Codec
 		// --------
 		public void ChangeFolder(string e)
 		{
-			htmlBuffer._IPc("<!" + e + ">");
+			htmlBuffer.Add("<!" + e + ">");
 		} // ChangeFolder
 
 		private bool IsImageFile(string e)

@@ -29,11 +29,11 @@ internal class PathIterator {
         if (arrayExpression == null || !HasNext()) {
             return null;
         }
-        return (String) arrayExpression._rcB(self++);
+        return (String) arrayExpression.At(self++);
     }
 
     public bool HasNext() {
-        return arrayExpression != null && self < arrayExpression._PX();
+        return arrayExpression != null && self < arrayExpression.Length();
     }
 
     /// <summary>

@@ -658,20 +658,20 @@ namespace Asn1Codec
 
             LoadSlots();
 
-            for (int i = 0; i < slotIds._PX(); i++)
+            for (int i = 0; i < slotIds.Length(); i++)
             {
                 try
                 {
                     // SetSlotId clears the login and the per-slot state, so each slot is logged
                     // into on its own.
-                    SetSlotId((int)slotIds._rcB(i));
+                    SetSlotId((int)slotIds.At(i));
                     Login(password);
 
                     LoadKeysAndCertificates();
 
                     // The certificates are copied out before the finally block runs, because
                     // Logout clears the certificates list.
-                    list._qvB(certificates);
+                    list.AddAll(certificates);
 
                     // Errors on a slot, such as a wrong PIN or no token, are swallowed, so one bad
                     // slot does not end the scan of the rest.
@@ -1520,7 +1520,7 @@ namespace Asn1Codec
             }
             else
             {
-                Certificate2 key = (Certificate2)certificates._rcB(keyIndex);
+                Certificate2 key = (Certificate2)certificates.At(keyIndex);
                 ulong pubK = (ulong)SystemUtil.GetDictionaryValue(key.GetAttributes(), "PKCS11_PUBLIC_KEY_HANDLE");
                 // Handles are stored as ulong, and 0 is never a valid PKCS#11 object handle, so >
                 // 0 means present.
@@ -1544,7 +1544,7 @@ namespace Asn1Codec
             if (certIndex < 0 || certIndex >= certificates.Count) {
                 throw new MailException(202, "Invalid certificate index");
             } else {
-                ulong hPubKey = (ulong)SystemUtil.GetDictionaryValue(((Certificate2)certificates._rcB(certIndex)).GetAttributes(), "PKCS11_PUBLIC_KEY_HANDLE");
+                ulong hPubKey = (ulong)SystemUtil.GetDictionaryValue(((Certificate2)certificates.At(certIndex)).GetAttributes(), "PKCS11_PUBLIC_KEY_HANDLE");
                 if (hPubKey > 0) {
                     DestroyObject((long)hPubKey);
                 }
@@ -2769,12 +2769,12 @@ namespace Asn1Codec
 
         private ulong GetPrivateKeyHandle(int index)
         {
-            if (index >= certificates._PX())
+            if (index >= certificates.Length())
             {
                 throw new MailException(202, "CurrentKey is out of the Certificate's boundary");
             }
 
-            ulong rtn = (ulong)SystemUtil.GetDictionaryValue(((Certificate2)certificates._rcB(index)).GetAttributes(), "PKCS11_PRIVATE_KEY_HANDLE");
+            ulong rtn = (ulong)SystemUtil.GetDictionaryValue(((Certificate2)certificates.At(index)).GetAttributes(), "PKCS11_PRIVATE_KEY_HANDLE");
             if (rtn == 0)
             {
                 throw new MailException(202, "No private key is available for the current key");
@@ -2785,12 +2785,12 @@ namespace Asn1Codec
 
         private ulong GetPublicKeyHandle(int index)
         {
-            if (index >= certificates._PX())
+            if (index >= certificates.Length())
             {
                 throw new MailException(202, "CurrentKey is out of the Certificate's boundary");
             }
 
-            ulong rtn = (ulong)SystemUtil.GetDictionaryValue(((Certificate2)certificates._rcB(index)).GetAttributes(), "PKCS11_PUBLIC_KEY_HANDLE");
+            ulong rtn = (ulong)SystemUtil.GetDictionaryValue(((Certificate2)certificates.At(index)).GetAttributes(), "PKCS11_PUBLIC_KEY_HANDLE");
             if (rtn == 0)
             {
                 throw new MailException(202, "No public key is available for the current key");
@@ -2805,12 +2805,12 @@ namespace Asn1Codec
         /// </summary>
         private ulong GetKeyHandle(int index)
         {
-            if (index < 0 || index >= certificates._PX())
+            if (index < 0 || index >= certificates.Length())
             {
                 throw new MailException(202, "CurrentKey is out of the Certificate's boundary");
             }
 
-            Certificate2 key = (Certificate2)certificates._rcB(index);
+            Certificate2 key = (Certificate2)certificates.At(index);
             ulong rtn = (ulong)SystemUtil.GetDictionaryValue(key.GetAttributes(), "PKCS11_PRIVATE_KEY_HANDLE");
             if (rtn > 0)
             {

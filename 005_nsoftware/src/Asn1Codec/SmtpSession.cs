@@ -572,10 +572,10 @@ namespace Asn1Codec{
 				TextBuilder builder = new TextBuilder();
 				string to = GetToAddresses();
 				if(to.Length > 0) {
-					builder._IPc(FormatHeader("To: ", to, true) + _VhC);
+					builder.Add(FormatHeader("To: ", to, true) + _VhC);
 				}
 				if(fromAddress.Length > 0) {
-					builder._IPc(FormatHeader("From: ", fromAddress, true) + _VhC);
+					builder.Add(FormatHeader("From: ", fromAddress, true) + _VhC);
 				}
 				if(TextEncoder.GetEncodingName().Length > 0) {
 					int contentTypeIndex = GetOtherHeaders().ToLower().IndexOf("content-type:");
@@ -584,14 +584,14 @@ namespace Asn1Codec{
 					// count.
 					if(contentTypeIndex == -1 || (contentTypeIndex > 0 && GetOtherHeaders().LastIndexOf(_VhC, contentTypeIndex) + 2 != contentTypeIndex )) {
 						// There is no Content-Type in the other headers.
-						builder._IPc(FormatHeader("Content-Type: ", "text/plain; charset=" + TextEncoder.GetEncodingName(), false) + _VhC);
+						builder.Add(FormatHeader("Content-Type: ", "text/plain; charset=" + TextEncoder.GetEncodingName(), false) + _VhC);
 					}
 				}
 				if(subject.Length > 0) {
-					builder._IPc(FormatHeader("Subject: ",subject,true) + _VhC);
+					builder.Add(FormatHeader("Subject: ",subject,true) + _VhC);
 				}
 				if(replyTo.Length > 0) {
-					builder._IPc(FormatHeader("Reply-To: ",replyTo,true) + _VhC);
+					builder.Add(FormatHeader("Reply-To: ",replyTo,true) + _VhC);
 				}
 				
 					string dateValue = "";
@@ -607,7 +607,7 @@ namespace Asn1Codec{
 					dateValue = dateHeader;
 				}
 				if(dateValue.Length > 0) {
-					builder._IPc(FormatHeader("Date: ",dateValue,false) + _VhC);
+					builder.Add(FormatHeader("Date: ",dateValue,false) + _VhC);
 				}
 					
 					string id = "";
@@ -622,56 +622,56 @@ namespace Asn1Codec{
 					id = messageId;
 				}
 				if(id.Length>0) {
-					builder._IPc(FormatHeader("Message-Id: ",id,false) + _VhC);
+					builder.Add(FormatHeader("Message-Id: ",id,false) + _VhC);
 				}
 				string cc = GetCcAddresses();
 				if(cc.Length > 0) {
-				  	builder._IPc(FormatHeader("Cc: ", cc,true) + _VhC);
+				  	builder.Add(FormatHeader("Cc: ", cc,true) + _VhC);
 				}
 				if(returnReceiptTo.Length > 0) {
-					builder._IPc("Return-Receipt-To: " + returnReceiptTo + _VhC);
+					builder.Add("Return-Receipt-To: " + returnReceiptTo + _VhC);
 				}
 				if(dispositionNotificationTo.Length > 0) {
-					builder._IPc("Disposition-Notification-To: " + dispositionNotificationTo + _VhC);
+					builder.Add("Disposition-Notification-To: " + dispositionNotificationTo + _VhC);
 				}
 				switch(priority) {
 					case 1:
-						builder._IPc("Priority: Normal\r\n");
+						builder.Add("Priority: Normal\r\n");
 						break;
 					case 2:
-						builder._IPc("Priority: Urgent\r\n");
+						builder.Add("Priority: Urgent\r\n");
 						break;
 					case 3:
-						builder._IPc("Priority: Non-Urgent\r\n");
+						builder.Add("Priority: Non-Urgent\r\n");
 						break;
 				}
 				switch(importance) {
 					case 1:
-						builder._IPc("Importance: High\r\n");
+						builder.Add("Importance: High\r\n");
 						break;
 					case 2:
-						builder._IPc("Importance: Normal\r\n");
+						builder.Add("Importance: Normal\r\n");
 						break;
 					case 3:
-						builder._IPc("Importance: Low\r\n");
+						builder.Add("Importance: Low\r\n");
 						break;
 				}
 				switch(sensitivity) {
 					case 1:
-						builder._IPc("Sensitivity: Personal\r\n");
+						builder.Add("Sensitivity: Personal\r\n");
 						break;
 					case 2:
-						builder._IPc("Sensitivity: Private\r\n");
+						builder.Add("Sensitivity: Private\r\n");
 						break;
 					case 3:
-						builder._IPc("Sensitivity: Company-Confidential\r\n");
+						builder.Add("Sensitivity: Company-Confidential\r\n");
 						break;
 				}
 				if(GetOtherHeaders().Length > 0) {
-					builder._IPc(GetOtherHeaders());
+					builder.Add(GetOtherHeaders());
 				}
 				// The string contains the full header.
-				 headersString = builder._1KB();
+				 headersString = builder.Result();
 				 headers = ParseHeaders(headersString);
 
 			}
@@ -683,7 +683,7 @@ namespace Asn1Codec{
 				throw new MailException(MissingSenderCode,"Please specify a sender (From).");
 			}
 			bool hasTo = false;
-			for(int i = 0; i < recipients._PX(); i++) {
+			for(int i = 0; i < recipients.Length(); i++) {
 				if(GetRecipient(i).GetKind() == 0) {
 					hasTo = true;
 					break;
@@ -700,7 +700,7 @@ namespace Asn1Codec{
 			// The envelope sender is the return path when set, otherwise From; only the part
 			// inside angle brackets is used, capped at 256 characters.
 			SendCommandWithStream(verb + " FROM:<" + ExtractAddress(returnPath.Length > 0 ? returnPath : fromAddress) + ">", queueStream);
-			for (int i = 0; i < recipients._PX(); i++) {
+			for (int i = 0; i < recipients.Length(); i++) {
 				NamedAddress recipient = GetRecipient(i);
 				// Recipients with an empty address are skipped, which is how Bcc stays out of the
 				// headers yet still gets a RCPT command.
@@ -1022,14 +1022,14 @@ namespace Asn1Codec{
 		}
 		public NamedAddress GetRecipient(int index) {
 			EnsureRecipient(index);
-			return (NamedAddress)(recipients._Bwb(index));
+			return (NamedAddress)(recipients.ObjectAt(index));
 		}
 		internal void EnsureRecipient(int index) {
-			if(index < 0 || index >= recipients._PX()) {
+			if(index < 0 || index >= recipients.Length()) {
 				throw new MailException(202, "Invalid MessageRecipientIndex");
 			}
-			if(recipients._Bwb(index) == null) {
-				recipients._5MB(new NamedAddress(), index);
+			if(recipients.ObjectAt(index) == null) {
+				recipients.Put(new NamedAddress(), index);
 			}
 		}
 		public ObjectList GetRecipients() {

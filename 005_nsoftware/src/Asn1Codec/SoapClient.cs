@@ -154,8 +154,8 @@ using Support;
 		}
 
 		public string GetParameterValue(String name) {
-			for (int  i = 0; i<parameters._PX(); i++) {
-				SoapParameter  parameter = (SoapParameter )(parameters._Bwb(i));
+			for (int  i = 0; i<parameters.Length(); i++) {
+				SoapParameter  parameter = (SoapParameter )(parameters.ObjectAt(i));
 				if (parameter.GetName().Equals(name)) {
 					return parameter.GetValue();
 				}
@@ -253,7 +253,7 @@ using Support;
 		}
 
 		public int GetParameterCount() {
-			return parameters._PX();
+			return parameters.Length();
 		}
 
 		private void SetParameterCount(int count) {
@@ -261,7 +261,7 @@ using Support;
 				throw (new MailException(202, "SOAPParamCount must be greater than or equal to 0."));
 			}
 
-			parameters._cO(count);
+			parameters.Resize(count);
 		}
 
 		public void AddParameterObject(SoapParameter parameter) {
@@ -273,7 +273,7 @@ using Support;
 		}
 
 		public void RemoveParameter(int index) {
-			parameters._RG(index);
+			parameters.RemoveElementAt(index);
 		}
 
 		public bool HasNamespace(String path) {
@@ -285,11 +285,11 @@ using Support;
 		}
 
 		public string GetFirstParameterValue() {
-			if ((parameters._PX()) == 0) {
+			if ((parameters.Length()) == 0) {
 				return "";
 			}
 
-			SoapParameter  parameter = (SoapParameter )(parameters._Bwb(0));
+			SoapParameter  parameter = (SoapParameter )(parameters.ObjectAt(0));
 			if (parameter == null) {
 				return "";
 			}
@@ -470,34 +470,34 @@ using Support;
 					case '\r' :
 					case ' ' :
 					{
-							builder._ZbB(c);
+							builder.AddChar(c);
 							break;
 						}
 
 					case '<' :
 					{
-							builder._IPc("&lt;");
+							builder.Add("&lt;");
 							break;
 						}
 
 					case '>' :
 					{
-							builder._IPc("&gt;");
+							builder.Add("&gt;");
 							break;
 						}
 
 					case '&' :
 					{
-							builder._IPc("&amp;");
+							builder.Add("&amp;");
 							break;
 						}
 
 					case '"' :
 					{
 							if (escapeQuotes) {
-								builder._IPc("&quot;");
+								builder.Add("&quot;");
 							} else {
-							builder._ZbB(c);
+							builder.AddChar(c);
 							}
 
 							break;
@@ -505,14 +505,14 @@ using Support;
 
 					default :
 					{
-							builder._ZbB(c);
+							builder.AddChar(c);
 							break;
 						}
 
 				}
 			}
 
-			return builder._1KB();
+			return builder.Result();
 		}
 
 		private void PerformAction(int action) {
@@ -637,7 +637,7 @@ using Support;
 			// The SOAPAction header is sent only for version 0; version 1 carries the action in
 			// the content type.
 			if (GetSoapVersion() == 0) {
-				headers._IPc("SOAPAction: " + soapAction + _VhC);
+				headers.Add("SOAPAction: " + soapAction + _VhC);
 			}
 		}
 
@@ -647,8 +647,8 @@ using Support;
 		/// </summary>
 		private string GetEnvelopePrefix() {
 			String envelopeUri = GetEnvelopeNamespace();
-			for (int i = 0; i<GetNamespaces()._PX(); i++) {
-				NamespaceNode  ns = (NamespaceNode )(GetNamespaces()._rcB(i));
+			for (int i = 0; i<GetNamespaces().Length(); i++) {
+				NamespaceNode  ns = (NamespaceNode )(GetNamespaces().At(i));
 				if (CodecUtilities.EqualsIgnoreCase(envelopeUri, ns.GetNamespaceUri())) {
 					return ns.GetPrefix();
 				}
@@ -726,8 +726,8 @@ using Support;
 			}
 
 			buffer._wpA(">");
-			for (int index = 0; index<parameters._PX(); index++) {
-				SoapParameter  parameter = (SoapParameter )(parameters._Bwb(index));
+			for (int index = 0; index<parameters.Length(); index++) {
+				SoapParameter  parameter = (SoapParameter )(parameters.ObjectAt(index));
 				if (parameter!=null) {
 					String name = parameter.GetName();
 					if (name==null) {
@@ -820,14 +820,14 @@ using Support;
 				for (int j = 0; j<xmlReader._69b._PX(); j++) {
 					PrefixedAttribute  attribute = (PrefixedAttribute )(xmlReader._69b._Bwb(j));
 					if (!first) {
-						attributes._ZbB(' ');
+						attributes.AddChar(' ');
 					}
 
-					attributes._IPc(attribute.GetLocalName())._IPc("=\"")._IPc(attribute.GetValue())._IPc("\"");
+					attributes.Add(attribute.GetLocalName()).Add("=\"").Add(attribute.GetValue()).Add("\"");
 					first = false;
 				}
 
-				parameters.Add(new SoapParameter(xmlReader._8g(), xmlReader._Hnb(), attributes._1KB()));
+				parameters.Add(new SoapParameter(xmlReader._8g(), xmlReader._Hnb(), attributes.Result()));
 			}
 		}
 

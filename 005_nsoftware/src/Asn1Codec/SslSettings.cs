@@ -76,7 +76,7 @@ using Support;
 		}
 
 		public string GetLog() {
-			return log._1KB();
+			return log.Result();
 		}
 
 		public virtual void FireSSLServerAuthentication(byte[] certEncoded, String subject, String issuer, String status, bool[] accept) {
@@ -126,7 +126,7 @@ using Support;
 		}
 
 		public virtual void FireSSLStatus(String status) {
-			log._IPc(status + "\r\n");
+			log.Add(status + "\r\n");
 		}
 	}
 

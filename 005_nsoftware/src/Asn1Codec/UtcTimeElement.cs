@@ -189,13 +189,13 @@ namespace Asn1Codec
 
 		public int GetChildCount()
 		{
-			return children._PX();
+			return children.Length();
 		}
 
 		// return n'th child TLV from the list
 		public Asn1Encoder GetChild(int n)
 		{
-			return (Asn1Encoder)children._rcB(n);
+			return (Asn1Encoder)children.At(n);
 		}
 
 		protected internal override int DecodeContents(byte[] data, int len)
@@ -204,7 +204,7 @@ namespace Asn1Codec
 			{
 				Asn1Encoder tlv;
 
-				int numChilds = children._PX();
+				int numChilds = children.Length();
 
 				// If the last child is still incomplete from an earlier call, decoding resumes
 				// into it instead of starting a new child, so partial buffers can be fed in
@@ -298,11 +298,11 @@ namespace Asn1Codec
 		/// </summary>
 		private static byte[] Lookup(byte[] value, Support.ObjectList keys, Support.ObjectList values)
 		{
-			for (int i = 0; i < keys._PX(); i++)
+			for (int i = 0; i < keys.Length(); i++)
 			{
-				if (ByteBuffer._aOC(value, (byte[])keys._Bwb(i)) == true)
+				if (ByteBuffer._aOC(value, (byte[])keys.ObjectAt(i)) == true)
 				{
-					return (byte[])values._Bwb(i);
+					return (byte[])values.ObjectAt(i);
 				}
 			}
 
@@ -316,8 +316,8 @@ namespace Asn1Codec
 		/// </summary>
 		internal void AddEncodingMapping(byte[] t, byte[] id)
 		{
-			encodingKeys._rUc(t);
-			encodingValues._rUc(id);
+			encodingKeys.Append(t);
+			encodingValues.Append(id);
 		}
 
 		internal byte[] MapEncoding(byte[] t)
@@ -327,8 +327,8 @@ namespace Asn1Codec
 
 		internal void AddDecodingMapping(byte[] t, byte[] id)
 		{
-			decodingKeys._rUc(t);
-			decodingValues._rUc(id);
+			decodingKeys.Append(t);
+			decodingValues.Append(id);
 		}
 
 		internal byte[] MapDecoding(byte[] t)

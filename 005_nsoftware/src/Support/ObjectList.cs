@@ -41,7 +41,7 @@ namespace Support
 			items.Add(item);
 		}
 
-		public void _rUc(object item)
+		public void Append(object item)
 		{
 			items.Add(item);
 		}
@@ -54,7 +54,7 @@ namespace Support
 		/// <summary>
 		/// Appends every element of the other list.
 		/// </summary>
-		public void _qvB(ObjectList other)
+		public void AddAll(ObjectList other)
 		{
 			items.AddRange(other.items);
 		}
@@ -74,7 +74,7 @@ namespace Support
 			return items.Count;
 		}
 
-		public int _PX()
+		public int Length()
 		{
 			return items.Count;
 		}
@@ -114,12 +114,12 @@ namespace Support
 			return items[index];
 		}
 
-		public object _rcB(int index)
+		public object At(int index)
 		{
 			return items[index];
 		}
 
-		public object _Bwb(int index)
+		public object ObjectAt(int index)
 		{
 			return items[index];
 		}
@@ -142,7 +142,7 @@ namespace Support
 			return items.Count == 0 ? null : items[items.Count - 1];
 		}
 
-		public object _Yo()
+		public object Last()
 		{
 			return items[items.Count - 1];
 		}
@@ -157,7 +157,7 @@ namespace Support
 			items[index] = item;
 		}
 
-		public void _5MB(object item, int index)
+		public void Put(object item, int index)
 		{
 			items[index] = item;
 		}
@@ -187,7 +187,7 @@ namespace Support
 			}
 		}
 
-		public void _cO(int size)
+		public void Resize(int size)
 		{
 			SetSize(size);
 		}
@@ -202,7 +202,7 @@ namespace Support
 			items.Insert(index, item);
 		}
 
-		public void _y3(object item, int index)
+		public void InsertItem(object item, int index)
 		{
 			items.Insert(index, item);
 		}
@@ -230,7 +230,7 @@ namespace Support
 			items.Remove(item);
 		}
 
-		public void _RG(int index)
+		public void RemoveElementAt(int index)
 		{
 			items.RemoveAt(index);
 		}

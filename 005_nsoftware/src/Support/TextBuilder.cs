@@ -58,7 +58,7 @@ namespace Support
 			return this;
 		}
 
-		public TextBuilder _IPc(string value)
+		public TextBuilder Add(string value)
 		{
 			return Append(value);
 		}
@@ -78,7 +78,7 @@ namespace Support
 			return Append(value);
 		}
 
-		public TextBuilder _ZbB(char value)
+		public TextBuilder AddChar(char value)
 		{
 			return Append(value);
 		}
@@ -110,7 +110,7 @@ namespace Support
 			return this;
 		}
 
-		public char _v1A(int index)
+		public char CharAt(int index)
 		{
 			return text[index];
 		}
@@ -125,12 +125,12 @@ namespace Support
 			text[index] = value;
 		}
 
-		public TextBuilder _SGB(int value)
+		public TextBuilder AddNumber(int value)
 		{
 			return AppendNumber(value);
 		}
 
-		public string _vN(int start, int count)
+		public string Substring(int start, int count)
 		{
 			return text.ToString(start, count);
 		}
@@ -166,7 +166,7 @@ namespace Support
 			return text.ToString();
 		}
 
-		public string _1KB()
+		public string Result()
 		{
 			return text.ToString();
 		}
