@@ -98,7 +98,7 @@ namespace Asn1Codec {
     /// </summary>
     public static bool TryDecodeScaledPoint(ref ScaledBlocks point, byte[] encoded) {
       if (encoded.Length < 32) {
-        throw new InvalidPaddingException(_oCC);
+        throw new InvalidPaddingException(InvalidBufferLengthMessage);
       }
       BigInteger y = Scalar32(encoded) & ((BigInteger.One << 255) - 1);
       if (y >= Prime25519) {
@@ -144,7 +144,7 @@ namespace Asn1Codec {
     /// <summary>X25519 (RFC 7748) of the scalar and the peer's u-coordinate; an all-zero result is refused.</summary>
     public static void ScalarMultiplyX25519(byte[] scalar, byte[] peerPublic, byte[] output) {
       if (scalar.Length != 32 || peerPublic.Length != 32 || output.Length != 32) {
-        throw new InvalidPaddingException(_oCC);
+        throw new InvalidPaddingException(InvalidBufferLengthMessage);
       }
       Org.BouncyCastle.Math.EC.Rfc7748.X25519.ScalarMult(scalar, 0, peerPublic, 0, output, 0);
       byte nonZero = 0;
@@ -152,7 +152,7 @@ namespace Asn1Codec {
         nonZero |= output[i];
       }
       if (nonZero == 0) {
-        throw new InvalidPaddingException(_Ux);
+        throw new InvalidPaddingException(ZeroSecretMessage);
       }
     }
   }

@@ -16,9 +16,9 @@ namespace Asn1Codec {
     /// <summary>All 28 limb bits set; the mask TryUnpackElement compares against.</summary>
     internal const int _wOC = 0x0FFFFFFF;
 
-    internal const string _oCC = "Invalid buffer length.";
-    internal const string _ywB = "Field element is not reduced.";
-    internal const string _Ux = "The shared secret is zero.";
+    internal const string InvalidBufferLengthMessage = "Invalid buffer length.";
+    internal const string NotReducedMessage = "Field element is not reduced.";
+    internal const string ZeroSecretMessage = "The shared secret is zero.";
 
     internal static readonly BigInteger FieldPrime = (BigInteger.One << 448) - (BigInteger.One << 224) - 1;
 
@@ -53,90 +53,90 @@ namespace Asn1Codec {
     }
 
     /// <summary>Copy: r = a.</summary>
-    internal static void _suc(ref Word16Set r, Word16Set a) {
+    internal static void Copy(ref Word16Set r, Word16Set a) {
       SetInteger(r, ToInteger(a));
     }
 
     /// <summary>Product: r = a * b.</summary>
-    internal static void _qwA(ref Word16Set r, Word16Set a, Word16Set b) {
+    internal static void Multiply(ref Word16Set r, Word16Set a, Word16Set b) {
       SetInteger(r, ToInteger(a) * ToInteger(b));
     }
 
     /// <summary>Square: r = a^2.</summary>
-    internal static void _GYA(ref Word16Set r, Word16Set a) {
+    internal static void Square(ref Word16Set r, Word16Set a) {
       BigInteger value = ToInteger(a);
       SetInteger(r, value * value);
     }
 
     /// <summary>Sum: r = a + b.</summary>
-    internal static void _yEC(ref Word16Set r, Word16Set a, Word16Set b) {
+    internal static void Add(ref Word16Set r, Word16Set a, Word16Set b) {
       SetInteger(r, ToInteger(a) + ToInteger(b));
     }
 
     /// <summary>Difference: r = a - b.</summary>
-    internal static void _ddB(ref Word16Set r, Word16Set a, Word16Set b) {
+    internal static void Subtract(ref Word16Set r, Word16Set a, Word16Set b) {
       SetInteger(r, ToInteger(a) - ToInteger(b));
     }
 
     /// <summary>Negation: r = -a.</summary>
-    internal static void _QAb(ref Word16Set r, Word16Set a) {
+    internal static void Negate(ref Word16Set r, Word16Set a) {
       SetInteger(r, -ToInteger(a));
     }
 
     /// <summary>Product with a small word: r = a * w.</summary>
-    internal static void _F1c(ref Word16Set r, Word16Set a, uint w) {
+    internal static void MultiplyWord(ref Word16Set r, Word16Set a, uint w) {
       SetInteger(r, ToInteger(a) * w);
     }
 
     /// <summary>Adds a small word in place: r = r + w.</summary>
-    internal static void _ibC(ref Word16Set r, uint w) {
+    internal static void AddWord(ref Word16Set r, uint w) {
       SetInteger(r, ToInteger(r) + w);
     }
 
     /// <summary>Subtracts a small word in place: r = r - w.</summary>
-    internal static void _MfC(ref Word16Set r, uint w) {
+    internal static void SubtractWord(ref Word16Set r, uint w) {
       SetInteger(r, ToInteger(r) - w);
     }
 
     /// <summary>Sets a to the small word w.</summary>
-    internal static void _7dC(Word16Set a, uint w) {
+    internal static void SetWord(Word16Set a, uint w) {
       SetInteger(a, w);
     }
 
     /// <summary>Sets a to one.</summary>
-    internal static void _3XA(Word16Set a) {
+    internal static void SetOne(Word16Set a) {
       SetInteger(a, BigInteger.One);
     }
 
     /// <summary>Sets a to zero.</summary>
-    internal static void _VwB(Word16Set a) {
+    internal static void SetZero(Word16Set a) {
       SetInteger(a, BigInteger.Zero);
     }
 
     /// <summary>Inverse: r = a^(p-2), which is 1/a for nonzero a and 0 for zero.</summary>
-    internal static void _34B(ref Word16Set r, Word16Set a) {
+    internal static void Invert(ref Word16Set r, Word16Set a) {
       SetInteger(r, BigInteger.ModPow(ToInteger(a), FieldPrime - 2, FieldPrime));
     }
 
     /// <summary>
     /// Inverse square root: r = a^((p-3)/4), which is 1/sqrt(a) when a is a nonzero square.
     /// </summary>
-    internal static void _0oB(ref Word16Set r, Word16Set a) {
+    internal static void InverseSqrt(ref Word16Set r, Word16Set a) {
       SetInteger(r, BigInteger.ModPow(ToInteger(a), (FieldPrime - 3) / 4, FieldPrime));
     }
 
     /// <summary>Full reduction to the canonical form that EncodeElement packs.</summary>
-    internal static void _mjB(ref Word16Set a) {
+    internal static void Reduce(ref Word16Set a) {
       SetInteger(a, ToInteger(a));
     }
 
     /// <summary>Zero test: -1 when a is 0 mod p, otherwise 0.</summary>
-    internal static int _y9(Word16Set a) {
+    internal static int ZeroMask(Word16Set a) {
       return (ToInteger(a) % FieldPrime).IsZero ? -1 : 0;
     }
 
     /// <summary>Swaps the values of a and b when swap is nonzero.</summary>
-    internal static void _daA(ref Word16Set a, ref Word16Set b, int swap) {
+    internal static void ConditionalSwap(ref Word16Set a, ref Word16Set b, int swap) {
       if (swap != 0) {
         BigInteger first = ToInteger(a);
         SetInteger(a, ToInteger(b));
@@ -145,7 +145,7 @@ namespace Asn1Codec {
     }
 
     /// <summary>Reads the first 56 bytes, little-endian, as fourteen 32-bit words.</summary>
-    internal static void _x7(ref uint[] words, byte[] input) {
+    internal static void ReadWords(ref uint[] words, byte[] input) {
       for (int i = 0; i < ThirdChunkOffset; i++) {
         words[i] = (uint)(input[4 * i] | (input[4 * i + 1] << 8) | (input[4 * i + 2] << 16) | (input[4 * i + 3] << 24));
       }
@@ -155,12 +155,12 @@ namespace Asn1Codec {
     /// Multiplies the Ed448 base point by a little-endian word scalar; the result is in extended
     /// coordinates with Z = 1 (Lane4 and Lane5 repeat x and y, as LoadEdwardsFromPoint2D does).
     /// </summary>
-    internal static void _LDC(WordQuintet result, uint[] scalar) {
+    internal static void MultiplyBasePoint(WordQuintet result, uint[] scalar) {
       BigInteger x, y;
       Ed448Curve.MultiplyBase(WordsToInteger(scalar), out x, out y);
       SetInteger(result.Lane1, x);
       SetInteger(result.Lane2, y);
-      _3XA(result.Lane3);
+      SetOne(result.Lane3);
       SetInteger(result.Lane4, x);
       SetInteger(result.Lane5, y);
     }

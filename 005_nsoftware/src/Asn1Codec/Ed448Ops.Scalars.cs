@@ -68,7 +68,7 @@ namespace Asn1Codec {
 
     /// <summary>point = scalar * B in extended coordinates with Z = 1.</summary>
     public static void ScalarMultiplyBase448(WordQuintet point, uint[] scalar) {
-      _LDC(point, scalar);
+      MultiplyBasePoint(point, scalar);
     }
 
     /// <summary>The cached form of scalar * B, using the low bits of the scalar.</summary>
@@ -76,7 +76,7 @@ namespace Asn1Codec {
       WordQuintet basePoint = new WordQuintet();
       SetInteger(basePoint.Lane1, Ed448Curve.BaseX);
       SetInteger(basePoint.Lane2, Ed448Curve.BaseY);
-      _3XA(basePoint.Lane3);
+      SetOne(basePoint.Lane3);
       SetInteger(basePoint.Lane4, Ed448Curve.BaseX);
       SetInteger(basePoint.Lane5, Ed448Curve.BaseY);
       ToCached(ref result, basePoint);

@@ -9,7 +9,7 @@ namespace Asn1Codec {
     /// </summary>
     public static bool TryUnpackElement(ref Word16Set element, byte[] input) {
       if (input.Length < 56) {
-         throw new InvalidPaddingException(_oCC);
+         throw new InvalidPaddingException(InvalidBufferLengthMessage);
       }
       // Each group of 7 bytes holds exactly 56 bits, split into two 28-bit limbs; example, bytes
       // 0..6 give limbs Word1 (low 28 bits) and Word2 (high 28 bits).
@@ -89,7 +89,7 @@ namespace Asn1Codec {
       // Bits left over after 7 bytes mean the limbs were not fully reduced; this throws rather
       // than truncating silently.
       if (value != 0) {
-         throw new InvalidPaddingException(_ywB);
+         throw new InvalidPaddingException(NotReducedMessage);
       }
     }
 
@@ -100,12 +100,12 @@ namespace Asn1Codec {
     public static void EncodeElement(byte[] output, Word16Set element) {
       Word16Set reduced = new Word16Set();
       if (output.Length < 56) {
-         throw new InvalidPaddingException(_oCC);
+         throw new InvalidPaddingException(InvalidBufferLengthMessage);
       }
-      _suc(ref reduced, element);
+      Copy(ref reduced, element);
       // Reduction must finish before packing, otherwise limbs above 28 bits would overflow a
       // 56-bit chunk and StoreChunk would throw.
-      _mjB(ref reduced);
+      Reduce(ref reduced);
       ulong chunk = reduced.Word1 + (((ulong)reduced.Word2) << 28);
       StoreChunk(output, chunk, 0);
       chunk = reduced.Word3 + (((ulong)reduced.Word4) << 28);
@@ -143,27 +143,27 @@ namespace Asn1Codec {
          return;
       }
       if (count == 1) {
-         _34B(ref results[0], inputs[0]);
+         Invert(ref results[0], inputs[0]);
          return;
       }
       // results[i] holds the product of inputs[0..i-1]; for count 3, results[1]=a, results[2]=a*b.
-      _suc(ref results[1], inputs[0]);
+      Copy(ref results[1], inputs[0]);
       int i;
       for (i = 1; i <= count - 2; i++) {
-         _qwA(ref results[i + 1], results[i], inputs[i]);
+         Multiply(ref results[i + 1], results[i], inputs[i]);
       }
       // results[0] temporarily holds the product of all inputs so one inversion covers the whole
       // batch.
-      _qwA(ref results[0], results[count - 1], inputs[count - 1]);
-      _34B(ref temp, results[0]);
-      _suc(ref results[0], temp);
+      Multiply(ref results[0], results[count - 1], inputs[count - 1]);
+      Invert(ref temp, results[0]);
+      Copy(ref results[0], temp);
       // Walks backward: each step multiplies the inverse of the running product by the prefix to
       // get one inverse, then folds inputs[i] into the running inverse so it drops that factor.
       for (i = count - 1; i >= 1; i--) {
-         _qwA(ref temp, results[i], results[0]);
-         _suc(ref results[i], temp);
-         _qwA(ref temp, results[0], inputs[i]);
-         _suc(ref results[0], temp);
+         Multiply(ref temp, results[i], results[0]);
+         Copy(ref results[i], temp);
+         Multiply(ref temp, results[0], inputs[i]);
+         Copy(ref results[0], temp);
       }
     }
 
@@ -173,7 +173,7 @@ namespace Asn1Codec {
     /// </summary>
     public static void ComputeSharedSecret(byte[] scalar, byte[] peerPublic, byte[] output) {
       if (scalar.Length != 56 || peerPublic.Length != 56 || output.Length != 56) {
-         throw new InvalidPaddingException(_oCC);
+         throw new InvalidPaddingException(InvalidBufferLengthMessage);
       }
       int i, t, swap, bit;
       byte[] clamped = new byte[56];
@@ -189,13 +189,13 @@ namespace Asn1Codec {
       TryUnpackElement(ref u, peerPublic);
       Word16Set x2 = new Word16Set();
       // The ladder starts at (x2:z2) = (1:0), the point at infinity, and (x3:z3) = (u:1).
-      _3XA(x2);
+      SetOne(x2);
       Word16Set z2 = new Word16Set();
-      _VwB(z2);
+      SetZero(z2);
       Word16Set x3 = new Word16Set();
-      _suc(ref x3, u);
+      Copy(ref x3, u);
       Word16Set z3 = new Word16Set();
-      _3XA(z3);
+      SetOne(z3);
       Word16Set tmpA = new Word16Set();
       Word16Set tmpB = new Word16Set();
       swap = 0;
@@ -207,36 +207,36 @@ namespace Asn1Codec {
          // Swapping on the XOR of adjacent bits means a swap happens only when the bit changes,
          // and the pair is restored by the final swap.
          swap ^= bit;
-         _daA(ref x2, ref x3, swap);
-         _daA(ref z2, ref z3, swap);
+         ConditionalSwap(ref x2, ref x3, swap);
+         ConditionalSwap(ref z2, ref z3, swap);
          swap = bit;
-         _yEC(ref tmpA, x2, z2);
-         _ddB(ref tmpB, x2, z2);
-         _ddB(ref z2, x3, z3);
-         _qwA(ref x2, tmpA, z2);
-         _yEC(ref z2, z3, x3);
-         _qwA(ref x3, tmpB, z2);
-         _ddB(ref z3, x2, x3);
-         _GYA(ref z2, z3);
-         _qwA(ref z3, u, z2);
-         _yEC(ref z2, x2, x3);
-         _GYA(ref x3, z2);
-         _GYA(ref z2, tmpA);
-         _GYA(ref tmpA, tmpB);
-         _qwA(ref x2, z2, tmpA);
-         _ddB(ref tmpB, z2, tmpA);
+         Add(ref tmpA, x2, z2);
+         Subtract(ref tmpB, x2, z2);
+         Subtract(ref z2, x3, z3);
+         Multiply(ref x2, tmpA, z2);
+         Add(ref z2, z3, x3);
+         Multiply(ref x3, tmpB, z2);
+         Subtract(ref z3, x2, x3);
+         Square(ref z2, z3);
+         Multiply(ref z3, u, z2);
+         Add(ref z2, x2, x3);
+         Square(ref x3, z2);
+         Square(ref z2, tmpA);
+         Square(ref tmpA, tmpB);
+         Multiply(ref x2, z2, tmpA);
+         Subtract(ref tmpB, z2, tmpA);
          // The small constant is applied to the difference of squares as part of the ladder
          // doubling; it must match the curve constant used elsewhere.
-         _F1c(ref tmpA, tmpB, 39081);
-         _yEC(ref tmpA, tmpA, z2);
-         _qwA(ref z2, tmpB, tmpA);
+         MultiplyWord(ref tmpA, tmpB, 39081);
+         Add(ref tmpA, tmpA, z2);
+         Multiply(ref z2, tmpB, tmpA);
       }
-      _daA(ref x2, ref x3, swap);
-      _daA(ref z2, ref z3, swap);
+      ConditionalSwap(ref x2, ref x3, swap);
+      ConditionalSwap(ref z2, ref z3, swap);
       // Dividing by z2 gives the affine u; a z of zero makes the result zero, and the zero-output
       // check catches that.
-      _34B(ref z2, z2);
-      _qwA(ref u, x2, z2);
+      Invert(ref z2, z2);
+      Multiply(ref u, x2, z2);
 
       EncodeElement(output, u);
       // The OR runs over every byte regardless of content, and an all-zero shared secret is
@@ -246,7 +246,7 @@ namespace Asn1Codec {
          nonZero |= output[i];
       }
       if (nonZero == 0) {
-         throw new InvalidPaddingException(_Ux);
+         throw new InvalidPaddingException(ZeroSecretMessage);
       }
     }
 
@@ -256,7 +256,7 @@ namespace Asn1Codec {
     /// </summary>
     public static void ScalarMultiplyWithBase(byte[] scalar, byte[] point, byte[] output) {
       if (scalar.Length != 56 || point.Length != 56 || output.Length != 56) {
-         throw new InvalidPaddingException(_oCC);
+         throw new InvalidPaddingException(InvalidBufferLengthMessage);
       }
       bool isBasePoint = true;
       if (point[0] == 5) {
@@ -280,18 +280,18 @@ namespace Asn1Codec {
          clamped[55] |= 128;
          // The array size reuses ThirdChunkOffset as the word count for the scalar.
          uint[] scalarWords = new uint[ThirdChunkOffset];
-         _x7(ref scalarWords, clamped);
+         ReadWords(ref scalarWords, clamped);
          WordQuintet product = new WordQuintet();
-         _LDC(product, scalarWords);
+         MultiplyBasePoint(product, scalarWords);
          Word16Set ySquared = new Word16Set();
          // The u-coordinate is computed as y^2/x^2 from the Edwards result held in Lane2 and
          // Lane1.
-         _GYA(ref ySquared, product.Lane2);
+         Square(ref ySquared, product.Lane2);
          Word16Set xSquared = new Word16Set();
-         _GYA(ref xSquared, product.Lane1);
+         Square(ref xSquared, product.Lane1);
          Word16Set inverse = new Word16Set();
-         _34B(ref inverse, xSquared);
-         _qwA(ref xSquared, ySquared, inverse);
+         Invert(ref inverse, xSquared);
+         Multiply(ref xSquared, ySquared, inverse);
          EncodeElement(output, xSquared);
       }
       else
@@ -301,70 +301,70 @@ namespace Asn1Codec {
     }
 
     public static void CopyPoint2D(ref WordPair target, WordPair source) {
-      _suc(ref target.Lower, source.Lower);
-      _suc(ref target.Upper, source.Upper);
+      Copy(ref target.Lower, source.Lower);
+      Copy(ref target.Upper, source.Upper);
     }
 
     public static void CopyEdwards(ref WordQuintet target, WordQuintet source) {
-      _suc(ref target.Lane1, source.Lane1);
-      _suc(ref target.Lane2, source.Lane2);
-      _suc(ref target.Lane3, source.Lane3);
-      _suc(ref target.Lane4, source.Lane4);
-      _suc(ref target.Lane5, source.Lane5);
+      Copy(ref target.Lane1, source.Lane1);
+      Copy(ref target.Lane2, source.Lane2);
+      Copy(ref target.Lane3, source.Lane3);
+      Copy(ref target.Lane4, source.Lane4);
+      Copy(ref target.Lane5, source.Lane5);
     }
 
     public static void CopyCached(ref WordFiveSet target, WordFiveSet source) {
-      _suc(ref target.Band1, source.Band1);
-      _suc(ref target.Band2, source.Band2);
-      _suc(ref target.Band3, source.Band3);
-      _suc(ref target.Band4, source.Band4);
-      _suc(ref target.Band5, source.Band5);
+      Copy(ref target.Band1, source.Band1);
+      Copy(ref target.Band2, source.Band2);
+      Copy(ref target.Band3, source.Band3);
+      Copy(ref target.Band4, source.Band4);
+      Copy(ref target.Band5, source.Band5);
     }
 
     public static void CopyTerms(ref WordTriple target, WordTriple source) {
-      _suc(ref target.Pivot, source.Pivot);
-      _suc(ref target.Offset, source.Offset);
-      _suc(ref target.Scale, source.Scale);
+      Copy(ref target.Pivot, source.Pivot);
+      Copy(ref target.Offset, source.Offset);
+      Copy(ref target.Scale, source.Scale);
     }
 
     public static void CopyPrecompEntry(ref TripleWithWord target, TripleWithWord source) {
       CopyTerms(ref target.Core, source.Core);
-      _suc(ref target.Extra, source.Extra);
+      Copy(ref target.Extra, source.Extra);
     }
 
     /// <summary>
     /// The identity sets Lower to zero and Upper to one.
     /// </summary>
     public static void SetIdentityPoint2D(WordPair point) {
-      _VwB(point.Lower);
-      _3XA(point.Upper);
+      SetZero(point.Lower);
+      SetOne(point.Upper);
     }
 
     public static void SetIdentityEdwards(WordQuintet point) {
-      _VwB(point.Lane1);
-      _3XA(point.Lane2);
-      _3XA(point.Lane3);
-      _VwB(point.Lane4);
-      _VwB(point.Lane5);
+      SetZero(point.Lane1);
+      SetOne(point.Lane2);
+      SetOne(point.Lane3);
+      SetZero(point.Lane4);
+      SetZero(point.Lane5);
     }
 
     public static void SetIdentityCached(WordFiveSet point) {
-      _VwB(point.Band1);
-      _3XA(point.Band2);
-      _3XA(point.Band3);
-      _VwB(point.Band4);
-      _VwB(point.Band5);
+      SetZero(point.Band1);
+      SetOne(point.Band2);
+      SetOne(point.Band3);
+      SetZero(point.Band4);
+      SetZero(point.Band5);
     }
 
     public static void SetIdentityTerms(WordTriple terms) {
-      _VwB(terms.Pivot);
-      _VwB(terms.Offset);
-      _VwB(terms.Scale);
+      SetZero(terms.Pivot);
+      SetZero(terms.Offset);
+      SetZero(terms.Scale);
     }
 
     public static void SetIdentityEntry(TripleWithWord entry) {
       SetIdentityTerms(entry.Core);
-      _VwB(entry.Extra);
+      SetZero(entry.Extra);
     }
 
     /// <summary>
@@ -372,19 +372,19 @@ namespace Asn1Codec {
     /// additions can use them directly.
     /// </summary>
     public static void LoadEdwardsFromPoint2D(ref WordQuintet target, WordPair source) {
-      _suc(ref target.Lane1, source.Lower);
-      _suc(ref target.Lane2, source.Upper);
-      _3XA(target.Lane3);
-      _suc(ref target.Lane4, source.Lower);
-      _suc(ref target.Lane5, source.Upper);
+      Copy(ref target.Lane1, source.Lower);
+      Copy(ref target.Lane2, source.Upper);
+      SetOne(target.Lane3);
+      Copy(ref target.Lane4, source.Lower);
+      Copy(ref target.Lane5, source.Upper);
     }
 
     public static void LoadCachedFromAffine(ref WordFiveSet target, WordDuo source) {
-      _suc(ref target.Band1, source.Lead);
-      _suc(ref target.Band2, source.Follow);
-      _3XA(target.Band3);
-      _suc(ref target.Band4, source.Lead);
-      _suc(ref target.Band5, source.Follow);
+      Copy(ref target.Band1, source.Lead);
+      Copy(ref target.Band2, source.Follow);
+      SetOne(target.Band3);
+      Copy(ref target.Band4, source.Lead);
+      Copy(ref target.Band5, source.Follow);
     }
 
     /// <summary>
@@ -395,11 +395,11 @@ namespace Asn1Codec {
       Word16Set y = new Word16Set();
       Word16Set zInverse = new Word16Set();
       if (output.Length < 57) {
-         throw new InvalidPaddingException(_oCC);
+         throw new InvalidPaddingException(InvalidBufferLengthMessage);
       }
-      _34B(ref zInverse, point.Lane3);
-      _qwA(ref x, point.Lane1, zInverse);
-      _qwA(ref y, point.Lane2, zInverse);
+      Invert(ref zInverse, point.Lane3);
+      Multiply(ref x, point.Lane1, zInverse);
+      Multiply(ref y, point.Lane2, zInverse);
       EncodeElement(output, y);
       // Only bit 7 of the final byte is used; the other bits are always zero.
       output[56] = (byte)((IsNegative(x) << 7) & 255);
@@ -411,31 +411,31 @@ namespace Asn1Codec {
     /// </summary>
     public static bool TryDecodePoint(ref WordQuintet point, byte[] input) {
       if (input.Length < 57) {
-         throw new InvalidPaddingException(_oCC);
+         throw new InvalidPaddingException(InvalidBufferLengthMessage);
       }
       if (!TryUnpackElement(ref point.Lane2, input)) {
          return false;
       }
-      _GYA(ref point.Lane4, point.Lane2);
+      Square(ref point.Lane4, point.Lane2);
       // Computes the denominator of x^2 = (y^2 - 1) / (d*y^2 - 1) with the curve constant 39081
       // and its sign.
-      _F1c(ref point.Lane5, point.Lane4, 39081);
-      _ibC(ref point.Lane5, 1);
-      _QAb(ref point.Lane5, point.Lane5);
-      _MfC(ref point.Lane4, 1);
-      _34B(ref point.Lane5, point.Lane5);
-      _qwA(ref point.Lane3, point.Lane4, point.Lane5);
+      MultiplyWord(ref point.Lane5, point.Lane4, 39081);
+      AddWord(ref point.Lane5, 1);
+      Negate(ref point.Lane5, point.Lane5);
+      SubtractWord(ref point.Lane4, 1);
+      Invert(ref point.Lane5, point.Lane5);
+      Multiply(ref point.Lane3, point.Lane4, point.Lane5);
       // One exponentiation gives the candidate root of the ratio; the computation is reused to
       // avoid a second inversion.
-      _0oB(ref point.Lane4, point.Lane3);
-      _qwA(ref point.Lane1, point.Lane3, point.Lane4);
+      InverseSqrt(ref point.Lane4, point.Lane3);
+      Multiply(ref point.Lane1, point.Lane3, point.Lane4);
       // Negates x when its parity differs from the sign bit stored in byte 56.
       if (IsNegative(point.Lane1) != ((input[56] & 255) >> 7)) {
-         _QAb(ref point.Lane1, point.Lane1);
+         Negate(ref point.Lane1, point.Lane1);
       }
-      _3XA(point.Lane3);
-      _suc(ref point.Lane4, point.Lane1);
-      _suc(ref point.Lane5, point.Lane2);
+      SetOne(point.Lane3);
+      Copy(ref point.Lane4, point.Lane1);
+      Copy(ref point.Lane5, point.Lane2);
       return true;
     }
 
@@ -446,19 +446,19 @@ namespace Asn1Codec {
     public static void MixedAddition(ref WordFiveSet point, WordTriple terms) {
       Word16Set t0 = new Word16Set();
       Word16Set t1 = new Word16Set();
-      _ddB(ref t1, point.Band2, point.Band1);
-      _qwA(ref t0, terms.Pivot, t1);
-      _yEC(ref t1, point.Band1, point.Band2);
-      _qwA(ref point.Band2, terms.Offset, t1);
-      _qwA(ref t1, point.Band5, point.Band4);
-      _qwA(ref point.Band1, terms.Scale, t1);
-      _yEC(ref point.Band5, t0, point.Band2);
-      _ddB(ref point.Band4, point.Band2, t0);
-      _ddB(ref point.Band2, point.Band3, point.Band1);
-      _yEC(ref t0, point.Band1, point.Band3);
-      _qwA(ref point.Band3, t0, point.Band2);
-      _qwA(ref point.Band1, point.Band2, point.Band4);
-      _qwA(ref point.Band2, t0, point.Band5);
+      Subtract(ref t1, point.Band2, point.Band1);
+      Multiply(ref t0, terms.Pivot, t1);
+      Add(ref t1, point.Band1, point.Band2);
+      Multiply(ref point.Band2, terms.Offset, t1);
+      Multiply(ref t1, point.Band5, point.Band4);
+      Multiply(ref point.Band1, terms.Scale, t1);
+      Add(ref point.Band5, t0, point.Band2);
+      Subtract(ref point.Band4, point.Band2, t0);
+      Subtract(ref point.Band2, point.Band3, point.Band1);
+      Add(ref t0, point.Band1, point.Band3);
+      Multiply(ref point.Band3, t0, point.Band2);
+      Multiply(ref point.Band1, point.Band2, point.Band4);
+      Multiply(ref point.Band2, t0, point.Band5);
     }
 
     /// <summary>
@@ -468,19 +468,19 @@ namespace Asn1Codec {
     public static void MixedAdditionSwapped(ref WordFiveSet point, WordTriple terms) {
       Word16Set t0 = new Word16Set();
       Word16Set t1 = new Word16Set();
-      _ddB(ref t1, point.Band2, point.Band1);
-      _qwA(ref t0, terms.Offset, t1);
-      _yEC(ref t1, point.Band1, point.Band2);
-      _qwA(ref point.Band2, terms.Pivot, t1);
-      _qwA(ref t1, point.Band5, point.Band4);
-      _qwA(ref point.Band1, terms.Scale, t1);
-      _yEC(ref point.Band5, t0, point.Band2);
-      _ddB(ref point.Band4, point.Band2, t0);
-      _yEC(ref point.Band2, point.Band1, point.Band3);
-      _ddB(ref t0, point.Band3, point.Band1);
-      _qwA(ref point.Band3, t0, point.Band2);
-      _qwA(ref point.Band1, point.Band2, point.Band4);
-      _qwA(ref point.Band2, t0, point.Band5);
+      Subtract(ref t1, point.Band2, point.Band1);
+      Multiply(ref t0, terms.Offset, t1);
+      Add(ref t1, point.Band1, point.Band2);
+      Multiply(ref point.Band2, terms.Pivot, t1);
+      Multiply(ref t1, point.Band5, point.Band4);
+      Multiply(ref point.Band1, terms.Scale, t1);
+      Add(ref point.Band5, t0, point.Band2);
+      Subtract(ref point.Band4, point.Band2, t0);
+      Add(ref point.Band2, point.Band1, point.Band3);
+      Subtract(ref t0, point.Band3, point.Band1);
+      Multiply(ref point.Band3, t0, point.Band2);
+      Multiply(ref point.Band1, point.Band2, point.Band4);
+      Multiply(ref point.Band2, t0, point.Band5);
     }
 
     /// <summary>
@@ -488,15 +488,15 @@ namespace Asn1Codec {
     /// </summary>
     public static void AddPrecompEntry(ref WordFiveSet point, TripleWithWord entry) {
       Word16Set product = new Word16Set();
-      _qwA(ref product, point.Band3, entry.Extra);
-      _suc(ref point.Band3, product);
+      Multiply(ref product, point.Band3, entry.Extra);
+      Copy(ref point.Band3, product);
       MixedAddition(ref point, entry.Core);
     }
 
     public static void AddPrecompEntryAlt(ref WordFiveSet point, TripleWithWord entry) {
       Word16Set product = new Word16Set();
-      _qwA(ref product, point.Band3, entry.Extra);
-      _suc(ref point.Band3, product);
+      Multiply(ref product, point.Band3, entry.Extra);
+      Copy(ref point.Band3, product);
       MixedAdditionSwapped(ref point, entry.Core);
     }
 
@@ -504,155 +504,155 @@ namespace Asn1Codec {
       Word16Set t0 = new Word16Set();
       Word16Set t1 = new Word16Set();
       Word16Set t2 = new Word16Set();
-      _GYA(ref t2, point.Band1);
-      _GYA(ref t0, point.Band2);
-      _yEC(ref point.Band5, t2, t0);
-      _yEC(ref point.Band4, point.Band2, point.Band1);
-      _GYA(ref t1, point.Band4);
-      _ddB(ref point.Band4, t1, point.Band5);
-      _ddB(ref t1, t0, t2);
-      _GYA(ref point.Band1, point.Band3);
-      _yEC(ref point.Band3, point.Band1, point.Band1);
-      _ddB(ref t0, point.Band3, t1);
-      _qwA(ref point.Band3, t1, t0);
-      _qwA(ref point.Band1, t0, point.Band4);
-      _qwA(ref point.Band2, t1, point.Band5);
+      Square(ref t2, point.Band1);
+      Square(ref t0, point.Band2);
+      Add(ref point.Band5, t2, t0);
+      Add(ref point.Band4, point.Band2, point.Band1);
+      Square(ref t1, point.Band4);
+      Subtract(ref point.Band4, t1, point.Band5);
+      Subtract(ref t1, t0, t2);
+      Square(ref point.Band1, point.Band3);
+      Add(ref point.Band3, point.Band1, point.Band1);
+      Subtract(ref t0, point.Band3, t1);
+      Multiply(ref point.Band3, t1, t0);
+      Multiply(ref point.Band1, t0, point.Band4);
+      Multiply(ref point.Band2, t1, point.Band5);
     }
 
     public static void DoubleEdwards(WordQuintet point) {
       Word16Set t0 = new Word16Set();
       Word16Set t1 = new Word16Set();
       Word16Set t2 = new Word16Set();
-      _GYA(ref t2, point.Lane1);
-      _GYA(ref t0, point.Lane2);
-      _yEC(ref t1, t2, t0);
-      _yEC(ref point.Lane4, point.Lane2, point.Lane1);
-      _GYA(ref point.Lane5, point.Lane4);
-      _ddB(ref point.Lane4, point.Lane5, t1);
-      _ddB(ref point.Lane5, t0, t2);
-      _GYA(ref point.Lane1, point.Lane3);
-      _yEC(ref point.Lane3, point.Lane1, point.Lane1);
-      _ddB(ref t0, point.Lane3, t1);
-      _qwA(ref point.Lane3, t1, t0);
-      _qwA(ref point.Lane1, t0, point.Lane4);
-      _qwA(ref point.Lane2, t1, point.Lane5);
+      Square(ref t2, point.Lane1);
+      Square(ref t0, point.Lane2);
+      Add(ref t1, t2, t0);
+      Add(ref point.Lane4, point.Lane2, point.Lane1);
+      Square(ref point.Lane5, point.Lane4);
+      Subtract(ref point.Lane4, point.Lane5, t1);
+      Subtract(ref point.Lane5, t0, t2);
+      Square(ref point.Lane1, point.Lane3);
+      Add(ref point.Lane3, point.Lane1, point.Lane1);
+      Subtract(ref t0, point.Lane3, t1);
+      Multiply(ref point.Lane3, t1, t0);
+      Multiply(ref point.Lane1, t0, point.Lane4);
+      Multiply(ref point.Lane2, t1, point.Lane5);
     }
 
     public static void AddEdwards(ref WordQuintet point, WordQuintet other) {
       Word16Set xx = new Word16Set();
-      _qwA(ref xx, point.Lane1, other.Lane1);
+      Multiply(ref xx, point.Lane1, other.Lane1);
       Word16Set yy = new Word16Set();
-      _qwA(ref yy, point.Lane2, other.Lane2);
+      Multiply(ref yy, point.Lane2, other.Lane2);
       Word16Set zz = new Word16Set();
-      _qwA(ref zz, point.Lane3, other.Lane3);
+      Multiply(ref zz, point.Lane3, other.Lane3);
       Word16Set t0 = new Word16Set();
-      _qwA(ref t0, xx, yy);
+      Multiply(ref t0, xx, yy);
       Word16Set t1 = new Word16Set();
-      _F1c(ref t1, t0, 39081);
-      _GYA(ref t0, zz);
+      MultiplyWord(ref t1, t0, 39081);
+      Square(ref t0, zz);
       Word16Set t2 = new Word16Set();
-      _yEC(ref t2, t0, t1);
+      Add(ref t2, t0, t1);
       Word16Set t3 = new Word16Set();
-      _ddB(ref t3, t0, t1);
-      _qwA(ref point.Lane4, zz, t2);
-      _qwA(ref point.Lane5, zz, t3);
-      _qwA(ref point.Lane3, t2, t3);
-      _ddB(ref t0, yy, xx);
-      _yEC(ref t1, point.Lane1, point.Lane2);
-      _qwA(ref point.Lane2, point.Lane5, t0);
-      _yEC(ref t0, other.Lane1, other.Lane2);
-      _qwA(ref zz, t1, t0);
-      _ddB(ref t2, zz, xx);
-      _ddB(ref zz, t2, yy);
-      _qwA(ref point.Lane1, point.Lane4, zz);
+      Subtract(ref t3, t0, t1);
+      Multiply(ref point.Lane4, zz, t2);
+      Multiply(ref point.Lane5, zz, t3);
+      Multiply(ref point.Lane3, t2, t3);
+      Subtract(ref t0, yy, xx);
+      Add(ref t1, point.Lane1, point.Lane2);
+      Multiply(ref point.Lane2, point.Lane5, t0);
+      Add(ref t0, other.Lane1, other.Lane2);
+      Multiply(ref zz, t1, t0);
+      Subtract(ref t2, zz, xx);
+      Subtract(ref zz, t2, yy);
+      Multiply(ref point.Lane1, point.Lane4, zz);
     }
 
     public static void AddEdwardsToCached(ref WordFiveSet target, WordQuintet source) {
       Word16Set temp = new Word16Set();
-      _GYA(ref target.Band1, source.Lane1);
-      _GYA(ref target.Band3, source.Lane2);
-      _yEC(ref target.Band5, target.Band1, target.Band3);
-      _yEC(ref target.Band4, source.Lane2, source.Lane1);
-      _GYA(ref temp, target.Band4);
-      _ddB(ref target.Band4, temp, target.Band5);
-      _ddB(ref temp, target.Band3, target.Band1);
-      _GYA(ref target.Band1, source.Lane3);
-      _yEC(ref target.Band3, target.Band1, target.Band1);
-      _ddB(ref target.Band2, target.Band3, target.Band5);
-      _qwA(ref target.Band3, temp, target.Band2);
-      _qwA(ref target.Band1, target.Band2, target.Band4);
-      _qwA(ref target.Band2, temp, target.Band5);
+      Square(ref target.Band1, source.Lane1);
+      Square(ref target.Band3, source.Lane2);
+      Add(ref target.Band5, target.Band1, target.Band3);
+      Add(ref target.Band4, source.Lane2, source.Lane1);
+      Square(ref temp, target.Band4);
+      Subtract(ref target.Band4, temp, target.Band5);
+      Subtract(ref temp, target.Band3, target.Band1);
+      Square(ref target.Band1, source.Lane3);
+      Add(ref target.Band3, target.Band1, target.Band1);
+      Subtract(ref target.Band2, target.Band3, target.Band5);
+      Multiply(ref target.Band3, temp, target.Band2);
+      Multiply(ref target.Band1, target.Band2, target.Band4);
+      Multiply(ref target.Band2, temp, target.Band5);
     }
 
     public static void AddCachedToEdwards(ref WordQuintet target, WordFiveSet source) {
       Word16Set temp = new Word16Set();
-      _GYA(ref target.Lane1, source.Band1);
-      _GYA(ref target.Lane3, source.Band2);
-      _yEC(ref temp, target.Lane1, target.Lane3);
-      _yEC(ref target.Lane4, source.Band2, source.Band1);
-      _GYA(ref target.Lane5, target.Lane4);
-      _ddB(ref target.Lane4, target.Lane5, temp);
-      _ddB(ref target.Lane5, target.Lane3, target.Lane1);
-      _GYA(ref target.Lane1, source.Band3);
-      _yEC(ref target.Lane3, target.Lane1, target.Lane1);
-      _ddB(ref target.Lane2, target.Lane3, target.Lane5);
-      _qwA(ref target.Lane3, temp, target.Lane2);
-      _qwA(ref target.Lane1, target.Lane2, target.Lane4);
-      _qwA(ref target.Lane2, temp, target.Lane5);
+      Square(ref target.Lane1, source.Band1);
+      Square(ref target.Lane3, source.Band2);
+      Add(ref temp, target.Lane1, target.Lane3);
+      Add(ref target.Lane4, source.Band2, source.Band1);
+      Square(ref target.Lane5, target.Lane4);
+      Subtract(ref target.Lane4, target.Lane5, temp);
+      Subtract(ref target.Lane5, target.Lane3, target.Lane1);
+      Square(ref target.Lane1, source.Band3);
+      Add(ref target.Lane3, target.Lane1, target.Lane1);
+      Subtract(ref target.Lane2, target.Lane3, target.Lane5);
+      Multiply(ref target.Lane3, temp, target.Lane2);
+      Multiply(ref target.Lane1, target.Lane2, target.Lane4);
+      Multiply(ref target.Lane2, temp, target.Lane5);
     }
 
     /// <summary>
     /// Builds the entry as (y-x, x+y, -2*d*x*y) and Extra as 2; 78164 is twice 39081.
     /// </summary>
     public static void PrecomputeEntry(ref TripleWithWord entry, WordDuo point) {
-      _ddB(ref entry.Core.Pivot, point.Follow, point.Lead);
-      _yEC(ref entry.Core.Offset, point.Lead, point.Follow);
-      _qwA(ref entry.Core.Scale, point.Follow, point.Lead);
-      _F1c(ref entry.Extra, entry.Core.Scale, 78164);
-      _QAb(ref entry.Core.Scale, entry.Extra);
-      _7dC(entry.Extra, 2);
+      Subtract(ref entry.Core.Pivot, point.Follow, point.Lead);
+      Add(ref entry.Core.Offset, point.Lead, point.Follow);
+      Multiply(ref entry.Core.Scale, point.Follow, point.Lead);
+      MultiplyWord(ref entry.Extra, entry.Core.Scale, 78164);
+      Negate(ref entry.Core.Scale, entry.Extra);
+      SetWord(entry.Extra, 2);
     }
 
     public static void PrecomputeFromCached(ref TripleWithWord entry, WordFiveSet point) {
-      _ddB(ref entry.Core.Pivot, point.Band2, point.Band1);
-      _yEC(ref entry.Core.Offset, point.Band1, point.Band2);
-      _qwA(ref entry.Core.Scale, point.Band5, point.Band4);
-      _F1c(ref entry.Extra, entry.Core.Scale, 78164);
-      _QAb(ref entry.Core.Scale, entry.Extra);
-      _yEC(ref entry.Extra, point.Band3, point.Band3);
+      Subtract(ref entry.Core.Pivot, point.Band2, point.Band1);
+      Add(ref entry.Core.Offset, point.Band1, point.Band2);
+      Multiply(ref entry.Core.Scale, point.Band5, point.Band4);
+      MultiplyWord(ref entry.Extra, entry.Core.Scale, 78164);
+      Negate(ref entry.Core.Scale, entry.Extra);
+      Add(ref entry.Extra, point.Band3, point.Band3);
     }
 
     public static void ConvertPrecompEntry(ref WordFiveSet target, TripleWithWord entry) {
-      _yEC(ref target.Band5, entry.Core.Offset, entry.Core.Pivot);
-      _ddB(ref target.Band4, entry.Core.Offset, entry.Core.Pivot);
-      _qwA(ref target.Band1, entry.Extra, target.Band4);
-      _qwA(ref target.Band2, entry.Extra, target.Band5);
-      _GYA(ref target.Band3, entry.Extra);
+      Add(ref target.Band5, entry.Core.Offset, entry.Core.Pivot);
+      Subtract(ref target.Band4, entry.Core.Offset, entry.Core.Pivot);
+      Multiply(ref target.Band1, entry.Extra, target.Band4);
+      Multiply(ref target.Band2, entry.Extra, target.Band5);
+      Square(ref target.Band3, entry.Extra);
     }
 
     public static void ComputeAddSub(ref WordFiveSet target, WordTriple terms) {
-      _yEC(ref target.Band2, terms.Offset, terms.Pivot);
-      _ddB(ref target.Band1, terms.Offset, terms.Pivot);
-      _3XA(target.Band3);
-      _suc(ref target.Band4, target.Band1);
-      _suc(ref target.Band5, target.Band2);
+      Add(ref target.Band2, terms.Offset, terms.Pivot);
+      Subtract(ref target.Band1, terms.Offset, terms.Pivot);
+      SetOne(target.Band3);
+      Copy(ref target.Band4, target.Band1);
+      Copy(ref target.Band5, target.Band2);
     }
 
     public static void ComputeRatio(ref Word16Set result, WordQuintet point) {
       Word16Set t0 = new Word16Set();
-      _ddB(ref t0, point.Lane2, point.Lane3);
-      _yEC(ref result, point.Lane3, point.Lane2);
+      Subtract(ref t0, point.Lane2, point.Lane3);
+      Add(ref result, point.Lane3, point.Lane2);
       Word16Set t1 = new Word16Set();
-      _qwA(ref t1, point.Lane3, point.Lane1);
+      Multiply(ref t1, point.Lane3, point.Lane1);
       Word16Set t2 = new Word16Set();
-      _qwA(ref t2, t0, t1);
-      _qwA(ref t1, t2, t0);
-      _qwA(ref t0, t2, result);
-      _qwA(ref t2, t1, t0);
-      _0oB(ref t0, t2);
-      _qwA(ref result, t1, t0);
-      _GYA(ref t1, t0);
-      _qwA(ref t0, t2, t1);
+      Multiply(ref t2, t0, t1);
+      Multiply(ref t1, t2, t0);
+      Multiply(ref t0, t2, result);
+      Multiply(ref t2, t1, t0);
+      InverseSqrt(ref t0, t2);
+      Multiply(ref result, t1, t0);
+      Square(ref t1, t0);
+      Multiply(ref t0, t2, t1);
     }
 
     public static void SqrtRatio(ref Word16Set result, WordFiveSet point) {
@@ -660,110 +660,110 @@ namespace Asn1Codec {
       Word16Set t1 = new Word16Set();
       Word16Set t2 = new Word16Set();
       Word16Set t3 = new Word16Set();
-      _qwA(ref t3, point.Band2, point.Band1);
-      _yEC(ref result, point.Band2, point.Band1);
-      _GYA(ref t1, result);
-      _yEC(ref t2, t3, t3);
-      _ddB(ref result, t1, t2);
-      _GYA(ref t2, point.Band3);
-      _GYA(ref t1, t2);
-      _yEC(ref t2, result, result);
-      _F1c(ref result, t2, 39082);
-      _QAb(ref t2, result);
-      _F1c(ref t0, t2, 39082);
-      _QAb(ref result, t0);
-      _qwA(ref t0, t2, t1);
-      _qwA(ref t2, result, t0);
-      _0oB(ref t0, t2);
-      _qwA(ref t1, result, t0);
-      _GYA(ref result, t0);
-      _qwA(ref t0, t2, result);
-      _qwA(ref result, t1, t3);
+      Multiply(ref t3, point.Band2, point.Band1);
+      Add(ref result, point.Band2, point.Band1);
+      Square(ref t1, result);
+      Add(ref t2, t3, t3);
+      Subtract(ref result, t1, t2);
+      Square(ref t2, point.Band3);
+      Square(ref t1, t2);
+      Add(ref t2, result, result);
+      MultiplyWord(ref result, t2, 39082);
+      Negate(ref t2, result);
+      MultiplyWord(ref t0, t2, 39082);
+      Negate(ref result, t0);
+      Multiply(ref t0, t2, t1);
+      Multiply(ref t2, result, t0);
+      InverseSqrt(ref t0, t2);
+      Multiply(ref t1, result, t0);
+      Square(ref result, t0);
+      Multiply(ref t0, t2, result);
+      Multiply(ref result, t1, t3);
     }
 
     public static void ToCached(ref WordFiveSet target, WordQuintet point) {
-      _GYA(ref target.Band2, point.Lane3);
-      _GYA(ref target.Band3, point.Lane1);
-      _ddB(ref target.Band5, target.Band2, target.Band3);
-      _ddB(ref target.Band3, point.Lane3, point.Lane1);
-      _qwA(ref target.Band2, target.Band3, point.Lane2);
-      _ddB(ref target.Band3, point.Lane3, point.Lane2);
-      _qwA(ref target.Band1, target.Band3, target.Band2);
-      _qwA(ref target.Band4, target.Band1, target.Band5);
-      _qwA(ref target.Band2, target.Band1, target.Band4);
-      _0oB(ref target.Band4, target.Band2);
-      _qwA(ref target.Band5, target.Band1, target.Band4);
-      _GYA(ref target.Band1, target.Band4);
-      _qwA(ref target.Band4, target.Band2, target.Band1);
-      _qwA(ref target.Band1, point.Lane1, target.Band5);
-      _qwA(ref target.Band2, point.Lane2, target.Band5);
+      Square(ref target.Band2, point.Lane3);
+      Square(ref target.Band3, point.Lane1);
+      Subtract(ref target.Band5, target.Band2, target.Band3);
+      Subtract(ref target.Band3, point.Lane3, point.Lane1);
+      Multiply(ref target.Band2, target.Band3, point.Lane2);
+      Subtract(ref target.Band3, point.Lane3, point.Lane2);
+      Multiply(ref target.Band1, target.Band3, target.Band2);
+      Multiply(ref target.Band4, target.Band1, target.Band5);
+      Multiply(ref target.Band2, target.Band1, target.Band4);
+      InverseSqrt(ref target.Band4, target.Band2);
+      Multiply(ref target.Band5, target.Band1, target.Band4);
+      Square(ref target.Band1, target.Band4);
+      Multiply(ref target.Band4, target.Band2, target.Band1);
+      Multiply(ref target.Band1, point.Lane1, target.Band5);
+      Multiply(ref target.Band2, point.Lane2, target.Band5);
       // The mask is all ones when Band3 is zero, for the branch-free handling of that case.
-      int  mask = -_y9(target.Band3);
-      _ibC(ref target.Band2, (uint) mask);
-      _3XA(target.Band3);
-      _suc(ref target.Band4, target.Band1);
-      _suc(ref target.Band5, target.Band2);
+      int  mask = -ZeroMask(target.Band3);
+      AddWord(ref target.Band2, (uint) mask);
+      SetOne(target.Band3);
+      Copy(ref target.Band4, target.Band1);
+      Copy(ref target.Band5, target.Band2);
     }
 
     public static void FromCached(ref WordQuintet target, WordFiveSet point) {
-      _GYA(ref target.Lane2, point.Band3);
-      _GYA(ref target.Lane3, point.Band1);
-      _yEC(ref target.Lane5, target.Lane2, target.Lane3);
-      _yEC(ref target.Lane3, point.Band3, point.Band1);
-      _qwA(ref target.Lane2, target.Lane3, point.Band2);
-      _yEC(ref target.Lane3, point.Band3, point.Band2);
-      _qwA(ref target.Lane1, target.Lane3, target.Lane2);
-      _qwA(ref target.Lane4, target.Lane1, target.Lane5);
-      _qwA(ref target.Lane2, target.Lane1, target.Lane4);
-      _0oB(ref target.Lane4, target.Lane2);
-      _qwA(ref target.Lane5, target.Lane1, target.Lane4);
-      _GYA(ref target.Lane1, target.Lane4);
-      _qwA(ref target.Lane4, target.Lane2, target.Lane1);
-      _qwA(ref target.Lane1, point.Band1, target.Lane5);
-      _qwA(ref target.Lane2, point.Band2, target.Lane5);
-      int  mask = -_y9(target.Lane3);
-      _ibC(ref target.Lane2, (uint) mask);
-      _3XA(target.Lane3);
-      _suc(ref target.Lane4, target.Lane1);
-      _suc(ref target.Lane5, target.Lane2);
+      Square(ref target.Lane2, point.Band3);
+      Square(ref target.Lane3, point.Band1);
+      Add(ref target.Lane5, target.Lane2, target.Lane3);
+      Add(ref target.Lane3, point.Band3, point.Band1);
+      Multiply(ref target.Lane2, target.Lane3, point.Band2);
+      Add(ref target.Lane3, point.Band3, point.Band2);
+      Multiply(ref target.Lane1, target.Lane3, target.Lane2);
+      Multiply(ref target.Lane4, target.Lane1, target.Lane5);
+      Multiply(ref target.Lane2, target.Lane1, target.Lane4);
+      InverseSqrt(ref target.Lane4, target.Lane2);
+      Multiply(ref target.Lane5, target.Lane1, target.Lane4);
+      Square(ref target.Lane1, target.Lane4);
+      Multiply(ref target.Lane4, target.Lane2, target.Lane1);
+      Multiply(ref target.Lane1, point.Band1, target.Lane5);
+      Multiply(ref target.Lane2, point.Band2, target.Lane5);
+      int  mask = -ZeroMask(target.Lane3);
+      AddWord(ref target.Lane2, (uint) mask);
+      SetOne(target.Lane3);
+      Copy(ref target.Lane4, target.Lane1);
+      Copy(ref target.Lane5, target.Lane2);
     }
 
     public static void DoubleAndConvert(ref WordFiveSet target, WordQuintet point) {
       Word16Set t0 = new Word16Set();
       Word16Set t1 = new Word16Set();
-      _GYA(ref target.Band5, point.Lane3);
-      _GYA(ref target.Band2, point.Lane1);
-      _ddB(ref target.Band3, target.Band5, target.Band2);
-      _yEC(ref target.Band2, target.Band3, target.Band3);
-      _yEC(ref target.Band5, target.Band2, target.Band2);
-      _ddB(ref target.Band2, point.Lane3, point.Lane1);
-      _qwA(ref target.Band1, target.Band2, point.Lane2);
-      _ddB(ref target.Band3, point.Lane3, point.Lane2);
-      _qwA(ref target.Band4, target.Band3, target.Band1);
-      _qwA(ref t1, target.Band4, target.Band5);
-      _qwA(ref target.Band1, target.Band4, t1);
-      _0oB(ref t0, target.Band1);
-      _qwA(ref target.Band5, target.Band4, t0);
-      _GYA(ref t1, t0);
-      _qwA(ref target.Band4, target.Band1, t1);
-      _yEC(ref t1, point.Lane2, point.Lane1);
-      _ddB(ref t0, point.Lane1, point.Lane2);
-      _qwA(ref target.Band1, target.Band4, t0);
-      _yEC(ref t0, target.Band1, t1);
-      _ddB(ref target.Band4, t1, target.Band1);
-      _qwA(ref target.Band1, t0, target.Band5);
-      int  flag = _y9(target.Band2);
+      Square(ref target.Band5, point.Lane3);
+      Square(ref target.Band2, point.Lane1);
+      Subtract(ref target.Band3, target.Band5, target.Band2);
+      Add(ref target.Band2, target.Band3, target.Band3);
+      Add(ref target.Band5, target.Band2, target.Band2);
+      Subtract(ref target.Band2, point.Lane3, point.Lane1);
+      Multiply(ref target.Band1, target.Band2, point.Lane2);
+      Subtract(ref target.Band3, point.Lane3, point.Lane2);
+      Multiply(ref target.Band4, target.Band3, target.Band1);
+      Multiply(ref t1, target.Band4, target.Band5);
+      Multiply(ref target.Band1, target.Band4, t1);
+      InverseSqrt(ref t0, target.Band1);
+      Multiply(ref target.Band5, target.Band4, t0);
+      Square(ref t1, t0);
+      Multiply(ref target.Band4, target.Band1, t1);
+      Add(ref t1, point.Lane2, point.Lane1);
+      Subtract(ref t0, point.Lane1, point.Lane2);
+      Multiply(ref target.Band1, target.Band4, t0);
+      Add(ref t0, target.Band1, t1);
+      Subtract(ref target.Band4, t1, target.Band1);
+      Multiply(ref target.Band1, t0, target.Band5);
+      int  flag = ZeroMask(target.Band2);
       int  mask = -flag;
-      _ibC(ref target.Band1, (uint) mask);
-      _qwA(ref target.Band2, target.Band4, target.Band5);
-      flag = _y9(target.Band3);
+      AddWord(ref target.Band1, (uint) mask);
+      Multiply(ref target.Band2, target.Band4, target.Band5);
+      flag = ZeroMask(target.Band3);
       mask = -flag;
-      _ibC(ref target.Band2, (uint) mask);
-      mask = _y9(point.Lane2);
+      AddWord(ref target.Band2, (uint) mask);
+      mask = ZeroMask(point.Lane2);
       flag = mask + 1;
-      _7dC(target.Band3, (uint) flag);
-      _suc(ref target.Band4, target.Band1);
-      _suc(ref target.Band5, target.Band2);
+      SetWord(target.Band3, (uint) flag);
+      Copy(ref target.Band4, target.Band1);
+      Copy(ref target.Band5, target.Band2);
     }
 
     public static void EncodeCachedPoint(byte[] output, WordFiveSet point) {
@@ -772,12 +772,12 @@ namespace Asn1Codec {
       Word16Set y = new Word16Set();
       Word16Set zInverse = new Word16Set();
       if (output.Length < 57) {
-         throw new InvalidPaddingException(_oCC);
+         throw new InvalidPaddingException(InvalidBufferLengthMessage);
       }
       FromCached(ref edwards, point);
-      _34B(ref zInverse, edwards.Lane3);
-      _qwA(ref x, edwards.Lane1, zInverse);
-      _qwA(ref y, edwards.Lane2, zInverse);
+      Invert(ref zInverse, edwards.Lane3);
+      Multiply(ref x, edwards.Lane1, zInverse);
+      Multiply(ref y, edwards.Lane2, zInverse);
       EncodeElement(output, y);
       output[56] = (byte)((IsNegative(x) << 7) & 255);
     }
@@ -788,13 +788,13 @@ namespace Asn1Codec {
     /// </summary>
     public static int IsZero(Word16Set element) {
       Word16Set t0 = new Word16Set();
-      _0oB(ref t0, element);
+      InverseSqrt(ref t0, element);
       Word16Set t1 = new Word16Set();
-      _GYA(ref t1, t0);
-      _qwA(ref t0, element, t1);
-      _MfC(ref t0, 1);
-      int flagA = _y9(t0);
-      int  flagB = _y9(element);
+      Square(ref t1, t0);
+      Multiply(ref t0, element, t1);
+      SubtractWord(ref t0, 1);
+      int flagA = ZeroMask(t0);
+      int  flagB = ZeroMask(element);
       return flagA | flagB;
     }
 
@@ -802,9 +802,9 @@ namespace Asn1Codec {
       Word16Set difference = new Word16Set();
       Word16Set xSquared = new Word16Set();
       Word16Set zSquared = new Word16Set();
-      _GYA(ref zSquared, point.Lane3);
-      _GYA(ref xSquared, point.Lane1);
-      _ddB(ref difference, zSquared, xSquared);
+      Square(ref zSquared, point.Lane3);
+      Square(ref xSquared, point.Lane1);
+      Subtract(ref difference, zSquared, xSquared);
       return IsZero(difference);
     }
 
@@ -812,9 +812,9 @@ namespace Asn1Codec {
       Word16Set sum = new Word16Set();
       Word16Set xSquared = new Word16Set();
       Word16Set zSquared = new Word16Set();
-      _GYA(ref zSquared, point.Band3);
-      _GYA(ref xSquared, point.Band1);
-      _yEC(ref sum, xSquared, zSquared);
+      Square(ref zSquared, point.Band3);
+      Square(ref xSquared, point.Band1);
+      Add(ref sum, xSquared, zSquared);
       return IsZero(sum);
     }
 
@@ -827,33 +827,33 @@ namespace Asn1Codec {
       Word16Set square = new Word16Set();
       Word16Set t1 = new Word16Set();
       Word16Set t2 = new Word16Set();
-      _GYA(ref square, input);
-      _suc(ref t2, square);
-      _ibC(ref t2, 1);
-      _GYA(ref result.Lower, t2);
-      _F1c(ref t2, result.Lower, 39082);
-      _QAb(ref result.Lower, t2);
-      _yEC(ref t2, square, square);
-      _yEC(ref result.Upper, t2, t2);
-      _yEC(ref t2, result.Upper, result.Lower);
-      _suc(ref result.Upper, square);
-      _MfC(ref result.Upper, 1);
-      _QAb(ref result.Lower, result.Upper);
-      _qwA(ref result.Upper, result.Lower, t2);
-      _GYA(ref t1, result.Lower);
-      _qwA(ref t0, t1, result.Upper);
-      _qwA(ref result.Upper, result.Lower, t0);
-      _0oB(ref t2, result.Upper);
-      _qwA(ref result.Upper, t1, t2);
-      _GYA(ref t1, t2);
-      _qwA(ref t2, t0, t1);
-      _qwA(ref t0, result.Lower, t2);
-      _yEC(ref t1, result.Upper, result.Upper);
-      _qwA(ref result.Lower, input, t1);
-      _ibC(ref square, 1);
-      _qwA(ref result.Upper, square, t2);
-      _MfC(ref t0, 1);
-      return _y9(t0);
+      Square(ref square, input);
+      Copy(ref t2, square);
+      AddWord(ref t2, 1);
+      Square(ref result.Lower, t2);
+      MultiplyWord(ref t2, result.Lower, 39082);
+      Negate(ref result.Lower, t2);
+      Add(ref t2, square, square);
+      Add(ref result.Upper, t2, t2);
+      Add(ref t2, result.Upper, result.Lower);
+      Copy(ref result.Upper, square);
+      SubtractWord(ref result.Upper, 1);
+      Negate(ref result.Lower, result.Upper);
+      Multiply(ref result.Upper, result.Lower, t2);
+      Square(ref t1, result.Lower);
+      Multiply(ref t0, t1, result.Upper);
+      Multiply(ref result.Upper, result.Lower, t0);
+      InverseSqrt(ref t2, result.Upper);
+      Multiply(ref result.Upper, t1, t2);
+      Square(ref t1, t2);
+      Multiply(ref t2, t0, t1);
+      Multiply(ref t0, result.Lower, t2);
+      Add(ref t1, result.Upper, result.Upper);
+      Multiply(ref result.Lower, input, t1);
+      AddWord(ref square, 1);
+      Multiply(ref result.Upper, square, t2);
+      SubtractWord(ref t0, 1);
+      return ZeroMask(t0);
     }
 
   }
