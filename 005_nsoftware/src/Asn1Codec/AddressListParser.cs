@@ -58,7 +58,7 @@ namespace Asn1Codec
 
         if(entry.GetKind() == opCode)
         {
-          if(builder._2JA != 0)
+          if(builder.Size != 0)
           {
             builder.Add(", ");
           }

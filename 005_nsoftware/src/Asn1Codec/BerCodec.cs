@@ -149,8 +149,8 @@ namespace Asn1Codec
 			Length += bytes.Length;
 			Buffer = new byte[Length];
 
-			ArrayUtil._CRB(existing, 0, Buffer, 0, existing.Length); // existing data
-			ArrayUtil._CRB(bytes, 0, Buffer, existing.Length, bytes.Length); // new data
+			ArrayUtil.CopyArray(existing, 0, Buffer, 0, existing.Length); // existing data
+			ArrayUtil.CopyArray(bytes, 0, Buffer, existing.Length, bytes.Length); // new data
 		}
 
 		internal bool HasNoMoreData()
@@ -216,7 +216,7 @@ namespace Asn1Codec
 			Length -= Position;
 			byte[] existing = Buffer;
 			Buffer = new byte[Length];
-			ArrayUtil._CRB(existing, Position, Buffer, 0, Length);
+			ArrayUtil.CopyArray(existing, Position, Buffer, 0, Length);
 			Position = 0;
 		}
 
@@ -230,7 +230,7 @@ namespace Asn1Codec
 			}
 
 			byte[] content = new byte[ContentLength];
-			ArrayUtil._CRB(Buffer, Position, content, 0, ContentLength);
+			ArrayUtil.CopyArray(Buffer, Position, content, 0, ContentLength);
 			Buffer = content;
 			Length = ContentLength;
 			Position = savedPosition = skippedLevels = 0;
@@ -256,7 +256,7 @@ namespace Asn1Codec
 			{
 				SkipTo(1);
 				byte[] result = new byte[savedPosition];
-				ArrayUtil._CRB(Buffer, 0, result, 0, result.Length);
+				ArrayUtil.CopyArray(Buffer, 0, result, 0, result.Length);
 				DiscardConsumed();
 				/* pops value, leaving rest */
 				savedPosition = Position = 0;
@@ -534,7 +534,7 @@ namespace Asn1Codec
 				}
 
 				value = new byte[ContentLength]; // sure of length in defined length
-				ArrayUtil._CRB(Buffer, Position, value, 0, ContentLength);
+				ArrayUtil.CopyArray(Buffer, Position, value, 0, ContentLength);
 				Position += ContentLength;
 
 				return value;
@@ -585,7 +585,7 @@ namespace Asn1Codec
 			}
 
 			byte[] bits = new byte[value.Length - 1];
-			ArrayUtil._CRB(value, 1, bits, 0, bits.Length);
+			ArrayUtil.CopyArray(value, 1, bits, 0, bits.Length);
 			return bits;
 		}
 
@@ -640,7 +640,7 @@ namespace Asn1Codec
 			}
 
 			result = new int[count];
-			ArrayUtil._CRB(values, 0, result, 0, count);
+			ArrayUtil.CopyArray(values, 0, result, 0, count);
 			value = result[1];
 			result[0] = value / 40;
 			result[1] = value % 40;
@@ -824,7 +824,7 @@ namespace Asn1Codec
 			}
 
 			int[] result = new int[count];
-			ArrayUtil._CRB(values, 0, result, 0, count);
+			ArrayUtil.CopyArray(values, 0, result, 0, count);
 
 			return result;
 		}
@@ -1139,7 +1139,7 @@ namespace Asn1Codec
 
 			byte[] padded = new byte[bytes.Length + 1];
 			padded[0] = 0;
-			ArrayUtil._CRB(bytes, 0, padded, 1, bytes.Length);
+			ArrayUtil.CopyArray(bytes, 0, padded, 1, bytes.Length);
 			WriteBytesWithLength(padded, tag);
 		}
 
@@ -1718,9 +1718,9 @@ namespace Asn1Codec
 				}
 				bytes[start + 1] = (byte)(lengthSize | 0x80);
 				byte[] expanded = new byte[bytes.Length + lengthSize];
-				ArrayUtil._CRB(bytes, 0, expanded, 0, start + 2);
-				ArrayUtil._CRB(lengthBytes, 4 - lengthSize, expanded, start + 2, lengthSize);
-				ArrayUtil._CRB(bytes, start + 2, expanded, start + 2 + lengthSize, bytes.Length - start - 2);
+				ArrayUtil.CopyArray(bytes, 0, expanded, 0, start + 2);
+				ArrayUtil.CopyArray(lengthBytes, 4 - lengthSize, expanded, start + 2, lengthSize);
+				ArrayUtil.CopyArray(bytes, start + 2, expanded, start + 2 + lengthSize, bytes.Length - start - 2);
 				bytes = expanded;
 			}
 			output._jlb();

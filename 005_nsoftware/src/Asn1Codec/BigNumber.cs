@@ -11,9 +11,9 @@ namespace Asn1Codec
 	{
 		private BcBigInteger value;
 
-		public static readonly BigNumber _trc = new BigNumber(BcBigInteger.Zero);
-		public static readonly BigNumber _qPB = new BigNumber(BcBigInteger.One);
-		public static readonly BigNumber One = _qPB;
+		public static readonly BigNumber Zero = new BigNumber(BcBigInteger.Zero);
+		public static readonly BigNumber Unity = new BigNumber(BcBigInteger.One);
+		public static readonly BigNumber One = Unity;
 
 		private BigNumber(BcBigInteger value)
 		{
@@ -49,13 +49,13 @@ namespace Asn1Codec
 			this.value = new BcBigInteger(bits, certainty, random);
 		}
 
-		public static BigNumber _S7A(long value)
+		public static BigNumber ValueOf(long value)
 		{
 			return new BigNumber(BcBigInteger.ValueOf(value));
 		}
 
 		/// <summary>Magnitude as 32-bit words, most significant first.</summary>
-		public int[] _OlA
+		public int[] MagnitudeWords
 		{
 			get
 			{
@@ -85,7 +85,7 @@ namespace Asn1Codec
 		}
 
 		/// <summary>The sign: -1, 0 or 1; setting a negative sign negates the magnitude.</summary>
-		public int _XYA
+		public int Sign
 		{
 			get { return value.SignValue; }
 			set
@@ -95,42 +95,42 @@ namespace Asn1Codec
 			}
 		}
 
-		public BigNumber _ZNB(BigNumber other) { return new BigNumber(value.Add(other.value)); }
-		public BigNumber _qd(BigNumber other) { return Subtract(other); }
+		public BigNumber Add(BigNumber other) { return new BigNumber(value.Add(other.value)); }
+		public BigNumber Minus(BigNumber other) { return Subtract(other); }
 		public BigNumber Subtract(BigNumber other) { return new BigNumber(value.Subtract(other.value)); }
-		public BigNumber _FqC(BigNumber other) { return Multiply(other); }
+		public BigNumber Times(BigNumber other) { return Multiply(other); }
 		public BigNumber Multiply(BigNumber other) { return new BigNumber(value.Multiply(other.value)); }
-		public BigNumber _xCc(BigNumber other) { return new BigNumber(value.Divide(other.value)); }
-		public BigNumber _UqB(BigNumber modulus) { return Mod(modulus); }
+		public BigNumber Divide(BigNumber other) { return new BigNumber(value.Divide(other.value)); }
+		public BigNumber Modulo(BigNumber modulus) { return Mod(modulus); }
 		public BigNumber Mod(BigNumber modulus) { return new BigNumber(value.Mod(modulus.value)); }
-		public BigNumber _E0(BigNumber modulus) { return ModInverse(modulus); }
+		public BigNumber InverseMod(BigNumber modulus) { return ModInverse(modulus); }
 		public BigNumber ModInverse(BigNumber modulus) { return new BigNumber(value.ModInverse(modulus.value)); }
-		public BigNumber _eSA(BigNumber exponent, BigNumber modulus) { return ModPow(exponent, modulus); }
+		public BigNumber PowMod(BigNumber exponent, BigNumber modulus) { return ModPow(exponent, modulus); }
 		public BigNumber ModPow(BigNumber exponent, BigNumber modulus) { return new BigNumber(value.ModPow(exponent.value, modulus.value)); }
-		public BigNumber _PkB(int exponent) { return new BigNumber(value.Pow(exponent)); }
-		public BigNumber _QsB(int bits) { return new BigNumber(value.ShiftLeft(bits)); }
-		public BigNumber _YkC(BigNumber other) { return new BigNumber(value.Gcd(other.value)); }
-		public bool _8Mc(int certainty) { return value.IsProbablePrime(certainty); }
-		public bool _MWc(int bit) { return value.TestBit(bit); }
+		public BigNumber Pow(int exponent) { return new BigNumber(value.Pow(exponent)); }
+		public BigNumber ShiftLeft(int bits) { return new BigNumber(value.ShiftLeft(bits)); }
+		public BigNumber Gcd(BigNumber other) { return new BigNumber(value.Gcd(other.value)); }
+		public bool IsProbablePrime(int certainty) { return value.IsProbablePrime(certainty); }
+		public bool TestBit(int bit) { return value.TestBit(bit); }
 
-		public int _qF(BigNumber other) { return CompareTo(other); }
+		public int Compare(BigNumber other) { return CompareTo(other); }
 		public int CompareTo(BigNumber other) { return value.CompareTo(other.value); }
 
-		public int _HK() { return value.BitLength; }
+		public int BitSize() { return value.BitLength; }
 		public int BitLength() { return value.BitLength; }
 		public int GetBitLength() { return value.BitLength; }
-		public int _caC() { return value.IntValue; }
+		public int ToInt() { return value.IntValue; }
 		public int IntValue() { return value.IntValue; }
 		public int Signum() { return value.SignValue; }
 
 		/// <summary>Two's-complement big-endian bytes, with a leading zero when the top bit is set.</summary>
 		public byte[] ToByteArray() { return value.ToByteArray(); }
-		public byte[] _XXb() { return value.ToByteArray(); }
+		public byte[] GetBytes() { return value.ToByteArray(); }
 		/// <summary>Magnitude bytes without a sign byte.</summary>
 		public byte[] ToUnsignedBytes() { return value.ToByteArrayUnsigned(); }
 		public byte[] ToByteArrayUnsigned() { return value.ToByteArrayUnsigned(); }
 
-		public string _5u(int radix) { return value.ToString(radix); }
+		public string ToString(int radix) { return value.ToString(radix); }
 		public override string ToString() { return value.ToString(); }
 
 		public override bool Equals(object other)

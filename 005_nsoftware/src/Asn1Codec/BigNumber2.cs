@@ -93,8 +93,8 @@ namespace Asn1Codec
             }
             return new BigNumber(new byte[1])
             {
-                _OlA = words,
-                _XYA = (number.IsPositive ? 1 : -1)
+                MagnitudeWords = words,
+                Sign = (number.IsPositive ? 1 : -1)
             };
         }
 
@@ -102,13 +102,13 @@ namespace Asn1Codec
         {
             // Words above the copied length in target are not cleared, so target keeps any stale
             // higher words.
-            int length = source._OlA.Length;
+            int length = source.MagnitudeWords.Length;
             target.Length = length;
             for (int i = 0; i < length; i++)
             {
-                target.Digits[length - 1 - i] = (uint)source._OlA[i];
+                target.Digits[length - 1 - i] = (uint)source.MagnitudeWords[i];
             }
-            target.IsPositive = (source._XYA >= 0);
+            target.IsPositive = (source.Sign >= 0);
         }
 
         public static void FromBytes(byte[] data, BigNumber2 target)

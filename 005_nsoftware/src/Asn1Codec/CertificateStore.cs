@@ -843,37 +843,37 @@ namespace Asn1Codec
 					publicBlob.WriteString("ssh-rsa");
 					// The public blob writes _TTA then _AcA, and the private blob writes them in
 					// the opposite order, matching the order each OpenSSH section expects.
-					publicBlob.WriteBuffer(rsa._TTA._XXb());
-					publicBlob.WriteBuffer(rsa._AcA._XXb());
+					publicBlob.WriteBuffer(rsa._TTA.GetBytes());
+					publicBlob.WriteBuffer(rsa._AcA.GetBytes());
 
 					output.WriteBuffer(publicBlob.ToArray());
 
 					privateBlob.WriteString("ssh-rsa");
-					privateBlob.WriteBuffer(rsa._AcA._XXb());
-					privateBlob.WriteBuffer(rsa._TTA._XXb());
-					privateBlob.WriteBuffer(rsa._ZgC._XXb());
-					privateBlob.WriteBuffer(rsa._nkb._XXb());
-					privateBlob.WriteBuffer(rsa._NCb._XXb());
-					privateBlob.WriteBuffer(rsa._kgA._XXb());
+					privateBlob.WriteBuffer(rsa._AcA.GetBytes());
+					privateBlob.WriteBuffer(rsa._TTA.GetBytes());
+					privateBlob.WriteBuffer(rsa._ZgC.GetBytes());
+					privateBlob.WriteBuffer(rsa._nkb.GetBytes());
+					privateBlob.WriteBuffer(rsa._NCb.GetBytes());
+					privateBlob.WriteBuffer(rsa._kgA.GetBytes());
 				} 
 				else if (keyAlgorithm == 2) 
 				{
 					publicBlob.WriteString("ssh-dss");
 
 					DsaKey dsa = (DsaKey) key;
-					publicBlob.WriteBuffer(dsa._2uA._XXb());
-					publicBlob.WriteBuffer(dsa._yC._XXb());
-					publicBlob.WriteBuffer(dsa._ET._XXb());
-					publicBlob.WriteBuffer(dsa._saA._XXb());
+					publicBlob.WriteBuffer(dsa._2uA.GetBytes());
+					publicBlob.WriteBuffer(dsa._yC.GetBytes());
+					publicBlob.WriteBuffer(dsa._ET.GetBytes());
+					publicBlob.WriteBuffer(dsa._saA.GetBytes());
 
 					output.WriteBuffer(publicBlob.ToArray());
 
 					privateBlob.WriteString("ssh-dss");
-					privateBlob.WriteBuffer(dsa._2uA._XXb());
-					privateBlob.WriteBuffer(dsa._yC._XXb());
-					privateBlob.WriteBuffer(dsa._ET._XXb());
-					privateBlob.WriteBuffer(dsa._saA._XXb());
-					privateBlob.WriteBuffer(dsa._8ub._XXb());
+					privateBlob.WriteBuffer(dsa._2uA.GetBytes());
+					privateBlob.WriteBuffer(dsa._yC.GetBytes());
+					privateBlob.WriteBuffer(dsa._ET.GetBytes());
+					privateBlob.WriteBuffer(dsa._saA.GetBytes());
+					privateBlob.WriteBuffer(dsa._8ub.GetBytes());
 				} 
 				else if (keyAlgorithm == 3) 
 				{
@@ -907,8 +907,8 @@ namespace Asn1Codec
 
 					EcKeyData point = new EcKeyData();
 					point._vLc = curveId;
-					point._5FB = EcKeyData._PEc(ecKey._iwB._XXb(), point._9zb());
-					point._Q6b = EcKeyData._PEc(ecKey._oIA._XXb(), point._9zb());
+					point._5FB = EcKeyData._PEc(ecKey._iwB.GetBytes(), point._9zb());
+					point._Q6b = EcKeyData._PEc(ecKey._oIA.GetBytes(), point._9zb());
 
 					// The public point is written uncompressed (argument false) in both the public
 					// and private sections.
@@ -920,7 +920,7 @@ namespace Asn1Codec
 
 					privateBlob.WriteString(curveName);
 					privateBlob.WriteBuffer(pointBytes);
-					privateBlob.WriteBuffer(ecKey._t9._XXb());
+					privateBlob.WriteBuffer(ecKey._t9.GetBytes());
 				}
 				else if (keyAlgorithm == 4) 
 				{
@@ -940,8 +940,8 @@ namespace Asn1Codec
 					// one string. It goes in through WriteBytes, which adds no extra length
 					// prefix.
 					byte[] combined = new byte[privateBytes.Length + publicBytes.Length];
-					ArrayUtil._CRB(privateBytes, 0, combined, 0, privateBytes.Length);
-					ArrayUtil._CRB(publicBytes, 0, combined, privateBytes.Length, publicBytes.Length);
+					ArrayUtil.CopyArray(privateBytes, 0, combined, 0, privateBytes.Length);
+					ArrayUtil.CopyArray(publicBytes, 0, combined, privateBytes.Length, publicBytes.Length);
 					edBuffer.WriteBuffer(combined);
 					privateBlob.WriteBytes(edBuffer.ToArray());
 				}
@@ -1266,7 +1266,7 @@ namespace Asn1Codec
 		protected internal string GetSerialNumber(CertificateBlob cert) 
 		{
 			byte[] serialBytes = cert._HAC._tPA._To._72A;
-            string serial = new BigNumber(1, serialBytes)._5u(16).ToUpper(System.Globalization.CultureInfo.InvariantCulture);
+            string serial = new BigNumber(1, serialBytes).ToString(16).ToUpper(System.Globalization.CultureInfo.InvariantCulture);
 			
 			for(int i = serial.Length; i < serialBytes.Length * 2; i++)
 			{

@@ -368,7 +368,7 @@ internal class CodecStream : ScriptedSession {
     {
       // Copied because the read buffer is reused on the next loop pass.
       byte[] chunk = new byte[length];
-      ArrayUtil._CRB ( data, offset, chunk, 0, length );
+      ArrayUtil.CopyArray ( data, offset, chunk, 0, length );
       if ( collecting )
       {
         collected._PfC ( chunk );

@@ -23,7 +23,7 @@ return EmptyString;}
 /// Divides the millisecond clock by 1000 to get seconds, then masks to the low 32 bits, so the
 /// result always fits an unsigned 32-bit field.
 /// </summary>
-public static long UnixTimeSeconds(){return ArrayUtil._AoA()/1000L&4294967295L;}
+public static long UnixTimeSeconds(){return ArrayUtil.NowMillis()/1000L&4294967295L;}
 public static string NullToEmptyString(string text){return((text!=null)?text:EmptyString);}
 public static byte[] NullToEmptyBytes(byte[] data){return((data!=null)?data:_j4c);}
 public static string NullToEmptyText(string text){return((text!=null)?text:EmptyString);}
@@ -269,7 +269,7 @@ internal static bool IsHexDigits(byte[] data){int lowerFirst=97;int lowerLast=10
 return true;}
 public static char CharAtBuilder(TextBuilder builder,int index){return builder.CharAt(index);}
 public static string SubstringBuilder(TextBuilder builder,int start,int end){return builder.Substring(start,end-start);}
-public static string SubstringFromBuilder(TextBuilder builder,int start){return SubstringBuilder(builder,start,builder._2JA);}
+public static string SubstringFromBuilder(TextBuilder builder,int start){return SubstringBuilder(builder,start,builder.Size);}
 public static string SubstringFrom(string text,int start){return text.Substring(start);}
 public static string SubstringRange(string text,int start,int end){return text.Substring(start,end-start);}
 public static bool EqualsIgnoreCase(string first,string second){return CompareIgnoreCase(first,second)==0;}

@@ -635,7 +635,7 @@ namespace Asn1Codec {
 		}
 
 		public static byte[] GetTrimmedKeyBytes(BigNumber value) {
-			return TrimLeadingZero(value._XXb());
+			return TrimLeadingZero(value.GetBytes());
 		}
 
 		/// <summary>
@@ -652,7 +652,7 @@ namespace Asn1Codec {
 		}
 
 		public static byte[] GetPaddedKeyBytes(BigNumber value) {
-			return PadLeadingZero(value._XXb());
+			return PadLeadingZero(value.GetBytes());
 		}
 
 		/// <summary>
@@ -877,25 +877,25 @@ namespace Asn1Codec {
 		/// </summary>
 		private static BigNumber FindPrimeCandidate(BigNumber lower, BigNumber upper, BigNumber residue, BigNumber modulus) {
 
-			BigNumber candidate = residue._YkC(modulus);
-			BigNumber two = BigNumber._S7A(2L);
-			if (!candidate.Equals(BigNumber._qPB)) {
-				if (lower._qF(candidate) <= 0 && candidate._qF(upper) <= 0) {
+			BigNumber candidate = residue.Gcd(modulus);
+			BigNumber two = BigNumber.ValueOf(2L);
+			if (!candidate.Equals(BigNumber.Unity)) {
+				if (lower.Compare(candidate) <= 0 && candidate.Compare(upper) <= 0) {
 					return candidate;
 				} else {
 					return null;
 				}
-			} else if (modulus._MWc(0)) {
-				return FindPrimeCandidate(lower, upper, BigNumber._qPB._qd(residue)._FqC(modulus)._UqB(two)._ZNB(residue), modulus._FqC(two));
+			} else if (modulus.TestBit(0)) {
+				return FindPrimeCandidate(lower, upper, BigNumber.Unity.Minus(residue).Times(modulus).Modulo(two).Add(residue), modulus.Times(two));
 			} else {
-				lower = residue._qd(lower)._UqB(modulus)._ZNB(lower);
-				if (lower._qF(upper) == 1) {
+				lower = residue.Minus(lower).Modulo(modulus).Add(lower);
+				if (lower.Compare(upper) == 1) {
 					return null;
 				}
 				PrimeStepEnumerator enumerator = new PrimeStepEnumerator(lower, upper, modulus);
 				lower = enumerator.NextValue();
 				while (lower != null) {
-					if (lower._8Mc(20)) {
+					if (lower.IsProbablePrime(20)) {
 						return lower;
 					}
 					lower = enumerator.NextValue();
@@ -926,16 +926,16 @@ namespace Asn1Codec {
 						return null;
 					}
 				}
-				BigNumber range = upper._qd(lower);
+				BigNumber range = upper.Minus(lower);
 				do {
-					candidate = new BigNumber(range._HK(), random);
-				} while (candidate._qF(range) > 0);
+					candidate = new BigNumber(range.BitSize(), random);
+				} while (candidate.Compare(range) > 0);
 
-				candidate = candidate._ZNB(lower);
+				candidate = candidate.Add(lower);
 				// Each random start is searched only within a window above it, capped at upper, so
 				// a single attempt stays bounded.
-				BigNumber bound = candidate._ZNB(modulus._FqC(BigNumber._S7A(upper._HK())));
-				if (bound._qF(upper) > 0) {
+				BigNumber bound = candidate.Add(modulus.Times(BigNumber.ValueOf(upper.BitSize())));
+				if (bound.Compare(upper) > 0) {
 					bound = upper;
 				}
 				candidate = FindPrimeCandidate(candidate, bound, residue, modulus);

@@ -14,7 +14,7 @@ namespace Asn1Codec {
     internal const int ThirdChunkOffset = 14;
 
     /// <summary>All 28 limb bits set; the mask TryUnpackElement compares against.</summary>
-    internal const int _wOC = 0x0FFFFFFF;
+    internal const int LimbMaskInt = 0x0FFFFFFF;
 
     internal const string InvalidBufferLengthMessage = "Invalid buffer length.";
     internal const string NotReducedMessage = "Field element is not reduced.";

@@ -73,9 +73,9 @@ namespace Asn1Codec {
       }
       // The upper limbs are ANDed in unconditionally; a zero bit in any of them clears the mask.
       mask &= (int)element.Word10 & (int)element.Word11 & (int)element.Word12 & (int)element.Word13 & (int)element.Word14 & (int)element.Word15 & (int)element.Word16;
-      // The result depends on the mask compared with _wOC, so the exact bit pattern built above
+      // The result depends on the mask compared with LimbMaskInt, so the exact bit pattern built above
       // must be kept.
-      return (mask ^ _wOC) != 0;
+      return (mask ^ LimbMaskInt) != 0;
     }
 
     /// <summary>

@@ -173,7 +173,7 @@ namespace Asn1Codec
 		{
 			BigNumber p = P;
 			int exponentBits = Math.Min(Math.Max(256, bits / 4), p.BitLength() - 1);
-			BigNumber two = BigNumber._S7A(2);
+			BigNumber two = BigNumber.ValueOf(2);
 			do
 			{
 				privateValue = new BigNumber(exponentBits, Random);
@@ -190,7 +190,7 @@ namespace Asn1Codec
 		public override void SetPeerPublic(BigNumber value)
 		{
 			BigNumber p = P;
-			if (value.CompareTo(BigNumber._qPB) <= 0 || value.CompareTo(p.Subtract(BigNumber._qPB)) >= 0)
+			if (value.CompareTo(BigNumber.Unity) <= 0 || value.CompareTo(p.Subtract(BigNumber.Unity)) >= 0)
 			{
 				throw new InvalidPaddingException("Invalid Diffie-Hellman public value.");
 			}

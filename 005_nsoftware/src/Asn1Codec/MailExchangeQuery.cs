@@ -55,7 +55,7 @@ namespace Asn1Codec {
 					if (offset >= packet.Length) return packet.Length;
 				} else {
 					if (offset + 1 + packet[offset] >= packet.Length) return packet.Length;
-					if (name._2JA > 0) name.AddChar('.');
+					if (name.Size > 0) name.AddChar('.');
 					name.Add(CodecUtilities.DecodeLatin1Range(packet, offset + 1, packet[offset]));
 					offset += packet[offset] + 1;
 				}
@@ -238,7 +238,7 @@ namespace Asn1Codec {
 				else
 					labelLength = dotIndex - labelStart;
 				packet[position++] = (byte)labelLength;
-				ArrayUtil._CRB(addressBytes, labelStart, packet, position, labelLength);
+				ArrayUtil.CopyArray(addressBytes, labelStart, packet, position, labelLength);
 				position += labelLength;
 				labelStart = dotIndex + 1;
 			} while (dotIndex != -1);
@@ -255,7 +255,7 @@ namespace Asn1Codec {
 			try
 			{
 				long startTime;
-				startTime = ArrayUtil._AoA();
+				startTime = ArrayUtil.NowMillis();
 
 				if (!_PeA()) _YFb(true);
 				_MNb(packet);
@@ -264,7 +264,7 @@ namespace Asn1Codec {
 					while (_PeA() && busyRequestId != 0)
 					{
 						int remaining;
-						remaining = (int)(startTime + _rWb * _HAB - ArrayUtil._AoA());
+						remaining = (int)(startTime + _rWb * _HAB - ArrayUtil.NowMillis());
 						if (remaining <= 0) throw new MailException(201, "Timeout.");
 						_feB(remaining);
 					}

@@ -45,7 +45,7 @@ internal class ManagedDsa  : DsaBase {
 			throw new InvalidPaddingException("Cannot sign without a private key.");
 		}
 		
-		int d = q._HK() / 8;
+		int d = q.BitSize() / 8;
 		BigNumber r, s, k;
 		byte[] rbyte;
 		byte[] sbytes;
@@ -54,13 +54,13 @@ internal class ManagedDsa  : DsaBase {
 		{	
 			byte[] rand = CryptoHelper.GenerateRandomBytes(d);
 			k = new BigNumber(1, rand);
-			if(!k.Equals(BigNumber._trc) && k._qF(q) < 0)
+			if(!k.Equals(BigNumber.Zero) && k.Compare(q) < 0)
 			{
 				BigNumber m = new BigNumber(1, rgbHash);
 				// r = (g^k mod p) mod q
-				r = g._eSA(k, p)._UqB(q);
+				r = g.PowMod(k, p).Modulo(q);
 				// s = k^-1 * (H(m) + x*r) mod q
-				s = (m._ZNB(x._FqC(r)))._FqC(k._E0(q))._UqB(q);
+				s = (m.Add(x.Times(r))).Times(k.InverseMod(q)).Modulo(q);
 				rbyte = CryptoHelper.GetTrimmedKeyBytes(r);
 				sbytes = CryptoHelper.GetTrimmedKeyBytes(s);
 				if(rbyte.Length == d && sbytes.Length == d)
@@ -105,32 +105,32 @@ internal class ManagedDsa  : DsaBase {
 		}
 
 		// calculate the ranges for q and p
-		BigNumber twotothevblessone = Two._PkB(delta - 1);
-		BigNumber twotothevb = Two._PkB(delta)._qd(BigNumber._qPB);
-		BigNumber twotothep = Two._PkB(KeySizeValue - 1);
-		BigNumber twotothepplusone = Two._PkB(KeySizeValue)._qd(BigNumber._qPB);
+		BigNumber twotothevblessone = Two.Pow(delta - 1);
+		BigNumber twotothevb = Two.Pow(delta).Minus(BigNumber.Unity);
+		BigNumber twotothep = Two.Pow(KeySizeValue - 1);
+		BigNumber twotothepplusone = Two.Pow(KeySizeValue).Minus(BigNumber.Unity);
 		do {
-			q = CryptoHelper.GeneratePrimeInRange(twotothevblessone, twotothevb, BigNumber._trc, BigNumber._qPB, random);
-			p = CryptoHelper.GeneratePrimeInRange(twotothep, twotothepplusone, BigNumber._qPB, q, random);
+			q = CryptoHelper.GeneratePrimeInRange(twotothevblessone, twotothevb, BigNumber.Zero, BigNumber.Unity, random);
+			p = CryptoHelper.GeneratePrimeInRange(twotothep, twotothepplusone, BigNumber.Unity, q, random);
 		} while(p == null);
 
 
 		// generate g
         BigNumber j = Two;
-		BigNumber pSub1div160 = p._qd(BigNumber._qPB)._xCc(q);
-		for ( ; j._qF(p._qd(BigNumber._qPB)) < 0; j = j._ZNB(BigNumber._qPB)) {
-			g = j._eSA(pSub1div160, p); // g = j^((p-1)/q) mod p
-			if(g._qF(BigNumber._qPB) > 0) {
+		BigNumber pSub1div160 = p.Minus(BigNumber.Unity).Divide(q);
+		for ( ; j.Compare(p.Minus(BigNumber.Unity)) < 0; j = j.Add(BigNumber.Unity)) {
+			g = j.PowMod(pSub1div160, p); // g = j^((p-1)/q) mod p
+			if(g.Compare(BigNumber.Unity) > 0) {
 				break;
 			}
 		}
 		
 		// generate x and y
 		x = new BigNumber(delta, random);
-		while(x._qF(BigNumber._trc) <= 0 || x._qF(q) >= 0) {
+		while(x.Compare(BigNumber.Zero) <= 0 || x.Compare(q) >= 0) {
 			x = new BigNumber(delta, random);
 		}
-		y = g._eSA(x, p); // g^x mod p
+		y = g.PowMod(x, p); // g^x mod p
 	}
 
 	/**
@@ -143,7 +143,7 @@ internal class ManagedDsa  : DsaBase {
 		while (true) {			
 			random.NextBytes(SEED);
 			seed = new BigNumber(1, SEED);
-			byte[] temp1b = CryptoHelper.GetTrimmedKeyBytes(seed._ZNB(BigNumber._qPB)._UqB(TwoPow160)); 
+			byte[] temp1b = CryptoHelper.GetTrimmedKeyBytes(seed.Add(BigNumber.Unity).Modulo(TwoPow160)); 
 			byte[] U1 = hashAlgorithm.ComputeHash(SEED);
 			byte[] U2 = hashAlgorithm.ComputeHash(temp1b);
 			byte[] U = new byte[20];
@@ -153,7 +153,7 @@ internal class ManagedDsa  : DsaBase {
 			U[0] = (byte) (U[0] | 0x80);  // MSB is 1
 			U[19] = (byte) (U[19] | 0x01);  // LSB is 1
 			q = new BigNumber(1, U);
-			if (!q._8Mc(20)) {
+			if (!q.IsProbablePrime(20)) {
 				continue;
 			}
 			int k = 2;
@@ -162,22 +162,22 @@ internal class ManagedDsa  : DsaBase {
 			BigNumber W = null;
 			for (counter = 0; counter < 4096; counter++) {
 				for (int j = 0; j <= n; j++) {
-					byte[] temp = CryptoHelper.GetTrimmedKeyBytes(seed._ZNB(BigNumber._S7A(k))._ZNB(BigNumber._S7A(j))._UqB(TwoPow160));
+					byte[] temp = CryptoHelper.GetTrimmedKeyBytes(seed.Add(BigNumber.ValueOf(k)).Add(BigNumber.ValueOf(j)).Modulo(TwoPow160));
 					BigNumber V = new BigNumber(1, hashAlgorithm.ComputeHash(temp));
 					if (j == 0) {
 						W = V;
 					}  else if (j == n) { 
-						W = W._ZNB(V._UqB(Two._PkB(b))._FqC(Two._PkB(j*s_length)));
+						W = W.Add(V.Modulo(Two.Pow(b)).Times(Two.Pow(j*s_length)));
 					} else {
-						W = W._ZNB(V._FqC(Two._PkB(j*s_length)));
+						W = W.Add(V.Times(Two.Pow(j*s_length)));
 					}
 				}
-				BigNumber X = W._ZNB(Two._PkB(KeySizeValue-1));
+				BigNumber X = W.Add(Two.Pow(KeySizeValue-1));
 				// c = X mod 2q
-				BigNumber c = X._UqB(Two._FqC(q));    
-				p = X._qd(c._qd(BigNumber._qPB));
-				if (p._qF(Two._PkB(KeySizeValue-1)) >= 0 
-					&& p._8Mc(10)) {
+				BigNumber c = X.Modulo(Two.Times(q));    
+				p = X.Minus(c.Minus(BigNumber.Unity));
+				if (p.Compare(Two.Pow(KeySizeValue-1)) >= 0 
+					&& p.IsProbablePrime(10)) {
 					itsOK = true;
 					break;
 				}
@@ -190,21 +190,21 @@ internal class ManagedDsa  : DsaBase {
 		
 		// generate g
         BigNumber j1 = Two;
-		BigNumber pSub1div160 = p._qd(BigNumber._qPB)._xCc(q);
-        for ( ; j1._qF(p._qd(BigNumber._qPB)) < 0; j1 = j1._ZNB(BigNumber._qPB))
+		BigNumber pSub1div160 = p.Minus(BigNumber.Unity).Divide(q);
+        for ( ; j1.Compare(p.Minus(BigNumber.Unity)) < 0; j1 = j1.Add(BigNumber.Unity))
         {
-			g = j1._eSA(pSub1div160, p); // g = j^((p-1)/q) mod p
-			if(g._qF(BigNumber._qPB) > 0) {
+			g = j1.PowMod(pSub1div160, p); // g = j^((p-1)/q) mod p
+			if(g.Compare(BigNumber.Unity) > 0) {
 				break;
 			}
 		}
 		
 		// generate x and y
 		x = new BigNumber(s_length, random);
-		while(x._qF(BigNumber._trc) <= 0 || x._qF(q) >= 0) {
+		while(x.Compare(BigNumber.Zero) <= 0 || x.Compare(q) >= 0) {
 			x = new BigNumber(s_length, random);
 		}
-		y = g._eSA(x, p); // g^x mod p
+		y = g.PowMod(x, p); // g^x mod p
 	}
    	
 	/**
@@ -239,17 +239,17 @@ internal class ManagedDsa  : DsaBase {
 	public override void ImportParameters(DSAParameters parameters) {
 		BigNumber pValue = null;
 		BigNumber qValue = null;
-		if (parameters.P == null || (pValue = new BigNumber(1, parameters.P))._caC() == 0 
-		|| parameters.Q == null || (qValue = new BigNumber(1, parameters.Q))._caC() == 0 
+		if (parameters.P == null || (pValue = new BigNumber(1, parameters.P)).ToInt() == 0 
+		|| parameters.Q == null || (qValue = new BigNumber(1, parameters.Q)).ToInt() == 0 
 		|| parameters.G == null || (parameters.Y == null && parameters.X == null)) {
 			throw new InvalidPaddingException("Specified DSA parameters are invalid.");
 		}
 
-		if (enforceLegalKeySizes && !CryptoHelper.IsValidKeySize(this.LegalKeySizesValue, pValue._HK())) {
+		if (enforceLegalKeySizes && !CryptoHelper.IsValidKeySize(this.LegalKeySizesValue, pValue.BitSize())) {
 			CryptoHelper.ThrowInvalidKeySize(this.LegalKeySizesValue);
 		}
 
-		KeySizeValue = pValue._HK();
+		KeySizeValue = pValue.BitSize();
 		p = pValue;
 		q = qValue;
 		g = new BigNumber(1, parameters.G);
@@ -262,7 +262,7 @@ internal class ManagedDsa  : DsaBase {
 			x = new BigNumber(1, parameters.X);
 		}
 		if (parameters.Y == null) {
-			y = g._eSA(x, p); // g^x mod p
+			y = g.PowMod(x, p); // g^x mod p
 		}
 	}
 
@@ -390,21 +390,21 @@ internal class ManagedDsa  : DsaBase {
 		BigNumber rBig = new BigNumber(1, rBytes);
 		BigNumber sBig = new BigNumber(1, sBytes);
 		// 0 < r < q, 0 < s < q
-		if (BigNumber._trc._qF(rBig) >= 0 || q._qF(rBig) <= 0) {
+		if (BigNumber.Zero.Compare(rBig) >= 0 || q.Compare(rBig) <= 0) {
 			return false;
 		}
-		if (BigNumber._trc._qF(sBig) >= 0 || q._qF(sBig) <= 0) {
+		if (BigNumber.Zero.Compare(sBig) >= 0 || q.Compare(sBig) <= 0) {
 			return false;
 		}
 		BigNumber f = new BigNumber(1, rgbHash);
-		BigNumber tempb = sBig._E0(q); // w = s^-1 mod q
-		BigNumber u = f._FqC(tempb)._UqB(q);  // u1 = H(m)*w mod q
-		BigNumber h = rBig._FqC(tempb)._UqB(q);  // u2 = r*w mod q
-		BigNumber v1 = g._eSA(u, p); // g^u1 mod p
-		BigNumber v2 = y._eSA(h, p); // y^u2 mod p
+		BigNumber tempb = sBig.InverseMod(q); // w = s^-1 mod q
+		BigNumber u = f.Times(tempb).Modulo(q);  // u1 = H(m)*w mod q
+		BigNumber h = rBig.Times(tempb).Modulo(q);  // u2 = r*w mod q
+		BigNumber v1 = g.PowMod(u, p); // g^u1 mod p
+		BigNumber v2 = y.PowMod(h, p); // y^u2 mod p
 		
 		// (g^u1 * y^u2 mod p) mod q == r
-		return v1._FqC(v2)._UqB(p)._UqB(q).Equals(rBig);
+		return v1.Times(v2).Modulo(p).Modulo(q).Equals(rBig);
 	}
 
 	public void Reset() {
@@ -482,13 +482,13 @@ internal class ManagedDsa  : DsaBase {
 	private const int s_length = 160;
 	private int counter;
 	
-	private static BigNumber Two = BigNumber._S7A(2);
+	private static BigNumber Two = BigNumber.ValueOf(2);
 	private BigNumber p;  // prime modulus
 	private BigNumber q;  // prime divisor of p - 1
 	private BigNumber g;  // generator
 	private BigNumber y;  // public key
 	private BigNumber x;  // private key
-	private static BigNumber TwoPow160 = Two._PkB(160);
+	private static BigNumber TwoPow160 = Two.Pow(160);
 	private BigNumber seed;
 
 	private sealed class SecureRandom : Random {

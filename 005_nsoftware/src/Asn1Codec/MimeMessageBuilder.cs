@@ -245,7 +245,7 @@ namespace Asn1Codec
 				int partCount = 1 + images.Length() + attachments.Length() + stylesheets.Length(); // total mimes
 				// With no extra parts and no HTML, the plain text is sent as is, without MIME
 				// wrapping.
-				if(partCount == 1 && htmlBuffer._2JA == 0)
+				if(partCount == 1 && htmlBuffer.Size == 0)
 				{
 					base.SetMessageText(textBuffer.Result());
 					SetOtherHeadersRaw(GetOtherHeaders());
@@ -262,7 +262,7 @@ namespace Asn1Codec
 						outerMime.GetParts().Add(new MimePart());
 					}
 
-					if(htmlBuffer._2JA > 0)
+					if(htmlBuffer.Size > 0)
 					{
 						// we have html to deal with
 						mimeout = new MimeMessage(null, _Jlb);  // the html mimeout
@@ -1205,9 +1205,9 @@ namespace Asn1Codec
 
 			// The whitespace state continues from the text already produced, so runs of whitespace
 			// split across callbacks still collapse.
-			if(textBuffer._2JA > 0)
+			if(textBuffer.Size > 0)
 			{
-				char c = CodecUtilities.CharAtBuilder(textBuffer, textBuffer._2JA - 1);
+				char c = CodecUtilities.CharAtBuilder(textBuffer, textBuffer.Size - 1);
 				if((c == ' ') || (c == '\n'))
 					lastWasSpace = true;
 			}
@@ -1282,8 +1282,8 @@ namespace Asn1Codec
 		private static char LastChar(TextBuilder e)
 		{
 			// 0xFF stands for "no previous character" on an empty builder.
-			if(e._2JA == 0) return (char) 0xFF;
-			return CodecUtilities.CharAtBuilder(e, e._2JA - 1);
+			if(e.Size == 0) return (char) 0xFF;
+			return CodecUtilities.CharAtBuilder(e, e.Size - 1);
 		}	// LastChar
 
 		// --------
@@ -1301,9 +1301,9 @@ namespace Asn1Codec
 		// --------
 		public void ListItems(string e)
 		{
-			if(textBuffer._2JA > 0)
+			if(textBuffer.Size > 0)
 			{
-				char last = CodecUtilities.CharAtBuilder(textBuffer, textBuffer._2JA - 1);
+				char last = CodecUtilities.CharAtBuilder(textBuffer, textBuffer.Size - 1);
 				if((last != ' ') && (last != '\n'))
 					textBuffer.AddChar(' ');
 			}

@@ -27,9 +27,9 @@ namespace Asn1Codec
 				int[]		newValues = new int[capacity];
 				int[]		newCounts = new int[capacity];
 
-				ArrayUtil._CRB(names,  0, newNames, 0, depth);
-				ArrayUtil._CRB(values,  0, newValues, 0, depth);
-				ArrayUtil._CRB(counts, 0, newCounts, 0, depth);
+				ArrayUtil.CopyArray(names,  0, newNames, 0, depth);
+				ArrayUtil.CopyArray(values,  0, newValues, 0, depth);
+				ArrayUtil.CopyArray(counts, 0, newCounts, 0, depth);
 
 				names = newNames;
 				values = newValues;

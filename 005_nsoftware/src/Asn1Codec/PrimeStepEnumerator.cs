@@ -69,9 +69,9 @@ namespace Asn1Codec {
       // reached the end of the array without finding an integer to return
       if (position == sieve.Length) {
         // update start value of the sieve
-        start = start._ZNB(step._FqC(BigNumber._S7A(sieve.Length)));
+        start = start.Add(step.Times(BigNumber.ValueOf(sieve.Length)));
         // Test if there are any integers left between start and end value.
-        if (start._qF(end) > 0)
+        if (start.Compare(end) > 0)
           return null;
         position = 0;
         // reinit the array
@@ -83,7 +83,7 @@ namespace Asn1Codec {
       position++;
 
       // Returns start + step*(position-1), the candidate at the index just found.
-      return start._ZNB(step._FqC(BigNumber._S7A(position - 1)));
+      return start.Add(step.Times(BigNumber.ValueOf(position - 1)));
     }
 
     /// <summary>
@@ -91,18 +91,18 @@ namespace Asn1Codec {
     /// </summary>
     private void FillSieve() {
       // a zero step would never advance through the range.
-      if (step.Equals(BigNumber._trc))
+      if (step.Equals(BigNumber.Zero))
         throw new InvalidPaddingException("m_Step should not be ZERO.");
       // Limit the allocation array to at most 32768 candidates.
-      int count = end._qd(start)._xCc(step)._ZNB(BigNumber._qPB)._caC();
+      int count = end.Minus(start).Divide(step).Add(BigNumber.Unity).ToInt();
       count = count < MaxSieveSize ? count : MaxSieveSize;
       sieve = new bool[count];
       {
         BigNumber stepRemainder;
         int index = 0;
         for (; index < DivisorTableSize; index++) {
-          stepRemainder = step._E0(BigNumber._S7A(divisors[index]));
-          MarkMultiples(sieve, divisors[index], start, step, stepRemainder._caC());
+          stepRemainder = step.InverseMod(BigNumber.ValueOf(divisors[index]));
+          MarkMultiples(sieve, divisors[index], start, step, stepRemainder.ToInt());
         }
       }
     }
@@ -118,14 +118,14 @@ namespace Asn1Codec {
     /// <param name="stepRemainder">The value derived from the increment and the prime.</param>
     private void MarkMultiples(bool[] sieveArray, int prime, BigNumber startValue, BigNumber increment, int stepRemainder) {
       if (stepRemainder > 0) {
-        BigNumber startRemainder = startValue._UqB(BigNumber._S7A(prime));
+        BigNumber startRemainder = startValue.Modulo(BigNumber.ValueOf(prime));
         // Index of the first candidate start+offset*step that is divisible by prime. This relies
         // on stepRemainder being used as the inverse of step mod prime.
-        int offset = (prime - startRemainder._caC()) * stepRemainder % prime;
+        int offset = (prime - startRemainder.ToInt()) * stepRemainder % prime;
         // If the start value fits in a single word and the first position
         // equals the prime itself, that position is not excluded.
-        if (!(((startValue._HK() + 31) / 32) > 1)
-            && ((startValue._ZNB(increment._FqC(BigNumber._S7A(offset))))._caC() == prime))
+        if (!(((startValue.BitSize() + 31) / 32) > 1)
+            && ((startValue.Add(increment.Times(BigNumber.ValueOf(offset)))).ToInt() == prime))
           offset += prime;
         // Every prime-th candidate after the first one is also divisible by prime.
         for (; offset < sieve.Length; offset += prime)

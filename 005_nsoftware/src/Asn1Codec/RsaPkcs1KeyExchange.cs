@@ -174,7 +174,7 @@ namespace Asn1Codec
 			
 
 			BigNumber input = new BigNumber(1, data);
-			byte[] result = CryptoHelper.GetTrimmedKeyBytes(input._eSA(publicExponent, modulus));
+			byte[] result = CryptoHelper.GetTrimmedKeyBytes(input.PowMod(publicExponent, modulus));
 			if (result.Length < this.KeySizeValue / 8)
 			{
 				byte[] padded = new byte[this.KeySizeValue / 8];
@@ -195,15 +195,15 @@ namespace Asn1Codec
 			byte[] result = null;
 			if (this.exponentP != null && this.exponentQ != null && this.primeP != null && this.primeQ != null && this.inverseQ != null)
 			{
-				BigNumber resultP = input._eSA(this.exponentP, this.primeP);
-				BigNumber resultQ = input._eSA(this.exponentQ, this.primeQ);
-				BigNumber h = resultP._qd(resultQ)._FqC(this.inverseQ)._UqB(this.primeP);
-				BigNumber offset = this.primeQ._FqC(h);
-				result = resultQ._ZNB(offset)._XXb();
+				BigNumber resultP = input.PowMod(this.exponentP, this.primeP);
+				BigNumber resultQ = input.PowMod(this.exponentQ, this.primeQ);
+				BigNumber h = resultP.Minus(resultQ).Times(this.inverseQ).Modulo(this.primeP);
+				BigNumber offset = this.primeQ.Times(h);
+				result = resultQ.Add(offset).GetBytes();
 			}
 			else if (this.privateExponent != null && this.modulus != null)
 			{
-				result = input._eSA(this.privateExponent, this.modulus)._XXb();
+				result = input.PowMod(this.privateExponent, this.modulus).GetBytes();
 			}
 			else
 			{
@@ -241,7 +241,7 @@ namespace Asn1Codec
                 hashLength = CryptoHelper.GetHashSize(hash)/8;
 			}
 
-			int keyLength = (this.modulus._HK()+7)/8;
+			int keyLength = (this.modulus.BitSize()+7)/8;
 			if (keyLength < 2*hashLength + 2)
 			{
 				throw new InvalidPaddingException("RSA key too short.");
@@ -375,7 +375,7 @@ namespace Asn1Codec
 				throw new InvalidPaddingException("RSA parameters not set.");
 			}
 
-			int keyLength = (this.modulus._HK()+7)/8;
+			int keyLength = (this.modulus.BitSize()+7)/8;
 			
 			// The PKCS#1 stipulation that the padding is at least 11 bytes is forced by the requirement
 			// that there is at least 8 bytes of consecutive non-zero padding and a 0x00 delimiter ahead
@@ -459,7 +459,7 @@ namespace Asn1Codec
                 hashLength = CryptoHelper.GetHashSize(hash)/8;
 			}
 
-			int keyLength = (this.modulus._HK()+7)/8;
+			int keyLength = (this.modulus.BitSize()+7)/8;
 			if (data.Length > (keyLength - 2 * hashLength) - 2)
 			{
 				throw new InvalidPaddingException("Message too long.");
@@ -596,7 +596,7 @@ namespace Asn1Codec
 			{
 				throw new InvalidPaddingException("RSA parameters not set.");
 			}
-			int keyLength = (this.modulus._HK()+7)/8;
+			int keyLength = (this.modulus.BitSize()+7)/8;
 			if (data.Length > keyLength - 11)
 			{
 				throw new InvalidPaddingException("Message too long.");
@@ -685,7 +685,7 @@ namespace Asn1Codec
 			else
 			{
 				newModulus = new BigNumber(1, parameters.Modulus);
-				if (newModulus.Equals(BigNumber._trc))
+				if (newModulus.Equals(BigNumber.Zero))
 				{
 					throw new InvalidPaddingException("Invalid RSA parameter: Modulus cannot be zero.");
 				}
@@ -701,7 +701,7 @@ namespace Asn1Codec
 				{
 					newExponent = new BigNumber(1, parameters.Exponent);
 
-					if (newExponent.Equals(BigNumber._trc))
+					if (newExponent.Equals(BigNumber.Zero))
 					{
 						throw new InvalidPaddingException("Invalid RSA parameter: Exponent cannot be zero.");
 					}
@@ -711,18 +711,18 @@ namespace Asn1Codec
 				{
 					newPrivateExponent = new BigNumber(1, parameters.D);
 
-					if (newPrivateExponent.Equals(BigNumber._trc))
+					if (newPrivateExponent.Equals(BigNumber.Zero))
 					{
 						throw new InvalidPaddingException("Invalid RSA paramete: D cannot be zero.");
 					}
 				}
 			}
 			
-			if (this.enforceKeySize && !CryptoHelper.IsValidKeySize(this.LegalKeySizesValue, newModulus._HK()))
+			if (this.enforceKeySize && !CryptoHelper.IsValidKeySize(this.LegalKeySizesValue, newModulus.BitSize()))
 			{
 				CryptoHelper.ThrowInvalidKeySize(this.LegalKeySizesValue);
 			}
-			this.KeySizeValue = newModulus._HK();
+			this.KeySizeValue = newModulus.BitSize();
 			this.modulus = newModulus;
 			this.publicExponent = newExponent;
 			this.privateExponent = newPrivateExponent;
@@ -746,7 +746,7 @@ namespace Asn1Codec
 			}
 			else if (this.privateExponent != null && this.primeP != null)
 			{
-				this.exponentP = this.privateExponent._UqB(this.primeP._qd(BigNumber._qPB));
+				this.exponentP = this.privateExponent.Modulo(this.primeP.Minus(BigNumber.Unity));
 			}
 			if (parameters.DQ != null && parameters.DQ.Length != 0)
 			{
@@ -754,7 +754,7 @@ namespace Asn1Codec
 			}
 			else if (this.privateExponent != null && this.primeQ != null)
 			{
-				this.exponentQ = this.privateExponent._UqB(this.primeQ._qd(BigNumber._qPB));
+				this.exponentQ = this.privateExponent.Modulo(this.primeQ.Minus(BigNumber.Unity));
 			}
 			if (parameters.InverseQ != null && parameters.InverseQ.Length != 0)
 			{
@@ -763,7 +763,7 @@ namespace Asn1Codec
 			}
 			if (this.primeP != null && this.primeQ != null)
 			{
-				this.inverseQ = this.primeQ._E0(this.primeP);
+				this.inverseQ = this.primeQ.InverseMod(this.primeP);
 			}
 		}
 		
@@ -784,7 +784,7 @@ namespace Asn1Codec
 				throw new InvalidPaddingException("RSA parameters not set.");
 			}
 
-			int keyLength = (this.modulus._HK()+7)/8;
+			int keyLength = (this.modulus.BitSize()+7)/8;
 			if (keyLength < prefix.Length + hash.Length + 11)
 			{
 				throw new InvalidPaddingException("RSA key too short to sign message.");
@@ -846,9 +846,9 @@ namespace Asn1Codec
 				throw new InvalidPaddingException("RSA parameters not set.");
 			}
 
-			byte[] encoded = this.EncodePss(hash, hashAlgorithm, mgfHashName, this.modulus._HK()-1, saltLength);
+			byte[] encoded = this.EncodePss(hash, hashAlgorithm, mgfHashName, this.modulus.BitSize()-1, saltLength);
 			byte[] signature = this.PrivateKeyOperation(encoded);
-			int keyLength = (this.modulus._HK()+7)/8;
+			int keyLength = (this.modulus.BitSize()+7)/8;
 			
 			return this.PadLeft(signature, keyLength);
 		}
@@ -917,7 +917,7 @@ namespace Asn1Codec
 
 
 			// clear the unused leading bits
-			int usedBits = (this.modulus._HK()-1) & 7;
+			int usedBits = (this.modulus.BitSize()-1) & 7;
 			if (usedBits > 0)
 			{
 				db[0] &= (byte)(0xFF >> (8 - usedBits));
@@ -1019,14 +1019,14 @@ namespace Asn1Codec
 				throw new InvalidPaddingException("RSA parameters not set.");
 			}
 
-			int keyLength = (this.modulus._HK() + 7)/ 8;
+			int keyLength = (this.modulus.BitSize() + 7)/ 8;
 			if (signature.Length != keyLength)
 			{
 				throw new InvalidPaddingException("Invalid signature.");
 			}
 
 			byte[] encoded = this.PublicKeyOperation(signature);
-			return this.VerifyPssEncoding(hash, this.PadLeft(encoded, keyLength), hashAlgorithm, mgfHashName, this.modulus._HK() - 1, saltLength);
+			return this.VerifyPssEncoding(hash, this.PadLeft(encoded, keyLength), hashAlgorithm, mgfHashName, this.modulus.BitSize() - 1, saltLength);
 		}
 
 		private bool VerifyPssEncoding(byte[] hash, byte[] encoded, object hashAlgorithm, string mgfHashName, int emBits, int saltLength)
@@ -1051,7 +1051,7 @@ namespace Asn1Codec
 			}
 
 			// EM[0..(8𝑏−emBits)] == 0
-			int usedBits = (this.modulus._HK() - 1) & 7;
+			int usedBits = (this.modulus.BitSize() - 1) & 7;
 			if ((encoded[0] & ((byte)(0xFF << usedBits))) != 0)
 			{
 				return false;
@@ -1158,7 +1158,7 @@ namespace Asn1Codec
 				throw new InvalidPaddingException("RSA parameters not set.");
 			}
 
-			int keyLength = (this.modulus._HK() + 7)/ 8;
+			int keyLength = (this.modulus.BitSize() + 7)/ 8;
 			if (keyLength < prefix.Length + hash.Length + 11)
 			{
 				throw new InvalidPaddingException("RSA key too short to decrypt message.");
@@ -1285,41 +1285,41 @@ namespace Asn1Codec
 			CryptoRandom random = new CryptoRandom();
             
 
-			BigNumber lowerBound = BigNumber._S7A(182L)._QsB(this.KeySizeValue/2 - 8);
+			BigNumber lowerBound = BigNumber.ValueOf(182L).ShiftLeft(this.KeySizeValue/2 - 8);
 
-			BigNumber upperBound = BigNumber._S7A(2L)._PkB(this.KeySizeValue/2)._qd(BigNumber._qPB);
+			BigNumber upperBound = BigNumber.ValueOf(2L).Pow(this.KeySizeValue/2).Minus(BigNumber.Unity);
 
-			this.primeP = CryptoHelper.GeneratePrimeInRange(lowerBound, upperBound, BigNumber._trc, BigNumber._qPB, random);
+			this.primeP = CryptoHelper.GeneratePrimeInRange(lowerBound, upperBound, BigNumber.Zero, BigNumber.Unity, random);
 			BigNumber pMinusOne, qMinusOne, phi;
 			while (true)
 			{
 				this.primeQ = new BigNumber(this.KeySizeValue/2, 100, random);
 
-				if (this.primeP._qF(this.primeQ) < 0)
+				if (this.primeP.Compare(this.primeQ) < 0)
 				{
 					BigNumber swap = this.primeP;
 					this.primeP = this.primeQ;
 					this.primeQ = swap;
 				}
 
-				this.modulus = this.primeP._FqC(this.primeQ);
-				if (this.modulus._HK() == this.KeySizeValue)
+				this.modulus = this.primeP.Times(this.primeQ);
+				if (this.modulus.BitSize() == this.KeySizeValue)
 				{
-					pMinusOne = this.primeP._qd(BigNumber._qPB);
-					qMinusOne = this.primeQ._qd(BigNumber._qPB);
-					phi = pMinusOne._FqC(qMinusOne);
-					if (this.publicExponent._YkC(phi).Equals(BigNumber._qPB))
+					pMinusOne = this.primeP.Minus(BigNumber.Unity);
+					qMinusOne = this.primeQ.Minus(BigNumber.Unity);
+					phi = pMinusOne.Times(qMinusOne);
+					if (this.publicExponent.Gcd(phi).Equals(BigNumber.Unity))
 					{
 						break;
 					}
 				}
 			}
-			this.privateExponent = this.publicExponent._E0(phi);
-			this.exponentP = this.publicExponent._E0(pMinusOne);
-			this.exponentQ = this.publicExponent._E0(qMinusOne);
+			this.privateExponent = this.publicExponent.InverseMod(phi);
+			this.exponentP = this.publicExponent.InverseMod(pMinusOne);
+			this.exponentQ = this.publicExponent.InverseMod(qMinusOne);
 
 			// CRT coefficient
-			this.inverseQ = this.primeQ._E0(this.primeP);
+			this.inverseQ = this.primeQ.InverseMod(this.primeP);
 		}
 		
 		private void GenerateKey()
@@ -1333,39 +1333,39 @@ namespace Asn1Codec
 				this.primeQ = new BigNumber(this.KeySizeValue/2, 100, random);
 
 				// make sure p is bigger than q
-				if (this.primeP._qF(this.primeQ) < 0)
+				if (this.primeP.Compare(this.primeQ) < 0)
 				{
 					BigNumber swap = this.primeP;
 					this.primeP = this.primeQ;
 					this.primeQ = swap;
 				}
 
-				this.modulus = this.primeP._FqC(this.primeQ);
-				if (this.modulus._HK() == this.KeySizeValue)
+				this.modulus = this.primeP.Times(this.primeQ);
+				if (this.modulus.BitSize() == this.KeySizeValue)
 				{
 					// φ(pq) = (p-1) * (q-1) aka φ(n) = φ(p)*φ(q)
-					BigNumber pMinusOne = this.primeP._qd(BigNumber._qPB);
-					BigNumber qMinusOne = this.primeQ._qd(BigNumber._qPB);
+					BigNumber pMinusOne = this.primeP.Minus(BigNumber.Unity);
+					BigNumber qMinusOne = this.primeQ.Minus(BigNumber.Unity);
 
 					// don't forget to multiple (p- 1)(q- 1)
-					BigNumber phi = pMinusOne._FqC(qMinusOne);
+					BigNumber phi = pMinusOne.Times(qMinusOne);
 
 					/*
 					* Make sure e and φ(n) are coprime, so that there exists a d
 					* such that e*d = 1 mod φ(pq)
 					*/
-					if (this.publicExponent._YkC(phi).Equals(BigNumber._qPB))
+					if (this.publicExponent.Gcd(phi).Equals(BigNumber.Unity))
 					{
-						this.privateExponent = this.publicExponent._E0(phi);
+						this.privateExponent = this.publicExponent.InverseMod(phi);
 
-						this.exponentP = this.publicExponent._E0(pMinusOne);
-						this.exponentQ = this.publicExponent._E0(qMinusOne);
+						this.exponentP = this.publicExponent.InverseMod(pMinusOne);
+						this.exponentQ = this.publicExponent.InverseMod(qMinusOne);
 
 						// inverse. Precalculated for speed
-						this.inverseQ = this.primeQ._E0(this.primeP);
+						this.inverseQ = this.primeQ.InverseMod(this.primeP);
 
 						// Now, make sure private exp actually takes us past the filter of 8
-						if ((this.privateExponent._HK() + 7)/8 == KeySizeValue/8)
+						if ((this.privateExponent.BitSize() + 7)/8 == KeySizeValue/8)
 						{
 							break;
 						}

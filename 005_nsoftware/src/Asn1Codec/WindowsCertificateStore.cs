@@ -229,14 +229,14 @@ namespace Asn1Codec {
                rsaKey.Version._GyA = 0;
                // Sign 1 makes each big-endian CSP value a positive integer, so a leading byte with
                // its high bit set is not read as negative.
-               rsaKey.Modulus._72A = (new BigNumber(1, parameters.Modulus)) ._XXb();
-               rsaKey.PublicExponent._72A = (new BigNumber(1, parameters.Exponent))._XXb();
-               rsaKey.PrivateExponent._72A = (new BigNumber(1, parameters.D))._XXb();
-               rsaKey.Prime1._72A = (new BigNumber(1, parameters.P))._XXb();
-               rsaKey.Prime2._72A = (new BigNumber(1, parameters.Q))._XXb();
-               rsaKey.Exponent1._72A = (new BigNumber(1, parameters.DP))._XXb();
-               rsaKey.Exponent2._72A = (new BigNumber(1, parameters.DQ))._XXb();
-               rsaKey.Coefficient._72A = (new BigNumber(1, parameters.InverseQ))._XXb();
+               rsaKey.Modulus._72A = (new BigNumber(1, parameters.Modulus)) .GetBytes();
+               rsaKey.PublicExponent._72A = (new BigNumber(1, parameters.Exponent)).GetBytes();
+               rsaKey.PrivateExponent._72A = (new BigNumber(1, parameters.D)).GetBytes();
+               rsaKey.Prime1._72A = (new BigNumber(1, parameters.P)).GetBytes();
+               rsaKey.Prime2._72A = (new BigNumber(1, parameters.Q)).GetBytes();
+               rsaKey.Exponent1._72A = (new BigNumber(1, parameters.DP)).GetBytes();
+               rsaKey.Exponent2._72A = (new BigNumber(1, parameters.DQ)).GetBytes();
+               rsaKey.Coefficient._72A = (new BigNumber(1, parameters.InverseQ)).GetBytes();
                rsaKey.OtherPrimes._HrA = false;
                SignedInfoSequence privateKey = new SignedInfoSequence();
                privateKey.Algorithm._GyA = 0;
@@ -250,11 +250,11 @@ namespace Asn1Codec {
             else if (certificate.PrivateKey is DSA) {
                DSAParameters parameters = ((DSACryptoServiceProvider)certificate.PrivateKey).ExportParameters(true);
                IntegerTriple domain = new IntegerTriple();
-               domain.First._72A = (new BigNumber(1, parameters.P))._XXb();
-               domain.Second._72A = (new BigNumber(1, parameters.Q))._XXb();
-               domain.Third._72A = (new BigNumber(1, parameters.G))._XXb();
+               domain.First._72A = (new BigNumber(1, parameters.P)).GetBytes();
+               domain.Second._72A = (new BigNumber(1, parameters.Q)).GetBytes();
+               domain.Third._72A = (new BigNumber(1, parameters.G)).GetBytes();
                TaggedInteger privateValue = new TaggedInteger();
-               privateValue._72A = (new BigNumber(1, parameters.X))._XXb();
+               privateValue._72A = (new BigNumber(1, parameters.X)).GetBytes();
                SignedInfoSequence privateKey = new SignedInfoSequence();
                privateKey.Algorithm._GyA = 0;
                // The DSA form carries p, q and g as algorithm parameters, and x on its own as the
@@ -651,7 +651,7 @@ namespace Asn1Codec {
          tbsCertificate._tPA._K7A._ZtB = version;
          // The serial is the 32-bit value as a positive integer, so negative ints become large
          // positives.
-         tbsCertificate._tPA._To._72A = (new BigNumber(1, CodecUtilities.ToBytes32(serialNumber)))._XXb();//serial number
+         tbsCertificate._tPA._To._72A = (new BigNumber(1, CodecUtilities.ToBytes32(serialNumber))).GetBytes();//serial number
          tbsCertificate._tPA._8N._2lC._HZ = KeyFormatter.SignatureOidFromName(signatureAlgorithm);//signature OID
          tbsCertificate._tPA._TQc._tUC = KeyFormatter.ParseDistinguishedName(certificateInfo.GetPadding());//issuer
          // EncodeAsn1Time writes the time type it chose into rco[0], and that value is copied into
@@ -710,7 +710,7 @@ namespace Asn1Codec {
          // A zero unused-bits octet is added in front of the signature.
          if (signature != null && signature.Length != 0) {
             Byte[] array = new Byte[signature.Length + 1];
-            ArrayUtil._CRB(signature, 0, array, 1, signature.Length);
+            ArrayUtil.CopyArray(signature, 0, array, 1, signature.Length);
             tbsCertificate._SZA._72A = array;
          }
          else {
@@ -745,7 +745,7 @@ namespace Asn1Codec {
       }
       private static Byte[] ToBytes(BigNumber value) {
          if (value == null) return null;
-         return value._XXb();
+         return value.GetBytes();
       }
       public Hashtable GetOptions() {
         return new Hashtable();

@@ -15,7 +15,7 @@ namespace Support
 			Array.Copy(source, sourceIndex, destination, destinationIndex, length);
 		}
 
-		public static void _CRB(Array source, int sourceIndex, Array destination, int destinationIndex, int length)
+		public static void CopyArray(Array source, int sourceIndex, Array destination, int destinationIndex, int length)
 		{
 			Array.Copy(source, sourceIndex, destination, destinationIndex, length);
 		}
@@ -43,7 +43,7 @@ namespace Support
 			return CurrentTimeMillis();
 		}
 
-		public static long _AoA()
+		public static long NowMillis()
 		{
 			return CurrentTimeMillis();
 		}

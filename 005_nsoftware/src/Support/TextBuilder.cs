@@ -35,7 +35,7 @@ namespace Support
 			get { return text.Length; }
 		}
 
-		public int _2JA
+		public int Size
 		{
 			get { return text.Length; }
 		}
