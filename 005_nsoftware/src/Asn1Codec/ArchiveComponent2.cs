@@ -43,7 +43,7 @@ namespace Asn1Codec {
     }
 
     private String fileName = "";
-    private byte[] inputBytes = EmptyBytes._1L;
+    private byte[] inputBytes = EmptyBytes.NoBytes;
 
     public void SetInputBytes2(byte[] data) {
       if (IsBusy()) {
@@ -63,7 +63,7 @@ namespace Asn1Codec {
     /// </summary>
     public byte[] GetArchiveBytes() {
       if (inputBytes == null) {
-        return EmptyBytes._1L;
+        return EmptyBytes.NoBytes;
       } else {
         return inputBytes;
       }
@@ -253,7 +253,7 @@ namespace Asn1Codec {
       SetEncodingName("");
       Aborted = false;
       compressSource = null;
-      inputBytes = EmptyBytes._1L;
+      inputBytes = EmptyBytes.NoBytes;
       fileName = "";
       fileComment = "";
     }

@@ -420,7 +420,7 @@ namespace Asn1Codec {
 				// An empty total size would never reach 100 percent, so one final 100 percent
 				// event is raised.
 				if (TotalSize == 0L) {
-					OnProgress(EmptyBytes._1L, o, 0L, 100);
+					OnProgress(EmptyBytes.NoBytes, o, 0L, 100);
 				}
 				if (HasKnownSize && num2 != num3 && !Aborted) {
 					bool[] array3 = new bool[1];

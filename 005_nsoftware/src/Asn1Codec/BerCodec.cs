@@ -53,7 +53,7 @@ namespace Asn1Codec
 		protected internal bool IsIndefinite;	//undefined length
 		protected internal bool InheritsIndefinite;
 		protected internal bool IsEndMarker;	//end-of-contents element
-		protected internal byte[] Buffer = EmptyBytes._1L;	//value
+		protected internal byte[] Buffer = EmptyBytes.NoBytes;	//value
 		internal bool UseDefiniteLength = true;
 		private int outerTag;	//additional coding byte
 		private MemoryBuffer output;
@@ -104,7 +104,7 @@ namespace Asn1Codec
 		internal void Reset()
 		{
 			output = new MemoryBuffer();
-			Buffer = EmptyBytes._1L;
+			Buffer = EmptyBytes.NoBytes;
 			outerTag = 0;
 			Parent = null;
 			Position = 0;
@@ -556,7 +556,7 @@ namespace Asn1Codec
 
 			child.SkipEndOfContents();
 
-			return collected._NBA();
+			return collected.ToBytes();
 		}
 
 		internal string ReadIpAddress(int level)

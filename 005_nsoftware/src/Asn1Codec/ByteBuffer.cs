@@ -70,12 +70,12 @@ namespace Asn1Codec
 			Clear();
 		}
 
-		public void _WxA()
+		public void Erase()
 		{
 			Clear();
 		}
 
-		public void _yIB()
+		public void EmptyOut()
 		{
 			Clear();
 		}
@@ -88,7 +88,7 @@ namespace Asn1Codec
 		/// <summary>
 		/// Makes room for at least the given number of bytes.
 		/// </summary>
-		public void _z9c(int capacity)
+		public void Reserve(int capacity)
 		{
 			EnsureCapacity(capacity);
 		}
@@ -204,12 +204,12 @@ namespace Asn1Codec
 			return Append(bytes);
 		}
 
-		public ByteBuffer _v6b(byte[] bytes)
+		public ByteBuffer AddBytes(byte[] bytes)
 		{
 			return Append(bytes);
 		}
 
-		public ByteBuffer _tfb(byte[] bytes)
+		public ByteBuffer PutBytes(byte[] bytes)
 		{
 			return Append(bytes);
 		}
@@ -224,12 +224,12 @@ namespace Asn1Codec
 			return Append(bytes, offset, count);
 		}
 
-		public ByteBuffer _Vn(byte[] bytes, int offset, int count)
+		public ByteBuffer AddRange(byte[] bytes, int offset, int count)
 		{
 			return Append(bytes, offset, count);
 		}
 
-		public ByteBuffer _j5c(byte[] bytes, int offset, int count)
+		public ByteBuffer PutRange(byte[] bytes, int offset, int count)
 		{
 			return Append(bytes, offset, count);
 		}
@@ -255,7 +255,7 @@ namespace Asn1Codec
 			return Append(CodecUtilities.EncodeLatin1Bytes(text ?? ""));
 		}
 
-		public ByteBuffer _wpA(string text)
+		public ByteBuffer AddString(string text)
 		{
 			return AppendString(text);
 		}
@@ -285,7 +285,7 @@ namespace Asn1Codec
 			return copy;
 		}
 
-		public byte[] _NBA()
+		public byte[] ToBytes()
 		{
 			return ToArray();
 		}
@@ -311,7 +311,7 @@ namespace Asn1Codec
 		/// <summary>
 		/// A copy of count bytes from offset on.
 		/// </summary>
-		public byte[] _oeA(int offset, int count)
+		public byte[] CopyRange(int offset, int count)
 		{
 			return Slice(offset, offset + count);
 		}
@@ -332,7 +332,7 @@ namespace Asn1Codec
 			return CodecUtilities.DecodeLatin1Bytes(ToArray());
 		}
 
-		public string _4U()
+		public string AsText()
 		{
 			return ToText();
 		}
@@ -384,19 +384,19 @@ namespace Asn1Codec
 			return RemoveRange(start, count);
 		}
 
-		public ByteBuffer _sIb(int start, int count)
+		public ByteBuffer DeleteRange(int start, int count)
 		{
 			return RemoveRange(start, count);
 		}
 
 		public int IndexOf(byte[] pattern)
 		{
-			return _Gab(pattern);
+			return Find(pattern);
 		}
 
 		public int IndexOfFrom(byte[] pattern, int start)
 		{
-			return _WUB(pattern, start);
+			return FindFrom(pattern, start);
 		}
 
 		/// <summary>
@@ -421,7 +421,7 @@ namespace Asn1Codec
 		/// <summary>
 		/// The first index of the pattern, or -1.
 		/// </summary>
-		public int _Gab(byte[] pattern)
+		public int Find(byte[] pattern)
 		{
 			return IndexOf(data, pattern, 0, length);
 		}
@@ -429,7 +429,7 @@ namespace Asn1Codec
 		/// <summary>
 		/// The first index of the pattern at or after start, or -1.
 		/// </summary>
-		public int _WUB(byte[] pattern, int start)
+		public int FindFrom(byte[] pattern, int start)
 		{
 			return IndexOf(data, pattern, start, length);
 		}
@@ -491,7 +491,7 @@ namespace Asn1Codec
 			return first.Length == second.Length && RegionMatches(first, 0, second, 0, first.Length);
 		}
 
-		public static bool _aOC(byte[] first, byte[] second)
+		public static bool BytesEqual(byte[] first, byte[] second)
 		{
 			return AreEqual(first, second);
 		}
@@ -506,12 +506,12 @@ namespace Asn1Codec
 			return data != null && suffix != null && data.Length >= suffix.Length && RegionMatches(data, data.Length - suffix.Length, suffix, 0, suffix.Length);
 		}
 
-		public static bool _dGB(byte[] data, byte[] suffix)
+		public static bool HasSuffix(byte[] data, byte[] suffix)
 		{
 			return EndsWith(data, suffix);
 		}
 
-		public static bool _ahB(byte[] data, byte[] prefix)
+		public static bool HasPrefix(byte[] data, byte[] prefix)
 		{
 			return StartsWith(data, prefix);
 		}

@@ -21,7 +21,7 @@ internal class ByteQueueStream : ByteSourceBase {
 
   public void WriteRange ( byte[] data, int offset, int length )
   {
-    queue._j5c ( data, offset, length );
+    queue.PutRange ( data, offset, length );
   }
 
   /// <summary>
@@ -31,7 +31,7 @@ internal class ByteQueueStream : ByteSourceBase {
   {
     if ( readIndex >= 0 && queue._lpC () > 0 )
     {
-      queue._sIb ( 0, readIndex );
+      queue.DeleteRange ( 0, readIndex );
       readIndex = -1;
     }
   }
@@ -44,7 +44,7 @@ internal class ByteQueueStream : ByteSourceBase {
     }
     // Reaching the end clears the whole queue, so bytes written later start from index zero.
     readIndex = -1;
-    queue._WxA ();
+    queue.Erase ();
     return -1;
   }
 
@@ -59,7 +59,7 @@ internal class ByteQueueStream : ByteSourceBase {
 
   public void Clear ()
   {
-    queue._WxA ();
+    queue.Erase ();
     readIndex = -1;
   }
 

@@ -20,12 +20,12 @@ namespace Asn1Codec
 		protected internal ObjectList	Certificates = new ObjectList();
 		protected internal string	SubjectName = "";
 
-		protected internal byte[]	StoreData = (byte[]) _1L;
+		protected internal byte[]	StoreData = (byte[]) NoBytes;
 		protected internal string	Password = "";
 
-		protected internal byte[]	PublicKeyData  = (byte[]) _1L;
+		protected internal byte[]	PublicKeyData  = (byte[]) NoBytes;
 
-		protected internal byte[]	LastResult   = (byte[]) _1L;
+		protected internal byte[]	LastResult   = (byte[]) NoBytes;
 
 		protected internal Hashtable Attributes = new Hashtable();
 		
@@ -653,7 +653,7 @@ namespace Asn1Codec
 		{
 			// This flag is checked before any work, so FIPS mode rejects OpenSSH key derivation
 			// even when kdfName is not "bcrypt".
-			if (_iKC)
+			if (UseFipsCompliantApi)
 			{
 				throw new InvalidPaddingException("OpenSSH formatted keys are not supported in FIPS compliance mode.");
 			}
@@ -1134,7 +1134,7 @@ namespace Asn1Codec
 					result.SetPassword("EdDSA");
 				}
 				
-				byte[] keyBytes = (byte[]) _1L;
+				byte[] keyBytes = (byte[]) NoBytes;
 
 				// PEM text is unwrapped before hashing; any other data is hashed as stored (after
 				// EnsureSignedPrefix). This way both forms give fingerprints of the raw key bytes.
@@ -1396,7 +1396,7 @@ namespace Asn1Codec
 			}
 
 
-			byte[] res = (byte[]) _1L;
+			byte[] res = (byte[]) NoBytes;
 
 			CryptoKey publicKey = null;
 						
@@ -1437,7 +1437,7 @@ namespace Asn1Codec
 				}
 				
 				AsymmetricKey privateKey = PrivateKey._lQB();
-				byte[] res = (byte[]) _1L;
+				byte[] res = (byte[]) NoBytes;
 
 				if (privateKey != null) 
 				{

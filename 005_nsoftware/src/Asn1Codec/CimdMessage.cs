@@ -351,7 +351,7 @@ namespace Asn1Codec
 			{
 				data._DXB((byte)b);
 			}
-			return (data._NBA());
+			return (data.ToBytes());
 		}
 
 		public int ReadErrorCode()

@@ -333,7 +333,7 @@ internal class CodecStream : ScriptedSession {
     }
     input = null;
     headerSkipper = null;
-    collected._WxA ();
+    collected.Erase ();
     collecting = false;
   }
 
@@ -390,7 +390,7 @@ internal class CodecStream : ScriptedSession {
 
   public byte[] GetCollectedBytes ()
   {
-    return collected._NBA ();
+    return collected.ToBytes ();
   }
 
   /// <summary>
@@ -402,7 +402,7 @@ internal class CodecStream : ScriptedSession {
     try
     {
       collecting = true;
-      collected._WxA ();
+      collected.Erase ();
       CompressBuffer ( true );
     }
     finally
@@ -416,7 +416,7 @@ internal class CodecStream : ScriptedSession {
     try
     {
       collecting = true;
-      collected._WxA ();
+      collected.Erase ();
       DecompressBuffer ();
     }
     finally

@@ -192,7 +192,7 @@ for(int i=dashCount;i<5;i++){padding+=" ";}
 // Only data with bytes above 127 (within the first 5000) is Base64-encoded here. Other data is
 // taken to be text already and is copied as is.
 byte[] beginLine=EncodeLatin1Bytes(dashes+padding+"BEGIN "+label.ToUpper(CultureInfo.InvariantCulture)+padding+dashes+"\r\n");byte[] endLine=EncodeLatin1Bytes(dashes+padding+"END "+label.ToUpper(CultureInfo.InvariantCulture)+padding+dashes+"\r\n");if(ContainsHighBytes(data)){using(ByteStream stream=new ByteStream(null,new object())){stream._gdc(data,0,data.Length);stream._Imb(1);stream._5uA(lineLength);stream._sFA(2);data=stream._K4c();}
-}byte[] lineEnd=(ByteBuffer._dGB(data,_XEc))?_j4c:_XEc;return new ByteBuffer()._PfC(beginLine)._wpA(headers)._PfC(data)._PfC(lineEnd)._PfC(endLine)._NBA();}
+}byte[] lineEnd=(ByteBuffer.HasSuffix(data,_XEc))?_j4c:_XEc;return new ByteBuffer()._PfC(beginLine).AddString(headers)._PfC(data)._PfC(lineEnd)._PfC(endLine).ToBytes();}
 /// <summary>
 /// Only the first 5000 bytes are inspected, to bound the cost on large inputs.
 /// </summary>
@@ -207,12 +207,12 @@ return true;}
 /// When the BEGIN marker is absent, the data is read as a file path. If that file exists, its
 /// contents replace the data.
 /// </summary>
-internal static byte[] ExtractPemBlock(byte[] data,string label){if(data==null||data.Length==0){return _j4c;}byte[] beginMarker=EncodeLatin1Bytes("-----BEGIN "+label.ToUpper(System.Globalization.CultureInfo.InvariantCulture)+"-----");byte[] endMarker=EncodeLatin1Bytes("-----END "+label.ToUpper(System.Globalization.CultureInfo.InvariantCulture)+"-----");ByteBuffer buffer=new ByteBuffer();buffer._v6b(data);int start=buffer._Gab(beginMarker);int end;if(start==-1){FilePath file=new FilePath(DecodeUtf8Bytes(data));if(file._XxC()){StreamAdapter reader=null;try{reader=StreamAdapter._9U(new BufferedReadStream(StreamAdapter._cr(new FileReadStream(file))));data=new byte[(int)file._Ewb];int read=0;int total=0;while((read=reader._Di(data,total,(data.Length-total)))>0){total+=read;}
+internal static byte[] ExtractPemBlock(byte[] data,string label){if(data==null||data.Length==0){return _j4c;}byte[] beginMarker=EncodeLatin1Bytes("-----BEGIN "+label.ToUpper(System.Globalization.CultureInfo.InvariantCulture)+"-----");byte[] endMarker=EncodeLatin1Bytes("-----END "+label.ToUpper(System.Globalization.CultureInfo.InvariantCulture)+"-----");ByteBuffer buffer=new ByteBuffer();buffer.AddBytes(data);int start=buffer.Find(beginMarker);int end;if(start==-1){FilePath file=new FilePath(DecodeUtf8Bytes(data));if(file._XxC()){StreamAdapter reader=null;try{reader=StreamAdapter._9U(new BufferedReadStream(StreamAdapter._cr(new FileReadStream(file))));data=new byte[(int)file._Ewb];int read=0;int total=0;while((read=reader._Di(data,total,(data.Length-total)))>0){total+=read;}
 // With no BEGIN marker the block starts at 0, and with no END marker it runs to the end. The
 // result is Base64-decoded only when the first 5000 bytes are all below 128; otherwise the raw
 // bytes are returned.
-reader._NX();buffer._v6b(data);}catch(IOException){return _j4c;}}start=buffer._Gab(beginMarker);}if(start>=0){start+=beginMarker.Length;}else if(start<0){start=0;}end=buffer._WUB(endMarker,start);if(end<start){end=data.Length;}data=SliceBytes(data,start,end-start);if(!ContainsHighBytes(data)){data=DecodeBase64FromBytes(data);}return data;}
-internal static bool PemCertificatesEqual(byte[] first,byte[] second){return ByteBuffer._aOC(ExtractPemCertificate(first),ExtractPemCertificate(second));}
+reader._NX();buffer.AddBytes(data);}catch(IOException){return _j4c;}}start=buffer.Find(beginMarker);}if(start>=0){start+=beginMarker.Length;}else if(start<0){start=0;}end=buffer.FindFrom(endMarker,start);if(end<start){end=data.Length;}data=SliceBytes(data,start,end-start);if(!ContainsHighBytes(data)){data=DecodeBase64FromBytes(data);}return data;}
+internal static bool PemCertificatesEqual(byte[] first,byte[] second){return ByteBuffer.BytesEqual(ExtractPemCertificate(first),ExtractPemCertificate(second));}
 internal static bool BytesEqual(byte[] first,byte[] second){if(first==null&&second==null){return true;}else if(first==null||second==null||first.Length!=second.Length){return false;}for(int i=0;i<first.Length;i++){if(first[i]!=second[i]){return false;}}
 return true;}
 /// <summary>
@@ -367,11 +367,11 @@ return true;}
 /// Pure ASCII passes at once. Otherwise the bytes must survive a UTF-8 decode and re-encode
 /// unchanged, because invalid sequences are replaced on decode.
 /// </summary>
-public static bool IsValidUtf8(byte[] data){bool ascii=true;for(int i=0;i<data.Length;i++){if((data[i]&0xFF)>=0x80){ascii=false;break;}}if(ascii){return true;}return ByteBuffer._aOC(EncodeUtf8Direct(DecodeUtf8Segment(data,0,data.Length)),data);}
+public static bool IsValidUtf8(byte[] data){bool ascii=true;for(int i=0;i<data.Length;i++){if((data[i]&0xFF)>=0x80){ascii=false;break;}}if(ascii){return true;}return ByteBuffer.BytesEqual(EncodeUtf8Direct(DecodeUtf8Segment(data,0,data.Length)),data);}
 /// <summary>
 /// Same round-trip test, but pure ASCII returns false, so only genuine multi-byte UTF-8 qualifies.
 /// </summary>
-public static bool IsNonAsciiUtf8(byte[] data){bool ascii=true;for(int i=0;i<data.Length;i++){if((data[i]&0xFF)>=0x80){ascii=false;break;}}if(ascii){return false;}return ByteBuffer._aOC(EncodeUtf8Direct(DecodeUtf8Segment(data,0,data.Length)),data);}
+public static bool IsNonAsciiUtf8(byte[] data){bool ascii=true;for(int i=0;i<data.Length;i++){if((data[i]&0xFF)>=0x80){ascii=false;break;}}if(ascii){return false;}return ByteBuffer.BytesEqual(EncodeUtf8Direct(DecodeUtf8Segment(data,0,data.Length)),data);}
 /// <summary>
 /// Returns the first character difference. When one string is a prefix of the other, it returns the
 /// next character code of the longer string, positive either way.

@@ -223,7 +223,7 @@ namespace Asn1Codec {
 						reader._Xsb(txt);
 					}
 				} catch (IOException e) {
-					throw new MailException(_IsC, "Can't read file \"" + this.inputFileName + "\": " + MailException.GetMessageText(e));
+					throw new MailException(ReadError, "Can't read file \"" + this.inputFileName + "\": " + MailException.GetMessageText(e));
 				} finally {
 					// The stream reference is cleared only when it was closed, so a caller's open
 					// stream stays set for the next read.
@@ -548,7 +548,7 @@ namespace Asn1Codec {
 					// Checked only when OutputFileName is non-empty; an existing file is then kept
 					// unless Overwrite is true.
 					if (!this.overwrite && outputFile._XxC()) {
-						throw new MailException(_WX, "OutputFile already exists and Overwrite is False.");
+						throw new MailException(ErrorWrite, "OutputFile already exists and Overwrite is False.");
 					}
 				}
 				// File name, stream and close flag are passed before anything is written.

@@ -231,7 +231,7 @@ namespace Asn1Codec {
 		}
 
 		public static RandomNumberGenerator CreateRandomGenerator() {
-			return SignatureFactory._QoB()._xIb(EmptyBytes._U7b == 2 ? "hash_drbg" : "RNG");
+			return SignatureFactory._QoB()._xIb(EmptyBytes.RandomGeneratorKind == 2 ? "hash_drbg" : "RNG");
 		}
 
 		/// <summary>
@@ -618,7 +618,7 @@ namespace Asn1Codec {
 			if (privateKey._vLc != publicKey._vLc) {
 				throw new InvalidPaddingException("Not on the same curve. Should not happen.");
 			}
-			if (EmptyBytes._iKC) {
+			if (EmptyBytes.UseFipsCompliantApi) {
 				CngEccKey eccKey = new CngEccKey();
 				eccKey.SetUseCng(true);
 				eccKey.ImportKey(privateKey);

@@ -67,9 +67,9 @@ namespace Asn1Codec {
 			ByteBuffer transient = new ByteBuffer();
 			int num;
 			while ((num = ReadDecompressed(array, 0, array.Length)) > 0) {
-				transient._j5c(array, 0, num);
+				transient.PutRange(array, 0, num);
 			}
-			return transient._NBA();
+			return transient.ToBytes();
 		}
 
 		public void SetDecompressInput(byte[] e, int o, int @as) {

@@ -25,7 +25,7 @@ namespace Asn1Codec
 		{
 			// Both factories throw unless the global flag is set, so a DES transform is never
 			// created while deprecated ciphers are disallowed.
-			if (!EmptyBytes._orc)
+			if (!EmptyBytes.AllowDeprecatedCiphers)
 			{
 				throw new InvalidPaddingException("DES is deprecated.");
 			}
@@ -33,7 +33,7 @@ namespace Asn1Codec
 		}
 		public override System.Security.Cryptography.ICryptoTransform CreateEncryptor(byte[] key, byte[] iv)
 		{
-			if (!EmptyBytes._orc)
+			if (!EmptyBytes.AllowDeprecatedCiphers)
 			{
 				throw new InvalidPaddingException("DES is deprecated.");
 			}

@@ -14,17 +14,17 @@ namespace Asn1Codec
 	{
 		public static readonly byte[] Empty = new byte[0];
 		public static readonly byte[] Value = Empty;
-		public static readonly byte[] _1L = Empty;
-		public static readonly byte[] _CXb = new byte[] { 13, 10, 13, 10 };
+		public static readonly byte[] NoBytes = Empty;
+		public static readonly byte[] CrLfCrLf = new byte[] { 13, 10, 13, 10 };
 		public static readonly byte[] CrLf = new byte[] { 13, 10 };
-		public static readonly byte[] _jLB = CrLf;
+		public static readonly byte[] CrLfBytes = CrLf;
 		public static readonly byte[] LineFeed = new byte[] { 10 };
 
 		/// <summary>
 		/// Restricts the crypto code to FIPS-approved algorithms when set.
 		/// </summary>
 		public static bool FipsMode = false;
-		public static bool _iKC = false;
+		public static bool UseFipsCompliantApi = false;
 		/// <summary>
 		/// Certificates come from the system store when true, from the internal provider when
 		/// false. Off Windows only the internal provider exists.
@@ -32,9 +32,9 @@ namespace Asn1Codec
 		public static bool UseStoreProvider = IsWindowsPlatform();
 		public static bool AllowSha1 = true;
 		public static bool AllowDeprecatedPadding = true;
-		public static bool _orc = true;
+		public static bool AllowDeprecatedCiphers = true;
 		public static bool NativeApiAvailable = IsWindowsPlatform();
-		public static int _U7b = 1;
+		public static int RandomGeneratorKind = 1;
 		public static string KnownCipherSuites = "*";
 		/// <summary>
 		/// The default provider choice handed to the cipher suite selection: none in particular.
@@ -49,7 +49,7 @@ namespace Asn1Codec
 		public const int ErrorCannotOpenFile = 4;
 		public const int ErrorOpenFile = 4;
 		public const int ErrorFileOpen = 4;
-		public const int _H2 = 4;
+		public const int ErrorOpeningFile = 4;
 		public const int ErrorReadFile = 5;
 		public const int ErrorFileRead = 5;
 		public const int ErrorStreamRead = 5;
@@ -57,19 +57,19 @@ namespace Asn1Codec
 		public const int ErrorFileWrite = 6;
 		public const int ErrorCsrFailed = 303;
 		public const int ErrorInterrupted = 114;
-		public const int _tK = 10061;
+		public const int ConnectionRefusedCode = 10061;
 		public const int FileErrorCode = ErrorFileOpen;
 		public const int ConnectionClosedCode = 32000;
 		public const int WriteErrorCode = 304;
-		public const int _6Yc = WriteErrorCode;
-		public const int _WX = WriteErrorCode;
+		public const int WriteError = WriteErrorCode;
+		public const int ErrorWrite = WriteErrorCode;
 		public const int ReadErrorCode = 305;
-		public const int _IsC = ReadErrorCode;
+		public const int ReadError = ReadErrorCode;
 		public const int WarningCode = 142;
 		/// <summary>
 		/// The line terminator of protocol lines.
 		/// </summary>
-		public const string _VhC = "\r\n";
+		public const string CrLfText = "\r\n";
 		/// <summary>
 		/// The default limit on the parts of a MIME message; -1 means no limit.
 		/// </summary>
@@ -122,7 +122,7 @@ namespace Asn1Codec
 			get { return syncRoot; }
 		}
 
-		protected internal object _Jlb
+		protected internal object LockObject
 		{
 			get { return syncRoot; }
 		}
@@ -473,7 +473,7 @@ namespace Asn1Codec
 		/// <summary>
 		/// The error a background step (such as a host name lookup) left for the waiting thread.
 		/// </summary>
-		protected internal MailException _IKA
+		protected internal MailException BackgroundError
 		{
 			get { return PendingError; }
 			set { PendingError = value; }
@@ -495,12 +495,12 @@ namespace Asn1Codec
 		/// <summary>
 		/// True when a failed implicit bind may be left to Connect.
 		/// </summary>
-		public static bool _v2B()
+		public static bool MayDeferBind()
 		{
 			return true;
 		}
 
-		public static bool _IlB()
+		public static bool IsWindows()
 		{
 			return IsWindowsPlatform();
 		}

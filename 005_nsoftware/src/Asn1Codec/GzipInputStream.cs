@@ -66,9 +66,9 @@ internal class GzipInputStream : DecoderStream {
     }
     if ( CodecUtilities.IsNullOrEmpty ( charset ) )
     {
-      return CodecUtilities.DecodeUtf8Bytes ( bytes._NBA () );
+      return CodecUtilities.DecodeUtf8Bytes ( bytes.ToBytes () );
     }
-    return CodecUtilities.DecodeBytesCharsetChecked ( bytes._NBA (), charset );
+    return CodecUtilities.DecodeBytesCharsetChecked ( bytes.ToBytes (), charset );
   }
 
   public bool HasAvailable ()

@@ -143,7 +143,7 @@ namespace Asn1Codec
         private bool alwaysFireStartTransfer = false;
         private bool fireTransferForProxyAuthErrors = false;
 
-        private byte[] postData = EmptyBytes._1L;
+        private byte[] postData = EmptyBytes.NoBytes;
         private string rangeBytes = "";
         private ByteStream urlEncoder = null;
         private bool encodeUrl;
@@ -264,7 +264,7 @@ namespace Asn1Codec
             port = DefaultHttpPort;
             defaultPort = DefaultHttpPort;
             defaultScheme = "http";
-            postData = EmptyBytes._1L;
+            postData = EmptyBytes.NoBytes;
             rangeBytes = "";
             contentType = "";
             responseContentType = "";
@@ -297,7 +297,7 @@ namespace Asn1Codec
             secureHeaderFields = "";
 
             // The URL encoder is set up to escape '&'. A reset replaces it.
-            urlEncoder = new ByteStream(null, _Jlb);
+            urlEncoder = new ByteStream(null, LockObject);
             urlEncoder._Imb(3);
             urlEncoder._FA('&', true);
 
@@ -307,7 +307,7 @@ namespace Asn1Codec
             SetAutoRead(false);
             DefaultMode = DefaultHttpPort;
             ClearRequestSettings();
-            kerberos = new KerberosTraceForwarder(events, _Jlb, this);
+            kerberos = new KerberosTraceForwarder(events, LockObject, this);
 
             logLevel = 1;
             lastReceivedCount = 0;
@@ -509,7 +509,7 @@ namespace Asn1Codec
             redirectLocation = "";
             responseContentType = "";
             responseState = StateStatusLine;
-            transferredHeaders._yIB();
+            transferredHeaders.EmptyOut();
             ResetReceivedData();
             ComputeAuthorization(true);
             ComputeProxyAuthorization();
@@ -562,7 +562,7 @@ namespace Asn1Codec
                 requestBytes = EncodeRequest(method);
                 SendData(requestBytes, 1);
 
-                if (UploadStream == null) UploadStream = new ChunkedRequestStream(_Jlb, transport);
+                if (UploadStream == null) UploadStream = new ChunkedRequestStream(LockObject, transport);
                 SetSslPendingFlag(true);
             }
 
@@ -604,7 +604,7 @@ namespace Asn1Codec
                 if (LocalStream == null)
                 {
                     RestorePreviousThread();
-                    LocalStream = new BufferedResponseStream(_Jlb, transport);
+                    LocalStream = new BufferedResponseStream(LockObject, transport);
                 }
                 SetReadMode(true, 0);
                 while (IsConnected2() && responseState == StateStatusLine)
@@ -837,7 +837,7 @@ namespace Asn1Codec
 
                 // After a fallback, the version actually in use (for example 1.1 when 2.0 was
                 // asked for) goes in the request line.
-                sb.Add(" HTTP/" + (CodecUtilities.IsNullOrEmpty(negotiatedHttpVersion) ? httpVersion : negotiatedHttpVersion) + _VhC);
+                sb.Add(" HTTP/" + (CodecUtilities.IsNullOrEmpty(negotiatedHttpVersion) ? httpVersion : negotiatedHttpVersion) + CrLfText);
             }
 
             // A Host line in OtherHeaders replaces the built one, but only when it is the first
@@ -846,25 +846,25 @@ namespace Asn1Codec
             {
                 sb.Add("Host: " + host);
                 if (!defaultPort) sb.Add(":" + port);
-                sb.Add(_VhC);
+                sb.Add(CrLfText);
             }
 
-            if (authorization.Length > 0) sb.Add("Authorization: " + authorization + _VhC);
-            if (proxySettings.GetAuthorization().Length > 0) sb.Add("Proxy-Authorization: " + proxySettings.GetAuthorization() + _VhC);
+            if (authorization.Length > 0) sb.Add("Authorization: " + authorization + CrLfText);
+            if (proxySettings.GetAuthorization().Length > 0) sb.Add("Proxy-Authorization: " + proxySettings.GetAuthorization() + CrLfText);
 
-            if (acceptTypes.Length > 0) sb.Add("Accept: " + acceptTypes + _VhC);
-            if (allowCompression && acceptEncoding.Length > 0) sb.Add("Accept-Encoding: " + acceptEncoding + _VhC);
+            if (acceptTypes.Length > 0) sb.Add("Accept: " + acceptTypes + CrLfText);
+            if (allowCompression && acceptEncoding.Length > 0) sb.Add("Accept-Encoding: " + acceptEncoding + CrLfText);
 
-            if (fromHeader.Length > 0) sb.Add("From: " + fromHeader + _VhC);
-            if (userAgent.Length > 0) sb.Add("User-Agent: " + userAgent + _VhC);
+            if (fromHeader.Length > 0) sb.Add("From: " + fromHeader + CrLfText);
+            if (userAgent.Length > 0) sb.Add("User-Agent: " + userAgent + CrLfText);
 
-            if (ifModifiedSince.Length > 0) sb.Add("If-Modified-Since: " + ifModifiedSince + _VhC);
-            if (referer.Length > 0) sb.Add("Referer: " + referer + _VhC);
-            if (pragma.Length > 0) sb.Add("Pragma: " + pragma + _VhC);
+            if (ifModifiedSince.Length > 0) sb.Add("If-Modified-Since: " + ifModifiedSince + CrLfText);
+            if (referer.Length > 0) sb.Add("Referer: " + referer + CrLfText);
+            if (pragma.Length > 0) sb.Add("Pragma: " + pragma + CrLfText);
 
             if (httpVersion.Equals(Http11Version) || httpVersion.Equals(Http20Version))
             {
-                if (rangeBytes.Length > 0) sb.Add("Range: bytes=" + rangeBytes + _VhC);
+                if (rangeBytes.Length > 0) sb.Add("Range: bytes=" + rangeBytes + CrLfText);
 
                 // "Connection: close" is left out while an NTLM or Negotiate handshake may be
                 // running and when a proxy is in use, because both need the socket kept or leave
@@ -880,14 +880,14 @@ namespace Asn1Codec
             // stored cookies, then cleared.
             if (httpCookies.Length > 0)
             {
-                sb.Add("Cookie: ").Add(httpCookies).Add(_VhC);
+                sb.Add("Cookie: ").Add(httpCookies).Add(CrLfText);
                 httpCookies = "";
             }
             else if (cookies.Length() > 0)
             {
                 sb.Add("Cookie: ").Add(GetCookie(0).ToString());
                 for (int count = cookies.Length(), index = 1; index < count; index++) sb.Add("; ").Add(GetCookie(index).ToString());
-                sb.Add(_VhC);
+                sb.Add(CrLfText);
             }
 
             OnBuildHeaders(sb);
@@ -901,19 +901,19 @@ namespace Asn1Codec
                     if (!ShouldSendBody()) sb.Add("Content-Length: 0\r\n");
                     else
                     {
-                        if (contentType.Length > 0) sb.Add("Content-Type: " + contentType + _VhC);
+                        if (contentType.Length > 0) sb.Add("Content-Type: " + contentType + CrLfText);
 
                         if (useChunkedEncoding) sb.Add("Transfer-Encoding: chunked\r\n");
                         else if (contentDecoder.IsComplete()) {
                             sb.Add("Content-encoding: gzip\r\n");
-                            sb.Add("Content-Length: " + GetCompressedLength() + _VhC);
+                            sb.Add("Content-Length: " + GetCompressedLength() + CrLfText);
                         }
                         else
                         {
                             // The uncompressed length is post data plus the upload source. For
                             // example, 10 bytes of post data and a 90-byte file give
                             // "Content-Length: 100".
-                            sb.Add("Content-Length: " + (postData.Length + GetUploadSize()) + _VhC);
+                            sb.Add("Content-Length: " + (postData.Length + GetUploadSize()) + CrLfText);
                         }
                     }
                 }
@@ -922,7 +922,7 @@ namespace Asn1Codec
             // OtherHeaders are appended as given and then the blank line ends the block, so they
             // must already end in CRLF. TrimToHeader in SetOtherHeaders is relied on for that.
             if (otherHeaders.Length > 0) sb.Add(otherHeaders);
-            sb.Add(_VhC);
+            sb.Add(CrLfText);
 
             return sb.Result();
         }
@@ -958,14 +958,14 @@ namespace Asn1Codec
 
                 // When the first CRLF comes before the first colon, the text starts with a request
                 // line. That line is kept as written and only the headers after it are rebuilt.
-                int posDelim = str.IndexOf(_VhC, StringComparison.Ordinal);
+                int posDelim = str.IndexOf(CrLfText, StringComparison.Ordinal);
                 int posColon = str.IndexOf(":", StringComparison.Ordinal);
 
                 string prefix = "";
                 string subset = str;
                 if (posDelim < posColon) {
-                    prefix = CodecUtilities.SubstringRange(str, 0, posDelim + _VhC.Length);
-                    subset = CodecUtilities.SubstringFrom(str, posDelim + _VhC.Length);
+                    prefix = CodecUtilities.SubstringRange(str, 0, posDelim + CrLfText.Length);
+                    subset = CodecUtilities.SubstringFrom(str, posDelim + CrLfText.Length);
                 }
 
                 Support.ObjectList list = new Support.ObjectList();
@@ -998,10 +998,10 @@ namespace Asn1Codec
                     rv.Add(h.GetCommand());
                     rv.Add(": ");
                     rv.Add(h.GetArgument());
-                    rv.Add(_VhC);
+                    rv.Add(CrLfText);
                 }
 
-                rv.Add(_VhC);
+                rv.Add(CrLfText);
                 return rv.Result();
 
             } catch (Exception) {
@@ -1029,7 +1029,7 @@ namespace Asn1Codec
             else ret.Add(host + ":" + port);
             // The normal headers come from the HTTP/1 builder without its status line. Host is
             // dropped because :authority already carries it.
-            foreach (string line in CodecUtilities.SplitByChars(BuildRequestHeadersCore(method, false), _VhC))
+            foreach (string line in CodecUtilities.SplitByChars(BuildRequestHeadersCore(method, false), CrLfText))
             {
                 int colon = line.IndexOf(":", StringComparison.Ordinal);
                 if (colon >= 0)
@@ -1047,7 +1047,7 @@ namespace Asn1Codec
             string sentHeaders = "";
             for (int i = 0; i < ret.Length(); i += 2)
             {
-                sentHeaders = sentHeaders + (string)ret.At(i) + ": " + (string)ret.At(i + 1) + _VhC;
+                sentHeaders = sentHeaders + (string)ret.At(i) + ": " + (string)ret.At(i + 1) + CrLfText;
             }
             // requestBytes is replaced with the text form of what HTTP/2 actually sends, so
             // SentHeaders shows the pseudo-headers as well.
@@ -1203,7 +1203,7 @@ namespace Asn1Codec
                         postDataMemWrapper._DHB(new MemoryStream(postData));
                         BytesTransferred += postData.Length;
                         if (transferredRequestBuffer != null)
-                            transferredRequestBuffer._Vn(postData, 0, postData.Length);
+                            transferredRequestBuffer.AddRange(postData, 0, postData.Length);
                     }
                     if (postDataStream != null)
                     {
@@ -1215,7 +1215,7 @@ namespace Asn1Codec
                             byte[] a = new byte[4096];
                             int r = 0;
                             while ((r = postDataStream.Read(a, 0, a.Length)) > 0) {
-                                transferredRequestBuffer._Vn(a, 0, r);
+                                transferredRequestBuffer.AddRange(a, 0, r);
                                 ms.Write(a, 0, r);
                             }
                             if (hasInputStream) postDataStream.Dispose();
@@ -1254,13 +1254,13 @@ namespace Asn1Codec
                         statusLine = "HTTP/" + GetHttpVersion() + " " + intStatus + " " + reasonText;
 
                         hdrs.Clear();
-                        transferredHeaders._yIB();
+                        transferredHeaders.EmptyOut();
                         foreach (KeyValuePair<string, IEnumerable<string>> respHdr in resp.Headers)
                         {
                             string hname = respHdr.Key;
                             foreach (string hval in respHdr.Value)
                             {
-                                transferredHeaders._tfb(CodecUtilities.EncodeWithCharset(hname + ": " + hval + _VhC, TextEncoder._d4()));
+                                transferredHeaders.PutBytes(CodecUtilities.EncodeWithCharset(hname + ": " + hval + CrLfText, TextEncoder._d4()));
                                 ProcessHeader(hname, hval);
                             }
                         }
@@ -1274,7 +1274,7 @@ namespace Asn1Codec
                                 using (Stream resultStream = resultTask.Result)
                                 {
                                     CloseOutputs();
-                                    transferredData._WxA();
+                                    transferredData.Erase();
 
                                     if (HasTarget())
                                     {
@@ -1303,7 +1303,7 @@ namespace Asn1Codec
                                             }
                                             if (r > 0)
                                             {
-                                                transferredData._Vn(a, 0, r);
+                                                transferredData.AddRange(a, 0, r);
                                             }
                                             OnData(DirectionDownload, bytesReceived, CodecUtilities.SliceBytes(a, 0, r));
                                         }
@@ -1311,8 +1311,8 @@ namespace Asn1Codec
                                         {
                                             try
                                             {
-                                                WriteChunkTo(a, 0, r, EmptyBytes._1L);
-                                                OnData(DirectionDownload, bytesReceived, EmptyBytes._1L);
+                                                WriteChunkTo(a, 0, r, EmptyBytes.NoBytes);
+                                                OnData(DirectionDownload, bytesReceived, EmptyBytes.NoBytes);
                                             }
                                             catch (MailException e)
                                             {
@@ -1371,7 +1371,7 @@ namespace Asn1Codec
             wwwAuthenticate = "";
             proxyAuthenticate = "";
             responseHeaders.Clear();
-            transferredHeaders._yIB();
+            transferredHeaders.EmptyOut();
 
             if (!IsConnected2()) PrepareConnection(method);
             else LogInfo("Already Connected. Sending Request: " + method + " (HTTP " + httpVersion + ") to " + GetRequestUrl());
@@ -1482,7 +1482,7 @@ namespace Asn1Codec
         protected internal void SendHttp2Request(string method, bool canUpload)
         {
             responseHeaders.Clear();
-            transferredHeaders._yIB();
+            transferredHeaders.EmptyOut();
 
             if (!IsConnected2()) PrepareConnection(method);
             else LogInfo("Already Connected. Sending Request: " + method + " (HTTP " + httpVersion + ") to " + GetRequestUrl());
@@ -1539,7 +1539,7 @@ namespace Asn1Codec
 
             SetSingleLineMode(false);
 
-            SetCustomData(EmptyBytes._1L);
+            SetCustomData(EmptyBytes.NoBytes);
             bool hasBody = false;
             try
             {
@@ -1639,17 +1639,17 @@ namespace Asn1Codec
                 {
                     if (useChunkedEncoding)
                     {
-                        if (logLevel >= 3) LogData(CodecUtilities.FormatHexUpper(count) + _VhC, LogCategoryRequestBody);
+                        if (logLevel >= 3) LogData(CodecUtilities.FormatHexUpper(count) + CrLfText, LogCategoryRequestBody);
                         // The chunk size goes out in hex before the data. For example, 16384 bytes
                         // are sent as "4000" followed by CRLF.
-                        SendText(CodecUtilities.FormatHexUpper(count) + _VhC, 1);
+                        SendText(CodecUtilities.FormatHexUpper(count) + CrLfText, 1);
                     }
                     if (logLevel >= 3) LogData(CodecUtilities.DecodeUtf8Segment(buffer, 0, count), LogCategoryRequestBody);
                     _jCb(buffer, 0, count, 2);
                     if (useChunkedEncoding)
                     {
-                        if (logLevel >= 3) LogData(_VhC, LogCategoryRequestBody);
-                        SendData(EmptyBytes._jLB, 1);
+                        if (logLevel >= 3) LogData(CrLfText, LogCategoryRequestBody);
+                        SendData(EmptyBytes.CrLfBytes, 1);
                     }
                 }
             }
@@ -1797,8 +1797,8 @@ namespace Asn1Codec
                         responseState = StateBody;
                         bodyMode = BodyModeBuffer;
                         SetSingleLineMode(false);
-                        RaiseDataIn(CodecUtilities.EncodeWithCharset(statusLine + _VhC, GetHttpErrorEncoding()), false);
-                        SetCustomData(EmptyBytes._1L);
+                        RaiseDataIn(CodecUtilities.EncodeWithCharset(statusLine + CrLfText, GetHttpErrorEncoding()), false);
+                        SetCustomData(EmptyBytes.NoBytes);
                         SetAutoRead(true);
                         while (IsConnected2() && responseState == StateBody) ProcessPending();
                         throw new MailException(StatusLineErrorCode, "Http protocol error. Cannot parse response code in \"" + receivedData + "\".");
@@ -1806,7 +1806,7 @@ namespace Asn1Codec
                     // The status line text is taken back from receivedData after the checks. The
                     // status event above used the parsed code and reason.
                     statusLine = receivedData;
-                    transferredHeaders._yIB();
+                    transferredHeaders.EmptyOut();
                     responseHeaders.Clear();
                     responseState = StateHeaders;
                     SetAutoRead(true);
@@ -1815,7 +1815,7 @@ namespace Asn1Codec
 
                 // A failure recorded while reading the response is raised here only if the send
                 // itself did not fail. The send error is reported further down instead.
-                if (error == null && _IKA != null) throw _IKA;
+                if (error == null && BackgroundError != null) throw BackgroundError;
 
                 while (IsConnected2())
                 {
@@ -1885,7 +1885,7 @@ namespace Asn1Codec
                 if (status.Equals("303") || status.Equals("302") && getOn302Redirect)
                 {
                     pendingAction = ActionGet;
-                    postData = EmptyBytes._1L;
+                    postData = EmptyBytes.NoBytes;
                     if (closeStreamAfterTransfer && UploadStream != null)
                     {
                         try { UploadStream._NX(); } catch (IOException) { }
@@ -2096,7 +2096,7 @@ namespace Asn1Codec
                 // header block falls through to the decision about the body.
                 if (length > 0)
                 {
-                    transferredHeaders._Vn(data, 0, length)._PfC(EmptyBytes._jLB);
+                    transferredHeaders.AddRange(data, 0, length)._PfC(EmptyBytes.CrLfBytes);
                     string line = CodecUtilities.DecodeLatin1Range(data, 0, length);
                     string headerName = HeaderParser.GetNameFromLine(line);
                     string headerValue = HeaderParser.GetValueFromLine(line);
@@ -2226,7 +2226,7 @@ namespace Asn1Codec
             {
                 if (length > 0)
                 {
-                    transferredHeaders._Vn(data, 0, length)._PfC(EmptyBytes._jLB);
+                    transferredHeaders.AddRange(data, 0, length)._PfC(EmptyBytes.CrLfBytes);
                     string line = CodecUtilities.DecodeLatin1Range(data, 0, length);
                     string headerName = HeaderParser.GetNameFromLine(line);
                     string headerValue = HeaderParser.GetValueFromLine(line);
@@ -2294,7 +2294,7 @@ namespace Asn1Codec
                     // limit of 1000, 900 already stored and 300 arriving, 100 are kept. Events
                     // still see the whole piece.
                     if (transferredDataLimit > 0L) count = Math.Min(count, (int)(transferredDataLimit - transferredData._lpC()));
-                    if (count > 0) transferredData._Vn(data, 0, count);
+                    if (count > 0) transferredData.AddRange(data, 0, count);
                     if (reduceMemoryAllocation) lastReceivedCount = length;
                     if (!suppressTransferEvents && length > 0) OnData(DirectionDownload, bytesReceived, data);
                 }
@@ -2302,8 +2302,8 @@ namespace Asn1Codec
                 {
                     try
                     {
-                        WriteChunkTo(data, 0, length, EmptyBytes._1L);
-                        if (!suppressTransferEvents && length > 0) OnData(DirectionDownload, bytesReceived, EmptyBytes._1L);
+                        WriteChunkTo(data, 0, length, EmptyBytes.NoBytes);
+                        if (!suppressTransferEvents && length > 0) OnData(DirectionDownload, bytesReceived, EmptyBytes.NoBytes);
                     }
                     catch (MailException ex)
                     {
@@ -2337,7 +2337,7 @@ namespace Asn1Codec
                 string name = (string)((Support.ObjectList)data).At(0);
                 string value = (string)((Support.ObjectList)data).At(1);
                 byte[] line = CodecUtilities.EncodeUtf8Direct(name + ":" + value);
-                transferredHeaders._tfb(line)._PfC(EmptyBytes._jLB);
+                transferredHeaders.PutBytes(line)._PfC(EmptyBytes.CrLfBytes);
                 if (logLevel >= 3) LogData(CodecUtilities.DecodeUtf8TrimNull(line), LogCategoryResponseHeaders);
                 ProcessHeader(name, value);
                 return;
@@ -2399,7 +2399,7 @@ namespace Asn1Codec
                     {
                         int count = length;
                         if (transferredDataLimit > 0L) count = Math.Min(count, (int)(transferredDataLimit - transferredData._lpC()));
-                        if (count > 0) transferredData._Vn(bytes, 0, count);
+                        if (count > 0) transferredData.AddRange(bytes, 0, count);
                         if (reduceMemoryAllocation) lastReceivedCount = length;
                         if (!suppressTransferEvents && length > 0) OnData(DirectionDownload, bytesReceived, bytes);
                     }
@@ -2407,8 +2407,8 @@ namespace Asn1Codec
                     {
                         try
                         {
-                            WriteChunkTo(bytes, 0, length, EmptyBytes._1L);
-                            if (!suppressTransferEvents && length > 0) OnData(DirectionDownload, bytesReceived, EmptyBytes._1L);
+                            WriteChunkTo(bytes, 0, length, EmptyBytes.NoBytes);
+                            if (!suppressTransferEvents && length > 0) OnData(DirectionDownload, bytesReceived, EmptyBytes.NoBytes);
                         }
                         catch (MailException ex)
                         {
@@ -2473,7 +2473,7 @@ namespace Asn1Codec
                         // The two bytes after every chunk's data must be exactly CRLF. Anything
                         // else is reported as malformed chunked encoding, but parsing still moves
                         // on to the next chunk header.
-                        if (!ByteBuffer._aOC(chunkTerminator, EmptyBytes._jLB))
+                        if (!ByteBuffer.BytesEqual(chunkTerminator, EmptyBytes.CrLfBytes))
                         {
                             MailException ex = new MailException(ChunkedDataErrorCode, "Malformed encoding found in chunked-encoding.");
                             OnStatus(ex.ErrorCode(), ex.GetDescription());
@@ -2495,7 +2495,7 @@ namespace Asn1Codec
             bool autoRead = IsAutoRead();
             SetAutoRead(false);
             SetSingleLineMode(lineMode);
-            SetCustomData(lineMode ? EmptyBytes._jLB : EmptyBytes._1L);
+            SetCustomData(lineMode ? EmptyBytes.CrLfBytes : EmptyBytes.NoBytes);
             transport.SetSendLimit((int)length);
             SetAutoRead(autoRead);
         }
@@ -2531,7 +2531,7 @@ namespace Asn1Codec
                 scheme = defaultScheme;
                 host = "";
             }
-            postData = EmptyBytes._1L;
+            postData = EmptyBytes.NoBytes;
             url = path = contentType = responseContentType = acceptTypes = fromHeader = ifModifiedSince = referer = pragma = otherHeaders = statusLine = FileName = FilePath = httpMethod = redirectLocation = rangeBytes = requestMethod = "";
             digest.Initialize();
             proxyDigest.Initialize();
@@ -2581,7 +2581,7 @@ namespace Asn1Codec
                 }
                 catch (Exception ex)
                 {
-                    OnStatus(_IsC, "Faield to compress the post data: " + MailException.GetMessageText(ex));
+                    OnStatus(ReadError, "Faield to compress the post data: " + MailException.GetMessageText(ex));
                     // A compression failure is reported through the error event. The length then
                     // counts as 0 instead of throwing.
                     return null;
@@ -2616,7 +2616,7 @@ namespace Asn1Codec
             totalBytesReceived = 0L;
             chunkState = TransferModeNone;
             bodyMode = BodyModeNone;
-            if (transferredRequestBuffer != null) transferredRequestBuffer._WxA();
+            if (transferredRequestBuffer != null) transferredRequestBuffer.Erase();
         }
 
         internal void ClearPendingAction()
@@ -2776,7 +2776,7 @@ namespace Asn1Codec
             // below, even when the request throws.
             if (pendingAction != ActionNone) throw new MailException(BusyErrorCode, "Busy performing other action.");
             LogDebug("URL: " + GetRequestUrl(), LogCategoryInfo);
-            LogData("UseFIPSComplaintAPI: " + EmptyBytes._iKC.ToString(), LogCategoryInfo);
+            LogData("UseFIPSComplaintAPI: " + EmptyBytes.UseFipsCompliantApi.ToString(), LogCategoryInfo);
             pendingAction = action;
             int redirectsLeft = maxRedirectAttempts;
             bool waitForClose = false;
@@ -2794,7 +2794,7 @@ namespace Asn1Codec
                     redirectLocation = "";
                     responseContentType = "";
                     responseState = StateStatusLine;
-                    transferredHeaders._yIB();
+                    transferredHeaders.EmptyOut();
                     ResetReceivedData();
                     try
                     {
@@ -2857,11 +2857,11 @@ namespace Asn1Codec
                     bool[] disconnect = new bool[] { !keepConnection };
                     repeat = false;
                     bool authRetry = false;
-                    if (_IKA != null)
+                    if (BackgroundError != null)
                     {
                         // Only errors from a non-2xx status can lead to a redirect or an auth
                         // retry. Error 201 always forces the socket closed.
-                        switch (_IKA.ErrorCode())
+                        switch (BackgroundError.ErrorCode())
                         {
                             case ProtocolErrorCode:
                             case ProxyErrorCode:
@@ -3142,7 +3142,7 @@ namespace Asn1Codec
         public string GetTransferredRequest()
         {
             if (transferredRequestBuffer == null) return "";
-            return CodecUtilities.DecodeUtf8Bytes(transferredRequestBuffer._NBA());
+            return CodecUtilities.DecodeUtf8Bytes(transferredRequestBuffer.ToBytes());
         }
 
         public bool GetAllowCompression()
@@ -3582,17 +3582,17 @@ namespace Asn1Codec
 
         public byte[] GetTransferredData()
         {
-            return transferredData._NBA();
+            return transferredData.ToBytes();
         }
 
         public void SetTransferredData(byte[] e)
         {
-            transferredData._v6b(e);
+            transferredData.AddBytes(e);
         }
 
         public string GetTransferredHeaders()
         {
-            return transferredHeaders._4U();
+            return transferredHeaders.AsText();
         }
 
         public override int GetLogLevel()
@@ -3615,10 +3615,10 @@ namespace Asn1Codec
         {
             if (reduceMemoryAllocation)
             {
-                transferredData._yIB();
+                transferredData.EmptyOut();
                 return;
             }
-            transferredData._WxA();
+            transferredData.Erase();
         }
 
         private byte[] ParseSpnegoResponse(byte[] token)
@@ -3661,7 +3661,7 @@ namespace Asn1Codec
 
         private string GetKerberosSecurityData()
         {
-            LenientXmlReader reader = new LenientXmlReader(null, _Jlb);
+            LenientXmlReader reader = new LenientXmlReader(null, LockObject);
             reader._BgA(true);
             contentType = " application/soap+xml; charset=utf-8";
             IConnectionSettings settings = new IConnectionSettings(null, new object());
@@ -3725,11 +3725,11 @@ namespace Asn1Codec
             NtlmAuthenticator ntlm = new NtlmAuthenticator(false, false, false);
             ntlm.SetUseNtlmV2(GetUseNtlmV2());
             ntlm.SetUseKeyExchange(true);
-            LenientXmlReader reader = new LenientXmlReader(null, _Jlb);
+            LenientXmlReader reader = new LenientXmlReader(null, LockObject);
             reader._BgA(true);
             // The NTLM exchange takes two POSTs: the negotiate message, then the reply to the
             // server's challenge. The issued key is then unwrapped with the session that results.
-            string token = CodecUtilities.EncodeBase64ToString(ntlm.GetToken("NTLM", username, "", password, "", EmptyBytes._1L, null));
+            string token = CodecUtilities.EncodeBase64ToString(ntlm.GetToken("NTLM", username, "", password, "", EmptyBytes.NoBytes, null));
             string messageId = CodecUtilities.NewGuidText();
             string contextId = CodecUtilities.NewGuidText();
             string envelope = "<s:Envelope xmlns:s=\"http://www.w3.org/2003/05/soap-envelope\" xmlns:a=\"http://www.w3.org/2005/08/addressing\">  <s:Header>    <a:Action s:mustUnderstand=\"1\">http://schemas.xmlsoap.org/ws/2005/02/trust/RST/Issue</a:Action>    <a:MessageID>urn:uuid:" + messageId + "</a:MessageID>    <a:ReplyTo>      <a:Address>http://www.w3.org/2005/08/addressing/anonymous</a:Address>    </a:ReplyTo>    <a:To s:mustUnderstand=\"1\">" + GetRequestUrl() + "</a:To>  </s:Header>  <s:Body>    <t:RequestSecurityToken Context=\"uuid-" + contextId + "-1\" xmlns:t=\"http://schemas.xmlsoap.org/ws/2005/02/trust\">      <t:TokenType>http://schemas.xmlsoap.org/ws/2005/02/sc/sct</t:TokenType>      <t:RequestType>http://schemas.xmlsoap.org/ws/2005/02/trust/Issue</t:RequestType>      <t:KeySize>256</t:KeySize>      <t:BinaryExchange ValueType=\"http://schemas.xmlsoap.org/ws/2005/02/trust/spnego\" EncodingType=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-soap-message-security-1.0#Base64Binary\">" + token + "</t:BinaryExchange>    </t:RequestSecurityToken>  </s:Body></s:Envelope>";
@@ -4244,7 +4244,7 @@ namespace Asn1Codec
             {
                 // The receive buffer is resized here too, and the option is then also passed to
                 // the base class.
-                if (!e.IsGetRequest()) transferredData._z9c(e.AsInt());
+                if (!e.IsGetRequest()) transferredData.Reserve(e.AsInt());
                 return base.ApplyOption(e);
             }
             else if (e.NameEquals("HTTP2LocalWindowSize"))
@@ -4305,7 +4305,7 @@ namespace Asn1Codec
         {
             if (transferredRequestBuffer != null)
             {
-                transferredRequestBuffer._Vn(o, 0, o.Length);
+                transferredRequestBuffer.AddRange(o, 0, o.Length);
             }
             totalBytesReceived += e;
             base.ReportBytes(e, o);
@@ -4340,7 +4340,7 @@ namespace Asn1Codec
 
         public virtual void FireHeader(string e, string o)
         {
-            if (events != null && _IKA == null) events.FireHeader(e, o);
+            if (events != null && BackgroundError == null) events.FireHeader(e, o);
         }
 
         public virtual void FireStatus(string e, int o, string description)
@@ -4366,7 +4366,7 @@ namespace Asn1Codec
 
         public virtual void FireSetCookie(string name, string value, string expires, string domain, string path, bool secure)
         {
-            if (events != null && _IKA == null) events.FireSetCookie(name, value, expires, domain, path, secure);
+            if (events != null && BackgroundError == null) events.FireSetCookie(name, value, expires, domain, path, secure);
         }
 
         public virtual void FireRedirect(string e, bool[] o)

@@ -115,7 +115,7 @@ namespace Asn1Codec
 			{
 				// Put the socket in promiscuous mode.
 				if(_rEA != null && mode >= 0 && mode <= 3)
-					_rEA.IOControl(IOControlCode.ReceiveAll, new byte[] { (byte)mode, 0 ,0 ,0 }, EmptyBytes._1L);
+					_rEA.IOControl(IOControlCode.ReceiveAll, new byte[] { (byte)mode, 0 ,0 ,0 }, EmptyBytes.NoBytes);
 
 				receiveAllMode = mode;
 			}
@@ -144,7 +144,7 @@ namespace Asn1Codec
 			if (request.NameEquals("UseICMPDLL"))
 			{
 				if(request.IsGetRequest()) return IsIcmpDllEnabled().ToString() ?? "";
-				if (!EmptyBytes._IlB() && request.AsBool())
+				if (!EmptyBytes.IsWindows() && request.AsBool())
 					throw new MailException(_ty, "UseICMPDLL is not supported on this operating system.");
 
 				SetIcmpDllEnabled(request.AsBool());
@@ -152,7 +152,7 @@ namespace Asn1Codec
 			else if (request.NameEquals("UseIPHLPDLL"))
 			{
 				if (request.IsGetRequest()) return IsIphlpDllEnabled().ToString() ?? "";
-				if (!EmptyBytes._IlB() && request.AsBool())
+				if (!EmptyBytes.IsWindows() && request.AsBool())
 					throw new MailException(_ty, "UseIPHLPDLL is not supported on this operating system.");
 
 				SetIphlpDllEnabled(request.AsBool());
@@ -160,7 +160,7 @@ namespace Asn1Codec
 			else if (request.NameEquals("IcmpDllTimeout") || request.NameEquals("IphlpDllTimeout"))
 			{
 				if (request.IsGetRequest()) return (_bAA() + "") ?? "";
-				if (!EmptyBytes._IlB())
+				if (!EmptyBytes.IsWindows())
 					throw new MailException(_ty, request._iz() + " is not supported on this operating system.");
 
 				_JOB(request.AsInt());

@@ -276,7 +276,7 @@ namespace Asn1Codec {
 			sendIdCommand = false;
 
 			// Set invariant default properties.
-			SetCustomData(EmptyBytes._jLB);
+			SetCustomData(EmptyBytes.CrLfBytes);
 			codec._vX(true);
 			try {
 				SetRemotePort(ImapDefaultPort);
@@ -1179,20 +1179,20 @@ namespace Asn1Codec {
 		{
 			try {
 				if (messageTextCharset.Length > 0) {
-					return CodecUtilities.DecodeBytesCharsetChecked(messageText._NBA(), ResolveCharsetAlias(messageTextCharset));
+					return CodecUtilities.DecodeBytesCharsetChecked(messageText.ToBytes(), ResolveCharsetAlias(messageTextCharset));
 				}
-				return TextEncoder._3OB(messageText._NBA());
+				return TextEncoder._3OB(messageText.ToBytes());
 			} catch (System.Exception e) {
 				MailException imapex = new MailException(e);
 				OnStatus(imapex.ErrorCode(), imapex.GetDescription());
-				return CodecUtilities.DecodeBytesCharsetChecked(messageText._NBA(), null);
+				return CodecUtilities.DecodeBytesCharsetChecked(messageText.ToBytes(), null);
 			}
 		}
 
 		public void SetMessageDataText(string value)
 		{
 			string str = value != null ? value : "";
-			messageText._v6b(TextEncoder._QLA(str));
+			messageText.AddBytes(TextEncoder._QLA(str));
 			messageTextCharset = "";
 		}
 
@@ -1411,18 +1411,18 @@ namespace Asn1Codec {
 					int n = int.Parse(CodecUtilities.SubstringRange(ResponseText, i, ResponseText.Length - 1));
 					// A CRLF is put back between the announcing line and the literal so that later
 					// parsing sees the literal as it was sent.
-					sb2.Add(_VhC);
+					sb2.Add(CrLfText);
 					ProgressTrackers[1]._lac = n;
 					if (n > 0) {
 						if (currentAction != ActionFetchInfo) {
 							OnProgress(1);
 						}
-						SetCustomData(EmptyBytes._1L);
+						SetCustomData(EmptyBytes.NoBytes);
 
 						// Reads are capped at GetMaxLineLength per pass and consumed from
 						// ReceiveBuffer under the session lock. Only up to the remaining count is
 						// taken, so the bytes after the literal stay for the next response line.
-						lock (_Jlb) {
+						lock (LockObject) {
 							int total = 0;
 							while (total < n)  {
 								int r = n - total;
@@ -1435,8 +1435,8 @@ namespace Asn1Codec {
 									total += avail;
 									// Latin-1 maps each byte to one char, so the literal's byte
 									// count equals the length of the decoded string.
-									string ss = CodecUtilities.DecodeLatin1Bytes(ReceiveBuffer._oeA(0, avail));
-									ReceiveBuffer._sIb(0, avail);
+									string ss = CodecUtilities.DecodeLatin1Bytes(ReceiveBuffer.CopyRange(0, avail));
+									ReceiveBuffer.DeleteRange(0, avail);
 									// Metadata fetches raise no transfer events. Only content
 									// fetches report progress.
 									if (currentAction != ActionFetchInfo) {
@@ -1452,7 +1452,7 @@ namespace Asn1Codec {
 						}
 						// Clearing the pending-byte count returns the transport to line mode.
 						transport._4JB(0);
-						SetCustomData(EmptyBytes._jLB);
+						SetCustomData(EmptyBytes.CrLfBytes);
 					}
 				}
 				// ResponseText ends up as the whole logical response: every line plus every
@@ -1521,7 +1521,7 @@ namespace Asn1Codec {
 			if (sse != null) {
 				ImapTokenizer.ReadQuotedString(sse, 0, os);
 			}
-			return os._4U();
+			return os.AsText();
 		}
 
 		private string DecodeToken(byte[] buffer)
@@ -1853,7 +1853,7 @@ namespace Asn1Codec {
 				el.ReadValue();
 				string desc = DecodeToken(el.ReadValue());
 				long len = ParseLongSafe(DecodeToken(el.ReadValue()));
-				byte[] disp = EmptyBytes._1L;
+				byte[] disp = EmptyBytes.NoBytes;
 				// A message/rfc822 part carries extra fields: envelope, embedded body structure
 				// and line count. They are read before any disposition.
 				if (CodecUtilities.EqualsIgnoreCase(type, "message/rfc822")) {
@@ -1884,7 +1884,7 @@ namespace Asn1Codec {
 				else {
 					// The parentheses around the parameter list are stripped so FindParameter sees
 					// bare name/value pairs. For "()", paramx is empty.
-					byte[] paramx = EmptyBytes._1L;
+					byte[] paramx = EmptyBytes.NoBytes;
 					if (paramBuf.Length - 2 >= 0) {
 						paramx = new byte[paramBuf.Length - 2];
 						Support.ArrayUtil.CopyArray(paramBuf, 1, paramx, 0, paramBuf.Length - 2);
@@ -1969,7 +1969,7 @@ namespace Asn1Codec {
 					dec._DXB(b);
 				}
 			}
-			return CodecUtilities.DecodeBytesCharsetChecked(dec._NBA(), charset);
+			return CodecUtilities.DecodeBytesCharsetChecked(dec.ToBytes(), charset);
 		}
 
 		private void ParseFetchResponse()
@@ -2164,16 +2164,16 @@ namespace Asn1Codec {
 				ProgressTrackers[1]._lac = s.Length + 4;
 				OnProgress(1);
 			}
-			string[] lines = CodecUtilities.SplitByChars(CodecUtilities.TrimTrailingNewlines(s), _VhC);
+			string[] lines = CodecUtilities.SplitByChars(CodecUtilities.TrimTrailingNewlines(s), CrLfText);
 			for (int i = 0; i < lines.Length; i++) {
 				if (includeHeaders && HasTarget()) {
 					try {
-						WriteChunk(CodecUtilities.EncodeWithCharset(lines[i], TextEncoder._d4()), EmptyBytes._jLB);
+						WriteChunk(CodecUtilities.EncodeWithCharset(lines[i], TextEncoder._d4()), EmptyBytes.CrLfBytes);
 					} catch (MailException e) {
 						_5(e); _lbA(e);
 					}
 					streamed += lines[i].Length + 2;
-					OnTransfer(1, streamed, lines[i] + _VhC);
+					OnTransfer(1, streamed, lines[i] + CrLfText);
 				}
 				string key = "";
 				string val = lines[i];
@@ -2198,12 +2198,12 @@ namespace Asn1Codec {
 			}
 			if (includeHeaders && HasTarget()) {
 				try {
-					WriteChunk(EmptyBytes._1L, EmptyBytes._jLB);
+					WriteChunk(EmptyBytes.NoBytes, EmptyBytes.CrLfBytes);
 				} catch (MailException e) {
 					_5(e); _lbA(e);
 				}
 				streamed += 2;
-				OnTransfer(1, streamed, _VhC);
+				OnTransfer(1, streamed, CrLfText);
 				OnFinished(1);
 			}
 		}
@@ -2223,7 +2223,7 @@ namespace Asn1Codec {
 			try {
 				codec._TQA();
 			} catch (MailException ) {
-				return EmptyBytes._1L;
+				return EmptyBytes.NoBytes;
 			}
 			return codec._kEb();
 		}
@@ -2277,20 +2277,20 @@ namespace Asn1Codec {
 			if (addCRLF) {
 				byte[] newBts = new byte[bts.Length + 2];
 				Support.ArrayUtil.CopyArray(bts, 0, newBts, 0, bts.Length);
-				Support.ArrayUtil.CopyArray(EmptyBytes._jLB, 0, newBts, bts.Length, 2);
+				Support.ArrayUtil.CopyArray(EmptyBytes.CrLfBytes, 0, newBts, bts.Length, 2);
 				bts = newBts;
-				str += _VhC;
+				str += CrLfText;
 			}
 			if (HasTarget()) {
 				try {
-					WriteChunk(bts, EmptyBytes._1L);
+					WriteChunk(bts, EmptyBytes.NoBytes);
 				} catch (MailException e) {
 					_5(e);
 					_lbA(e);
 				}
 			}
 			else {
-				messageText._tfb(bts);
+				messageText.PutBytes(bts);
 			}
 			OnTransfer(1, total, str);
 		}
@@ -2386,7 +2386,7 @@ namespace Asn1Codec {
 					// n = 10 and lines "abc" and "defg": 5, then 11, and the loop stops.
 					total += ResponseText.Length + 2;
 					if (skipHeaders) {
-						sb.Append(ResponseText + _VhC);
+						sb.Append(ResponseText + CrLfText);
 						// Lines are buffered until the blank line is seen. Anything after it in
 						// the same buffer is written as the first body text.
 						int index = sb.ToString().IndexOf("\r\n\r\n", System.StringComparison.Ordinal);
@@ -2446,7 +2446,7 @@ namespace Asn1Codec {
 		private void SendAuthLine(string rsp, bool checkResult)
 		{
 			OnMessage(0, GetMaskSensitive() ? "********" : rsp);
-			SendCommand(rsp, _VhC);
+			SendCommand(rsp, CrLfText);
 			OnMessage(1, ResponseText);
 			if (checkResult && !ResponseText.StartsWith(CodecUtilities.FormatHexUpper(commandTag) + " OK ", System.StringComparison.Ordinal)) {
 				throw new MailException(ProtocolErrorCode, "IMAP protocol error. " + ResponseText + ".");
@@ -2496,7 +2496,7 @@ namespace Asn1Codec {
 			else {
 				OnMessage(0, rsp);
 			}
-			SendString(rsp + _VhC);
+			SendString(rsp + CrLfText);
 			// When there is a literal, the first response read here is the "+" continuation, and
 			// the literal is sent only after it.
 			if (waitForResult) {
@@ -2506,7 +2506,7 @@ namespace Asn1Codec {
 				OnMessage(1, ResponseText);
 				OnMessage(0, literal);
 				SendString(literal);
-				SendAndReceive(EmptyBytes._jLB);
+				SendAndReceive(EmptyBytes.CrLfBytes);
 			}
 			while (waitForResult) {
 				OnMessage(1, ResponseText);
@@ -2726,7 +2726,7 @@ namespace Asn1Codec {
 				return;
 			}
 
-			object sc = _Jlb;
+			object sc = LockObject;
 			bool l2 = false;
 			try {
 				System.Threading.Monitor.Enter(sc, ref l2);
@@ -2870,7 +2870,7 @@ namespace Asn1Codec {
 									string sCode = CodecUtilities.SubstringFrom(ResponseText, 2);
 									sCode = sCode.Trim();
 									sCode = CodecUtilities.DecodeLatin1Bytes(CodecUtilities.Base64ToBytes(sCode));
-									SendAuthLine(_VhC, false);
+									SendAuthLine(CrLfText, false);
 									throw new MailException(ProtocolErrorCode, "IMAP protocol error.  Invalid SASL XOAUTH2 credentials. " + sCode + ".");
 								}
 								break;
@@ -2885,7 +2885,7 @@ namespace Asn1Codec {
 								// CRLFs are removed so the DIGEST-MD5 response goes out as a
 								// single line. The empty second line acknowledges the server's
 								// rspauth.
-								SendAuthLine(text10.Replace(_VhC, ""), false);
+								SendAuthLine(text10.Replace(CrLfText, ""), false);
 								SendAuthLine("", true);
 								break;
 							}
@@ -3012,7 +3012,7 @@ namespace Asn1Codec {
 
 						// Headers, when present, come before the body and are folded, with a CRLF
 						// between headers and body.
-						string data = (headers.Length() > 0 ? BuildHeaderText(true) + _VhC : "") + GetDecodedMessage();
+						string data = (headers.Length() > 0 ? BuildHeaderText(true) + CrLfText : "") + GetDecodedMessage();
 						string extra = null;
 
 						if (messageFlags != null && messageFlags.Length > 0) {
@@ -3258,7 +3258,7 @@ namespace Asn1Codec {
 				}
 			}
 			finally {
-				object lockObject = _Jlb;
+				object lockObject = LockObject;
 				bool l5 = false;
 				try {
 					System.Threading.Monitor.Enter(lockObject, ref l5);
@@ -3268,8 +3268,8 @@ namespace Asn1Codec {
 
 					// A stored error with code 201 drops the connection. The error is then handled
 					// and cleared, whatever its code.
-					if (_IKA != null) {
-						if (_IKA.ErrorCode() == 201) {
+					if (BackgroundError != null) {
+						if (BackgroundError.ErrorCode() == 201) {
 							try {
 								DisconnectInternal(false, false);
 							} catch (MailException ) {
@@ -3371,10 +3371,10 @@ namespace Asn1Codec {
 				FtpCommand jfhd = (FtpCommand)headers.ObjectAt(i);
 				if (folded) {
 					// Folded output wraps each header at 72 columns.
-					hdr_val = hdr_val + TextEncoder._4Yc(jfhd.GetCommand() + ": ", jfhd.GetArgument(), 72) + _VhC;
+					hdr_val = hdr_val + TextEncoder._4Yc(jfhd.GetCommand() + ": ", jfhd.GetArgument(), 72) + CrLfText;
 				}
 				else {
-					hdr_val = hdr_val + jfhd.GetCommand() + ": " + jfhd.GetArgument() + _VhC;
+					hdr_val = hdr_val + jfhd.GetCommand() + ": " + jfhd.GetArgument() + CrLfText;
 				}
 			}
 			return hdr_val;
@@ -3397,14 +3397,14 @@ namespace Asn1Codec {
 		}
 
 		public void WriteMessageData(byte[] newMessageA, bool resetMessageTextCharsetA) {
-			messageText._v6b(newMessageA);
+			messageText.AddBytes(newMessageA);
 			if (resetMessageTextCharsetA) {
 				messageTextCharset = "";
 			}
 		}
 
 		public byte[] GetMessageData() {
-			return messageText._NBA();
+			return messageText.ToBytes();
 		}
 
 		/// <summary>
@@ -3569,7 +3569,7 @@ namespace Asn1Codec {
 			if (!NilToEmptyString(DecodeToken(buffer)).Equals("")) {
 				return buffer;
 			}
-			return EmptyBytes._1L;
+			return EmptyBytes.NoBytes;
 		}
 
 		private string NilToEmptyString(string str)

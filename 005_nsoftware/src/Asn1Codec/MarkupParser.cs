@@ -23,8 +23,8 @@ namespace Asn1Codec {
 
 	public MarkupParser(object owner, object context) : base(owner, context) {
 		if (owner is IXmlHttpEvents) { events = (IXmlHttpEvents)owner; }
-		xmlParser = new LenientXmlReader(this, _Jlb);
-		jsonParser = new JsonDomParser(this, _Jlb);
+		xmlParser = new LenientXmlReader(this, LockObject);
+		jsonParser = new JsonDomParser(this, LockObject);
 		try { Reset(); }
 		catch (MailException) { } }
 
@@ -66,7 +66,7 @@ namespace Asn1Codec {
 		SetTransferredDataLimit(-1);
 		schemaUrl = "";
 		stringProcessingOptions = 0;
-		SetPostData(EmptyBytes._1L);
+		SetPostData(EmptyBytes.NoBytes);
 		base.ExecuteAction(4);
 		SetContentType("text/xml");
 
@@ -235,10 +235,10 @@ namespace Asn1Codec {
 	
 	public override void FireHeader(string field, string value) { 
 		// Header and cookie events are suppressed once an error is pending.
-		if (events != null && _IKA == null) { events.FireHeader(field,value); } }
+		if (events != null && BackgroundError == null) { events.FireHeader(field,value); } }
 
 	public override void FireSetCookie(string name, string value, string expires, string domain, string path, bool secure) { 
-		if (events != null && _IKA == null) { events.FireSetCookie(name,value,expires,domain,path,secure); } }
+		if (events != null && BackgroundError == null) { events.FireSetCookie(name,value,expires,domain,path,secure); } }
 
 	public override void OnError(int code, string description) { 
 		if (events != null) events.FireError(code, description); }

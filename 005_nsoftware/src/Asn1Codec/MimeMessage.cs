@@ -68,8 +68,8 @@ namespace Asn1Codec
         private bool dontQuoteBoundary;
         private bool includeHeaders;
         private bool allowBlankLineBeforeHeaders;
-        private byte[] headerBytes = EmptyBytes._1L;
-        private byte[] sourceData = EmptyBytes._1L;
+        private byte[] headerBytes = EmptyBytes.NoBytes;
+        private byte[] sourceData = EmptyBytes.NoBytes;
         private bool emitLeadingNewline = true;
         private string tempFilePath = "";
         private Support.ObjectList parts = new Support.ObjectList();
@@ -95,8 +95,8 @@ namespace Asn1Codec
             dontQuoteBoundary = false;
             includeHeaders = false;
             allowBlankLineBeforeHeaders = false;
-            headerBytes = EmptyBytes._1L;
-            sourceData = EmptyBytes._1L;
+            headerBytes = EmptyBytes.NoBytes;
+            sourceData = EmptyBytes.NoBytes;
             totalLength = 0L;
             progressPosition = 0;
             dontFoldHeaders = false;
@@ -367,7 +367,7 @@ namespace Asn1Codec
             catch (MailException)
             {
                 // If the reload fails, empty bytes are returned instead of an exception.
-                return EmptyBytes._1L;
+                return EmptyBytes.NoBytes;
             }
         }
         public void SetRootDataRange(byte[] data, int offset, int length)
@@ -376,7 +376,7 @@ namespace Asn1Codec
         }
         public void SetRootData(byte[] data)
         {
-            rootPart.content = data != null ? data : EmptyBytes._1L;
+            rootPart.content = data != null ? data : EmptyBytes.NoBytes;
         }
         public void SetPartDataRange(int index, byte[] data, int offset, int length)
         {
@@ -515,7 +515,7 @@ namespace Asn1Codec
                         }
                         catch (System.IO.IOException)
                         {
-                            throw new MailException(_H2,
+                            throw new MailException(ErrorOpeningFile,
                     "Could not open file \"" + CodecUtilities.DecodeUtf8Bytes(rootPart.content) + "\".");
                         }
                         break;
@@ -549,7 +549,7 @@ namespace Asn1Codec
                     }
                     catch (System.IO.IOException)
                     {
-                        throw new MailException(_6Yc, "Could not create temporary file.");
+                        throw new MailException(WriteError, "Could not create temporary file.");
                     }
                 }
                 else
@@ -586,7 +586,7 @@ namespace Asn1Codec
                 }
                 catch (System.IO.IOException)
                 {
-                    throw new MailException(_WX, "Could not write to file.");
+                    throw new MailException(ErrorWrite, "Could not write to file.");
                 }
                 if (toFile)
                 {
@@ -701,15 +701,15 @@ namespace Asn1Codec
         /// </summary>
         internal void ParseMessage(Support.StreamAdapter stream, long length)
         {
-            BoundaryReader reader = new BoundaryReader(new ProgressStream(stream, length, 0, 100, this, _Jlb), EmptyBytes._CXb);
+            BoundaryReader reader = new BoundaryReader(new ProgressStream(stream, length, 0, 100, this, LockObject), EmptyBytes.CrLfCrLf);
             // Headers are read from the stream only when no header block was preset from the root
             // marker. The extra line ending added here terminates the block for the parser.
             if (headerBytes.Length == 0)
             {
                 ByteBuffer buffer = new ByteBuffer();
-                buffer._v6b(reader.ReadAllBytes());
-                buffer._PfC(EmptyBytes._jLB);
-                headerBytes = buffer._NBA();
+                buffer.AddBytes(reader.ReadAllBytes());
+                buffer._PfC(EmptyBytes.CrLfBytes);
+                headerBytes = buffer.ToBytes();
             }
             ParseHeaders(rootPart);
             if (requireVersionHeader)
@@ -763,7 +763,7 @@ namespace Asn1Codec
                        parts.Length() < maxParts)
                 {
                     reader.SetRequireBoundaryEnd(false);
-                    reader.SetBoundary(EmptyBytes._CXb);
+                    reader.SetBoundary(EmptyBytes.CrLfCrLf);
                     long partStart = reader.GetPosition();
                     byte[] line = reader.ReadAllBytes();
                     // With blank lines allowed before headers, one empty line is skipped. If the
@@ -774,36 +774,36 @@ namespace Asn1Codec
                         // if no empty line
                         line = reader.ReadAllBytes();
                         if (line.Length != 0 &&
-                            !ByteBuffer._ahB(line,
+                            !ByteBuffer.HasPrefix(line,
                              CodecUtilities.EncodeUtf8Bytes("--")) &&
-                            !ByteBuffer._ahB(line, EmptyBytes._jLB))
+                            !ByteBuffer.HasPrefix(line, EmptyBytes.CrLfBytes))
                         {
-                            ByteBuffer prefixed = new ByteBuffer(EmptyBytes._jLB);
+                            ByteBuffer prefixed = new ByteBuffer(EmptyBytes.CrLfBytes);
                             prefixed._PfC(line);
-                            line = prefixed._NBA();
+                            line = prefixed.ToBytes();
                         }
                     }
                     // A line starting with "--" just after a boundary is the closing "--" of the
                     // final boundary, so parsing ends.
-                    if (ByteBuffer._ahB(line, CodecUtilities.EncodeUtf8Bytes("--")))
+                    if (ByteBuffer.HasPrefix(line, CodecUtilities.EncodeUtf8Bytes("--")))
                     {
                         break;
                     }
                     MimePart part = CreateChildPart();
                     // A line that starts with a line ending means headers follow. The two leading
                     // bytes are removed, and the part start moves past them.
-                    if (ByteBuffer._ahB(line, EmptyBytes._jLB))
+                    if (ByteBuffer.HasPrefix(line, EmptyBytes.CrLfBytes))
                     {
                         ByteBuffer trimmed = new ByteBuffer();
                         trimmed._LoB(line, 2, line.Length - 2);
-                        trimmed._PfC(EmptyBytes._jLB);
+                        trimmed._PfC(EmptyBytes.CrLfBytes);
                         partStart += 2;
-                        headerBytes = trimmed._NBA();
+                        headerBytes = trimmed.ToBytes();
                     }
                     else
                     {
                         // A part with no header block is parsed with empty headers.
-                        headerBytes = EmptyBytes._1L;
+                        headerBytes = EmptyBytes.NoBytes;
                     }
                     ParseHeaders(part);
                     part.expectedSize = partStart;
@@ -911,7 +911,7 @@ namespace Asn1Codec
                 {
                     builder.Add(TextEncoder._4Yc(name, header.GetArgument(), int.MaxValue));
                 }
-                builder.Add(_VhC);
+                builder.Add(CrLfText);
             }
             return builder.Result();
         }
@@ -1003,7 +1003,7 @@ namespace Asn1Codec
                 int share = (int)(length * 100 / totalLength);
                 codec._NiB = new ProgressStream(source,
                 length, progressPosition, progressPosition + share, this,
-                _Jlb);
+                LockObject);
                 codec._OW = target;
                 progressPosition += share;
                 try
@@ -1032,7 +1032,7 @@ namespace Asn1Codec
                 }
                 catch (System.IO.IOException)
                 {
-                    throw new MailException(_WX,
+                    throw new MailException(ErrorWrite,
                     "Could not write to file.");
                 }
             }
@@ -1070,7 +1070,7 @@ namespace Asn1Codec
             }
             catch (Exception ex)
             {
-                throw new MailException(ex, _WX,
+                throw new MailException(ex, ErrorWrite,
                 "Could not write to file.");
             }
         }
@@ -1092,7 +1092,7 @@ namespace Asn1Codec
             {
                 if (emitLeadingNewline)
                 {
-                    WriteBytes(target, EmptyBytes._jLB);
+                    WriteBytes(target, EmptyBytes.CrLfBytes);
                 }
                 byte[] boundaryBytes = CodecUtilities.EncodeLatin1Bytes("--" + GetBoundary());
                 WriteBytes(target, boundaryBytes);
@@ -1105,12 +1105,12 @@ namespace Asn1Codec
                 for (int i = 0; i < parts.Length(); i++)
                 {
                     MimePart part = GetPart(i);
-                    WriteBytes(target, EmptyBytes._jLB);
+                    WriteBytes(target, EmptyBytes.CrLfBytes);
                     WriteBytes(target,
                     CodecUtilities.EncodeLatin1Bytes(BuildHeaders(part)));
-                    WriteBytes(target, EmptyBytes._jLB);
+                    WriteBytes(target, EmptyBytes.CrLfBytes);
                     WritePart(target, i);
-                    WriteBytes(target, EmptyBytes._jLB);
+                    WriteBytes(target, EmptyBytes.CrLfBytes);
                     WriteBytes(target, boundaryBytes);
                 }
                 WriteBytes(target,
@@ -1130,7 +1130,7 @@ namespace Asn1Codec
         }
         private void PerformAction(int action)
         {
-            lock (_Jlb)
+            lock (LockObject)
             {
                 // Only one action runs at a time; a second call made while one is in progress
                 // fails with ErrorBusy instead of waiting.
@@ -1233,7 +1233,7 @@ namespace Asn1Codec
             }
             catch (System.IO.IOException)
             {
-                throw new MailException(_H2, "Could not open file.");
+                throw new MailException(ErrorOpeningFile, "Could not open file.");
             }
             finally
             {

@@ -113,7 +113,7 @@ namespace Asn1Codec
 			htmlBuffer  = new TextBuilder();
 			// A fresh reader is created on each reset. Comments are reported, and a bare '<' in
 			// the text is tolerated rather than rejected.
-			htmlReader = new LenientXmlReader(this, _Jlb);
+			htmlReader = new LenientXmlReader(this, LockObject);
 			htmlReader._l0A("HTMLComments=true");
 			htmlReader._l0A("ValidateLessThanSign=false");
 		} // InitializeDefaults
@@ -230,7 +230,7 @@ namespace Asn1Codec
 					}
 					catch (IOException)
 					{
-						throw new MailException(_6Yc, "Error creating temporary file.");
+						throw new MailException(WriteError, "Error creating temporary file.");
 					}
 				}
 				else
@@ -239,7 +239,7 @@ namespace Asn1Codec
 				}
 				MimeMessage mimeout = null;
 				// the outer message mime
-				MimeMessage outerMime = new MimeMessage(null, _Jlb);
+				MimeMessage outerMime = new MimeMessage(null, LockObject);
 				// One part is reserved for the body, and one more for each image, attachment and
 				// stylesheet. For example, 2 images and 1 attachment with no stylesheets give 4.
 				int partCount = 1 + images.Length() + attachments.Length() + stylesheets.Length(); // total mimes
@@ -265,7 +265,7 @@ namespace Asn1Codec
 					if(htmlBuffer.Size > 0)
 					{
 						// we have html to deal with
-						mimeout = new MimeMessage(null, _Jlb);  // the html mimeout
+						mimeout = new MimeMessage(null, LockObject);  // the html mimeout
 						// Part 0 holds the plain-text alternative and part 1 holds the HTML. Part
 						// order matters for multipart/alternative, because the last part is the
 						// preferred one.
@@ -324,7 +324,7 @@ namespace Asn1Codec
 							outerMime.SetPartContentId(0, "charset=\"" + TextEncoder._HGb() + "\"");
 						}
 
-						outerMime.WritePartData(0, (textBuffer == null) ? EmptyBytes._1L : TextEncoder._QLA(textBuffer.Result()));
+						outerMime.WritePartData(0, (textBuffer == null) ? EmptyBytes.NoBytes : TextEncoder._QLA(textBuffer.Result()));
 						outerMime.SetPartContentType(0, "text/plain");
 						outerMime.SetPartEncoding(0, messageTextEncoding);
 					}
@@ -484,7 +484,7 @@ namespace Asn1Codec
 			{
 				// Only one action may run at a time, and the check and the claim happen under the
 				// same lock. A second Send while busy raises error 166.
-				lock(_Jlb)
+				lock(LockObject)
 				{
 					if(currentAction != ActionNone) throw new MailException(166, "Busy performing current action.");
 					ResetSession();
@@ -510,14 +510,14 @@ namespace Asn1Codec
 						}
 						catch(Exception)
 						{
-							_lbA(new MailException(_WX, "Could not delete temporary file \"" + tempFileHandle._K7B() + "\"."));
+							_lbA(new MailException(ErrorWrite, "Could not delete temporary file \"" + tempFileHandle._K7B() + "\"."));
 						}
 
 						tempFileHandle = null;
 					}
 
 					// The idle state is restored under the same lock that guards the busy check.
-					lock(_Jlb)
+					lock(LockObject)
 					{
 						currentAction = ActionNone;
 						RestorePreviousThread();
@@ -670,7 +670,7 @@ namespace Asn1Codec
 
 		private void EnsureFileExists(string e)
 		{
-			if(!new FilePath(e)._XxC()) throw new MailException(_H2, "File '" + e + "' does not exist.");
+			if(!new FilePath(e)._XxC()) throw new MailException(ErrorOpeningFile, "File '" + e + "' does not exist.");
 		} // EnsureFileExists
 
 		public ObjectList GetAttachments()
@@ -827,7 +827,7 @@ namespace Asn1Codec
 			}
 			catch(IOException)
 			{
-				throw new MailException(_IsC, "Cannot read file.");
+				throw new MailException(ReadError, "Cannot read file.");
 			}
 
 			// Completes the reader's parse of the buffered input, so pending text and tags are
@@ -1484,13 +1484,13 @@ namespace Asn1Codec
 			// Only insert a little bit of whitespace to the plain text.
 			if(CodecUtilities.EqualsIgnoreCase(tagName, "P"))
 			{
-				// Paragraph starts add a blank line. Other block tags add _VhC, and list and cell
+				// Paragraph starts add a blank line. Other block tags add CrLfText, and list and cell
 				// tags also add a two-space indent.
 				textBuffer.Add("\r\n\r\n");
 			}
 			else if(CodecUtilities.EqualsIgnoreCase(tagName, "BR") || CodecUtilities.EqualsIgnoreCase(tagName, "LI") || CodecUtilities.EqualsIgnoreCase(tagName, "DT") || CodecUtilities.EqualsIgnoreCase(tagName, "DD") || CodecUtilities.EqualsIgnoreCase(tagName, "UL") || CodecUtilities.EqualsIgnoreCase(tagName, "H1") || CodecUtilities.EqualsIgnoreCase(tagName, "H2") || CodecUtilities.EqualsIgnoreCase(tagName, "H3") || CodecUtilities.EqualsIgnoreCase(tagName, "H4") || CodecUtilities.EqualsIgnoreCase(tagName, "H5") || CodecUtilities.EqualsIgnoreCase(tagName, "H6") || CodecUtilities.EqualsIgnoreCase(tagName, "H7") || CodecUtilities.EqualsIgnoreCase(tagName, "H8") || CodecUtilities.EqualsIgnoreCase(tagName, "H9") || CodecUtilities.EqualsIgnoreCase(tagName, "DIV") || CodecUtilities.EqualsIgnoreCase(tagName, "OL") || CodecUtilities.EqualsIgnoreCase(tagName, "TR"))
 			{
-				textBuffer.Add(_VhC);
+				textBuffer.Add(CrLfText);
 			}
 
 			if(CodecUtilities.EqualsIgnoreCase(tagName, "TD") || CodecUtilities.EqualsIgnoreCase(tagName, "TH") || CodecUtilities.EqualsIgnoreCase(tagName, "LI") || CodecUtilities.EqualsIgnoreCase(tagName, "DT") || CodecUtilities.EqualsIgnoreCase(tagName, "DD"))

@@ -191,7 +191,7 @@ namespace Asn1Codec
 				encrypting = encrypt;
 				if (encrypt)
 				{
-					Initialize(cipher.IV, cipher._ZGb(), EmptyBytes._1L, cipher._OWc());
+					Initialize(cipher.IV, cipher._ZGb(), EmptyBytes.NoBytes, cipher._OWc());
 				}
 				else
 				{
@@ -291,7 +291,7 @@ namespace Asn1Codec
 			{
 				if (finished)
 				{
-					return EmptyBytes._1L;
+					return EmptyBytes.NoBytes;
 				}
 				// A second final call returns empty output instead of running the native call
 				// again.
@@ -346,7 +346,7 @@ namespace Asn1Codec
 					}
 					if (streaming && count == 0)
 					{
-						return EmptyBytes._1L;
+						return EmptyBytes.NoBytes;
 					}
 					if (encrypting)
 					{
@@ -415,7 +415,7 @@ namespace Asn1Codec
 
 			public override void ProcessBlock(byte[] nonce, byte[] authData, int tagBits)
 			{
-				transform.Reinitialize(nonce, authData, EmptyBytes._1L, tagBits);
+				transform.Reinitialize(nonce, authData, EmptyBytes.NoBytes, tagBits);
 			}
 
 			protected override void TransformBuffer()

@@ -286,9 +286,9 @@ namespace Asn1Codec
             userType = new IntPtr(1);
             certificates.Clear();
 
-            inputData = EmptyBytes._1L;
-            outputData = EmptyBytes._1L;
-            currentKeyId = EmptyBytes._1L;
+            inputData = EmptyBytes.NoBytes;
+            outputData = EmptyBytes.NoBytes;
+            currentKeyId = EmptyBytes.NoBytes;
 
             selectedKeyIndex = -1;
             // Monitoring stops before the session closes and the library unloads, so the polling
@@ -543,7 +543,7 @@ namespace Asn1Codec
                         byte[] key_label = new byte[tplt2[3].Length];
                         Marshal.Copy(tplt2[3].Value, key_label, 0, tplt2[3].Length);
 
-                        byte[] key_value = EmptyBytes._1L;
+                        byte[] key_value = EmptyBytes.NoBytes;
                         AttributeStruct[] tplt3 = null;
                         try
                         {
@@ -883,7 +883,7 @@ namespace Asn1Codec
                 throw new MailException(202, "No key is selected for the sign operation");
             }
 
-            outputData = EmptyBytes._1L;
+            outputData = EmptyBytes.NoBytes;
 
             // The private key handle is read from the selected entry, so LoadKeysAndCertificates
             // or LoadCertificate must have filled the list first.
@@ -948,7 +948,7 @@ namespace Asn1Codec
                 throw new MailException(202, "No key is selected for the verify operation");
             }
 
-            outputData = EmptyBytes._1L;
+            outputData = EmptyBytes.NoBytes;
 
             // Verify uses the public key handle of the selected entry. Success is only the absence
             // of an exception; outputData stays empty.
@@ -1004,7 +1004,7 @@ namespace Asn1Codec
                 throw new MailException(202, "No key is selected for the encrypt operation");
             }
 
-            outputData = EmptyBytes._1L;
+            outputData = EmptyBytes.NoBytes;
 
   
             IntPtr key = new IntPtr((long)(GetPublicKeyHandle(selectedKeyIndex)));
@@ -1066,7 +1066,7 @@ namespace Asn1Codec
                 throw new MailException(202, "No key is selected for the decrypt operation");
             }
 
-            outputData = EmptyBytes._1L;
+            outputData = EmptyBytes.NoBytes;
 
             IntPtr key = new IntPtr((long)(GetPrivateKeyHandle(selectedKeyIndex)));
 
@@ -1129,7 +1129,7 @@ namespace Asn1Codec
                 throw new MailException(202, "No key is selected for the sign and encrypt operation");
             }
 
-            outputData = EmptyBytes._1L;
+            outputData = EmptyBytes.NoBytes;
 
             IntPtr key = new IntPtr((long)(GetPublicKeyHandle(selectedKeyIndex)));
             IntPtr signKey = new IntPtr((long)(GetPrivateKeyHandle(selectedKeyIndex)));
@@ -1198,7 +1198,7 @@ namespace Asn1Codec
                 throw new MailException(202, "No key is selected for the decrypt and verify operation");
             }
 
-            outputData = EmptyBytes._1L;
+            outputData = EmptyBytes.NoBytes;
 
             IntPtr key = new IntPtr((long)(GetPrivateKeyHandle(selectedKeyIndex)));
             IntPtr verifyKey = new IntPtr((long)(GetPublicKeyHandle(selectedKeyIndex)));
@@ -1283,7 +1283,7 @@ namespace Asn1Codec
                 AttributeStruct item8 = CreateAttribute(AttrEncryptId, new byte[] { 1 });
                 AttributeStruct item9 = CreateAttribute(AttrDecryptId, new byte[] { 1 });
                 AttributeStruct item10 = CreateAttribute(AttrWrapId, new byte[] { 1 });
-                AttributeStruct item11 = CreateAttribute(AttrKeySizeId, keyLength > 0 ? BitConverter.GetBytes(keyLength) : EmptyBytes._1L);
+                AttributeStruct item11 = CreateAttribute(AttrKeySizeId, keyLength > 0 ? BitConverter.GetBytes(keyLength) : EmptyBytes.NoBytes);
 
                 // Attribute order in the array does not matter to C_GenerateKey. The array is kept
                 // so FreeAttributes can release every value buffer.
@@ -1390,7 +1390,7 @@ namespace Asn1Codec
                 throw new MailException(202, "No key is selected for the wrap key operation");
             }
 
-            outputData = EmptyBytes._1L;
+            outputData = EmptyBytes.NoBytes;
 
             MechanismStruct mech = new MechanismStruct();
             IntPtr mechPtr = IntPtr.Zero;
@@ -2297,11 +2297,11 @@ namespace Asn1Codec
             // mechanismType goes back to 1 here and on construction.
             mechanismType = 1;
 
-            currentKeyId = EmptyBytes._1L;
+            currentKeyId = EmptyBytes.NoBytes;
             keyLength = -1;
-            algorithmParameter = EmptyBytes._1L;
-            inputData = EmptyBytes._1L;
-            outputData = EmptyBytes._1L;
+            algorithmParameter = EmptyBytes.NoBytes;
+            inputData = EmptyBytes.NoBytes;
+            outputData = EmptyBytes.NoBytes;
 
             certificates.Clear();
         }
@@ -2851,11 +2851,11 @@ namespace Asn1Codec
         private IntPtr userType = new IntPtr(1);
 
         private int mechanismType = 1;
-        private byte[] currentKeyId = EmptyBytes._1L;
+        private byte[] currentKeyId = EmptyBytes.NoBytes;
         private int keyLength = -1;
-        private byte[] algorithmParameter = EmptyBytes._1L;
-        private byte[] inputData = EmptyBytes._1L;
-        private byte[] outputData = EmptyBytes._1L;
+        private byte[] algorithmParameter = EmptyBytes.NoBytes;
+        private byte[] inputData = EmptyBytes.NoBytes;
+        private byte[] outputData = EmptyBytes.NoBytes;
 
         private int selectedKeyIndex = -1;
 

@@ -118,7 +118,7 @@ namespace Asn1Codec
 		if (action == ActionNone) { RaiseInterrupt(); return; }
 		// The busy check and the claim of currentAction happen under one lock so two callers
 		// cannot both start an action.
-		lock (_Jlb) {
+		lock (LockObject) {
 			if (currentAction != ActionNone) {
 				throw new MailException(BusyErrorCode, "Busy performing current action."); }
 			ResetSession();
@@ -130,7 +130,7 @@ namespace Asn1Codec
 			if (remoteFile.Length == 0) {
 				throw new MailException(MissingRemoteFileErrorCode,
 					"A valid remote file is required for this operation."); }
-			errorOutput._WxA();
+			errorOutput.Erase();
 			SetCustomData(EmptyBytes._u6c);
 			// -1 marks the header phase: RaiseDataIn hands data to the base class until the file
 			// size has been parsed.
@@ -161,9 +161,9 @@ namespace Asn1Codec
 					localFile = new FileSource(GetFilePath());
 				}
 				catch (IOException) {
-					throw new MailException(_WX, "Cannot write to file \"" + GetFilePath() + "\"."); }
+					throw new MailException(ErrorWrite, "Cannot write to file \"" + GetFilePath() + "\"."); }
 				// NUL acknowledges the header and asks the server to start sending file bytes.
-				SetCustomData(EmptyBytes._1L);
+				SetCustomData(EmptyBytes.NoBytes);
 				SendBytesChecked(NulTextBytes);
 				SetAutoRead(true);
 				Drain();
@@ -189,14 +189,14 @@ namespace Asn1Codec
 				// when the transfer itself succeeded.
 				if (statusMessage.Length > 0) {
 					_5(new MailException(ProtocolErrorCode, "RCP protocol error. "+ statusMessage + ".")); }
-				lock (_Jlb) {	/* Close file, reset state. */
+				lock (LockObject) {	/* Close file, reset state. */
 					if (localFile != null) {
 						try { localFile.Close(); }
 						catch (IOException) { 
-							_5(new MailException(_WX, "Cannot write to local file.")); } }
+							_5(new MailException(ErrorWrite, "Cannot write to local file.")); } }
 					// The pending error is read before disconnecting and rethrown only after the
 					// state is back to idle, so a failure never leaves the client busy.
-					MailException pending = _IKA;
+					MailException pending = BackgroundError;
 					DisconnectInternal(false, false);
 					currentAction = ActionNone;
 					RestorePreviousThread();
@@ -225,7 +225,7 @@ namespace Asn1Codec
 				Array.Copy(data, chunk, chunk.Length); }
 			localFile._9hA(chunk); }
 		catch (IOException) {
-			_5(new MailException(_WX, "Cannot write to file."));
+			_5(new MailException(ErrorWrite, "Cannot write to file."));
 			try { DisconnectInternal(false, false); }
 			catch (MailException) { } return; }
 		bytesRemaining -= data.Length;

@@ -65,7 +65,7 @@ namespace Asn1Codec{
 		private string userName = "";
 		private string password = "";
 		private string returnPath = "";
-		private byte[] messageBytes = EmptyBytes._1L;
+		private byte[] messageBytes = EmptyBytes.NoBytes;
 		private string returnReceiptTo = "";
 		private string dispositionNotificationTo = "";
 		private string dateHeader = "*";
@@ -80,7 +80,7 @@ namespace Asn1Codec{
 		private string authorizationIdentity = "";
 		private string messageIdAlgorithm = "SHA1";
 
-		protected internal byte[] TransferBytes = EmptyBytes._1L;		
+		protected internal byte[] TransferBytes = EmptyBytes.NoBytes;		
 
 		public SmtpSession(object owner, object state):base(owner, state) {
 			if(owner is IExpandEvents) {
@@ -111,7 +111,7 @@ namespace Asn1Codec{
 			returnPath = "";
 			queueStream = null;
 			keepQueue = false;
-			messageBytes = EmptyBytes._1L;
+			messageBytes = EmptyBytes.NoBytes;
 			returnReceiptTo = ""; 
 			dispositionNotificationTo = "";
 			priority = 0;
@@ -129,7 +129,7 @@ namespace Asn1Codec{
 			sendRset = true;
 			authorizationIdentity = "";
 			messageIdAlgorithm = "SHA1";
-			SetCustomData(EmptyBytes._jLB);
+			SetCustomData(EmptyBytes.CrLfBytes);
 			
 			try {
 				SetInBufferSize(4096);
@@ -320,7 +320,7 @@ namespace Asn1Codec{
 				// The file is renamed to .sending before it is read, so a second pass over the
 				// folder does not pick it up again.
 				if(!file._m8c(new FilePath(baseName + ".sending"))) {
-					throw new MailException(_6Yc, "Could not create file \""+baseName+".sending\".");
+					throw new MailException(WriteError, "Could not create file \""+baseName+".sending\".");
 				}
 				file  = new FilePath(baseName + ".sending");
 				reader = new FileStreamOpener(file._0fc(), "r");
@@ -347,7 +347,7 @@ namespace Asn1Codec{
 				SendCommand(null);
 				sent = true;
 			} catch(System.IO.IOException){
-				throw new MailException(_IsC, "Could not read file.");
+				throw new MailException(ReadError, "Could not read file.");
 			} finally {
 				try
 				{
@@ -363,14 +363,14 @@ namespace Asn1Codec{
 				if(sent) {
 					if(keepQueue) {
 						if(!file._m8c(new FilePath(baseName + ".sent"))) {
-							throw new MailException(_6Yc, "Could not create file \""+baseName+".sent\".");
+							throw new MailException(WriteError, "Could not create file \""+baseName+".sent\".");
 						}
 					} else if(!file._9h()) {
-						throw new MailException(_WX, "Could not delete file \""+baseName+".sending\".");
+						throw new MailException(ErrorWrite, "Could not delete file \""+baseName+".sending\".");
 					}
 				} else {
 					if(!file._m8c(new FilePath(baseName + ".failed"))) {
-						throw new MailException(_6Yc, "Could not create file \""+baseName+".failed\".");
+						throw new MailException(WriteError, "Could not create file \""+baseName+".failed\".");
 					}
 				}
 			}
@@ -436,7 +436,7 @@ namespace Asn1Codec{
 		
 		private void SendAndLog(string line) {
 			OnMessage(0, line);
-			SendCommand(line, _VhC);
+			SendCommand(line, CrLfText);
 			OnMessage(1, ResponseText);
 		}
 		/// <summary>Sends a command and reads the reply.</summary>
@@ -455,16 +455,16 @@ namespace Asn1Codec{
 			// replays as plain command lines.
 			if (target!=null) {
 				try {
-					target._9hA(CodecUtilities.EncodeUtf8Bytes(command + _VhC));
+					target._9hA(CodecUtilities.EncodeUtf8Bytes(command + CrLfText));
 				} catch (System.IO.IOException ex) {
-					throw new MailException(_WX, ex.Message);
+					throw new MailException(ErrorWrite, ex.Message);
 				}
 			} else {
 				// The reply loop below reads one line at a time: 1xx lines are skipped and more is
 				// read, 2xx ends the command unless the fourth character is '-' (a multi-line
 				// reply continues), 3xx ends it, and 4xx, 5xx, any other first digit or an empty
 				// line throw a protocol error.
-				SendCommand(command,_VhC);
+				SendCommand(command,CrLfText);
 				bool failed = false;
 				while(true) {
 					OnMessage(1,ResponseText);
@@ -565,33 +565,33 @@ namespace Asn1Codec{
 		public void BuildHeaders(bool generate) {
 			// Other headers that start with CRLF replace the whole built header: the rest of the
 			// text is used as is, after removing those two characters.
-			if(GetOtherHeaders().StartsWith(_VhC)) {// Use OtherHeaders as the full message header
+			if(GetOtherHeaders().StartsWith(CrLfText)) {// Use OtherHeaders as the full message header
 			    headersString = CodecUtilities.SubstringFrom(GetOtherHeaders(), 2);
 			    headers = ParseHeaders(headersString);
 			} else {
 				TextBuilder builder = new TextBuilder();
 				string to = GetToAddresses();
 				if(to.Length > 0) {
-					builder.Add(FormatHeader("To: ", to, true) + _VhC);
+					builder.Add(FormatHeader("To: ", to, true) + CrLfText);
 				}
 				if(fromAddress.Length > 0) {
-					builder.Add(FormatHeader("From: ", fromAddress, true) + _VhC);
+					builder.Add(FormatHeader("From: ", fromAddress, true) + CrLfText);
 				}
 				if(TextEncoder.GetEncodingName().Length > 0) {
 					int contentTypeIndex = GetOtherHeaders().ToLower().IndexOf("content-type:");
 					// A Content-Type is added unless the other headers already contain one at the
 					// start or right after a CRLF; a match found in the middle of a line does not
 					// count.
-					if(contentTypeIndex == -1 || (contentTypeIndex > 0 && GetOtherHeaders().LastIndexOf(_VhC, contentTypeIndex) + 2 != contentTypeIndex )) {
+					if(contentTypeIndex == -1 || (contentTypeIndex > 0 && GetOtherHeaders().LastIndexOf(CrLfText, contentTypeIndex) + 2 != contentTypeIndex )) {
 						// There is no Content-Type in the other headers.
-						builder.Add(FormatHeader("Content-Type: ", "text/plain; charset=" + TextEncoder.GetEncodingName(), false) + _VhC);
+						builder.Add(FormatHeader("Content-Type: ", "text/plain; charset=" + TextEncoder.GetEncodingName(), false) + CrLfText);
 					}
 				}
 				if(subject.Length > 0) {
-					builder.Add(FormatHeader("Subject: ",subject,true) + _VhC);
+					builder.Add(FormatHeader("Subject: ",subject,true) + CrLfText);
 				}
 				if(replyTo.Length > 0) {
-					builder.Add(FormatHeader("Reply-To: ",replyTo,true) + _VhC);
+					builder.Add(FormatHeader("Reply-To: ",replyTo,true) + CrLfText);
 				}
 				
 					string dateValue = "";
@@ -607,7 +607,7 @@ namespace Asn1Codec{
 					dateValue = dateHeader;
 				}
 				if(dateValue.Length > 0) {
-					builder.Add(FormatHeader("Date: ",dateValue,false) + _VhC);
+					builder.Add(FormatHeader("Date: ",dateValue,false) + CrLfText);
 				}
 					
 					string id = "";
@@ -622,17 +622,17 @@ namespace Asn1Codec{
 					id = messageId;
 				}
 				if(id.Length>0) {
-					builder.Add(FormatHeader("Message-Id: ",id,false) + _VhC);
+					builder.Add(FormatHeader("Message-Id: ",id,false) + CrLfText);
 				}
 				string cc = GetCcAddresses();
 				if(cc.Length > 0) {
-				  	builder.Add(FormatHeader("Cc: ", cc,true) + _VhC);
+				  	builder.Add(FormatHeader("Cc: ", cc,true) + CrLfText);
 				}
 				if(returnReceiptTo.Length > 0) {
-					builder.Add("Return-Receipt-To: " + returnReceiptTo + _VhC);
+					builder.Add("Return-Receipt-To: " + returnReceiptTo + CrLfText);
 				}
 				if(dispositionNotificationTo.Length > 0) {
-					builder.Add("Disposition-Notification-To: " + dispositionNotificationTo + _VhC);
+					builder.Add("Disposition-Notification-To: " + dispositionNotificationTo + CrLfText);
 				}
 				switch(priority) {
 					case 1:
@@ -722,7 +722,7 @@ namespace Asn1Codec{
 			}
 			SendCommandWithStream("DATA", queueStream);
 			// The blank line after the headers separates them from the body.
-			SendStringTo(GetHeadersString() + _VhC, queueStream);
+			SendStringTo(GetHeadersString() + CrLfText, queueStream);
 			byte[] body = GetMessageBytes();
 			long uploadSize = GetUploadSize();
 			long totalSize = (uploadSize + body.Length);
@@ -733,10 +733,10 @@ namespace Asn1Codec{
 				ProgressTrackers[0]._lac = totalSize; 
 				BytesTransferred = 0;
 				OnProgress(0);
-				ByteBuffer buffer = new ByteBuffer()._v6b(body);
+				ByteBuffer buffer = new ByteBuffer().AddBytes(body);
 				// The body is dot-stuffed so a line starting with '.' is not read by the server as
 				// the end of the data.
-				SendDataTo(MimeHeaderEncoder.DotStuffBody(buffer)._NBA(), 2, queueStream );
+				SendDataTo(MimeHeaderEncoder.DotStuffBody(buffer).ToBytes(), 2, queueStream );
 				if(uploadSize != 0) {
 					SendFileTo(FileName, 2, 1, false, queueStream);
 				}
@@ -750,7 +750,7 @@ namespace Asn1Codec{
 			}
 			// A final CRLF comes before the "." line so the end marker always starts on its own
 			// line, even when the body lacks a trailing line ending.
-			SendStringTo(_VhC, queueStream);		  // send crlf
+			SendStringTo(CrLfText, queueStream);		  // send crlf
 			SendCommandWithStream(".", queueStream);
 		}
 		// Builds the headers and sends the message with the command for the action.
@@ -843,7 +843,7 @@ namespace Asn1Codec{
 						SendCommand(null);
 					}
 					SendHello(hello);
-					ByteStream encoder = new ByteStream(null, _Jlb); 
+					ByteStream encoder = new ByteStream(null, LockObject); 
 					encoder._Imb(1);
 					encoder._1Z(false);
 					// RetryCount picks the sign-in scheme; its values match the Auth constants (0
@@ -895,7 +895,7 @@ namespace Asn1Codec{
 								details = CodecUtilities.SubstringFrom(ResponseText, 4);
 								details = details.Trim();
 								details = CodecUtilities.DecodeLatin1Bytes(CodecUtilities.Base64ToBytes(details));
-								SendAndLog(_VhC);
+								SendAndLog(CrLfText);
 								throw new MailException(ProtocolErrorCode, "SMTP protocol error.  Invalid SASL XOAUTH2 credentials. " + details + ".");
 							}
 							break;
@@ -943,7 +943,7 @@ namespace Asn1Codec{
 			}
 			// The busy check and the claim of currentAction share one lock, so two threads cannot
 			// both start an action; a second call gets BusyCode.
-			lock(_Jlb) {
+			lock(LockObject) {
 				if(currentAction != 0) {
 					throw new MailException(BusyCode, "Busy performing current action.");
 				}
@@ -993,11 +993,11 @@ namespace Asn1Codec{
 			} finally {
 				// The stored error is read before Quit, so what the action raised is not replaced
 				// by errors from closing.
-				MailException error = _IKA;
+				MailException error = BackgroundError;
 				if(! stayConnected) {
 					Quit();
 				}
-				lock (_Jlb) {
+				lock (LockObject) {
 					try {
 						if (error != null) {
 							// Error code 201 also closes the socket at once, whether or not the
@@ -1162,7 +1162,7 @@ namespace Asn1Codec{
 				try {
 					messageBytes = TextEncoder.EncodeToBytes(messageText);
 				} catch(MailException) {
-					messageBytes = EmptyBytes._1L;
+					messageBytes = EmptyBytes.NoBytes;
 				}
 			}
 			return messageBytes;
@@ -1231,18 +1231,18 @@ namespace Asn1Codec{
 			useEhlo = value;
 		}
 		private void OpenQueueStream(string path) {
-			lock(_Jlb) {
+			lock(LockObject) {
 				try {
 					CloseQueueStream();
 					queueStream = StreamAdapter._9U(new BufferedReaderAdapter(StreamAdapter._cr(new FileSource(path))));
 				} catch(System.IO.IOException ex) {
-					throw new MailException(_H2, ex.Message);
+					throw new MailException(ErrorOpeningFile, ex.Message);
 				}
 			}
 			
 		}
 		private void CloseQueueStream() {
-			lock(_Jlb) {
+			lock(LockObject) {
 				if(queueStream !=null) {
 					try {
 						queueStream._NX();

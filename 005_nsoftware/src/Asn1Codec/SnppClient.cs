@@ -37,7 +37,7 @@ using Support;
 
 			// Single-line mode makes each received response a single line, which SendCommand
 			// inspects by its first character.
-			SetCustomData(EmptyBytes._jLB);
+			SetCustomData(EmptyBytes.CrLfBytes);
 			SetSingleLineMode(true);
 			try {
 				// A failure to set the default port is swallowed so construction always completes;
@@ -105,7 +105,7 @@ using Support;
 			if (command!=null)
 				OnMessage(0, command);
 
-			SendCommand(command, _VhC);
+			SendCommand(command, CrLfText);
 			bool failed = false;
 			// Keeps reading lines until a final reply: 1xx and 214 lines are treated as
 			// intermediate, 2xx (other than 214), 3xx, 8xx and 9xx end the exchange, and anything
@@ -247,7 +247,7 @@ using Support;
 
 			// The busy check and the claim of currentAction happen under one lock, so two callers
 			// can never both start an action.
-			lock(_Jlb) {
+			lock(LockObject) {
 				if (currentAction != 0) {
 					throw (new MailException(BusyErrorCode, "Busy performing current action."));
 				}
@@ -297,12 +297,12 @@ using Support;
 			finally {
 				// currentAction is always cleared in the finally block, even when the action
 				// throws, so the client never stays busy.
-				lock (_Jlb) {
+				lock (LockObject) {
 					try {
-						if (_IKA != null) {
+						if (BackgroundError != null) {
 							// On error code 201 the connection is also dropped; errors from that
 							// drop are ignored.
-							if (_IKA.ErrorCode() == 201) {
+							if (BackgroundError.ErrorCode() == 201) {
 							try {
 								DisconnectInternal(false, false);
 							}

@@ -321,7 +321,7 @@ using Support;
 		}
 
 		public void SetRawRequest(String value) {
-			SetPostData((value!=null)?(CodecUtilities.EncodeUtf8Direct(value)):(EmptyBytes._1L));
+			SetPostData((value!=null)?(CodecUtilities.EncodeUtf8Direct(value)):(EmptyBytes.NoBytes));
 		}
 
 		public int GetParameterEncoding() {
@@ -523,7 +523,7 @@ using Support;
 
 			// Only one action can run at a time; a second call while one is pending throws the
 			// busy error.
-			lock(_Jlb) {
+			lock(LockObject) {
 				if (pendingAction != 0) {
 					throw (new MailException(BusyOperationCode, "Busy performing current operation."));
 				}
@@ -568,7 +568,7 @@ using Support;
 					{
 							// Reset clears the request body, the parsed XML and the parameters
 							// before the base class resets its own state.
-							SetPostData(EmptyBytes._1L);
+							SetPostData(EmptyBytes.NoBytes);
 							xmlReader.ResetState();
 							SetParameterCount(0);
 							base.ExecuteAction(4);
@@ -599,7 +599,7 @@ using Support;
 
 							// After a plain send the request body is cleared, so GetResponseXml
 							// then reads only the transferred response.
-							SetPostData(EmptyBytes._1L);
+							SetPostData(EmptyBytes.NoBytes);
 							break;
 						}
 
@@ -613,17 +613,17 @@ using Support;
 				return;
 			}
 			catch (MailException  error) {
-				SetPostData(EmptyBytes._1L);
+				SetPostData(EmptyBytes.NoBytes);
 				_5(error);
 				return;
 			}
 			finally {
-				lock (_Jlb) {
+				lock (LockObject) {
 					// pendingAction is always cleared, even on failure, so the client never stays
 					// busy.
 					pendingAction = 0;
-					if (_IKA != null) {
-						if (_IKA.ErrorCode() == 201) {
+					if (BackgroundError != null) {
+						if (BackgroundError.ErrorCode() == 201) {
 							_SFb();
 						}
 
@@ -637,7 +637,7 @@ using Support;
 			// The SOAPAction header is sent only for version 0; version 1 carries the action in
 			// the content type.
 			if (GetSoapVersion() == 0) {
-				headers.Add("SOAPAction: " + soapAction + _VhC);
+				headers.Add("SOAPAction: " + soapAction + CrLfText);
 			}
 		}
 
@@ -680,10 +680,10 @@ using Support;
 			String envelopeUri = GetEnvelopeNamespace();
 			ByteBuffer  buffer = new ByteBuffer();
 			buffer._rGB("UTF-8");
-			buffer._wpA("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
-			buffer._wpA("<" + prefix + ":Envelope xmlns:" + prefix + "=\"" + envelopeUri + "\"");
+			buffer.AddString("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
+			buffer.AddString("<" + prefix + ":Envelope xmlns:" + prefix + "=\"" + envelopeUri + "\"");
 			if (encodingStyle.Length>0) {
-				buffer._wpA(" " + prefix + ":" + encodingStyleNamespacePrefix + "=\"" + encodingStyle + "\"");
+				buffer.AddString(" " + prefix + ":" + encodingStyleNamespacePrefix + "=\"" + encodingStyle + "\"");
 			}
 
 			for (int i = 0; i<xmlReader._1nc(); i++) {
@@ -691,41 +691,41 @@ using Support;
 				// The envelope namespace is already declared on the Envelope element, so it is
 				// skipped here to avoid declaring it twice.
 				if (!ns.MatchesNamespace(envelopeUri)) {
-					buffer._wpA(" xmlns:" + ns.GetPrefix() + "=\"" + ns.GetNamespaceUri() + "\"");
+					buffer.AddString(" xmlns:" + ns.GetPrefix() + "=\"" + ns.GetNamespaceUri() + "\"");
 				}
 			}
 
-			buffer._wpA(">");
+			buffer.AddString(">");
 			if (headerXml.Length>0) {
-				buffer._wpA("<" + prefix + ":Header>" + headerXml + "</" + prefix + ":Header>");
+				buffer.AddString("<" + prefix + ":Header>" + headerXml + "</" + prefix + ":Header>");
 			}
 
-			buffer._wpA("<" + prefix + ":Body><");
+			buffer.AddString("<" + prefix + ":Body><");
 			if (methodNamespacePrefix.Length>0) {
-				buffer._wpA(methodNamespacePrefix + ":");
+				buffer.AddString(methodNamespacePrefix + ":");
 			}
 
-			buffer._wpA(methodName);
+			buffer.AddString(methodName);
 			if (methodUri.Length>0) {
-				buffer._wpA(" xmlns");
+				buffer.AddString(" xmlns");
 				if (methodNamespacePrefix.Length>0) {
-					buffer._wpA(":" + methodNamespacePrefix);
+					buffer.AddString(":" + methodNamespacePrefix);
 				}
 
-				buffer._wpA("=\"" + methodUri + "\"");
+				buffer.AddString("=\"" + methodUri + "\"");
 			}
 
 			if (methodAttributes!=null && methodAttributes.Length>0) {
 				// A leading space is added only when missing, so the attributes never run into the
 				// namespace declaration.
 				if (!methodAttributes.StartsWith(" ", System.StringComparison.Ordinal)) {
-					buffer._wpA(" ");
+					buffer.AddString(" ");
 				}
 
-				buffer._wpA(methodAttributes);
+				buffer.AddString(methodAttributes);
 			}
 
-			buffer._wpA(">");
+			buffer.AddString(">");
 			for (int index = 0; index<parameters.Length(); index++) {
 				SoapParameter  parameter = (SoapParameter )(parameters.ObjectAt(index));
 				if (parameter!=null) {
@@ -748,15 +748,15 @@ using Support;
 					attributes = " " + attributes;
 					}
 
-					buffer._wpA("<" + name + attributes + ">");
+					buffer.AddString("<" + name + attributes + ">");
 					int length = parameter.GetLength();
 					if (length == 0) {
-						buffer._wpA("");
+						buffer.AddString("");
 					}
 					else if (parameterEncoding == 0) {
 						String  value = parameter.GetValue();
 						value = EscapeXml(value, false);
-						buffer._wpA(value);
+						buffer.AddString(value);
 					}
 					else {
 						int offset = 0;
@@ -770,20 +770,20 @@ using Support;
 						}
 					}
 
-					buffer._wpA("</" + name + ">");
+					buffer.AddString("</" + name + ">");
 				}
 			}
 
 			if (methodNamespacePrefix.Length>0) {
-				buffer._wpA("</" + methodNamespacePrefix + ":");
+				buffer.AddString("</" + methodNamespacePrefix + ":");
 			}
 			else {
-			buffer._wpA("</");
+			buffer.AddString("</");
 			}
 
-			buffer._wpA(methodName + "></" + prefix + ":Body>");
-			buffer._wpA("</" + prefix + ":Envelope>");
-			SetPostData(buffer._NBA());
+			buffer.AddString(methodName + "></" + prefix + ":Body>");
+			buffer.AddString("</" + prefix + ":Envelope>");
+			SetPostData(buffer.ToBytes());
 		}
 
 		protected internal void LoadResponseXml() {

@@ -44,10 +44,10 @@ using Support;
 		}
 
 		/// <summary>
-		/// The second argument of _oeA is an end offset, so length is turned into offset + length.
+		/// The second argument of CopyRange is an end offset, so length is turned into offset + length.
 		/// </summary>
 		public byte[] GetBytesChunk(int offset, int length) {
-			return data._oeA(offset, (offset + length));
+			return data.CopyRange(offset, (offset + length));
 		}
 
 		public int GetLength() {
@@ -67,7 +67,7 @@ using Support;
 		}
 
 		public void SetBytes(byte[] value) {
-			data._v6b(value);
+			data.AddBytes(value);
 		}
 
 		public void SetParameterType(String value) {
@@ -83,7 +83,7 @@ using Support;
 			int length = data._lpC();
 			copy.data = new ByteBuffer();
 			copy.data._rGB("UTF-8");
-			copy.data._MH(data._oeA(0, length), length);
+			copy.data._MH(data.CopyRange(0, length), length);
 			return copy;
 		}
 	}

@@ -52,7 +52,7 @@ namespace Asn1Codec
 		/// </summary>
 		private void ResolveRemoteHost(Object token)
 		{
-			lock (_Jlb)
+			lock (LockObject)
 			{
 				if (token != remoteLookupToken)
 					return;
@@ -84,11 +84,11 @@ namespace Asn1Codec
 				}
 				catch (System.Exception ex)
 				{
-					host._IKA = new MailException(ex);
+					host.BackgroundError = new MailException(ex);
 				}
 				// Wakes the thread waiting in SetRemoteHost, whether the lookup succeeded or
 				// failed.
-				SystemUtil.PulseAll(_Jlb);
+				SystemUtil.PulseAll(LockObject);
 			}
 		}
 
@@ -123,7 +123,7 @@ namespace Asn1Codec
 		/// </summary>
 		private void OnReceiveCompleted(object sender, SocketAsyncEventArgs args)
 		{
-			lock (_Jlb)
+			lock (LockObject)
 			{
 				// A completion that belongs to a socket already replaced or closed is ignored.
 				if (args.UserToken != socket)
@@ -152,7 +152,7 @@ namespace Asn1Codec
 
 		private void ResolveLocalHost(Object token)
 		{
-			lock (_Jlb)
+			lock (LockObject)
 			{
 				if (token != localLookupToken)
 					return;
@@ -174,12 +174,12 @@ namespace Asn1Codec
 				}
 				catch (System.Exception ex)
 				{
-					host._IKA = new MailException(ex);
+					host.BackgroundError = new MailException(ex);
 				}
 				// Unlike the remote lookup, the token is cleared here too; SetLocalHost also exits
 				// its wait loop when host._IKA gets set.
 				localLookupToken = null;
-				SystemUtil.PulseAll(_Jlb);
+				SystemUtil.PulseAll(LockObject);
 			}
 		}
 
@@ -201,7 +201,7 @@ namespace Asn1Codec
 		{
 			WriteWaitState waitState = (WriteWaitState)state;
 			Object target = waitState.socket;
-			lock (_Jlb)
+			lock (LockObject)
 			{
 				while (!nonBlockingReady)
 				{
@@ -214,7 +214,7 @@ namespace Asn1Codec
 					try
 					{
 						nonBlockingReady = socket.Poll(1000, SelectMode.SelectWrite);
-						SystemUtil.WaitWithTimeout(_Jlb, 10);
+						SystemUtil.WaitWithTimeout(LockObject, 10);
 						if (!waitState.keepWaiting)
 							host.WaitFor(1);
 					}
@@ -229,7 +229,7 @@ namespace Asn1Codec
 				// resume.
 				if (!waitState.keepWaiting)
 					Commit();
-				SystemUtil.PulseAll(_Jlb);
+				SystemUtil.PulseAll(LockObject);
 			}
 		}
 
@@ -290,7 +290,7 @@ namespace Asn1Codec
 
 		public string Host()
 		{
-			lock (_Jlb)
+			lock (LockObject)
 			{
 				if (socket != null && socket.RemoteEndPoint != null)
 				{
@@ -312,7 +312,7 @@ namespace Asn1Codec
 		/// </summary>
 		public void SetRemoteHost(String value)
 		{
-			lock (_Jlb)
+			lock (LockObject)
 			{
 				if (socket != null)
 					throw new MailException(101, "Cannot change the RemoteHost at this time. A connection is in progress.");
@@ -356,7 +356,7 @@ namespace Asn1Codec
 
 		public int Port()
 		{
-			lock (_Jlb)
+			lock (LockObject)
 			{
 				if (socket != null && socket.RemoteEndPoint != null)
 				{
@@ -375,7 +375,7 @@ namespace Asn1Codec
 
 		public string Label()
 		{
-			lock (_Jlb)
+			lock (LockObject)
 			{
 				if (socket != null && socket.LocalEndPoint != null)
 				{
@@ -396,7 +396,7 @@ namespace Asn1Codec
 
 		public void SetLocalHost(String value)
 		{
-			lock (_Jlb)
+			lock (LockObject)
 			{
 				// Host settings can only be changed while no socket exists.
 				if (socket != null)
@@ -417,7 +417,7 @@ namespace Asn1Codec
 				{
 					ResolveLocalHost(localLookupToken);
 				});
-					while (localAddress == null && host._IKA == null)
+					while (localAddress == null && host.BackgroundError == null)
 						host.WaitRemaining();
 				}
 				finally
@@ -429,7 +429,7 @@ namespace Asn1Codec
 
 		public int Priority()
 		{
-			lock (_Jlb)
+			lock (LockObject)
 			{
 				if (socket != null && socket.LocalEndPoint != null)
 				{
@@ -448,7 +448,7 @@ namespace Asn1Codec
 
 		public void SetRemotePort(int value)
 		{
-			lock (_Jlb)
+			lock (LockObject)
 			{
 				if (socket == null)
 					remotePort = value;
@@ -459,7 +459,7 @@ namespace Asn1Codec
 
 		public void SetLocalPort(int value)
 		{
-			lock (_Jlb)
+			lock (LockObject)
 			{
 				if (socket != null)
 					throw new MailException(106, "Cannot change the LocalPort at this time. A connection is in progress.");
@@ -497,7 +497,7 @@ namespace Asn1Codec
 
 		public int GetRecvBufferCapacity()
 		{
-			lock (_Jlb)
+			lock (LockObject)
 			{
 				return ringBuffer.Length;
 			}
@@ -509,7 +509,7 @@ namespace Asn1Codec
 		/// </summary>
 		public void SetRecvBufferSize(int value)
 		{
-			lock (_Jlb)
+			lock (LockObject)
 			{
 				if (socket != null && socket.Connected)
 					throw new MailException(0, "Cannot change the RecvBufferSize at this time. A connection is in progress.");
@@ -523,7 +523,7 @@ namespace Asn1Codec
 
 		public void SetRecvBufferSizeHint(int value)
 		{
-			lock (_Jlb)
+			lock (LockObject)
 			{
 				if (socket != null && socket.Connected)
 				{
@@ -540,7 +540,7 @@ namespace Asn1Codec
 
 		public int RetryCount()
 		{
-			lock (_Jlb)
+			lock (LockObject)
 			{
 				return recvBufferSize;
 			}
@@ -548,7 +548,7 @@ namespace Asn1Codec
 
 		public void SetSendBufferSize(int value)
 		{
-			lock (_Jlb)
+			lock (LockObject)
 			{
 				if (socket != null && socket.Connected)
 				{
@@ -565,7 +565,7 @@ namespace Asn1Codec
 
 		public int MaxRetries()
 		{
-			lock (_Jlb)
+			lock (LockObject)
 			{
 				return sendBufferSize;
 			}
@@ -573,7 +573,7 @@ namespace Asn1Codec
 
 		public void SetOutOfBandInline(bool value)
 		{
-			lock (_Jlb)
+			lock (LockObject)
 			{
 				if (IsConnectedState())
 				{
@@ -593,7 +593,7 @@ namespace Asn1Codec
 
 		public bool IsHidden()
 		{
-			lock (_Jlb)
+			lock (LockObject)
 			{
 				if (IsConnectedState())
 				{
@@ -605,7 +605,7 @@ namespace Asn1Codec
 
 		public void SetLingerEnabled(bool value)
 		{
-			lock (_Jlb)
+			lock (LockObject)
 			{
 				if (socket != null && socket.Connected)
 				{
@@ -633,7 +633,7 @@ namespace Asn1Codec
 
 		public bool IsDirty()
 		{
-			lock (_Jlb)
+			lock (LockObject)
 			{
 				return lingerEnabled;
 			}
@@ -650,7 +650,7 @@ namespace Asn1Codec
 
 		public int Flags()
 		{
-			lock (_Jlb)
+			lock (LockObject)
 			{
 				return lingerTime;
 			}
@@ -658,7 +658,7 @@ namespace Asn1Codec
 
 		public void SetKeepAlive(bool value)
 		{
-			lock (_Jlb)
+			lock (LockObject)
 			{
 				if (socket != null && socket.Connected)
 				{
@@ -688,7 +688,7 @@ namespace Asn1Codec
 
 		public bool IsTrusted()
 		{
-			lock (_Jlb)
+			lock (LockObject)
 			{
 				return keepAlive;
 			}
@@ -696,7 +696,7 @@ namespace Asn1Codec
 
 		public void SetKeepAliveTime(int value)
 		{
-			lock (_Jlb)
+			lock (LockObject)
 			{
 				keepAliveTime = value;
 				// Setting a time turns keep-alive on; a time of 0 leaves it as it was.
@@ -706,7 +706,7 @@ namespace Asn1Codec
 
 		public int Size()
 		{
-			lock (_Jlb)
+			lock (LockObject)
 			{
 				return keepAliveTime;
 			}
@@ -714,7 +714,7 @@ namespace Asn1Codec
 
 		public void SetKeepAliveInterval(int value)
 		{
-			lock (_Jlb)
+			lock (LockObject)
 			{
 				keepAliveInterval = value;
 				SetKeepAlive(keepAliveTime > 0 || value > 0 || keepAlive);
@@ -723,7 +723,7 @@ namespace Asn1Codec
 
 		public int Timeout()
 		{
-			lock (_Jlb)
+			lock (LockObject)
 			{
 				return keepAliveInterval;
 			}
@@ -731,7 +731,7 @@ namespace Asn1Codec
 
 		public void SetDebug(bool value)
 		{
-			lock (_Jlb)
+			lock (LockObject)
 			{
 				if (socket != null && socket.Connected)
 				{
@@ -744,7 +744,7 @@ namespace Asn1Codec
 
 		public bool IsRequired()
 		{
-			lock (_Jlb)
+			lock (LockObject)
 			{
 				return debug;
 			}
@@ -752,7 +752,7 @@ namespace Asn1Codec
 
 		public void SetBlocking(bool value)
 		{
-			lock (_Jlb)
+			lock (LockObject)
 			{
 				if (IsConnectedState())
 				{
@@ -764,7 +764,7 @@ namespace Asn1Codec
 
 		public bool IsActive()
 		{
-			lock (_Jlb)
+			lock (LockObject)
 			{
 				if (socket != null)
 					return socket.Blocking;
@@ -882,7 +882,7 @@ namespace Asn1Codec
 				Socket current = socket;
 				for (; count > 0; )
 				{
-					object lockObject = _Jlb;
+					object lockObject = LockObject;
 					bool lockTaken = false;
 					try
 					{
@@ -928,7 +928,7 @@ namespace Asn1Codec
 						replyCode += sent;
 						offset += sent;
 						count -= sent;
-						lockObject = _Jlb;
+						lockObject = LockObject;
 						lockTaken = false;
 						try
 						{
@@ -955,7 +955,7 @@ namespace Asn1Codec
 						if (!(ex is SocketException) || MailException.GetErrorCode(ex) != 10035)
 						{
 							MailException error = new MailException(ex);
-							lockObject = _Jlb;
+							lockObject = LockObject;
 							lockTaken = false;
 							try
 							{
@@ -974,7 +974,7 @@ namespace Asn1Codec
 							}
 							throw error;
 						}
-						lockObject = _Jlb;
+						lockObject = LockObject;
 						lockTaken = false;
 						try
 						{
@@ -1046,7 +1046,7 @@ namespace Asn1Codec
 		/// </summary>
 		protected override void StartConnect()
 		{
-			host._IKA = null;
+			host.BackgroundError = null;
 			readStart = readPosition = writePosition = 0;
 			connectionState = 0;
 			if (remoteAddress == null)
@@ -1100,7 +1100,7 @@ namespace Asn1Codec
 
 		private void ConnectWorker(object target)
 		{
-			lock (_Jlb)
+			lock (LockObject)
 			{
 				if (target != socket)
 					return;
@@ -1139,7 +1139,7 @@ namespace Asn1Codec
 						{
 							// With no explicit port, a failed bind is ignored when
 							// EmptyBytes._v2B() is true, and Connect then binds implicitly.
-							if (!EmptyBytes._v2B() || localPort != 0)
+							if (!EmptyBytes.MayDeferBind() || localPort != 0)
 							{
 								if (localPort == 0)
 									closingError = new MailException(ex, ErrorCodeG, String.Format("Could not bind to LocalAddress ({0}). Error: {1}", localAddress, ex.Message));
@@ -1151,7 +1151,7 @@ namespace Asn1Codec
 					if (closingError == null)
 					{
 						try { socket.Connect(new IPEndPoint(remoteAddress, remotePort)); }
-						catch (System.Exception ex) { closingError = new MailException(ex, _tK, "Connection failed: " + ex.Message); }
+						catch (System.Exception ex) { closingError = new MailException(ex, ConnectionRefusedCode, "Connection failed: " + ex.Message); }
 					}
 				}
 				userBuffer = host.reduceMemoryAllocation ? new byte[ringBuffer.Length] : null;
@@ -1200,7 +1200,7 @@ namespace Asn1Codec
 		{
 			try
 			{
-				lock (_Jlb)
+				lock (LockObject)
 				{
 					connecting = false;
 					if (socket != null && socket.Connected)
@@ -1216,7 +1216,7 @@ namespace Asn1Codec
 						{
 							// A missing RecordToFile file with error _H2 turns the connect into a
 							// failure rather than an exception.
-							if (ex.ErrorCode() == _H2 && host.GetRecordToFile().Length > 0 && !File.Exists(host.GetRecordToFile()))
+							if (ex.ErrorCode() == ErrorOpeningFile && host.GetRecordToFile().Length > 0 && !File.Exists(host.GetRecordToFile()))
 							{
 								try { ResetConnection(); }
 								catch { }
@@ -1237,7 +1237,7 @@ namespace Asn1Codec
 						OnFailed(closingError);
 						closingError = null;
 					}
-					SystemUtil.PulseAll(_Jlb);
+					SystemUtil.PulseAll(LockObject);
 				}
 			}
 			catch { }

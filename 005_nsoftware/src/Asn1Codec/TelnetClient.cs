@@ -191,8 +191,8 @@ namespace Asn1Codec
     {
       if (buffer._lpC()>0)
       {
-        this.OnDataReceived(buffer._NBA());
-        buffer._WxA();
+        this.OnDataReceived(buffer.ToBytes());
+        buffer.Erase();
       }
     }
 
@@ -208,7 +208,7 @@ namespace Asn1Codec
         // parser state is left as it was.
         if (paused)
         {
-          buffer._j5c(data, index, data.Length-index);
+          buffer.PutRange(data, index, data.Length-index);
           this.FlushData();
           return;
         }
@@ -300,8 +300,8 @@ namespace Asn1Codec
           {
             if (buffer._lpC() > 0)
             {
-              this.OnSubOptionReceived(buffer._NBA());
-              buffer._WxA();
+              this.OnSubOptionReceived(buffer.ToBytes());
+              buffer.Erase();
             }
             state =  StateData;
           }

@@ -436,7 +436,7 @@ namespace Asn1Codec
       lock (_Jlb)
       {
         this.OnStartTransfer(1);
-        this.OnTransfer(1, 0, 0, EmptyBytes._1L);
+        this.OnTransfer(1, 0, 0, EmptyBytes.NoBytes);
       }
 
         int count;
@@ -451,7 +451,7 @@ namespace Asn1Codec
             try
             {
               output._aOA(receiveBuffer, 4, count);
-              data = EmptyBytes._1L;
+              data = EmptyBytes.NoBytes;
             } catch(System.IO.IOException ex)
             {
               string message = "Cannot write to local file: " + MailException.GetMessageText(ex);
@@ -542,7 +542,7 @@ namespace Asn1Codec
         {
    
           this.OnStartTransfer(0);
-          this.OnTransfer(0, 0, 0, EmptyBytes._1L);
+          this.OnTransfer(0, 0, 0, EmptyBytes.NoBytes);
        }
       sendBuffer[0] = 0;
        sendBuffer[1] = OpData;

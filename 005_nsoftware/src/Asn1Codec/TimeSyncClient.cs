@@ -128,7 +128,7 @@ namespace Asn1Codec {
 				}
 
 				_YFb(true);
-				_MNb(packet._NBA());
+				_MNb(packet.ToBytes());
 				lock (_Jlb) {
 					while (timeText.Length == 0) {
 						_qdB();

@@ -300,7 +300,7 @@ namespace Asn1Codec
 		{
 			for (int i = 0; i < keys.Length(); i++)
 			{
-				if (ByteBuffer._aOC(value, (byte[])keys.ObjectAt(i)) == true)
+				if (ByteBuffer.BytesEqual(value, (byte[])keys.ObjectAt(i)) == true)
 				{
 					return (byte[])values.ObjectAt(i);
 				}

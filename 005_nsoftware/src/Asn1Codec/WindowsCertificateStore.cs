@@ -12,14 +12,14 @@ namespace Asn1Codec {
       private X509Store store = null;
       private String subjectName = "";
       private String password = "";
-      private Byte[] certificateData = _1L;
+      private Byte[] certificateData = NoBytes;
       
 
       // constructor
       protected internal WindowsCertificateStore() : base(new System.Object()) {
          // Only Windows has these certificate stores, so construction fails on any other platform
          // before any store is touched.
-         if (!EmptyBytes._IlB()) {
+         if (!EmptyBytes.IsWindows()) {
             throw new MailException(_ty, "Windows certificate store is not supported in Linux or Mac");
          }
       }
@@ -526,7 +526,7 @@ namespace Asn1Codec {
          if (subject.Equals(issuer)) return;//top level certificate (i.e. the root)
          
          CertificateManager manager = new CertificateManager((System.Object) null, new System.Object());
-         foreach (String storeName in CodecUtilities.SplitByAnyChar(manager.RejectUnsupportedExport(), _VhC, true, false)) {
+         foreach (String storeName in CodecUtilities.SplitByAnyChar(manager.RejectUnsupportedExport(), CrLfText, true, false)) {
             X509Store userStore = new X509Store(storeName, StoreLocation.CurrentUser);
             userStore.Open(OpenFlags.ReadOnly);
             X509Certificate2Enumerator enumerator = userStore.Certificates.GetEnumerator();
@@ -546,7 +546,7 @@ namespace Asn1Codec {
             }
             userStore.Close();
          }
-         foreach (String storeName in CodecUtilities.SplitByAnyChar(manager.RejectUnsupportedImport(), _VhC, true, false)) {
+         foreach (String storeName in CodecUtilities.SplitByAnyChar(manager.RejectUnsupportedImport(), CrLfText, true, false)) {
             X509Store machineStore = new X509Store(storeName, StoreLocation.LocalMachine);
             machineStore.Open(OpenFlags.ReadOnly);
             X509Certificate2Enumerator enumerator = machineStore.Certificates.GetEnumerator();
@@ -595,7 +595,7 @@ namespace Asn1Codec {
       /// when nothing matches.
       /// </summary>
       public Byte[] ReadData(String exportPassword) { //export p12
-         Byte[] result = _1L;
+         Byte[] result = NoBytes;
          store.Open(OpenFlags.ReadWrite);
          X509Certificate2Enumerator enumerator = store.Certificates.GetEnumerator();
          while (enumerator.MoveNext()) {

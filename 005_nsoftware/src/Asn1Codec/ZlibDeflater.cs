@@ -25,7 +25,7 @@ internal class ZlibDeflater
   {
     Int32 written = encoder.Encode(buffer, 0, buffer.Length);
     if (written > 0)
-      output._j5c(buffer, 0, written);
+      output.PutRange(buffer, 0, written);
     return written;
   }
 
@@ -58,7 +58,7 @@ internal class ZlibDeflater
       offset += chunk;
       count -= chunk;
     }
-    return output._NBA();
+    return output.ToBytes();
   }
 
   public virtual Byte[] Finish()
@@ -73,7 +73,7 @@ internal class ZlibDeflater
       DrainEncoder(output);
     // The trailer must come after the final deflate block, as zlib readers expect it last.
     WriteTrailer(output);
-    return output._NBA();
+    return output.ToBytes();
   }
 
   public virtual Byte[] FlushOutput()
@@ -86,19 +86,19 @@ internal class ZlibDeflater
         throw new MailException(199, "Unable to deflate all input.");
     }
     Int32 written = encoder.FlushWithEndMarker(buffer, 0, buffer.Length);
-    output._j5c(buffer, 0, written);
-    return output._NBA();
+    output.PutRange(buffer, 0, written);
+    return output.ToBytes();
   }
 
   private void WriteHeader(ByteBuffer output)
   {
-    output._j5c(ZlibHeader, 0, 2);
+    output.PutRange(ZlibHeader, 0, 2);
   }
 
 	private void WriteTrailer(ByteBuffer output)
 	{
     Byte[] sum = checksum._pk();
-    output._j5c(sum, 0, sum.Length);
+    output.PutRange(sum, 0, sum.Length);
   }
 
   private Byte[] buffer;
