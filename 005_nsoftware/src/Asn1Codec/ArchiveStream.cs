@@ -48,17 +48,17 @@ namespace Asn1Codec
 		/// <summary>
 		/// True when the archive is a file.
 		/// </summary>
-		public bool _EnA()
+		public bool IsFile()
 		{
 			return file != null;
 		}
 
-		public long _e
+		public long Length
 		{
 			get { return file != null ? file.GetLength() : stream.Length; }
 		}
 
-		public long _R8b()
+		public long GetPosition()
 		{
 			return file != null ? file.GetPosition() : stream.Position;
 		}
@@ -75,7 +75,7 @@ namespace Asn1Codec
 			}
 		}
 
-		public void _X8B(long position)
+		public void SeekTo(long position)
 		{
 			Seek(position);
 		}
@@ -91,7 +91,7 @@ namespace Asn1Codec
 		/// <summary>
 		/// The next byte; the end of the archive is an error here.
 		/// </summary>
-		public byte _Nfc()
+		public byte ReadRequiredByte()
 		{
 			int value = ReadByte();
 			if (value < 0)
@@ -121,7 +121,7 @@ namespace Asn1Codec
 		/// <summary>
 		/// Reads count bytes, fewer only at the end of the archive, and returns how many it read.
 		/// </summary>
-		public int _Kic(byte[] buffer, int offset, int count)
+		public int ReadFully(byte[] buffer, int offset, int count)
 		{
 			int total = 0;
 			while (total < count)
@@ -139,9 +139,9 @@ namespace Asn1Codec
 		/// <summary>
 		/// Moves count bytes forward.
 		/// </summary>
-		public void _BQc(int count)
+		public void Skip(int count)
 		{
-			Seek(_R8b() + count);
+			Seek(GetPosition() + count);
 		}
 
 		public void Close()
@@ -156,7 +156,7 @@ namespace Asn1Codec
 			}
 		}
 
-		public void _vC()
+		public void CloseStream()
 		{
 			Close();
 		}

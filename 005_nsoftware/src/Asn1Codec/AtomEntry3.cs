@@ -672,9 +672,9 @@ namespace Asn1Codec
 			reader._lFA(xml, true, false);
 			if (InsertIndex > - 1)
 			{
-				parentNode.InsertAt(reader._No, InsertIndex);
+				parentNode.InsertAt(reader.Root, InsertIndex);
 			}
-			EntryElement = reader._No;
+			EntryElement = reader.Root;
 			cachedXml = xml;
 			IsDirty = false;
 		}

@@ -551,7 +551,7 @@ namespace Asn1Codec
 
 			while (!child.HasNoMoreData())
 			{
-				collected._PfC(child.ReadValueBytes());
+				collected.AppendAll(child.ReadValueBytes());
 			}
 
 			child.SkipEndOfContents();

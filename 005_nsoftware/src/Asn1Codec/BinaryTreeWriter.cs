@@ -15,7 +15,7 @@ namespace Asn1Codec {
 				// Create mode replaces an existing file.
 				buf = StreamAdapter._9U(FilePath._tNb(fileName, FileMode.Create, FileAccess.ReadWrite, FileShare.Read));
 				this.WriteSignature(buf);
-				XPathNode root = source._No;
+				XPathNode root = source.Root;
 				// Layout: a 2-byte signature, then the root node written depth-first, each node
 				// followed by its children.
 				this.WriteNode(buf, root);

@@ -80,7 +80,7 @@ namespace Asn1Codec
 			Clear();
 		}
 
-		public int _lpC()
+		public int ByteCount()
 		{
 			return length;
 		}
@@ -199,7 +199,7 @@ namespace Asn1Codec
 			return Append(bytes, offset, count);
 		}
 
-		public ByteBuffer _PfC(byte[] bytes)
+		public ByteBuffer AppendAll(byte[] bytes)
 		{
 			return Append(bytes);
 		}
@@ -214,12 +214,12 @@ namespace Asn1Codec
 			return Append(bytes);
 		}
 
-		public ByteBuffer _DXB(byte value)
+		public ByteBuffer AddByte(byte value)
 		{
 			return Append(value);
 		}
 
-		public ByteBuffer _LoB(byte[] bytes, int offset, int count)
+		public ByteBuffer AppendPart(byte[] bytes, int offset, int count)
 		{
 			return Append(bytes, offset, count);
 		}

@@ -16,7 +16,7 @@ internal class ByteQueueStream : ByteSourceBase {
 
   public void WriteAll ( byte[] data )
   {
-    queue._PfC ( data );
+    queue.AppendAll ( data );
   }
 
   public void WriteRange ( byte[] data, int offset, int length )
@@ -29,7 +29,7 @@ internal class ByteQueueStream : ByteSourceBase {
   /// </summary>
   public void DiscardConsumed ()
   {
-    if ( readIndex >= 0 && queue._lpC () > 0 )
+    if ( readIndex >= 0 && queue.ByteCount () > 0 )
     {
       queue.DeleteRange ( 0, readIndex );
       readIndex = -1;
@@ -38,7 +38,7 @@ internal class ByteQueueStream : ByteSourceBase {
 
   public override int ReadByte ()
   {
-    if ( ++readIndex >= 0 && readIndex < queue._lpC () )
+    if ( ++readIndex >= 0 && readIndex < queue.ByteCount () )
     {
       return queue._hYA ( readIndex ) & 255;
     }
@@ -52,9 +52,9 @@ internal class ByteQueueStream : ByteSourceBase {
   {
     if ( readIndex < 0 )
     {
-      return queue._lpC ();
+      return queue.ByteCount ();
     }
-    return queue._lpC () - readIndex - 1;
+    return queue.ByteCount () - readIndex - 1;
   }
 
   public void Clear ()

@@ -199,11 +199,11 @@ namespace Asn1Codec
 				if (text.IndexOf("DSAKeyValue", StringComparison.Ordinal) >= 0 || text.IndexOf("RSAKeyValue", StringComparison.Ordinal) >= 0 || text.IndexOf("X509Data", StringComparison.Ordinal) >= 0) 
 				{
 					LenientXmlReader reader = new LenientXmlReader(null, new object());
-					reader._BgA(true);
-					reader._Xsb(text);
+					reader.SetBuildTree(true);
+					reader.Process(text);
 
 					ObjectList keys = new ObjectList();
-					ParseXmlKeyInfo(reader._No, Alias, Certificates, keys);
+					ParseXmlKeyInfo(reader.Root, Alias, Certificates, keys);
 
 					if (Certificates.Length() <= 0 && keys.Length() <= 0) 
 					{

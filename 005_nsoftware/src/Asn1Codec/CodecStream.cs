@@ -353,7 +353,7 @@ internal class CodecStream : ScriptedSession {
     {
       if ( collecting )
       {
-        collected._PfC ( data );
+        collected.AppendAll ( data );
       }
       if ( sink != null )
       {
@@ -371,7 +371,7 @@ internal class CodecStream : ScriptedSession {
       ArrayUtil.CopyArray ( data, offset, chunk, 0, length );
       if ( collecting )
       {
-        collected._PfC ( chunk );
+        collected.AppendAll ( chunk );
       }
       if ( sink != null )
       {

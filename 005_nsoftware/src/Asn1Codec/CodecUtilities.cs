@@ -192,7 +192,7 @@ for(int i=dashCount;i<5;i++){padding+=" ";}
 // Only data with bytes above 127 (within the first 5000) is Base64-encoded here. Other data is
 // taken to be text already and is copied as is.
 byte[] beginLine=EncodeLatin1Bytes(dashes+padding+"BEGIN "+label.ToUpper(CultureInfo.InvariantCulture)+padding+dashes+"\r\n");byte[] endLine=EncodeLatin1Bytes(dashes+padding+"END "+label.ToUpper(CultureInfo.InvariantCulture)+padding+dashes+"\r\n");if(ContainsHighBytes(data)){using(ByteStream stream=new ByteStream(null,new object())){stream._gdc(data,0,data.Length);stream._Imb(1);stream._5uA(lineLength);stream._sFA(2);data=stream._K4c();}
-}byte[] lineEnd=(ByteBuffer.HasSuffix(data,_XEc))?_j4c:_XEc;return new ByteBuffer()._PfC(beginLine).AddString(headers)._PfC(data)._PfC(lineEnd)._PfC(endLine).ToBytes();}
+}byte[] lineEnd=(ByteBuffer.HasSuffix(data,_XEc))?_j4c:_XEc;return new ByteBuffer().AppendAll(beginLine).AddString(headers).AppendAll(data).AppendAll(lineEnd).AppendAll(endLine).ToBytes();}
 /// <summary>
 /// Only the first 5000 bytes are inspected, to bound the cost on large inputs.
 /// </summary>

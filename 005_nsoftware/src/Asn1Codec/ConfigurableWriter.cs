@@ -67,7 +67,7 @@ namespace Asn1Codec {
 			return reader._WT();
 		}
 		public void SetFlushPending(bool value) {
-			reader._BgA(value);
+			reader.SetBuildTree(value);
 		}
 		public string GetInputText() {
 			return inputText;
@@ -134,13 +134,13 @@ namespace Asn1Codec {
 			return reader._TnA();
 		}
 		public void SetValue(string value) {
-			reader._gOB(value);
+			reader.SelectXPath(value);
 		}
 		public string GetValue() {
 			return reader._6E();
 		}
 		public string GetNamespaceUri() {
-			return reader._Hnb();
+			return reader.CurrentText();
 		}
 		public void ValidateEncodingName(string value) {
 			if (!(CodecUtilities.IsNullOrEmpty(value))) {
@@ -220,7 +220,7 @@ namespace Asn1Codec {
 
 					while ((bytesread = tr.Read(buffer, 0, buffer.Length)) > 0) {
 						string txt = new string(buffer, 0, bytesread);
-						reader._Xsb(txt);
+						reader.Process(txt);
 					}
 				} catch (IOException e) {
 					throw new MailException(ReadError, "Can't read file \"" + this.inputFileName + "\": " + MailException.GetMessageText(e));
@@ -239,7 +239,7 @@ namespace Asn1Codec {
 				}
 			} else {
 				// An empty InputText is still passed to the reader.
-				this.reader._Xsb(this.inputText);
+				this.reader.Process(this.inputText);
 			}
 
 		}

@@ -1299,7 +1299,7 @@ namespace Asn1Codec
                                         {
                                             if (transferredDataLimit > 0)
                                             {
-                                                r = Math.Min(r, (int)(transferredDataLimit - transferredData._lpC()));
+                                                r = Math.Min(r, (int)(transferredDataLimit - transferredData.ByteCount()));
                                             }
                                             if (r > 0)
                                             {
@@ -2096,7 +2096,7 @@ namespace Asn1Codec
                 // header block falls through to the decision about the body.
                 if (length > 0)
                 {
-                    transferredHeaders.AddRange(data, 0, length)._PfC(EmptyBytes.CrLfBytes);
+                    transferredHeaders.AddRange(data, 0, length).AppendAll(EmptyBytes.CrLfBytes);
                     string line = CodecUtilities.DecodeLatin1Range(data, 0, length);
                     string headerName = HeaderParser.GetNameFromLine(line);
                     string headerValue = HeaderParser.GetValueFromLine(line);
@@ -2226,7 +2226,7 @@ namespace Asn1Codec
             {
                 if (length > 0)
                 {
-                    transferredHeaders.AddRange(data, 0, length)._PfC(EmptyBytes.CrLfBytes);
+                    transferredHeaders.AddRange(data, 0, length).AppendAll(EmptyBytes.CrLfBytes);
                     string line = CodecUtilities.DecodeLatin1Range(data, 0, length);
                     string headerName = HeaderParser.GetNameFromLine(line);
                     string headerValue = HeaderParser.GetValueFromLine(line);
@@ -2293,7 +2293,7 @@ namespace Asn1Codec
                     // A limit of 0 means no cap. Otherwise only what fits is buffered: with a
                     // limit of 1000, 900 already stored and 300 arriving, 100 are kept. Events
                     // still see the whole piece.
-                    if (transferredDataLimit > 0L) count = Math.Min(count, (int)(transferredDataLimit - transferredData._lpC()));
+                    if (transferredDataLimit > 0L) count = Math.Min(count, (int)(transferredDataLimit - transferredData.ByteCount()));
                     if (count > 0) transferredData.AddRange(data, 0, count);
                     if (reduceMemoryAllocation) lastReceivedCount = length;
                     if (!suppressTransferEvents && length > 0) OnData(DirectionDownload, bytesReceived, data);
@@ -2337,7 +2337,7 @@ namespace Asn1Codec
                 string name = (string)((Support.ObjectList)data).At(0);
                 string value = (string)((Support.ObjectList)data).At(1);
                 byte[] line = CodecUtilities.EncodeUtf8Direct(name + ":" + value);
-                transferredHeaders.PutBytes(line)._PfC(EmptyBytes.CrLfBytes);
+                transferredHeaders.PutBytes(line).AppendAll(EmptyBytes.CrLfBytes);
                 if (logLevel >= 3) LogData(CodecUtilities.DecodeUtf8TrimNull(line), LogCategoryResponseHeaders);
                 ProcessHeader(name, value);
                 return;
@@ -2398,7 +2398,7 @@ namespace Asn1Codec
                     if (bodyMode == BodyModeBuffer)
                     {
                         int count = length;
-                        if (transferredDataLimit > 0L) count = Math.Min(count, (int)(transferredDataLimit - transferredData._lpC()));
+                        if (transferredDataLimit > 0L) count = Math.Min(count, (int)(transferredDataLimit - transferredData.ByteCount()));
                         if (count > 0) transferredData.AddRange(bytes, 0, count);
                         if (reduceMemoryAllocation) lastReceivedCount = length;
                         if (!suppressTransferEvents && length > 0) OnData(DirectionDownload, bytesReceived, bytes);
@@ -3497,7 +3497,7 @@ namespace Asn1Codec
             ValidateHttpVersion(e);
             // HTTP/2 is offered through ALPN during the TLS handshake, so it must be set before
             // connecting.
-            if (httpVersion.Equals(Http20Version)) _l0A("ALPNExtension=h2");
+            if (httpVersion.Equals(Http20Version)) ConfigValue("ALPNExtension=h2");
         }
 
         public int GetFollowRedirects()
@@ -3605,10 +3605,10 @@ namespace Asn1Codec
             logLevel = e;
             if (logLevel >= 2)
             {
-                kerberos._l0A("LogKerberosPackets=true");
+                kerberos.Setting("LogKerberosPackets=true");
                 return;
             }
-            kerberos._l0A("LogKerberosPackets=false");
+            kerberos.Setting("LogKerberosPackets=false");
         }
 
         protected internal void ResetReceivedData()
@@ -3662,7 +3662,7 @@ namespace Asn1Codec
         private string GetKerberosSecurityData()
         {
             LenientXmlReader reader = new LenientXmlReader(null, LockObject);
-            reader._BgA(true);
+            reader.SetBuildTree(true);
             contentType = " application/soap+xml; charset=utf-8";
             IConnectionSettings settings = new IConnectionSettings(null, new object());
             string spn = _IFc();
@@ -3677,8 +3677,8 @@ namespace Asn1Codec
             if (!CodecUtilities.IsNullOrEmpty(kerberos._hkC())) settings._WyA(kerberos._hkC());
             if (kerberos._PFb() != 0) settings._MLb(kerberos._PFb());
             if (!CodecUtilities.IsNullOrEmpty(kerberos._q6c())) settings._gW(kerberos._q6c());
-            if (!CodecUtilities.IsNullOrEmpty(kerberos._l0A("GSSChecksum"))) settings._l0A("GSSChecksum=" + kerberos._l0A("GSSChecksum"));
-            settings._l0A("KerberosEncryptionTypes=" + kerberos._l0A("KerberosEncryptionTypes"));
+            if (!CodecUtilities.IsNullOrEmpty(kerberos.Setting("GSSChecksum"))) settings.Setting("GSSChecksum=" + kerberos.Setting("GSSChecksum"));
+            settings.Setting("KerberosEncryptionTypes=" + kerberos.Setting("KerberosEncryptionTypes"));
             settings._ssb(kerberos._Doc());
             settings._2CB(kerberos._KU());
             // The GSS checksum is 24 bytes: a length of 16 in the first four bytes and the context
@@ -3691,7 +3691,7 @@ namespace Asn1Codec
             int confidentialityFlag = 16;
             int integrityFlag = 32;
             CodecUtilities.WriteLittleEndian(mutualFlag | replayFlag | sequenceFlag | confidentialityFlag | integrityFlag, checksum, 20, 4);
-            settings._l0A("GSSChecksum=" + CodecUtilities.EncodeBytesToLatin1Text(checksum));
+            settings.Setting("GSSChecksum=" + CodecUtilities.EncodeBytesToLatin1Text(checksum));
             settings._Feb();
             string token = CodecUtilities.DecodeUtf8Bytes(CodecUtilities.EncodeBase64Option(WrapSpnegoToken(settings._2Hb()), false));
             string messageId = CodecUtilities.NewGuidText();
@@ -3703,20 +3703,20 @@ namespace Asn1Codec
             ExecuteAction(ActionPost);
             string reply = TextEncoder._3OB(GetTransferredData());
             reader.ProcessText(reply);
-            reader._gOB("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/BinaryExchange");
-            byte[] exchange = CodecUtilities.Base64ToBytes(reader._Hnb());
-            settings._l0A("ParseAPRep=" + CodecUtilities.DecodeUtf8Bytes(CodecUtilities.EncodeBase64Option(ParseSpnegoResponse(exchange), false)));
-            reader._gOB("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedProofToken/EncryptedKey/CipherData/CipherValue");
-            string result = settings._l0A("DecryptIssuedKey=" + reader._Hnb());
-            reader._gOB("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedSecurityToken/SecurityContextToken");
+            reader.SelectXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/BinaryExchange");
+            byte[] exchange = CodecUtilities.Base64ToBytes(reader.CurrentText());
+            settings.Setting("ParseAPRep=" + CodecUtilities.DecodeUtf8Bytes(CodecUtilities.EncodeBase64Option(ParseSpnegoResponse(exchange), false)));
+            reader.SelectXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedProofToken/EncryptedKey/CipherData/CipherValue");
+            string result = settings.Setting("DecryptIssuedKey=" + reader.CurrentText());
+            reader.SelectXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedSecurityToken/SecurityContextToken");
             // The result is a ';'-joined list: the key, the token's first attribute, its
             // identifier, its expiry and the response's first attribute.
             result = result + ";" + ((PrefixedAttribute)reader._2Mc().At(0)).GetValue();
-            reader._gOB("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedSecurityToken/SecurityContextToken/Identifier");
-            result = result + ";" + reader._Hnb();
-            reader._gOB("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/Lifetime/Expires");
-            result = result + ";" + reader._Hnb();
-            reader._gOB("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse");
+            reader.SelectXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedSecurityToken/SecurityContextToken/Identifier");
+            result = result + ";" + reader.CurrentText();
+            reader.SelectXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/Lifetime/Expires");
+            result = result + ";" + reader.CurrentText();
+            reader.SelectXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse");
             return result + ";" + ((PrefixedAttribute)reader._2Mc().At(0)).GetValue();
         }
 
@@ -3726,7 +3726,7 @@ namespace Asn1Codec
             ntlm.SetUseNtlmV2(GetUseNtlmV2());
             ntlm.SetUseKeyExchange(true);
             LenientXmlReader reader = new LenientXmlReader(null, LockObject);
-            reader._BgA(true);
+            reader.SetBuildTree(true);
             // The NTLM exchange takes two POSTs: the negotiate message, then the reply to the
             // server's challenge. The issued key is then unwrapped with the session that results.
             string token = CodecUtilities.EncodeBase64ToString(ntlm.GetToken("NTLM", username, "", password, "", EmptyBytes.NoBytes, null));
@@ -3737,8 +3737,8 @@ namespace Asn1Codec
             ExecuteAction(ActionPost);
             string reply = TextEncoder._3OB(GetTransferredData());
             reader.ProcessText(reply);
-            reader._gOB("/Envelope/Body/RequestSecurityTokenResponse/BinaryExchange");
-            byte[] challenge = CodecUtilities.Base64ToBytes(reader._Hnb());
+            reader.SelectXPath("/Envelope/Body/RequestSecurityTokenResponse/BinaryExchange");
+            byte[] challenge = CodecUtilities.Base64ToBytes(reader.CurrentText());
             string response = CodecUtilities.EncodeBase64ToString(ntlm.GetToken("NTLM", username, "", password, "", challenge, null));
             messageId = CodecUtilities.NewGuidText();
             string responseEnvelope = "<s:Envelope xmlns:s=\"http://www.w3.org/2003/05/soap-envelope\" xmlns:a=\"http://www.w3.org/2005/08/addressing\">  <s:Header>    <a:Action s:mustUnderstand=\"1\">http://schemas.xmlsoap.org/ws/2005/02/trust/RSTR/Issue</a:Action>    <a:MessageID>urn:uuid:" + messageId + "</a:MessageID>    <a:ReplyTo>      <a:Address>http://www.w3.org/2005/08/addressing/anonymous</a:Address>    </a:ReplyTo>    <a:To s:mustUnderstand=\"1\">" + GetRequestUrl() + "</a:To>  </s:Header>  <s:Body>    <t:RequestSecurityTokenResponse Context=\"uuid-" + contextId + "-1\" xmlns:t=\"http://schemas.xmlsoap.org/ws/2005/02/trust\"  xmlns:u=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-utility-1.0.xsd\">      <t:BinaryExchange ValueType=\"http://schemas.xmlsoap.org/ws/2005/02/trust/spnego\" EncodingType=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-soap-message-security-1.0#Base64Binary\">" + response + "</t:BinaryExchange>    </t:RequestSecurityTokenResponse>  </s:Body></s:Envelope>";
@@ -3748,16 +3748,16 @@ namespace Asn1Codec
             reader.ResetState();
             reader.ProcessText(finalReply);
             bool[] secure = new bool[] { CodecUtilities.EqualsIgnoreCase(scheme, httpsScheme) };
-            reader._gOB("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedProofToken/EncryptedKey/CipherData/CipherValue");
-            byte[] cipher = CodecUtilities.Base64ToBytes(reader._Hnb());
+            reader.SelectXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedProofToken/EncryptedKey/CipherData/CipherValue");
+            byte[] cipher = CodecUtilities.Base64ToBytes(reader.CurrentText());
             string result = CodecUtilities.EncodeBase64ToString(ntlm.UnwrapMessage(cipher, 0, secure));
-            reader._gOB("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedSecurityToken/SecurityContextToken");
+            reader.SelectXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedSecurityToken/SecurityContextToken");
             result = result + ";" + ((PrefixedAttribute)reader._2Mc().At(0)).GetValue();
-            reader._gOB("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedSecurityToken/SecurityContextToken/Identifier");
-            result = result + ";" + reader._Hnb();
-            reader._gOB("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/Lifetime/Expires");
-            result = result + ";" + reader._Hnb();
-            reader._gOB("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse");
+            reader.SelectXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedSecurityToken/SecurityContextToken/Identifier");
+            result = result + ";" + reader.CurrentText();
+            reader.SelectXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/Lifetime/Expires");
+            result = result + ";" + reader.CurrentText();
+            reader.SelectXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse");
             return result + ";" + ((PrefixedAttribute)reader._2Mc().At(0)).GetValue();
         }
 
@@ -4165,40 +4165,40 @@ namespace Asn1Codec
             }
             else if (e.NameEquals("KerberosGSSChecksum"))
             {
-                if (e.IsGetRequest()) return kerberos._l0A("GSSChecksum");
-                else kerberos._l0A("GSSChecksum=" + e.RawValue());
+                if (e.IsGetRequest()) return kerberos.Setting("GSSChecksum");
+                else kerberos.Setting("GSSChecksum=" + e.RawValue());
             }
             else if (e.NameEquals("KerberosIncludePAC"))
             {
-                if (e.IsGetRequest()) return kerberos._l0A("IncludePAC");
+                if (e.IsGetRequest()) return kerberos.Setting("IncludePAC");
                 else
                 {
                     // Including the PAC needs the internal Kerberos client over TCP, so both are
                     // switched on.
                     useInternalKerberos = true;
                     kerberos._ssb(true);
-                    kerberos._l0A("IncludePAC=" + e.AsBool().ToString());
+                    kerberos.Setting("IncludePAC=" + e.AsBool().ToString());
                 }
             }
             else if (e.NameEquals("KerberosIntermediateTGSCount"))
             {
-                if (e.IsGetRequest()) return kerberos._l0A("IntermediateTGSCount");
-                else kerberos._l0A("IntermediateTGSCount=" + e.AsInt());
+                if (e.IsGetRequest()) return kerberos.Setting("IntermediateTGSCount");
+                else kerberos.Setting("IntermediateTGSCount=" + e.AsInt());
             }
             else if (e.NameEquals("KerberosIntermediateTGSKDCHosts"))
             {
-                if (e.IsGetRequest()) return kerberos._l0A("IntermediateTGSKDCHosts");
-                else kerberos._l0A("IntermediateTGSKDCHosts=" + e.RawValue());
+                if (e.IsGetRequest()) return kerberos.Setting("IntermediateTGSKDCHosts");
+                else kerberos.Setting("IntermediateTGSKDCHosts=" + e.RawValue());
             }
             else if (e.NameEquals("KerberosIntermediateTGSKDCPorts"))
             {
-                if (e.IsGetRequest()) return kerberos._l0A("IntermediateTGSKDCPorts");
-                else kerberos._l0A("IntermediateTGSKDCPorts=" + e.AsInt());
+                if (e.IsGetRequest()) return kerberos.Setting("IntermediateTGSKDCPorts");
+                else kerberos.Setting("IntermediateTGSKDCPorts=" + e.AsInt());
             }
             else if (e.NameEquals("KerberosIntermediateTGSRealms"))
             {
-                if (e.IsGetRequest()) return kerberos._l0A("IntermediateTGSRealms");
-                else kerberos._l0A("IntermediateTGSRealms=" + e.RawValue());
+                if (e.IsGetRequest()) return kerberos.Setting("IntermediateTGSRealms");
+                else kerberos.Setting("IntermediateTGSRealms=" + e.RawValue());
             }
             else if (e.NameEquals("RetryErrorCodes"))
             {

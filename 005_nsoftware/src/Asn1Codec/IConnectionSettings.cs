@@ -244,7 +244,7 @@ namespace Asn1Codec
 		/// reply token into the context; DecryptIssuedKey returns, base64 coded, a key the server
 		/// sealed with the context's session key.
 		/// </summary>
-		public string _l0A(string request)
+		public string Setting(string request)
 		{
 			PropertyRequest property = new PropertyRequest(request ?? "");
 			string name = property.GetName();
@@ -299,7 +299,7 @@ namespace Asn1Codec
 				return "";
 			}
 			string option = name.StartsWith("Kerberos", StringComparison.OrdinalIgnoreCase) ? name.Substring(8) : name;
-			return request.IsQuery() ? _l0A(option) : _l0A(option + "=" + request.GetValue());
+			return request.IsQuery() ? Setting(option) : Setting(option + "=" + request.GetValue());
 		}
 	}
 }

@@ -1430,8 +1430,8 @@ namespace Asn1Codec {
 								transport._4JB(r);
 								SetAutoRead(true);
 								WaitRemaining();
-								if (ReceiveBuffer._lpC() > 0) {
-									int avail = System.Math.Min(r, ReceiveBuffer._lpC());
+								if (ReceiveBuffer.ByteCount() > 0) {
+									int avail = System.Math.Min(r, ReceiveBuffer.ByteCount());
 									total += avail;
 									// Latin-1 maps each byte to one char, so the literal's byte
 									// count equals the length of the decoded string.
@@ -1962,11 +1962,11 @@ namespace Asn1Codec {
 				// Any "%" with at least two more bytes after it becomes the byte from the next two
 				// hex digits. A "%" near the end is copied as is.
 				if (b == '%' && i + 2 < bytes.Length) {
-					dec._DXB((byte)(CodecUtilities.ParseHexInt(TextEncoder._Lbc(bytes, i + 1, 2)) & 0xff));
+					dec.AddByte((byte)(CodecUtilities.ParseHexInt(TextEncoder._Lbc(bytes, i + 1, 2)) & 0xff));
 					i += 2;
 				}
 				else {
-					dec._DXB(b);
+					dec.AddByte(b);
 				}
 			}
 			return CodecUtilities.DecodeBytesCharsetChecked(dec.ToBytes(), charset);

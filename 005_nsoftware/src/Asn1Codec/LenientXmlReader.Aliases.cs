@@ -16,7 +16,7 @@ namespace Asn1Codec
 			get { return this.rootNode; }
 		}
 
-		public XPathNode _No
+		public XPathNode Root
 		{
 			get { return this.rootNode; }
 		}
@@ -34,7 +34,7 @@ namespace Asn1Codec
 			return this.attributes;
 		}
 
-		public void _BgA(bool value)
+		public void SetBuildTree(bool value)
 		{
 			this.SetBuildDom(value);
 		}
@@ -67,12 +67,12 @@ namespace Asn1Codec
 			this.SetIgnoreBadAttributePrefixes(value);
 		}
 
-		public void _HMb(XPathNode node)
+		public void SetRoot(XPathNode node)
 		{
 			this.SetRootNode(node);
 		}
 
-		public void _Xsb(string text)
+		public void Process(string text)
 		{
 			this.ProcessText(text);
 		}
@@ -85,7 +85,7 @@ namespace Asn1Codec
 			this.ParseText(text, requireMarkup);
 		}
 
-		public void _gOB(string xpath)
+		public void SelectXPath(string xpath)
 		{
 			this.SetXPath(xpath);
 		}
@@ -100,7 +100,7 @@ namespace Asn1Codec
 			return this.GetCurrentText();
 		}
 
-		public string _Hnb()
+		public string CurrentText()
 		{
 			return this.GetCurrentText();
 		}

@@ -104,12 +104,12 @@ namespace Asn1Codec {
 		xmlParser._LMA();
 		// Options 0 and 1 select parser mode 0, options 2 and 3 select mode 1.
 		xmlParser._GJb(stringProcessingOptions <= OptionSkipWhitespace ? 0 : 1);
-		xmlParser._Xsb(CodecUtilities.DecodeUtf8Bytes(GetTransferredData()));
+		xmlParser.Process(CodecUtilities.DecodeUtf8Bytes(GetTransferredData()));
 		// When the schema path exists in the parsed document, its value is raised as an error with
 		// code 0.
 		if (schemaUrl.Length > 0 && xmlParser._aYB(schemaUrl)) {
-			xmlParser._gOB(schemaUrl);
-			throw new MailException(0, xmlParser._Hnb()); } }
+			xmlParser.SelectXPath(schemaUrl);
+			throw new MailException(0, xmlParser.CurrentText()); } }
 
 	private void ParseJson() {
 		useXmlParser = false;
@@ -143,7 +143,7 @@ namespace Asn1Codec {
 		return xmlParser._WT(); }
 
 	public void SetIgnoreWhitespace(bool value) {
-		xmlParser._BgA(value);
+		xmlParser.SetBuildTree(value);
 		jsonParser.SetBuildDom(value); }
 
 	public int GetStringProcessingOptions() { return stringProcessingOptions; }
@@ -190,7 +190,7 @@ namespace Asn1Codec {
 		return xmlParser._TnA(); }
 
 	public void SetValue(string path) {
-		if (useXmlParser) { xmlParser._gOB(path); return; }
+		if (useXmlParser) { xmlParser.SelectXPath(path); return; }
 		jsonParser.ValidatePath(path); }
 	
 	public string GetTagValue() {
@@ -203,7 +203,7 @@ namespace Asn1Codec {
 
 	public string GetErrorMessage() {
 		if (!useXmlParser) { return jsonParser.GetSelectedRawValue(); }
-		return xmlParser._Hnb(); }
+		return xmlParser.CurrentText(); }
 
 	public ObjectList GetAttributes() {
 		if (!useXmlParser) { return new ObjectList(); }

@@ -708,7 +708,7 @@ namespace Asn1Codec
             {
                 ByteBuffer buffer = new ByteBuffer();
                 buffer.AddBytes(reader.ReadAllBytes());
-                buffer._PfC(EmptyBytes.CrLfBytes);
+                buffer.AppendAll(EmptyBytes.CrLfBytes);
                 headerBytes = buffer.ToBytes();
             }
             ParseHeaders(rootPart);
@@ -779,7 +779,7 @@ namespace Asn1Codec
                             !ByteBuffer.HasPrefix(line, EmptyBytes.CrLfBytes))
                         {
                             ByteBuffer prefixed = new ByteBuffer(EmptyBytes.CrLfBytes);
-                            prefixed._PfC(line);
+                            prefixed.AppendAll(line);
                             line = prefixed.ToBytes();
                         }
                     }
@@ -795,8 +795,8 @@ namespace Asn1Codec
                     if (ByteBuffer.HasPrefix(line, EmptyBytes.CrLfBytes))
                     {
                         ByteBuffer trimmed = new ByteBuffer();
-                        trimmed._LoB(line, 2, line.Length - 2);
-                        trimmed._PfC(EmptyBytes.CrLfBytes);
+                        trimmed.AppendPart(line, 2, line.Length - 2);
+                        trimmed.AppendAll(EmptyBytes.CrLfBytes);
                         partStart += 2;
                         headerBytes = trimmed.ToBytes();
                     }

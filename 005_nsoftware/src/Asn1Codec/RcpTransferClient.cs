@@ -236,7 +236,7 @@ namespace Asn1Codec
 	/// <summary>
 	/// Stdout collected here supplies the error text when the download reply is not a "C" line.
 	/// </summary>
-	public override void OnStdoutData(byte[] data, bool endOfMessage) { errorOutput._PfC(data); }
+	public override void OnStdoutData(byte[] data, bool endOfMessage) { errorOutput.AppendAll(data); }
 
 }
 }

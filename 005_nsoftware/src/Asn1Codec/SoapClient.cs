@@ -61,7 +61,7 @@ using Support;
 			xmlReader = new LenientXmlReader(null, context);
 			try {
 				xmlReader._yK(true);
-				xmlReader._BgA(true);
+				xmlReader.SetBuildTree(true);
 				SetParameterCount(0);
 			}
 			catch (MailException ) {
@@ -377,7 +377,7 @@ using Support;
 		}
 
 		public void SelectPath(String path) {
-			xmlReader._gOB(path);
+			xmlReader.SelectXPath(path);
 		}
 
 		public string GetSelectionName() {
@@ -391,13 +391,13 @@ using Support;
 			switch (parameterEncoding) {
 				case 0 :
 				{
-						result = EscapeXml(xmlReader._Hnb(), false);
+						result = EscapeXml(xmlReader.CurrentText(), false);
 						break;
 					}
 
 				case 1 :
 				{
-						result = xmlReader._Hnb();
+						result = xmlReader.CurrentText();
 						break;
 					}
 
@@ -428,8 +428,8 @@ using Support;
 		}
 
 		public string BuildElementXml() {
-			if (xmlReader._Hnb().Length>0) {
-				return "<" + xmlReader._8g() + ">" + xmlReader._Hnb() + "</" + xmlReader._8g() + ">";
+			if (xmlReader.CurrentText().Length>0) {
+				return "<" + xmlReader._8g() + ">" + xmlReader.CurrentText() + "</" + xmlReader._8g() + ">";
 			}
 			else {
 				return "<" + xmlReader._8g() + "/>";
@@ -764,7 +764,7 @@ using Support;
 						// Copies in 64 KiB chunks, e.g. 150000 bytes go as 65536, 65536 and 18928.
 						while (remaining > 0) {
 							int chunk = ((remaining > ChunkSize) ? ChunkSize : remaining);
-							buffer._PfC(parameter.GetBytesChunk(offset, chunk));
+							buffer.AppendAll(parameter.GetBytesChunk(offset, chunk));
 							remaining -= chunk;
 							offset += chunk;
 						}
@@ -797,7 +797,7 @@ using Support;
 		protected internal void ParseSoapBody() {
 			LoadResponseXml();
 			if (xmlReader._aYB("/Envelope/Body/Fault")) {
-				xmlReader._gOB("/Envelope/Body/Fault");
+				xmlReader.SelectXPath("/Envelope/Body/Fault");
 				throw (new MailException(SoapFaultCode, "SOAP Fault. See the FaultCode or FaultString property for details."));
 			}
 
@@ -827,7 +827,7 @@ using Support;
 					first = false;
 				}
 
-				parameters.Add(new SoapParameter(xmlReader._8g(), xmlReader._Hnb(), attributes.Result()));
+				parameters.Add(new SoapParameter(xmlReader._8g(), xmlReader.CurrentText(), attributes.Result()));
 			}
 		}
 
@@ -837,17 +837,17 @@ using Support;
 			// rpc:BadArguments".
 			if (GetSoapVersion() == 1) {
 				if (xmlReader._aYB("/Envelope/Body/Fault/Code/Value")) {
-					xmlReader._gOB("/Envelope/Body/Fault/Code/Value");
-					faultCode = xmlReader._Hnb();
+					xmlReader.SelectXPath("/Envelope/Body/Fault/Code/Value");
+					faultCode = xmlReader.CurrentText();
 					if (xmlReader._aYB("../Subcode/Value")) {
-						xmlReader._gOB("../Subcode/Value");
-						faultCode = faultCode + " " + xmlReader._Hnb();
+						xmlReader.SelectXPath("../Subcode/Value");
+						faultCode = faultCode + " " + xmlReader.CurrentText();
 					}
 				}
 			}
 			else if (xmlReader._aYB("/Envelope/Body/Fault/faultcode")) {
-				xmlReader._gOB("/Envelope/Body/Fault/faultcode");
-				faultCode = xmlReader._Hnb();
+				xmlReader.SelectXPath("/Envelope/Body/Fault/faultcode");
+				faultCode = xmlReader.CurrentText();
 			}
 
 			return faultCode;
@@ -856,13 +856,13 @@ using Support;
 		public string GetFaultString() {
 			if (GetSoapVersion() == 1) {
 				if (xmlReader._aYB("/Envelope/Body/Fault/Reason/Text")) {
-					xmlReader._gOB("/Envelope/Body/Fault/Reason/Text");
-					return xmlReader._Hnb();
+					xmlReader.SelectXPath("/Envelope/Body/Fault/Reason/Text");
+					return xmlReader.CurrentText();
 				}
 			}
 			else if (xmlReader._aYB("/Envelope/Body/Fault/faultstring")) {
-				xmlReader._gOB("/Envelope/Body/Fault/faultstring");
-				return xmlReader._Hnb();
+				xmlReader.SelectXPath("/Envelope/Body/Fault/faultstring");
+				return xmlReader.CurrentText();
 			}
 
 			return "";
@@ -871,13 +871,13 @@ using Support;
 		public string GetFaultActor() {
 			if (GetSoapVersion() == 1) {
 				if (xmlReader._aYB("/Envelope/Body/Fault/Role")) {
-					xmlReader._gOB("/Envelope/Body/Fault/Role");
-					return xmlReader._Hnb();
+					xmlReader.SelectXPath("/Envelope/Body/Fault/Role");
+					return xmlReader.CurrentText();
 				}
 			}
 			else if (xmlReader._aYB("/Envelope/Body/Fault/faultactor")) {
-				xmlReader._gOB("/Envelope/Body/Fault/faultactor");
-				return xmlReader._Hnb();
+				xmlReader.SelectXPath("/Envelope/Body/Fault/faultactor");
+				return xmlReader.CurrentText();
 			}
 
 			return "";
@@ -886,13 +886,13 @@ using Support;
 		public string GetFaultDetailCode() {
 			if (GetSoapVersion() == 1) {
 				if (xmlReader._aYB("/Envelope/Body/Fault/Detail/errorcode")) {
-					xmlReader._gOB("/Envelope/Body/Fault/Detail/errorcode");
-					return xmlReader._Hnb();
+					xmlReader.SelectXPath("/Envelope/Body/Fault/Detail/errorcode");
+					return xmlReader.CurrentText();
 				}
 			}
 			else if (xmlReader._aYB("/Envelope/Body/Fault/detail/errorcode")) {
-				xmlReader._gOB("/Envelope/Body/Fault/detail/errorcode");
-				return xmlReader._Hnb();
+				xmlReader.SelectXPath("/Envelope/Body/Fault/detail/errorcode");
+				return xmlReader.CurrentText();
 			}
 
 			return "";
@@ -901,13 +901,13 @@ using Support;
 		public string GetFaultDetailString() {
 			if (GetSoapVersion() == 1) {
 				if (xmlReader._aYB("/Envelope/Body/Fault/Detail/errorstring")) {
-					xmlReader._gOB("/Envelope/Body/Fault/Detail/errorstring");
-					return xmlReader._Hnb();
+					xmlReader.SelectXPath("/Envelope/Body/Fault/Detail/errorstring");
+					return xmlReader.CurrentText();
 				}
 			}
 			else if (xmlReader._aYB("/Envelope/Body/Fault/detail/errorstring")) {
-				xmlReader._gOB("/Envelope/Body/Fault/detail/errorstring");
-				return xmlReader._Hnb();
+				xmlReader.SelectXPath("/Envelope/Body/Fault/detail/errorstring");
+				return xmlReader.CurrentText();
 			}
 
 			return "";

@@ -51,7 +51,7 @@ using Support;
 		}
 
 		public int GetLength() {
-			return data._lpC();
+			return data.ByteCount();
 		}
 
 		public string GetParameterType() {
@@ -80,7 +80,7 @@ using Support;
 		/// </summary>
 		public override object Clone() {
 			SoapParameter copy = (SoapParameter)MemberwiseClone();
-			int length = data._lpC();
+			int length = data.ByteCount();
 			copy.data = new ByteBuffer();
 			copy.data._rGB("UTF-8");
 			copy.data._MH(data.CopyRange(0, length), length);

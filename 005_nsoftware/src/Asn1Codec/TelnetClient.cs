@@ -189,7 +189,7 @@ namespace Asn1Codec
     /// </summary>
     private void FlushData()
     {
-      if (buffer._lpC()>0)
+      if (buffer.ByteCount()>0)
       {
         this.OnDataReceived(buffer.ToBytes());
         buffer.Erase();
@@ -223,14 +223,14 @@ namespace Asn1Codec
             }
             else
            {
-              buffer._DXB(current);
+              buffer.AddByte(current);
             }
           break;
           case StateIac:
             // IAC IAC is an escaped 0xFF data byte, not a command.
             if (current == 0xFF)
             {
-              buffer._DXB(0xff);
+              buffer.AddByte(0xff);
               state = StateData;
               break;
             }
@@ -285,7 +285,7 @@ namespace Asn1Codec
             }
             else
             {
-              buffer._DXB(current);
+              buffer.AddByte(current);
             }
             break;
           case StateSubOptionIac:
@@ -293,12 +293,12 @@ namespace Asn1Codec
           // subnegotiation is not reported.
           if (current == 0xFF)
           {
-            buffer._DXB(0xff);
+            buffer.AddByte(0xff);
             state = StateSubOption;
           }
           else if (current == 0xF0)
           {
-            if (buffer._lpC() > 0)
+            if (buffer.ByteCount() > 0)
             {
               this.OnSubOptionReceived(buffer.ToBytes());
               buffer.Erase();

@@ -120,11 +120,11 @@ namespace Asn1Codec {
 			packet = new ByteBuffer();
 			try {
 				if (protocol == ProtocolNtp) {
-					packet._DXB((byte)27);               // Leap Indicator : 00, Version Number : 011, Mode : 011
-					for (int index = 1; index < NtpPacketLength; index++) packet._DXB((byte)0);  // Rest of fields are all 0          
+					packet.AddByte((byte)27);               // Leap Indicator : 00, Version Number : 011, Mode : 011
+					for (int index = 1; index < NtpPacketLength; index++) packet.AddByte((byte)0);  // Rest of fields are all 0          
 				}
 				else {
-					packet._PfC(CodecUtilities.EncodeLatin1Bytes("time?"));
+					packet.AppendAll(CodecUtilities.EncodeLatin1Bytes("time?"));
 				}
 
 				_YFb(true);

@@ -139,7 +139,7 @@ namespace Asn1Codec
 			SendData(data, offset, count, frameType);
 		}
 
-		protected internal string _l0A(string request)
+		protected internal string ConfigValue(string request)
 		{
 			return Config(request);
 		}

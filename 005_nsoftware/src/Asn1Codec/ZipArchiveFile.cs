@@ -53,7 +53,7 @@ namespace Asn1Codec
 			} 
 			catch (Exception lve) 
 			{
-				Reader._vC();
+				Reader.CloseStream();
 				throw lve;
 			}
 		}
@@ -141,7 +141,7 @@ namespace Asn1Codec
 
 		internal int ReadByteValue()
 		{
-			return Reader._Nfc() & 0xff;
+			return Reader.ReadRequiredByte() & 0xff;
 		}
 
 		internal int ReadUInt16() 
@@ -171,7 +171,7 @@ namespace Asn1Codec
 		internal string ReadString(int i, bool flag) 
 		{
 			byte[] abyte0 = new byte[i];
-			Reader._Kic(abyte0, 0, abyte0.Length);
+			Reader.ReadFully(abyte0, 0, abyte0.Length);
 			if (flag)
 				return CodecUtilities.DecodeUtf8TrimNull(abyte0);
 			if (!EncodingName.Equals("")) 
@@ -196,11 +196,11 @@ namespace Asn1Codec
 				// The scan goes no further back than 65557 bytes from the end of the stream
 				// (22-byte EOCD plus a comment of up to 65535 bytes). This bounds the cost on
 				// input that holds no locator.
-				if (l < 0L || Reader._e - l > 65557L)
+				if (l < 0L || Reader.Length - l > 65557L)
 				{
 					throw new MailException(101, "The central directory was not found.");
 				}
-				Reader._X8B(l);
+				Reader.SeekTo(l);
 				if (ReadUInt32() == 117853008) 
 				{
 					break; // found it
@@ -221,7 +221,7 @@ namespace Asn1Codec
 			{
 				throw new MailException(101, "Archives spanning multiple disks are not supported.");
 			}
-			Reader._X8B(l1);
+			Reader.SeekTo(l1);
 			i = ReadUInt32();
 			if (i != 101075792) 
 			{
@@ -244,7 +244,7 @@ namespace Asn1Codec
 			ReadUInt64(); 
 			long l2 = ReadUInt64();
 			// every central directory record takes at least 46 bytes
-			if (l2 < 0L || l2 > Reader._e / 46L)
+			if (l2 < 0L || l2 > Reader.Length / 46L)
 			{
 				throw new MailException(101, "Invalid number of entries in the central directory.");
 			}
@@ -390,11 +390,11 @@ namespace Asn1Codec
 		/// </summary>
 		internal long SeekCentralHeader(long searchBeforeOffset)
 		{
-			Reader._R8b();
+			Reader.GetPosition();
 
 			for (long offset = searchBeforeOffset; offset >= 0; offset--) 
 			{
-				Reader._X8B(offset);
+				Reader.SeekTo(offset);
 				if (ReadUInt32() == 33639248)
 				{
 					return offset;
@@ -410,11 +410,11 @@ namespace Asn1Codec
 		/// </summary>
 		internal long FindLocalHeader(int fileNumber)
 		{
-			long filesize = Reader._R8b();
+			long filesize = Reader.GetPosition();
 			int marker = -1;
 			for (long offset = 0; offset < filesize - 4; offset++) 
 			{
-				Reader._X8B(offset);
+				Reader.SeekTo(offset);
 				if (ReadUInt32() == 67324752) 
 				{
 					marker++;
@@ -432,18 +432,18 @@ namespace Asn1Codec
 		{
 			// 22 is the minimum EOCD size. The scan moves backward to allow for a trailing archive
 			// comment.
-			long targetSpot = Reader._e - 22;
+			long targetSpot = Reader.Length - 22;
 
 			// find the eocd header marker
 			for (;;) 
 			{
-				if (targetSpot < 0 || Reader._e - targetSpot > 65557L) 
+				if (targetSpot < 0 || Reader.Length - targetSpot > 65557L) 
 				{
 					throw new MailException(101, "The central directory was not found.");
 				}
 				// Post-decrement: after the break, targetSpot is one below the signature. It is
 				// then used as the start of the central header search.
-				Reader._X8B(targetSpot--);
+				Reader.SeekTo(targetSpot--);
 				if (ReadUInt32() == 101010256) 
 				{
 					break; // found it
@@ -452,14 +452,14 @@ namespace Asn1Codec
 
 			// l is the start of the EOCD record. The fields below are read at fixed offsets from
 			// it: entries 10, CD offset 16, comment length 20.
-			long l = Reader._R8b() - 4;
+			long l = Reader.GetPosition() - 4;
 			if (ReadUInt16() != 0) 
 			{
 				throw new MailException(101, "Archives spanning multiple disks are not supported.");
 			}
-			Reader._X8B(l + 10);
+			Reader.SeekTo(l + 10);
 			EntryCount = ReadUInt16();
-			Reader._X8B(l + 16);
+			Reader.SeekTo(l + 16);
 			CentralDirectoryOffset = ReadUInt32() & Mask32;
 
 			// Saturated 32-bit or 16-bit fields mean the real values are in the Zip64 records.
@@ -470,7 +470,7 @@ namespace Asn1Codec
 				ReadZip64EndOfCentralDirectory(l);
 			}
 
-			Reader._X8B(l + 20);
+			Reader.SeekTo(l + 20);
 			int sz = ReadUInt16();
 			if (sz > 0) 
 			{
@@ -478,12 +478,12 @@ namespace Asn1Codec
 			}
 
 			// read through the central directory
-			Reader._X8B(CentralDirectoryOffset);
+			Reader.SeekTo(CentralDirectoryOffset);
 			Entries = new ZipEntryData[EntryCount];
 			bool triedToFixCD = false;
 			for (int i = 0; i < EntryCount; i++) 
 			{
-				long nextHeaderOffset = Reader._R8b();
+				long nextHeaderOffset = Reader.GetPosition();
 				if (ReadUInt32() != 33639248) 
 				{
 					// Only one recovery attempt is made. The scan for the first central header
@@ -495,7 +495,7 @@ namespace Asn1Codec
 						if (pos2 >= 0)
 						{
 							CentralDirectoryOffset = pos2;
-							Reader._X8B(CentralDirectoryOffset);
+							Reader.SeekTo(CentralDirectoryOffset);
 							i--;
 							continue;
 						}
@@ -505,9 +505,9 @@ namespace Asn1Codec
 
 				// Fields are read at fixed offsets from each record start. After the 42-byte
 				// header offset, the stream sits at 46, where the name begins.
-				Reader._X8B(nextHeaderOffset + 6);
+				Reader.SeekTo(nextHeaderOffset + 6);
 				int flag = ReadUInt16();
-				Reader._X8B(nextHeaderOffset + 8);
+				Reader.SeekTo(nextHeaderOffset + 8);
 				int flag2 = ReadUInt16();
 				bool encrypted = ((flag2 & 1) == 1);
 				bool utf8 = ((flag2 & 2048) == 2048); //bit 11
@@ -522,7 +522,7 @@ namespace Asn1Codec
 				ReadUInt16(); // disk num
 				ReadUInt16(); // int atts
 				int xatts = ReadUInt32();
-				Reader._X8B(nextHeaderOffset + 42);
+				Reader.SeekTo(nextHeaderOffset + 42);
 				long headerOffset = ReadUInt32() & Mask32;
 
 				if (headerOffset == 0xFFFFFFFF || size == 0xFFFFFFFF || compsize == 0xFFFFFFFF)
@@ -536,13 +536,13 @@ namespace Asn1Codec
 				{
 					if (triedToFixCD || i > 0) 
 					{
-						long pos1 = Reader._R8b();
+						long pos1 = Reader.GetPosition();
 						long pos2 = FindLocalHeader(i);
 						if (pos2 >= 0) 
 						{
 							headerOffset = pos2;
 						}
-						Reader._X8B(pos1);
+						Reader.SeekTo(pos1);
 					}
 				}
 
@@ -574,7 +574,7 @@ namespace Asn1Codec
 				if (exlen > 0) 
 				{
 					byte[] bytes = new byte[exlen];
-					Reader._Kic(bytes, 0, exlen);
+					Reader.ReadFully(bytes, 0, exlen);
 					f.SetExtraData(bytes);
 					// This must run before the AES and bit-6 lookups. It removes the Zip64 block,
 					// but those lookups still use the unmodified bytes array.
@@ -640,12 +640,12 @@ namespace Asn1Codec
 		private long ValidateLocalHeader(ZipEntryData entry, int fileIndex)
 		{
 			long hoff = entry.GetRelativeOffset();
-			Reader._X8B(hoff);
+			Reader.SeekTo(hoff);
 			if (ReadUInt32() != 67324752) 
 			{
 				ReportError(false, new MailException(101, "Wrong local header signature"), fileIndex);
 			}
-			Reader._X8B(hoff + 6);
+			Reader.SeekTo(hoff + 6);
 			int locFlags = ReadUInt16();
 			if (entry.IsEncrypted() != ((locFlags & 1) == 1)) 
 			{
@@ -665,7 +665,7 @@ namespace Asn1Codec
 				ReportError(true, new MailException(101, "Dos time mismatch"), fileIndex);
 			}
 
-			Reader._X8B(hoff + 26);
+			Reader.SeekTo(hoff + 26);
 			int locFileLen = ReadUInt16(); 
 			int locExtraLen = ReadUInt16(); 
 
@@ -683,7 +683,7 @@ namespace Asn1Codec
 				return dataOffset;
 			} 
 
-			Reader._X8B(hoff + 14);
+			Reader.SeekTo(hoff + 14);
 			// GetCompressedSize holds the central CRC, so this compares CRCs.
 			if (entry.GetCompressedSize() != (ReadUInt32() & Mask32)) 
 			{
@@ -708,11 +708,11 @@ namespace Asn1Codec
 			// 8-byte values.
 			if (locComp32 == Mask32 || locSize32 == Mask32) 
 			{
-				Reader._X8B(hoff + 30 + locFileLen);
+				Reader.SeekTo(hoff + 30 + locFileLen);
 				byte[] localZip64 = new byte[locExtraLen];
 				for (int i = 0; i < locExtraLen; i++) 
 				{
-					localZip64[i] = Reader._Nfc();
+					localZip64[i] = Reader.ReadRequiredByte();
 				}
 				ZipEntryData f = ParseLocalZip64Extra(localZip64);
 				locCompSize = f.GetOffset();
@@ -766,7 +766,7 @@ namespace Asn1Codec
 				}
 				// For example, count 4500 copies 2000, 2000, then 500.
 				int amount = ((eliminate > 2000) || (eliminate <= -1) ? 2000 : (int)eliminate);
-				int size = source._Kic(copyBuffer, 0, amount);
+				int size = source.ReadFully(copyBuffer, 0, amount);
 				destination._aOA(copyBuffer, 0, size);
 				eliminate = (size == amount)? eliminate - amount : 0;
 			}
@@ -779,7 +779,7 @@ namespace Asn1Codec
 		/// </summary>
 		public void RemoveEntries(bool[] markedfiles, ArchiveComponent progressCallback)
 		{
-			if (Reader._EnA() == false) 
+			if (Reader.IsFile() == false) 
 			{
 				throw new IOException("Delete is not currently supported for in-memory archives.");
 			}
@@ -789,7 +789,7 @@ namespace Asn1Codec
 
 			// Go through the markedfiles list. For each file that's false,
 			// copy it over to the new file
-			Reader._X8B(0);
+			Reader.SeekTo(0);
 			long[] offsets = new long[Entries.Length];
 			long datasize = 0;
 			int numremaining = 0;
@@ -839,9 +839,9 @@ namespace Asn1Codec
 					// chunks of at most 10^9.
 					for (int biggebytes = 1000000000; left > biggebytes; left = left - biggebytes) 
 					{
-						Reader._BQc(biggebytes);
+						Reader.Skip(biggebytes);
 					}
-					Reader._BQc((int)left);
+					Reader.Skip((int)left);
 				}
 
 				if (progressCallback.GetEnableDeleteFileEvents()) 
@@ -855,21 +855,21 @@ namespace Asn1Codec
 			{
 				// After the data loop the reader is at CentralDirectoryOffset, on the first
 				// central record.
-				long recordStart = Reader._R8b();
-				Reader._X8B(recordStart + 28);		// seek to file name length
+				long recordStart = Reader.GetPosition();
+				Reader.SeekTo(recordStart + 28);		// seek to file name length
 				int fnlen = ReadUInt16();					// file name len
-				Reader._X8B(recordStart + 32);		// seek to comment length
+				Reader.SeekTo(recordStart + 32);		// seek to comment length
 				int dnum = ReadUInt16();					// comment length
-				Reader._X8B(recordStart + 30);		// seek to extra len
+				Reader.SeekTo(recordStart + 30);		// seek to extra len
 				int exlen = ReadUInt16();					// extra len
 
-				Reader._X8B(recordStart);					// back up to start of record
+				Reader.SeekTo(recordStart);					// back up to start of record
 
 				if (markedfiles[i]) 
 				{
 					// skip this file
-					Reader._BQc(46);
-					Reader._BQc(fnlen + dnum + exlen);
+					Reader.Skip(46);
+					Reader.Skip(fnlen + dnum + exlen);
 				} 
 				else 
 				{
@@ -898,7 +898,7 @@ namespace Asn1Codec
 					// data (Zip64 block removed) plus a newly built Zip64 block. The old length is
 					// skipped.
 					WriteLittleEndian(_OutStream, ((localExtraLen + Entries[i].GetExtraData().Length)), 2);
-					Reader._BQc(2);	// skip local extra length
+					Reader.Skip(2);	// skip local extra length
 
 					// Copies comment length, disk number, internal and external attributes, up to
 					// the 4-byte header offset at byte 42.
@@ -912,7 +912,7 @@ namespace Asn1Codec
 					{
 						WriteLittleEndian(_OutStream, offsets[i], 4);	// write the new offset
 					}
-					Reader._BQc(4);	// Skip old offset
+					Reader.Skip(4);	// Skip old offset
 					
 					CopyBytes(Reader, _OutStream, fnlen, null);
 
@@ -936,7 +936,7 @@ namespace Asn1Codec
 						}
 					}
 					_OutStream._9hA(Entries[i].GetExtraData());
-					Reader._BQc(exlen);	// skip local extra
+					Reader.Skip(exlen);	// skip local extra
 					
 					CopyBytes(Reader, _OutStream, dnum, null);
 
@@ -962,11 +962,11 @@ namespace Asn1Codec
 				WriteLittleEndian(_OutStream, numremaining, 8);					// total files
 				WriteLittleEndian(_OutStream, writtendata, 8);									// size of the central directory
 				WriteLittleEndian(_OutStream, datasize, 8);											// offset of central directory
-				Reader._BQc(32);											// skip old offset, size, and num_files
+				Reader.Skip(32);											// skip old offset, size, and num_files
 
 				CopyBytes(Reader, _OutStream, 8, null);											// copy old signature and length
 				WriteLittleEndian(_OutStream, datasize + writtendata, 8);	// write the new offset
-				Reader._BQc(8);											// skip old offset
+				Reader.Skip(8);											// skip old offset
 
 				CopyBytes(Reader, _OutStream, 4, null);										// copy whatever else there is up to the next signature
 
@@ -996,12 +996,12 @@ namespace Asn1Codec
 			{
 				WriteLittleEndian(_OutStream, datasize, 4);
 			}
-			Reader._BQc(12);												// skip rest of old fields
+			Reader.Skip(12);												// skip rest of old fields
 
 			CopyBytes(Reader, _OutStream, -1, null);													// copy the comment and finish
 
 			_OutStream._NX();
-			Reader._vC();
+			Reader.CloseStream();
 			bool moveOverwrite = progressCallback.GetInheritPermissions();
 			Support.FilePath newfile = new Support.FilePath(FilePath);
 			if (!moveOverwrite && !newfile._9h()) 
@@ -1025,7 +1025,7 @@ namespace Asn1Codec
 		/// </summary>
 		public void CommitUpdates(bool[] markedfiles, ObjectList entries, ArchiveComponent progressCallback)
 		{
-			if (Reader._EnA() == false) 
+			if (Reader.IsFile() == false) 
 			{
 				throw new IOException("Delete is not currently supported for in-memory archives.");
 			}
@@ -1035,7 +1035,7 @@ namespace Asn1Codec
 			Support.FileSource _OutStream = new Support.FileSource(OutputFile);
 
 			// seek to data start
-			Reader._X8B(0);
+			Reader.SeekTo(0);
 
 			// Go through the markedfiles list. For each file that's false,
 			// copy it over to the new file
@@ -1076,9 +1076,9 @@ namespace Asn1Codec
 					int biggebytes;
 					for (biggebytes = 100000000; left > biggebytes; left = left - biggebytes) 
 					{
-						Reader._BQc(biggebytes);
+						Reader.Skip(biggebytes);
 					}
-					Reader._BQc((int)left);
+					Reader.Skip((int)left);
 
 					ZipOutputAdapter zf = new ZipOutputAdapter(_OutStream, progressCallback.CreateCompressor(), EncodingName);
 
@@ -1117,7 +1117,7 @@ namespace Asn1Codec
 	
 						zf.Register(outputFile);
 	
-						Reader._X8B(newOffset);
+						Reader.SeekTo(newOffset);
 	
 						CopyBytes(Reader, _OutStream, compSize, (ArchiveComponent) progressCallback);
 	
@@ -1236,16 +1236,16 @@ namespace Asn1Codec
 				_OutStream._aOA(fenc, 0, fenc.Length);
 
 				// -- update the local record and save to output file.
-				long oldpos = Reader._R8b();
-				Reader._X8B(oldpos + 28);
+				long oldpos = Reader.GetPosition();
+				Reader.SeekTo(oldpos + 28);
 				int fnlen = ReadUInt16(); //fnlen for copy
-				Reader._X8B(oldpos + 32);
+				Reader.SeekTo(oldpos + 32);
 				int oldComLen = ReadUInt16(); //comment length for skip
-				Reader._X8B(oldpos + 30);
+				Reader.SeekTo(oldpos + 30);
 				int exlen = ReadUInt16(); //ex for copy
-				Reader._X8B(oldpos + 42);
-				Reader._BQc(4);
-				Reader._BQc(fnlen);
+				Reader.SeekTo(oldpos + 42);
+				Reader.Skip(4);
+				Reader.Skip(fnlen);
 				if (saveExtraLen > 0) 
 				{
 					WriteLittleEndian(_OutStream, 1, 2);
@@ -1264,8 +1264,8 @@ namespace Asn1Codec
 					}
 				}
 				_OutStream._9hA(Entries[i].GetExtraData());
-				Reader._BQc(exlen);
-				Reader._BQc(oldComLen);
+				Reader.Skip(exlen);
+				Reader.Skip(oldComLen);
 				
 				_OutStream._9hA(comment);
 				numRecords += 46 + fenc.Length + comment.Length + Entries[i].GetExtraData().Length + saveExtraLen;
@@ -1278,10 +1278,10 @@ namespace Asn1Codec
 				WriteLittleEndian(_OutStream, totalFiles, 8);						// files on disk
 				WriteLittleEndian(_OutStream, numRecords, 8);						// size of cen directory
 				WriteLittleEndian(_OutStream, dataSize, 8);							// offset of cen directory
-				Reader._BQc(32);											// skip totalFiles, total, tablesize, offset
+				Reader.Skip(32);											// skip totalFiles, total, tablesize, offset
 				CopyBytes(Reader, _OutStream, 8, null);											// copy signature and zip64 length
 				WriteLittleEndian(_OutStream, dataSize + numRecords, 8);				// 64 bit offset
-				Reader._BQc(8);											// skip old 64 bit offset
+				Reader.Skip(8);											// skip old 64 bit offset
 				CopyBytes(Reader, _OutStream, 4, null);										// copy to end of cen record.
 			}
 
@@ -1306,13 +1306,13 @@ namespace Asn1Codec
 				WriteLittleEndian(_OutStream, dataSize, 4);
 			}
 
-			Reader._BQc(12);												// skip rest of old fields
+			Reader.Skip(12);												// skip rest of old fields
 
 			CopyBytes(Reader, _OutStream, -1, null);													// copy the comment and finish
 
 			_OutStream._NX();
 			// close the file
-			Reader._vC();
+			Reader.CloseStream();
 
 			Support.FilePath oldFileName = new Support.FilePath(FilePath);
 			bool moveOverwrite = progressCallback.GetInheritPermissions();
@@ -1478,7 +1478,7 @@ namespace Asn1Codec
 		{
 			if (!suspended)
 			{
-				Reader._vC();
+				Reader.CloseStream();
 			}
 			Entries = null;
 		}
@@ -1489,9 +1489,9 @@ namespace Asn1Codec
 		/// </summary>
 		public void BeginSuspend()
 		{
-			Reader._vC();
+			Reader.CloseStream();
 			suspended = true;
-			if (Reader._EnA() == false) 
+			if (Reader.IsFile() == false) 
 			{
 				return;
 			}
@@ -1507,14 +1507,14 @@ namespace Asn1Codec
 			}
 			else
 			{
-				Reader._vC();
+				Reader.CloseStream();
 			}
 			lastModified = 0;
 		}
 
 		public void Resume()
 		{
-			if (Reader._EnA() == false) 
+			if (Reader.IsFile() == false) 
 			{
 				return;
 			}
@@ -1532,7 +1532,7 @@ namespace Asn1Codec
 				} 
 				catch (IOException io) 
 				{
-					Reader._vC();
+					Reader.CloseStream();
 					throw io;
 				}
 			}
@@ -1540,7 +1540,7 @@ namespace Asn1Codec
 
 		public bool IsModified()
 		{
-			if (Reader._EnA() == false) 
+			if (Reader.IsFile() == false) 
 			{
 				return false;
 			}

@@ -66,7 +66,7 @@ internal class ZlibDeflater
     ByteBuffer output = new ByteBuffer();
     // With no earlier compress call the stream still needs its header, even for empty input.
     if (!headerWritten) WriteHeader(output);
-    output._PfC(FlushOutput());
+    output.AppendAll(FlushOutput());
 
     encoder.BeginStream();
     while (!encoder.IsFinishComplete())
