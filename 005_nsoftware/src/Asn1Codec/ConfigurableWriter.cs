@@ -168,7 +168,7 @@ namespace Asn1Codec {
 			return reader._L8();
 		}
 		public ObjectList GetStructure() {
-			return reader._2Mc();
+			return reader.AttributeList();
 		}
 
 		public WriterSettings GetWriterSettings() {
@@ -223,7 +223,7 @@ namespace Asn1Codec {
 						reader.Process(txt);
 					}
 				} catch (IOException e) {
-					throw new MailException(ReadError, "Can't read file \"" + this.inputFileName + "\": " + MailException.GetMessageText(e));
+					throw new MailException(ErrorRead, "Can't read file \"" + this.inputFileName + "\": " + MailException.GetMessageText(e));
 				} finally {
 					// The stream reference is cleared only when it was closed, so a caller's open
 					// stream stays set for the next read.

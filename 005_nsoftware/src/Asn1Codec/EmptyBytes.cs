@@ -64,7 +64,7 @@ namespace Asn1Codec
 		public const int WriteError = WriteErrorCode;
 		public const int ErrorWrite = WriteErrorCode;
 		public const int ReadErrorCode = 305;
-		public const int ReadError = ReadErrorCode;
+		public const int ErrorRead = ReadErrorCode;
 		public const int WarningCode = 142;
 		/// <summary>
 		/// The line terminator of protocol lines.

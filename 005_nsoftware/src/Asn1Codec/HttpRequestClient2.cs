@@ -2581,7 +2581,7 @@ namespace Asn1Codec
                 }
                 catch (Exception ex)
                 {
-                    OnStatus(ReadError, "Faield to compress the post data: " + MailException.GetMessageText(ex));
+                    OnStatus(ErrorRead, "Faield to compress the post data: " + MailException.GetMessageText(ex));
                     // A compression failure is reported through the error event. The length then
                     // counts as 0 instead of throwing.
                     return null;
@@ -3711,13 +3711,13 @@ namespace Asn1Codec
             reader.SelectXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedSecurityToken/SecurityContextToken");
             // The result is a ';'-joined list: the key, the token's first attribute, its
             // identifier, its expiry and the response's first attribute.
-            result = result + ";" + ((PrefixedAttribute)reader._2Mc().At(0)).GetValue();
+            result = result + ";" + ((PrefixedAttribute)reader.AttributeList().At(0)).GetValue();
             reader.SelectXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedSecurityToken/SecurityContextToken/Identifier");
             result = result + ";" + reader.CurrentText();
             reader.SelectXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/Lifetime/Expires");
             result = result + ";" + reader.CurrentText();
             reader.SelectXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse");
-            return result + ";" + ((PrefixedAttribute)reader._2Mc().At(0)).GetValue();
+            return result + ";" + ((PrefixedAttribute)reader.AttributeList().At(0)).GetValue();
         }
 
         private string GetNtlmSecurityData()
@@ -3752,13 +3752,13 @@ namespace Asn1Codec
             byte[] cipher = CodecUtilities.Base64ToBytes(reader.CurrentText());
             string result = CodecUtilities.EncodeBase64ToString(ntlm.UnwrapMessage(cipher, 0, secure));
             reader.SelectXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedSecurityToken/SecurityContextToken");
-            result = result + ";" + ((PrefixedAttribute)reader._2Mc().At(0)).GetValue();
+            result = result + ";" + ((PrefixedAttribute)reader.AttributeList().At(0)).GetValue();
             reader.SelectXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedSecurityToken/SecurityContextToken/Identifier");
             result = result + ";" + reader.CurrentText();
             reader.SelectXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/Lifetime/Expires");
             result = result + ";" + reader.CurrentText();
             reader.SelectXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse");
-            return result + ";" + ((PrefixedAttribute)reader._2Mc().At(0)).GetValue();
+            return result + ";" + ((PrefixedAttribute)reader.AttributeList().At(0)).GetValue();
         }
 
         public void LogInfo(string message)

@@ -29,7 +29,7 @@ namespace Asn1Codec
 			get { return this.attributes; }
 		}
 
-		public ObjectList _2Mc()
+		public ObjectList AttributeList()
 		{
 			return this.attributes;
 		}

@@ -207,7 +207,7 @@ namespace Asn1Codec {
 
 	public ObjectList GetAttributes() {
 		if (!useXmlParser) { return new ObjectList(); }
-		return xmlParser._2Mc(); }
+		return xmlParser.AttributeList(); }
 
 	public string GetSchemaUrl() { return schemaUrl; }
 	public void SetSchemaUrl(string value) { schemaUrl = value; }

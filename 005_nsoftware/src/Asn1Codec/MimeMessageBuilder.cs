@@ -827,7 +827,7 @@ namespace Asn1Codec
 			}
 			catch(IOException)
 			{
-				throw new MailException(ReadError, "Cannot read file.");
+				throw new MailException(ErrorRead, "Cannot read file.");
 			}
 
 			// Completes the reader's parse of the buffered input, so pending text and tags are

@@ -347,7 +347,7 @@ namespace Asn1Codec{
 				SendCommand(null);
 				sent = true;
 			} catch(System.IO.IOException){
-				throw new MailException(ReadError, "Could not read file.");
+				throw new MailException(ErrorRead, "Could not read file.");
 			} finally {
 				try
 				{

@@ -341,7 +341,7 @@ using Support;
 		}
 
 		public ObjectList GetChildNodes() {
-			return xmlReader._2Mc();
+			return xmlReader.AttributeList();
 		}
 
 		public ObjectList GetBodyElements() {
