@@ -10,7 +10,7 @@ namespace Asn1Codec
 
 		public AlgorithmIdentifierAsn()
 		{
-			_6z = BerCodec.ObjectIdentifierTag;
+			typeTag = BerCodec.ObjectIdentifierTag;
 		}
 
 		internal string Oid { get { return oid; } set { oid = value ?? ""; } }
@@ -22,12 +22,12 @@ namespace Asn1Codec
 
 		public override void Encode(BerCodec codec)
 		{
-			codec.WriteOidWithTag(oid, _6z);
+			codec.WriteOidWithTag(oid, typeTag);
 		}
 
 		protected internal override void Decode()
 		{
-			oid = DecodeOid(_72A);
+			oid = DecodeOid(contentBytes);
 		}
 
 		internal static string DecodeOid(byte[] content)
@@ -65,46 +65,46 @@ namespace Asn1Codec
 	/// <summary>AlgorithmIdentifier: SEQUENCE { algorithm OBJECT IDENTIFIER, parameters ANY OPTIONAL }.</summary>
 	internal class AlgorithmIdentity : Asn1Encoder
 	{
-		internal AlgorithmIdentifierAsn _2lC = new AlgorithmIdentifierAsn();
+		internal AlgorithmIdentifierAsn algorithmOid = new AlgorithmIdentifierAsn();
 		// Parameters default to NULL; callers mark them absent where the algorithm has none.
-		internal Asn1Encoder _lFc = new Asn1Encoder { Tag = BerCodec.NullTag };
+		internal Asn1Encoder parameters = new Asn1Encoder { Tag = BerCodec.NullTag };
 
 		public AlgorithmIdentity()
 		{
-			_6z = 0x30;
+			typeTag = 0x30;
 		}
 
-		internal AlgorithmIdentifierAsn AlgorithmOid { get { return _2lC; } set { _2lC = value; } }
-		internal AlgorithmIdentifierAsn Oid { get { return _2lC; } set { _2lC = value; } }
-		internal AlgorithmIdentifierAsn AlgorithmId { get { return _2lC; } set { _2lC = value; } }
-		internal AlgorithmIdentifierAsn ObjectId { get { return _2lC; } set { _2lC = value; } }
-		internal Asn1Encoder Parameters { get { return _lFc; } set { _lFc = value; } }
-		internal Asn1Encoder Params { get { return _lFc; } set { _lFc = value; } }
+		internal AlgorithmIdentifierAsn AlgorithmOid { get { return algorithmOid; } set { algorithmOid = value; } }
+		internal AlgorithmIdentifierAsn Oid { get { return algorithmOid; } set { algorithmOid = value; } }
+		internal AlgorithmIdentifierAsn AlgorithmId { get { return algorithmOid; } set { algorithmOid = value; } }
+		internal AlgorithmIdentifierAsn ObjectId { get { return algorithmOid; } set { algorithmOid = value; } }
+		internal Asn1Encoder Parameters { get { return parameters; } set { parameters = value; } }
+		internal Asn1Encoder Params { get { return parameters; } set { parameters = value; } }
 
 		public override void Encode(BerCodec codec)
 		{
 			BerCodec content = new BerCodec();
-			_2lC.Encode(content);
-			if (_lFc != null && _lFc.IsPresent)
+			algorithmOid.Encode(content);
+			if (parameters != null && parameters.IsPresent)
 			{
-				_lFc.Encode(content);
+				parameters.Encode(content);
 			}
-			content.SetOffset(_6z);
+			content.SetOffset(typeTag);
 			codec.WriteEncoded(content.BuildEncoded());
 		}
 
 		protected internal override int DecodeContent(byte[] data, int offset)
 		{
-			offset = _2lC.Decode(data, offset);
-			if (!_2lC.IsDecoded)
+			offset = algorithmOid.Decode(data, offset);
+			if (!algorithmOid.IsDecoded)
 			{
 				return offset;
 			}
-			if (!_lFc.IsDecoded && !_lFc.HeaderRead)
+			if (!parameters.IsDecoded && !parameters.HeaderRead)
 			{
 				if (AtContentEnd(data, offset))
 				{
-					_lFc = new Asn1Encoder { Tag = BerCodec.NullTag, IsPresent = false };
+					parameters = new Asn1Encoder { Tag = BerCodec.NullTag, IsPresent = false };
 					return FinishDecode(data, offset);
 				}
 				if (offset >= data.Length)
@@ -114,18 +114,18 @@ namespace Asn1Codec
 				// A curve or other OID parameter is kept as an OID element, anything else as bytes.
 				if (PeekTag(data, offset) == BerCodec.ObjectIdentifierTag)
 				{
-					_lFc = new AlgorithmIdentifierAsn();
+					parameters = new AlgorithmIdentifierAsn();
 				}
 				else
 				{
-					_lFc = new Asn1Encoder();
-					_lFc.SetExplicit(false);
+					parameters = new Asn1Encoder();
+					parameters.SetExplicit(false);
 				}
 			}
-			if (_lFc.IsPresent)
+			if (parameters.IsPresent)
 			{
-				offset = _lFc.Decode(data, offset);
-				if (!_lFc.IsDecoded)
+				offset = parameters.Decode(data, offset);
+				if (!parameters.IsDecoded)
 				{
 					return offset;
 				}
@@ -139,7 +139,7 @@ namespace Asn1Codec
 	{
 		public Asn1BigInteger()
 		{
-			_6z = BerCodec.IntegerTag;
+			typeTag = BerCodec.IntegerTag;
 		}
 	}
 
@@ -148,8 +148,8 @@ namespace Asn1Codec
 	{
 		public CertVersion()
 		{
-			_6z = BerCodec.IntegerTag;
-			_72A = new byte[] { 0 };
+			typeTag = BerCodec.IntegerTag;
+			contentBytes = new byte[] { 0 };
 		}
 
 		internal int Number { get { return _GyA; } set { _GyA = value; } }
@@ -159,14 +159,14 @@ namespace Asn1Codec
 		{
 			get
 			{
-				if (_72A == null || _72A.Length == 0)
+				if (contentBytes == null || contentBytes.Length == 0)
 				{
 					return 0;
 				}
-				int value = (_72A[0] & 0x80) != 0 ? -1 : 0;
-				for (int i = 0; i < _72A.Length; i++)
+				int value = (contentBytes[0] & 0x80) != 0 ? -1 : 0;
+				for (int i = 0; i < contentBytes.Length; i++)
 				{
-					value = (value << 8) | (_72A[i] & 0xFF);
+					value = (value << 8) | (contentBytes[i] & 0xFF);
 				}
 				return value;
 			}
@@ -185,7 +185,7 @@ namespace Asn1Codec
 				{
 					bytes[i] = (byte)(value >> (8 * (size - 1 - i)));
 				}
-				_72A = bytes;
+				contentBytes = bytes;
 			}
 		}
 	}
@@ -206,7 +206,7 @@ namespace Asn1Codec
 
 		public IntegerElement()
 		{
-			_6z = 0x30;
+			typeTag = 0x30;
 		}
 
 		public override void Encode(BerCodec codec)
@@ -214,7 +214,7 @@ namespace Asn1Codec
 			BerCodec content = new BerCodec();
 			DigestAlgorithm.Encode(content);
 			Digest.Encode(content);
-			content.SetOffset(_6z);
+			content.SetOffset(typeTag);
 			codec.WriteEncoded(content.BuildEncoded());
 		}
 
@@ -257,7 +257,7 @@ namespace Asn1Codec
 
 		public ExtensionSet()
 		{
-			_6z = 0x30;
+			typeTag = 0x30;
 		}
 
 		public void SetEncoded(byte[] value)

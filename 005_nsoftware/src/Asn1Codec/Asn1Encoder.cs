@@ -11,13 +11,13 @@ namespace Asn1Codec
 	/// </summary>
 	internal class Asn1Encoder
 	{
-		internal int _6z;                 // tag to expect and to write
-		internal int _gKA;                // tag read from the input
-		internal byte[] _72A = new byte[0]; // contents octets
-		internal bool _Xdc;               // element fully decoded
-		internal int _76;                 // header length (tag and length octets)
-		internal int _sCc;                // contents length
-		internal bool _LIC;               // indefinite length
+		internal int typeTag;                 // tag to expect and to write
+		internal int readTag;                // tag read from the input
+		internal byte[] contentBytes = new byte[0]; // contents octets
+		internal bool isDecoded;               // element fully decoded
+		internal int headerLength;                 // header length (tag and length octets)
+		internal int contentLength;                // contents length
+		internal bool indefiniteLength;               // indefinite length
 		internal int StartOffset;         // offset of the tag in the decoded input
 		private bool strictTag = true;
 		private bool present = true;
@@ -29,18 +29,18 @@ namespace Asn1Codec
 		{
 		}
 
-		internal int TypeTag { get { return _6z; } set { _6z = value; } }
-		internal int Tag { get { return _6z; } set { _6z = value; } }
-		internal int ContentLength { get { return _sCc; } set { _sCc = value; } }
+		internal int TypeTag { get { return typeTag; } set { typeTag = value; } }
+		internal int Tag { get { return typeTag; } set { typeTag = value; } }
+		internal int ContentLength { get { return contentLength; } set { contentLength = value; } }
 
-		internal byte[] Bytes { get { return _72A; } set { _72A = value; } }
-		internal byte[] Data { get { return _72A; } set { _72A = value; } }
-		internal byte[] RawBytes { get { return _72A; } set { _72A = value; } }
-		internal byte[] RawValue { get { return _72A; } set { _72A = value; } }
-		internal byte[] Value { get { return _72A; } set { _72A = value; } }
+		internal byte[] Bytes { get { return contentBytes; } set { contentBytes = value; } }
+		internal byte[] Data { get { return contentBytes; } set { contentBytes = value; } }
+		internal byte[] RawBytes { get { return contentBytes; } set { contentBytes = value; } }
+		internal byte[] RawValue { get { return contentBytes; } set { contentBytes = value; } }
+		internal byte[] Value { get { return contentBytes; } set { contentBytes = value; } }
 
-		internal bool IsDecoded { get { return _Xdc; } set { _Xdc = value; } }
-		internal bool Decoded { get { return _Xdc; } set { _Xdc = value; } }
+		internal bool IsDecoded { get { return isDecoded; } set { isDecoded = value; } }
+		internal bool Decoded { get { return isDecoded; } set { isDecoded = value; } }
 
 		/// <summary>Whether an optional element is there (to be encoded, or found when decoding).</summary>
 		internal bool IsPresent { get { return present; } set { present = value; } }
@@ -60,12 +60,12 @@ namespace Asn1Codec
 
 		public void SetTag(int tag)
 		{
-			_6z = tag;
+			typeTag = tag;
 		}
 
 		public void _nl(int tag)
 		{
-			_6z = tag;
+			typeTag = tag;
 		}
 
 		/// <summary>With false, any tag is accepted when decoding and becomes this element's tag.</summary>
@@ -81,7 +81,7 @@ namespace Asn1Codec
 
 		public bool HasValue()
 		{
-			return _72A != null && _72A.Length > 0;
+			return contentBytes != null && contentBytes.Length > 0;
 		}
 
 		internal static int _aZc(byte[] data, int index)
@@ -103,7 +103,7 @@ namespace Asn1Codec
 
 		public virtual void Encode(BerCodec codec)
 		{
-			codec.WriteBytesWithLength(_72A, _6z);
+			codec.WriteBytesWithLength(contentBytes, typeTag);
 		}
 
 		public byte[] Encode()
@@ -133,11 +133,11 @@ namespace Asn1Codec
 			{
 				throw new MailException(BerCodec.DecodeErrorCode, "Error decoding.");
 			}
-			_Xdc = false;
+			isDecoded = false;
 			headerRead = false;
 			contentsHookDone = false;
 			Decode(data, 0);
-			if (!_Xdc)
+			if (!isDecoded)
 			{
 				throw new MailException(BerCodec.EndOfDataCode, "No more data.");
 			}
@@ -164,7 +164,7 @@ namespace Asn1Codec
 		/// </summary>
 		public virtual int Decode(byte[] data, int offset)
 		{
-			if (_Xdc)
+			if (isDecoded)
 			{
 				return offset;
 			}
@@ -176,12 +176,12 @@ namespace Asn1Codec
 					return offset;
 				}
 				offset = next;
-				if (!_LIC && _sCc == 0)
+				if (!indefiniteLength && contentLength == 0)
 				{
 					// Nothing inside: an empty value or an empty SEQUENCE/SET.
-					_72A = new byte[0];
+					contentBytes = new byte[0];
 					_FoA();
-					_Xdc = true;
+					isDecoded = true;
 					return offset;
 				}
 			}
@@ -198,7 +198,7 @@ namespace Asn1Codec
 		{
 			int end;
 			int next;
-			if (_LIC)
+			if (indefiniteLength)
 			{
 				end = FindEndOfContents(data, offset);
 				if (end < 0)
@@ -209,21 +209,21 @@ namespace Asn1Codec
 			}
 			else
 			{
-				if (offset + _sCc > data.Length)
+				if (offset + contentLength > data.Length)
 				{
 					return offset;
 				}
-				end = offset + _sCc;
+				end = offset + contentLength;
 				next = end;
 			}
-			_72A = new byte[end - offset];
-			Array.Copy(data, offset, _72A, 0, _72A.Length);
-			if (_LIC)
+			contentBytes = new byte[end - offset];
+			Array.Copy(data, offset, contentBytes, 0, contentBytes.Length);
+			if (indefiniteLength)
 			{
-				_sCc = next - offset;
+				contentLength = next - offset;
 			}
 			_FoA();
-			_Xdc = true;
+			isDecoded = true;
 			return next;
 		}
 
@@ -244,11 +244,11 @@ namespace Asn1Codec
 		/// <summary>Whether the offset is at the end of this element's contents.</summary>
 		protected internal bool AtContentEnd(byte[] data, int offset)
 		{
-			if (_LIC)
+			if (indefiniteLength)
 			{
 				return offset + 1 < data.Length && data[offset] == 0 && data[offset + 1] == 0;
 			}
-			return offset >= contentStart + _sCc;
+			return offset >= contentStart + contentLength;
 		}
 
 		/// <summary>
@@ -258,7 +258,7 @@ namespace Asn1Codec
 		/// </summary>
 		protected internal int DecodeOptional(Asn1Encoder field, byte[] data, int offset, int tag)
 		{
-			if (field._Xdc)
+			if (field.isDecoded)
 			{
 				return offset;
 			}
@@ -288,7 +288,7 @@ namespace Asn1Codec
 		/// </summary>
 		protected internal int FinishDecode(byte[] data, int offset)
 		{
-			if (_LIC)
+			if (indefiniteLength)
 			{
 				if (offset + 1 >= data.Length)
 				{
@@ -299,26 +299,26 @@ namespace Asn1Codec
 					throw new MailException(BerCodec.DecodeErrorCode, "Error decoding.");
 				}
 				offset += 2;
-				_sCc = offset - contentStart;
+				contentLength = offset - contentStart;
 			}
-			else if (offset != contentStart + _sCc)
+			else if (offset != contentStart + contentLength)
 			{
-				if (offset > contentStart + _sCc)
+				if (offset > contentStart + contentLength)
 				{
 					throw new MailException(BerCodec.DecodeErrorCode, "Error decoding.");
 				}
 				// Fields this class does not know are skipped up to the declared end.
-				if (contentStart + _sCc > data.Length)
+				if (contentStart + contentLength > data.Length)
 				{
 					return offset;
 				}
-				offset = contentStart + _sCc;
+				offset = contentStart + contentLength;
 			}
-			int contentEnd = _LIC ? offset - 2 : offset;
-			_72A = new byte[contentEnd - contentStart];
-			Array.Copy(data, contentStart, _72A, 0, _72A.Length);
+			int contentEnd = indefiniteLength ? offset - 2 : offset;
+			contentBytes = new byte[contentEnd - contentStart];
+			Array.Copy(data, contentStart, contentBytes, 0, contentBytes.Length);
 			_FoA();
-			_Xdc = true;
+			isDecoded = true;
 			return offset;
 		}
 
@@ -370,19 +370,19 @@ namespace Asn1Codec
 				length = lengthByte;
 			}
 
-			if (strictTag && tag != _6z)
+			if (strictTag && tag != typeTag)
 			{
-				throw new MailException(Asn1ErrorCodes.TagMismatchError, "Error decoding: unexpected tag " + tag + ", expected " + _6z + ".");
+				throw new MailException(Asn1ErrorCodes.TagMismatchError, "Error decoding: unexpected tag " + tag + ", expected " + typeTag + ".");
 			}
-			_gKA = tag;
+			readTag = tag;
 			if (!strictTag)
 			{
-				_6z = tag;
+				typeTag = tag;
 			}
 			StartOffset = offset;
-			_76 = pos - offset;
-			_LIC = indefinite;
-			_sCc = length;
+			headerLength = pos - offset;
+			indefiniteLength = indefinite;
+			contentLength = length;
 			contentStart = pos;
 			headerRead = true;
 			return pos;

@@ -17,7 +17,7 @@ namespace Asn1Codec
 
 		public Asn1Tagged(int tag)
 		{
-			_6z = tag;
+			typeTag = tag;
 		}
 
 		internal new Asn1Encoder Value { get { return Inner; } set { Inner = value; } }
@@ -29,7 +29,7 @@ namespace Asn1Codec
 			{
 				Inner.Encode(content);
 			}
-			content.SetOffset(_6z);
+			content.SetOffset(typeTag);
 			codec.WriteEncoded(content.BuildEncoded());
 		}
 
@@ -64,27 +64,27 @@ namespace Asn1Codec
 	/// <summary>The [0] EXPLICIT version of a TBSCertificate.</summary>
 	internal class VersionHolder : Asn1Encoder
 	{
-		internal CertVersion _ZtB = new CertVersion();
+		internal CertVersion inner = new CertVersion();
 
 		public VersionHolder()
 		{
-			_6z = 0xA0;
+			typeTag = 0xA0;
 		}
 
-		internal CertVersion Inner { get { return _ZtB; } set { _ZtB = value; } }
+		internal CertVersion Inner { get { return inner; } set { inner = value; } }
 
 		public override void Encode(BerCodec codec)
 		{
 			BerCodec content = new BerCodec();
-			_ZtB.Encode(content);
-			content.SetOffset(_6z);
+			inner.Encode(content);
+			content.SetOffset(typeTag);
 			codec.WriteEncoded(content.BuildEncoded());
 		}
 
 		protected internal override int DecodeContent(byte[] data, int offset)
 		{
-			offset = _ZtB.Decode(data, offset);
-			if (!_ZtB.IsDecoded)
+			offset = inner.Decode(data, offset);
+			if (!inner.IsDecoded)
 			{
 				return offset;
 			}

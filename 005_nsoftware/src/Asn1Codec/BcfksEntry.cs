@@ -12,12 +12,12 @@ namespace Asn1Codec
 	/// </summary>
 	internal class BcfksEntry
 	{
-		internal CertificateBlob _Zb;
+		internal CertificateBlob content;
 		private KeyContainer key;
 
 		internal BcfksEntry(CertificateBlob blob)
 		{
-			_Zb = blob;
+			content = blob;
 		}
 
 		/// <summary>From an encoded certificate (DER, or a PEM CERTIFICATE block).</summary>
@@ -27,16 +27,16 @@ namespace Asn1Codec
 			{
 				data = CodecUtilities.ExtractPemBlock(data, "CERTIFICATE");
 			}
-			_Zb = new CertificateBlob();
-			_Zb.Decode(data);
+			content = new CertificateBlob();
+			content.Decode(data);
 		}
 
-		internal CertificateBlob Content { get { return _Zb; } }
-		internal CertificateBlob Blob { get { return _Zb; } }
-		internal CertificateBlob Info { get { return _Zb; } }
+		internal CertificateBlob Content { get { return content; } }
+		internal CertificateBlob Blob { get { return content; } }
+		internal CertificateBlob Info { get { return content; } }
 
 		/// <summary>The certificate's subject public key.</summary>
-		internal PublicKeyInfo2 _b5c { get { return _Zb.Certificate.TbsCertificate.SubjectPublicKeyInfo; } }
+		internal PublicKeyInfo2 _b5c { get { return content.Certificate.TbsCertificate.SubjectPublicKeyInfo; } }
 
 		/// <summary>A key container holding the certificate's public key.</summary>
 		internal KeyContainer Key
@@ -55,7 +55,7 @@ namespace Asn1Codec
 
 		public byte[] GetEncoded()
 		{
-			return _Zb.GetBytes();
+			return content.GetBytes();
 		}
 
 		public byte[] _1K()

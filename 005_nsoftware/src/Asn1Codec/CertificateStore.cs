@@ -268,7 +268,7 @@ namespace Asn1Codec
 					if (pkcs11.CurrentCertificate() != null) 
 					{
 						CertificateEntry entry = new CertificateEntry();
-						entry.Certificate = pkcs11.CurrentCertificate()._Zb;
+						entry.Certificate = pkcs11.CurrentCertificate().content;
 						entry.LocalKeyId = GetSubjectName(entry.Certificate);
 						Certificates.Add(entry);
 					}
@@ -302,8 +302,8 @@ namespace Asn1Codec
 					{
 						BcfksEntry bcfksEntry = (BcfksEntry) entries.At(i);
 						CertificateEntry entry = new CertificateEntry();
-						entry.Certificate = bcfksEntry._Zb;
-						entry.LocalKeyId = GetSubjectName(bcfksEntry._Zb);
+						entry.Certificate = bcfksEntry.content;
+						entry.LocalKeyId = GetSubjectName(bcfksEntry.content);
 						Certificates.Add(entry);
 					}
                 }
@@ -346,7 +346,7 @@ namespace Asn1Codec
 			KeyFormatter.ImportParsedKey(container, key);
 			try 
 			{
-				blob._HAC = KeyFormatter.BuildCertificate(container, "CN=pem_key_" + CodecUtilities.NewGuidText(), 1, 0, 365, null, null, "SHA1");
+				blob.certificate = KeyFormatter.BuildCertificate(container, "CN=pem_key_" + CodecUtilities.NewGuidText(), 1, 0, 365, null, null, "SHA1");
 			}  
 			catch (InvalidPaddingException ex) 
 			{
@@ -1213,20 +1213,20 @@ namespace Asn1Codec
 
 		protected internal string GetValidFrom(CertificateBlob cert) 
 		{
-			return DateTimeHelper.FormatDate(KeyFormatter.ParseAsn1Time(cert._HAC._tPA._WjC._yeB._6z, cert._HAC._tPA._WjC._yeB._SkA), "dd-MMM-yyyy HH:mm:ss");
+			return DateTimeHelper.FormatDate(KeyFormatter.ParseAsn1Time(cert.certificate.tbsCertificate.validity.notBefore.typeTag, cert.certificate.tbsCertificate.validity.notBefore._SkA), "dd-MMM-yyyy HH:mm:ss");
 		}
 
 		protected internal string GetValidTo(CertificateBlob cert) 
 		{
-			return DateTimeHelper.FormatDate(KeyFormatter.ParseAsn1Time(cert._HAC._tPA._WjC._tIC._6z, cert._HAC._tPA._WjC._tIC._SkA), "dd-MMM-yyyy HH:mm:ss");
+			return DateTimeHelper.FormatDate(KeyFormatter.ParseAsn1Time(cert.certificate.tbsCertificate.validity.notAfter.typeTag, cert.certificate.tbsCertificate.validity.notAfter._SkA), "dd-MMM-yyyy HH:mm:ss");
 		}
 
 		protected internal ObjectList GetExtensionData(CertificateBlob cert) 
 		{
-			if (cert._HAC._tPA._LuA._HrA) 
+			if (cert.certificate.tbsCertificate.extensions._HrA) 
 			{
 				ExtensionList extensions = new ExtensionList();
-				extensions._1Wb(cert._HAC._tPA._LuA._72A);
+				extensions._1Wb(cert.certificate.tbsCertificate.extensions.contentBytes);
 
 				return KeyFormatter.ToExtensions(extensions);
 			}
@@ -1236,27 +1236,27 @@ namespace Asn1Codec
 
 		protected internal string GetIssuerName(CertificateBlob cert) 
 		{
-			return KeyFormatter.FormatDistinguishedName(cert._HAC._tPA._TQc._tUC);
+			return KeyFormatter.FormatDistinguishedName(cert.certificate.tbsCertificate.issuer.entries);
 		}
 
 		protected internal string GetIssuerHexSerial(CertificateBlob cert) 
 		{
-			return KeyFormatter.FormatRdnSequence(cert._HAC._tPA._TQc._tUC, true);
+			return KeyFormatter.FormatRdnSequence(cert.certificate.tbsCertificate.issuer.entries, true);
 		}
 
 		protected internal static string GetPublicKeyInfo(CertificateBlob cert) 
 		{
-			return KeyFormatter.ExportPublicKeyPem(cert._HAC._tPA._7Sc);
+			return KeyFormatter.ExportPublicKeyPem(cert.certificate.tbsCertificate.subjectPublicKeyInfo);
 		}
 
 		protected internal string GetPublicKeyAlgorithm(CertificateBlob cert) 
 		{
-			return KeyFormatter.GetKeyAlgorithmName(cert._HAC._tPA._7Sc);
+			return KeyFormatter.GetKeyAlgorithmName(cert.certificate.tbsCertificate.subjectPublicKeyInfo);
 		}
 
 		protected internal int GetPublicKeySize(CertificateBlob cert) 
 		{
-			return KeyFormatter.GetPublicKeyBits(cert._HAC._tPA._7Sc);
+			return KeyFormatter.GetPublicKeyBits(cert.certificate.tbsCertificate.subjectPublicKeyInfo);
 		}
 
 		/// <summary>
@@ -1265,7 +1265,7 @@ namespace Asn1Codec
 		/// </summary>
 		protected internal string GetSerialNumber(CertificateBlob cert) 
 		{
-			byte[] serialBytes = cert._HAC._tPA._To._72A;
+			byte[] serialBytes = cert.certificate.tbsCertificate.serialNumber.contentBytes;
             string serial = new BigNumber(1, serialBytes).ToString(16).ToUpper(System.Globalization.CultureInfo.InvariantCulture);
 			
 			for(int i = serial.Length; i < serialBytes.Length * 2; i++)
@@ -1278,17 +1278,17 @@ namespace Asn1Codec
 		
 		protected internal string GetSignatureAlgorithm(CertificateBlob cert) 
 		{
-			return KeyFormatter.GetSignatureAlgorithmName(cert._HAC._B0b._2lC._HZ);
+			return KeyFormatter.GetSignatureAlgorithmName(cert.certificate.signatureAlgorithm.algorithmOid._HZ);
 		}
 
 		protected internal static string GetSubjectName(CertificateBlob cert) 
 		{
-			return KeyFormatter.FormatDistinguishedName(cert._HAC._tPA._6Yb._tUC);
+			return KeyFormatter.FormatDistinguishedName(cert.certificate.tbsCertificate.subject.entries);
 		}
 
 		protected internal static string GetSubjectKeyId(CertificateBlob cert) 
 		{
-			return KeyFormatter.FormatRdnSequence(cert._HAC._tPA._6Yb._tUC, true);
+			return KeyFormatter.FormatRdnSequence(cert.certificate.tbsCertificate.subject.entries, true);
 		}
 
 		/// <summary>
@@ -1297,7 +1297,7 @@ namespace Asn1Codec
 		/// </summary>
 		protected internal string GetVersionName(CertificateBlob cert) 
 		{
-			switch (cert._HAC._tPA._K7A._ZtB._GyA) 
+			switch (cert.certificate.tbsCertificate.versionHolder.inner._GyA) 
 			{
 				case 0:
 					return "V1";
@@ -1366,7 +1366,7 @@ namespace Asn1Codec
 				return (CryptoKey) null;
 			}
 			
-			return KeyFormatter.ImportPublicKey(cert._HAC._tPA._7Sc);
+			return KeyFormatter.ImportPublicKey(cert.certificate.tbsCertificate.subjectPublicKeyInfo);
 		}
 
 		public virtual string Hash(string subject, byte[] encoded) 
@@ -1564,7 +1564,7 @@ namespace Asn1Codec
 						// A subject-name match is not enough; the issuer is added only if it
 						// verifies the signature. Verification errors are ignored and the search
 						// moves on.
-						if (KeyFormatter.VerifyCertificateSignature(cert._HAC, issuerCert)) 
+						if (KeyFormatter.VerifyCertificateSignature(cert.certificate, issuerCert)) 
 						{
 							chain.Add(issuerCert);
 							AddIssuerChain(entry.Certificate, chain);

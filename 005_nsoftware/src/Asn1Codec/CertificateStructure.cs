@@ -5,44 +5,44 @@ namespace Asn1Codec
 	/// <summary>Certificate: SEQUENCE { tbsCertificate, signatureAlgorithm, signatureValue BIT STRING }.</summary>
 	internal class CertificateStructure : Asn1Encoder
 	{
-		internal TbsCertificateInfo _tPA = new TbsCertificateInfo();
-		internal AlgorithmIdentity _B0b = new AlgorithmIdentity();
-		internal BitStringElement _SZA = new BitStringElement();
+		internal TbsCertificateInfo tbsCertificate = new TbsCertificateInfo();
+		internal AlgorithmIdentity signatureAlgorithm = new AlgorithmIdentity();
+		internal BitStringElement signatureValue = new BitStringElement();
 
 		public CertificateStructure()
 		{
-			_6z = 0x30;
+			typeTag = 0x30;
 		}
 
-		internal TbsCertificateInfo TbsCertificate { get { return _tPA; } set { _tPA = value; } }
-		internal TbsCertificateInfo ToBeSigned { get { return _tPA; } set { _tPA = value; } }
-		internal AlgorithmIdentity SignatureAlgorithm { get { return _B0b; } set { _B0b = value; } }
-		internal BitStringElement SignatureValue { get { return _SZA; } set { _SZA = value; } }
+		internal TbsCertificateInfo TbsCertificate { get { return tbsCertificate; } set { tbsCertificate = value; } }
+		internal TbsCertificateInfo ToBeSigned { get { return tbsCertificate; } set { tbsCertificate = value; } }
+		internal AlgorithmIdentity SignatureAlgorithm { get { return signatureAlgorithm; } set { signatureAlgorithm = value; } }
+		internal BitStringElement SignatureValue { get { return signatureValue; } set { signatureValue = value; } }
 
 		public override void Encode(BerCodec codec)
 		{
 			BerCodec content = new BerCodec();
-			_tPA.Encode(content);
-			_B0b.Encode(content);
-			_SZA.Encode(content);
-			content.SetOffset(_6z);
+			tbsCertificate.Encode(content);
+			signatureAlgorithm.Encode(content);
+			signatureValue.Encode(content);
+			content.SetOffset(typeTag);
 			codec.WriteEncoded(content.BuildEncoded());
 		}
 
 		protected internal override int DecodeContent(byte[] data, int offset)
 		{
-			offset = _tPA.Decode(data, offset);
-			if (!_tPA.IsDecoded)
+			offset = tbsCertificate.Decode(data, offset);
+			if (!tbsCertificate.IsDecoded)
 			{
 				return offset;
 			}
-			offset = _B0b.Decode(data, offset);
-			if (!_B0b.IsDecoded)
+			offset = signatureAlgorithm.Decode(data, offset);
+			if (!signatureAlgorithm.IsDecoded)
 			{
 				return offset;
 			}
-			offset = _SZA.Decode(data, offset);
-			if (!_SZA.IsDecoded)
+			offset = signatureValue.Decode(data, offset);
+			if (!signatureValue.IsDecoded)
 			{
 				return offset;
 			}
@@ -57,44 +57,44 @@ namespace Asn1Codec
 	/// </summary>
 	internal class TbsCertificateInfo : Asn1Encoder
 	{
-		internal VersionHolder _K7A = new VersionHolder();
-		internal Asn1BigInteger _To = new Asn1BigInteger();
-		internal AlgorithmIdentity _8N = new AlgorithmIdentity();
-		internal Asn1AlgorithmParameters _TQc = new Asn1AlgorithmParameters();
-		internal ValidityPeriod _WjC = new ValidityPeriod();
-		internal Asn1AlgorithmParameters _6Yb = new Asn1AlgorithmParameters();
-		internal PublicKeyInfo2 _7Sc = new PublicKeyInfo2();
+		internal VersionHolder versionHolder = new VersionHolder();
+		internal Asn1BigInteger serialNumber = new Asn1BigInteger();
+		internal AlgorithmIdentity signature = new AlgorithmIdentity();
+		internal Asn1AlgorithmParameters issuer = new Asn1AlgorithmParameters();
+		internal ValidityPeriod validity = new ValidityPeriod();
+		internal Asn1AlgorithmParameters subject = new Asn1AlgorithmParameters();
+		internal PublicKeyInfo2 subjectPublicKeyInfo = new PublicKeyInfo2();
 		internal Asn1Encoder IssuerUniqueId = new Asn1Encoder { Tag = 0x81, IsPresent = false };
 		internal Asn1Encoder SubjectUniqueId = new Asn1Encoder { Tag = 0x82, IsPresent = false };
-		internal Asn1Encoder _LuA = new Asn1Encoder { Tag = 0xA3, IsPresent = false };
+		internal Asn1Encoder extensions = new Asn1Encoder { Tag = 0xA3, IsPresent = false };
 
 		public TbsCertificateInfo()
 		{
-			_6z = 0x30;
+			typeTag = 0x30;
 		}
 
-		internal VersionHolder VersionHolder { get { return _K7A; } set { _K7A = value; } }
-		internal Asn1BigInteger SerialNumber { get { return _To; } set { _To = value; } }
-		internal AlgorithmIdentity Signature { get { return _8N; } set { _8N = value; } }
-		internal Asn1AlgorithmParameters Issuer { get { return _TQc; } set { _TQc = value; } }
-		internal ValidityPeriod Validity { get { return _WjC; } set { _WjC = value; } }
-		internal Asn1AlgorithmParameters Subject { get { return _6Yb; } set { _6Yb = value; } }
-		internal PublicKeyInfo2 SubjectPublicKeyInfo { get { return _7Sc; } set { _7Sc = value; } }
-		internal Asn1Encoder Extensions { get { return _LuA; } set { _LuA = value; } }
+		internal VersionHolder VersionHolder { get { return versionHolder; } set { versionHolder = value; } }
+		internal Asn1BigInteger SerialNumber { get { return serialNumber; } set { serialNumber = value; } }
+		internal AlgorithmIdentity Signature { get { return signature; } set { signature = value; } }
+		internal Asn1AlgorithmParameters Issuer { get { return issuer; } set { issuer = value; } }
+		internal ValidityPeriod Validity { get { return validity; } set { validity = value; } }
+		internal Asn1AlgorithmParameters Subject { get { return subject; } set { subject = value; } }
+		internal PublicKeyInfo2 SubjectPublicKeyInfo { get { return subjectPublicKeyInfo; } set { subjectPublicKeyInfo = value; } }
+		internal Asn1Encoder Extensions { get { return extensions; } set { extensions = value; } }
 
 		public override void Encode(BerCodec codec)
 		{
 			BerCodec content = new BerCodec();
-			if (_K7A.IsPresent)
+			if (versionHolder.IsPresent)
 			{
-				_K7A.Encode(content);
+				versionHolder.Encode(content);
 			}
-			_To.Encode(content);
-			_8N.Encode(content);
-			_TQc.Encode(content);
-			_WjC.Encode(content);
-			_6Yb.Encode(content);
-			_7Sc.Encode(content);
+			serialNumber.Encode(content);
+			signature.Encode(content);
+			issuer.Encode(content);
+			validity.Encode(content);
+			subject.Encode(content);
+			subjectPublicKeyInfo.Encode(content);
 			if (IssuerUniqueId.IsPresent)
 			{
 				IssuerUniqueId.Encode(content);
@@ -103,22 +103,22 @@ namespace Asn1Codec
 			{
 				SubjectUniqueId.Encode(content);
 			}
-			if (_LuA.IsPresent)
+			if (extensions.IsPresent)
 			{
-				_LuA.Encode(content);
+				extensions.Encode(content);
 			}
-			content.SetOffset(_6z);
+			content.SetOffset(typeTag);
 			codec.WriteEncoded(content.BuildEncoded());
 		}
 
 		protected internal override int DecodeContent(byte[] data, int offset)
 		{
-			offset = DecodeOptional(_K7A, data, offset, 0xA0);
-			if (_K7A.IsPresent && !_K7A.IsDecoded)
+			offset = DecodeOptional(versionHolder, data, offset, 0xA0);
+			if (versionHolder.IsPresent && !versionHolder.IsDecoded)
 			{
 				return offset;
 			}
-			Asn1Encoder[] fields = { _To, _8N, _TQc, _WjC, _6Yb, _7Sc };
+			Asn1Encoder[] fields = { serialNumber, signature, issuer, validity, subject, subjectPublicKeyInfo };
 			foreach (Asn1Encoder field in fields)
 			{
 				offset = field.Decode(data, offset);
@@ -127,7 +127,7 @@ namespace Asn1Codec
 					return offset;
 				}
 			}
-			Asn1Encoder[] optional = { IssuerUniqueId, SubjectUniqueId, _LuA };
+			Asn1Encoder[] optional = { IssuerUniqueId, SubjectUniqueId, extensions };
 			foreach (Asn1Encoder field in optional)
 			{
 				offset = DecodeOptional(field, data, offset, field.Tag);
@@ -143,35 +143,35 @@ namespace Asn1Codec
 	/// <summary>Validity: SEQUENCE { notBefore Time, notAfter Time }.</summary>
 	internal class ValidityPeriod : Asn1Encoder
 	{
-		internal UtcTimeElement _yeB = new UtcTimeElement();
-		internal UtcTimeElement _tIC = new UtcTimeElement();
+		internal UtcTimeElement notBefore = new UtcTimeElement();
+		internal UtcTimeElement notAfter = new UtcTimeElement();
 
 		public ValidityPeriod()
 		{
-			_6z = 0x30;
+			typeTag = 0x30;
 		}
 
-		internal UtcTimeElement NotBefore { get { return _yeB; } set { _yeB = value; } }
-		internal UtcTimeElement NotAfter { get { return _tIC; } set { _tIC = value; } }
+		internal UtcTimeElement NotBefore { get { return notBefore; } set { notBefore = value; } }
+		internal UtcTimeElement NotAfter { get { return notAfter; } set { notAfter = value; } }
 
 		public override void Encode(BerCodec codec)
 		{
 			BerCodec content = new BerCodec();
-			_yeB.Encode(content);
-			_tIC.Encode(content);
-			content.SetOffset(_6z);
+			notBefore.Encode(content);
+			notAfter.Encode(content);
+			content.SetOffset(typeTag);
 			codec.WriteEncoded(content.BuildEncoded());
 		}
 
 		protected internal override int DecodeContent(byte[] data, int offset)
 		{
-			offset = _yeB.Decode(data, offset);
-			if (!_yeB.IsDecoded)
+			offset = notBefore.Decode(data, offset);
+			if (!notBefore.IsDecoded)
 			{
 				return offset;
 			}
-			offset = _tIC.Decode(data, offset);
-			if (!_tIC.IsDecoded)
+			offset = notAfter.Decode(data, offset);
+			if (!notAfter.IsDecoded)
 			{
 				return offset;
 			}
@@ -186,23 +186,23 @@ namespace Asn1Codec
 	/// </summary>
 	internal class PublicKeyInfo2 : Asn1Encoder
 	{
-		internal AlgorithmIdentity _EK = new AlgorithmIdentity();
-		internal BitStringElement _pVA = new BitStringElement();
+		internal AlgorithmIdentity algorithm = new AlgorithmIdentity();
+		internal BitStringElement subjectPublicKey = new BitStringElement();
 
 		public PublicKeyInfo2()
 		{
-			_6z = 0x30;
+			typeTag = 0x30;
 		}
 
-		internal AlgorithmIdentity Algorithm { get { return _EK; } set { _EK = value; } }
-		internal AlgorithmIdentity KeyAlgorithm { get { return _EK; } set { _EK = value; } }
+		internal AlgorithmIdentity Algorithm { get { return algorithm; } set { algorithm = value; } }
+		internal AlgorithmIdentity KeyAlgorithm { get { return algorithm; } set { algorithm = value; } }
 
 		internal Asn1Encoder KeyElement
 		{
 			get
 			{
-				string oid = _EK.AlgorithmOid.Oid;
-				byte[] bits = _pVA.RawValue;
+				string oid = algorithm.AlgorithmOid.Oid;
+				byte[] bits = subjectPublicKey.RawValue;
 				if (bits != null && bits.Length > 1)
 				{
 					byte[] key = new byte[bits.Length - 1];
@@ -220,7 +220,7 @@ namespace Asn1Codec
 						return y;
 					}
 				}
-				return _pVA;
+				return subjectPublicKey;
 			}
 		}
 
@@ -235,21 +235,21 @@ namespace Asn1Codec
 		public override void Encode(BerCodec codec)
 		{
 			BerCodec content = new BerCodec();
-			_EK.Encode(content);
-			_pVA.Encode(content);
-			content.SetOffset(_6z);
+			algorithm.Encode(content);
+			subjectPublicKey.Encode(content);
+			content.SetOffset(typeTag);
 			codec.WriteEncoded(content.BuildEncoded());
 		}
 
 		protected internal override int DecodeContent(byte[] data, int offset)
 		{
-			offset = _EK.Decode(data, offset);
-			if (!_EK.IsDecoded)
+			offset = algorithm.Decode(data, offset);
+			if (!algorithm.IsDecoded)
 			{
 				return offset;
 			}
-			offset = _pVA.Decode(data, offset);
-			if (!_pVA.IsDecoded)
+			offset = subjectPublicKey.Decode(data, offset);
+			if (!subjectPublicKey.IsDecoded)
 			{
 				return offset;
 			}
@@ -263,26 +263,26 @@ namespace Asn1Codec
 	/// </summary>
 	internal class CertificateBlob : Asn1Encoder
 	{
-		internal CertificateStructure _HAC = new CertificateStructure();
+		internal CertificateStructure certificate = new CertificateStructure();
 		private byte[] encoded;
 		private CertificateStructure encodedFrom;
 
 		public CertificateBlob()
 		{
-			_6z = 0x30;
+			typeTag = 0x30;
 		}
 
-		internal CertificateStructure Certificate { get { return _HAC; } set { _HAC = value; } }
-		internal CertificateStructure Structure { get { return _HAC; } set { _HAC = value; } }
+		internal CertificateStructure Certificate { get { return certificate; } set { certificate = value; } }
+		internal CertificateStructure Structure { get { return certificate; } set { certificate = value; } }
 
 		/// <summary>The encoded certificate.</summary>
 		public byte[] GetBytes()
 		{
-			if (encoded != null && encodedFrom == _HAC)
+			if (encoded != null && encodedFrom == certificate)
 			{
 				return encoded;
 			}
-			return _HAC.Encode();
+			return certificate.Encode();
 		}
 
 		public byte[] _xub()
@@ -298,16 +298,16 @@ namespace Asn1Codec
 		public override int Decode(byte[] data, int offset)
 		{
 			int start = offset;
-			offset = _HAC.Decode(data, offset);
-			_Xdc = _HAC.IsDecoded;
-			_76 = _HAC._76;
-			_sCc = _HAC._sCc;
-			StartOffset = _HAC.StartOffset;
-			if (_Xdc)
+			offset = certificate.Decode(data, offset);
+			isDecoded = certificate.IsDecoded;
+			headerLength = certificate.headerLength;
+			contentLength = certificate.contentLength;
+			StartOffset = certificate.StartOffset;
+			if (isDecoded)
 			{
-				encoded = new byte[offset - _HAC.StartOffset];
-				Array.Copy(data, _HAC.StartOffset, encoded, 0, encoded.Length);
-				encodedFrom = _HAC;
+				encoded = new byte[offset - certificate.StartOffset];
+				Array.Copy(data, certificate.StartOffset, encoded, 0, encoded.Length);
+				encodedFrom = certificate;
 			}
 			return offset;
 		}
@@ -318,7 +318,7 @@ namespace Asn1Codec
 	{
 		public CertChainBuilder()
 		{
-			_6z = 0x30;
+			typeTag = 0x30;
 		}
 
 		internal Support.ObjectList Certificates { get { return children; } }
@@ -330,7 +330,7 @@ namespace Asn1Codec
 			{
 				GetChild(i).Encode(content);
 			}
-			content.SetOffset(_6z);
+			content.SetOffset(typeTag);
 			codec.WriteEncoded(content.BuildEncoded());
 		}
 

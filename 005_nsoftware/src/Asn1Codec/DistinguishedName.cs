@@ -8,7 +8,7 @@ namespace Asn1Codec
 	{
 		public DistinguishedName()
 		{
-			_6z = 0x30;
+			typeTag = 0x30;
 		}
 
 		internal Support.ObjectList Elements { get { return children; } }
@@ -25,7 +25,7 @@ namespace Asn1Codec
 			{
 				GetChild(i).Encode(content);
 			}
-			content.SetOffset(_6z);
+			content.SetOffset(typeTag);
 			codec.WriteEncoded(content.BuildEncoded());
 		}
 
@@ -40,7 +40,7 @@ namespace Asn1Codec
 	{
 		public RelativeDistinguishedName()
 		{
-			_6z = 0x31;
+			typeTag = 0x31;
 		}
 
 		internal Support.ObjectList Elements { get { return children; } }
@@ -57,7 +57,7 @@ namespace Asn1Codec
 			{
 				GetChild(i).Encode(content);
 			}
-			content.SetOffset(_6z);
+			content.SetOffset(typeTag);
 			codec.WriteEncoded(content.BuildEncoded());
 		}
 
@@ -75,7 +75,7 @@ namespace Asn1Codec
 
 		public AttributeTypeAndValue()
 		{
-			_6z = 0x30;
+			typeTag = 0x30;
 			AttributeValue.SetExplicit(false);
 		}
 
@@ -87,7 +87,7 @@ namespace Asn1Codec
 			BerCodec content = new BerCodec();
 			AttributeType.Encode(content);
 			AttributeValue.Encode(content);
-			content.SetOffset(_6z);
+			content.SetOffset(typeTag);
 			codec.WriteEncoded(content.BuildEncoded());
 		}
 
@@ -122,25 +122,25 @@ namespace Asn1Codec
 	/// <summary>Name: CHOICE { rdnSequence RDNSequence }.</summary>
 	internal class Asn1AlgorithmParameters : Asn1Encoder
 	{
-		internal DistinguishedName _tUC = new DistinguishedName();
+		internal DistinguishedName entries = new DistinguishedName();
 
 		public Asn1AlgorithmParameters()
 		{
-			_6z = 0x30;
+			typeTag = 0x30;
 		}
 
-		internal DistinguishedName Entries { get { return _tUC; } set { _tUC = value; } }
-		internal DistinguishedName Names { get { return _tUC; } set { _tUC = value; } }
-		internal DistinguishedName Name { get { return _tUC; } set { _tUC = value; } }
+		internal DistinguishedName Entries { get { return entries; } set { entries = value; } }
+		internal DistinguishedName Names { get { return entries; } set { entries = value; } }
+		internal DistinguishedName Name { get { return entries; } set { entries = value; } }
 
 		/// <summary>The first common name (2.5.4.3) attribute, or an empty one.</summary>
 		internal AttributeTypeAndValue CommonName
 		{
 			get
 			{
-				for (int i = 0; i < _tUC.GetChildCount(); i++)
+				for (int i = 0; i < entries.GetChildCount(); i++)
 				{
-					RelativeDistinguishedName rdn = (RelativeDistinguishedName)_tUC.GetChild(i);
+					RelativeDistinguishedName rdn = (RelativeDistinguishedName)entries.GetChild(i);
 					for (int j = 0; j < rdn.GetChildCount(); j++)
 					{
 						AttributeTypeAndValue attribute = (AttributeTypeAndValue)rdn.GetChild(j);
@@ -156,16 +156,16 @@ namespace Asn1Codec
 
 		public override void Encode(BerCodec codec)
 		{
-			_tUC.Encode(codec);
+			entries.Encode(codec);
 		}
 
 		public override int Decode(byte[] data, int offset)
 		{
-			offset = _tUC.Decode(data, offset);
-			_Xdc = _tUC.IsDecoded;
-			_76 = _tUC._76;
-			_sCc = _tUC._sCc;
-			StartOffset = _tUC.StartOffset;
+			offset = entries.Decode(data, offset);
+			isDecoded = entries.IsDecoded;
+			headerLength = entries.headerLength;
+			contentLength = entries.contentLength;
+			StartOffset = entries.StartOffset;
 			return offset;
 		}
 	}
@@ -178,7 +178,7 @@ namespace Asn1Codec
 
 		public Asn1Attribute()
 		{
-			_6z = 0x30;
+			typeTag = 0x30;
 		}
 
 		internal AttributeValueSet Values { get { return AttributeValues; } set { AttributeValues = value; } }
@@ -188,7 +188,7 @@ namespace Asn1Codec
 			BerCodec content = new BerCodec();
 			AttributeType.Encode(content);
 			AttributeValues.Encode(content);
-			content.SetOffset(_6z);
+			content.SetOffset(typeTag);
 			codec.WriteEncoded(content.BuildEncoded());
 		}
 
@@ -223,14 +223,14 @@ namespace Asn1Codec
 	{
 		public AttributeValueSet()
 		{
-			_6z = 0x31;
+			typeTag = 0x31;
 		}
 
 		public override void Encode(BerCodec codec)
 		{
 			if (GetChildCount() == 0)
 			{
-				codec.WriteBytesWithLength(_72A, _6z);
+				codec.WriteBytesWithLength(contentBytes, typeTag);
 				return;
 			}
 			BerCodec content = new BerCodec();
@@ -238,7 +238,7 @@ namespace Asn1Codec
 			{
 				GetChild(i).Encode(content);
 			}
-			content.SetOffset(_6z);
+			content.SetOffset(typeTag);
 			codec.WriteEncoded(content.BuildEncoded());
 		}
 
@@ -253,7 +253,7 @@ namespace Asn1Codec
 	{
 		public AttributeList()
 		{
-			_6z = 0x31;
+			typeTag = 0x31;
 		}
 
 		public override void Encode(BerCodec codec)
@@ -263,7 +263,7 @@ namespace Asn1Codec
 			{
 				GetChild(i).Encode(content);
 			}
-			content.SetOffset(_6z);
+			content.SetOffset(typeTag);
 			codec.WriteEncoded(content.BuildEncoded());
 		}
 

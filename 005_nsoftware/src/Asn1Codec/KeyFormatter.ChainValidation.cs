@@ -229,7 +229,7 @@ namespace Asn1Codec
         }
         if (tags.Length() == 2 && certificate != null && privateKey != null)
         {
-          byte[] pfx = ExportPkcs12(certificate._Zb._HAC, password, privateKey, null);
+          byte[] pfx = ExportPkcs12(certificate.content.certificate, password, privateKey, null);
           ImportKeyBlob(store, pfx, password);
           if (format != null)
             format[0] = isEncoded ? 7 : 6;
@@ -952,14 +952,14 @@ namespace Asn1Codec
 
     private static CertificateBlob FindNextInChain(CertificateBlob cert, Support.ObjectList candidates, bool findIssuer)
     {
-      string subjectName = FormatDistinguishedName(cert._HAC._tPA._6Yb._tUC);
-      string issuerName = FormatDistinguishedName(cert._HAC._tPA._TQc._tUC);
+      string subjectName = FormatDistinguishedName(cert.certificate.tbsCertificate.subject.entries);
+      string issuerName = FormatDistinguishedName(cert.certificate.tbsCertificate.issuer.entries);
       if (findIssuer)
       {
         for (int i = 0; i < candidates.Length(); i++)
         {
           CertificateBlob candidate = (CertificateBlob) candidates.At(i);
-          string candidateSubject = FormatDistinguishedName(candidate._HAC._tPA._6Yb._tUC);
+          string candidateSubject = FormatDistinguishedName(candidate.certificate.tbsCertificate.subject.entries);
           if (issuerName.Equals(candidateSubject))
           {
             candidates.RemoveElementAt(i);
@@ -972,7 +972,7 @@ namespace Asn1Codec
         for (int j = 0; j < candidates.Length(); j++)
         {
           CertificateBlob candidate = (CertificateBlob) candidates.At(j);
-          string candidateIssuer = FormatDistinguishedName(candidate._HAC._tPA._TQc._tUC);
+          string candidateIssuer = FormatDistinguishedName(candidate.certificate.tbsCertificate.issuer.entries);
           if (subjectName.Equals(candidateIssuer))
           {
             candidates.RemoveElementAt(j);

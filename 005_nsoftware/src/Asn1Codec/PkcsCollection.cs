@@ -13,7 +13,7 @@ namespace Asn1Codec
 
 		public PkcsCollection()
 		{
-			_6z = 0x30;
+			typeTag = 0x30;
 		}
 
 		internal Asn1Tagged ContentValue { get { return Content; } set { Content = value; } }
@@ -26,7 +26,7 @@ namespace Asn1Codec
 			{
 				Content.Encode(content);
 			}
-			content.SetOffset(_6z);
+			content.SetOffset(typeTag);
 			codec.WriteEncoded(content.BuildEncoded());
 		}
 
@@ -91,7 +91,7 @@ namespace Asn1Codec
 
 		public SignedDataContent()
 		{
-			_6z = 0x30;
+			typeTag = 0x30;
 		}
 
 		internal Support.ObjectList Certificates { get { return CertificateSet.children; } }
@@ -111,7 +111,7 @@ namespace Asn1Codec
 				Crls.Encode(content);
 			}
 			SignerInfos.Encode(content);
-			content.SetOffset(_6z);
+			content.SetOffset(typeTag);
 			codec.WriteEncoded(content.BuildEncoded());
 		}
 
@@ -150,7 +150,7 @@ namespace Asn1Codec
 	{
 		public CertificateSetElement()
 		{
-			_6z = 0xA0;
+			typeTag = 0xA0;
 		}
 
 		public override void Encode(BerCodec codec)
@@ -160,7 +160,7 @@ namespace Asn1Codec
 			{
 				GetChild(i).Encode(content);
 			}
-			content.SetOffset(_6z);
+			content.SetOffset(typeTag);
 			codec.WriteEncoded(content.BuildEncoded());
 		}
 
@@ -182,7 +182,7 @@ namespace Asn1Codec
 
 		public Pkcs12Attribute()
 		{
-			_6z = 0x30;
+			typeTag = 0x30;
 		}
 
 		internal AttributeList BagAttributes { get { return Attributes; } set { Attributes = value; } }
@@ -196,7 +196,7 @@ namespace Asn1Codec
 			{
 				Attributes.Encode(content);
 			}
-			content.SetOffset(_6z);
+			content.SetOffset(typeTag);
 			codec.WriteEncoded(content.BuildEncoded());
 		}
 
@@ -246,7 +246,7 @@ namespace Asn1Codec
 
 		public OidValue()
 		{
-			_6z = 0x30;
+			typeTag = 0x30;
 		}
 
 		internal AlgorithmIdentifierAsn CertType { get { return CertId; } set { CertId = value; } }
@@ -257,7 +257,7 @@ namespace Asn1Codec
 			BerCodec content = new BerCodec();
 			CertId.Encode(content);
 			CertValue.Encode(content);
-			content.SetOffset(_6z);
+			content.SetOffset(typeTag);
 			codec.WriteEncoded(content.BuildEncoded());
 		}
 
@@ -303,7 +303,7 @@ namespace Asn1Codec
 
 		public PrivateKeyInfo()
 		{
-			_6z = 0x30;
+			typeTag = 0x30;
 		}
 
 		public override void Encode(BerCodec codec)
@@ -311,7 +311,7 @@ namespace Asn1Codec
 			BerCodec content = new BerCodec();
 			EncryptionAlgorithm.Encode(content);
 			EncryptedData.Encode(content);
-			content.SetOffset(_6z);
+			content.SetOffset(typeTag);
 			codec.WriteEncoded(content.BuildEncoded());
 		}
 
@@ -339,7 +339,7 @@ namespace Asn1Codec
 
 		public EncryptedDataInfo()
 		{
-			_6z = 0x30;
+			typeTag = 0x30;
 		}
 
 		internal EncryptedContentData EncryptedContent { get { return EncryptedContentInfo; } set { EncryptedContentInfo = value; } }
@@ -349,7 +349,7 @@ namespace Asn1Codec
 			BerCodec content = new BerCodec();
 			DataVersion.Encode(content);
 			EncryptedContentInfo.Encode(content);
-			content.SetOffset(_6z);
+			content.SetOffset(typeTag);
 			codec.WriteEncoded(content.BuildEncoded());
 		}
 
@@ -381,7 +381,7 @@ namespace Asn1Codec
 
 		public EncryptedContentData()
 		{
-			_6z = 0x30;
+			typeTag = 0x30;
 		}
 
 		internal AlgorithmIdentity ContentEncryptionAlgorithm { get { return EncryptionAlgorithm; } set { EncryptionAlgorithm = value; } }
@@ -396,7 +396,7 @@ namespace Asn1Codec
 			{
 				EncryptedContentBytes.Encode(content);
 			}
-			content.SetOffset(_6z);
+			content.SetOffset(typeTag);
 			codec.WriteEncoded(content.BuildEncoded());
 		}
 
@@ -429,23 +429,23 @@ namespace Asn1Codec
 	{
 		public ImplicitOctets()
 		{
-			_6z = 0x80;
+			typeTag = 0x80;
 			SetExplicit(false);
 		}
 
 		protected internal override void Decode()
 		{
-			if ((_6z & BerCodec.ConstructedFlag) != 0)
+			if ((typeTag & BerCodec.ConstructedFlag) != 0)
 			{
-				BerCodec reader = new BerCodec(_72A);
+				BerCodec reader = new BerCodec(contentBytes);
 				System.IO.MemoryStream joined = new System.IO.MemoryStream();
-				while (reader.GetPosition() < _72A.Length)
+				while (reader.GetPosition() < contentBytes.Length)
 				{
 					byte[] segment = reader.ReadValueBytes();
 					joined.Write(segment, 0, segment.Length);
 				}
-				_72A = joined.ToArray();
-				_6z &= ~BerCodec.ConstructedFlag;
+				contentBytes = joined.ToArray();
+				typeTag &= ~BerCodec.ConstructedFlag;
 			}
 		}
 	}
@@ -458,7 +458,7 @@ namespace Asn1Codec
 
 		public PbeParameters()
 		{
-			_6z = 0x30;
+			typeTag = 0x30;
 		}
 
 		public override void Encode(BerCodec codec)
@@ -466,7 +466,7 @@ namespace Asn1Codec
 			BerCodec content = new BerCodec();
 			Salt.Encode(content);
 			Iterations.Encode(content);
-			content.SetOffset(_6z);
+			content.SetOffset(typeTag);
 			codec.WriteEncoded(content.BuildEncoded());
 		}
 

@@ -7,17 +7,17 @@ namespace Asn1Codec
 	{
 		internal string timeText = ""; // Time Value
 		internal string _SkA { get { return timeText; } set { timeText = value; } }
-		internal int TimeFormat { get { return _6z; } set { _6z = value; } }
+		internal int TimeFormat { get { return typeTag; } set { typeTag = value; } }
 
 		public UtcTimeElement() : base()
 		{
-			_6z = 23; // UTCTime
+			typeTag = 23; // UTCTime
 			_XjA(false);
 		}
 
 		public UtcTimeElement(string t) : base()
 		{
-			_6z = 23;
+			typeTag = 23;
 			timeText = t;
 			_XjA(false);
 		}
@@ -29,11 +29,11 @@ namespace Asn1Codec
 
 			if (timeText.Length == 13)
 			{
-				_6z = 23; // UTCTime
+				typeTag = 23; // UTCTime
 			}
 			else
 			{
-				_6z = 24; // GeneralizedTime
+				typeTag = 24; // GeneralizedTime
 			}
 		}
 
@@ -56,7 +56,7 @@ namespace Asn1Codec
 
 			// A two-digit year below 50 maps to 20xx and 50 or above to 19xx, e.g. "490101000000Z"
 			// gives "20490101000000" and "500101000000Z" gives "19500101000000".
-			if (_6z == 23 && timeText.Length == 13) // Year in YYMMDDHHMMSS is 19xx or 20xx
+			if (typeTag == 23 && timeText.Length == 13) // Year in YYMMDDHHMMSS is 19xx or 20xx
 			{
 				if (int.Parse(CodecUtilities.SubstringRange(timeText, 0, 2)) < 50)
 				{
@@ -67,7 +67,7 @@ namespace Asn1Codec
 					tmpString = "19" + timeText;
 				}
 			}
-			else if (_6z == 24 && timeText.Length == 15)
+			else if (typeTag == 24 && timeText.Length == 15)
 			{
 				tmpString = timeText;
 			}
@@ -84,15 +84,15 @@ namespace Asn1Codec
 
 		public override void Encode(BerCodec codec)
 		{
-			codec.WriteBytesWithLength(CodecUtilities.EncodeUtf8Bytes(timeText), _6z);
+			codec.WriteBytesWithLength(CodecUtilities.EncodeUtf8Bytes(timeText), typeTag);
 		}
 
 		protected internal override void Decode()
 		{
 			// The tag read from the input is kept, so a GeneralizedTime value decodes into this
 			// class with tag 24 and GetFullTimeString takes the 15-character branch.
-			timeText = CodecUtilities.DecodeUtf8Bytes(_72A);
-			_6z = _gKA;
+			timeText = CodecUtilities.DecodeUtf8Bytes(contentBytes);
+			typeTag = readTag;
 		}
 	}
 
@@ -100,18 +100,18 @@ namespace Asn1Codec
 	{
 		public OctetStringElement() : base()
 		{
-			_6z = 4; // OCTET STRING
+			typeTag = 4; // OCTET STRING
 		}
 
 		public OctetStringElement(byte[] t) : base()
 		{
-			_6z = 4;
-			_72A = t;
+			typeTag = 4;
+			contentBytes = t;
 		}
 
 		public override void Encode(BerCodec codec)
 		{
-			codec.WriteBytesWithLength(_72A, _6z);
+			codec.WriteBytesWithLength(contentBytes, typeTag);
 		}
 	}
 
@@ -119,7 +119,7 @@ namespace Asn1Codec
 	{
 		public Ia5StringElement() : base()
 		{
-			_6z = 22;
+			typeTag = 22;
 		}
 	}
 
@@ -127,18 +127,18 @@ namespace Asn1Codec
 	{
 		public Utf8StringElement() : base()
 		{
-			_6z = 12; // UTF8String
+			typeTag = 12; // UTF8String
 		}
 
 		public Utf8StringElement(byte[] t) : base()
 		{
-			_6z = 12;
-			_72A = t;
+			typeTag = 12;
+			contentBytes = t;
 		}
 
 		public override void Encode(BerCodec codec)
 		{
-			codec.WriteBytesWithLength(_72A, _6z);
+			codec.WriteBytesWithLength(contentBytes, typeTag);
 		}
 	}
 
@@ -146,25 +146,25 @@ namespace Asn1Codec
 	{
 		public BitStringElement() : base()
 		{
-			_6z = 3; // BIT STRING
+			typeTag = 3; // BIT STRING
 		}
 
 		public BitStringElement(byte[] t) : base()
 		{
-			_6z = 3;
-			_72A = t;
+			typeTag = 3;
+			contentBytes = t;
 		}
 
 		/// <summary>The bits without the leading unused-bits octet (written as 0).</summary>
 		internal byte[] Bits
 		{
-			get { return _72A.Length > 0 ? CodecUtilities.SliceBytes(_72A, 1, _72A.Length - 1) : _72A; }
-			set { _72A = new byte[value.Length + 1]; System.Array.Copy(value, 0, _72A, 1, value.Length); }
+			get { return contentBytes.Length > 0 ? CodecUtilities.SliceBytes(contentBytes, 1, contentBytes.Length - 1) : contentBytes; }
+			set { contentBytes = new byte[value.Length + 1]; System.Array.Copy(value, 0, contentBytes, 1, value.Length); }
 		}
 
 		public override void Encode(BerCodec codec)
 		{
-			codec.WriteBitStringBytes(_72A, _6z);
+			codec.WriteBitStringBytes(contentBytes, typeTag);
 		}
 	}
 
@@ -179,7 +179,7 @@ namespace Asn1Codec
 
 		public ConstructedElement()
 		{
-			_6z = 49; // SET
+			typeTag = 49; // SET
 		}
 
 		public void AddChild(Asn1Encoder t)
@@ -200,7 +200,7 @@ namespace Asn1Codec
 
 		protected internal override int DecodeContents(byte[] data, int len)
 		{
-			while (_Xdc != true) // Loop while we have not read the specified length of data
+			while (isDecoded != true) // Loop while we have not read the specified length of data
 			{
 				Asn1Encoder tlv;
 
@@ -209,7 +209,7 @@ namespace Asn1Codec
 				// If the last child is still incomplete from an earlier call, decoding resumes
 				// into it instead of starting a new child, so partial buffers can be fed in
 				// pieces.
-				if (numChilds > 0 && ! GetChild(numChilds - 1)._Xdc)
+				if (numChilds > 0 && ! GetChild(numChilds - 1).isDecoded)
 				{
 					tlv = GetChild(numChilds - 1);
 				}
@@ -217,10 +217,10 @@ namespace Asn1Codec
 				{
 					// An indefinite-length element may end before any further child, so look for
 					// the end-of-contents marker (or wait for more input) before starting one.
-					if (_LIC)
+					if (indefiniteLength)
 					{
 						len = CheckEndOfContents(0, data, len);
-						if (_Xdc || len + 1 >= data.Length)
+						if (isDecoded || len + 1 >= data.Length)
 						{
 							return len;
 						}
@@ -234,7 +234,7 @@ namespace Asn1Codec
 
 				// The child ran out of input; return now and continue on the next call with the
 				// same child.
-				if (tlv._Xdc != true)
+				if (tlv.isDecoded != true)
 				{
 					return len;
 				}
@@ -242,7 +242,7 @@ namespace Asn1Codec
 				tlv._FoA();
 				// The child's header length plus content length is added to the running total used
 				// to decide when this element ends.
-				len = CheckEndOfContents(tlv._76 + tlv._sCc, data, len);
+				len = CheckEndOfContents(tlv.headerLength + tlv.contentLength, data, len);
 			} // end of while
 
 			return len;
@@ -255,7 +255,7 @@ namespace Asn1Codec
 
 			// Indefinite length: the element ends only at a two-byte end-of-contents marker of
 			// zeros, which is consumed by advancing two bytes.
-			if (_LIC)
+			if (indefiniteLength)
 			{
 				// With fewer than two bytes left the marker cannot be checked yet, so the element
 				// stays open.
@@ -263,7 +263,7 @@ namespace Asn1Codec
 				{
 					if (_aZc(data, ipSi) == 0 && _aZc(data, ipSi + 1) == 0)
 					{
-						_Xdc = true;
+						isDecoded = true;
 						ipSi += 2;
 					}
 				}
@@ -272,9 +272,9 @@ namespace Asn1Codec
 			{
 				// Definite length: done once the children's total size reaches the declared
 				// content length.
-				if (bytesRead >= _sCc)
+				if (bytesRead >= contentLength)
 				{
-					_Xdc = true;
+					isDecoded = true;
 				}
 			}
 

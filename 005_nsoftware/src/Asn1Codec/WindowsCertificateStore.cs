@@ -229,40 +229,40 @@ namespace Asn1Codec {
                rsaKey.Version._GyA = 0;
                // Sign 1 makes each big-endian CSP value a positive integer, so a leading byte with
                // its high bit set is not read as negative.
-               rsaKey.Modulus._72A = (new BigNumber(1, parameters.Modulus)) .GetBytes();
-               rsaKey.PublicExponent._72A = (new BigNumber(1, parameters.Exponent)).GetBytes();
-               rsaKey.PrivateExponent._72A = (new BigNumber(1, parameters.D)).GetBytes();
-               rsaKey.Prime1._72A = (new BigNumber(1, parameters.P)).GetBytes();
-               rsaKey.Prime2._72A = (new BigNumber(1, parameters.Q)).GetBytes();
-               rsaKey.Exponent1._72A = (new BigNumber(1, parameters.DP)).GetBytes();
-               rsaKey.Exponent2._72A = (new BigNumber(1, parameters.DQ)).GetBytes();
-               rsaKey.Coefficient._72A = (new BigNumber(1, parameters.InverseQ)).GetBytes();
+               rsaKey.Modulus.contentBytes = (new BigNumber(1, parameters.Modulus)) .GetBytes();
+               rsaKey.PublicExponent.contentBytes = (new BigNumber(1, parameters.Exponent)).GetBytes();
+               rsaKey.PrivateExponent.contentBytes = (new BigNumber(1, parameters.D)).GetBytes();
+               rsaKey.Prime1.contentBytes = (new BigNumber(1, parameters.P)).GetBytes();
+               rsaKey.Prime2.contentBytes = (new BigNumber(1, parameters.Q)).GetBytes();
+               rsaKey.Exponent1.contentBytes = (new BigNumber(1, parameters.DP)).GetBytes();
+               rsaKey.Exponent2.contentBytes = (new BigNumber(1, parameters.DQ)).GetBytes();
+               rsaKey.Coefficient.contentBytes = (new BigNumber(1, parameters.InverseQ)).GetBytes();
                rsaKey.OtherPrimes._HrA = false;
                SignedInfoSequence privateKey = new SignedInfoSequence();
                privateKey.Algorithm._GyA = 0;
                // The PKCS#8 version is 0 and the algorithm is rsaEncryption. The RSAPrivateKey
                // structure goes into the octet string.
-               privateKey.Name._2lC._HZ = "1.2.840.113549.1.1.1";//oid: RSA/PKCS1
-               privateKey.Value._72A = rsaKey._j1();
+               privateKey.Name.algorithmOid._HZ = "1.2.840.113549.1.1.1";//oid: RSA/PKCS1
+               privateKey.Value.contentBytes = rsaKey._j1();
                privateKey.Flag._HrA = false;
                return CodecUtilities.DecodeUtf8Bytes(CodecUtilities.EncodePemLabeled(privateKey._j1(),"PRIVATE KEY"));
             }
             else if (certificate.PrivateKey is DSA) {
                DSAParameters parameters = ((DSACryptoServiceProvider)certificate.PrivateKey).ExportParameters(true);
                IntegerTriple domain = new IntegerTriple();
-               domain.First._72A = (new BigNumber(1, parameters.P)).GetBytes();
-               domain.Second._72A = (new BigNumber(1, parameters.Q)).GetBytes();
-               domain.Third._72A = (new BigNumber(1, parameters.G)).GetBytes();
+               domain.First.contentBytes = (new BigNumber(1, parameters.P)).GetBytes();
+               domain.Second.contentBytes = (new BigNumber(1, parameters.Q)).GetBytes();
+               domain.Third.contentBytes = (new BigNumber(1, parameters.G)).GetBytes();
                TaggedInteger privateValue = new TaggedInteger();
-               privateValue._72A = (new BigNumber(1, parameters.X)).GetBytes();
+               privateValue.contentBytes = (new BigNumber(1, parameters.X)).GetBytes();
                SignedInfoSequence privateKey = new SignedInfoSequence();
                privateKey.Algorithm._GyA = 0;
                // The DSA form carries p, q and g as algorithm parameters, and x on its own as the
                // private value.
-               privateKey.Name._2lC._HZ = "1.2.840.10040.4.1";//OID:DSA
-               privateKey.Name._lFc._FTC(true);
-               privateKey.Name._lFc = domain;
-               privateKey.Value._72A = privateValue._j1();
+               privateKey.Name.algorithmOid._HZ = "1.2.840.10040.4.1";//OID:DSA
+               privateKey.Name.parameters._FTC(true);
+               privateKey.Name.parameters = domain;
+               privateKey.Value.contentBytes = privateValue._j1();
                privateKey.Flag._HrA = false;
                return CodecUtilities.DecodeUtf8Bytes(CodecUtilities.EncodePemLabeled(privateKey._j1(),"PRIVATE KEY"));
             }
@@ -327,8 +327,8 @@ namespace Asn1Codec {
                Byte[] bitString = new Byte[keyBytes.Length + 1];
                System.Array.Copy(keyBytes, 0, bitString, 1, keyBytes.Length);
                PublicKeyInfo2 publicKey = new PublicKeyInfo2();
-               publicKey._EK._2lC._HZ = "1.2.840.113549.1.1.1";//OID:RSA
-               publicKey._pVA._72A = bitString;
+               publicKey.algorithm.algorithmOid._HZ = "1.2.840.113549.1.1.1";//OID:RSA
+               publicKey.subjectPublicKey.contentBytes = bitString;
                return CodecUtilities.DecodeUtf8Bytes(CodecUtilities.EncodePemLabeled(publicKey._j1(),"PUBLIC KEY"));
             }
             else if (found.PublicKey.Oid.Value.Equals("1.2.840.10040.4.1")) { //DSA
@@ -341,11 +341,11 @@ namespace Asn1Codec {
                Byte[] bitString = new Byte[keyBytes.Length + 1];
                System.Array.Copy(keyBytes, 0, bitString, 1, keyBytes.Length);
                PublicKeyInfo2 publicKey = new PublicKeyInfo2();
-               publicKey._EK._2lC._HZ = "1.2.840.10040.4.1"; 
-               publicKey._EK._lFc._HrA = true;
-               publicKey._EK._lFc._6z = 48;
-               publicKey._EK._lFc = parametersEncoder;
-               publicKey._pVA._72A = bitString;
+               publicKey.algorithm.algorithmOid._HZ = "1.2.840.10040.4.1"; 
+               publicKey.algorithm.parameters._HrA = true;
+               publicKey.algorithm.parameters.typeTag = 48;
+               publicKey.algorithm.parameters = parametersEncoder;
+               publicKey.subjectPublicKey.contentBytes = bitString;
                return CodecUtilities.DecodeUtf8Bytes(CodecUtilities.EncodePemLabeled(publicKey._j1(),"PUBLIC KEY"));
             }
          }
@@ -648,34 +648,34 @@ namespace Asn1Codec {
          // from zero.
          version._GyA = 2;
          CertificateStructure tbsCertificate = new CertificateStructure();
-         tbsCertificate._tPA._K7A._ZtB = version;
+         tbsCertificate.tbsCertificate.versionHolder.inner = version;
          // The serial is the 32-bit value as a positive integer, so negative ints become large
          // positives.
-         tbsCertificate._tPA._To._72A = (new BigNumber(1, CodecUtilities.ToBytes32(serialNumber))).GetBytes();//serial number
-         tbsCertificate._tPA._8N._2lC._HZ = KeyFormatter.SignatureOidFromName(signatureAlgorithm);//signature OID
-         tbsCertificate._tPA._TQc._tUC = KeyFormatter.ParseDistinguishedName(certificateInfo.GetPadding());//issuer
+         tbsCertificate.tbsCertificate.serialNumber.contentBytes = (new BigNumber(1, CodecUtilities.ToBytes32(serialNumber))).GetBytes();//serial number
+         tbsCertificate.tbsCertificate.signature.algorithmOid._HZ = KeyFormatter.SignatureOidFromName(signatureAlgorithm);//signature OID
+         tbsCertificate.tbsCertificate.issuer.entries = KeyFormatter.ParseDistinguishedName(certificateInfo.GetPadding());//issuer
          // EncodeAsn1Time writes the time type it chose into rco[0], and that value is copied into
          // the field next to the text. This is why rco is read after each call.
          int[] rco = new int[1];
          // Both bounds are counted from the same current UTC time. For example, with startOffset
          // -1 and validDays 365, validity runs from yesterday to 364 days from now.
-         tbsCertificate._tPA._WjC._yeB.timeText = KeyFormatter.EncodeAsn1Time(DateTime.UtcNow.AddDays(startOffset),rco); //date from
-         tbsCertificate._tPA._WjC._yeB._6z = rco[0];
-         tbsCertificate._tPA._WjC._tIC.timeText = KeyFormatter.EncodeAsn1Time(DateTime.UtcNow.AddDays(startOffset).AddDays(validDays),rco); //date to
-         tbsCertificate._tPA._WjC._tIC._6z = rco[0];
+         tbsCertificate.tbsCertificate.validity.notBefore.timeText = KeyFormatter.EncodeAsn1Time(DateTime.UtcNow.AddDays(startOffset),rco); //date from
+         tbsCertificate.tbsCertificate.validity.notBefore.typeTag = rco[0];
+         tbsCertificate.tbsCertificate.validity.notAfter.timeText = KeyFormatter.EncodeAsn1Time(DateTime.UtcNow.AddDays(startOffset).AddDays(validDays),rco); //date to
+         tbsCertificate.tbsCertificate.validity.notAfter.typeTag = rco[0];
          // The subject and public key come from the request. The public key algorithm is always
          // set to RSA.
-         tbsCertificate._tPA._6Yb = request.Algorithm._Mub; //subject
-         tbsCertificate._tPA._7Sc._EK._2lC._HZ = "1.2.840.113549.1.1.1";//OID: RSA/PKCS1
-         tbsCertificate._tPA._7Sc._pVA = request.Algorithm._Qqb._pVA; //public key
-         tbsCertificate._B0b._2lC._HZ = tbsCertificate._tPA._8N._2lC._HZ;//OID:Signature OID
+         tbsCertificate.tbsCertificate.subject = request.Algorithm._Mub; //subject
+         tbsCertificate.tbsCertificate.subjectPublicKeyInfo.algorithm.algorithmOid._HZ = "1.2.840.113549.1.1.1";//OID: RSA/PKCS1
+         tbsCertificate.tbsCertificate.subjectPublicKeyInfo.subjectPublicKey = request.Algorithm._Qqb.subjectPublicKey; //public key
+         tbsCertificate.signatureAlgorithm.algorithmOid._HZ = tbsCertificate.tbsCertificate.signature.algorithmOid._HZ;//OID:Signature OID
          AttributeList requestAttributes = request.Algorithm._fhc;
          // Request attributes are optional. The extensions field is marked present only when there
          // is at least one attribute.
          if (requestAttributes != null && requestAttributes.GetChildCount() > 0) { //not compulsory
-            tbsCertificate._tPA._LuA._HrA = true;
+            tbsCertificate.tbsCertificate.extensions._HrA = true;
             ExtensionList extensionList = KeyFormatter.ParseRequestAttributes(requestAttributes);
-            tbsCertificate._tPA._LuA._72A = extensionList._j1();
+            tbsCertificate.tbsCertificate.extensions.contentBytes = extensionList._j1();
          }
          IProviderHolder privateKey = (IProviderHolder) GetSession(certificateInfo.GetSender());
          ICompositeSession publicKey = (ICompositeSession) GetCipher(subjectName, certificateData);
@@ -706,15 +706,15 @@ namespace Asn1Codec {
          Byte[] signature;
          // Only the TBS part is signed, using the hash chosen for the requested signature
          // algorithm.
-         signature = rsa.SignData(tbsCertificate._tPA._j1(), SignatureFactory._QoB()._3ob(signatureAlgorithm));
+         signature = rsa.SignData(tbsCertificate.tbsCertificate._j1(), SignatureFactory._QoB()._3ob(signatureAlgorithm));
          // A zero unused-bits octet is added in front of the signature.
          if (signature != null && signature.Length != 0) {
             Byte[] array = new Byte[signature.Length + 1];
             ArrayUtil.CopyArray(signature, 0, array, 1, signature.Length);
-            tbsCertificate._SZA._72A = array;
+            tbsCertificate.signatureValue.contentBytes = array;
          }
          else {
-            tbsCertificate._SZA._72A = signature; 
+            tbsCertificate.signatureValue.contentBytes = signature; 
          }
          return CodecUtilities.DecodeUtf8Bytes(CodecUtilities.EncodePemLabeled(tbsCertificate._j1(),"CERTIFICATE"));
       }
