@@ -149,7 +149,7 @@ namespace Asn1Codec {
         // State is 2 while compressing and 3 while extracting. The finally blocks reset it to 1
         // and 0 respectively.
         State = 2;
-        TotalSize = input._ruc();
+        TotalSize = input.AvailableBytes();
         LzwCodec._xVC(input, output, Callbacks, TotalSize);
         NotifyStage(0);
         WaitFor(0);
@@ -163,11 +163,11 @@ namespace Asn1Codec {
           // closed, even one passed to SetInputStream.
           if (CloseStreamAfterCompress || OutputStream == null) {
             if (output != null) {
-              output._NX();
+              output.CloseAdapter();
             }
           }
           if (input != null) {
-            input._NX();
+            input.CloseAdapter();
           }
         } catch (IOException ) {
         }
@@ -226,7 +226,7 @@ namespace Asn1Codec {
         if (cancel[0]) {
           return;
         }
-        TotalSize = input._ruc();
+        TotalSize = input.AvailableBytes();
         LzwCodec._0MC(input, output, Callbacks, TotalSize);
         NotifyStage(0);
         WaitFor(0);
@@ -236,10 +236,10 @@ namespace Asn1Codec {
         State = 0;
         try {
           if (input != null) {
-            input._NX();
+            input.CloseAdapter();
           }
           if (output != null) {
-            output._NX();
+            output.CloseAdapter();
           }
         } catch (IOException ) {
         }

@@ -838,12 +838,12 @@ namespace Asn1Codec
 		{
 			if (encoded.PreambleSize > 0)
 			{
-				LeadingLength = encoded.PreambleSize + (int)output._mxB();
+				LeadingLength = encoded.PreambleSize + (int)output.Size();
 			}
 
 			try
 			{
-				output._9hA(encoded.EncodedBytes);
+				output.AddAll(encoded.EncodedBytes);
 			}
 			catch (IOException ex)
 			{
@@ -855,7 +855,7 @@ namespace Asn1Codec
 		{
 			try
 			{
-				output._9hA(bytes);
+				output.AddAll(bytes);
 			}
 			catch (IOException ex)
 			{
@@ -898,7 +898,7 @@ namespace Asn1Codec
 			try
 			{
 				WriteHeader(output, tag, 1);
-				output._RC(value ? ByteMask : 0);
+				output.AddByte(value ? ByteMask : 0);
 			}
 			catch (IOException ex)
 			{
@@ -994,7 +994,7 @@ namespace Asn1Codec
 				mask = 0xFF000000;
 				for (; size > 0; size--)
 				{
-					output._RC((byte)((value & mask) >> HighByteShift));
+					output.AddByte((byte)((value & mask) >> HighByteShift));
 					value <<= 8;
 				}
 			}
@@ -1029,14 +1029,14 @@ namespace Asn1Codec
 				}
 				if (padded)
 				{
-					output._RC(0);
+					output.AddByte(0);
 					size--;
 				}
 
 				mask = 0xFF000000;
 				for (; size > 0; size--)
 				{
-					output._RC((byte)((value & mask) >> HighByteShift));
+					output.AddByte((byte)((value & mask) >> HighByteShift));
 					value <<= 8;
 				}
 			}
@@ -1069,13 +1069,13 @@ namespace Asn1Codec
 				}
 				if (padded)
 				{
-					output._RC(0);
+					output.AddByte(0);
 					size--;
 				}
 
 				for (; size > 0; size--)
 				{
-					output._RC((byte)((high & mask) >> HighByteShift));
+					output.AddByte((byte)((high & mask) >> HighByteShift));
 					high = (high << 8) | ((low & mask) >> HighByteShift);
 					low <<= 8;
 				}
@@ -1092,7 +1092,7 @@ namespace Asn1Codec
 			try
 			{
 				WriteHeader(output, tag, bytes.Length);
-				output._9hA(bytes);
+				output.AddAll(bytes);
 			}
 			catch (IOException ex)
 			{
@@ -1119,10 +1119,10 @@ namespace Asn1Codec
 				WriteHeader(output, tag, bytes.Length + (padded ? 1 : 0));
 				if (padded)
 				{
-					output._RC(0);
+					output.AddByte(0);
 				}
 
-				output._9hA(bytes);
+				output.AddAll(bytes);
 			}
 			catch (IOException ex)
 			{
@@ -1188,12 +1188,12 @@ namespace Asn1Codec
 
 			if (count < 2)
 			{
-				encoded._RC(0);
+				encoded.AddByte(0);
 				index++;
 			}
 			else
 			{
-				encoded._RC(40 * values[0] + values[1]);
+				encoded.AddByte(40 * values[0] + values[1]);
 				index += 2;
 			}
 
@@ -1202,7 +1202,7 @@ namespace Asn1Codec
 				value = (uint)values[index++];
 				if (0 <= value && value < 0x7F)
 				{
-					encoded._EKb(value);
+					encoded.AddLowByte(value);
 				}
 				else
 				{
@@ -1226,20 +1226,20 @@ namespace Asn1Codec
 						{//overflow bits
 							mask = 0x0FE00000;
 						}
-						encoded._EKb(((value & mask) >> shift) | 0x80); // unpack
+						encoded.AddLowByte(((value & mask) >> shift) | 0x80); // unpack
 						mask = mask >> 7;
 						shift -= 7;
 					}
-					encoded._EKb(value & mask);
+					encoded.AddLowByte(value & mask);
 				}
 			}
 
-			byte[] bytes = encoded._mBB();
+			byte[] bytes = encoded.GetBytes();
 
 			try
 			{
 				WriteHeader(output, tag, bytes.Length);
-				output._9hA(bytes);
+				output.AddAll(bytes);
 			}
 			catch (IOException ex)
 			{
@@ -1253,10 +1253,10 @@ namespace Asn1Codec
 			{
 				if (other.outerTag != 0)
 				{
-					WriteHeader(output, other.outerTag, (int)other.output._mxB());
+					WriteHeader(output, other.outerTag, (int)other.output.Size());
 				}
 
-				output._9hA(other.output._mBB());
+				output.AddAll(other.output.GetBytes());
 			}
 			catch (IOException ex)
 			{
@@ -1266,21 +1266,21 @@ namespace Asn1Codec
 
 		private static void WriteHeader(MemoryBuffer stream, int tag, int length)
 		{
-			stream._RC(tag);
+			stream.AddByte(tag);
 			WriteLength(stream, length);
 		}
 
 		private static void WriteIndefiniteHeader(MemoryBuffer stream, int tag)
 		{
-			stream._RC(tag);
-			stream._RC(0x80);
+			stream.AddByte(tag);
+			stream.AddByte(0x80);
 		}
 
 		private static void WriteLength(MemoryBuffer stream, int length)
 		{
 			if (length < 0x80)
 			{
-				stream._RC(length);
+				stream.AddByte(length);
 				return;
 			}
 
@@ -1293,12 +1293,12 @@ namespace Asn1Codec
 				}
 			}
 
-			stream._RC(size | 0x80);
+			stream.AddByte(size | 0x80);
 			for (int i = size; i > 0; i--)
 			{
 				unchecked
 				{
-					stream._EKb((uint)((length >> (8 * i - 8)) & ByteMask));
+					stream.AddLowByte((uint)((length >> (8 * i - 8)) & ByteMask));
 				}
 			}
 		}
@@ -1324,15 +1324,15 @@ namespace Asn1Codec
 					}
 					else
 					{
-						WriteHeader(stream, outerTag, (int)output._mxB());
+						WriteHeader(stream, outerTag, (int)output.Size());
 					}
 
-					stream._9hA(output._mBB());
+					stream.AddAll(output.GetBytes());
 					if (result.PreambleSize != 0)
 					{
-						stream._9hA(new byte[2]);
+						stream.AddAll(new byte[2]);
 					}
-					result.EncodedBytes = stream._mBB();
+					result.EncodedBytes = stream.GetBytes();
 				}
 				catch (IOException ex)
 				{
@@ -1341,7 +1341,7 @@ namespace Asn1Codec
 			}
 			else
 			{
-				result.EncodedBytes = output._mBB();
+				result.EncodedBytes = output.GetBytes();
 				result.PreambleSize = LeadingLength;
 			}
 
@@ -1669,10 +1669,10 @@ namespace Asn1Codec
 		/// <param name="tag">Element tag</param>
 		public void BeginConstructed(int tag)
 		{
-			PushOffset((int)output._mxB());
+			PushOffset((int)output.Size());
 			try
 			{
-				output._9hA(new byte[] { (byte)tag, (byte)0x80 });
+				output.AddAll(new byte[] { (byte)tag, (byte)0x80 });
 			}
 			catch (Exception ex)
 			{
@@ -1690,7 +1690,7 @@ namespace Asn1Codec
 			{
 				try
 				{
-					output._9hA(new byte[2]);
+					output.AddAll(new byte[2]);
 				}
 				catch (Exception ex)
 				{
@@ -1699,8 +1699,8 @@ namespace Asn1Codec
 				return;
 			}
 			int contentStart = start + 2;
-			int contentLength = (int)output._mxB() - contentStart;
-			byte[] bytes = output._mBB();
+			int contentLength = (int)output.Size() - contentStart;
+			byte[] bytes = output.GetBytes();
 			if (contentLength < 0x80)
 			{
 				bytes[start + 1] = (byte)contentLength;
@@ -1723,10 +1723,10 @@ namespace Asn1Codec
 				ArrayUtil.CopyArray(bytes, start + 2, expanded, start + 2 + lengthSize, bytes.Length - start - 2);
 				bytes = expanded;
 			}
-			output._jlb();
+			output.Discard();
 			try
 			{
-				output._9hA(bytes);
+				output.AddAll(bytes);
 			}
 			catch (Exception ex)
 			{

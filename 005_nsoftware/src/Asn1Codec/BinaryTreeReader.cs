@@ -20,7 +20,7 @@ namespace Asn1Codec {
 		public void LoadFromFile(LenientXmlReader target, string fileName) {
 			StreamAdapter st = null;
 			try {
-				st = StreamAdapter._9U(FilePath._tNb(fileName, FileMode.Open, FileAccess.Read, FileShare.Read));
+				st = StreamAdapter.Adapt(FilePath._tNb(fileName, FileMode.Open, FileAccess.Read, FileShare.Read));
 			} catch (Exception e2) {
 				throw new MailException(e2);
 			}
@@ -43,7 +43,7 @@ namespace Asn1Codec {
 			} finally {
 				if (closeStream && stream != null) {
 					try {
-						stream._NX();
+						stream.CloseAdapter();
 					} catch (IOException e5) {
 					}
 				}
@@ -52,7 +52,7 @@ namespace Asn1Codec {
 		//validate marker byte 1 and byte 2
 		private void ValidateSignature(StreamAdapter stream) {
 			byte[] marker= new byte[2];
-			bool isvalid= stream._Di(marker, 0, marker.Length) == marker.Length;
+			bool isvalid= stream.ReadBytes(marker, 0, marker.Length) == marker.Length;
 			//got to make sure
 			if (isvalid) {
 				isvalid= marker[0] == BinaryTreeWriter.SignatureByte1 && marker[1] == BinaryTreeWriter.SignatureByte2;
@@ -161,7 +161,7 @@ namespace Asn1Codec {
 			// Loops because one read may return fewer bytes than asked; stops early at end of
 			// stream and returns the short count.
 			while (total < count) {
-				int read = stream._Di(buffer, total, count - total);
+				int read = stream.ReadBytes(buffer, total, count - total);
 				if (read <= 0) {
 					break;
 				}

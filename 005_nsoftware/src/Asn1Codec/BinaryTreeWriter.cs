@@ -13,7 +13,7 @@ namespace Asn1Codec {
 			StreamAdapter buf = null;
 			try {
 				// Create mode replaces an existing file.
-				buf = StreamAdapter._9U(FilePath._tNb(fileName, FileMode.Create, FileAccess.ReadWrite, FileShare.Read));
+				buf = StreamAdapter.Adapt(FilePath._tNb(fileName, FileMode.Create, FileAccess.ReadWrite, FileShare.Read));
 				this.WriteSignature(buf);
 				XPathNode root = source.Root;
 				// Layout: a 2-byte signature, then the root node written depth-first, each node
@@ -24,7 +24,7 @@ namespace Asn1Codec {
 			} finally {
 				if (buf != null) {
 					try {
-						buf._NX();
+						buf.CloseAdapter();
 					} catch (IOException e3) {
 					}
 				}
@@ -37,7 +37,7 @@ namespace Asn1Codec {
 
 		private void WriteSignature(StreamAdapter stream) {
 			byte[] markerBytes = new byte[]{BinaryTreeWriter.SignatureByte1,BinaryTreeWriter.SignatureByte2};
-			stream._aOA(markerBytes, 0, markerBytes.Length);
+			stream.WriteRange(markerBytes, 0, markerBytes.Length);
 		}
 
 		private void WriteNode(StreamAdapter stream, XPathNode node) {
@@ -89,12 +89,12 @@ namespace Asn1Codec {
 			byte[] bytes = CodecUtilities.EncodeUtf8Bytes(text);
 			// The length is in UTF-8 bytes, not characters; "é" is written as length 2.
 			this.WriteInt(stream, bytes.Length); //string size
-			stream._aOA(bytes, 0, bytes.Length); //string bytes
+			stream.WriteRange(bytes, 0, bytes.Length); //string bytes
 		}
 
 		private void WriteInt(StreamAdapter stream, int value) {
 			byte[] bytes = CodecUtilities.ToBytes32(value);
-			stream._aOA(bytes, 0, bytes.Length);
+			stream.WriteRange(bytes, 0, bytes.Length);
 		}
 	}
 }

@@ -77,16 +77,16 @@ internal class CodecStream : ScriptedSession {
       DecoderStream result = null;
       if ( MethodId == MethodGzip )
       {
-        result = new GzipInputStream ( StreamAdapter._9U ( stream ) );
+        result = new GzipInputStream ( StreamAdapter.Adapt ( stream ) );
       }
       else if ( MethodId == MethodDeflate )
       {
-        result = new ZlibInflaterStream ( StreamAdapter._9U ( stream ), false );
+        result = new ZlibInflaterStream ( StreamAdapter.Adapt ( stream ), false );
         ( ( ZlibInflaterStream ) result ).SetHeaderRead ( true );
       }
       else if ( MethodId == MethodStored )
       {
-        result = new DecoderStream ( StreamAdapter._9U ( stream ) );
+        result = new DecoderStream ( StreamAdapter.Adapt ( stream ) );
       }
       if ( result != null )
       {
@@ -103,7 +103,7 @@ internal class CodecStream : ScriptedSession {
   public Stream WrapForRead ( Stream stream )
   {
     StreamAdapter adapter = new StreamAdapter ( stream );
-    DecoderStream decoderStream = CreateDecoder ( StreamAdapter._cr ( adapter ) );
+    DecoderStream decoderStream = CreateDecoder ( StreamAdapter.AsStream ( adapter ) );
     if ( decoderStream is GzipInputStream )
     {
       try
@@ -132,27 +132,27 @@ internal class CodecStream : ScriptedSession {
     CompressedOutputStream output = null;
     if ( MethodId == MethodGzip )
     {
-      output = new GzipOutputStream ( StreamAdapter._9U ( stream ) );
+      output = new GzipOutputStream ( StreamAdapter.Adapt ( stream ) );
     }
     else if ( MethodId == MethodDeflate )
     {
-      output = new ZlibCompressStream ( StreamAdapter._9U ( stream ) );
+      output = new ZlibCompressStream ( StreamAdapter.Adapt ( stream ) );
     }
     else if ( MethodId == MethodStored )
     {
-      output = new CompressedOutputStream ( StreamAdapter._9U ( stream ) );
+      output = new CompressedOutputStream ( StreamAdapter.Adapt ( stream ) );
     }
     if ( output != null )
     {
       output.SetLeaveOpen ( leaveOpen );
       output.SetLevel ( level );
     }
-    return StreamAdapter._9U ( new ReadableStreamWrapper ( output ) );
+    return StreamAdapter.Adapt ( new ReadableStreamWrapper ( output ) );
   }
 
   public Stream WrapForWrite ( Stream stream )
   {
-    return StreamAdapter._cr ( CreateEncoder ( stream ) );
+    return StreamAdapter.AsStream ( CreateEncoder ( stream ) );
   }
 
   /// <summary>
@@ -169,7 +169,7 @@ internal class CodecStream : ScriptedSession {
         {
           memoryBuffer = new MemoryBuffer ();
         }
-        compressStream = CreateEncoder ( StreamAdapter._cr ( memoryBuffer ) );
+        compressStream = CreateEncoder ( StreamAdapter.AsStream ( memoryBuffer ) );
       }
       if ( input != null && input.Length != 0 )
       {
@@ -184,7 +184,7 @@ internal class CodecStream : ScriptedSession {
         compressStream.Close ();
         compressStream = null;
       }
-      byte[] output = memoryBuffer._mBB ();
+      byte[] output = memoryBuffer.GetBytes ();
       EmitCompressed ( output );
       if ( finish )
       {
@@ -193,7 +193,7 @@ internal class CodecStream : ScriptedSession {
       else
       {
         // The buffer is emptied after each partial call so the same bytes are never emitted twice.
-        memoryBuffer._jlb ();
+        memoryBuffer.Discard ();
       }
     }
     catch ( IOException ex )

@@ -231,7 +231,7 @@ namespace Asn1Codec {
 						try {
 							// A failure while closing is ignored so it cannot hide an earlier read
 							// error.
-							this.inputStream._NX();
+							this.inputStream.CloseAdapter();
 						} catch (IOException e) {
 						}
 						this.inputStream = null;

@@ -542,7 +542,7 @@ namespace Asn1Codec
                 }
                 finally
                 {
-                    try { UploadStream._NX(); } catch (Exception) { }
+                    try { UploadStream.CloseAdapter(); } catch (Exception) { }
                     UploadStream = null;
                 }
                 return;
@@ -583,7 +583,7 @@ namespace Asn1Codec
                 }
                 finally
                 {
-                    try { LocalStream._NX(); } catch (Exception) { }
+                    try { LocalStream.CloseAdapter(); } catch (Exception) { }
                     LocalStream = null;
                 }
                 return 0;
@@ -1177,7 +1177,7 @@ namespace Asn1Codec
 
                 if (canUpload)
                 {
-                    postDataStream = Support.StreamAdapter._cr(UploadStream);
+                    postDataStream = Support.StreamAdapter.AsStream(UploadStream);
                     uploadSource = "UploadStream";
 
                     if (postDataStream == null && FileName != null && FileName.Length > 0)
@@ -1452,7 +1452,7 @@ namespace Asn1Codec
                         }
                         else if (FileName != null && FileName.Length > 0)
                         {
-                            try { SendBody(Support.StreamAdapter._9U(new Support.BufferedReadStream(Support.StreamAdapter._cr(new Support.FileReadStream(FileName)))), "AttachedFile", true); }
+                            try { SendBody(Support.StreamAdapter.Adapt(new Support.BufferedReadStream(Support.StreamAdapter.AsStream(new Support.FileReadStream(FileName)))), "AttachedFile", true); }
                             catch (IOException e) { throw new MailException(e, ProtocolErrorCode, "Cannot open AttachedFile: " + MailException.GetMessageText(e)); }
                         }
                     }
@@ -1583,7 +1583,7 @@ namespace Asn1Codec
                     }
                     else if (FileName != null && FileName.Length > 0)
                     {
-                        try { SendHttp2Body(Support.StreamAdapter._9U(new Support.BufferedReadStream(Support.StreamAdapter._cr(new Support.FileReadStream(FileName)))), "AttachedFile", true); }
+                        try { SendHttp2Body(Support.StreamAdapter.Adapt(new Support.BufferedReadStream(Support.StreamAdapter.AsStream(new Support.FileReadStream(FileName)))), "AttachedFile", true); }
                         catch (IOException e) { throw new MailException(e, ProtocolErrorCode, "Cannot open AttachedFile: " + MailException.GetMessageText(e)); }
                     }
 
@@ -1635,7 +1635,7 @@ namespace Asn1Codec
                 if (useChunkedEncoding && chunkSize > 0) buffer = new byte[chunkSize];
                 else buffer = new byte[8192];
                 LogDebug("Sending Body", LogCategoryInfo);
-                while ((count = stream._Di(buffer, 0, buffer.Length)) > 0)
+                while ((count = stream.ReadBytes(buffer, 0, buffer.Length)) > 0)
                 {
                     if (useChunkedEncoding)
                     {
@@ -1662,7 +1662,7 @@ namespace Asn1Codec
             {
                 if (cleanup)
                 {
-                    try { stream._NX(); } catch (IOException) { }
+                    try { stream.CloseAdapter(); } catch (IOException) { }
                 }
             }
         }
@@ -1676,7 +1676,7 @@ namespace Asn1Codec
                 // The buffer is the size of the largest frame allowed, so each read fits in one
                 // DATA frame.
                 byte[] buffer = new byte[http2.GetMaxFrameSize()];
-                while ((count = stream._Di(buffer, 0, buffer.Length)) > 0)
+                while ((count = stream.ReadBytes(buffer, 0, buffer.Length)) > 0)
                 {
                     if (logLevel >= 3) LogData(CodecUtilities.DecodeUtf8TrimNull(CodecUtilities.TransformBytesCore(8, buffer, 0, count, true)), LogCategoryRequestBody);
                     http2.WriteStreamData(buffer, 0, count, false);
@@ -1691,7 +1691,7 @@ namespace Asn1Codec
             {
                 if (cleanup)
                 {
-                    try { stream._NX(); } catch (IOException) { }
+                    try { stream.CloseAdapter(); } catch (IOException) { }
                 }
             }
         }
@@ -1888,7 +1888,7 @@ namespace Asn1Codec
                     postData = EmptyBytes.NoBytes;
                     if (closeStreamAfterTransfer && UploadStream != null)
                     {
-                        try { UploadStream._NX(); } catch (IOException) { }
+                        try { UploadStream.CloseAdapter(); } catch (IOException) { }
                     }
                     UploadStream = null;
                 }
@@ -2564,7 +2564,7 @@ namespace Asn1Codec
                     bool closeSource = closeStreamAfterTransfer;
                     if (source == null && !CodecUtilities.IsNullOrEmpty(FileName))
                     {
-                        source = Support.StreamAdapter._9U(new Support.BufferedReadStream(Support.StreamAdapter._cr(new Support.FileReadStream(FileName))));
+                        source = Support.StreamAdapter.Adapt(new Support.BufferedReadStream(Support.StreamAdapter.AsStream(new Support.FileReadStream(FileName))));
                         closeSource = true;
                     }
                     try
@@ -2575,7 +2575,7 @@ namespace Asn1Codec
                     {
                         if (closeSource)
                         {
-                            try { source._NX(); } catch (Exception) { }
+                            try { source.CloseAdapter(); } catch (Exception) { }
                         }
                     }
                 }
@@ -2595,7 +2595,7 @@ namespace Asn1Codec
             try
             {
                 Support.StreamAdapter stream = GetCompressedStream();
-                return stream == null ? 0 : stream._ruc();
+                return stream == null ? 0 : stream.AvailableBytes();
             }
             catch (Exception)
             {

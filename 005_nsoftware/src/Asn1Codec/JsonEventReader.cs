@@ -465,7 +465,7 @@ internal class JsonEventReader: ScriptedSession {
         byte[] bytes = new byte[4096];
 
         try {
-            inputStream._Di(bytes, 0, bytes.Length);
+            inputStream.ReadBytes(bytes, 0, bytes.Length);
             buffer.Append(CodecUtilities.DecodeUtf8TrimNull(bytes));
             // Drops text before the current token so the buffer does not keep growing; position
             // moves back by the same amount.

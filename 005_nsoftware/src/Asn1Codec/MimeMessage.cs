@@ -276,7 +276,7 @@ namespace Asn1Codec
             {
                 // Parsing seeks back on the stream after reading, so a stream that cannot seek is
                 // rejected before any state changes.
-                if (!stream._aEb()) throw new MailException(ErrorStreamNotSeekable, "InputStream must have seeking enabled.");
+                if (!stream.IsSeekable()) throw new MailException(ErrorStreamNotSeekable, "InputStream must have seeking enabled.");
             }
             catch (System.IO.IOException ex)
             {
@@ -511,7 +511,7 @@ namespace Asn1Codec
                             }
                             // The source is reopened from the file name stored in sourceData, so
                             // it must still name the file that was loaded.
-                            source = Support.StreamAdapter._9U(new Support.BufferedReadStream(Support.StreamAdapter._cr(new Support.FileReadStream(fileName))));
+                            source = Support.StreamAdapter.Adapt(new Support.BufferedReadStream(Support.StreamAdapter.AsStream(new Support.FileReadStream(fileName))));
                         }
                         catch (System.IO.IOException)
                         {
@@ -528,7 +528,7 @@ namespace Asn1Codec
                         {
                             // The stream position is recorded so it can be restored afterwards. If
                             // reading the position fails, the start is taken as 0.
-                            startPosition = inputStream._ruc();
+                            startPosition = inputStream.AvailableBytes();
                         }
                         catch (System.IO.IOException) { }
                         closeSource = false;
@@ -545,7 +545,7 @@ namespace Asn1Codec
                     try
                     {
                         tempFile = Support.FilePath._wd(tempFilePath);
-                        codec._OW = Support.StreamAdapter._9U(new Support.BufferedReaderAdapter(Support.StreamAdapter._cr(new Support.FileSource(tempFile))));
+                        codec._OW = Support.StreamAdapter.Adapt(new Support.BufferedReaderAdapter(Support.StreamAdapter.AsStream(new Support.FileSource(tempFile))));
                     }
                     catch (System.IO.IOException)
                     {
@@ -578,7 +578,7 @@ namespace Asn1Codec
                                 byte[] buffer = new byte[65536];
                                 while ((count = (int)codec._NiB.Read(buffer)) > 0)
                                 {
-                                    codec._OW._aOA(buffer, 0, count);
+                                    codec._OW.WriteRange(buffer, 0, count);
                                 }
                                 break;
                             }
@@ -595,7 +595,7 @@ namespace Asn1Codec
                 else
                 {
                     part.content =
-                    ((Support.MemoryBuffer)codec._OW)._mBB();
+                    ((Support.MemoryBuffer)codec._OW).GetBytes();
                 }
             }
             finally
@@ -621,7 +621,7 @@ namespace Asn1Codec
                 {
                     try
                     {
-                        inputStream.Seek(inputStream._ruc() - startPosition);
+                        inputStream.Seek(inputStream.AvailableBytes() - startPosition);
                     }
                     catch (System.IO.IOException) { }
                 }
@@ -983,7 +983,7 @@ namespace Asn1Codec
                     {
                         try
                         {
-                            source = Support.StreamAdapter._9U(new Support.BufferedReadStream(Support.StreamAdapter._cr(new Support.FileReadStream(part.GetSourceText()))));
+                            source = Support.StreamAdapter.Adapt(new Support.BufferedReadStream(Support.StreamAdapter.AsStream(new Support.FileReadStream(part.GetSourceText()))));
                         }
                         catch (System.IO.IOException)
                         {
@@ -1023,7 +1023,7 @@ namespace Asn1Codec
                                 while ((count = (int)codec._NiB.Read(buffer
                                 )) > 0)
                                 {
-                                    codec._OW._aOA(
+                                    codec._OW.WriteRange(
                                                         buffer, 0, count);
                                 }
                                 break;
@@ -1066,7 +1066,7 @@ namespace Asn1Codec
         {
             try
             {
-                target._aOA(data, offset, count);
+                target.WriteRange(data, offset, count);
             }
             catch (Exception ex)
             {
@@ -1166,7 +1166,7 @@ namespace Asn1Codec
                             headerBytes = CodecUtilities.EncodeUtf8Bytes(GetRootMarker());
                             fileName = CodecUtilities.DecodeUtf8Bytes(sourceData);
                         }
-                        source = Support.StreamAdapter._9U(new Support.BufferedReadStream(Support.StreamAdapter._cr(new Support.FileReadStream(fileName))));
+                        source = Support.StreamAdapter.Adapt(new Support.BufferedReadStream(Support.StreamAdapter.AsStream(new Support.FileReadStream(fileName))));
                         // Clearing the parts also replaces the root part, so the saved source
                         // bytes are put back into the new root's content right after.
                         ClearParts();
@@ -1206,10 +1206,10 @@ namespace Asn1Codec
                         rootPart.content = sourceData;
                         // For a stream, the current position returned by _ruc is passed as the
                         // length.
-                        ParseMessage(source, source._ruc());
+                        ParseMessage(source, source.AvailableBytes());
                         break;
                     case ActionSaveToFile:
-                        target = Support.StreamAdapter._9U(new Support.BufferedReaderAdapter(Support.StreamAdapter._cr(new Support.FileSource(CodecUtilities.DecodeUtf8Bytes(rootPart.content)))));
+                        target = Support.StreamAdapter.Adapt(new Support.BufferedReaderAdapter(Support.StreamAdapter.AsStream(new Support.FileSource(CodecUtilities.DecodeUtf8Bytes(rootPart.content)))));
                         WriteMessage(target);
                         break;
                     case ActionSaveToMemory:
@@ -1218,7 +1218,7 @@ namespace Asn1Codec
                         // After a save to memory, the root content holds the built message rather
                         // than the loaded source.
                         rootPart.content =
-                        ((Support.MemoryBuffer)target)._mBB();
+                        ((Support.MemoryBuffer)target).GetBytes();
                         break;
                     case 7:
                         target = outputStream;

@@ -226,7 +226,7 @@ namespace Asn1Codec
 					tempFileHandle = FilePath._wd(tempFilePath);
 					try
 					{
-						os = StreamAdapter._9U(new BufferedReaderAdapter(StreamAdapter._cr(new FileSource(tempFileHandle))));
+						os = StreamAdapter.Adapt(new BufferedReaderAdapter(StreamAdapter.AsStream(new FileSource(tempFileHandle))));
 					}
 					catch (IOException)
 					{
@@ -451,7 +451,7 @@ namespace Asn1Codec
 				// preamble as the message text.
 				if(!ShouldUseTempFile())
 				{
-					base.SetMessageText(base.GetMessageText() + CodecUtilities.DecodeUtf8Bytes(((MemoryBuffer)os)._mBB()));
+					base.SetMessageText(base.GetMessageText() + CodecUtilities.DecodeUtf8Bytes(((MemoryBuffer)os).GetBytes()));
 				}
 
 				// The built flag lets Send skip rebuilding. DoAction clears it after every send.
@@ -463,7 +463,7 @@ namespace Asn1Codec
 				{
 					try
 					{
-						os._NX();
+						os.CloseAdapter();
 					}
 					catch(IOException)
 					{
@@ -796,7 +796,7 @@ namespace Asn1Codec
 					StreamAdapter fileStream = null;
 					try
 					{
-						fileStream = StreamAdapter._9U(new BufferedReadStream(StreamAdapter._cr(new FileReadStream(sourceFilePath))));
+						fileStream = StreamAdapter.Adapt(new BufferedReadStream(StreamAdapter.AsStream(new FileReadStream(sourceFilePath))));
 						TextReader reader = SystemUtil.CreateTextReaderWithEncoding(fileStream, TextEncoder._HGb());
 						while((count = reader.Read(buffer, 0, buffer.Length)) > 0)
 						{
@@ -817,7 +817,7 @@ namespace Asn1Codec
 						{
 							if(fileStream != null)
 							{
-								fileStream._NX();
+								fileStream.CloseAdapter();
 							}
 						}
 						catch(Exception)

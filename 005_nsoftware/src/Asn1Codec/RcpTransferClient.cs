@@ -223,7 +223,7 @@ namespace Asn1Codec
 			if (data.Length > bytesRemaining) {
 				chunk = new byte[Math.Max(bytesRemaining, 0)];
 				Array.Copy(data, chunk, chunk.Length); }
-			localFile._9hA(chunk); }
+			localFile.WriteAll(chunk); }
 		catch (IOException) {
 			_5(new MailException(ErrorWrite, "Cannot write to file."));
 			try { DisconnectInternal(false, false); }

@@ -455,7 +455,7 @@ namespace Asn1Codec{
 			// replays as plain command lines.
 			if (target!=null) {
 				try {
-					target._9hA(CodecUtilities.EncodeUtf8Bytes(command + CrLfText));
+					target.WriteAll(CodecUtilities.EncodeUtf8Bytes(command + CrLfText));
 				} catch (System.IO.IOException ex) {
 					throw new MailException(ErrorWrite, ex.Message);
 				}
@@ -728,7 +728,7 @@ namespace Asn1Codec{
 			long totalSize = (uploadSize + body.Length);
 			// A stream is sent only when no file size is known and the stream is readable; errors
 			// while sending it are ignored so the message still ends properly.
-			bool sendStream = uploadSize == 0 && UploadStream != null && (UploadStream._4UA != null ? UploadStream._4UA.CanRead : false);
+			bool sendStream = uploadSize == 0 && UploadStream != null && (UploadStream.UnderlyingStream != null ? UploadStream.UnderlyingStream.CanRead : false);
 			if(totalSize != 0 || sendStream) {
 				ProgressTrackers[0]._lac = totalSize; 
 				BytesTransferred = 0;
@@ -1234,7 +1234,7 @@ namespace Asn1Codec{
 			lock(LockObject) {
 				try {
 					CloseQueueStream();
-					queueStream = StreamAdapter._9U(new BufferedReaderAdapter(StreamAdapter._cr(new FileSource(path))));
+					queueStream = StreamAdapter.Adapt(new BufferedReaderAdapter(StreamAdapter.AsStream(new FileSource(path))));
 				} catch(System.IO.IOException ex) {
 					throw new MailException(ErrorOpeningFile, ex.Message);
 				}
@@ -1245,7 +1245,7 @@ namespace Asn1Codec{
 			lock(LockObject) {
 				if(queueStream !=null) {
 					try {
-						queueStream._NX();
+						queueStream.CloseAdapter();
 					} catch(System.IO.IOException) {
 					} finally {
 						queueStream = null;

@@ -405,7 +405,7 @@ namespace Asn1Codec
           }
           try
           {
-            output = StreamAdapter._9U(new BufferedReaderAdapter(StreamAdapter._cr(new FileSource(localFile))));
+            output = StreamAdapter.Adapt(new BufferedReaderAdapter(StreamAdapter.AsStream(new FileSource(localFile))));
         } catch(System.IO.IOException ex)
           {
             string message = "Cannot open local file: " + MailException.GetMessageText(ex);
@@ -450,7 +450,7 @@ namespace Asn1Codec
           {
             try
             {
-              output._aOA(receiveBuffer, 4, count);
+              output.WriteRange(receiveBuffer, 4, count);
               data = EmptyBytes.NoBytes;
             } catch(System.IO.IOException ex)
             {
@@ -509,7 +509,7 @@ namespace Asn1Codec
           }
           try
           {
-            input = StreamAdapter._9U(new BufferedReadStream(StreamAdapter._cr(new FileReadStream(localFile))));
+            input = StreamAdapter.Adapt(new BufferedReadStream(StreamAdapter.AsStream(new FileReadStream(localFile))));
           }
           catch (System.IO.IOException ex)
           {
@@ -523,7 +523,7 @@ namespace Asn1Codec
         }
 
         // If the length cannot be read it stays zero and progress is reported as 100 percent.
-        try { fileLength = input._ruc(); } catch (Exception) { }
+        try { fileLength = input.AvailableBytes(); } catch (Exception) { }
 
 
         transferPort = 0; blockNumber = 0;
@@ -564,7 +564,7 @@ namespace Asn1Codec
            // (-1).
            while (readCount != GetBlockSize())
            {
-             int numRead = input._Di(sendBuffer, 4+readCount, GetBlockSize()-readCount);
+             int numRead = input.ReadBytes(sendBuffer, 4+readCount, GetBlockSize()-readCount);
              if (numRead == -1)
              {
                break;
@@ -618,7 +618,7 @@ namespace Asn1Codec
           {
             try
           {
-              output._NX();
+              output.CloseAdapter();
             }
             catch (System.IO.IOException ex)
             {
@@ -634,7 +634,7 @@ namespace Asn1Codec
         {
           try
           {
-            input._NX();
+            input.CloseAdapter();
           } catch (System.IO.IOException)
           {
           }

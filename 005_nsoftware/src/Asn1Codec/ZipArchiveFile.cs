@@ -739,7 +739,7 @@ namespace Asn1Codec
 		{
 			for (int i = 0; i < numBytes; i++) 
 			{
-				stream._RC((byte) (val >> (8 * i)));
+				stream.PutByte((byte) (val >> (8 * i)));
 			}
 		}
 		
@@ -767,7 +767,7 @@ namespace Asn1Codec
 				// For example, count 4500 copies 2000, 2000, then 500.
 				int amount = ((eliminate > 2000) || (eliminate <= -1) ? 2000 : (int)eliminate);
 				int size = source.ReadFully(copyBuffer, 0, amount);
-				destination._aOA(copyBuffer, 0, size);
+				destination.WriteRange(copyBuffer, 0, size);
 				eliminate = (size == amount)? eliminate - amount : 0;
 			}
 		}
@@ -825,7 +825,7 @@ namespace Asn1Codec
 					if (progressCallback.IsAborted()) 
 					{
 						// We just canceled the file operation, delete the temp file
-						_OutStream._NX();
+						_OutStream.CloseAdapter();
 						OutputFile._9h();
 						return;
 					}
@@ -935,7 +935,7 @@ namespace Asn1Codec
 							WriteLittleEndian(_OutStream, offsets[i], 8);
 						}
 					}
-					_OutStream._9hA(Entries[i].GetExtraData());
+					_OutStream.WriteAll(Entries[i].GetExtraData());
 					Reader.Skip(exlen);	// skip local extra
 					
 					CopyBytes(Reader, _OutStream, dnum, null);
@@ -1000,7 +1000,7 @@ namespace Asn1Codec
 
 			CopyBytes(Reader, _OutStream, -1, null);													// copy the comment and finish
 
-			_OutStream._NX();
+			_OutStream.CloseAdapter();
 			Reader.CloseStream();
 			bool moveOverwrite = progressCallback.GetInheritPermissions();
 			Support.FilePath newfile = new Support.FilePath(FilePath);
@@ -1062,7 +1062,7 @@ namespace Asn1Codec
 					if (progressCallback.IsAborted()) 
 					{
 						// We just canceled the file operation, delete the temp file
-						_OutStream._NX();
+						_OutStream.CloseAdapter();
 						OutputFile._9h();
 						return;
 					}
@@ -1233,7 +1233,7 @@ namespace Asn1Codec
 					WriteUInt32((int)oldDataOffsets[i], _OutStream);
 				}
 				
-				_OutStream._aOA(fenc, 0, fenc.Length);
+				_OutStream.WriteRange(fenc, 0, fenc.Length);
 
 				// -- update the local record and save to output file.
 				long oldpos = Reader.GetPosition();
@@ -1263,11 +1263,11 @@ namespace Asn1Codec
 						WriteLittleEndian(_OutStream, oldDataOffsets[i], 8);
 					}
 				}
-				_OutStream._9hA(Entries[i].GetExtraData());
+				_OutStream.WriteAll(Entries[i].GetExtraData());
 				Reader.Skip(exlen);
 				Reader.Skip(oldComLen);
 				
-				_OutStream._9hA(comment);
+				_OutStream.WriteAll(comment);
 				numRecords += 46 + fenc.Length + comment.Length + Entries[i].GetExtraData().Length + saveExtraLen;
 			}
 
@@ -1310,7 +1310,7 @@ namespace Asn1Codec
 
 			CopyBytes(Reader, _OutStream, -1, null);													// copy the comment and finish
 
-			_OutStream._NX();
+			_OutStream.CloseAdapter();
 			// close the file
 			Reader.CloseStream();
 
@@ -1374,8 +1374,8 @@ namespace Asn1Codec
 		
 		protected internal void WriteUInt16( int i, Support.FileSource stream)
 		{
-			stream._RC((byte) i);
-			stream._RC((byte) (i >> 8));
+			stream.PutByte((byte) i);
+			stream.PutByte((byte) (i >> 8));
 		}
 
 		protected internal void WriteUInt32(int i, Support.FileSource stream)

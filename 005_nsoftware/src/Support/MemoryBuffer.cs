@@ -20,7 +20,7 @@ namespace Support
 			this.memory = memory;
 		}
 
-		public void _RC(int value)
+		public void AddByte(int value)
 		{
 			memory.WriteByte((byte) value);
 		}
@@ -30,12 +30,12 @@ namespace Support
 			memory.WriteByte(value);
 		}
 
-		public void _EKb(long value)
+		public void AddLowByte(long value)
 		{
 			memory.WriteByte((byte) value);
 		}
 
-		public void _9hA(byte[] data)
+		public void AddAll(byte[] data)
 		{
 			memory.Write(data, 0, data.Length);
 		}
@@ -45,7 +45,7 @@ namespace Support
 			return memory.ToArray();
 		}
 
-		public byte[] _mBB()
+		public byte[] GetBytes()
 		{
 			return memory.ToArray();
 		}
@@ -53,12 +53,12 @@ namespace Support
 		/// <summary>
 		/// Drops everything written so far.
 		/// </summary>
-		public void _jlb()
+		public void Discard()
 		{
 			memory.SetLength(0);
 		}
 
-		public long _mxB()
+		public long Size()
 		{
 			return memory.Length;
 		}

@@ -46,7 +46,7 @@ namespace Support
 			return FromStream(stream);
 		}
 
-		public static StreamAdapter _9U(Stream stream)
+		public static StreamAdapter Adapt(Stream stream)
 		{
 			return FromStream(stream);
 		}
@@ -66,7 +66,7 @@ namespace Support
 			get { return BaseStream; }
 		}
 
-		public Stream _4UA
+		public Stream UnderlyingStream
 		{
 			get { return BaseStream; }
 		}
@@ -81,17 +81,17 @@ namespace Support
 			return Length;
 		}
 
-		public bool _aEb()
+		public bool IsSeekable()
 		{
 			return CanSeek;
 		}
 
-		public int _ruc()
+		public int AvailableBytes()
 		{
 			return Available();
 		}
 
-		public static Stream _cr(StreamAdapter stream)
+		public static Stream AsStream(StreamAdapter stream)
 		{
 			return ToStream(stream);
 		}
@@ -264,7 +264,7 @@ namespace Support
 			return Read(buffer, offset, count);
 		}
 
-		public int _Di(byte[] buffer, int offset, int count)
+		public int ReadBytes(byte[] buffer, int offset, int count)
 		{
 			return Read(buffer, offset, count);
 		}
@@ -348,17 +348,17 @@ namespace Support
 			Write(buffer, offset, count);
 		}
 
-		public void _aOA(byte[] buffer, int offset, int count)
+		public void WriteRange(byte[] buffer, int offset, int count)
 		{
 			Write(buffer, offset, count);
 		}
 
-		public void _9hA(byte[] buffer)
+		public void WriteAll(byte[] buffer)
 		{
 			Write(buffer);
 		}
 
-		public void _RC(byte value)
+		public void PutByte(byte value)
 		{
 			WriteByte(value);
 		}
@@ -387,7 +387,7 @@ namespace Support
 			base.Close();
 		}
 
-		public void _NX()
+		public void CloseAdapter()
 		{
 			Close();
 		}
