@@ -11,7 +11,7 @@ namespace Asn1Codec
 	internal class CertificateStore : EmptyBytes, IProtocolSession, IDisposable
 	{
 		public const string OpenSshKeyMagic = "openssh-key-v1";
-		internal const int _ty = NotImplementedCode;
+		internal const int ErrorNotImplemented = NotImplementedCode;
 
 		protected internal StoredKey PrivateKey = null;
 		protected internal int	EncodingType = 0;
@@ -1203,7 +1203,7 @@ namespace Asn1Codec
 
 		public virtual void SetName(string name) 
 		{
-			throw new MailException(_ty, "Not implemented.");
+			throw new MailException(ErrorNotImplemented, "Not implemented.");
 		}
 
 		protected internal byte[] GetEncodedCertificate(CertificateBlob cert) 
@@ -1591,42 +1591,42 @@ namespace Asn1Codec
 
 		public virtual void Connect(string host, int port, int flags, int timeout, Certificate2 certificate, EnvelopeOptions options, ObjectList items, string user, int mode, string password, string target)
 		{
-			throw new MailException(_ty, "Functionality not available");
+			throw new MailException(ErrorNotImplemented, "Functionality not available");
 		}
 
 		public virtual byte[] ReadData(string name)
 		{
-			throw new MailException(_ty, "Functionality not available");
+			throw new MailException(ErrorNotImplemented, "Functionality not available");
 		}
 
 		public virtual void SetKeyPassword(string name, string oldPassword, string newPassword, int flags)
 		{
-			throw new MailException(_ty, "Functionality not available");
+			throw new MailException(ErrorNotImplemented, "Functionality not available");
 		}
 
 		public virtual void WriteData(byte[] data, string name, string password, int flags)
 		{
-			throw new MailException(_ty, "Functionality not available");
+			throw new MailException(ErrorNotImplemented, "Functionality not available");
 		}
 
 		public virtual void ConnectAsync(string host, int port, int flags, int timeout, Certificate2 certificate, EnvelopeOptions options, ObjectList items, string user, int mode, string password)
 		{
-			throw new MailException(_ty, "Functionality not available");
+			throw new MailException(ErrorNotImplemented, "Functionality not available");
 		}
 
 		public virtual string FormatLine(byte[] data, int offset, int length, int flags, string format)
 		{
-			throw new MailException(_ty, "Functionality not available");
+			throw new MailException(ErrorNotImplemented, "Functionality not available");
 		}
 
 		public virtual IntPtr GetHandle()
 		{
-			throw new MailException(_ty, "Functionality not available");
+			throw new MailException(ErrorNotImplemented, "Functionality not available");
 		}
 
 		public virtual void SetTimeout(IntPtr handle)
 		{
-			throw new MailException(_ty, "Functionality not available");
+			throw new MailException(ErrorNotImplemented, "Functionality not available");
 		}		
 	}
 }

@@ -25,27 +25,27 @@ return EmptyString;}
 /// </summary>
 public static long UnixTimeSeconds(){return ArrayUtil.NowMillis()/1000L&4294967295L;}
 public static string NullToEmptyString(string text){return((text!=null)?text:EmptyString);}
-public static byte[] NullToEmptyBytes(byte[] data){return((data!=null)?data:_j4c);}
+public static byte[] NullToEmptyBytes(byte[] data){return((data!=null)?data:NoBytes);}
 public static string NullToEmptyText(string text){return((text!=null)?text:EmptyString);}
-public static byte[] CopyBytesOrEmpty(byte[] data){return((data!=null)?CopyRange(data,0,data.Length):_j4c);}
+public static byte[] CopyBytesOrEmpty(byte[] data){return((data!=null)?CopyRange(data,0,data.Length):NoBytes);}
 /// <summary>
 /// Offset and length are clamped to the array rather than rejected. For a 10-byte array, offset 8
 /// and length 5 give 2 bytes; an offset of -3 is treated as 0.
 /// </summary>
-public static byte[] SliceBytes(byte[] data,int offset,int length){if(data==null){return _j4c;}if(offset<0){offset=0;}else if(offset>data.Length){offset=data.Length;}if(length<0){length=0;}if(offset+length>data.Length){length=data.Length-offset;}return CopyRange(data,offset,length);}
+public static byte[] SliceBytes(byte[] data,int offset,int length){if(data==null){return NoBytes;}if(offset<0){offset=0;}else if(offset>data.Length){offset=data.Length;}if(length<0){length=0;}if(offset+length>data.Length){length=data.Length-offset;}return CopyRange(data,offset,length);}
 private static byte[] CopyRange(byte[] data,int offset,int length){byte[] result=new byte[length];SystemUtil.CopyBytes(data,offset,result,0,length);return result;}
-internal static byte[] StringToUtf8Bytes(string text){return((text!=null)?EncodeUtf8Bytes(text):_j4c);}
+internal static byte[] StringToUtf8Bytes(string text){return((text!=null)?EncodeUtf8Bytes(text):NoBytes);}
 /// <summary>
 /// Strips only trailing CR and LF, then appends _JtC once. Text made only of line breaks comes back
 /// as the empty string.
 /// </summary>
-internal static string TrimTrailingNewlines(string text){if((text==null)||(text.Length==0)){return EmptyString;}for(int i=text.Length-1;i>=0;i--){if((text[i]!='\r')&&(text[i]!='\n')){return SubstringRange(text,0,i+1)+_JtC;}}
+internal static string TrimTrailingNewlines(string text){if((text==null)||(text.Length==0)){return EmptyString;}for(int i=text.Length-1;i>=0;i--){if((text[i]!='\r')&&(text[i]!='\n')){return SubstringRange(text,0,i+1)+CrLf;}}
 return EmptyString;}
 /// <summary>
 /// Searches a lower-cased copy but cuts the value from the original headers, so the value keeps its
 /// case. The name is not lower-cased here, so callers must pass it in lower case.
 /// </summary>
-internal static string GetHeaderValue(string headers,string name){string lower=headers.ToLower(System.Globalization.CultureInfo.InvariantCulture);name+=": ";int start=(lower.StartsWith(name,StringComparison.Ordinal))?0:lower.IndexOf(_JtC+name,StringComparison.Ordinal)+2;if(start==-1||start==1){return EmptyString;}start+=name.Length;TextBuilder value=new TextBuilder();int end=start;do{end=lower.IndexOf(_JtC,start,StringComparison.Ordinal);value.Add(((end==-1)?SubstringFrom(headers,start):SubstringRange(headers,start,end)));start=end+2;}while((end!=-1)&&((end+2<headers.Length)&&((headers[end+2]==' ')||(headers[end+2]=='\t'))));return value.Result();}
+internal static string GetHeaderValue(string headers,string name){string lower=headers.ToLower(System.Globalization.CultureInfo.InvariantCulture);name+=": ";int start=(lower.StartsWith(name,StringComparison.Ordinal))?0:lower.IndexOf(CrLf+name,StringComparison.Ordinal)+2;if(start==-1||start==1){return EmptyString;}start+=name.Length;TextBuilder value=new TextBuilder();int end=start;do{end=lower.IndexOf(CrLf,start,StringComparison.Ordinal);value.Add(((end==-1)?SubstringFrom(headers,start):SubstringRange(headers,start,end)));start=end+2;}while((end!=-1)&&((end+2<headers.Length)&&((headers[end+2]==' ')||(headers[end+2]=='\t'))));return value.Result();}
 internal static int ParseIntOrZero(string text){try{return int.Parse(text);}catch(Exception){return 0;}}
 /// <summary>
 /// An empty decode result is also rejected. The inner throw is caught and reported under the same
@@ -63,7 +63,7 @@ internal static byte[] EncodeBase64WithOptions(byte[] data,int offset,int length
 /// <summary>
 /// Returns an empty array if the stream raises MailException, instead of throwing.
 /// </summary>
-internal static byte[] EncodeBase64Chunked(byte[] data,int offset,int length,bool wrap,int lineLength){using(ByteStream stream=new ByteStream(null,new object())){stream._1Z(wrap);stream._eGc(false);stream._gdc(data,offset,length);stream._Imb(1);stream._5uA(lineLength);try{stream._sFA(2);}catch(MailException){return _j4c;}
+internal static byte[] EncodeBase64Chunked(byte[] data,int offset,int length,bool wrap,int lineLength){using(ByteStream stream=new ByteStream(null,new object())){stream._1Z(wrap);stream._eGc(false);stream._gdc(data,offset,length);stream._Imb(1);stream._5uA(lineLength);try{stream._sFA(2);}catch(MailException){return NoBytes;}
 return stream._K4c();}}
 internal static string DecodeToLatin1Text(byte[] data){using(ByteStream stream=new ByteStream(null,new object())){stream._1Z(false);stream._nD(data);stream._Imb(14);try{stream._sFA(2);}catch(MailException){return EmptyString;}
 return DecodeLatin1Bytes(stream._K4c());}}
@@ -79,7 +79,7 @@ return result;}
 internal static string TransformUtf8ToText(int mode,string text){return DecodeUtf8Bytes(TransformBytes(mode,EncodeUtf8Bytes(text)));}
 internal static string TransformUtf8ToTrimmedText(int mode,string text){return DecodeUtf8TrimNull(TransformBytes(mode,EncodeUtf8Direct(text)));}
 internal static byte[] TransformBytes(int mode,byte[] data){return TransformBytesRange(mode,data,0,data.Length);}
-internal static byte[] TransformBytesRange(int mode,byte[] data,int offset,int length){using(ByteStream stream=new ByteStream(null,new object())){stream._1SB(false);stream._xZb(data,offset,length);stream._Imb(mode);try{stream._sFA(1);}catch(MailException){return _j4c;}return stream._kEb();}}
+internal static byte[] TransformBytesRange(int mode,byte[] data,int offset,int length){using(ByteStream stream=new ByteStream(null,new object())){stream._1SB(false);stream._xZb(data,offset,length);stream._Imb(mode);try{stream._sFA(1);}catch(MailException){return NoBytes;}return stream._kEb();}}
 internal static string TransformUtf8ToString(int mode,string text){return DecodeUtf8Bytes(TransformBytesNoFlag(mode,EncodeUtf8Bytes(text)));}
 internal static string TransformUtf8ToTrimmedString(int mode,string text){return DecodeUtf8TrimNull(TransformBytesNoFlag(mode,EncodeUtf8Direct(text)));}
 internal static string TransformUtf8ToStringNoCrlf(int mode,string text){return DecodeUtf8Bytes(TransformBytesNoFlag(mode,EncodeUtf8Bytes(text))).Replace("\r\n",EmptyText);}
@@ -89,7 +89,7 @@ internal static string TransformUtf8TrimmedWithFlag(int mode,string text,bool fl
 internal static byte[] TransformBytesNoFlag(int mode,byte[] data){return TransformBytesCore(mode,data,0,data.Length,false);}
 internal static byte[] TransformBytesWithFlag(int mode,byte[] data,bool flag){return TransformBytesCore(mode,data,0,data.Length,flag);}
 internal static byte[] TransformBytesSegment(int mode,byte[] data,int offset,int length){return TransformBytesCore(mode,data,offset,length,false);}
-internal static byte[] TransformBytesCore(int mode,byte[] data,int offset,int length,bool flag){using(ByteStream stream=new ByteStream(null,new object())){stream._VkC(false);stream._eGc(flag);stream._gdc(data,offset,length);stream._Imb(mode);try{stream._sFA(2);}catch(MailException){return _j4c;}
+internal static byte[] TransformBytesCore(int mode,byte[] data,int offset,int length,bool flag){using(ByteStream stream=new ByteStream(null,new object())){stream._VkC(false);stream._eGc(flag);stream._gdc(data,offset,length);stream._Imb(mode);try{stream._sFA(2);}catch(MailException){return NoBytes;}
 return stream._K4c();}}
 /// <summary>
 /// Output goes into element 0 of each array. path[0] and query[0] must be non-null on entry,
@@ -184,7 +184,7 @@ internal static byte[] EncodePemWrapped(byte[] data,string label,int dashCount,s
 /// Empty or null data yields an empty array. Non-empty headers are made to end with CRLF so the
 /// body starts on its own line.
 /// </summary>
-internal static byte[] EncodePemFormatted(byte[] data,string label,int dashCount,int lineLength,string headers){if((data==null)||(data.Length==0)){return _j4c;}if(headers==null){headers=EmptyString;}else if((headers.Length>0)&&(!headers.EndsWith("\r\n",StringComparison.Ordinal))){headers+="\r\n";}
+internal static byte[] EncodePemFormatted(byte[] data,string label,int dashCount,int lineLength,string headers){if((data==null)||(data.Length==0)){return NoBytes;}if(headers==null){headers=EmptyString;}else if((headers.Length>0)&&(!headers.EndsWith("\r\n",StringComparison.Ordinal))){headers+="\r\n";}
 // When dashCount is below 5, spaces make up the difference on both sides. Count 3 with label "x"
 // gives "---  BEGIN X  ---".
 string dashes=EmptyString;string padding=EmptyString;for(int i=0;i<dashCount;i++){dashes+="-";}
@@ -192,7 +192,7 @@ for(int i=dashCount;i<5;i++){padding+=" ";}
 // Only data with bytes above 127 (within the first 5000) is Base64-encoded here. Other data is
 // taken to be text already and is copied as is.
 byte[] beginLine=EncodeLatin1Bytes(dashes+padding+"BEGIN "+label.ToUpper(CultureInfo.InvariantCulture)+padding+dashes+"\r\n");byte[] endLine=EncodeLatin1Bytes(dashes+padding+"END "+label.ToUpper(CultureInfo.InvariantCulture)+padding+dashes+"\r\n");if(ContainsHighBytes(data)){using(ByteStream stream=new ByteStream(null,new object())){stream._gdc(data,0,data.Length);stream._Imb(1);stream._5uA(lineLength);stream._sFA(2);data=stream._K4c();}
-}byte[] lineEnd=(ByteBuffer.HasSuffix(data,_XEc))?_j4c:_XEc;return new ByteBuffer().AppendAll(beginLine).AddString(headers).AppendAll(data).AppendAll(lineEnd).AppendAll(endLine).ToBytes();}
+}byte[] lineEnd=(ByteBuffer.HasSuffix(data,LineBreakBytes))?NoBytes:LineBreakBytes;return new ByteBuffer().AppendAll(beginLine).AddString(headers).AppendAll(data).AppendAll(lineEnd).AppendAll(endLine).ToBytes();}
 /// <summary>
 /// Only the first 5000 bytes are inspected, to bound the cost on large inputs.
 /// </summary>
@@ -207,11 +207,11 @@ return true;}
 /// When the BEGIN marker is absent, the data is read as a file path. If that file exists, its
 /// contents replace the data.
 /// </summary>
-internal static byte[] ExtractPemBlock(byte[] data,string label){if(data==null||data.Length==0){return _j4c;}byte[] beginMarker=EncodeLatin1Bytes("-----BEGIN "+label.ToUpper(System.Globalization.CultureInfo.InvariantCulture)+"-----");byte[] endMarker=EncodeLatin1Bytes("-----END "+label.ToUpper(System.Globalization.CultureInfo.InvariantCulture)+"-----");ByteBuffer buffer=new ByteBuffer();buffer.AddBytes(data);int start=buffer.Find(beginMarker);int end;if(start==-1){FilePath file=new FilePath(DecodeUtf8Bytes(data));if(file._XxC()){StreamAdapter reader=null;try{reader=StreamAdapter.Adapt(new BufferedReadStream(StreamAdapter.AsStream(new FileReadStream(file))));data=new byte[(int)file._Ewb];int read=0;int total=0;while((read=reader.ReadBytes(data,total,(data.Length-total)))>0){total+=read;}
+internal static byte[] ExtractPemBlock(byte[] data,string label){if(data==null||data.Length==0){return NoBytes;}byte[] beginMarker=EncodeLatin1Bytes("-----BEGIN "+label.ToUpper(System.Globalization.CultureInfo.InvariantCulture)+"-----");byte[] endMarker=EncodeLatin1Bytes("-----END "+label.ToUpper(System.Globalization.CultureInfo.InvariantCulture)+"-----");ByteBuffer buffer=new ByteBuffer();buffer.AddBytes(data);int start=buffer.Find(beginMarker);int end;if(start==-1){FilePath file=new FilePath(DecodeUtf8Bytes(data));if(file._XxC()){StreamAdapter reader=null;try{reader=StreamAdapter.Adapt(new BufferedReadStream(StreamAdapter.AsStream(new FileReadStream(file))));data=new byte[(int)file._Ewb];int read=0;int total=0;while((read=reader.ReadBytes(data,total,(data.Length-total)))>0){total+=read;}
 // With no BEGIN marker the block starts at 0, and with no END marker it runs to the end. The
 // result is Base64-decoded only when the first 5000 bytes are all below 128; otherwise the raw
 // bytes are returned.
-reader.CloseAdapter();buffer.AddBytes(data);}catch(IOException){return _j4c;}}start=buffer.Find(beginMarker);}if(start>=0){start+=beginMarker.Length;}else if(start<0){start=0;}end=buffer.FindFrom(endMarker,start);if(end<start){end=data.Length;}data=SliceBytes(data,start,end-start);if(!ContainsHighBytes(data)){data=DecodeBase64FromBytes(data);}return data;}
+reader.CloseAdapter();buffer.AddBytes(data);}catch(IOException){return NoBytes;}}start=buffer.Find(beginMarker);}if(start>=0){start+=beginMarker.Length;}else if(start<0){start=0;}end=buffer.FindFrom(endMarker,start);if(end<start){end=data.Length;}data=SliceBytes(data,start,end-start);if(!ContainsHighBytes(data)){data=DecodeBase64FromBytes(data);}return data;}
 internal static bool PemCertificatesEqual(byte[] first,byte[] second){return ByteBuffer.BytesEqual(ExtractPemCertificate(first),ExtractPemCertificate(second));}
 internal static bool BytesEqual(byte[] first,byte[] second){if(first==null&&second==null){return true;}else if(first==null||second==null||first.Length!=second.Length){return false;}for(int i=0;i<first.Length;i++){if(first[i]!=second[i]){return false;}}
 return true;}
@@ -354,7 +354,7 @@ public static string NewGuidText(){return Guid.NewGuid().ToString();}
 /// Requires exactly 16 bytes, in Guid's own mixed-endian layout; other lengths throw.
 /// </summary>
 public static string GuidBytesToText(byte[] data){if((data==null)||(data.Length==0)){return EmptyString;}return new Guid(data).ToString();}
-public static byte[] GuidTextToBytes(string text){if(IsNullOrEmpty(text)){return _j4c;}return new Guid(text).ToByteArray();}
+public static byte[] GuidTextToBytes(string text){if(IsNullOrEmpty(text)){return NoBytes;}return new Guid(text).ToByteArray();}
 public static byte[] ConcatBytes(byte[] first,byte[] second){byte[] result=new byte[first.Length+second.Length];SystemUtil.CopyBytes(first,0,result,0,first.Length);SystemUtil.CopyBytes(second,0,result,first.Length,second.Length);return result;}
 public static void ReverseBytes(byte[] data){if(data==null){return;}Array.Reverse(data,0,data.Length);}
 public static string ReplaceDelimited(string text,string name,string delimiter,string replacement){return text.Replace(delimiter+name+delimiter,replacement);}

@@ -287,8 +287,8 @@ namespace Asn1Codec
 
             absoluteUri = false;
             maxRedirectAttempts = 20;
-            chunkSize = _u6B;
-            SetMaxLineLength(_u6B);
+            chunkSize = DefaultBufferLength;
+            SetMaxLineLength(DefaultBufferLength);
             httpScheme = "HTTP";
             httpsScheme = "HTTPS";
 
@@ -515,7 +515,7 @@ namespace Asn1Codec
             ComputeProxyAuthorization();
             ValidateHttpVersion(httpVersion);
             negotiatedHttpVersion = httpVersion;
-            _awA("");
+            StoreNegotiatedAlpn("");
             wwwAuthenticate = "";
             proxyAuthenticate = "";
 
@@ -1089,7 +1089,7 @@ namespace Asn1Codec
                 }
                 else if (!CodecUtilities.IsNullOrEmpty(GetUsername()))
                 {
-                    NetworkCredential networkCredential = new NetworkCredential(GetUsername(), GetPassword(), _tqB);
+                    NetworkCredential networkCredential = new NetworkCredential(GetUsername(), GetPassword(), CredentialDomain);
                     hch.Credentials = networkCredential;
                 }
                 else if (RetryCount == AuthNtlm || RetryCount == AuthNegotiate)
@@ -1317,8 +1317,8 @@ namespace Asn1Codec
                                             catch (MailException e)
                                             {
                                                 bodyMode = BodyModeNone;
-                                                _5(e);
-                                                _lbA(e);
+                                                KeepError(e);
+                                                ReportInboundError(e);
                                             }
                                         }
                                     }
@@ -1357,9 +1357,9 @@ namespace Asn1Codec
             LogDebug("HTTP Method: " + method, LogCategoryInfo);
             LogDebug("HTTP Version: " + httpVersion, LogCategoryInfo);
             negotiatedHttpVersion = httpVersion;
-            if (!IsConnected2()) _awA("");
+            if (!IsConnected2()) StoreNegotiatedAlpn("");
             LogData("UsePlatformHTTPClient: " + usePlatformHttpClient.ToString(), LogCategoryInfo);
-            LogData("UseInternalSecurityAPI: " + _nPA().ToString(), LogCategoryInfo);
+            LogData("UseInternalSecurityAPI: " + UsesInternalProvider().ToString(), LogCategoryInfo);
             if (httpVersion.Equals(Http20Version)) SendHttp2Request(method, canUpload);
             else SendHttp1Request(method, canUpload);
         }
@@ -1490,21 +1490,21 @@ namespace Asn1Codec
             if (httpMethod.Length > 0) method = httpMethod;
             if (!IsConnected2())
             {
-                _i7 |= 4;
+                OptionFlags |= 4;
                 try
                 {
                     Disconnect2();
                     LogData("Remote Host IP: " + GetRemoteHostIp(), LogCategoryInfo);
                     if (keepAlive) http2.Reset();
                 }
-                finally { _i7 &= ~4; }
+                finally { OptionFlags &= ~4; }
             }
 
             bool supportsAlpnH2 = false;
-            if (_8hc().Length > 0)
+            if (NegotiatedAlpn().Length > 0)
             {
-                LogDebug("Received ALPN: " + _8hc(), LogCategoryInfo);
-                foreach (string protocol in CodecUtilities.SplitByChars(_8hc(), ","))
+                LogDebug("Received ALPN: " + NegotiatedAlpn(), LogCategoryInfo);
+                foreach (string protocol in CodecUtilities.SplitByChars(NegotiatedAlpn(), ","))
                 {
                     if (protocol.Equals("h2"))
                     {
@@ -1645,7 +1645,7 @@ namespace Asn1Codec
                         SendText(CodecUtilities.FormatHexUpper(count) + CrLfText, 1);
                     }
                     if (logLevel >= 3) LogData(CodecUtilities.DecodeUtf8Segment(buffer, 0, count), LogCategoryRequestBody);
-                    _jCb(buffer, 0, count, 2);
+                    SendFrame(buffer, 0, count, 2);
                     if (useChunkedEncoding)
                     {
                         if (logLevel >= 3) LogData(CrLfText, LogCategoryRequestBody);
@@ -2050,9 +2050,9 @@ namespace Asn1Codec
                 }
                 catch (MailException ex)
                 {
-                    _lbA(ex);
+                    ReportInboundError(ex);
                     try { ConnectInternal(false); } catch (MailException) { }
-                    _5(ex);
+                    KeepError(ex);
                 }
             }
             else if (name.StartsWith("transfer-encoding", StringComparison.Ordinal))
@@ -2120,7 +2120,7 @@ namespace Asn1Codec
                 }
                 catch (MailException ex)
                 {
-                    _lbA(ex);
+                    ReportInboundError(ex);
                 }
 
                 int status = int.Parse(GetStatusCode(statusLine).Trim());
@@ -2155,8 +2155,8 @@ namespace Asn1Codec
                             try { OpenLocalFile(GetLocalFileSize()); }
                             catch (MailException ex)
                             {
-                                _5(ex);
-                                _lbA(ex);
+                                KeepError(ex);
+                                ReportInboundError(ex);
                             }
                         }
                     }
@@ -2208,14 +2208,14 @@ namespace Asn1Codec
                         // An unreadable chunk size leaves no way to find the end of the body, so
                         // the connection is dropped rather than reused.
                         try { DisconnectInternal(false, false); } catch (MailException) { }
-                        _5(ex);
+                        KeepError(ex);
                     }
                 }
                 else
                 {
                     MailException ex = new MailException(ChunkedDataErrorCode, "Illegal or missing hexadecimal sequence in chunked-encoding.");
                     OnStatus(ex.ErrorCode(), ex.GetDescription());
-                    _5(ex);
+                    KeepError(ex);
                 }
                 return;
             }
@@ -2311,8 +2311,8 @@ namespace Asn1Codec
                         // rest of the body is drained and discarded instead of failing on every
                         // read.
                         bodyMode = BodyModeNone;
-                        _5(ex);
-                        _lbA(ex);
+                        KeepError(ex);
+                        ReportInboundError(ex);
                     }
                 }
             }
@@ -2364,8 +2364,8 @@ namespace Asn1Codec
                             try { OpenLocalFile(GetLocalFileSize()); }
                             catch (MailException ex)
                             {
-                                _5(ex);
-                                _lbA(ex);
+                                KeepError(ex);
+                                ReportInboundError(ex);
                             }
                         }
                     }
@@ -2413,8 +2413,8 @@ namespace Asn1Codec
                         catch (MailException ex)
                         {
                             bodyMode = BodyModeNone;
-                            _5(ex);
-                            _lbA(ex);
+                            KeepError(ex);
+                            ReportInboundError(ex);
                         }
                     }
                 }
@@ -2477,7 +2477,7 @@ namespace Asn1Codec
                         {
                             MailException ex = new MailException(ChunkedDataErrorCode, "Malformed encoding found in chunked-encoding.");
                             OnStatus(ex.ErrorCode(), ex.GetDescription());
-                            _5(ex);
+                            KeepError(ex);
                         }
                         chunkState = TransferModeChunkHeader;
                         SetReadMode(true, 0L);
@@ -2667,14 +2667,14 @@ namespace Asn1Codec
                         // stands as the result.
                         if (accept[0])
                         {
-                            _5(null);
+                            KeepError(null);
                             ApplyUrl(redirectLocation, true);
                             ProcessPending();
                         }
                         return accept[0];
                     }
-                    _5(null);
-                    _5(new MailException(TooManyRedirectsErrorCode, "There were too many redirects."));
+                    KeepError(null);
+                    KeepError(new MailException(TooManyRedirectsErrorCode, "There were too many redirects."));
                     return false;
                 }
             }
@@ -2690,8 +2690,8 @@ namespace Asn1Codec
                         // error when redirects are being followed.
                         if (status.StartsWith("3", StringComparison.Ordinal) && !status.Equals("304") && !status.Equals("305"))
                         {
-                            _5(null);
-                            _5(new MailException(ProtocolErrorCode, "HTTP protocol error. Expected header 'redirectlocation' was not found."));
+                            KeepError(null);
+                            KeepError(new MailException(ProtocolErrorCode, "HTTP protocol error. Expected header 'redirectlocation' was not found."));
                         }
                     }
                 }
@@ -2713,7 +2713,7 @@ namespace Asn1Codec
                         // the credentials were refused, so it is not retried.
                         if (challenge.StartsWith("digest", StringComparison.Ordinal) && authAttempts == 0)
                         {
-                            _5(null);
+                            KeepError(null);
                             retry = true;
                         }
                         break;
@@ -2729,7 +2729,7 @@ namespace Asn1Codec
                                 // failed.
                                 if (proxySettings.Authorization.Length == 0 || authChallenge.Length != 0)
                                 {
-                                    _5(null);
+                                    KeepError(null);
                                     retry = true;
                                 }
                                 FtpCommand header = HeaderParser.FindHeader(responseHeaders, "Proxy-Connection");
@@ -2740,7 +2740,7 @@ namespace Asn1Codec
                             }
                             else if (authorization.Length == 0 || authChallenge.Length != 0)
                             {
-                                _5(null);
+                                KeepError(null);
                                 retry = true;
                                 // Server-side NTLM or Negotiate is bound to the connection, so the
                                 // socket must not be dropped between legs.
@@ -2810,12 +2810,12 @@ namespace Asn1Codec
                         if (pendingAction != ActionReset && wwwAuthenticate.Length > 0 && authorization.Length == 0)
                         {
                             string message = "Server requires authentication but valid authorization credentials could not be found.";
-                            _5(new MailException(AuthRequiredErrorCode, message));
+                            KeepError(new MailException(AuthRequiredErrorCode, message));
                         }
                         else if (pendingAction != ActionReset && proxyAuthenticate.Length > 0 && proxySettings.Authorization.Length == 0)
                         {
                             string message = "Server requires proxy authentication but valid proxy authorization credentials could not be found.";
-                            _5(new MailException(AuthRequiredErrorCode, message));
+                            KeepError(new MailException(AuthRequiredErrorCode, message));
                         }
                         else
                         {
@@ -2834,7 +2834,7 @@ namespace Asn1Codec
                     }
                     catch (MailException ex)
                     {
-                        _5(new MailException(ex));
+                        KeepError(new MailException(ex));
                     }
 
                     // RetryErrorCodes is matched as a substring, so a list such as "401,403"
@@ -2903,7 +2903,7 @@ namespace Asn1Codec
             }
             finally
             {
-                if (waitForClose) _vVA();
+                if (waitForClose) WaitForServerClose();
                 pendingAction = ActionNone;
                 RestorePreviousThread();
                 redirectLocation = "";
@@ -2912,7 +2912,7 @@ namespace Asn1Codec
                 contentDecoder.ResetDecoder();
                 CloseOutputs();
             }
-            _ne();
+            ThrowKeptError();
         }
 
         public virtual string GetRequestUrl()
@@ -3017,7 +3017,7 @@ namespace Asn1Codec
         {
             bool[] useIPv6 = new bool[1];
             string[] query = new string[] { "" };
-            CodecUtilities.SplitUrlParts(source, schemes, hosts, paths, query, users, passwords, ports, useIPv6, isRedirect, encodeQueryString, encodeRedirectLocation, encodeUrl, httpScheme, DefaultHttpPort, httpsScheme, DefaultHttpsPort, _7xB(), urlEncoder);
+            CodecUtilities.SplitUrlParts(source, schemes, hosts, paths, query, users, passwords, ports, useIPv6, isRedirect, encodeQueryString, encodeRedirectLocation, encodeUrl, httpScheme, DefaultHttpPort, httpsScheme, DefaultHttpsPort, CurrentCharset(), urlEncoder);
             if (useIPv6[0]) SetUseIPv6(true);
             // The query is kept as part of the path, so "/a" and "x=1" become "/a?x=1".
             if (query[0].Length > 0) paths[0] = paths[0] + "?" + query[0];
@@ -3025,7 +3025,7 @@ namespace Asn1Codec
 
         protected internal string GetEncodedQuery(string e, bool o)
         {
-            return CodecUtilities.ApplyUrlEscaping(urlEncoder, e, o, _7xB());
+            return CodecUtilities.ApplyUrlEscaping(urlEncoder, e, o, CurrentCharset());
         }
 
         public string GetScheme()
@@ -3227,7 +3227,7 @@ namespace Asn1Codec
                     {
                         schemeName = proxySettings.GetSchemeName();
                         LogDebug("Proxy AuthScheme: " + schemeName, LogCategoryInfo);
-                        proxySettings.Authorization = authPackage + " " + _VgC(authPackage, proxySettings.GetUserName(), proxySettings.GetPassword(), host, authChallenge);
+                        proxySettings.Authorization = authPackage + " " + AuthToken(authPackage, proxySettings.GetUserName(), proxySettings.GetPassword(), host, authChallenge);
                         LogDebug(GetNegotiateLog(), LogCategoryProxyRequest);
                     }
                     break;
@@ -3241,7 +3241,7 @@ namespace Asn1Codec
                         // The proxy SPN defaults to "HTTP/" plus the target host, not the proxy
                         // host.
                         if (CodecUtilities.IsNullOrEmpty(spn)) spn = "HTTP/" + host;
-                        proxySettings.Authorization = "Negotiate " + _VgC("Negotiate", proxySettings.GetUserName(), proxySettings.GetPassword(), spn, authChallenge);
+                        proxySettings.Authorization = "Negotiate " + AuthToken("Negotiate", proxySettings.GetUserName(), proxySettings.GetPassword(), spn, authChallenge);
                         LogDebug(GetNegotiateLog(), LogCategoryProxyRequest);
                     }
                     break;
@@ -3294,7 +3294,7 @@ namespace Asn1Codec
                     if (preAuthenticate && authChallenge.Length == 0 || wwwAuthenticate.Length > 0)
                     {
                         if (log) LogDebug("AuthScheme: NTLM", LogCategoryInfo);
-                        authorization = authPackage + " " + _VgC(authPackage, username, password, host, authChallenge);
+                        authorization = authPackage + " " + AuthToken(authPackage, username, password, host, authChallenge);
                         if (log) LogDebug(GetNegotiateLog(), LogCategoryInfo);
                     }
                     break;
@@ -3303,7 +3303,7 @@ namespace Asn1Codec
                     if (preAuthenticate || wwwAuthenticate.Length > 0)
                     {
                         if (log) LogDebug("AuthScheme: Negotiate", LogCategoryInfo);
-                        string spn = _IFc();
+                        string spn = KerberosSpn();
                         // The SPN defaults to "HTTP/" plus the host, so "srv" gives "HTTP/srv".
                         if (spn == null || spn.Length == 0) spn = "HTTP/" + host;
                         if (useInternalKerberos || !CodecUtilities.IsNullOrEmpty(kerberos._SD()))
@@ -3321,7 +3321,7 @@ namespace Asn1Codec
                         }
                         else
                         {
-                            authorization = _VgC("Negotiate", username, password, spn, authChallenge);
+                            authorization = AuthToken("Negotiate", username, password, spn, authChallenge);
                             if (log) LogDebug(GetNegotiateLog(), LogCategoryInfo);
                         }
                         // Whether the token is Kerberos or NTLM inside Negotiate decides, in
@@ -3665,7 +3665,7 @@ namespace Asn1Codec
             reader.SetBuildTree(true);
             contentType = " application/soap+xml; charset=utf-8";
             IConnectionSettings settings = new IConnectionSettings(null, new object());
-            string spn = _IFc();
+            string spn = KerberosSpn();
             if (CodecUtilities.IsNullOrEmpty(spn)) spn = "HTTP/" + host;
             settings._kgb(spn);
             if (!CodecUtilities.IsNullOrEmpty(kerberosKdc)) settings._lgC(kerberosKdc);

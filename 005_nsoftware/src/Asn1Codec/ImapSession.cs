@@ -749,8 +749,8 @@ namespace Asn1Codec {
 							OpenLocalFile(0L);
 						}
 					} catch (MailException e) {
-						_5(e);
-						_lbA(e);
+						KeepError(e);
+						ReportInboundError(e);
 					}
 					DoActionInternal(ActionFetchMimeHeaders, localFileA);
 				}
@@ -772,8 +772,8 @@ namespace Asn1Codec {
 							OpenLocalFile(0L);
 						}
 					} catch (MailException e) {
-						_5(e);
-						_lbA(e);
+						KeepError(e);
+						ReportInboundError(e);
 					}
 					if (!fetchTextAndHeaders) {
 						BeginAction(ActionFetchHeaders);
@@ -2170,7 +2170,7 @@ namespace Asn1Codec {
 					try {
 						WriteChunk(CodecUtilities.EncodeWithCharset(lines[i], TextEncoder._d4()), EmptyBytes.CrLfBytes);
 					} catch (MailException e) {
-						_5(e); _lbA(e);
+						KeepError(e); ReportInboundError(e);
 					}
 					streamed += lines[i].Length + 2;
 					OnTransfer(1, streamed, lines[i] + CrLfText);
@@ -2200,7 +2200,7 @@ namespace Asn1Codec {
 				try {
 					WriteChunk(EmptyBytes.NoBytes, EmptyBytes.CrLfBytes);
 				} catch (MailException e) {
-					_5(e); _lbA(e);
+					KeepError(e); ReportInboundError(e);
 				}
 				streamed += 2;
 				OnTransfer(1, streamed, CrLfText);
@@ -2267,8 +2267,8 @@ namespace Asn1Codec {
 				}
 			}
 			catch (MailException e) {
-				_lbA(e);
-				_5(e);
+				ReportInboundError(e);
+				KeepError(e);
 				return;
 			}
 			if (bts == null) {
@@ -2285,8 +2285,8 @@ namespace Asn1Codec {
 				try {
 					WriteChunk(bts, EmptyBytes.NoBytes);
 				} catch (MailException e) {
-					_5(e);
-					_lbA(e);
+					KeepError(e);
+					ReportInboundError(e);
 				}
 			}
 			else {
@@ -2356,8 +2356,8 @@ namespace Asn1Codec {
 						OpenLocalFile(0L);
 					}
 				} catch (MailException e) {
-					_5(e);
-					_lbA(e);
+					KeepError(e);
+					ReportInboundError(e);
 				}
 			}
 			ProgressTrackers[1]._lac = n;
@@ -2845,10 +2845,10 @@ namespace Asn1Codec {
 							}
 							case AuthNtlm: {
 								RunCommand("AUTHENTICATE NTLM");
-								SendAuthLine(_VgC("NTLM", userName, password, GetRemoteHost(), ""), false);
+								SendAuthLine(AuthToken("NTLM", userName, password, GetRemoteHost(), ""), false);
 								// The second NTLM line answers the server challenge, which is the
 								// text after the first space of the continuation.
-								SendAuthLine(_VgC("NTLM", userName, password, GetRemoteHost(), CodecUtilities.SubstringFrom(ResponseText, ResponseText.IndexOf(" ", System.StringComparison.Ordinal))), true);
+								SendAuthLine(AuthToken("NTLM", userName, password, GetRemoteHost(), CodecUtilities.SubstringFrom(ResponseText, ResponseText.IndexOf(" ", System.StringComparison.Ordinal))), true);
 								break;
 							}
 							case AuthPlain:
@@ -2891,12 +2891,12 @@ namespace Asn1Codec {
 							}
 							case AuthKerberos: {
 								RunCommand("AUTHENTICATE GSSAPI");
-								string sUserA = _IFc();
+								string sUserA = KerberosSpn();
 								if (sUserA == null || sUserA.Length == 0) {
 									sUserA = "IMAP4/" + GetRemoteHost();
 								}
-								SendAuthLine(_VgC("Kerberos", userName, password, sUserA, ""), false);
-								SendAuthLine(_4Xc(CodecUtilities.SubstringFrom(ResponseText, ResponseText.IndexOf(" ", System.StringComparison.Ordinal) + 1), userName), true);
+								SendAuthLine(AuthToken("Kerberos", userName, password, sUserA, ""), false);
+								SendAuthLine(SecurityLayerResponse(CodecUtilities.SubstringFrom(ResponseText, ResponseText.IndexOf(" ", System.StringComparison.Ordinal) + 1), userName), true);
 								break;
 							}
 						}
@@ -2954,7 +2954,7 @@ namespace Asn1Codec {
 						string cmd = "";
 						string extra = searchCriteria;
 						if (sortCriteria.Length > 0) {
-							string cs4 = _7xB();
+							string cs4 = CurrentCharset();
 							if (cs4.Length == 0) {
 								cs4 = "UTF-8";
 							}
@@ -3276,7 +3276,7 @@ namespace Asn1Codec {
 								//don't care
 							}
 						}
-						_ne();
+						ThrowKeptError();
 					}
 
 					// Text and part fetches close any local file once the action ends, including
@@ -3356,7 +3356,7 @@ namespace Asn1Codec {
 				// Parentheses are added only where missing. The sort covers the current
 				// MessageSet, or the search criteria, or ALL.
 				string searcher = (GetSortCriteria().StartsWith("(", System.StringComparison.Ordinal) ? "" : "(") + sortCriteria + (GetSortCriteria().EndsWith(")", System.StringComparison.Ordinal) ? "" : ")");
-				string cs6 = _7xB().Length > 0 ? _7xB() : "UTF-8";
+				string cs6 = CurrentCharset().Length > 0 ? CurrentCharset() : "UTF-8";
 				string extra3 = GetMessageSet().Length > 0 ? messageSet : (searchCriteria.Length > 0 ? searchCriteria : "ALL");
 				subAction = SubActionSort;
 				RunCommand((useUids ? "UID SORT" : "SORT"), searcher + " " + cs6 + " " + extra3);
@@ -3434,7 +3434,7 @@ namespace Asn1Codec {
 				if (ResponseText.StartsWith(idleTag + " ", System.StringComparison.Ordinal)) {
 					OnMessage(1, ResponseText);
 					if (!ResponseText.StartsWith(idleTag + " OK ", System.StringComparison.Ordinal)) {
-						_5(new MailException(ProtocolErrorCode, "IMAP protocol error. " + ResponseText + "."));
+						KeepError(new MailException(ProtocolErrorCode, "IMAP protocol error. " + ResponseText + "."));
 					}
 					idleTag = "";
 					currentAction = 0;
@@ -3594,7 +3594,7 @@ namespace Asn1Codec {
 		{
 			// The labels are stored through AddMessageFlags with the store item swapped to
 			// X-GM-LABELS. The finally block restores it so later flag stores use FLAGS again.
-			if (_0X(gmailMessageLabelsA) == 0)
+			if (TextLength(gmailMessageLabelsA) == 0)
 				throw new MailException(EmptyLabelsError, "Labels should not be empty.");
 
 			gmailMessageLabels = gmailMessageLabelsA;

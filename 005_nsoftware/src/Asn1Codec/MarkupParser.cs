@@ -92,7 +92,7 @@ namespace Asn1Codec {
 			// "xml" is checked before "json", so a content type containing both is parsed as XML.
 			if (GetResponseContentType().IndexOf("xml", StringComparison.Ordinal) >= 0) { ParseXml(); }
 			else if (GetResponseContentType().IndexOf("json", StringComparison.Ordinal) >= 0) { ParseJson(); }
-			else OnCharacters(CodecUtilities.DecodeBytesCharsetChecked(GetTransferredData(), _7xB()));
+			else OnCharacters(CodecUtilities.DecodeBytesCharsetChecked(GetTransferredData(), CurrentCharset()));
 		} catch (MailException parseError) {
 			if (requestError == null) {
 				throw parseError; } }

@@ -499,7 +499,7 @@ namespace Asn1Codec
 				finally
 				{
 					// Cleanup runs even if the build or the send fails. The next Send rebuilds,
-					// and the temporary file is deleted. A failed delete is reported through _lbA
+					// and the temporary file is deleted. A failed delete is reported through ReportInboundError
 					// rather than thrown.
 					messageBuilt = false;
 					if(tempFileHandle != null)
@@ -510,7 +510,7 @@ namespace Asn1Codec
 						}
 						catch(Exception)
 						{
-							_lbA(new MailException(ErrorWrite, "Could not delete temporary file \"" + tempFileHandle._K7B() + "\"."));
+							ReportInboundError(new MailException(ErrorWrite, "Could not delete temporary file \"" + tempFileHandle._K7B() + "\"."));
 						}
 
 						tempFileHandle = null;
@@ -521,7 +521,7 @@ namespace Asn1Codec
 					{
 						currentAction = ActionNone;
 						RestorePreviousThread();
-						_ne();
+						ThrowKeptError();
 					}
 				}
 
@@ -758,7 +758,7 @@ namespace Asn1Codec
 
 
 			htmlReader.ResetState();
-			htmlReader._3hC(_7xB());
+			htmlReader._3hC(CurrentCharset());
 
 			char[] buffer = new char[4096];
 			int count;

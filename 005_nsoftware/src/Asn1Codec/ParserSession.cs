@@ -186,7 +186,7 @@ namespace Asn1Codec
 			try
 			{
 				stream = new FileReadStream(fileName);
-				byte[] chunk = new byte[BufferSize];
+				byte[] chunk = new byte[DefaultBufferLength];
 				int read = 0;
 				while ((read = stream.Read(chunk, 0, chunk.Length)) > 0)
 				{

@@ -8,15 +8,15 @@ namespace Asn1Codec
 	/// </summary>
 	internal abstract class PlatformInfo
 	{
-		internal static readonly byte[] _j4c = new byte[0];
-		internal static readonly byte[] EmptyArray = _j4c;
-		internal static readonly byte[] EmptyByteArray = _j4c;
-		internal static readonly byte[] EmptyBytes = _j4c;
-		internal static readonly byte[] DefaultPayload = _j4c;
+		internal static readonly byte[] NoBytes = new byte[0];
+		internal static readonly byte[] EmptyArray = NoBytes;
+		internal static readonly byte[] EmptyByteArray = NoBytes;
+		internal static readonly byte[] EmptyBytes = NoBytes;
+		internal static readonly byte[] DefaultPayload = NoBytes;
 		internal const string DefaultText = "";
-		internal const string _JtC = "\r\n";
-		internal static readonly byte[] _XEc = new byte[] { 13, 10 };
-		internal static readonly byte[] CrLfBytes = _XEc;
+		internal const string CrLf = "\r\n";
+		internal static readonly byte[] LineBreakBytes = new byte[] { 13, 10 };
+		internal static readonly byte[] CrLfBytes = LineBreakBytes;
 		internal static readonly byte[] SpaceBytes = new byte[] { 32 };
 		internal static readonly byte[] TabBytes = new byte[] { 9 };
 
@@ -28,7 +28,7 @@ namespace Asn1Codec
 			return Environment.OSVersion.Version.Major;
 		}
 
-		internal static int _zxA()
+		internal static int OsMajorVersion()
 		{
 			return GetOsMajorVersion();
 		}

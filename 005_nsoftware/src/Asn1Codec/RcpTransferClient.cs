@@ -183,17 +183,17 @@ namespace Asn1Codec
 				ConnectInternal(false);
 				break; }
 					} 
-			catch (MailException ex) { _5(ex); }
+			catch (MailException ex) { KeepError(ex); }
 			finally {
 				// A status message left over after the action is reported as a protocol error even
 				// when the transfer itself succeeded.
 				if (statusMessage.Length > 0) {
-					_5(new MailException(ProtocolErrorCode, "RCP protocol error. "+ statusMessage + ".")); }
+					KeepError(new MailException(ProtocolErrorCode, "RCP protocol error. "+ statusMessage + ".")); }
 				lock (LockObject) {	/* Close file, reset state. */
 					if (localFile != null) {
 						try { localFile.Close(); }
 						catch (IOException) { 
-							_5(new MailException(ErrorWrite, "Cannot write to local file.")); } }
+							KeepError(new MailException(ErrorWrite, "Cannot write to local file.")); } }
 					// The pending error is read before disconnecting and rethrown only after the
 					// state is back to idle, so a failure never leaves the client busy.
 					MailException pending = BackgroundError;
@@ -225,7 +225,7 @@ namespace Asn1Codec
 				Array.Copy(data, chunk, chunk.Length); }
 			localFile.WriteAll(chunk); }
 		catch (IOException) {
-			_5(new MailException(ErrorWrite, "Cannot write to file."));
+			KeepError(new MailException(ErrorWrite, "Cannot write to file."));
 			try { DisconnectInternal(false, false); }
 			catch (MailException) { } return; }
 		bytesRemaining -= data.Length;

@@ -13,15 +13,15 @@ namespace Asn1Codec
 		/// <summary>
 		/// These byte fields start out sharing one PlatformInfo instance.
 		/// </summary>
-		public byte[]	EmptyBytes		= PlatformInfo._j4c;
+		public byte[]	EmptyBytes		= PlatformInfo.NoBytes;
 
 		public ObjectList		Names		= new ObjectList();
 		public ObjectList		Aliases		= new ObjectList();
 
 		public int		Mode;
-		public byte[]	Header		= PlatformInfo._j4c;
+		public byte[]	Header		= PlatformInfo.NoBytes;
 		public long		Timeout;
-		public byte[]	Footer		= PlatformInfo._j4c;
+		public byte[]	Footer		= PlatformInfo.NoBytes;
 		public long		MaxSize;
 		public long		Limit;
 		public long		Threshold;

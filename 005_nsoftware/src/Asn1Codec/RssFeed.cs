@@ -628,7 +628,7 @@ namespace Asn1Codec {
 			// The whole file is read into memory in BufferSize chunks before parsing begins.
 			try {
 				input = StreamAdapter.Create(new BufferedReadStream(StreamAdapter.Unwrap(new FileReadStream(inFile))));
-				byte[] chunk = new byte[BufferSize];
+				byte[] chunk = new byte[DefaultBufferLength];
 				int read = 0;
 				while ((read = input.Read(chunk, 0, chunk.Length)) > 0) {
 					buffer.Write(chunk, 0, read);

@@ -298,7 +298,7 @@ namespace Asn1Codec{
 				}
 			} finally {
 				Quit();
-				_ne();
+				ThrowKeptError();
 			}
 			
 		}
@@ -339,7 +339,7 @@ namespace Asn1Codec{
 				int read = 0;
 				OnProgress(0);
 				while ((read = reader._aQA(buffer, 0, buffer.Length)) > 0) {
-					_jCb(buffer, 0, read, 2);
+					SendFrame(buffer, 0, read, 2);
 				}
 				OnFinished(0);
 				// After the data, reading one reply picks up the server's answer to the final "."
@@ -713,7 +713,7 @@ namespace Asn1Codec{
 						// is set (0 To, 1 Cc, 2 Bcc); otherwise the error is reported and the rest
 						// go on.
 						if((recipient.GetKind() == 0 && ! stopOnToErrors) || (recipient.GetKind() == 1 && ! stopOnCcErrors) || (recipient.GetKind() == 2 && ! stopOnBccErrors)) {
-							_lbA(ex);
+							ReportInboundError(ex);
 						} else {
 							throw ex;
 						}
@@ -871,18 +871,18 @@ namespace Asn1Codec{
 							break;
 						}
 						case 2: {
-							SendCommand("AUTH NTLM " + _VgC("NTLM",userName,password,GetRemoteHost(),"")); // The first response gets the challenge.
+							SendCommand("AUTH NTLM " + AuthToken("NTLM",userName,password,GetRemoteHost(),"")); // The first response gets the challenge.
 							// The second NTLM step passes the challenge starting at the space, so
 							// the text handed to _VgC keeps a leading space.
-							SendCommand(_VgC("NTLM",userName,password,GetRemoteHost(),CodecUtilities.SubstringFrom(ResponseText,ResponseText.IndexOf(" "))));
+							SendCommand(AuthToken("NTLM",userName,password,GetRemoteHost(),CodecUtilities.SubstringFrom(ResponseText,ResponseText.IndexOf(" "))));
 							break;
 						}
 						case 6: {
-							String servicePrincipal = _IFc();
+							String servicePrincipal = KerberosSpn();
 							if(servicePrincipal == null || servicePrincipal.Length == 0)
 								servicePrincipal = "SMTP/" + GetRemoteHost();
-							SendCommand("AUTH GSSAPI " + _VgC("Kerberos",userName,password,servicePrincipal,"")); // The first response gets the challenge.
-							SendCommand(_4Xc(CodecUtilities.SubstringFrom(ResponseText,ResponseText.IndexOf(" ")+1),userName));
+							SendCommand("AUTH GSSAPI " + AuthToken("Kerberos",userName,password,servicePrincipal,"")); // The first response gets the challenge.
+							SendCommand(SecurityLayerResponse(CodecUtilities.SubstringFrom(ResponseText,ResponseText.IndexOf(" ")+1),userName));
 							break;
 						}
 						case 7: {
@@ -1011,7 +1011,7 @@ namespace Asn1Codec{
 						currentAction = 0;
 					}
 				}
-				_ne();
+				ThrowKeptError();
 
 			}
 		}
@@ -1330,14 +1330,14 @@ namespace Asn1Codec{
 				OnMessage(2,"Connected.");
 				return;
 			}
-			_lbA(new MailException(ConnectionErrorCode, "Error communicating with server."));
+			ReportInboundError(new MailException(ConnectionErrorCode, "Error communicating with server."));
 		}
 		public override void RaiseDisconnected(int statusCode, string description) {
 			if(statusCode == 0) {
 				OnMessage(2,"Disconnected.");
 				return;
 			}
-			_lbA(new MailException(ConnectionErrorCode, "Error communicating with server."));
+			ReportInboundError(new MailException(ConnectionErrorCode, "Error communicating with server."));
 		}
 		public override void OnProgress(int direction) {
 			if(events !=null) {

@@ -311,7 +311,7 @@ using Support;
 
 							}
 
-							_ne();
+							ThrowKeptError();
 						}
 					}
 					finally {
@@ -390,7 +390,7 @@ using Support;
 				OnMessage(2, "Connected.");
 			}
 			else {
-				_lbA(new MailException(ConnectionErrorCode, "Error communicating with server."));
+				ReportInboundError(new MailException(ConnectionErrorCode, "Error communicating with server."));
 			}
 		}
 
@@ -399,7 +399,7 @@ using Support;
 				OnMessage(2, "Disconnected.");
 			}
 			else {
-				_lbA(new MailException(ConnectionErrorCode, "Error communicating with server."));
+				ReportInboundError(new MailException(ConnectionErrorCode, "Error communicating with server."));
 			}
 		}
 

@@ -614,7 +614,7 @@ using Support;
 			}
 			catch (MailException  error) {
 				SetPostData(EmptyBytes.NoBytes);
-				_5(error);
+				KeepError(error);
 				return;
 			}
 			finally {
@@ -627,7 +627,7 @@ using Support;
 							_SFb();
 						}
 
-						_ne();
+						ThrowKeptError();
 					}
 				}
 			}

@@ -60,9 +60,9 @@ namespace Asn1Codec {
 		private string magic = "";
 		private long explicitSize = -1L;
 		private long size = -1L;
-		private byte[] content = PlatformInfo._j4c;
+		private byte[] content = PlatformInfo.NoBytes;
 		private bool enabled = true;
-		private byte[] deviceNumbers = PlatformInfo._j4c;
+		private byte[] deviceNumbers = PlatformInfo.NoBytes;
 
 		public TarEntry(string e, string o) {
 			entryName = e;

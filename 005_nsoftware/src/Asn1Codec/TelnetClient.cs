@@ -309,7 +309,7 @@ namespace Asn1Codec
           {
             // Any other byte after IAC inside a subnegotiation is a protocol error; the rest of
             // this read is dropped.
-            this._lbA(new MailException( InvalidResponseError, "Invalid server response."));
+            this.ReportInboundError(new MailException( InvalidResponseError, "Invalid server response."));
             return;
           }
             break;

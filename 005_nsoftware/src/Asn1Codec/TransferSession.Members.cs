@@ -10,7 +10,7 @@ namespace Asn1Codec
 		/// <summary>
 		/// Keeps an error that happened while data came in, to be thrown when the action ends.
 		/// </summary>
-		protected internal void _5(MailException error)
+		protected internal void KeepError(MailException error)
 		{
 			SetPendingError(error);
 		}
@@ -18,7 +18,7 @@ namespace Asn1Codec
 		/// <summary>
 		/// Reports an error that happened while data came in.
 		/// </summary>
-		protected internal void _lbA(MailException error)
+		protected internal void ReportInboundError(MailException error)
 		{
 			ReportError(error);
 		}
@@ -26,27 +26,27 @@ namespace Asn1Codec
 		/// <summary>
 		/// Throws the kept error, if any, at the end of an action.
 		/// </summary>
-		protected internal void _ne()
+		protected internal void ThrowKeptError()
 		{
 			ThrowPendingError();
 		}
 
-		protected internal string _7xB()
+		protected internal string CurrentCharset()
 		{
 			return GetCharset();
 		}
 
-		protected internal string _8hc()
+		protected internal string NegotiatedAlpn()
 		{
 			return GetNegotiatedAlpn();
 		}
 
-		protected internal void _awA(string value)
+		protected internal void StoreNegotiatedAlpn(string value)
 		{
 			SetNegotiatedAlpn(value);
 		}
 
-		protected internal string _IFc()
+		protected internal string KerberosSpn()
 		{
 			return GetKerberosSpn();
 		}
@@ -56,7 +56,7 @@ namespace Asn1Codec
 			return GetKerberosSpn();
 		}
 
-		protected internal string _VgC(string scheme, string user, string password, string host, string challenge)
+		protected internal string AuthToken(string scheme, string user, string password, string host, string challenge)
 		{
 			return GetAuthToken(scheme, user, password, host, challenge);
 		}
@@ -66,7 +66,7 @@ namespace Asn1Codec
 			return GetAuthToken(scheme, user, password, host, challenge);
 		}
 
-		protected internal string _4Xc(string challenge, string user)
+		protected internal string SecurityLayerResponse(string challenge, string user)
 		{
 			return BuildSecurityLayerResponse(challenge, user);
 		}
@@ -99,7 +99,7 @@ namespace Asn1Codec
 			get { return PendingError; }
 		}
 
-		protected internal bool _nPA()
+		protected internal bool UsesInternalProvider()
 		{
 			return IsInternalProvider();
 		}
@@ -107,17 +107,17 @@ namespace Asn1Codec
 		/// <summary>
 		/// The domain of the NTLM and Negotiate credentials.
 		/// </summary>
-		protected internal string _tqB
+		protected internal string CredentialDomain
 		{
 			get { return domain; }
 		}
 
-		protected internal int _u6B
+		protected internal int DefaultBufferLength
 		{
 			get { return DefaultBufferSize; }
 		}
 
-		protected internal int _i7
+		protected internal int OptionFlags
 		{
 			get { return optionFlags; }
 			set { optionFlags = value; }
@@ -126,7 +126,7 @@ namespace Asn1Codec
 		/// <summary>
 		/// Waits until the server has closed the connection.
 		/// </summary>
-		protected internal void _vVA()
+		protected internal void WaitForServerClose()
 		{
 			while (IsConnected2() || IsDisconnecting())
 			{
@@ -134,7 +134,7 @@ namespace Asn1Codec
 			}
 		}
 
-		protected internal void _jCb(byte[] data, int offset, int count, int frameType)
+		protected internal void SendFrame(byte[] data, int offset, int count, int frameType)
 		{
 			SendData(data, offset, count, frameType);
 		}
@@ -147,7 +147,7 @@ namespace Asn1Codec
 		/// <summary>
 		/// The length of a text, 0 for null.
 		/// </summary>
-		protected internal static int _0X(string text)
+		protected internal static int TextLength(string text)
 		{
 			return text == null ? 0 : text.Length;
 		}

@@ -7,7 +7,7 @@ using Support;
 using Asn1Codec;
 namespace Asn1Codec {
    internal class WindowsCertificateStore : EmptyBytes, IProtocolSession, IDisposable {
-      internal const int _ty = NotImplementedCode;
+      internal const int ErrorNotImplemented = NotImplementedCode;
       private EnvelopeOptions certificateInfo = null;
       private X509Store store = null;
       private String subjectName = "";
@@ -20,7 +20,7 @@ namespace Asn1Codec {
          // Only Windows has these certificate stores, so construction fails on any other platform
          // before any store is touched.
          if (!EmptyBytes.IsWindows()) {
-            throw new MailException(_ty, "Windows certificate store is not supported in Linux or Mac");
+            throw new MailException(ErrorNotImplemented, "Windows certificate store is not supported in Linux or Mac");
          }
       }
       
@@ -479,11 +479,11 @@ namespace Asn1Codec {
       }
 
       public IntPtr GetHandle() {
-         throw new MailException(_ty, "Functionality not available");
+         throw new MailException(ErrorNotImplemented, "Functionality not available");
       }
       
       public void SetTimeout(IntPtr handle) {
-         throw new MailException(_ty, "Functionality not available");
+         throw new MailException(ErrorNotImplemented, "Functionality not available");
       }
       
       public int GetCount() {
