@@ -14,7 +14,7 @@ namespace Asn1Codec {
 	/// </summary>
 	internal abstract class ArchiveComponent3 : ScriptedSession {
 		protected internal static  int BufferSize = 4096;
-		protected internal static char PathSeparator = FilePath._f5B;
+		protected internal static char PathSeparator = FilePath.SeparatorChar;
 		protected internal static bool IsSlashSeparator = '/' == ArchiveComponent3.PathSeparator;
 		protected internal const int StateReady = 0;
 		protected internal const int StateOpened = 1;
@@ -83,12 +83,12 @@ namespace Asn1Codec {
 		protected internal int BuildAttributeFlags(FilePath e, bool o, bool @as) {
 			int result = 0;
 			if (!@as) {
-				o = e._IoA();
+				o = e.IsFolder();
 			}
 			if (o) {
 				result |= 16;
 			}
-			System.IO.FileAttributes fileAttributes = new System.IO.FileInfo(e._O5()).Attributes;
+			System.IO.FileAttributes fileAttributes = new System.IO.FileInfo(e.CanonicalPath()).Attributes;
 			if ((fileAttributes & System.IO.FileAttributes.Hidden) == System.IO.FileAttributes.Hidden) {
 				result |= 2;
 			}
@@ -107,7 +107,7 @@ namespace Asn1Codec {
 		protected internal void SetFileAttributes(FilePath e, int o) {
 			// The int is cast straight to FileAttributes, so callers must pass values that line up
 			// with that enumeration.
-			new System.IO.FileInfo(e._O5()).Attributes = (System.IO.FileAttributes)o;
+			new System.IO.FileInfo(e.CanonicalPath()).Attributes = (System.IO.FileAttributes)o;
 		}
 
 		public bool IsWritingToFile() {
@@ -275,7 +275,7 @@ namespace Asn1Codec {
 			bool result = false;
 			string value = e[0];
 			FilePath transient = new FilePath(e[0]);
-			if (!transient._XxC()) {
+			if (!transient.FileExists()) {
 				result = true;
 			} else {
 				bool[] array = new bool[1];
@@ -286,14 +286,14 @@ namespace Asn1Codec {
 			}
 			transient = new FilePath(e[0]);
 			// Existence is checked again on the possibly renamed path before read-only handling.
-			if (transient._XxC() && result) {
+			if (transient.FileExists() && result) {
 				System.IO.FileInfo fileInfo = new System.IO.FileInfo(e[0]);
 				if ((fileInfo.Attributes & System.IO.FileAttributes.ReadOnly) == System.IO.FileAttributes.ReadOnly) {
 					if (OverwriteReadOnlyFiles) {
 						// The read-only bit is cleared before the file is removed, since removal
 						// could otherwise fail.
 						fileInfo.Attributes &= ~System.IO.FileAttributes.ReadOnly;
-						transient._9h();
+						transient.Remove();
 					} else {
 						result = false;
 						ReportError("File " + e[0] + " exists and is readonly.", 112, o, e[0]);
@@ -348,7 +348,7 @@ namespace Asn1Codec {
 			string text = GetDirectoryName(e);
 			if (text != null && text.Length != 0) {
 				FilePath transient = new FilePath(text);
-				if (!transient._XxC() && !TryCreateDirectories(text)) {
+				if (!transient.FileExists() && !TryCreateDirectories(text)) {
 					ThrowError(113, "Failed to create necessary directories.");
 				}
 			}
@@ -356,7 +356,7 @@ namespace Asn1Codec {
 
 		private bool TryCreateDirectories(string e) {
 			try {
-				System.IO.Directory.CreateDirectory(System.IO.Path.GetFullPath(new FilePath(e)._O5()));
+				System.IO.Directory.CreateDirectory(System.IO.Path.GetFullPath(new FilePath(e).CanonicalPath()));
 			} catch (Exception) {
 				return false;
 			}
@@ -373,7 +373,7 @@ namespace Asn1Codec {
 			if (!e.Equals("") && WriteToFile) {
 				// Paths are compared after FilePath normalization so the archive being read cannot
 				// be its own output.
-				if (!ArchivePath.Equals("") && new FilePath(e)._O5().Equals(new FilePath(ArchivePath)._O5())) {
+				if (!ArchivePath.Equals("") && new FilePath(e).CanonicalPath().Equals(new FilePath(ArchivePath).CanonicalPath())) {
 					throw new System.IO.IOException("Archive may not be overwritten when decompressing.");
 				}
 				string[] array = new string[1];
@@ -467,14 +467,14 @@ namespace Asn1Codec {
 				// failures are ignored.
 				if (Aborted && DeleteOnAbort) {
 					try {
-						new FilePath(e)._9h();
+						new FilePath(e).Remove();
 					} catch (Exception) {
 					}
 				} else if (PreserveModifiedTime) {
 					try {
 						// The third argument is applied as the modified time; failure is reported,
 						// and the error callback may let it pass.
-						if (!new FilePath(e)._f4(by)) {
+						if (!new FilePath(e).SetModified(by)) {
 							ReportError("Unable to set file date.", 128, ce, e);
 						}
 					} catch (Exception) {

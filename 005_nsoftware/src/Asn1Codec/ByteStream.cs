@@ -39,12 +39,12 @@ namespace Asn1Codec
 		/// <summary>
 		/// The input of the streaming members.
 		/// </summary>
-		public StreamAdapter _NiB;
+		public StreamAdapter Input;
 
 		/// <summary>
 		/// The output of the streaming members.
 		/// </summary>
-		public StreamAdapter _OW;
+		public StreamAdapter Output;
 
 		private int format = FormatBase64;
 		private byte[] decodedData = new byte[0];
@@ -67,7 +67,7 @@ namespace Asn1Codec
 
 		// Format, flags and data.
 
-		public void _Imb(int value)
+		public void UseFormat(int value)
 		{
 			format = value;
 		}
@@ -228,7 +228,7 @@ namespace Asn1Codec
 			encodedData = Copy(data);
 		}
 
-		public byte[] _K4c()
+		public byte[] EncodedBytes()
 		{
 			return encodedData;
 		}
@@ -274,7 +274,7 @@ namespace Asn1Codec
 
 		// Operations: 1 decodes, 2 encodes.
 
-		public void _sFA(int action)
+		public void PerformAction(int action)
 		{
 			if (action == 1)
 			{
@@ -288,17 +288,17 @@ namespace Asn1Codec
 
 		public void Transform(int action)
 		{
-			_sFA(action);
+			PerformAction(action);
 		}
 
 		public void Process(int action)
 		{
-			_sFA(action);
+			PerformAction(action);
 		}
 
 		public void SetAction(int action)
 		{
-			_sFA(action);
+			PerformAction(action);
 		}
 
 		public void _TQA()
@@ -395,7 +395,7 @@ namespace Asn1Codec
 			MemoryStream all = new MemoryStream();
 			byte[] buffer = new byte[65536];
 			int count;
-			while ((count = _NiB.Read(buffer, 0, buffer.Length)) > 0)
+			while ((count = Input.Read(buffer, 0, buffer.Length)) > 0)
 			{
 				all.Write(buffer, 0, count);
 			}
@@ -404,7 +404,7 @@ namespace Asn1Codec
 
 		private void WriteOutput(byte[] data)
 		{
-			_OW.Write(data, 0, data.Length);
+			Output.Write(data, 0, data.Length);
 		}
 
 		/// <summary>

@@ -384,7 +384,7 @@ namespace Asn1Codec
 			if (by > 0)
 			{
 				obj._77c();
-				obj._35B(by, '0');
+				obj.AppendRepeated(by, '0');
 				obj._H4B((int)i);
 			}
 			else if (by < 0)

@@ -212,7 +212,7 @@ namespace Asn1Codec {
 						// is true.
 						this.closeInput = this.closeInputStream;
 					}
-					TextReader tr = SystemUtil.CreateTextReaderWithEncoding(this.inputStream, TextEncoder._d4());
+					TextReader tr = SystemUtil.CreateTextReaderWithEncoding(this.inputStream, TextEncoder.EncodingName());
 					// The text is fed to the reader in chunks of up to 131072 chars, so one
 					// document may arrive in several calls.
 					char[] buffer = new char[131072];
@@ -547,7 +547,7 @@ namespace Asn1Codec {
 					FilePath outputFile = new FilePath(outputFileName);
 					// Checked only when OutputFileName is non-empty; an existing file is then kept
 					// unless Overwrite is true.
-					if (!this.overwrite && outputFile._XxC()) {
+					if (!this.overwrite && outputFile.FileExists()) {
 						throw new MailException(ErrorWrite, "OutputFile already exists and Overwrite is False.");
 					}
 				}

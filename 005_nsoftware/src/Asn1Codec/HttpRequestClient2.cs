@@ -298,7 +298,7 @@ namespace Asn1Codec
 
             // The URL encoder is set up to escape '&'. A reset replaces it.
             urlEncoder = new ByteStream(null, LockObject);
-            urlEncoder._Imb(3);
+            urlEncoder.UseFormat(3);
             urlEncoder._FA('&', true);
 
             // The HTTP/2 connection object is kept across resets, and only its state is cleared
@@ -1051,14 +1051,14 @@ namespace Asn1Codec
             }
             // requestBytes is replaced with the text form of what HTTP/2 actually sends, so
             // SentHeaders shows the pseudo-headers as well.
-            requestBytes = TextEncoder._QLA(sentHeaders);
+            requestBytes = TextEncoder.ToBytes(sentHeaders);
 
             return ret;
         }
 
         protected internal byte[] EncodeRequest(string method)
         {
-            return TextEncoder._QLA(BuildRequestHeaders(method));
+            return TextEncoder.ToBytes(BuildRequestHeaders(method));
         }
 
         protected internal virtual void OnBuildHeaders(Support.TextBuilder sb) {}
@@ -1184,7 +1184,7 @@ namespace Asn1Codec
                     {
                         try
                         {
-                            postDataStream = Support.FilePath._tNb(FileName, FileMode.Open, FileAccess.Read, FileShare.Read);
+                            postDataStream = Support.FilePath.OpenStream(FileName, FileMode.Open, FileAccess.Read, FileShare.Read);
                             uploadSource = "AttachedFile";
                             hasInputStream = true;
                         }
@@ -1192,11 +1192,11 @@ namespace Asn1Codec
                     }
 
                     BytesTransferred = 0;
-                    ProgressTrackers[DirectionUpload]._lac = 0;
+                    ProgressTrackers[DirectionUpload].Total = 0;
                     if (postData != null)
-                        ProgressTrackers[DirectionUpload]._lac += postData.Length;
+                        ProgressTrackers[DirectionUpload].Total += postData.Length;
                     if (postDataStream != null)
-                        ProgressTrackers[DirectionUpload]._lac += postDataStream.Length;
+                        ProgressTrackers[DirectionUpload].Total += postDataStream.Length;
 
                     if (postData != null)
                     {
@@ -1260,7 +1260,7 @@ namespace Asn1Codec
                             string hname = respHdr.Key;
                             foreach (string hval in respHdr.Value)
                             {
-                                transferredHeaders.PutBytes(CodecUtilities.EncodeWithCharset(hname + ": " + hval + CrLfText, TextEncoder._d4()));
+                                transferredHeaders.PutBytes(CodecUtilities.EncodeWithCharset(hname + ": " + hval + CrLfText, TextEncoder.EncodingName()));
                                 ProcessHeader(hname, hval);
                             }
                         }
@@ -1366,7 +1366,7 @@ namespace Asn1Codec
 
         protected internal void SendHttp1Request(string method, bool canUpload)
         {
-            ProgressTrackers[DirectionDownload]._lac = 0;
+            ProgressTrackers[DirectionDownload].Total = 0;
             statusLine = "";
             wwwAuthenticate = "";
             proxyAuthenticate = "";
@@ -1394,7 +1394,7 @@ namespace Asn1Codec
             }
 
             string headers = BuildRequestHeaders(method);
-            requestBytes = TextEncoder._QLA(headers);
+            requestBytes = TextEncoder.ToBytes(headers);
 
             LogData("Sending Headers", LogCategoryInfo);
             if (logLevel >= 3)
@@ -1426,7 +1426,7 @@ namespace Asn1Codec
                 if (contentLength > 0 || (useChunkedEncoding && headers.Contains(ChunkedHeader)))
                 {
                     LogDebug("Upload Size: " + contentLength, LogCategoryInfo);
-                    ProgressTrackers[DirectionUpload]._lac = contentLength;
+                    ProgressTrackers[DirectionUpload].Total = contentLength;
                     BytesTransferred = 0;
                     // Upload start and end events are not fired on the repeated request made for a
                     // redirect, unless AlwaysFireStartTransfer is set.
@@ -1566,7 +1566,7 @@ namespace Asn1Codec
                 if (hasBody)
                 {
                     LogDebug("Upload Size: " + contentLength, LogCategoryInfo);
-                    ProgressTrackers[DirectionUpload]._lac = contentLength;
+                    ProgressTrackers[DirectionUpload].Total = contentLength;
                     BytesTransferred = 0;
                     if (redirectLocation.Length == 0 || alwaysFireStartTransfer) OnProgress(DirectionUpload);
 
@@ -2045,7 +2045,7 @@ namespace Asn1Codec
                     // A bad length is recorded as an error and the connection is reset, because
                     // the body's end cannot be found.
                     remainingBytes = ParseLength(value.Trim(), 10);
-                    ProgressTrackers[DirectionDownload]._lac = remainingBytes;
+                    ProgressTrackers[DirectionDownload].Total = remainingBytes;
                     chunkState = TransferModeContentLength;
                 }
                 catch (MailException ex)
@@ -2513,7 +2513,7 @@ namespace Asn1Codec
             try
             {
                 Support.FilePath file = new Support.FilePath(FilePath);
-                return file._XxC() ? file._Ewb : 0L;
+                return file.FileExists() ? file.FileLength : 0L;
             }
             catch (Exception)
             {
@@ -3186,8 +3186,8 @@ namespace Asn1Codec
             // The password is replaced by the same number of 'x' characters, so "secret" is logged
             // as "xxxxxx" and its length stays visible.
             TextBuilder2 builder = new TextBuilder2();
-            builder._35B(text.Length, 'x');
-            return builder._ZDB();
+            builder.AppendRepeated(text.Length, 'x');
+            return builder.Result();
         }
 
         private void ComputeProxyAuthorization()
@@ -3697,11 +3697,11 @@ namespace Asn1Codec
             string messageId = CodecUtilities.NewGuidText();
             string contextId = CodecUtilities.NewGuidText();
             string envelope = "<s:Envelope xmlns:s=\"http://www.w3.org/2003/05/soap-envelope\" xmlns:a=\"http://www.w3.org/2005/08/addressing\">  <s:Header>    <a:Action s:mustUnderstand=\"1\">http://schemas.xmlsoap.org/ws/2005/02/trust/RST/Issue</a:Action>    <a:MessageID>urn:uuid:" + messageId + "</a:MessageID>    <a:ReplyTo>      <a:Address>http://www.w3.org/2005/08/addressing/anonymous</a:Address>    </a:ReplyTo>    <a:To s:mustUnderstand=\"1\">" + GetRequestUrl() + "</a:To>  </s:Header>  <s:Body>    <t:RequestSecurityToken Context=\"uuid-" + contextId + "-1\" xmlns:t=\"http://schemas.xmlsoap.org/ws/2005/02/trust\">      <t:TokenType>http://schemas.xmlsoap.org/ws/2005/02/sc/sct</t:TokenType>      <t:RequestType>http://schemas.xmlsoap.org/ws/2005/02/trust/Issue</t:RequestType>      <t:KeySize>256</t:KeySize>      <t:BinaryExchange ValueType=\"http://schemas.xmlsoap.org/ws/2005/02/trust/spnego\" EncodingType=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-soap-message-security-1.0#Base64Binary\">" + token + "</t:BinaryExchange>    </t:RequestSecurityToken>  </s:Body></s:Envelope>";
-            SetPostData(TextEncoder._QLA(envelope));
+            SetPostData(TextEncoder.ToBytes(envelope));
             // The token exchange runs as an ordinary POST through this same client, so it changes
             // the post data, content type and transferred data of the current session.
             ExecuteAction(ActionPost);
-            string reply = TextEncoder._3OB(GetTransferredData());
+            string reply = TextEncoder.ToText(GetTransferredData());
             reader.ProcessText(reply);
             reader.SelectXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/BinaryExchange");
             byte[] exchange = CodecUtilities.Base64ToBytes(reader.CurrentText());
@@ -3733,18 +3733,18 @@ namespace Asn1Codec
             string messageId = CodecUtilities.NewGuidText();
             string contextId = CodecUtilities.NewGuidText();
             string envelope = "<s:Envelope xmlns:s=\"http://www.w3.org/2003/05/soap-envelope\" xmlns:a=\"http://www.w3.org/2005/08/addressing\">  <s:Header>    <a:Action s:mustUnderstand=\"1\">http://schemas.xmlsoap.org/ws/2005/02/trust/RST/Issue</a:Action>    <a:MessageID>urn:uuid:" + messageId + "</a:MessageID>    <a:ReplyTo>      <a:Address>http://www.w3.org/2005/08/addressing/anonymous</a:Address>    </a:ReplyTo>    <a:To s:mustUnderstand=\"1\">" + GetRequestUrl() + "</a:To>  </s:Header>  <s:Body>    <t:RequestSecurityToken Context=\"uuid-" + contextId + "-1\" xmlns:t=\"http://schemas.xmlsoap.org/ws/2005/02/trust\">      <t:TokenType>http://schemas.xmlsoap.org/ws/2005/02/sc/sct</t:TokenType>      <t:RequestType>http://schemas.xmlsoap.org/ws/2005/02/trust/Issue</t:RequestType>      <t:KeySize>256</t:KeySize>      <t:BinaryExchange ValueType=\"http://schemas.xmlsoap.org/ws/2005/02/trust/spnego\" EncodingType=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-soap-message-security-1.0#Base64Binary\">" + token + "</t:BinaryExchange>    </t:RequestSecurityToken>  </s:Body></s:Envelope>";
-            SetPostData(TextEncoder._QLA(envelope));
+            SetPostData(TextEncoder.ToBytes(envelope));
             ExecuteAction(ActionPost);
-            string reply = TextEncoder._3OB(GetTransferredData());
+            string reply = TextEncoder.ToText(GetTransferredData());
             reader.ProcessText(reply);
             reader.SelectXPath("/Envelope/Body/RequestSecurityTokenResponse/BinaryExchange");
             byte[] challenge = CodecUtilities.Base64ToBytes(reader.CurrentText());
             string response = CodecUtilities.EncodeBase64ToString(ntlm.GetToken("NTLM", username, "", password, "", challenge, null));
             messageId = CodecUtilities.NewGuidText();
             string responseEnvelope = "<s:Envelope xmlns:s=\"http://www.w3.org/2003/05/soap-envelope\" xmlns:a=\"http://www.w3.org/2005/08/addressing\">  <s:Header>    <a:Action s:mustUnderstand=\"1\">http://schemas.xmlsoap.org/ws/2005/02/trust/RSTR/Issue</a:Action>    <a:MessageID>urn:uuid:" + messageId + "</a:MessageID>    <a:ReplyTo>      <a:Address>http://www.w3.org/2005/08/addressing/anonymous</a:Address>    </a:ReplyTo>    <a:To s:mustUnderstand=\"1\">" + GetRequestUrl() + "</a:To>  </s:Header>  <s:Body>    <t:RequestSecurityTokenResponse Context=\"uuid-" + contextId + "-1\" xmlns:t=\"http://schemas.xmlsoap.org/ws/2005/02/trust\"  xmlns:u=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-utility-1.0.xsd\">      <t:BinaryExchange ValueType=\"http://schemas.xmlsoap.org/ws/2005/02/trust/spnego\" EncodingType=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-soap-message-security-1.0#Base64Binary\">" + response + "</t:BinaryExchange>    </t:RequestSecurityTokenResponse>  </s:Body></s:Envelope>";
-            SetPostData(TextEncoder._QLA(responseEnvelope));
+            SetPostData(TextEncoder.ToBytes(responseEnvelope));
             ExecuteAction(ActionPost);
-            string finalReply = TextEncoder._3OB(GetTransferredData());
+            string finalReply = TextEncoder.ToText(GetTransferredData());
             reader.ResetState();
             reader.ProcessText(finalReply);
             bool[] secure = new bool[] { CodecUtilities.EqualsIgnoreCase(scheme, httpsScheme) };
@@ -4293,7 +4293,7 @@ namespace Asn1Codec
 
         public override void OnData(int e, long o, byte[] data)
         {
-            RaiseTransfer(e, o, ProgressTrackers[e]._mcA(o), data);
+            RaiseTransfer(e, o, ProgressTrackers[e].PercentOf(o), data);
         }
 
         public virtual void RaiseTransfer(int e, long o, int percent, byte[] data)

@@ -306,10 +306,10 @@ namespace Asn1Codec {
 		{
 			base.SetEncodingMode(e);
 			if (e == 0) {
-				TextEncoder._Kub(null);
+				TextEncoder.UseCharset(null);
 			}
 			else if (e == 1) {
-				TextEncoder._Kub("ISO-2022-JP");
+				TextEncoder.UseCharset("ISO-2022-JP");
 			}
 		}
 
@@ -733,7 +733,7 @@ namespace Asn1Codec {
 
 		public void SaveMessagePartToFile(string localFileA)
 		{
-			if (!overwriteFiles && FilePath.Length > 0 && new Support.FilePath(FilePath)._XxC()) {
+			if (!overwriteFiles && FilePath.Length > 0 && new Support.FilePath(FilePath).FileExists()) {
 				throw new MailException(FileExistsError, "LocalFile already exists and Overwrite is False.");
 			}
 			SetPartId(localFileA);
@@ -762,7 +762,7 @@ namespace Asn1Codec {
 		}
 
 		public void SaveMessageToFile() {
-			if (!overwriteFiles && FilePath.Length > 0 && new Support.FilePath(FilePath)._XxC()) {
+			if (!overwriteFiles && FilePath.Length > 0 && new Support.FilePath(FilePath).FileExists()) {
 				throw new MailException(FileExistsError, "LocalFile already exists and Overwrite is False.");
 			}
 			try {
@@ -1181,7 +1181,7 @@ namespace Asn1Codec {
 				if (messageTextCharset.Length > 0) {
 					return CodecUtilities.DecodeBytesCharsetChecked(messageText.ToBytes(), ResolveCharsetAlias(messageTextCharset));
 				}
-				return TextEncoder._3OB(messageText.ToBytes());
+				return TextEncoder.ToText(messageText.ToBytes());
 			} catch (System.Exception e) {
 				MailException imapex = new MailException(e);
 				OnStatus(imapex.ErrorCode(), imapex.GetDescription());
@@ -1192,7 +1192,7 @@ namespace Asn1Codec {
 		public void SetMessageDataText(string value)
 		{
 			string str = value != null ? value : "";
-			messageText.AddBytes(TextEncoder._QLA(str));
+			messageText.AddBytes(TextEncoder.ToBytes(str));
 			messageTextCharset = "";
 		}
 
@@ -1412,7 +1412,7 @@ namespace Asn1Codec {
 					// A CRLF is put back between the announcing line and the literal so that later
 					// parsing sees the literal as it was sent.
 					sb2.Add(CrLfText);
-					ProgressTrackers[1]._lac = n;
+					ProgressTrackers[1].Total = n;
 					if (n > 0) {
 						if (currentAction != ActionFetchInfo) {
 							OnProgress(1);
@@ -1528,8 +1528,8 @@ namespace Asn1Codec {
 		{
 			// A configured text encoding is used when one is set. Otherwise each byte is taken as
 			// one Latin-1 char.
-			if (TextEncoder._d4().Length > 0) {
-				return TextEncoder._Lbc(buffer, 0, buffer.Length);
+			if (TextEncoder.EncodingName().Length > 0) {
+				return TextEncoder.DecodeRange(buffer, 0, buffer.Length);
 			}
 			return CodecUtilities.DecodeLatin1Bytes(buffer);
 		}
@@ -1955,14 +1955,14 @@ namespace Asn1Codec {
 			if (CodecUtilities.IsNullOrEmpty(enc)) {
 				return enc;
 			}
-			byte[] bytes = CodecUtilities.EncodeWithCharset(enc, TextEncoder._d4());
+			byte[] bytes = CodecUtilities.EncodeWithCharset(enc, TextEncoder.EncodingName());
 			ByteBuffer dec = new ByteBuffer();
 			for (int i = 0; i < bytes.Length; i++) {
 				byte b = bytes[i];
 				// Any "%" with at least two more bytes after it becomes the byte from the next two
 				// hex digits. A "%" near the end is copied as is.
 				if (b == '%' && i + 2 < bytes.Length) {
-					dec.AddByte((byte)(CodecUtilities.ParseHexInt(TextEncoder._Lbc(bytes, i + 1, 2)) & 0xff));
+					dec.AddByte((byte)(CodecUtilities.ParseHexInt(TextEncoder.DecodeRange(bytes, i + 1, 2)) & 0xff));
 					i += 2;
 				}
 				else {
@@ -2161,14 +2161,14 @@ namespace Asn1Codec {
 			if (includeHeaders && HasTarget()) {
 				// The expected size is the text length plus 4, for the CRLF after each line and
 				// the blank-line separator.
-				ProgressTrackers[1]._lac = s.Length + 4;
+				ProgressTrackers[1].Total = s.Length + 4;
 				OnProgress(1);
 			}
 			string[] lines = CodecUtilities.SplitByChars(CodecUtilities.TrimTrailingNewlines(s), CrLfText);
 			for (int i = 0; i < lines.Length; i++) {
 				if (includeHeaders && HasTarget()) {
 					try {
-						WriteChunk(CodecUtilities.EncodeWithCharset(lines[i], TextEncoder._d4()), EmptyBytes.CrLfBytes);
+						WriteChunk(CodecUtilities.EncodeWithCharset(lines[i], TextEncoder.EncodingName()), EmptyBytes.CrLfBytes);
 					} catch (MailException e) {
 						KeepError(e); ReportInboundError(e);
 					}
@@ -2218,8 +2218,8 @@ namespace Asn1Codec {
 				return CodecUtilities.Base64ToBytes(val);
 			}
 			codec._1SB(false);
-			codec._PWc(TextEncoder._QLA(val));
-			codec._Imb(encoding);
+			codec._PWc(TextEncoder.ToBytes(val));
+			codec.UseFormat(encoding);
 			try {
 				codec._TQA();
 			} catch (MailException ) {
@@ -2272,7 +2272,7 @@ namespace Asn1Codec {
 				return;
 			}
 			if (bts == null) {
-				bts = TextEncoder._QLA(str);
+				bts = TextEncoder.ToBytes(str);
 			}
 			if (addCRLF) {
 				byte[] newBts = new byte[bts.Length + 2];
@@ -2360,7 +2360,7 @@ namespace Asn1Codec {
 					ReportInboundError(e);
 				}
 			}
-			ProgressTrackers[1]._lac = n;
+			ProgressTrackers[1].Total = n;
 			OnProgress(1);
 			// A full RFC822 fetch without IncludeHeaders has to drop the header block. It is
 			// parsed into headers and the body starts after the first blank line.
@@ -2486,7 +2486,7 @@ namespace Asn1Codec {
 			if (literal != null) {
 				// The literal count is in encoded bytes, not chars, because the server counts
 				// bytes.
-				int length = TextEncoder._QLA(literal).Length;
+				int length = TextEncoder.ToBytes(literal).Length;
 				os.Add(" {").AddNumber(length).Add("}");
 			}
 			string rsp = os.Result();
@@ -3371,7 +3371,7 @@ namespace Asn1Codec {
 				FtpCommand jfhd = (FtpCommand)headers.ObjectAt(i);
 				if (folded) {
 					// Folded output wraps each header at 72 columns.
-					hdr_val = hdr_val + TextEncoder._4Yc(jfhd.GetCommand() + ": ", jfhd.GetArgument(), 72) + CrLfText;
+					hdr_val = hdr_val + TextEncoder.FoldHeader(jfhd.GetCommand() + ": ", jfhd.GetArgument(), 72) + CrLfText;
 				}
 				else {
 					hdr_val = hdr_val + jfhd.GetCommand() + ": " + jfhd.GetArgument() + CrLfText;
@@ -3385,7 +3385,7 @@ namespace Asn1Codec {
 			str = NilToEmptyString(str);
 			if (str.Length > 0) {
 				if (decodeHeaders) {
-					return HeaderParser.UnfoldLines(TextEncoder._enA(str));
+					return HeaderParser.UnfoldLines(TextEncoder.DecodeHeaderText(str));
 				}
 				return str;
 			}
@@ -3559,7 +3559,7 @@ namespace Asn1Codec {
 
 		public virtual void OnTransfer(int d, int nb, string st) {
 			if (events != null) {
-				events.FireTransfer(d, nb, (ProgressTrackers[d])._mcA(nb), st);
+				events.FireTransfer(d, nb, (ProgressTrackers[d]).PercentOf(nb), st);
 			}
 		}
 

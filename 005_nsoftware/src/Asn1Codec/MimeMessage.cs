@@ -501,9 +501,9 @@ namespace Asn1Codec
                         try
                         {
                             string fileName;
-                            if (TextEncoder._Dwc().Length > 0)
+                            if (TextEncoder.CharsetName().Length > 0)
                             {
-                                fileName = CodecUtilities.DecodeBytesCharsetChecked(sourceData, TextEncoder._Dwc());
+                                fileName = CodecUtilities.DecodeBytesCharsetChecked(sourceData, TextEncoder.CharsetName());
                             }
                             else
                             {
@@ -538,14 +538,14 @@ namespace Asn1Codec
                 }
                 // The reader is limited to the part's body range in the source, so the decoders
                 // cannot read past the part.
-                codec._NiB = new LimitedStream(source, part.bodyStart, part.bodyLength, closeSource);
+                codec.Input = new LimitedStream(source, part.bodyStart, part.bodyLength, closeSource);
                 tempFile = null;
                 if (toFile)
                 {
                     try
                     {
-                        tempFile = Support.FilePath._wd(tempFilePath);
-                        codec._OW = Support.StreamAdapter.Adapt(new Support.BufferedReaderAdapter(Support.StreamAdapter.AsStream(new Support.FileSource(tempFile))));
+                        tempFile = Support.FilePath.Of(tempFilePath);
+                        codec.Output = Support.StreamAdapter.Adapt(new Support.BufferedReaderAdapter(Support.StreamAdapter.AsStream(new Support.FileSource(tempFile))));
                     }
                     catch (System.IO.IOException)
                     {
@@ -554,7 +554,7 @@ namespace Asn1Codec
                 }
                 else
                 {
-                    codec._OW = new Support.MemoryBuffer();
+                    codec.Output = new Support.MemoryBuffer();
                 }
                 try
                 {
@@ -576,9 +576,9 @@ namespace Asn1Codec
                                 // Parts with no supported transfer encoding are copied unchanged
                                 // in 64 KB blocks.
                                 byte[] buffer = new byte[65536];
-                                while ((count = (int)codec._NiB.Read(buffer)) > 0)
+                                while ((count = (int)codec.Input.Read(buffer)) > 0)
                                 {
-                                    codec._OW.WriteRange(buffer, 0, count);
+                                    codec.Output.WriteRange(buffer, 0, count);
                                 }
                                 break;
                             }
@@ -590,30 +590,30 @@ namespace Asn1Codec
                 }
                 if (toFile)
                 {
-                    part.SetSourceText(tempFile._0fc());
+                    part.SetSourceText(tempFile.AbsolutePath());
                 }
                 else
                 {
                     part.content =
-                    ((Support.MemoryBuffer)codec._OW).GetBytes();
+                    ((Support.MemoryBuffer)codec.Output).GetBytes();
                 }
             }
             finally
             {
                 // close open streams:
-                if (codec._NiB != null && ActionLoadFromStream != lastAction)
+                if (codec.Input != null && ActionLoadFromStream != lastAction)
                 {
                     try
                     {
-                        codec._NiB.Close();
+                        codec.Input.Close();
                     }
                     catch (System.IO.IOException) { }
                 }
-                if (codec._OW != null)
+                if (codec.Output != null)
                 {
                     try
                     {
-                        codec._OW.Close();
+                        codec.Output.Close();
                     }
                     catch (System.IO.IOException) { }
                 }
@@ -625,8 +625,8 @@ namespace Asn1Codec
                     }
                     catch (System.IO.IOException) { }
                 }
-                codec._NiB = null;
-                codec._OW = null;
+                codec.Input = null;
+                codec.Output = null;
             }
         }
         public string GetPartFileName(int index)
@@ -905,11 +905,11 @@ namespace Asn1Codec
                 {
                     // Folded headers wrap at 70 columns; int.MaxValue keeps each header on one
                     // line.
-                    builder.Add(TextEncoder._4Yc(name, header.GetArgument(), 70));
+                    builder.Add(TextEncoder.FoldHeader(name, header.GetArgument(), 70));
                 }
                 else
                 {
-                    builder.Add(TextEncoder._4Yc(name, header.GetArgument(), int.MaxValue));
+                    builder.Add(TextEncoder.FoldHeader(name, header.GetArgument(), int.MaxValue));
                 }
                 builder.Add(CrLfText);
             }
@@ -917,13 +917,13 @@ namespace Asn1Codec
         }
         private void ParseHeaders(MimePart part)
         {
-            string text = TextEncoder._3OB(headerBytes);
+            string text = TextEncoder.ToText(headerBytes);
             Support.ObjectList headers = new Support.ObjectList();
             HeaderParser.ParseHeaderList(headers, text);
             for (int i = 0; i < headers.Length(); i++)
             {
                 FtpCommand header = (FtpCommand)headers.ObjectAt(i);
-                header.SetArgument(TextEncoder._enA(header.GetArgument()));
+                header.SetArgument(TextEncoder.DecodeHeaderText(header.GetArgument()));
             }
             // A child part is reported with index parts count, because ParseHeaders runs
             // before AddPart. The root is reported as -1.
@@ -1001,10 +1001,10 @@ namespace Asn1Codec
                 // totalLength. WriteMessage starts totalLength at 1 so this division never divides
                 // by zero.
                 int share = (int)(length * 100 / totalLength);
-                codec._NiB = new ProgressStream(source,
+                codec.Input = new ProgressStream(source,
                 length, progressPosition, progressPosition + share, this,
                 LockObject);
-                codec._OW = target;
+                codec.Output = target;
                 progressPosition += share;
                 try
                 {
@@ -1020,10 +1020,10 @@ namespace Asn1Codec
                             {
                                 int count;
                                 byte[] buffer = new byte[20000];
-                                while ((count = (int)codec._NiB.Read(buffer
+                                while ((count = (int)codec.Input.Read(buffer
                                 )) > 0)
                                 {
-                                    codec._OW.WriteRange(
+                                    codec.Output.WriteRange(
                                                         buffer, 0, count);
                                 }
                                 break;
@@ -1039,16 +1039,16 @@ namespace Asn1Codec
             finally
             {
                 // close open streams:
-                if (codec._NiB != null)
+                if (codec.Input != null)
                 {
                     try
                     {
-                        codec._NiB.Close();
+                        codec.Input.Close();
                     }
                     catch (System.IO.IOException) { }
                 }
-                codec._NiB = null;
-                codec._OW = null;
+                codec.Input = null;
+                codec.Output = null;
             }
         }
 
@@ -1153,13 +1153,13 @@ namespace Asn1Codec
                         // in sourceData so that later part loads can reopen the same file.
                         sourceData = rootPart.content;
                         string fileName;
-                        if (TextEncoder._Dwc().Length > 0)
+                        if (TextEncoder.CharsetName().Length > 0)
                         {
                             // The root marker text becomes the preset header block; when it is
                             // empty, ParseMessage reads the headers from the source instead.
                             headerBytes = CodecUtilities.EncodeWithCharset(GetRootMarker(),
-                            TextEncoder._Dwc());
-                            fileName = CodecUtilities.DecodeBytesCharsetChecked(sourceData, TextEncoder._Dwc());
+                            TextEncoder.CharsetName());
+                            fileName = CodecUtilities.DecodeBytesCharsetChecked(sourceData, TextEncoder.CharsetName());
                         }
                         else
                         {
@@ -1172,14 +1172,14 @@ namespace Asn1Codec
                         ClearParts();
                         rootPart.content = sourceData;
                         ParseMessage(source, new
-                        Support.FilePath(fileName)._Ewb);
+                        Support.FilePath(fileName).FileLength);
                         break;
                     case 2:
                         sourceData = rootPart.content;
-                        if (TextEncoder._Dwc().Length > 0)
+                        if (TextEncoder.CharsetName().Length > 0)
                         {
                             headerBytes = CodecUtilities.EncodeWithCharset(GetRootMarker(),
-                            TextEncoder._Dwc());
+                            TextEncoder.CharsetName());
                         }
                         else
                         {
@@ -1192,10 +1192,10 @@ namespace Asn1Codec
                         break;
                     case ActionLoadFromStream:
                         sourceData = rootPart.content;
-                        if (TextEncoder._Dwc().Length > 0)
+                        if (TextEncoder.CharsetName().Length > 0)
                         {
                             headerBytes = CodecUtilities.EncodeWithCharset(GetRootMarker(),
-                            TextEncoder._Dwc());
+                            TextEncoder.CharsetName());
                         }
                         else
                         {

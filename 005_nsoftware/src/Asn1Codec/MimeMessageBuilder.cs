@@ -223,7 +223,7 @@ namespace Asn1Codec
 				{
 					// The temporary file handle is kept after the build so that DoAction can
 					// delete it once sending ends.
-					tempFileHandle = FilePath._wd(tempFilePath);
+					tempFileHandle = FilePath.Of(tempFilePath);
 					try
 					{
 						os = StreamAdapter.Adapt(new BufferedReaderAdapter(StreamAdapter.AsStream(new FileSource(tempFileHandle))));
@@ -275,12 +275,12 @@ namespace Asn1Codec
 						mimeout._tjA(_uK());
 						mimeout.SetContentType("multipart/alternative");
 
-						mimeout.WritePartData(0, TextEncoder._QLA(textBuffer.Result()));
+						mimeout.WritePartData(0, TextEncoder.ToBytes(textBuffer.Result()));
 						mimeout.SetPartContentType(0, "text/plain");
 						mimeout.SetPartEncoding(0, messageTextEncoding);
 
 
-						mimeout.WritePartData(1, TextEncoder._QLA(htmlBuffer.Result()));
+						mimeout.WritePartData(1, TextEncoder.ToBytes(htmlBuffer.Result()));
 						mimeout.SetPartEncoding(1, messageTextEncoding);
 						mimeout.SetPartContentType(1, "text/html");
 
@@ -313,7 +313,7 @@ namespace Asn1Codec
 
 							if(ShouldUseTempFile())
 							{
-								SetFileName(tempFileHandle._0fc());
+								SetFileName(tempFileHandle.AbsolutePath());
 							}
 						}
 					}
@@ -324,7 +324,7 @@ namespace Asn1Codec
 							outerMime.SetPartContentId(0, "charset=\"" + TextEncoder._HGb() + "\"");
 						}
 
-						outerMime.WritePartData(0, (textBuffer == null) ? EmptyBytes.NoBytes : TextEncoder._QLA(textBuffer.Result()));
+						outerMime.WritePartData(0, (textBuffer == null) ? EmptyBytes.NoBytes : TextEncoder.ToBytes(textBuffer.Result()));
 						outerMime.SetPartContentType(0, "text/plain");
 						outerMime.SetPartEncoding(0, messageTextEncoding);
 					}
@@ -442,7 +442,7 @@ namespace Asn1Codec
 
 						if(ShouldUseTempFile())
 						{
-							SetFileName(tempFileHandle._0fc());
+							SetFileName(tempFileHandle.AbsolutePath());
 						}
 					}
 				}
@@ -506,7 +506,7 @@ namespace Asn1Codec
 					{
 						try
 						{
-							tempFileHandle._9h();
+							tempFileHandle.Remove();
 						}
 						catch(Exception)
 						{
@@ -670,7 +670,7 @@ namespace Asn1Codec
 
 		private void EnsureFileExists(string e)
 		{
-			if(!new FilePath(e)._XxC()) throw new MailException(ErrorOpeningFile, "File '" + e + "' does not exist.");
+			if(!new FilePath(e).FileExists()) throw new MailException(ErrorOpeningFile, "File '" + e + "' does not exist.");
 		} // EnsureFileExists
 
 		public ObjectList GetAttachments()
@@ -904,7 +904,7 @@ namespace Asn1Codec
 
 			// Relative resource paths are resolved against the current directory, which is set
 			// from the source file's folder.
-			return (new FilePath(currentDirectory, e))._0fc();
+			return (new FilePath(currentDirectory, e)).AbsolutePath();
 		} // ResolvePath
 
 		// A file containing HTML.
@@ -1181,7 +1181,7 @@ namespace Asn1Codec
 		public override void OnData(int e, long o, byte[] data)
 		{
 			TransferBytes = data;
-			if(events != null)events.FireTransfer(e, o, ProgressTrackers[e]._mcA(o));
+			if(events != null)events.FireTransfer(e, o, ProgressTrackers[e].PercentOf(o));
 		} // OnData
 
 		// --------

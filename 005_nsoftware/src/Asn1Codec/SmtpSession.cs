@@ -283,12 +283,12 @@ namespace Asn1Codec{
 		public void SendQueuedFiles(string queueDir) {
 			FilePath dir = new FilePath(queueDir);
 			string[] files;
-			queueDir = dir._0fc();
-			if(!dir._XxC()) {
+			queueDir = dir.AbsolutePath();
+			if(!dir.FileExists()) {
 				string message = "Could not find QueueDir \""+queueDir+"\".";
 				throw new MailException(202, message);
 			}
-			files = dir._Zec(new QueuedFileFilter());
+			files = dir.ListSelected(new QueuedFileFilter());
 			// An empty queue returns before connecting, so no connection is made at all.
 			if(files.Length == 0) return;
 			try {
@@ -319,11 +319,11 @@ namespace Asn1Codec{
 				file = new FilePath(path);
 				// The file is renamed to .sending before it is read, so a second pass over the
 				// folder does not pick it up again.
-				if(!file._m8c(new FilePath(baseName + ".sending"))) {
+				if(!file.MoveTo(new FilePath(baseName + ".sending"))) {
 					throw new MailException(WriteError, "Could not create file \""+baseName+".sending\".");
 				}
 				file  = new FilePath(baseName + ".sending");
-				reader = new FileStreamOpener(file._0fc(), "r");
+				reader = new FileStreamOpener(file.AbsolutePath(), "r");
 				
 				if(sendRset) SendCommand("RSET");
 				string line = "";
@@ -362,14 +362,14 @@ namespace Asn1Codec{
 				// is renamed to .failed.
 				if(sent) {
 					if(keepQueue) {
-						if(!file._m8c(new FilePath(baseName + ".sent"))) {
+						if(!file.MoveTo(new FilePath(baseName + ".sent"))) {
 							throw new MailException(WriteError, "Could not create file \""+baseName+".sent\".");
 						}
-					} else if(!file._9h()) {
+					} else if(!file.Remove()) {
 						throw new MailException(ErrorWrite, "Could not delete file \""+baseName+".sending\".");
 					}
 				} else {
-					if(!file._m8c(new FilePath(baseName + ".failed"))) {
+					if(!file.MoveTo(new FilePath(baseName + ".failed"))) {
 						throw new MailException(WriteError, "Could not create file \""+baseName+".failed\".");
 					}
 				}
@@ -378,8 +378,8 @@ namespace Asn1Codec{
 		/// <summary>Writes the current message to the given file and renames it to a queued file.</summary>
 		public string EnqueueMessage(string fileName) {
 			FilePath file = null;
-			file = Support.FilePath._wd(fileName);
-			string path = file._0fc();
+			file = Support.FilePath.Of(fileName);
+			string path = file.AbsolutePath();
 			try {
 				// Send runs with the queue stream open, so the whole transaction is written to the
 				// file instead of going to a server.
@@ -392,13 +392,13 @@ namespace Asn1Codec{
 			int attempt = 0;
 			// When the .queued name is taken, suffixes _0, _1 and so on are tried, up to 10000
 			// attempts, after which the file keeps its name.
-			while(!file._m8c(new FilePath(queuedName + ".queued"))) {
+			while(!file.MoveTo(new FilePath(queuedName + ".queued"))) {
 				if(attempt >= 10000) {
 					break;
 				}
 				queuedName = CodecUtilities.SubstringRange(path, 0, path.LastIndexOf(".")) + "_" + (attempt++);
 			}
-			return file._0fc();
+			return file.AbsolutePath();
 		}
 		/// <summary>This method resets the component state.</summary>
 		public void ResetSession5() {
@@ -730,7 +730,7 @@ namespace Asn1Codec{
 			// while sending it are ignored so the message still ends properly.
 			bool sendStream = uploadSize == 0 && UploadStream != null && (UploadStream.UnderlyingStream != null ? UploadStream.UnderlyingStream.CanRead : false);
 			if(totalSize != 0 || sendStream) {
-				ProgressTrackers[0]._lac = totalSize; 
+				ProgressTrackers[0].Total = totalSize; 
 				BytesTransferred = 0;
 				OnProgress(0);
 				ByteBuffer buffer = new ByteBuffer().AddBytes(body);
@@ -844,7 +844,7 @@ namespace Asn1Codec{
 					}
 					SendHello(hello);
 					ByteStream encoder = new ByteStream(null, LockObject); 
-					encoder._Imb(1);
+					encoder.UseFormat(1);
 					encoder._1Z(false);
 					// RetryCount picks the sign-in scheme; its values match the Auth constants (0
 					// LOGIN, 1 CRAM-MD5, 2 NTLM, 4 PLAIN, 6 GSSAPI, 7 XOAUTH2), and any other
@@ -854,11 +854,11 @@ namespace Asn1Codec{
 							if(userName.Length > 0 && password.Length > 0) { // A blank user name or password means no authentication.
 								SendCommand("AUTH LOGIN");
 								encoder._nD(CodecUtilities.EncodeUtf8Bytes(userName));
-								encoder._sFA(2);
-								SendCommand(CodecUtilities.DecodeLatin1Bytes(encoder._K4c()));
+								encoder.PerformAction(2);
+								SendCommand(CodecUtilities.DecodeLatin1Bytes(encoder.EncodedBytes()));
 								encoder._nD(CodecUtilities.EncodeUtf8Bytes(password));
-								encoder._sFA(2);
-								SendCommand(CodecUtilities.DecodeLatin1Bytes(encoder._K4c()));
+								encoder.PerformAction(2);
+								SendCommand(CodecUtilities.DecodeLatin1Bytes(encoder.EncodedBytes()));
 							}
 							break;
 						case 1: {
@@ -1347,7 +1347,7 @@ namespace Asn1Codec{
 		public override void OnData(int direction, long bytesTransferred, byte[] text) {
 			TransferBytes = text; // exposed through the TransferText option
 			if(events != null) {
-				events.FireTransfer(direction, bytesTransferred, ProgressTrackers[direction]._mcA(bytesTransferred));
+				events.FireTransfer(direction, bytesTransferred, ProgressTrackers[direction].PercentOf(bytesTransferred));
 			}
 		}
 		public override void OnFinished(int direction) {

@@ -137,8 +137,8 @@ namespace Asn1Codec {
 			if (explicitSize != -1L) {
 				return size;
 			}
-			if (new FilePath(sourcePath)._XxC()) {
-				return new FilePath(sourcePath)._Ewb;
+			if (new FilePath(sourcePath).FileExists()) {
+				return new FilePath(sourcePath).FileLength;
 			}
 			return -1L;
 		}

@@ -58,7 +58,7 @@ namespace Asn1Codec
 			return this;
 		}
 
-		public TextBuilder2 _oTC(string value)
+		public TextBuilder2 Add(string value)
 		{
 			return Append(value);
 		}
@@ -152,7 +152,7 @@ namespace Asn1Codec
 		/// <summary>
 		/// Appends the character count times.
 		/// </summary>
-		public TextBuilder2 _35B(int count, char value)
+		public TextBuilder2 AppendRepeated(int count, char value)
 		{
 			text.Append(value, count > 0 ? count : 0);
 			return this;
@@ -218,7 +218,7 @@ namespace Asn1Codec
 			return text.ToString();
 		}
 
-		public string _ZDB()
+		public string Result()
 		{
 			return text.ToString();
 		}

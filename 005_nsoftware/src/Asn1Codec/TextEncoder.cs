@@ -19,7 +19,7 @@ namespace Asn1Codec
 			return EncodeToBytes(text);
 		}
 
-		internal byte[] _QLA(string text)
+		internal byte[] ToBytes(string text)
 		{
 			return EncodeToBytes(text);
 		}
@@ -29,22 +29,22 @@ namespace Asn1Codec
 			return GetStringFromBytes(data);
 		}
 
-		internal string _3OB(byte[] data)
+		internal string ToText(byte[] data)
 		{
 			return GetStringFromBytes(data);
 		}
 
-		internal string _Lbc(byte[] data, int offset, int length)
+		internal string DecodeRange(byte[] data, int offset, int length)
 		{
 			return DecodeBytes(data, offset, length);
 		}
 
-		internal string _d4()
+		internal string EncodingName()
 		{
 			return GetEncodingName();
 		}
 
-		internal string _Dwc()
+		internal string CharsetName()
 		{
 			return GetCharset();
 		}
@@ -57,7 +57,7 @@ namespace Asn1Codec
 			return GetCharset();
 		}
 
-		internal void _Kub(string charset)
+		internal void UseCharset(string charset)
 		{
 			SetCharset(charset);
 		}
@@ -80,12 +80,12 @@ namespace Asn1Codec
 			return Encoding.Default.WebName;
 		}
 
-		internal string _4Yc(string start, string value, int lineLength)
+		internal string FoldHeader(string start, string value, int lineLength)
 		{
 			return EncodeHeaderFolded(start, value, lineLength);
 		}
 
-		internal string _enA(string text)
+		internal string DecodeHeaderText(string text)
 		{
 			return DecodeHeader(text);
 		}

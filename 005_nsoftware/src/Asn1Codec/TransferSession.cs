@@ -731,7 +731,7 @@ namespace Asn1Codec
 
 		internal long TotalSize;
 		private int percent = -1;
-		internal long _lac { get { return TotalSize; } set { TotalSize = value; } }
-		internal int _mcA(long done) { return GetPercent(done); }
+		internal long Total { get { return TotalSize; } set { TotalSize = value; } }
+		internal int PercentOf(long done) { return GetPercent(done); }
 	}
 }

@@ -9,7 +9,7 @@ namespace Support
 	internal class FilePath
 	{
 		public static readonly string Separator = Path.DirectorySeparatorChar.ToString();
-		public static readonly char _f5B = Path.DirectorySeparatorChar;
+		public static readonly char SeparatorChar = Path.DirectorySeparatorChar;
 		private static readonly DateTime Epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
 		private readonly string path;
@@ -47,7 +47,7 @@ namespace Support
 		/// <summary>
 		/// True when the path names an existing file.
 		/// </summary>
-		public bool _XxC()
+		public bool FileExists()
 		{
 			return File.Exists(path);
 		}
@@ -85,7 +85,7 @@ namespace Support
 			get { return File.Exists(path) ? new FileInfo(path).Length : 0L; }
 		}
 
-		public long _Ewb
+		public long FileLength
 		{
 			get { return Length; }
 		}
@@ -114,7 +114,7 @@ namespace Support
 			}
 		}
 
-		public static FilePath _wd(string path)
+		public static FilePath Of(string path)
 		{
 			return new FilePath(path);
 		}
@@ -131,7 +131,7 @@ namespace Support
 			return new FilePath(name);
 		}
 
-		public static FilePath _73B(string prefix, string suffix)
+		public static FilePath NewTempFile(string prefix, string suffix)
 		{
 			return CreateTempFile(prefix, suffix);
 		}
@@ -139,7 +139,7 @@ namespace Support
 		/// <summary>
 		/// Opens the named file as a stream.
 		/// </summary>
-		public static Stream _tNb(string path, FileMode mode, FileAccess access, FileShare share)
+		public static Stream OpenStream(string path, FileMode mode, FileAccess access, FileShare share)
 		{
 			return new FileStream(path, mode, access, share);
 		}
@@ -159,12 +159,12 @@ namespace Support
 			return GetAbsolutePath();
 		}
 
-		public string _0fc()
+		public string AbsolutePath()
 		{
 			return GetAbsolutePath();
 		}
 
-		public string _O5()
+		public string CanonicalPath()
 		{
 			return GetAbsolutePath();
 		}
@@ -184,7 +184,7 @@ namespace Support
 			return File.Exists(path);
 		}
 
-		public bool _IoA()
+		public bool IsFolder()
 		{
 			return IsDirectory();
 		}
@@ -212,7 +212,7 @@ namespace Support
 			return LastModified();
 		}
 
-		public long _uSB()
+		public long ModifiedMillis()
 		{
 			return LastModified();
 		}
@@ -238,7 +238,7 @@ namespace Support
 			}
 		}
 
-		public bool _f4(long millis)
+		public bool SetModified(long millis)
 		{
 			return SetLastModified(millis);
 		}
@@ -270,7 +270,7 @@ namespace Support
 			return false;
 		}
 
-		public bool _9h()
+		public bool Remove()
 		{
 			return Delete();
 		}
@@ -362,7 +362,7 @@ namespace Support
 		/// <summary>
 		/// The names of the entries that the filter selects.
 		/// </summary>
-		public string[] _Zec(ICertificateSelector filter)
+		public string[] ListSelected(ICertificateSelector filter)
 		{
 			string[] names = List();
 			if (names == null)
@@ -395,7 +395,7 @@ namespace Support
 			return files;
 		}
 
-		public bool _m8c(FilePath target)
+		public bool MoveTo(FilePath target)
 		{
 			return RenameTo(target);
 		}
