@@ -228,8 +228,8 @@ namespace Asn1Codec
 
 				// JWK attributes replace any earlier Attributes. The PEM public key is stored only
 				// when _1pA() returns false for the container.
-				Attributes = jwkContainer._EoB;
-				if (!jwkContainer._1pA()) 
+				Attributes = jwkContainer.AttributeTable;
+				if (!jwkContainer.IsPrivate()) 
 				{
 					PublicKeyData = CodecUtilities.ExtractPemBlock(CodecUtilities.EncodeLatin1Bytes(KeyFormatter.ExportPkcs8Pem(jwkContainer)), "PUBLIC KEY");
 				}
@@ -276,7 +276,7 @@ namespace Asn1Codec
 					if (pkcs11.CurrentKeyContainer() != null) 
 					{
 						PrivateKey = KeyFormatter.ToDotNetKey(pkcs11.CurrentKeyContainer(), Alias);
-						Attributes = pkcs11.CurrentKeyContainer()._EoB;
+						Attributes = pkcs11.CurrentKeyContainer().AttributeTable;
 					}
 				} 
 				catch (MailException)
@@ -320,7 +320,7 @@ namespace Asn1Codec
 			// When this load adds no certificate but a private key is present, a throwaway
 			// self-signed certificate is added so subject lookups still find an entry. The entry
 			// is flagged IsLoaded.
-			if (Certificates.Length() == initialCount && PrivateKey != null && PrivateKey._lQB() != null) 
+			if (Certificates.Length() == initialCount && PrivateKey != null && PrivateKey.PrivatePart() != null) 
 			{
 				CertificateEntry entry = new CertificateEntry();
 				entry.Certificate = CreateSelfSignedCertificate(PrivateKey);
@@ -391,33 +391,33 @@ namespace Asn1Codec
 			else if (node.MatchesName("RSAKeyValue")) 
 			{
 				KeyContainer container = new KeyContainer();
-				container._kdb = 1;
+				container.KeyKind = 1;
 				for (int i = 0; i < node.CountChildren(); i++) 
 				{
 					XPathNode child = node.GetChildAt(i);
 					if (child.MatchesName("Modulus")) 
 					{
-						container._DdC.Modulus = CodecUtilities.Base64ToBytes(child.GetText());
+						container.RsaKeyParameters.Modulus = CodecUtilities.Base64ToBytes(child.GetText());
 					} 
 					else if (child.MatchesName("Exponent")) 
 					{
-						container._DdC.Exponent = CodecUtilities.Base64ToBytes(child.GetText());
+						container.RsaKeyParameters.Exponent = CodecUtilities.Base64ToBytes(child.GetText());
 					} 
 					else if (child.MatchesName("D")) 
 					{
-						container._DdC.D = CodecUtilities.Base64ToBytes(child.GetText());
+						container.RsaKeyParameters.D = CodecUtilities.Base64ToBytes(child.GetText());
 					} 
 					else if (child.MatchesName("P")) 
 					{
-						container._DdC.P = CodecUtilities.Base64ToBytes(child.GetText());
+						container.RsaKeyParameters.P = CodecUtilities.Base64ToBytes(child.GetText());
 					} 
 					else if (child.MatchesName("Q")) 
 					{
-						container._DdC.Q  = CodecUtilities.Base64ToBytes(child.GetText());
+						container.RsaKeyParameters.Q  = CodecUtilities.Base64ToBytes(child.GetText());
 					} 
 					else if (child.MatchesName("InverseQ")) 
 					{
-						container._DdC.InverseQ = CodecUtilities.Base64ToBytes(child.GetText());
+						container.RsaKeyParameters.InverseQ = CodecUtilities.Base64ToBytes(child.GetText());
 					}
 				}
 
@@ -427,29 +427,29 @@ namespace Asn1Codec
 			else if (node.MatchesName("DSAKeyValue")) 
 			{
 				KeyContainer container = new KeyContainer();
-				container._kdb = 2;
+				container.KeyKind = 2;
 				for (int i = 0; i < node.CountChildren(); i++) 
 				{
 					XPathNode child = node.GetChildAt(i);
 					if (child.MatchesName("P")) 
 					{
-						container._qQC.P =CodecUtilities.Base64ToBytes(child.GetText());
+						container.DsaKeyParameters.P =CodecUtilities.Base64ToBytes(child.GetText());
 					} 
 					else if (child.MatchesName("Q")) 
 					{
-						container._qQC.Q = CodecUtilities.Base64ToBytes(child.GetText());
+						container.DsaKeyParameters.Q = CodecUtilities.Base64ToBytes(child.GetText());
 					} 
 					else if (child.MatchesName("G")) 
 					{
-						container._qQC.G = CodecUtilities.Base64ToBytes(child.GetText());
+						container.DsaKeyParameters.G = CodecUtilities.Base64ToBytes(child.GetText());
 					} 
 					else if (child.MatchesName("Y")) 
 					{
-						container._qQC.Y = CodecUtilities.Base64ToBytes(child.GetText());
+						container.DsaKeyParameters.Y = CodecUtilities.Base64ToBytes(child.GetText());
 					} 
 					else if (child.MatchesName("X")) 
 					{
-						container._qQC.X = CodecUtilities.Base64ToBytes(child.GetText());
+						container.DsaKeyParameters.X = CodecUtilities.Base64ToBytes(child.GetText());
 					}
 				}
 
@@ -836,25 +836,25 @@ namespace Asn1Codec
 				privateBlob.WriteInt32(checkInt);
 				privateBlob.WriteInt32(checkInt);
 
-				int keyAlgorithm = key._KmA();
+				int keyAlgorithm = key.KeyKind();
 				if (keyAlgorithm == 1) 
 				{
 					RsaKey rsa = (RsaKey) key;
 					publicBlob.WriteString("ssh-rsa");
 					// The public blob writes _TTA then _AcA, and the private blob writes them in
 					// the opposite order, matching the order each OpenSSH section expects.
-					publicBlob.WriteBuffer(rsa._TTA.GetBytes());
-					publicBlob.WriteBuffer(rsa._AcA.GetBytes());
+					publicBlob.WriteBuffer(rsa.E.GetBytes());
+					publicBlob.WriteBuffer(rsa.N.GetBytes());
 
 					output.WriteBuffer(publicBlob.ToArray());
 
 					privateBlob.WriteString("ssh-rsa");
-					privateBlob.WriteBuffer(rsa._AcA.GetBytes());
-					privateBlob.WriteBuffer(rsa._TTA.GetBytes());
-					privateBlob.WriteBuffer(rsa._ZgC.GetBytes());
-					privateBlob.WriteBuffer(rsa._nkb.GetBytes());
-					privateBlob.WriteBuffer(rsa._NCb.GetBytes());
-					privateBlob.WriteBuffer(rsa._kgA.GetBytes());
+					privateBlob.WriteBuffer(rsa.N.GetBytes());
+					privateBlob.WriteBuffer(rsa.E.GetBytes());
+					privateBlob.WriteBuffer(rsa.PrivateKeyExponent.GetBytes());
+					privateBlob.WriteBuffer(rsa.QInverse.GetBytes());
+					privateBlob.WriteBuffer(rsa.PrimeP.GetBytes());
+					privateBlob.WriteBuffer(rsa.PrimeQ.GetBytes());
 				} 
 				else if (keyAlgorithm == 2) 
 				{
@@ -925,14 +925,14 @@ namespace Asn1Codec
 				else if (keyAlgorithm == 4) 
 				{
 					EdKey edKey = (EdKey) key;
-					byte[] publicBytes = ((EdKey2) edKey._hGB())._ZwB();
+					byte[] publicBytes = ((EdKey2) edKey.PublicPart())._ZwB();
 					string algorithmName = edKey._iCc == 3 ? "ssh-ed25519" : "ssh-ed448";
 					publicBlob.WriteString(algorithmName);
 					publicBlob.WriteBuffer(publicBytes);
 
 					output.WriteBuffer(publicBlob.ToArray());
 
-					byte[] privateBytes = ((EdPrivateKey) edKey._lQB())._MMb();
+					byte[] privateBytes = ((EdPrivateKey) edKey.PrivatePart())._MMb();
 					PacketBuffer edBuffer = new PacketBuffer();
 					edBuffer.WriteString(algorithmName);
 					edBuffer.WriteBuffer(publicBytes);
@@ -1117,19 +1117,19 @@ namespace Asn1Codec
 			{
 				result.SetData(PublicKeyData);
 
-				if (PrivateKey._KmA() == 1) 
+				if (PrivateKey.KeyKind() == 1) 
 				{
 					result.SetPassword("RSA_RSA");
 				} 
-				else if (PrivateKey._KmA() == 2) 
+				else if (PrivateKey.KeyKind() == 2) 
 				{
 					result.SetPassword("X957_DSA");
 				} 
-				else if (PrivateKey._KmA() == 3) 
+				else if (PrivateKey.KeyKind() == 3) 
 				{
 					result.SetPassword("IdEcPublicKey");
 				}
-				else if (PrivateKey._KmA() == 4) 
+				else if (PrivateKey.KeyKind() == 4) 
 				{
 					result.SetPassword("EdDSA");
 				}
@@ -1153,7 +1153,7 @@ namespace Asn1Codec
 
 				if (PrivateKey != null) 
 				{
-					result.SetIterations(PrivateKey._I3B());
+					result.SetIterations(PrivateKey.IterationCount());
 				}
 			} 
 			else if (found != null) 
@@ -1166,7 +1166,7 @@ namespace Asn1Codec
 				{
 					bcfksStore.SelectBySubject(SubjectName);
 					PrivateKey = KeyFormatter.ToDotNetKey(bcfksStore.CurrentKeyContainer(), Alias);
-					Attributes = bcfksStore.CurrentKeyContainer()._EoB;
+					Attributes = bcfksStore.CurrentKeyContainer().AttributeTable;
 				}
 
 				byte[] certBytes = GetEncodedCertificate(found.Certificate);
@@ -1314,7 +1314,7 @@ namespace Asn1Codec
 		{
 			if (PrivateKey != null) 
 			{
-				return PrivateKey._lQB();
+				return PrivateKey.PrivatePart();
 			}
 			
 			return null;
@@ -1329,7 +1329,7 @@ namespace Asn1Codec
 		{
 			if (PrivateKey != null) 
 			{
-				return PrivateKey._hGB();
+				return PrivateKey.PublicPart();
 			}
 			
 			CertificateEntry match = null;
@@ -1409,7 +1409,7 @@ namespace Asn1Codec
 			} 
 			else if (PrivateKey != null) 
 			{
-				publicKey = PrivateKey._hGB();				
+				publicKey = PrivateKey.PublicPart();				
 			}
 
 			if (publicKey != null) 
@@ -1436,7 +1436,7 @@ namespace Asn1Codec
 					return null;
 				}
 				
-				AsymmetricKey privateKey = PrivateKey._lQB();
+				AsymmetricKey privateKey = PrivateKey.PrivatePart();
 				byte[] res = (byte[]) NoBytes;
 
 				if (privateKey != null) 
@@ -1468,7 +1468,7 @@ namespace Asn1Codec
 					return false;
 				}
 				
-				return PrivateKey._lQB() != null;
+				return PrivateKey.PrivatePart() != null;
 			} 
 			catch (Exception) 
 			{
@@ -1499,7 +1499,7 @@ namespace Asn1Codec
 				return 0;
 			}
 
-			return PrivateKey._KmA();
+			return PrivateKey.KeyKind();
 		}
 
 		/// <summary>

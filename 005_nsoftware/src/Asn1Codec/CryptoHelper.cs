@@ -199,7 +199,7 @@ namespace Asn1Codec {
 		public static SymmetricAlgorithm CreateSymmetricAlgorithm(String name) {
 			MatchCursor algoString = algorithmPattern.FindMatches(name);
 			if (algoString.HasAnyMatch()) {
-				return SignatureFactory._QoB()._61(algoString.GetGroupValue(1));
+				return SignatureFactory.GetDefault().CreateCipher(algoString.GetGroupValue(1));
 			} else {
 				throw new InvalidPaddingException("Symmetric algorithm \"" + name + "\" is not supported.");
 			}
@@ -208,7 +208,7 @@ namespace Asn1Codec {
 		public static SymmetricAlgorithm CreateSymmetricAlgorithmWithSize(String name, int providerKind) {
 			MatchCursor algoString = algorithmPattern.FindMatches(name);
 			if (algoString.HasAnyMatch()) {
-				return SignatureFactory._FwC(providerKind)._61(algoString.GetGroupValue(1));
+				return SignatureFactory.ForProvider(providerKind).CreateCipher(algoString.GetGroupValue(1));
 			} else {
 				throw new InvalidPaddingException("Symmetric algorithm \"" + name + "\" is not supported.");
 			}
@@ -231,7 +231,7 @@ namespace Asn1Codec {
 		}
 
 		public static RandomNumberGenerator CreateRandomGenerator() {
-			return SignatureFactory._QoB()._xIb(EmptyBytes.RandomGeneratorKind == 2 ? "hash_drbg" : "RNG");
+			return SignatureFactory.GetDefault().CreateRandom(EmptyBytes.RandomGeneratorKind == 2 ? "hash_drbg" : "RNG");
 		}
 
 		/// <summary>
@@ -252,15 +252,15 @@ namespace Asn1Codec {
 		}
 
 		public static HashAlgorithm CreateHashAlgorithm(String name) {
-			return SignatureFactory._QoB()._3ob(name);
+			return SignatureFactory.GetDefault().CreateHash(name);
 		}
 
 		public static HashAlgorithm CreateHashAlgorithmWithSize(String name, int providerKind) {
-			return SignatureFactory._FwC(providerKind)._3ob(name);
+			return SignatureFactory.ForProvider(providerKind).CreateHash(name);
 		}
 
 		public static HashAlgorithm CreateHashAlgorithmByName(String name) {
-			return SignatureFactory._QoB()._Kyb(name);
+			return SignatureFactory.GetDefault().NewHash(name);
 		}
 
 		public static byte[] ComputeHashRange(String name, byte[] data, int offset, int count) {
@@ -272,12 +272,12 @@ namespace Asn1Codec {
 		}
 
 		public static KeyedHashAlgorithm CreateKeyedHashAlgorithm(String name) {
-			return SignatureFactory._QoB()._YpB(name);
+			return SignatureFactory.GetDefault().CreateHmac(name);
 		}
 
 		public static KeyedHashAlgorithm CreateKeyedHashAlgorithmWithFlag(String name, bool flag) {
 			// true selects provider kind 2 and false selects kind 1.
-			return SignatureFactory._FwC(flag ? 2 : 1)._YpB(name);
+			return SignatureFactory.ForProvider(flag ? 2 : 1).CreateHmac(name);
 		}
 
 		public static byte[] ComputeKeyedHash(String name, byte[] key, byte[] data) {
@@ -291,7 +291,7 @@ namespace Asn1Codec {
 		}
 
 		public static AsymmetricAlgorithm CreateAsymmetricAlgorithm(String name) {
-			return SignatureFactory._QoB()._H3B(name);
+			return SignatureFactory.GetDefault().CreateAsymmetric(name);
 		}
 
 		public static byte[] GenerateRandomBytes(int length) {

@@ -24,7 +24,7 @@ namespace Asn1Codec
 			return 3;
 		}
 
-		public override AsymmetricKey _lQB()
+		public override AsymmetricKey PrivatePart()
 		{
 			if (D == null)
 			{
@@ -33,7 +33,7 @@ namespace Asn1Codec
 			return new EcPrivateKeyObject(D, Curve);
 		}
 
-		public override CryptoKey _hGB()
+		public override CryptoKey PublicPart()
 		{
 			if (X == null || Y == null)
 			{

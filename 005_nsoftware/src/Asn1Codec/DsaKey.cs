@@ -23,7 +23,7 @@ namespace Asn1Codec
 			return 2;
 		}
 
-		public override AsymmetricKey _lQB()
+		public override AsymmetricKey PrivatePart()
 		{
 			if (X == null || P == null || Q == null || G == null)
 			{
@@ -32,7 +32,7 @@ namespace Asn1Codec
 			return KeyFactory.GetFactory("DSA").GeneratePrivate(new DsaPrivateKeySpec(X, P, Q, G));
 		}
 
-		public override CryptoKey _hGB()
+		public override CryptoKey PublicPart()
 		{
 			if (Y == null || P == null || Q == null || G == null)
 			{

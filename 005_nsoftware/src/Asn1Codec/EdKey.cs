@@ -42,7 +42,7 @@ namespace Asn1Codec
 			return PrivateKey;
 		}
 
-		public override AsymmetricKey _lQB()
+		public override AsymmetricKey PrivatePart()
 		{
 			if (PrivateKey == null || PrivateKey.Length == 0)
 			{
@@ -51,7 +51,7 @@ namespace Asn1Codec
 			return new EdPrivateKey(PrivateKey, new EcCurveParameters(Curve));
 		}
 
-		public override CryptoKey _hGB()
+		public override CryptoKey PublicPart()
 		{
 			byte[] publicKey = PublicKey;
 			if ((publicKey == null || publicKey.Length == 0) && PrivateKey != null && PrivateKey.Length > 0)

@@ -21,14 +21,14 @@ namespace Asn1Codec
 		private string name = "";
 
 		public int KeyAlgorithm { get { return KeyType; } set { KeyType = value; } }
-		public int _kdb { get { return KeyType; } set { KeyType = value; } }
+		public int KeyKind { get { return KeyType; } set { KeyType = value; } }
 
 		public ref RSAParameters Rsa { get { return ref RsaParams; } }
 		public ref RSAParameters RsaParameters { get { return ref RsaParams; } }
-		public ref RSAParameters _DdC { get { return ref RsaParams; } }
+		public ref RSAParameters RsaKeyParameters { get { return ref RsaParams; } }
 		public ref DSAParameters Dsa { get { return ref DsaParams; } }
 		public ref DSAParameters DsaParameters { get { return ref DsaParams; } }
-		public ref DSAParameters _qQC { get { return ref DsaParams; } }
+		public ref DSAParameters DsaKeyParameters { get { return ref DsaParams; } }
 
 		public EcKeyData EcKey { get { return ecKey; } set { ecKey = value ?? new EcKeyData(); } }
 		public EcKeyData Ecdsa { get { return ecKey; } set { EcKey = value; } }
@@ -38,7 +38,7 @@ namespace Asn1Codec
 
 		public Hashtable Attributes { get { return attributes; } set { attributes = value ?? new Hashtable(); } }
 		public Hashtable Properties { get { return Attributes; } set { Attributes = value; } }
-		public Hashtable _EoB { get { return Attributes; } set { Attributes = value; } }
+		public Hashtable AttributeTable { get { return Attributes; } set { Attributes = value; } }
 
 		/// <summary>Forgets the key and its attributes.</summary>
 		public void Reset()
@@ -78,7 +78,7 @@ namespace Asn1Codec
 			return false;
 		}
 
-		public bool _1pA()
+		public bool IsPrivate()
 		{
 			return HasPrivateKey();
 		}

@@ -23,19 +23,19 @@ namespace Asn1Codec
 		public BigNumber Exponent1 { get { return DP; } set { DP = value; } }
 		public BigNumber Exponent2 { get { return DQ; } set { DQ = value; } }
 		public BigNumber Coefficient { get { return InverseQ; } set { InverseQ = value; } }
-		public BigNumber _AcA { get { return Modulus; } set { Modulus = value; } }
-		public BigNumber _TTA { get { return Exponent; } set { Exponent = value; } }
-		public BigNumber _ZgC { get { return D; } set { D = value; } }
-		public BigNumber _nkb { get { return InverseQ; } set { InverseQ = value; } }
-		public BigNumber _NCb { get { return P; } set { P = value; } }
-		public BigNumber _kgA { get { return Q; } set { Q = value; } }
+		public BigNumber N { get { return Modulus; } set { Modulus = value; } }
+		public BigNumber E { get { return Exponent; } set { Exponent = value; } }
+		public BigNumber PrivateKeyExponent { get { return D; } set { D = value; } }
+		public BigNumber QInverse { get { return InverseQ; } set { InverseQ = value; } }
+		public BigNumber PrimeP { get { return P; } set { P = value; } }
+		public BigNumber PrimeQ { get { return Q; } set { Q = value; } }
 
 		public override int GetKeyType()
 		{
 			return 1;
 		}
 
-		public override AsymmetricKey _lQB()
+		public override AsymmetricKey PrivatePart()
 		{
 			if (Modulus == null || D == null)
 			{
@@ -49,7 +49,7 @@ namespace Asn1Codec
 			return factory.GeneratePrivate(new RsaKeySpecBase(Modulus, D));
 		}
 
-		public override CryptoKey _hGB()
+		public override CryptoKey PublicPart()
 		{
 			if (Modulus == null || Exponent == null)
 			{

@@ -23,12 +23,12 @@ namespace Asn1Codec
 			this.providerKind = providerKind;
 		}
 
-		public static SignatureFactory _QoB()
+		public static SignatureFactory GetDefault()
 		{
 			return DefaultFactory;
 		}
 
-		public static SignatureFactory _FwC(int providerKind)
+		public static SignatureFactory ForProvider(int providerKind)
 		{
 			return providerKind == DefaultFactory.providerKind ? DefaultFactory : new SignatureFactory(providerKind);
 		}
@@ -44,7 +44,7 @@ namespace Asn1Codec
 		}
 
 		/// <summary>A hash algorithm: SHA1, SHA224, SHA256, SHA384, SHA512, MD5, MD5SHA1, MD2, MD4, RIPEMD160, BLAKE2B.</summary>
-		public HashAlgorithm _3ob(string name)
+		public HashAlgorithm CreateHash(string name)
 		{
 			string key = Normalize(name);
 			if (providerKind == 2)
@@ -79,13 +79,13 @@ namespace Asn1Codec
 			throw new InvalidPaddingException("Hash algorithm \"" + name + "\" is not supported.");
 		}
 
-		public HashAlgorithm _Kyb(string name)
+		public HashAlgorithm NewHash(string name)
 		{
-			return _3ob(name);
+			return CreateHash(name);
 		}
 
 		/// <summary>An HMAC: HMACMD5, HMACRIPEMD160, HMACSHA1, HMACSHA224, HMACSHA256, HMACSHA384, HMACSHA512.</summary>
-		public KeyedHashAlgorithm _YpB(string name)
+		public KeyedHashAlgorithm CreateHmac(string name)
 		{
 			switch (Normalize(name))
 			{
@@ -104,7 +104,7 @@ namespace Asn1Codec
 		/// A symmetric cipher by its base name: aes, rijndael and aes-ccm (the managed AES, which also
 		/// does CCM), des, 3des, tripledes, rc2, idea, salsa20.
 		/// </summary>
-		public SymmetricAlgorithm _61(string name)
+		public SymmetricAlgorithm CreateCipher(string name)
 		{
 			switch (Normalize(name))
 			{
@@ -119,7 +119,7 @@ namespace Asn1Codec
 		}
 
 		/// <summary>A random generator: "hash_drbg" gives the SHA-based DRBG, anything else the platform generator.</summary>
-		public RandomNumberGenerator _xIb(string name)
+		public RandomNumberGenerator CreateRandom(string name)
 		{
 			if (Normalize(name) == "HASHDRBG")
 			{
@@ -129,7 +129,7 @@ namespace Asn1Codec
 		}
 
 		/// <summary>A public-key algorithm: RSA, DSA, ElGamal, or ECC (ECDSA, ECDH, EdDSA).</summary>
-		public AsymmetricAlgorithm _H3B(string name)
+		public AsymmetricAlgorithm CreateAsymmetric(string name)
 		{
 			switch (Normalize(name))
 			{

@@ -16,19 +16,19 @@ namespace Asn1Codec
 		public abstract int GetKeyType();
 
 		/// <summary>The private key object, or null when the key holds no private part.</summary>
-		public abstract AsymmetricKey _lQB();
+		public abstract AsymmetricKey PrivatePart();
 
 		/// <summary>The public key object, or null when the key holds no public part.</summary>
-		public abstract CryptoKey _hGB();
+		public abstract CryptoKey PublicPart();
 
-		public int _KmA()
+		public int KeyKind()
 		{
 			return GetKeyType();
 		}
 
 		public AsymmetricKey GetKey()
 		{
-			return _lQB();
+			return PrivatePart();
 		}
 
 		public void SetPassword(string value)
@@ -37,7 +37,7 @@ namespace Asn1Codec
 		}
 
 		/// <summary>The key-derivation iteration count for writing the key protected by its password.</summary>
-		public int _I3B()
+		public int IterationCount()
 		{
 			return iterations;
 		}

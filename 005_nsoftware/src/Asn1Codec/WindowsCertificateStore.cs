@@ -706,7 +706,7 @@ namespace Asn1Codec {
          Byte[] signature;
          // Only the TBS part is signed, using the hash chosen for the requested signature
          // algorithm.
-         signature = rsa.SignData(tbsCertificate.tbsCertificate._j1(), SignatureFactory._QoB()._3ob(signatureAlgorithm));
+         signature = rsa.SignData(tbsCertificate.tbsCertificate._j1(), SignatureFactory.GetDefault().CreateHash(signatureAlgorithm));
          // A zero unused-bits octet is added in front of the signature.
          if (signature != null && signature.Length != 0) {
             Byte[] array = new Byte[signature.Length + 1];
