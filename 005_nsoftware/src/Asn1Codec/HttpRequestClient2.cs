@@ -2544,7 +2544,7 @@ namespace Asn1Codec
             proxySettings.Authorization = "";
             // Credentials are kept only when Kerberos auto-refresh and preauthentication are both
             // on, so a token can be fetched again later.
-            if (kerberos == null || !kerberos._xs() || !preAuthenticate) username = password = "";
+            if (kerberos == null || !kerberos.GetAutoRefreshToken() || !preAuthenticate) username = password = "";
             authorization = "";
             cookies.Clear();
             responseHeaders.Clear();
@@ -3306,18 +3306,18 @@ namespace Asn1Codec
                         string spn = KerberosSpn();
                         // The SPN defaults to "HTTP/" plus the host, so "srv" gives "HTTP/srv".
                         if (spn == null || spn.Length == 0) spn = "HTTP/" + host;
-                        if (useInternalKerberos || !CodecUtilities.IsNullOrEmpty(kerberos._SD()))
+                        if (useInternalKerberos || !CodecUtilities.IsNullOrEmpty(kerberos.GetKeytabFile()))
                         {
                             // When no keytab or credentials cache is set, the password is given to
                             // the internal Kerberos client.
-                            if (CodecUtilities.IsNullOrEmpty(kerberos._SD()) && CodecUtilities.IsNullOrEmpty(kerberos._FkB())) kerberos._RnC(password);
-                            kerberos._kgb(spn);
-                            kerberos._TyB(username);
-                            if (!CodecUtilities.IsNullOrEmpty(kerberosKdc)) kerberos._lgC(kerberosKdc);
-                            else kerberos._lgC(host);
-                            kerberos._jg(true);
-                            kerberos._Feb();
-                            authorization = CodecUtilities.DecodeLatin1Bytes(kerberos._2Hb());
+                            if (CodecUtilities.IsNullOrEmpty(kerberos.GetKeytabFile()) && CodecUtilities.IsNullOrEmpty(kerberos.GetCredentialsCacheFile())) kerberos.SetPassword(password);
+                            kerberos.SetServicePrincipalName(spn);
+                            kerberos.SetUser(username);
+                            if (!CodecUtilities.IsNullOrEmpty(kerberosKdc)) kerberos.SetKdcHost(kerberosKdc);
+                            else kerberos.SetKdcHost(host);
+                            kerberos.SetUseSpnego(true);
+                            kerberos.StartContext();
+                            authorization = CodecUtilities.DecodeLatin1Bytes(kerberos.GetToken());
                         }
                         else
                         {
@@ -3667,20 +3667,20 @@ namespace Asn1Codec
             IConnectionSettings settings = new IConnectionSettings(null, new object());
             string spn = KerberosSpn();
             if (CodecUtilities.IsNullOrEmpty(spn)) spn = "HTTP/" + host;
-            settings._kgb(spn);
-            if (!CodecUtilities.IsNullOrEmpty(kerberosKdc)) settings._lgC(kerberosKdc);
-            else settings._lgC(host);
-            settings._TyB(username);
-            settings._RnC(password);
-            if (!CodecUtilities.IsNullOrEmpty(kerberos._SD())) settings._FIc(kerberos._SD());
-            if (!CodecUtilities.IsNullOrEmpty(kerberos._FkB())) settings._LtB(kerberos._FkB());
-            if (!CodecUtilities.IsNullOrEmpty(kerberos._hkC())) settings._WyA(kerberos._hkC());
-            if (kerberos._PFb() != 0) settings._MLb(kerberos._PFb());
-            if (!CodecUtilities.IsNullOrEmpty(kerberos._q6c())) settings._gW(kerberos._q6c());
+            settings.SetServicePrincipalName(spn);
+            if (!CodecUtilities.IsNullOrEmpty(kerberosKdc)) settings.SetKdcHost(kerberosKdc);
+            else settings.SetKdcHost(host);
+            settings.SetUser(username);
+            settings.SetPassword(password);
+            if (!CodecUtilities.IsNullOrEmpty(kerberos.GetKeytabFile())) settings.SetKeytabFile(kerberos.GetKeytabFile());
+            if (!CodecUtilities.IsNullOrEmpty(kerberos.GetCredentialsCacheFile())) settings.SetCredentialsCacheFile(kerberos.GetCredentialsCacheFile());
+            if (!CodecUtilities.IsNullOrEmpty(kerberos.GetTgsKdcHost())) settings.SetTgsKdcHost(kerberos.GetTgsKdcHost());
+            if (kerberos.GetTgsKdcPort() != 0) settings.SetTgsKdcPort(kerberos.GetTgsKdcPort());
+            if (!CodecUtilities.IsNullOrEmpty(kerberos.GetTgsRealm())) settings.SetTgsRealm(kerberos.GetTgsRealm());
             if (!CodecUtilities.IsNullOrEmpty(kerberos.Setting("GSSChecksum"))) settings.Setting("GSSChecksum=" + kerberos.Setting("GSSChecksum"));
             settings.Setting("KerberosEncryptionTypes=" + kerberos.Setting("KerberosEncryptionTypes"));
-            settings._ssb(kerberos._Doc());
-            settings._2CB(kerberos._KU());
+            settings.SetUseTcp(kerberos.GetUseTcp());
+            settings.SetKdcPort(kerberos.GetKdcPort());
             // The GSS checksum is 24 bytes: a length of 16 in the first four bytes and the context
             // flags little-endian at offset 20. Here they are 2|4|8|16|32 = 62.
             byte[] checksum = new byte[24];
@@ -3692,8 +3692,8 @@ namespace Asn1Codec
             int integrityFlag = 32;
             CodecUtilities.WriteLittleEndian(mutualFlag | replayFlag | sequenceFlag | confidentialityFlag | integrityFlag, checksum, 20, 4);
             settings.Setting("GSSChecksum=" + CodecUtilities.EncodeBytesToLatin1Text(checksum));
-            settings._Feb();
-            string token = CodecUtilities.DecodeUtf8Bytes(CodecUtilities.EncodeBase64Option(WrapSpnegoToken(settings._2Hb()), false));
+            settings.StartContext();
+            string token = CodecUtilities.DecodeUtf8Bytes(CodecUtilities.EncodeBase64Option(WrapSpnegoToken(settings.GetToken()), false));
             string messageId = CodecUtilities.NewGuidText();
             string contextId = CodecUtilities.NewGuidText();
             string envelope = "<s:Envelope xmlns:s=\"http://www.w3.org/2003/05/soap-envelope\" xmlns:a=\"http://www.w3.org/2005/08/addressing\">  <s:Header>    <a:Action s:mustUnderstand=\"1\">http://schemas.xmlsoap.org/ws/2005/02/trust/RST/Issue</a:Action>    <a:MessageID>urn:uuid:" + messageId + "</a:MessageID>    <a:ReplyTo>      <a:Address>http://www.w3.org/2005/08/addressing/anonymous</a:Address>    </a:ReplyTo>    <a:To s:mustUnderstand=\"1\">" + GetRequestUrl() + "</a:To>  </s:Header>  <s:Body>    <t:RequestSecurityToken Context=\"uuid-" + contextId + "-1\" xmlns:t=\"http://schemas.xmlsoap.org/ws/2005/02/trust\">      <t:TokenType>http://schemas.xmlsoap.org/ws/2005/02/sc/sct</t:TokenType>      <t:RequestType>http://schemas.xmlsoap.org/ws/2005/02/trust/Issue</t:RequestType>      <t:KeySize>256</t:KeySize>      <t:BinaryExchange ValueType=\"http://schemas.xmlsoap.org/ws/2005/02/trust/spnego\" EncodingType=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-soap-message-security-1.0#Base64Binary\">" + token + "</t:BinaryExchange>    </t:RequestSecurityToken>  </s:Body></s:Envelope>";
@@ -4117,51 +4117,51 @@ namespace Asn1Codec
             }
             else if (e.NameEquals("KerberosKeytabFile"))
             {
-                return kerberos._KrA(e);
+                return kerberos.KerberosOption(e);
             }
             else if (e.NameEquals("KerberosEncryptionTypes"))
             {
-                return kerberos._KrA(e);
+                return kerberos.KerberosOption(e);
             }
             else if (e.NameEquals("KerberosUseTCP"))
             {
-                if (e.IsGetRequest()) return kerberos._Doc().ToString();
-                else kerberos._ssb(e.AsBool());
+                if (e.IsGetRequest()) return kerberos.GetUseTcp().ToString();
+                else kerberos.SetUseTcp(e.AsBool());
             }
             else if (e.NameEquals("KerberosCredentialsCacheFile"))
             {
-                if (e.IsGetRequest()) return kerberos._FkB();
-                else kerberos._LtB(e.RawValue());
+                if (e.IsGetRequest()) return kerberos.GetCredentialsCacheFile();
+                else kerberos.SetCredentialsCacheFile(e.RawValue());
             }
             else if (e.NameEquals("KerberosTGSKDCHost"))
             {
-                if (e.IsGetRequest()) return kerberos._hkC();
-                else kerberos._WyA(e.RawValue());
+                if (e.IsGetRequest()) return kerberos.GetTgsKdcHost();
+                else kerberos.SetTgsKdcHost(e.RawValue());
             }
             else if (e.NameEquals("KerberosTGSKDCPort"))
             {
-                if (e.IsGetRequest()) return kerberos._PFb() + "";
-                else kerberos._MLb(e.AsInt());
+                if (e.IsGetRequest()) return kerberos.GetTgsKdcPort() + "";
+                else kerberos.SetTgsKdcPort(e.AsInt());
             }
             else if (e.NameEquals("KerberosTGSRealm") || e.NameEquals("KerberosServiceRealm"))
             {
-                if (e.IsGetRequest()) return kerberos._q6c();
-                else kerberos._gW(e.RawValue());
+                if (e.IsGetRequest()) return kerberos.GetTgsRealm();
+                else kerberos.SetTgsRealm(e.RawValue());
             }
             else if (e.NameEquals("KerberosKDCPort"))
             {
-                if (e.IsGetRequest()) return kerberos._KU() + "";
-                else kerberos._2CB(e.AsInt());
+                if (e.IsGetRequest()) return kerberos.GetKdcPort() + "";
+                else kerberos.SetKdcPort(e.AsInt());
             }
             else if (e.NameEquals("KerberosAutoRefreshToken"))
             {
-                if (e.IsGetRequest()) return kerberos._xs().ToString();
-                else kerberos._eVA(e.AsBool());
+                if (e.IsGetRequest()) return kerberos.GetAutoRefreshToken().ToString();
+                else kerberos.SetAutoRefreshToken(e.AsBool());
             }
             else if (e.NameEquals("KerberosMaxAuthRetryCount"))
             {
-                if (e.IsGetRequest()) return kerberos._tJB() + "";
-                else kerberos._2IA(e.AsInt());
+                if (e.IsGetRequest()) return kerberos.GetMaxAuthRetryCount() + "";
+                else kerberos.SetMaxAuthRetryCount(e.AsInt());
             }
             else if (e.NameEquals("KerberosGSSChecksum"))
             {
@@ -4176,7 +4176,7 @@ namespace Asn1Codec
                     // Including the PAC needs the internal Kerberos client over TCP, so both are
                     // switched on.
                     useInternalKerberos = true;
-                    kerberos._ssb(true);
+                    kerberos.SetUseTcp(true);
                     kerberos.Setting("IncludePAC=" + e.AsBool().ToString());
                 }
             }

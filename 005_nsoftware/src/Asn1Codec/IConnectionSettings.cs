@@ -46,112 +46,112 @@ namespace Asn1Codec
 		{
 		}
 
-		public void _kgb(string value)
+		public void SetServicePrincipalName(string value)
 		{
 			servicePrincipalName = value ?? "";
 		}
 
-		public void _lgC(string value)
+		public void SetKdcHost(string value)
 		{
 			kdcHost = value ?? "";
 		}
 
-		public void _TyB(string value)
+		public void SetUser(string value)
 		{
 			user = value ?? "";
 		}
 
-		public void _RnC(string value)
+		public void SetPassword(string value)
 		{
 			password = value ?? "";
 		}
 
-		public string _SD()
+		public string GetKeytabFile()
 		{
 			return keytabFile;
 		}
 
-		public void _FIc(string value)
+		public void SetKeytabFile(string value)
 		{
 			keytabFile = value ?? "";
 		}
 
-		public string _FkB()
+		public string GetCredentialsCacheFile()
 		{
 			return credentialsCacheFile;
 		}
 
-		public void _LtB(string value)
+		public void SetCredentialsCacheFile(string value)
 		{
 			credentialsCacheFile = value ?? "";
 		}
 
-		public string _hkC()
+		public string GetTgsKdcHost()
 		{
 			return tgsKdcHost;
 		}
 
-		public void _WyA(string value)
+		public void SetTgsKdcHost(string value)
 		{
 			tgsKdcHost = value ?? "";
 		}
 
-		public int _PFb()
+		public int GetTgsKdcPort()
 		{
 			return tgsKdcPort;
 		}
 
-		public void _MLb(int value)
+		public void SetTgsKdcPort(int value)
 		{
 			tgsKdcPort = value;
 		}
 
-		public string _q6c()
+		public string GetTgsRealm()
 		{
 			return tgsRealm;
 		}
 
-		public void _gW(string value)
+		public void SetTgsRealm(string value)
 		{
 			tgsRealm = value ?? "";
 		}
 
-		public bool _Doc()
+		public bool GetUseTcp()
 		{
 			return useTcp;
 		}
 
-		public void _ssb(bool value)
+		public void SetUseTcp(bool value)
 		{
 			useTcp = value;
 		}
 
-		public int _KU()
+		public int GetKdcPort()
 		{
 			return kdcPort;
 		}
 
-		public void _2CB(int value)
+		public void SetKdcPort(int value)
 		{
 			kdcPort = value;
 		}
 
-		public bool _xs()
+		public bool GetAutoRefreshToken()
 		{
 			return autoRefreshToken;
 		}
 
-		public void _eVA(bool value)
+		public void SetAutoRefreshToken(bool value)
 		{
 			autoRefreshToken = value;
 		}
 
-		public int _tJB()
+		public int GetMaxAuthRetryCount()
 		{
 			return maxAuthRetryCount;
 		}
 
-		public void _2IA(int value)
+		public void SetMaxAuthRetryCount(int value)
 		{
 			maxAuthRetryCount = value;
 		}
@@ -160,7 +160,7 @@ namespace Asn1Codec
 		/// True to get the token for an HTTP Negotiate header: wrapped for SPNEGO (the Negotiate
 		/// package) and given as base64 text; false for the plain Kerberos token.
 		/// </summary>
-		public void _jg(bool value)
+		public void SetUseSpnego(bool value)
 		{
 			useSpnego = value;
 		}
@@ -168,7 +168,7 @@ namespace Asn1Codec
 		/// <summary>
 		/// Starts a new security context and gets the first token for the service.
 		/// </summary>
-		public void _Feb()
+		public void StartContext()
 		{
 			Release();
 			string name = user;
@@ -212,7 +212,7 @@ namespace Asn1Codec
 		/// <summary>
 		/// The token that the last step made.
 		/// </summary>
-		public byte[] _2Hb()
+		public byte[] GetToken()
 		{
 			return token;
 		}
@@ -286,7 +286,7 @@ namespace Asn1Codec
 		/// A Kerberos option from the owner's Config: KerberosKeytabFile sets the keytab, any other
 		/// is kept by its name without the "Kerberos" prefix.
 		/// </summary>
-		public string _KrA(PropertyRequest request)
+		public string KerberosOption(PropertyRequest request)
 		{
 			string name = request.GetName();
 			if (name.Equals("KerberosKeytabFile", StringComparison.OrdinalIgnoreCase))
