@@ -16,7 +16,7 @@ namespace Asn1Codec
 		internal string Oid { get { return oid; } set { oid = value ?? ""; } }
 		internal string OidValue { get { return oid; } set { oid = value ?? ""; } }
 		internal string OidText { get { return oid; } set { oid = value ?? ""; } }
-		internal string _HZ { get { return oid; } set { oid = value ?? ""; } }
+		internal string OidString { get { return oid; } set { oid = value ?? ""; } }
 		internal string Text { get { return oid; } set { oid = value ?? ""; } }
 		internal new string Value { get { return oid; } set { oid = value ?? ""; } }
 
@@ -152,10 +152,10 @@ namespace Asn1Codec
 			contentBytes = new byte[] { 0 };
 		}
 
-		internal int Number { get { return _GyA; } set { _GyA = value; } }
-		internal int IntValue { get { return _GyA; } set { _GyA = value; } }
+		internal int Number { get { return DecodedValue; } set { DecodedValue = value; } }
+		internal int IntValue { get { return DecodedValue; } set { DecodedValue = value; } }
 
-		internal int _GyA
+		internal int DecodedValue
 		{
 			get
 			{

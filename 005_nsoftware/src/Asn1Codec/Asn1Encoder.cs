@@ -44,7 +44,7 @@ namespace Asn1Codec
 
 		/// <summary>Whether an optional element is there (to be encoded, or found when decoding).</summary>
 		internal bool IsPresent { get { return present; } set { present = value; } }
-		internal bool _HrA { get { return present; } set { present = value; } }
+		internal bool Present { get { return present; } set { present = value; } }
 
 		public void SetPresent(bool value)
 		{
@@ -113,7 +113,7 @@ namespace Asn1Codec
 			return codec.GetEncodedBytes();
 		}
 
-		public byte[] _j1()
+		public byte[] EncodeBytes()
 		{
 			return Encode();
 		}
@@ -143,7 +143,7 @@ namespace Asn1Codec
 			}
 		}
 
-		public void _1Wb(byte[] data)
+		public void Load(byte[] data)
 		{
 			Decode(data);
 		}
@@ -180,7 +180,7 @@ namespace Asn1Codec
 				{
 					// Nothing inside: an empty value or an empty SEQUENCE/SET.
 					contentBytes = new byte[0];
-					_FoA();
+					DecodeContentsOnce();
 					isDecoded = true;
 					return offset;
 				}
@@ -222,7 +222,7 @@ namespace Asn1Codec
 			{
 				contentLength = next - offset;
 			}
-			_FoA();
+			DecodeContentsOnce();
 			isDecoded = true;
 			return next;
 		}
@@ -232,7 +232,7 @@ namespace Asn1Codec
 		{
 		}
 
-		internal void _FoA()
+		internal void DecodeContentsOnce()
 		{
 			if (!contentsHookDone)
 			{
@@ -317,7 +317,7 @@ namespace Asn1Codec
 			int contentEnd = indefiniteLength ? offset - 2 : offset;
 			contentBytes = new byte[contentEnd - contentStart];
 			Array.Copy(data, contentStart, contentBytes, 0, contentBytes.Length);
-			_FoA();
+			DecodeContentsOnce();
 			isDecoded = true;
 			return offset;
 		}

@@ -75,7 +75,7 @@ namespace Asn1Codec
 		private const string Label = "SECURITY KEY";
 		private const int SaltLength = 16;
 		private const int Iterations = 10000;
-		internal Hashtable _Q5A = new Hashtable();
+		internal Hashtable entries = new Hashtable();
 		internal BcfksEntry Certificate;
 		internal KeyContainer Key;
 
@@ -84,8 +84,8 @@ namespace Asn1Codec
 		{
 			MemoryStream plain = new MemoryStream();
 			BinaryWriter writer = new BinaryWriter(plain, Encoding.UTF8);
-			writer.Write(_Q5A.Count);
-			foreach (DictionaryEntry entry in _Q5A)
+			writer.Write(entries.Count);
+			foreach (DictionaryEntry entry in entries)
 			{
 				writer.Write(Convert.ToString(entry.Key));
 				object value = entry.Value;
@@ -177,7 +177,7 @@ namespace Asn1Codec
 						break;
 				}
 			}
-			_Q5A = table;
+			entries = table;
 			KeyContainer container = new KeyContainer();
 			string publicKey = table["PKCS11_PUBLIC_KEY_PEM"] as string;
 			if (!CodecUtilities.IsNullOrEmpty(publicKey))

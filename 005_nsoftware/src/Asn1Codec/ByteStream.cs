@@ -13,7 +13,7 @@ namespace Asn1Codec
 	/// and 15 SHA-256 (encode only: the raw hash), 8 hex, 13 Base32, 14 Base64URL. Base64 and
 	/// quoted-printable output is broken into CRLF lines unless line breaks are off; Base64
 	/// lines are 76 characters long unless set otherwise, and a CRLF follows each full line.
-	/// The streaming members move data from _NiB to _OW for the MIME parts.
+	/// The streaming members move data from Input to Output for the MIME parts.
 	/// </summary>
 	internal class ByteStream : EmptyBytes
 	{
@@ -154,7 +154,7 @@ namespace Asn1Codec
 		/// <summary>
 		/// Marks a character that URL encoding leaves as it is (true) or escapes (false).
 		/// </summary>
-		public void _FA(char c, bool keep)
+		public void SetUrlKeep(char c, bool keep)
 		{
 			if (c < 128)
 			{
@@ -388,7 +388,7 @@ namespace Asn1Codec
 			}
 		}
 
-		// Streams: read all of _NiB, write the result to _OW.
+		// Streams: read all of Input, write the result to Output.
 
 		private byte[] ReadInput()
 		{

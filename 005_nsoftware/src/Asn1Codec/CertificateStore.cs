@@ -227,7 +227,7 @@ namespace Asn1Codec
 				KeyFormatter.ImportJwk(jwkContainer, text);
 
 				// JWK attributes replace any earlier Attributes. The PEM public key is stored only
-				// when _1pA() returns false for the container.
+				// when IsPrivate() returns false for the container.
 				Attributes = jwkContainer.AttributeTable;
 				if (!jwkContainer.IsPrivate()) 
 				{
@@ -358,7 +358,7 @@ namespace Asn1Codec
 		private static CertificateBlob ParseCertificate(byte[] encoded) 
 		{
 			CertificateBlob blob = new CertificateBlob();
-			blob._1Wb(encoded);
+			blob.Load(encoded);
 			return blob;
 		}
 		
@@ -841,7 +841,7 @@ namespace Asn1Codec
 				{
 					RsaKey rsa = (RsaKey) key;
 					publicBlob.WriteString("ssh-rsa");
-					// The public blob writes _TTA then _AcA, and the private blob writes them in
+					// The public blob writes E then N, and the private blob writes them in
 					// the opposite order, matching the order each OpenSSH section expects.
 					publicBlob.WriteBuffer(rsa.E.GetBytes());
 					publicBlob.WriteBuffer(rsa.N.GetBytes());
@@ -906,7 +906,7 @@ namespace Asn1Codec
 					}
 
 					EcKeyData point = new EcKeyData();
-					point._vLc = curveId;
+					point.CurveNumber = curveId;
 					point._5FB = EcKeyData._PEc(ecKey._iwB.GetBytes(), point._9zb());
 					point._Q6b = EcKeyData._PEc(ecKey._oIA.GetBytes(), point._9zb());
 
@@ -1223,10 +1223,10 @@ namespace Asn1Codec
 
 		protected internal ObjectList GetExtensionData(CertificateBlob cert) 
 		{
-			if (cert.certificate.tbsCertificate.extensions._HrA) 
+			if (cert.certificate.tbsCertificate.extensions.Present) 
 			{
 				ExtensionList extensions = new ExtensionList();
-				extensions._1Wb(cert.certificate.tbsCertificate.extensions.contentBytes);
+				extensions.Load(cert.certificate.tbsCertificate.extensions.contentBytes);
 
 				return KeyFormatter.ToExtensions(extensions);
 			}
@@ -1278,7 +1278,7 @@ namespace Asn1Codec
 		
 		protected internal string GetSignatureAlgorithm(CertificateBlob cert) 
 		{
-			return KeyFormatter.GetSignatureAlgorithmName(cert.certificate.signatureAlgorithm.algorithmOid._HZ);
+			return KeyFormatter.GetSignatureAlgorithmName(cert.certificate.signatureAlgorithm.algorithmOid.OidString);
 		}
 
 		protected internal static string GetSubjectName(CertificateBlob cert) 
@@ -1297,7 +1297,7 @@ namespace Asn1Codec
 		/// </summary>
 		protected internal string GetVersionName(CertificateBlob cert) 
 		{
-			switch (cert.certificate.tbsCertificate.versionHolder.inner._GyA) 
+			switch (cert.certificate.tbsCertificate.versionHolder.inner.DecodedValue) 
 			{
 				case 0:
 					return "V1";

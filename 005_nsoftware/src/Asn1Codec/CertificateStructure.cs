@@ -341,20 +341,20 @@ namespace Asn1Codec
 	}
 
 	/// <summary>
-	/// A certificate revocation list (CertificateList), read by _CcC: the issuer name (_bnA, in the
-	/// normalized text form), the signed part (_zic), the signature algorithm (_cX) and value
-	/// (_vTc), and the revoked serial numbers (_uIC) with their revocation dates (_7zb).
+	/// A certificate revocation list (CertificateList), read by Load: the issuer name (issuerName, in the
+	/// normalized text form), the signed part (signedPart), the signature algorithm (signatureAlgorithm) and value
+	/// (signatureValue), and the revoked serial numbers (revokedSerials) with their revocation dates (revocationDates).
 	/// </summary>
 	internal class RevocationList
 	{
-		internal string _bnA = "";
-		internal byte[] _zic = new byte[0];
-		internal string _cX = "";
-		internal byte[] _vTc = new byte[0];
-		internal Support.ObjectList _uIC = new Support.ObjectList();
-		internal Support.ObjectList _7zb = new Support.ObjectList();
+		internal string issuerName = "";
+		internal byte[] signedPart = new byte[0];
+		internal string signatureAlgorithm = "";
+		internal byte[] signatureValue = new byte[0];
+		internal Support.ObjectList revokedSerials = new Support.ObjectList();
+		internal Support.ObjectList revocationDates = new Support.ObjectList();
 
-		public void _CcC(byte[] data)
+		public void Load(byte[] data)
 		{
 			if (data == null || !BerCodec.IsValidEncoding(data))
 			{
@@ -367,11 +367,11 @@ namespace Asn1Codec
 				throw new MailException(BerCodec.DecodeErrorCode, "Error decoding CRL.");
 			}
 			BerCodec tbs = list.GetChild(0);
-			_zic = tbs.GetBuffer();
+			signedPart = tbs.GetBuffer();
 			BerCodec algorithm = list.GetChild(1);
 			algorithm.ParseChildren();
-			_cX = new BerCodec(algorithm.GetChild(0).GetBuffer()).ReadOidString();
-			_vTc = new BerCodec(list.GetChild(2).GetBuffer()).ReadValueBytes();
+			signatureAlgorithm = new BerCodec(algorithm.GetChild(0).GetBuffer()).ReadOidString();
+			signatureValue = new BerCodec(list.GetChild(2).GetBuffer()).ReadValueBytes();
 
 			tbs.ParseChildren();
 			int index = 0;
@@ -382,7 +382,7 @@ namespace Asn1Codec
 			index++; // signature
 			DistinguishedName issuer = new DistinguishedName();
 			issuer.Decode(tbs.GetChild(index++).GetBuffer());
-			_bnA = KeyFormatter.NormalizeDistinguishedName(KeyFormatter.FormatDistinguishedName(issuer));
+			issuerName = KeyFormatter.NormalizeDistinguishedName(KeyFormatter.FormatDistinguishedName(issuer));
 			index++; // thisUpdate
 			if (index < tbs.GetChildCount() && (tbs.GetChild(index).GetTag() == 23 || tbs.GetChild(index).GetTag() == 24))
 			{
@@ -396,10 +396,10 @@ namespace Asn1Codec
 				{
 					BerCodec entry = revoked.GetChild(i);
 					entry.ParseChildren();
-					_uIC.Add(new BerCodec(entry.GetChild(0).GetBuffer()).ReadValueBytes());
+					revokedSerials.Add(new BerCodec(entry.GetChild(0).GetBuffer()).ReadValueBytes());
 					BerCodec date = entry.GetChild(1);
 					string text = CodecUtilities.DecodeUtf8Bytes(new BerCodec(date.GetBuffer()).ReadValueBytes());
-					_7zb.Add(DateTimeHelper.FormatDate(KeyFormatter.ParseAsn1Time(date.GetTag(), text), "dd-MMM-yyyy HH:mm:ss"));
+					revocationDates.Add(DateTimeHelper.FormatDate(KeyFormatter.ParseAsn1Time(date.GetTag(), text), "dd-MMM-yyyy HH:mm:ss"));
 				}
 			}
 		}

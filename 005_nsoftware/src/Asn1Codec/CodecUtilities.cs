@@ -36,7 +36,7 @@ public static byte[] SliceBytes(byte[] data,int offset,int length){if(data==null
 private static byte[] CopyRange(byte[] data,int offset,int length){byte[] result=new byte[length];SystemUtil.CopyBytes(data,offset,result,0,length);return result;}
 internal static byte[] StringToUtf8Bytes(string text){return((text!=null)?EncodeUtf8Bytes(text):NoBytes);}
 /// <summary>
-/// Strips only trailing CR and LF, then appends _JtC once. Text made only of line breaks comes back
+/// Strips only trailing CR and LF, then appends CrLf once. Text made only of line breaks comes back
 /// as the empty string.
 /// </summary>
 internal static string TrimTrailingNewlines(string text){if((text==null)||(text.Length==0)){return EmptyString;}for(int i=text.Length-1;i>=0;i--){if((text[i]!='\r')&&(text[i]!='\n')){return SubstringRange(text,0,i+1)+CrLf;}}
@@ -125,9 +125,9 @@ bool escape=(relative)?escapeRelative:escapeAbsolute;if(path[0].Length==0){path[
 /// '/' is kept in paths but escaped in queries, and '=' is kept only in queries. Reconfigures the
 /// shared encoder on every call.
 /// </summary>
-internal static string ApplyUrlEscaping(ByteStream encoder,string text,bool isQuery,string charset){encoder._FA('/',!isQuery);encoder._FA('=',isQuery);encoder._nD(EncodeWithCharset(text,charset));encoder.PerformAction(2);return DecodeUtf8Bytes(encoder.EncodedBytes());}
-internal static string EscapeUrlSegment(string text,string keepChars,string escapeChars){ByteStream encoder=new ByteStream(null,new object());encoder.UseFormat(3);for(int i=0;(keepChars!=null)&&(i<keepChars.Length);i++){encoder._FA(keepChars[i],true);}
-for(int i=0;(escapeChars!=null)&&(i<escapeChars.Length);i++){encoder._FA(escapeChars[i],false);}
+internal static string ApplyUrlEscaping(ByteStream encoder,string text,bool isQuery,string charset){encoder.SetUrlKeep('/',!isQuery);encoder.SetUrlKeep('=',isQuery);encoder._nD(EncodeWithCharset(text,charset));encoder.PerformAction(2);return DecodeUtf8Bytes(encoder.EncodedBytes());}
+internal static string EscapeUrlSegment(string text,string keepChars,string escapeChars){ByteStream encoder=new ByteStream(null,new object());encoder.UseFormat(3);for(int i=0;(keepChars!=null)&&(i<keepChars.Length);i++){encoder.SetUrlKeep(keepChars[i],true);}
+for(int i=0;(escapeChars!=null)&&(i<escapeChars.Length);i++){encoder.SetUrlKeep(escapeChars[i],false);}
 encoder._nD(EncodeUtf8Direct(text));encoder.PerformAction(2);return DecodeLatin1Bytes(encoder.EncodedBytes());}
 /// <summary>
 /// Escapes everything after the first '/' past the scheme, keeping '/' in the path. In the query,

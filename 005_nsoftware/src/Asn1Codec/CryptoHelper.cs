@@ -375,7 +375,7 @@ namespace Asn1Codec {
 		public static byte[] SignDataWithHash(Object key, byte[] data, String hashAlgorithm, bool flag) {
 			if (key is EcKeyData ) {
 				EcKeyData ecKey = (EcKeyData)key;
-				if (ecKey._HXB() && CodecUtilities.IsNullOrEmpty(hashAlgorithm)) {
+				if (ecKey.IsEdwards() && CodecUtilities.IsNullOrEmpty(hashAlgorithm)) {
 					CngEccKey eccKey = (CngEccKey)CreateAsymmetricAlgorithm("EdDSA");
 					eccKey.SetUseCng(false);
 					eccKey.ImportKey(ecKey);
@@ -441,7 +441,7 @@ namespace Asn1Codec {
 			} else if (key is EcKeyData ) {
 				EcKeyData ecKey = (EcKeyData)key;
 				CngEccKey eccKey;
-				if (ecKey._HXB()) {
+				if (ecKey.IsEdwards()) {
 					eccKey = (CngEccKey)CreateAsymmetricAlgorithm("EdDSA");
 				} else {
 					eccKey = (CngEccKey)CreateAsymmetricAlgorithm("ECDSA");
@@ -468,7 +468,7 @@ namespace Asn1Codec {
 			try {
 				if (key is EcKeyData ) {
 					EcKeyData ecKey = (EcKeyData)key;
-					if (ecKey._HXB() && CodecUtilities.IsNullOrEmpty(hashAlgorithm)) {
+					if (ecKey.IsEdwards() && CodecUtilities.IsNullOrEmpty(hashAlgorithm)) {
 						CngEccKey eccKey = (CngEccKey)CreateAsymmetricAlgorithm("EdDSA");
 						eccKey.SetUseCng(false);
 						eccKey.ImportKey(ecKey);
@@ -509,7 +509,7 @@ namespace Asn1Codec {
 					rsa.ImportParameters((RSAParameters)key);
 					return rsa.VerifyHashCore(hash, hashAlgorithm, signature, flag, mgfHashAlgorithm, saltLength, useHashName);
 				} else if (key is EcKeyData ) {
-					CngEccKey eccKey = (CngEccKey)CreateAsymmetricAlgorithm(((EcKeyData)key)._HXB() ? "EdDSA" : "ECDSA");
+					CngEccKey eccKey = (CngEccKey)CreateAsymmetricAlgorithm(((EcKeyData)key).IsEdwards() ? "EdDSA" : "ECDSA");
 					eccKey.ImportKey((EcKeyData)key);
 					return eccKey.VerifyHash(hash, signature);
 				}
@@ -615,7 +615,7 @@ namespace Asn1Codec {
 			if (privateKey == null) {
 				throw new InvalidPaddingException("Private key is missing. Should not happen.");
 			}
-			if (privateKey._vLc != publicKey._vLc) {
+			if (privateKey.CurveNumber != publicKey.CurveNumber) {
 				throw new InvalidPaddingException("Not on the same curve. Should not happen.");
 			}
 			if (EmptyBytes.UseFipsCompliantApi) {

@@ -24,7 +24,7 @@ namespace Asn1Codec
 			return (byte) ((temp * (temp ^ 1)) >> 8);
 		}
 
-		public byte _Phb()
+		public byte KeyStreamByte()
 		{
 			return NextKeyByte();
 		}
@@ -37,7 +37,7 @@ namespace Asn1Codec
 			key2 = ByteBuffer2.UpdateCrc(key2, (byte) (key1 >> 24));
 		}
 
-		public void _lVc(byte plain)
+		public void Update(byte plain)
 		{
 			UpdateKeys(plain);
 		}

@@ -138,10 +138,10 @@ namespace Asn1Codec
 
 		internal DesEncryptor2(byte[] key, byte[] iv, CipherMode mode, PaddingMode padding, int feedbackSize) : base(iv, 8, 8, mode, padding, feedbackSize)
 		{
-			// The schedule is sized at 32 entries to hold the expanded key that DesCore._OPC
+			// The schedule is sized at 32 entries to hold the expanded key that DesCore.MakeSchedule
 			// writes into it.
 			keySchedule = new uint[32];
-			DesCore._OPC(key, 0, keySchedule);
+			DesCore.MakeSchedule(key, 0, keySchedule);
 			ReuseAllowed = true;
 			MultiBlockAllowed = true;
 		}
@@ -161,7 +161,7 @@ namespace Asn1Codec
 		internal DesDecryptor(byte[] key, byte[] iv, CipherMode mode, PaddingMode padding, int feedbackSize) : base(iv, 8, 8, mode, padding, feedbackSize)
 		{
 			keySchedule = new uint[32];
-			DesCore._OPC(key, 0, keySchedule);
+			DesCore.MakeSchedule(key, 0, keySchedule);
 			ReuseAllowed = true;
 			MultiBlockAllowed = true;
 		}

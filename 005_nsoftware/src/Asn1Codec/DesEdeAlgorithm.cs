@@ -33,11 +33,11 @@ namespace Asn1Codec {
       key3 = new uint[32];
     internal DesEncryptor (byte[] key, byte[] iv, CipherMode mode, PaddingMode padding,
       int feedbackSize) : base (iv, 8, 8, mode, padding, feedbackSize) {
-      DesCore._OPC (key, 0, key1);
-      DesCore._OPC (key, 8, key2);
+      DesCore.MakeSchedule (key, 0, key1);
+      DesCore.MakeSchedule (key, 8, key2);
       if (key.Length == 24) {
         key3 = new uint[32];
-        DesCore._OPC (key, 16, key3);
+        DesCore.MakeSchedule (key, 16, key3);
       } else
         key3 = key1;
       ReuseAllowed = true;
@@ -51,11 +51,11 @@ namespace Asn1Codec {
       key3 = new uint[32];
     internal DesDecryptor2 (byte[] key, byte[] iv, CipherMode mode, PaddingMode padding,
       int feedbackSize) : base (iv, 8, 8, mode, padding, feedbackSize) {
-      DesCore._OPC (key, 0, key1);
-      DesCore._OPC (key, 8, key2);
+      DesCore.MakeSchedule (key, 0, key1);
+      DesCore.MakeSchedule (key, 8, key2);
       if (key.Length == 24) {
         key3 = new uint[32];
-        DesCore._OPC (key, 16, key3);
+        DesCore.MakeSchedule (key, 16, key3);
       } else
         key3 = key1;
       ReuseAllowed = true;

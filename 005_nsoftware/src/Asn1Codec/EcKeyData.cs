@@ -42,7 +42,7 @@ namespace Asn1Codec
 
 		public int CurveId { get { return curveId; } set { SetCurveId(value); } }
 		public int Curve { get { return curveId; } set { SetCurveId(value); } }
-		public int _vLc { get { return curveId; } set { SetCurveId(value); } }
+		public int CurveNumber { get { return curveId; } set { SetCurveId(value); } }
 
 		/// <summary>Sets the curve; a point given before the curve was known is decoded now.</summary>
 		private void SetCurveId(int value)
@@ -204,7 +204,7 @@ namespace Asn1Codec
 		public bool IsX25519() { return curveId == 5; }
 		public bool IsX448() { return curveId == 6; }
 		public bool IsEdDsa() { return IsEd25519() || IsEd448(); }
-		public bool _HXB() { return IsEdDsa(); }
+		public bool IsEdwards() { return IsEdDsa(); }
 		public bool IsEdwardsCurve() { return IsEdDsa(); }
 		public bool IsMontgomeryCurve() { return IsX25519() || IsX448(); }
 		public bool _grA() { return IsMontgomeryCurve(); }

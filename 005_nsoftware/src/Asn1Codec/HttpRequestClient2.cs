@@ -299,7 +299,7 @@ namespace Asn1Codec
             // The URL encoder is set up to escape '&'. A reset replaces it.
             urlEncoder = new ByteStream(null, LockObject);
             urlEncoder.UseFormat(3);
-            urlEncoder._FA('&', true);
+            urlEncoder.SetUrlKeep('&', true);
 
             // The HTTP/2 connection object is kept across resets, and only its state is cleared
             // elsewhere.
@@ -660,8 +660,8 @@ namespace Asn1Codec
             if (!ProxyConfiguration.IsDetectionAvailable(raiseProxyReadErrors)) return "";
 
             Support.StringTokenizer tokens = new Support.StringTokenizer(ProxyConfiguration.GetEmptyAuthorization(raiseProxyReadErrors), ";");
-            while (tokens._hmb()) {
-                string entry = tokens._kx();
+            while (tokens.HasMore()) {
+                string entry = tokens.Next();
                 int separator = entry.IndexOf("=", StringComparison.Ordinal);
                 if (separator < 0) {
                     separator = entry.IndexOf("://", StringComparison.Ordinal);
@@ -685,8 +685,8 @@ namespace Asn1Codec
 
             Support.StringTokenizer tokens = new Support.StringTokenizer(ProxyConfiguration.GetEmptyAuthorization(raiseProxyReadErrors), ";");
             int result = 0;
-            while (tokens._hmb()) {
-                string entry = tokens._kx();
+            while (tokens.HasMore()) {
+                string entry = tokens.Next();
                 int separator = entry.IndexOf("=", StringComparison.Ordinal);
                 int colon = entry.LastIndexOf(":", StringComparison.Ordinal);
                 if (colon > -1) {
@@ -1705,8 +1705,8 @@ namespace Asn1Codec
             try
             {
                 Support.StringTokenizer tokens = new Support.StringTokenizer(line);
-                tokens._kx();
-                return tokens._kx();
+                tokens.Next();
+                return tokens.Next();
             }
             catch (Exception)
             {
@@ -1726,8 +1726,8 @@ namespace Asn1Codec
             try
             {
                 Support.StringTokenizer tokens = new Support.StringTokenizer(line);
-                tokens._kx();
-                string code = tokens._kx();
+                tokens.Next();
+                string code = tokens.Next();
                 return CodecUtilities.SubstringFrom(line, line.IndexOf(code, StringComparison.Ordinal) + code.Length + 1);
             }
             catch (Exception)
@@ -1927,10 +1927,10 @@ namespace Asn1Codec
             if (lower.StartsWith("ntlm", StringComparison.Ordinal) || lower.StartsWith("negotiate", StringComparison.Ordinal))
             {
                 Support.StringTokenizer tokens = new Support.StringTokenizer(challenge);
-                authPackage = tokens._kx();
-                if (tokens._hmb())
+                authPackage = tokens.Next();
+                if (tokens.HasMore())
                 {
-                    authChallenge = tokens._kx();
+                    authChallenge = tokens.Next();
                     return;
                 }
                 // A bare "NTLM" or "Negotiate" starts the handshake, so no earlier token is kept.

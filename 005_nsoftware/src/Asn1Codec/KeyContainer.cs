@@ -5,10 +5,10 @@ namespace Asn1Codec
 {
 	/// <summary>
 	/// One key of any kind, as read from or written to a key file or store. KeyType (also
-	/// KeyAlgorithm, _kdb) is 1 RSA, 2 DSA, 3 EC, 4 EdDSA/Montgomery. The RSA values are one
-	/// RSAParameters (RsaParams; Rsa, RsaParameters and _DdC refer to the same), the DSA values one
-	/// DSAParameters (DsaParams; Dsa, DsaParameters, _qQC), and the EC or EdDSA key one EcKeyData
-	/// (EcKey, Ecdsa, EdKey, EdDsa, EdKeyParams). Attributes (Properties, _EoB) hold the key's
+	/// KeyAlgorithm, KeyKind) is 1 RSA, 2 DSA, 3 EC, 4 EdDSA/Montgomery. The RSA values are one
+	/// RSAParameters (RsaParams; Rsa, RsaParameters and RsaKeyParameters refer to the same), the DSA values one
+	/// DSAParameters (DsaParams; Dsa, DsaParameters, DsaKeyParameters), and the EC or EdDSA key one EcKeyData
+	/// (EcKey, Ecdsa, EdKey, EdDsa, EdKeyParams). Attributes (Properties, AttributeTable) hold the key's
 	/// comment and other named values.
 	/// </summary>
 	internal class KeyContainer

@@ -554,7 +554,7 @@ namespace Asn1Codec
         index = text.IndexOf("-----BEGIN CERTIFICATE-----", index, StringComparison.Ordinal);
         if (index > start)
         {
-          list._brA(CodecUtilities.SubstringRange(text, start, index));
+          list.Add(CodecUtilities.SubstringRange(text, start, index));
           start = index;
         }
         else
@@ -562,12 +562,12 @@ namespace Asn1Codec
         {
           if (start < 0)
             break;
-          list._brA(CodecUtilities.SubstringFrom(text, start));
+          list.Add(CodecUtilities.SubstringFrom(text, start));
           break;
         }
         index++;
       }
-      return list._3Ic();
+      return list.ToArray();
     }
 
     private static byte[] DownloadUrlBytes(string url)
@@ -764,7 +764,7 @@ namespace Asn1Codec
         if (url.StartsWith("http://", StringComparison.Ordinal) || url.StartsWith("https://", StringComparison.Ordinal))
         {
           RevocationList crl = new RevocationList();
-          crl._CcC(DownloadUrlBytes(url));
+          crl.Load(DownloadUrlBytes(url));
           Certificate2 issuer = null;
           byte[] serial;
           if (chain.Length() > 1)
@@ -774,7 +774,7 @@ namespace Asn1Codec
             {
               Certificate2 candidate = chainCerts[j];
               string issuerName = NormalizeDistinguishedName(candidate.GetPrivateKeyName());
-              if (crl._bnA.Equals(issuerName))
+              if (crl.issuerName.Equals(issuerName))
               {
                 issuer = candidate;
                 break;
@@ -790,7 +790,7 @@ namespace Asn1Codec
               {
                 Certificate2 trustedCert = new Certificate2(7, trusted[k], "", "*");
                 string trustedName = NormalizeDistinguishedName(trustedCert.GetPrivateKeyName());
-                if (crl._bnA.Equals(trustedName))
+                if (crl.issuerName.Equals(trustedName))
                 {
                   issuer = trustedCert;
                   break;
@@ -802,18 +802,18 @@ namespace Asn1Codec
           {
             throw new MailException(280, "Unable to find the issuer certificate of the CRL.");
           }
-          if (!VerifySignatureData(crl._vTc, crl._zic, crl._cX, issuer))
+          if (!VerifySignatureData(crl.signatureValue, crl.signedPart, crl.signatureAlgorithm, issuer))
           {
             throw new MailException(280, "Server CRL cert signature mismatched.");
           }
-          if (crl._uIC.Length() != 0)
+          if (crl.revokedSerials.Length() != 0)
           {
             serial = CodecUtilities.DecodeLatin1ToBytes(certificate.GetSerialNumber());
-            for (int r = 0; r < crl._uIC.Length(); r++)
+            for (int r = 0; r < crl.revokedSerials.Length(); r++)
             {
-              if (IntegerBytesEqual((byte[]) crl._uIC.At(r), serial))
+              if (IntegerBytesEqual((byte[]) crl.revokedSerials.At(r), serial))
               {
-                throw new MailException(280, "The certificate was revoked. The revocation date is: " + crl._7zb.At(r));
+                throw new MailException(280, "The certificate was revoked. The revocation date is: " + crl.revocationDates.At(r));
               }
             }
           }

@@ -249,7 +249,7 @@ namespace Asn1Codec
         public void SetMaxParts(int value)
         {
             maxParts = value;
-            // Lowering the limit below the current count removes one stored part through _cO; -1
+            // Lowering the limit below the current count removes one stored part through Resize; -1
             // removes nothing.
             if (parts.Length() > value && value != -1) parts.Resize(value);
         }
@@ -1204,7 +1204,7 @@ namespace Asn1Codec
                         source = inputStream;
                         ClearParts();
                         rootPart.content = sourceData;
-                        // For a stream, the current position returned by _ruc is passed as the
+                        // For a stream, the current position returned by AvailableBytes is passed as the
                         // length.
                         ParseMessage(source, source.AvailableBytes());
                         break;

@@ -44,7 +44,7 @@ internal class PpmdEncoder : EncoderBase {
         goto case ModeFlush;
       case ModeFlush: 
         started = true;
-        PpmdModel._5qC source = new PpmdModel._5qC ( ( EncoderBase ) this );
+        PpmdModel.EncoderInput source = new PpmdModel.EncoderInput ( ( EncoderBase ) this );
         int status = model._d8B ( source, bitWriter );
         int written = DrainOutput ( buffer, offset, length );
         // Status 1 means the model has finished the input.
@@ -71,7 +71,7 @@ internal class PpmdEncoder : EncoderBase {
           }
         }
         // An empty source makes the model write its end-of-data marker.
-        PpmdModel._5qC emptySource = new PpmdModel._5qC ();
+        PpmdModel.EncoderInput emptySource = new PpmdModel.EncoderInput ();
         model._d8B ( emptySource, bitWriter );
         int finalWritten = DrainOutput ( buffer, offset, length );
         mode = ModeFinish;

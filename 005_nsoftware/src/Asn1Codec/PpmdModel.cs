@@ -116,7 +116,7 @@ namespace Asn1Codec
 		/// Encodes what source holds and moves the coded bytes to writer. An empty source (made
 		/// without an encoder) ends the data: the end marker is written and 1 returned.
 		/// </summary>
-		public int _d8B(_5qC source, BitOutputBuffer writer)
+		public int _d8B(EncoderInput source, BitOutputBuffer writer)
 		{
 			if (coder == null)
 			{
@@ -150,15 +150,15 @@ namespace Asn1Codec
 		/// The bytes an encoder has been given to compress; made without an encoder, the end of
 		/// the data.
 		/// </summary>
-		internal class _5qC
+		internal class EncoderInput
 		{
 			private readonly EncoderBase encoder;
 
-			public _5qC()
+			public EncoderInput()
 			{
 			}
 
-			public _5qC(EncoderBase encoder)
+			public EncoderInput(EncoderBase encoder)
 			{
 				this.encoder = encoder;
 			}

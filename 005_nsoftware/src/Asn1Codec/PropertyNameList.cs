@@ -3,18 +3,18 @@ using System.Collections.Generic;
 namespace Asn1Codec
 {
 	/// <summary>
-	/// An ordered list of strings: _brA adds one and _3Ic gives them all as an array.
+	/// An ordered list of strings: Add adds one and ToArray gives them all as an array.
 	/// </summary>
 	internal class PropertyNameList
 	{
 		private readonly List<string> names = new List<string>();
 
-		public void _brA(string name)
+		public void Add(string name)
 		{
 			names.Add(name);
 		}
 
-		public string[] _3Ic()
+		public string[] ToArray()
 		{
 			return names.ToArray();
 		}

@@ -2,8 +2,8 @@ namespace Asn1Codec
 {
 	/// <summary>
 	/// An RSA key as big integers. The long names (PublicExponent, Prime1, Exponent1, …) and the
-	/// short ones (_AcA modulus, _TTA public exponent, _ZgC private exponent, _nkb coefficient,
-	/// _NCb and _kgA the primes) name the same values.
+	/// short ones (N modulus, E public exponent, PrivateKeyExponent private exponent, QInverse coefficient,
+	/// PrimeP and PrimeQ the primes) name the same values.
 	/// </summary>
 	internal class RsaKey : StoredKey
 	{

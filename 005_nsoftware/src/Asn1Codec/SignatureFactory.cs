@@ -6,8 +6,8 @@ using Org.BouncyCastle.Crypto.Digests;
 namespace Asn1Codec
 {
 	/// <summary>
-	/// Creates the hash, HMAC, cipher, random and public-key algorithm objects by name. _QoB()
-	/// gives the default factory and _FwC(kind) the factory of a provider kind: kind 2 takes the
+	/// Creates the hash, HMAC, cipher, random and public-key algorithm objects by name. GetDefault()
+	/// gives the default factory and ForProvider(kind) the factory of a provider kind: kind 2 takes the
 	/// platform's own hash implementations where it has them, other kinds the library's managed
 	/// ones. Names are matched without regard to case; an unknown name throws
 	/// InvalidPaddingException.

@@ -873,7 +873,7 @@ namespace Asn1Codec{
 						case 2: {
 							SendCommand("AUTH NTLM " + AuthToken("NTLM",userName,password,GetRemoteHost(),"")); // The first response gets the challenge.
 							// The second NTLM step passes the challenge starting at the space, so
-							// the text handed to _VgC keeps a leading space.
+							// the text handed to AuthToken keeps a leading space.
 							SendCommand(AuthToken("NTLM",userName,password,GetRemoteHost(),CodecUtilities.SubstringFrom(ResponseText,ResponseText.IndexOf(" "))));
 							break;
 						}

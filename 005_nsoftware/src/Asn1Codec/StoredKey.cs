@@ -2,7 +2,7 @@ namespace Asn1Codec
 {
 	/// <summary>
 	/// A key read from a key store or key file: RsaKey, DsaKey, CurveHelper (EC) or EdKey. It
-	/// hands out the private and public key objects (_lQB, _hGB) and carries the password and the
+	/// hands out the private and public key objects (PrivatePart, PublicPart) and carries the password and the
 	/// iteration count used when the key is written back.
 	/// </summary>
 	internal abstract class StoredKey

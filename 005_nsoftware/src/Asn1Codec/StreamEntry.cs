@@ -42,7 +42,7 @@ namespace Asn1Codec
 			name._PNA(buffer.ReadBytes(buffer.ReadInt16()));
 
 			for(int i=0; i<argCount; i++)
-				parts._brA(CodecUtilities.DecodeUtf8Bytes(buffer.ReadBytes(buffer.ReadInt16())));
+				parts.Add(CodecUtilities.DecodeUtf8Bytes(buffer.ReadBytes(buffer.ReadInt16())));
 
 			// Kind 1 records have no flags field.
 			if(kind != 1)

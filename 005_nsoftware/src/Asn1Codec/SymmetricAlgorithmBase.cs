@@ -104,12 +104,12 @@ namespace Asn1Codec
 	}
 
 	/// <summary>
-	/// The DES block function for the DES transforms. The schedule array made by _OPC carries the
+	/// The DES block function for the DES transforms. The schedule array made by MakeSchedule carries the
 	/// eight key bytes (in its first two words); the rounds are done by BouncyCastle's DesEngine.
 	/// </summary>
 	internal static class DesCore
 	{
-		internal static void _OPC(byte[] key, int offset, uint[] schedule)
+		internal static void MakeSchedule(byte[] key, int offset, uint[] schedule)
 		{
 			for (int i = 0; i < 2; i++)
 			{

@@ -11,7 +11,7 @@ namespace Asn1Codec
 	/// <summary>
 	/// TCP client connection: resolves RemoteHost and LocalHost, binds and connects on a background
 	/// task, applies socket options once connected, and sends in blocking or non-blocking mode.
-	/// Every field that the callbacks touch is guarded by _Jlb.
+	/// Every field that the callbacks touch is guarded by LockObject.
 	/// </summary>
 	internal class TcpConnection : BufferedSocketBase, IConfigurationBag
 	{
@@ -33,7 +33,7 @@ namespace Asn1Codec
 		private string remoteHost = "";
 		private string localHost = "";
 		/// <summary>
-		/// Receive buffer defaults to 65536 bytes when PlatformInfo._zxA() is below 6, otherwise
+		/// Receive buffer defaults to 65536 bytes when PlatformInfo.OsMajorVersion() is below 6, otherwise
 		/// 1048576.
 		/// </summary>
 		private int recvBufferSize = (PlatformInfo.OsMajorVersion() < 6) ? 65536 : 1048576;
@@ -63,7 +63,7 @@ namespace Asn1Codec
 						host.WaitFor(1);
 					IPHostEntry entry = task.Result;
 					// Starts from the first entry in case no address matches the wanted family; an
-					// empty AddressList throws here and the error ends up in host._IKA.
+					// empty AddressList throws here and the error ends up in host.BackgroundError.
 					remoteAddress = entry.AddressList[0];
 					for (int i = 0; i < entry.AddressList.Length; i++)
 					{
@@ -177,7 +177,7 @@ namespace Asn1Codec
 					host.BackgroundError = new MailException(ex);
 				}
 				// Unlike the remote lookup, the token is cleared here too; SetLocalHost also exits
-				// its wait loop when host._IKA gets set.
+				// its wait loop when host.BackgroundError gets set.
 				localLookupToken = null;
 				SystemUtil.PulseAll(LockObject);
 			}
@@ -1138,7 +1138,7 @@ namespace Asn1Codec
 						catch (System.Exception ex)
 						{
 							// With no explicit port, a failed bind is ignored when
-							// EmptyBytes._v2B() is true, and Connect then binds implicitly.
+							// EmptyBytes.MayDeferBind() is true, and Connect then binds implicitly.
 							if (!EmptyBytes.MayDeferBind() || localPort != 0)
 							{
 								if (localPort == 0)
@@ -1214,7 +1214,7 @@ namespace Asn1Codec
 						}
 						catch (MailException ex)
 						{
-							// A missing RecordToFile file with error _H2 turns the connect into a
+							// A missing RecordToFile file with error ErrorOpeningFile turns the connect into a
 							// failure rather than an exception.
 							if (ex.ErrorCode() == ErrorOpeningFile && host.GetRecordToFile().Length > 0 && !File.Exists(host.GetRecordToFile()))
 							{

@@ -239,7 +239,7 @@ namespace Asn1Codec
 					return len;
 				}
 
-				tlv._FoA();
+				tlv.DecodeContentsOnce();
 				// The child's header length plus content length is added to the running total used
 				// to decide when this element ends.
 				len = CheckEndOfContents(tlv.headerLength + tlv.contentLength, data, len);

@@ -226,7 +226,7 @@ namespace Asn1Codec {
                // platform throws here.
                RSAParameters parameters = ((RSA)certificate.PrivateKey).ExportParameters(true);
                RsaPrivateKeyInfo rsaKey = new RsaPrivateKeyInfo();
-               rsaKey.Version._GyA = 0;
+               rsaKey.Version.DecodedValue = 0;
                // Sign 1 makes each big-endian CSP value a positive integer, so a leading byte with
                // its high bit set is not read as negative.
                rsaKey.Modulus.contentBytes = (new BigNumber(1, parameters.Modulus)) .GetBytes();
@@ -237,15 +237,15 @@ namespace Asn1Codec {
                rsaKey.Exponent1.contentBytes = (new BigNumber(1, parameters.DP)).GetBytes();
                rsaKey.Exponent2.contentBytes = (new BigNumber(1, parameters.DQ)).GetBytes();
                rsaKey.Coefficient.contentBytes = (new BigNumber(1, parameters.InverseQ)).GetBytes();
-               rsaKey.OtherPrimes._HrA = false;
+               rsaKey.OtherPrimes.Present = false;
                SignedInfoSequence privateKey = new SignedInfoSequence();
-               privateKey.Algorithm._GyA = 0;
+               privateKey.Algorithm.DecodedValue = 0;
                // The PKCS#8 version is 0 and the algorithm is rsaEncryption. The RSAPrivateKey
                // structure goes into the octet string.
-               privateKey.Name.algorithmOid._HZ = "1.2.840.113549.1.1.1";//oid: RSA/PKCS1
-               privateKey.Value.contentBytes = rsaKey._j1();
-               privateKey.Flag._HrA = false;
-               return CodecUtilities.DecodeUtf8Bytes(CodecUtilities.EncodePemLabeled(privateKey._j1(),"PRIVATE KEY"));
+               privateKey.Name.algorithmOid.OidString = "1.2.840.113549.1.1.1";//oid: RSA/PKCS1
+               privateKey.Value.contentBytes = rsaKey.EncodeBytes();
+               privateKey.Flag.Present = false;
+               return CodecUtilities.DecodeUtf8Bytes(CodecUtilities.EncodePemLabeled(privateKey.EncodeBytes(),"PRIVATE KEY"));
             }
             else if (certificate.PrivateKey is DSA) {
                DSAParameters parameters = ((DSACryptoServiceProvider)certificate.PrivateKey).ExportParameters(true);
@@ -256,15 +256,15 @@ namespace Asn1Codec {
                TaggedInteger privateValue = new TaggedInteger();
                privateValue.contentBytes = (new BigNumber(1, parameters.X)).GetBytes();
                SignedInfoSequence privateKey = new SignedInfoSequence();
-               privateKey.Algorithm._GyA = 0;
+               privateKey.Algorithm.DecodedValue = 0;
                // The DSA form carries p, q and g as algorithm parameters, and x on its own as the
                // private value.
-               privateKey.Name.algorithmOid._HZ = "1.2.840.10040.4.1";//OID:DSA
+               privateKey.Name.algorithmOid.OidString = "1.2.840.10040.4.1";//OID:DSA
                privateKey.Name.parameters._FTC(true);
                privateKey.Name.parameters = domain;
-               privateKey.Value.contentBytes = privateValue._j1();
-               privateKey.Flag._HrA = false;
-               return CodecUtilities.DecodeUtf8Bytes(CodecUtilities.EncodePemLabeled(privateKey._j1(),"PRIVATE KEY"));
+               privateKey.Value.contentBytes = privateValue.EncodeBytes();
+               privateKey.Flag.Present = false;
+               return CodecUtilities.DecodeUtf8Bytes(CodecUtilities.EncodePemLabeled(privateKey.EncodeBytes(),"PRIVATE KEY"));
             }
          }
          return "";
@@ -327,26 +327,26 @@ namespace Asn1Codec {
                Byte[] bitString = new Byte[keyBytes.Length + 1];
                System.Array.Copy(keyBytes, 0, bitString, 1, keyBytes.Length);
                PublicKeyInfo2 publicKey = new PublicKeyInfo2();
-               publicKey.algorithm.algorithmOid._HZ = "1.2.840.113549.1.1.1";//OID:RSA
+               publicKey.algorithm.algorithmOid.OidString = "1.2.840.113549.1.1.1";//OID:RSA
                publicKey.subjectPublicKey.contentBytes = bitString;
-               return CodecUtilities.DecodeUtf8Bytes(CodecUtilities.EncodePemLabeled(publicKey._j1(),"PUBLIC KEY"));
+               return CodecUtilities.DecodeUtf8Bytes(CodecUtilities.EncodePemLabeled(publicKey.EncodeBytes(),"PUBLIC KEY"));
             }
             else if (found.PublicKey.Oid.Value.Equals("1.2.840.10040.4.1")) { //DSA
                Asn1Encoder parametersEncoder = new Asn1Encoder();
                // The DSA parameters are wrapped again in a SEQUENCE (tag 0x30 = 48) before they go
                // into the algorithm identifier.
                parametersEncoder._nl(48); //sequence tag
-               parametersEncoder._1Wb(found.PublicKey.EncodedParameters.RawData);
+               parametersEncoder.Load(found.PublicKey.EncodedParameters.RawData);
                Byte[] keyBytes = found.GetPublicKey();
                Byte[] bitString = new Byte[keyBytes.Length + 1];
                System.Array.Copy(keyBytes, 0, bitString, 1, keyBytes.Length);
                PublicKeyInfo2 publicKey = new PublicKeyInfo2();
-               publicKey.algorithm.algorithmOid._HZ = "1.2.840.10040.4.1"; 
-               publicKey.algorithm.parameters._HrA = true;
+               publicKey.algorithm.algorithmOid.OidString = "1.2.840.10040.4.1"; 
+               publicKey.algorithm.parameters.Present = true;
                publicKey.algorithm.parameters.typeTag = 48;
                publicKey.algorithm.parameters = parametersEncoder;
                publicKey.subjectPublicKey.contentBytes = bitString;
-               return CodecUtilities.DecodeUtf8Bytes(CodecUtilities.EncodePemLabeled(publicKey._j1(),"PUBLIC KEY"));
+               return CodecUtilities.DecodeUtf8Bytes(CodecUtilities.EncodePemLabeled(publicKey.EncodeBytes(),"PUBLIC KEY"));
             }
          }
          return "";
@@ -642,17 +642,17 @@ namespace Asn1Codec {
       public String FormatLine(Byte[] csrPem, int serialNumber, int startOffset, int validDays, String signatureAlgorithm) { //issuer csr (PEM)
          Byte[] der = CodecUtilities.ExtractPemBlock(csrPem, "NEW CERTIFICATE REQUEST");//return as DER
          ValidityDetails request = new ValidityDetails();
-         request._1Wb(der);
+         request.Load(der);
          CertVersion2 version = new CertVersion2();
          // A version value of 2 encodes an X.509 v3 certificate, because the version field counts
          // from zero.
-         version._GyA = 2;
+         version.DecodedValue = 2;
          CertificateStructure tbsCertificate = new CertificateStructure();
          tbsCertificate.tbsCertificate.versionHolder.inner = version;
          // The serial is the 32-bit value as a positive integer, so negative ints become large
          // positives.
          tbsCertificate.tbsCertificate.serialNumber.contentBytes = (new BigNumber(1, CodecUtilities.ToBytes32(serialNumber))).GetBytes();//serial number
-         tbsCertificate.tbsCertificate.signature.algorithmOid._HZ = KeyFormatter.SignatureOidFromName(signatureAlgorithm);//signature OID
+         tbsCertificate.tbsCertificate.signature.algorithmOid.OidString = KeyFormatter.SignatureOidFromName(signatureAlgorithm);//signature OID
          tbsCertificate.tbsCertificate.issuer.entries = KeyFormatter.ParseDistinguishedName(certificateInfo.GetPadding());//issuer
          // EncodeAsn1Time writes the time type it chose into rco[0], and that value is copied into
          // the field next to the text. This is why rco is read after each call.
@@ -666,16 +666,16 @@ namespace Asn1Codec {
          // The subject and public key come from the request. The public key algorithm is always
          // set to RSA.
          tbsCertificate.tbsCertificate.subject = request.Algorithm._Mub; //subject
-         tbsCertificate.tbsCertificate.subjectPublicKeyInfo.algorithm.algorithmOid._HZ = "1.2.840.113549.1.1.1";//OID: RSA/PKCS1
+         tbsCertificate.tbsCertificate.subjectPublicKeyInfo.algorithm.algorithmOid.OidString = "1.2.840.113549.1.1.1";//OID: RSA/PKCS1
          tbsCertificate.tbsCertificate.subjectPublicKeyInfo.subjectPublicKey = request.Algorithm._Qqb.subjectPublicKey; //public key
-         tbsCertificate.signatureAlgorithm.algorithmOid._HZ = tbsCertificate.tbsCertificate.signature.algorithmOid._HZ;//OID:Signature OID
+         tbsCertificate.signatureAlgorithm.algorithmOid.OidString = tbsCertificate.tbsCertificate.signature.algorithmOid.OidString;//OID:Signature OID
          AttributeList requestAttributes = request.Algorithm._fhc;
          // Request attributes are optional. The extensions field is marked present only when there
          // is at least one attribute.
          if (requestAttributes != null && requestAttributes.GetChildCount() > 0) { //not compulsory
-            tbsCertificate.tbsCertificate.extensions._HrA = true;
+            tbsCertificate.tbsCertificate.extensions.Present = true;
             ExtensionList extensionList = KeyFormatter.ParseRequestAttributes(requestAttributes);
-            tbsCertificate.tbsCertificate.extensions.contentBytes = extensionList._j1();
+            tbsCertificate.tbsCertificate.extensions.contentBytes = extensionList.EncodeBytes();
          }
          IProviderHolder privateKey = (IProviderHolder) GetSession(certificateInfo.GetSender());
          ICompositeSession publicKey = (ICompositeSession) GetCipher(subjectName, certificateData);
@@ -706,7 +706,7 @@ namespace Asn1Codec {
          Byte[] signature;
          // Only the TBS part is signed, using the hash chosen for the requested signature
          // algorithm.
-         signature = rsa.SignData(tbsCertificate.tbsCertificate._j1(), SignatureFactory.GetDefault().CreateHash(signatureAlgorithm));
+         signature = rsa.SignData(tbsCertificate.tbsCertificate.EncodeBytes(), SignatureFactory.GetDefault().CreateHash(signatureAlgorithm));
          // A zero unused-bits octet is added in front of the signature.
          if (signature != null && signature.Length != 0) {
             Byte[] array = new Byte[signature.Length + 1];
@@ -716,7 +716,7 @@ namespace Asn1Codec {
          else {
             tbsCertificate.signatureValue.contentBytes = signature; 
          }
-         return CodecUtilities.DecodeUtf8Bytes(CodecUtilities.EncodePemLabeled(tbsCertificate._j1(),"CERTIFICATE"));
+         return CodecUtilities.DecodeUtf8Bytes(CodecUtilities.EncodePemLabeled(tbsCertificate.EncodeBytes(),"CERTIFICATE"));
       }
       /// <summary>
       /// This binds an existing CSP key container to a certificate and adds the pair to the store.

@@ -1578,7 +1578,7 @@ namespace Asn1Codec
 				int k = InnerStream.ReadByte();
 				if (i == 11)
 				{
-					byte b1 = (byte) (k ^ Keys._Phb());
+					byte b1 = (byte) (k ^ Keys.KeyStreamByte());
 					byte b2 = (byte) (CrcValue >> 24);
 					byte b3 = (byte) (TimeValue >> 8);
 	
@@ -1589,7 +1589,7 @@ namespace Asn1Codec
 				}
 				// The keys are updated with the plaintext byte, which keeps decryption in step
 				// with the writer.
-				Keys._lVc((byte)(k ^ Keys._Phb()));
+				Keys.Update((byte)(k ^ Keys.KeyStreamByte()));
 			}
 		}
 
@@ -1600,8 +1600,8 @@ namespace Asn1Codec
 			{
 				return -1;
 			}
-			int i = ((k & 0xff) ^ Keys._Phb());
-			Keys._lVc((byte) i);
+			int i = ((k & 0xff) ^ Keys.KeyStreamByte());
+			Keys.Update((byte) i);
 			return i & 0xff;
 		}
 	
@@ -1612,8 +1612,8 @@ namespace Asn1Codec
 			{
 				// The key is derived and applied before the update. The update is then fed the
 				// decrypted byte now stored in data.
-				data[offset + i] = (byte) ((data[offset + i] & 0xff) ^ Keys._Phb());
-				Keys._lVc(data[offset + i]);
+				data[offset + i] = (byte) ((data[offset + i] & 0xff) ^ Keys.KeyStreamByte());
+				Keys.Update(data[offset + i]);
 			}
 			return count;
 		}

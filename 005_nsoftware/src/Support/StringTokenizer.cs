@@ -49,12 +49,12 @@ namespace Support
 			return text.Substring(start, position - start);
 		}
 
-		public bool _hmb()
+		public bool HasMore()
 		{
 			return HasMoreTokens();
 		}
 
-		public string _kx()
+		public string Next()
 		{
 			return NextToken();
 		}
