@@ -26,7 +26,7 @@ namespace Asn1Codec
 			}
 		}
 
-		public void _cY(byte[] buffer, int offset, int count)
+		public void UpdateRange(byte[] buffer, int offset, int count)
 		{
 			Update(buffer, offset, count);
 		}
@@ -44,7 +44,7 @@ namespace Asn1Codec
 			return new byte[] { (byte) (b >> 8), (byte) b, (byte) (a >> 8), (byte) a };
 		}
 
-		public byte[] _pk()
+		public byte[] Digest()
 		{
 			return GetBytes();
 		}

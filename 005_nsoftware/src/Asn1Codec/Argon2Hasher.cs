@@ -248,7 +248,7 @@ namespace Asn1Codec {
 			hasher.Initialize ();
 			// The digest length is capped at 64. The full requested length is hashed as a
 			// little-endian prefix, so output longer than 64 bytes is chained.
-			hasher._Bcb (newSize > 64 ? 64 : newSize);
+			hasher.SetDigestSize (newSize > 64 ? 64 : newSize);
 			hasher.TransformBlock (Int32_BYTES_LittleEndian (newSize), 0, 4, null, 0);
 			return hasher;
 		}
@@ -265,7 +265,7 @@ namespace Asn1Codec {
 				cur += 32;
 				size -= 32;
 				hasher.Initialize ();
-				hasher._Bcb (size > 64 ? 64 : size);
+				hasher.SetDigestSize (size > 64 ? 64 : size);
 				hasher.TransformFinalBlock (cumulative, 0, 64);
 			}
 			cumulative = CryptoHelper.GetHashValue (hasher);

@@ -51,7 +51,7 @@ namespace Asn1Codec
 			present = value;
 		}
 
-		public void _FTC(bool value)
+		public void MarkPresent(bool value)
 		{
 			present = value;
 		}
@@ -63,7 +63,7 @@ namespace Asn1Codec
 			typeTag = tag;
 		}
 
-		public void _nl(int tag)
+		public void SetTypeTag(int tag)
 		{
 			typeTag = tag;
 		}
@@ -74,7 +74,7 @@ namespace Asn1Codec
 			strictTag = value;
 		}
 
-		public void _XjA(bool value)
+		public void SetStrictTag(bool value)
 		{
 			strictTag = value;
 		}
@@ -84,7 +84,7 @@ namespace Asn1Codec
 			return contentBytes != null && contentBytes.Length > 0;
 		}
 
-		internal static int _aZc(byte[] data, int index)
+		internal static int ByteAt(byte[] data, int index)
 		{
 			return data[index] & 0xFF;
 		}
@@ -153,7 +153,7 @@ namespace Asn1Codec
 			return Decode(data, offset);
 		}
 
-		public int _l0(byte[] data, int offset)
+		public int DecodeFrom(byte[] data, int offset)
 		{
 			return Decode(data, offset);
 		}

@@ -36,7 +36,7 @@ namespace Asn1Codec
 		internal CertificateBlob Info { get { return content; } }
 
 		/// <summary>The certificate's subject public key.</summary>
-		internal PublicKeyInfo2 _b5c { get { return content.Certificate.TbsCertificate.SubjectPublicKeyInfo; } }
+		internal PublicKeyInfo2 SubjectPublicKeyInfo { get { return content.Certificate.TbsCertificate.SubjectPublicKeyInfo; } }
 
 		/// <summary>A key container holding the certificate's public key.</summary>
 		internal KeyContainer Key
@@ -46,7 +46,7 @@ namespace Asn1Codec
 				if (key == null)
 				{
 					KeyContainer container = new KeyContainer();
-					KeyFormatter.ImportPublicKey(container, _b5c);
+					KeyFormatter.ImportPublicKey(container, SubjectPublicKeyInfo);
 					key = container;
 				}
 				return key;
@@ -58,7 +58,7 @@ namespace Asn1Codec
 			return content.GetBytes();
 		}
 
-		public byte[] _1K()
+		public byte[] EncodedBytes()
 		{
 			return GetEncoded();
 		}
@@ -80,7 +80,7 @@ namespace Asn1Codec
 		internal KeyContainer Key;
 
 		/// <summary>Packs the table into the store text under the PIN.</summary>
-		public string _P4c(string pin)
+		public string Pack(string pin)
 		{
 			MemoryStream plain = new MemoryStream();
 			BinaryWriter writer = new BinaryWriter(plain, Encoding.UTF8);
@@ -130,7 +130,7 @@ namespace Asn1Codec
 		}
 
 		/// <summary>Reads the store text with the PIN it was packed under.</summary>
-		public void _cJC(string text, string password)
+		public void Unpack(string text, string password)
 		{
 			byte[] body = CodecUtilities.ExtractPemBlock(CodecUtilities.EncodeLatin1Bytes(text), Label);
 			if (body == null || body.Length <= SaltLength)

@@ -82,17 +82,17 @@ namespace Asn1Codec
 			format = value;
 		}
 
-		public void _1Z(bool value)
+		public void SetLineBreaks(bool value)
 		{
 			lineBreaks = value;
 		}
 
-		public void _1SB(bool value)
+		public void SetWrapLines(bool value)
 		{
 			lineBreaks = value;
 		}
 
-		public void _VkC(bool value)
+		public void SetBreakLines(bool value)
 		{
 			lineBreaks = value;
 		}
@@ -120,7 +120,7 @@ namespace Asn1Codec
 			lineBreaks = value != 0;
 		}
 
-		public void _5uA(int value)
+		public void UseLineLength(int value)
 		{
 			lineLength = value;
 		}
@@ -138,7 +138,7 @@ namespace Asn1Codec
 		/// <summary>
 		/// Upper case hex digits when true.
 		/// </summary>
-		public void _eGc(bool value)
+		public void SetUpperHex(bool value)
 		{
 			upperHex = value;
 		}
@@ -146,7 +146,7 @@ namespace Asn1Codec
 		/// <summary>
 		/// UTF-7 mailbox names in the modified form of IMAP (RFC 3501) when true.
 		/// </summary>
-		public void _vX(bool value)
+		public void SetModifiedUtf7(bool value)
 		{
 			modifiedUtf7 = value;
 		}
@@ -162,12 +162,12 @@ namespace Asn1Codec
 			}
 		}
 
-		public void _gdc(byte[] data, int offset, int count)
+		public void SetDecodedRange(byte[] data, int offset, int count)
 		{
 			decodedData = Slice(data, offset, count);
 		}
 
-		public void _nD(byte[] data)
+		public void SetDecoded(byte[] data)
 		{
 			decodedData = Copy(data);
 		}
@@ -198,12 +198,12 @@ namespace Asn1Codec
 			decodedData = joined;
 		}
 
-		public void _xZb(byte[] data, int offset, int count)
+		public void SetEncodedRange(byte[] data, int offset, int count)
 		{
 			encodedData = Slice(data, offset, count);
 		}
 
-		public void _PWc(byte[] data)
+		public void SetEncoded(byte[] data)
 		{
 			encodedData = Copy(data);
 		}
@@ -248,7 +248,7 @@ namespace Asn1Codec
 			return encodedData;
 		}
 
-		public byte[] _kEb()
+		public byte[] DecodedBytes()
 		{
 			return decodedData;
 		}
@@ -301,7 +301,7 @@ namespace Asn1Codec
 			PerformAction(action);
 		}
 
-		public void _TQA()
+		public void DecodeNow()
 		{
 			Decode();
 		}
@@ -411,12 +411,12 @@ namespace Asn1Codec
 		/// Decodes quoted-printable input; with ignoreInvalid set, a bad escape is copied as it
 		/// is instead of failing.
 		/// </summary>
-		public void _D2c(bool ignoreInvalidEncoding)
+		public void StreamQPDecode(bool ignoreInvalidEncoding)
 		{
 			WriteOutput(QPDecode(ReadInput(), ignoreInvalidEncoding));
 		}
 
-		public void _yE()
+		public void StreamBase64Decode()
 		{
 			WriteOutput(Base64Decode(ReadInput()));
 		}
@@ -424,7 +424,7 @@ namespace Asn1Codec
 		/// <summary>
 		/// Selects UUEncode for the stream that follows.
 		/// </summary>
-		public void _M1B()
+		public void UseUUEncode()
 		{
 			format = FormatUUEncode;
 		}
@@ -432,12 +432,12 @@ namespace Asn1Codec
 		/// <summary>
 		/// Decodes the input stream in the current format.
 		/// </summary>
-		public void _NXc()
+		public void StreamDecode()
 		{
 			WriteOutput(DecodeBytes(format, ReadInput()));
 		}
 
-		public void _Neb()
+		public void StreamQPEncode()
 		{
 			WriteOutput(QPEncode(ReadInput()));
 		}
@@ -445,7 +445,7 @@ namespace Asn1Codec
 		/// <summary>
 		/// Base64 of the input stream in CRLF lines of 76 characters.
 		/// </summary>
-		public void _T4b()
+		public void StreamBase64Encode()
 		{
 			WriteOutput(WrapLines(Base64Encode(ReadInput(), Base64Chars, true), 76));
 		}
@@ -466,7 +466,7 @@ namespace Asn1Codec
 			return Ascii(HexString(data, upper));
 		}
 
-		public static byte[] _ykC(byte[] data, bool upper)
+		public static byte[] ToHex(byte[] data, bool upper)
 		{
 			return EncodeHex(data, upper);
 		}

@@ -96,7 +96,7 @@ namespace Asn1Codec
 			// certificate, even when earlier loads already filled the list.
 			int initialCount = Certificates.Length();
 
-			MatchCursor match = isStructured ? new MatchCursor("", null) : KeyFormatter.PemBlockRegex._OMB(text);
+			MatchCursor match = isStructured ? new MatchCursor("", null) : KeyFormatter.PemBlockRegex.FindAll(text);
 			if (match.HasAnyMatch()) 
 			{
 				do 
@@ -176,7 +176,7 @@ namespace Asn1Codec
 			{
 				// For SSH public key text, group 6 holds the key body. If the regex does not
 				// match, the raw data is used as it is.
-				match = KeyFormatter.SshKeyRegex._OMB(text);
+				match = KeyFormatter.SshKeyRegex.FindAll(text);
 				if (match.HasAnyMatch()) 
 				{
 					text = match.GetGroupValue(6);
@@ -861,24 +861,24 @@ namespace Asn1Codec
 					publicBlob.WriteString("ssh-dss");
 
 					DsaKey dsa = (DsaKey) key;
-					publicBlob.WriteBuffer(dsa._2uA.GetBytes());
-					publicBlob.WriteBuffer(dsa._yC.GetBytes());
-					publicBlob.WriteBuffer(dsa._ET.GetBytes());
-					publicBlob.WriteBuffer(dsa._saA.GetBytes());
+					publicBlob.WriteBuffer(dsa.PrimeP.GetBytes());
+					publicBlob.WriteBuffer(dsa.SubprimeQ.GetBytes());
+					publicBlob.WriteBuffer(dsa.GeneratorG.GetBytes());
+					publicBlob.WriteBuffer(dsa.PublicY.GetBytes());
 
 					output.WriteBuffer(publicBlob.ToArray());
 
 					privateBlob.WriteString("ssh-dss");
-					privateBlob.WriteBuffer(dsa._2uA.GetBytes());
-					privateBlob.WriteBuffer(dsa._yC.GetBytes());
-					privateBlob.WriteBuffer(dsa._ET.GetBytes());
-					privateBlob.WriteBuffer(dsa._saA.GetBytes());
-					privateBlob.WriteBuffer(dsa._8ub.GetBytes());
+					privateBlob.WriteBuffer(dsa.PrimeP.GetBytes());
+					privateBlob.WriteBuffer(dsa.SubprimeQ.GetBytes());
+					privateBlob.WriteBuffer(dsa.GeneratorG.GetBytes());
+					privateBlob.WriteBuffer(dsa.PublicY.GetBytes());
+					privateBlob.WriteBuffer(dsa.PrivateX.GetBytes());
 				} 
 				else if (keyAlgorithm == 3) 
 				{
 					CurveHelper ecKey = (CurveHelper) key;
-					int curveId = ecKey._g2;
+					int curveId = ecKey.CurveCode;
 					string curveName;
 					// Only curve ids 0, 1 and 2 are exported; any other id throws before anything
 					// of the key is written.
@@ -907,8 +907,8 @@ namespace Asn1Codec
 
 					EcKeyData point = new EcKeyData();
 					point.CurveNumber = curveId;
-					point._5FB = EcKeyData._PEc(ecKey._iwB.GetBytes(), point._9zb());
-					point._Q6b = EcKeyData._PEc(ecKey._oIA.GetBytes(), point._9zb());
+					point._5FB = EcKeyData._PEc(ecKey.PointX.GetBytes(), point._9zb());
+					point._Q6b = EcKeyData._PEc(ecKey.PointY.GetBytes(), point._9zb());
 
 					// The public point is written uncompressed (argument false) in both the public
 					// and private sections.
@@ -920,7 +920,7 @@ namespace Asn1Codec
 
 					privateBlob.WriteString(curveName);
 					privateBlob.WriteBuffer(pointBytes);
-					privateBlob.WriteBuffer(ecKey._t9.GetBytes());
+					privateBlob.WriteBuffer(ecKey.PrivateD.GetBytes());
 				}
 				else if (keyAlgorithm == 4) 
 				{
@@ -1138,7 +1138,7 @@ namespace Asn1Codec
 
 				// PEM text is unwrapped before hashing; any other data is hashed as stored (after
 				// EnsureSignedPrefix). This way both forms give fingerprints of the raw key bytes.
-				if (!KeyFormatter.PemBlockRegex._OMB(CodecUtilities.DecodeLatin1Bytes(PublicKeyData)).HasAnyMatch()) 
+				if (!KeyFormatter.PemBlockRegex.FindAll(CodecUtilities.DecodeLatin1Bytes(PublicKeyData)).HasAnyMatch()) 
 				{
 					keyBytes = KeyFormatter.EnsureSignedPrefix(PublicKeyData);
 				} 
@@ -1414,7 +1414,7 @@ namespace Asn1Codec
 
 			if (publicKey != null) 
 			{
-				res = publicKey._pBA();
+				res = publicKey.GetKeyBuffer();
 			}
 
 			// With no match and no key, an empty body is still wrapped in PUBLIC KEY armor.
@@ -1441,7 +1441,7 @@ namespace Asn1Codec
 
 				if (privateKey != null) 
 				{
-					res = privateKey._pBA();
+					res = privateKey.GetKeyBuffer();
 				}
 
 				return CodecUtilities.DecodeUtf8Bytes(CodecUtilities.EncodePemLabeled(res, "PRIVATE KEY"));

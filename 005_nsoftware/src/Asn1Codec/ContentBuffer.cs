@@ -15,7 +15,7 @@ namespace Asn1Codec
 		/// <summary>
 		/// Adds a stream to read after the ones already added.
 		/// </summary>
-		public void _DHB(Stream part)
+		public void AddPart(Stream part)
 		{
 			parts.Add(part);
 		}

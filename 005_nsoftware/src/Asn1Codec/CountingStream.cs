@@ -3,7 +3,7 @@ using Support;
 namespace Asn1Codec
 {
 	/// <summary>
-	/// A stream that bytes can be pushed back into: bytes given to _GTC are read again, first,
+	/// A stream that bytes can be pushed back into: bytes given to Unread are read again, first,
 	/// before the rest of the source. The size is the room for pushed-back bytes.
 	/// </summary>
 	internal class CountingStream : StreamAdapter
@@ -22,7 +22,7 @@ namespace Asn1Codec
 		/// <summary>
 		/// Pushes count bytes back, so that the next reads return them in order.
 		/// </summary>
-		public void _GTC(byte[] buffer, int offset, int count)
+		public void Unread(byte[] buffer, int offset, int count)
 		{
 			if (count > start)
 			{

@@ -996,8 +996,8 @@ namespace Asn1Codec {
 			if (position + length > userArrayLen) {
 				return false;
 			}
-			parts._TIB = new byte[length];
-			Array.Copy(data, position, parts._TIB, 0, length);
+			parts.RValue = new byte[length];
+			Array.Copy(data, position, parts.RValue, 0, length);
 			position += length;
 
 			// At least a tag and a length byte must remain for the second integer.
@@ -1011,8 +1011,8 @@ namespace Asn1Codec {
 			if (position + length > userArrayLen) {
 				return false;
 			}
-			parts._10 = new byte[length];
-			Array.Copy(data, position, parts._10, 0, length);
+			parts.SValue = new byte[length];
+			Array.Copy(data, position, parts.SValue, 0, length);
 
 			return true;
 		}

@@ -3,8 +3,8 @@ using Org.BouncyCastle.Asn1;
 namespace Asn1Codec
 {
 	/// <summary>
-	/// An EC key read from a key store (curve id, public point X/Y, private value D; _g2, _iwB,
-	/// _oIA and _t9 name the same values), and the static helpers that map between curve ids,
+	/// An EC key read from a key store (curve id, public point X/Y, private value D; CurveCode, PointX,
+	/// PointY and PrivateD name the same values), and the static helpers that map between curve ids,
 	/// SSH curve names and domain parameters.
 	/// </summary>
 	internal class CurveHelper : StoredKey
@@ -14,10 +14,10 @@ namespace Asn1Codec
 		public BigNumber D;
 		public int Curve;
 
-		public int _g2 { get { return Curve; } set { Curve = value; } }
-		public BigNumber _iwB { get { return X; } set { X = value; } }
-		public BigNumber _oIA { get { return Y; } set { Y = value; } }
-		public BigNumber _t9 { get { return D; } set { D = value; } }
+		public int CurveCode { get { return Curve; } set { Curve = value; } }
+		public BigNumber PointX { get { return X; } set { X = value; } }
+		public BigNumber PointY { get { return Y; } set { Y = value; } }
+		public BigNumber PrivateD { get { return D; } set { D = value; } }
 
 		public override int GetKeyType()
 		{
@@ -106,7 +106,7 @@ namespace Asn1Codec
 			return GetCurveId(domain);
 		}
 
-		public static int _0yA(EcDomainParameters domain)
+		public static int CurveIdOf(EcDomainParameters domain)
 		{
 			return GetCurveId(domain);
 		}

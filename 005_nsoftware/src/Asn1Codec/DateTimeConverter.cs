@@ -32,7 +32,7 @@ namespace Asn1Codec
 			return FromDateTimeTicks(ticks);
 		}
 
-		public static long _uxc(long ticks)
+		public static long FromTicks(long ticks)
 		{
 			return FromDateTimeTicks(ticks);
 		}

@@ -148,7 +148,7 @@ namespace Asn1Codec
 
 		protected override void TransformBuffer()
 		{
-			DesCore._fcb(WorkBlock, keySchedule);
+			DesCore.EncryptBlock(WorkBlock, keySchedule);
 		}
 	}
 
@@ -172,11 +172,11 @@ namespace Asn1Codec
 			// only produces the keystream; ECB and CBC need the inverse pass.
 			if (Mode == CipherMode.CFB || Mode == CipherMode.OFB)
 			{
-				DesCore._fcb(WorkBlock, keySchedule);
+				DesCore.EncryptBlock(WorkBlock, keySchedule);
 			}
 			else
 			{
-				DesCore._Py(WorkBlock, keySchedule);
+				DesCore.DecryptBlock(WorkBlock, keySchedule);
 			}
 		}
 

@@ -1,7 +1,7 @@
 namespace Asn1Codec
 {
 	/// <summary>
-	/// A DSA key as big integers; _2uA, _yC, _ET, _saA and _8ub are P, Q, G, Y and X in the order
+	/// A DSA key as big integers; PrimeP, SubprimeQ, GeneratorG, PublicY and PrivateX are P, Q, G, Y and X in the order
 	/// an OpenSSH key writes them.
 	/// </summary>
 	internal class DsaKey : StoredKey
@@ -12,11 +12,11 @@ namespace Asn1Codec
 		public BigNumber X;
 		public BigNumber Y;
 
-		public BigNumber _2uA { get { return P; } set { P = value; } }
-		public BigNumber _yC { get { return Q; } set { Q = value; } }
-		public BigNumber _ET { get { return G; } set { G = value; } }
-		public BigNumber _saA { get { return Y; } set { Y = value; } }
-		public BigNumber _8ub { get { return X; } set { X = value; } }
+		public BigNumber PrimeP { get { return P; } set { P = value; } }
+		public BigNumber SubprimeQ { get { return Q; } set { Q = value; } }
+		public BigNumber GeneratorG { get { return G; } set { G = value; } }
+		public BigNumber PublicY { get { return Y; } set { Y = value; } }
+		public BigNumber PrivateX { get { return X; } set { X = value; } }
 
 		public override int GetKeyType()
 		{

@@ -181,7 +181,7 @@ internal class GzipInputStream : DecoderStream {
   {
     // Returns unread decoder bytes to the counting stream so the next reader sees them.
     byte[] pending = Buffer._MhB ();
-    ( ( CountingStream ) UnderlyingStream )._GTC ( pending, 0, pending.Length );
+    ( ( CountingStream ) UnderlyingStream ).Unread ( pending, 0, pending.Length );
     BytesConsumed -= pending.Length;
     Buffer = new DecoderBase ();
   }

@@ -1200,7 +1200,7 @@ namespace Asn1Codec
 
                     if (postData != null)
                     {
-                        postDataMemWrapper._DHB(new MemoryStream(postData));
+                        postDataMemWrapper.AddPart(new MemoryStream(postData));
                         BytesTransferred += postData.Length;
                         if (transferredRequestBuffer != null)
                             transferredRequestBuffer.AddRange(postData, 0, postData.Length);
@@ -1222,7 +1222,7 @@ namespace Asn1Codec
                             postDataStream = ms;
                             hasInputStream = false;
                         }
-                        postDataMemWrapper._DHB(postDataStream);
+                        postDataMemWrapper.AddPart(postDataStream);
                         BytesTransferred += postDataStream.Length;
                     }
 

@@ -277,7 +277,7 @@ namespace Asn1Codec {
 
 			// Set invariant default properties.
 			SetCustomData(EmptyBytes.CrLfBytes);
-			codec._vX(true);
+			codec.SetModifiedUtf7(true);
 			try {
 				SetRemotePort(ImapDefaultPort);
 			} catch (MailException ) {
@@ -2217,15 +2217,15 @@ namespace Asn1Codec {
 			if (encoding == EncodingBase64) {
 				return CodecUtilities.Base64ToBytes(val);
 			}
-			codec._1SB(false);
-			codec._PWc(TextEncoder.ToBytes(val));
+			codec.SetWrapLines(false);
+			codec.SetEncoded(TextEncoder.ToBytes(val));
 			codec.UseFormat(encoding);
 			try {
-				codec._TQA();
+				codec.DecodeNow();
 			} catch (MailException ) {
 				return EmptyBytes.NoBytes;
 			}
-			return codec._kEb();
+			return codec.DecodedBytes();
 		}
 
 		/// <summary>

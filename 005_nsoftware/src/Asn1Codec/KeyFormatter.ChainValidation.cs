@@ -215,7 +215,7 @@ namespace Asn1Codec
             if (tag.Equals("SECURITY KEY"))
             {
               SecretKeyBag secretKey = new SecretKeyBag();
-              secretKey._cJC(text, password);
+              secretKey.Unpack(text, password);
               if (format != null)
                 format[0] = SecurityKeyFormat;
               StoreBag bag = new StoreBag();
@@ -333,7 +333,7 @@ namespace Asn1Codec
         {
           StoreBag bag = new StoreBag();
           bag.CertificateEntry = (BcfksEntry) xmlCerts.At(i);
-          bag.EncodedBytes = CodecUtilities.EncodePemLabeled(bag.CertificateEntry._1K(), "CERTIFICATE");
+          bag.EncodedBytes = CodecUtilities.EncodePemLabeled(bag.CertificateEntry.EncodedBytes(), "CERTIFICATE");
           store.AddBag(bag);
         }
         for (int j = 0; j < xmlKeys.Length(); j++)

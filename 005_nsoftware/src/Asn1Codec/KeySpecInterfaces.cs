@@ -27,14 +27,14 @@ namespace Asn1Codec
 	internal static class KeyEncodingExtensions
 	{
 		/// <summary>The encoded key, or null when the key has no encoded form.</summary>
-		public static byte[] _pBA(this CryptoKey key)
+		public static byte[] GetKeyBuffer(this CryptoKey key)
 		{
 			IBufferProvider provider = key as IBufferProvider;
 			return provider == null ? null : provider.GetBuffer();
 		}
 
 		/// <summary>The encoded key, or null when the key has no encoded form.</summary>
-		public static byte[] _pBA(this AsymmetricKey key)
+		public static byte[] GetKeyBuffer(this AsymmetricKey key)
 		{
 			IBufferProvider provider = key as IBufferProvider;
 			return provider == null ? null : provider.GetBuffer();

@@ -18,7 +18,7 @@ namespace Asn1Codec
 		{
 			LegalBlockSizesValue = new KeySizes[] { new KeySizes(128, 128, 0) };
 			LegalKeySizesValue = new KeySizes[] { new KeySizes(128, 256, 64) };
-			_mo = new KeySizes[] { new KeySizes(32, 128, 16) };
+			tagSizes = new KeySizes[] { new KeySizes(32, 128, 16) };
 			BlockSizeValue = 128;
 			KeySizeValue = 256;
 			FeedbackSizeValue = 128;

@@ -133,7 +133,7 @@ namespace Asn1Codec
 		}
 	}
 
-	/// <summary>BLAKE2b with an output of 1 to 64 bytes (64 unless set by _Bcb).</summary>
+	/// <summary>BLAKE2b with an output of 1 to 64 bytes (64 unless set by SetDigestSize).</summary>
 	internal class Blake2b : DigestHashAlgorithm
 	{
 		public Blake2b() : base(new Blake2bDigest(512))
@@ -141,7 +141,7 @@ namespace Asn1Codec
 		}
 
 		/// <summary>Sets the digest length in bytes; the state starts anew.</summary>
-		public void _Bcb(int size)
+		public void SetDigestSize(int size)
 		{
 			if (size < 1 || size > 64)
 			{

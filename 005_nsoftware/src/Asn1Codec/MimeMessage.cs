@@ -561,14 +561,14 @@ namespace Asn1Codec
                     switch (part.GetTransferEncodingIndex())
                     {
                         case 1:
-                            codec._D2c(ignoreInvalidQPEncoding);
+                            codec.StreamQPDecode(ignoreInvalidQPEncoding);
                             break;
                         case 2:
-                            codec._yE();
+                            codec.StreamBase64Decode();
                             break;
                         case 5:
-                            codec._M1B();
-                            codec._NXc();
+                            codec.UseUUEncode();
+                            codec.StreamDecode();
                             break;
                         default:
                             {
@@ -1011,10 +1011,10 @@ namespace Asn1Codec
                     switch (part.GetTransferEncodingIndex())
                     {
                         case 1:
-                            codec._Neb();
+                            codec.StreamQPEncode();
                             break;
                         case 2:
-                            codec._T4b();
+                            codec.StreamBase64Encode();
                             break;
                         default:
                             {

@@ -45,7 +45,7 @@ namespace Asn1Codec
 			{
 				new KeySizes(128, 256, 64)
 			};
-			_mo = new KeySizes[1]
+			tagSizes = new KeySizes[1]
 			{
 				new KeySizes(96, 128, 8)
 			};
@@ -54,7 +54,7 @@ namespace Asn1Codec
 			base.FeedbackSizeValue = 128;
 			try
 			{
-				_7jb(128);
+				CheckTagSize(128);
 			}
 			catch (InvalidPaddingException)
 			{
@@ -387,7 +387,7 @@ namespace Asn1Codec
 				Initialize(nonce, authData, tag, tagBits);
 				// Passes the new tag size back to the owning cipher after the transform is
 				// rebuilt.
-				owner._7jb(tagBits);
+				owner.CheckTagSize(tagBits);
 			}
 		}
 

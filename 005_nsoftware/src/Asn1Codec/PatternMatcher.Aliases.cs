@@ -5,7 +5,7 @@ namespace Asn1Codec
 	/// </summary>
 	partial class PatternMatcher
 	{
-		public MatchCursor _OMB(string input)
+		public MatchCursor FindAll(string input)
 		{
 			return FindMatches(input);
 		}

@@ -751,7 +751,7 @@ namespace Asn1Codec
             SecretKeyBag bag = new SecretKeyBag() { entries = table };
             // The table is packed into the store string with the current PIN. The same PIN is
             // passed as the store password to Certificate2.
-            return bag._P4c(pin);
+            return bag.Pack(pin);
         }
         /// <summary>
         /// Loads the certificate with specified consistency checks.                      
@@ -2639,7 +2639,7 @@ namespace Asn1Codec
                     if (ber.GetTag() == 0x30)
                     {
                         EcDomainParameters ai = KeyFormatter.DecodeEcdsaPublicBlob(ber.ReadValueBytes());
-                        inf.CurveNumber = CurveHelper._0yA(ai);
+                        inf.CurveNumber = CurveHelper.CurveIdOf(ai);
                     }else{
                         inf._GoC(ber.ReadOidString());   //a named curve id
                     }

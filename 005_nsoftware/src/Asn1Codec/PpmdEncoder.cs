@@ -36,7 +36,7 @@ internal class PpmdEncoder : EncoderBase {
         bitWriter.WriteBits ( header & 255, 8 );
         bitWriter.WriteBits ( header >> 8 & 255, 8 );
         model = new PpmdModel ( order, memorySize );
-        if ( !model._LGC ( 0L ) )
+        if ( !model.TryAllocate ( 0L ) )
         {
           throw new MailException ( 153, "Memory allocation for PPMd failed!" );
         }
@@ -45,7 +45,7 @@ internal class PpmdEncoder : EncoderBase {
       case ModeFlush: 
         started = true;
         PpmdModel.EncoderInput source = new PpmdModel.EncoderInput ( ( EncoderBase ) this );
-        int status = model._d8B ( source, bitWriter );
+        int status = model.EncodeFrom ( source, bitWriter );
         int written = DrainOutput ( buffer, offset, length );
         // Status 1 means the model has finished the input.
         if ( status == 1 )
@@ -65,14 +65,14 @@ internal class PpmdEncoder : EncoderBase {
         if ( model == null )
         {
           model = new PpmdModel ( order, memorySize );
-          if ( !model._LGC ( 0L ) )
+          if ( !model.TryAllocate ( 0L ) )
           {
             throw new MailException ( 153, "Memory allocation for PPMd failed!" );
           }
         }
         // An empty source makes the model write its end-of-data marker.
         PpmdModel.EncoderInput emptySource = new PpmdModel.EncoderInput ();
-        model._d8B ( emptySource, bitWriter );
+        model.EncodeFrom ( emptySource, bitWriter );
         int finalWritten = DrainOutput ( buffer, offset, length );
         mode = ModeFinish;
         started = false;

@@ -53,7 +53,7 @@ namespace Asn1Codec
 			return true;
 		}
 
-		public bool _LGC(long inputLength)
+		public bool TryAllocate(long inputLength)
 		{
 			return Allocate(inputLength);
 		}
@@ -116,7 +116,7 @@ namespace Asn1Codec
 		/// Encodes what source holds and moves the coded bytes to writer. An empty source (made
 		/// without an encoder) ends the data: the end marker is written and 1 returned.
 		/// </summary>
-		public int _d8B(EncoderInput source, BitOutputBuffer writer)
+		public int EncodeFrom(EncoderInput source, BitOutputBuffer writer)
 		{
 			if (coder == null)
 			{

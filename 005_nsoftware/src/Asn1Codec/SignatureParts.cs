@@ -1,7 +1,7 @@
 namespace Asn1Codec
 {
 	/// <summary>
-	/// The two integers of a DSA or ECDSA signature, as big-endian bytes; _TIB and _10 are the
+	/// The two integers of a DSA or ECDSA signature, as big-endian bytes; RValue and SValue are the
 	/// names the DER parser writes them under.
 	/// </summary>
 	internal class SignatureParts
@@ -9,13 +9,13 @@ namespace Asn1Codec
 		public byte[] R;
 		public byte[] S;
 
-		public byte[] _TIB
+		public byte[] RValue
 		{
 			get { return R; }
 			set { R = value; }
 		}
 
-		public byte[] _10
+		public byte[] SValue
 		{
 			get { return S; }
 			set { S = value; }

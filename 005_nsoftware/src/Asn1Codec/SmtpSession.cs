@@ -845,7 +845,7 @@ namespace Asn1Codec{
 					SendHello(hello);
 					ByteStream encoder = new ByteStream(null, LockObject); 
 					encoder.UseFormat(1);
-					encoder._1Z(false);
+					encoder.SetLineBreaks(false);
 					// RetryCount picks the sign-in scheme; its values match the Auth constants (0
 					// LOGIN, 1 CRAM-MD5, 2 NTLM, 4 PLAIN, 6 GSSAPI, 7 XOAUTH2), and any other
 					// value skips sign-in.
@@ -853,10 +853,10 @@ namespace Asn1Codec{
 						case 0:
 							if(userName.Length > 0 && password.Length > 0) { // A blank user name or password means no authentication.
 								SendCommand("AUTH LOGIN");
-								encoder._nD(CodecUtilities.EncodeUtf8Bytes(userName));
+								encoder.SetDecoded(CodecUtilities.EncodeUtf8Bytes(userName));
 								encoder.PerformAction(2);
 								SendCommand(CodecUtilities.DecodeLatin1Bytes(encoder.EncodedBytes()));
-								encoder._nD(CodecUtilities.EncodeUtf8Bytes(password));
+								encoder.SetDecoded(CodecUtilities.EncodeUtf8Bytes(password));
 								encoder.PerformAction(2);
 								SendCommand(CodecUtilities.DecodeLatin1Bytes(encoder.EncodedBytes()));
 							}

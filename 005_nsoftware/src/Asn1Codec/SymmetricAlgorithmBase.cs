@@ -67,7 +67,7 @@ namespace Asn1Codec
 	/// </summary>
 	internal abstract class AuthenticatedCipherBase : SymmetricAlgorithmBase
 	{
-		protected KeySizes[] _mo = new KeySizes[] { new KeySizes(32, 128, 8) };
+		protected KeySizes[] tagSizes = new KeySizes[] { new KeySizes(32, 128, 8) };
 		protected int tagSizeBits = 128;
 
 		public int GetTagSize()
@@ -77,12 +77,12 @@ namespace Asn1Codec
 
 		public void SetTagSize(int bits)
 		{
-			_7jb(bits);
+			CheckTagSize(bits);
 		}
 
-		protected void _7jb(int bits)
+		protected void CheckTagSize(int bits)
 		{
-			foreach (KeySizes sizes in _mo)
+			foreach (KeySizes sizes in tagSizes)
 			{
 				if (bits >= sizes.MinSize && bits <= sizes.MaxSize && (sizes.SkipSize == 0 ? bits == sizes.MinSize : (bits - sizes.MinSize) % sizes.SkipSize == 0))
 				{
@@ -118,13 +118,13 @@ namespace Asn1Codec
 		}
 
 		/// <summary>Encrypts one 8-byte block in place.</summary>
-		internal static void _fcb(byte[] block, uint[] schedule)
+		internal static void EncryptBlock(byte[] block, uint[] schedule)
 		{
 			Process(true, block, schedule);
 		}
 
 		/// <summary>Decrypts one 8-byte block in place.</summary>
-		internal static void _Py(byte[] block, uint[] schedule)
+		internal static void DecryptBlock(byte[] block, uint[] schedule)
 		{
 			Process(false, block, schedule);
 		}

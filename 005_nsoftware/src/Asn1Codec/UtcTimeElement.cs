@@ -12,14 +12,14 @@ namespace Asn1Codec
 		public UtcTimeElement() : base()
 		{
 			typeTag = 23; // UTCTime
-			_XjA(false);
+			SetStrictTag(false);
 		}
 
 		public UtcTimeElement(string t) : base()
 		{
 			typeTag = 23;
 			timeText = t;
-			_XjA(false);
+			SetStrictTag(false);
 		}
 
 		/* Set the value to the current UTC time. */
@@ -229,8 +229,8 @@ namespace Asn1Codec
 					children.Add(tlv);
 				}
 
-				tlv._XjA(false);
-				len = tlv._l0(data, len);
+				tlv.SetStrictTag(false);
+				len = tlv.DecodeFrom(data, len);
 
 				// The child ran out of input; return now and continue on the next call with the
 				// same child.
@@ -261,7 +261,7 @@ namespace Asn1Codec
 				// stays open.
 				if (data.Length > ipSi + 1)
 				{
-					if (_aZc(data, ipSi) == 0 && _aZc(data, ipSi + 1) == 0)
+					if (ByteAt(data, ipSi) == 0 && ByteAt(data, ipSi + 1) == 0)
 					{
 						isDecoded = true;
 						ipSi += 2;

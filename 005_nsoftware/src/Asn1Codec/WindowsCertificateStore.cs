@@ -260,7 +260,7 @@ namespace Asn1Codec {
                // The DSA form carries p, q and g as algorithm parameters, and x on its own as the
                // private value.
                privateKey.Name.algorithmOid.OidString = "1.2.840.10040.4.1";//OID:DSA
-               privateKey.Name.parameters._FTC(true);
+               privateKey.Name.parameters.MarkPresent(true);
                privateKey.Name.parameters = domain;
                privateKey.Value.contentBytes = privateValue.EncodeBytes();
                privateKey.Flag.Present = false;
@@ -335,7 +335,7 @@ namespace Asn1Codec {
                Asn1Encoder parametersEncoder = new Asn1Encoder();
                // The DSA parameters are wrapped again in a SEQUENCE (tag 0x30 = 48) before they go
                // into the algorithm identifier.
-               parametersEncoder._nl(48); //sequence tag
+               parametersEncoder.SetTypeTag(48); //sequence tag
                parametersEncoder.Load(found.PublicKey.EncodedParameters.RawData);
                Byte[] keyBytes = found.GetPublicKey();
                Byte[] bitString = new Byte[keyBytes.Length + 1];
@@ -367,7 +367,7 @@ namespace Asn1Codec {
          try {
             // The value is a byte count taken from the parsed certificate, shown in bits: 256
             // bytes gives 2048. Any parse failure is reported as 0, not thrown.
-            return new BcfksEntry(certificate.RawData)._b5c._6V() * 8;
+            return new BcfksEntry(certificate.RawData).SubjectPublicKeyInfo._6V() * 8;
          }
          catch (Exception) { }
          return 0;

@@ -1135,7 +1135,7 @@ namespace Asn1Codec
 							packEntry.GetFileMode(), 
 							packEntry.GetUserName(), 
 							packEntry.GetContentStream(), 
-							DateTimeConverter._uxc(packEntry.GetModifiedTime()),
+							DateTimeConverter.FromTicks(packEntry.GetModifiedTime()),
 							zf, 
 							packEntry.GetEntryKind(),
 							packEntry.GetLinkTarget(),
@@ -1333,7 +1333,7 @@ namespace Asn1Codec
 			dest.SetCompressedSize(source.GetUid());
 			dest.SetUncompressedSize(source.GetSize());
 			dest.SetOffset(source.GetExplicitSize());
-			dest.SetLastModifiedTicks(DateTimeConverter._uxc(source.GetModifiedTime()));
+			dest.SetLastModifiedTicks(DateTimeConverter.FromTicks(source.GetModifiedTime()));
 			dest.SetEntryName(source.GetEntryName());
 			dest.SetAttributes(source.GetFileMode());
 			dest.SetComment(source.GetUserName());
