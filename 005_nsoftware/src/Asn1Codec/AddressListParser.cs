@@ -28,11 +28,11 @@ namespace Asn1Codec
     {
       int index;
 
-      for(index = args.Length()-1; index >= 0; index--)
+      for(index = args.GetCount()-1; index >= 0; index--)
       {
-        if(((NamedAddress) args.At(index)).GetKind() == opCode)
+        if(((NamedAddress) args.GetItem(index)).GetKind() == opCode)
         {
-          args.RemoveElementAt(index);
+          args.RemoveItemAt(index);
         }
       }
 
@@ -52,9 +52,9 @@ namespace Asn1Codec
       TextBuilder builder = new TextBuilder();
 
 
-      for(int index = 0; index < entries.Length(); index++)
+      for(int index = 0; index < entries.GetCount(); index++)
       {
-        NamedAddress entry = (NamedAddress) entries.ObjectAt(index);
+        NamedAddress entry = (NamedAddress) entries.GetItem(index);
 
         if(entry.GetKind() == opCode)
         {

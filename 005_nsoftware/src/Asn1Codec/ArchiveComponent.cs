@@ -704,19 +704,19 @@ internal class ArchiveComponent: ArchiveTaskBase, IArchiveComponent
    protected internal virtual void ProcessEntry(int index, ICommandBuffer output)
    {
      // Single-element arrays act as by-reference slots that the event handlers may overwrite.
-     bool[] skip = {this.CanReadFile((((TarEntry)Entries.ItemAt(index)).GetSourcePath()), index)};
+     bool[] skip = {this.CanReadFile((((TarEntry)Entries.GetItem(index)).GetSourcePath()), index)};
      this.RequestWarning(index, skip);
      if (skip[0])
      {
        return;
      }
-     if((((TarEntry)Entries.ItemAt(index)).GetContentStream() == null) && (this.IsDirectory((((TarEntry)Entries.ItemAt(index)).GetSourcePath()))))
+     if((((TarEntry)Entries.GetItem(index)).GetContentStream() == null) && (this.IsDirectory((((TarEntry)Entries.GetItem(index)).GetSourcePath()))))
      {
-       int occ = this.GetAttributeFlags(new FilePath((((TarEntry)Entries.ItemAt(index)).GetSourcePath())), true);
-       ((TarEntry)Entries.ItemAt(index)).SetFileMode (occ);
+       int occ = this.GetAttributeFlags(new FilePath((((TarEntry)Entries.GetItem(index)).GetSourcePath())), true);
+       ((TarEntry)Entries.GetItem(index)).SetFileMode (occ);
      }
-     int attributes = ((TarEntry)Entries.ItemAt(index)).GetFileMode();
-     String comment = ((TarEntry)Entries.ItemAt(index)).GetLinkTarget();
+     int attributes = ((TarEntry)Entries.GetItem(index)).GetFileMode();
+     String comment = ((TarEntry)Entries.GetItem(index)).GetLinkTarget();
      if(comment == null)
      {
         comment="";
@@ -729,11 +729,11 @@ internal class ArchiveComponent: ArchiveTaskBase, IArchiveComponent
      {
        comment = commentArr[0];
      }
-     ZipEntryData entry = this.CreateEntryWriter (((TarEntry)Entries.ItemAt(index)).GetEntryName(), ((TarEntry)Entries.ItemAt(index)).GetSourcePath(), attributes,
-            ((TarEntry)Entries.ItemAt(index)).GetUserName(),
-            ((TarEntry)Entries.ItemAt(index)).GetContentStream(), DateTimeConverter.ToArchiveTime(((TarEntry)Entries.ItemAt(index)).GetModifiedTime()),
+     ZipEntryData entry = this.CreateEntryWriter (((TarEntry)Entries.GetItem(index)).GetEntryName(), ((TarEntry)Entries.GetItem(index)).GetSourcePath(), attributes,
+            ((TarEntry)Entries.GetItem(index)).GetUserName(),
+            ((TarEntry)Entries.GetItem(index)).GetContentStream(), DateTimeConverter.ToArchiveTime(((TarEntry)Entries.GetItem(index)).GetModifiedTime()),
             output,
-            ((TarEntry)Entries.ItemAt(index)).GetEntryKind(),
+            ((TarEntry)Entries.GetItem(index)).GetEntryKind(),
             comment, 
             ((TarEntry)Entries.GetItem(index)).IsDirectoryEntry(), 
             ((TarEntry)Entries.GetItem(index)).GetChecksum(),
@@ -743,10 +743,10 @@ internal class ArchiveComponent: ArchiveTaskBase, IArchiveComponent
       if (!this.Aborted)
       {
         ((TarEntry)Entries.GetItem(index)).SetUid (entry.GetCompressedSize());
-        ((TarEntry)Entries.ItemAt(index)).SetExplicitSize (entry.GetOffset());
-        ((TarEntry)Entries.ItemAt(index)).SetSize (entry.GetUncompressedSize());
-        ((TarEntry)Entries.ItemAt(index)).SetLink (true);
-        ((TarEntry)Entries.ItemAt(index)).SetDeviceNumbers (entry.GetDefaultPayload());
+        ((TarEntry)Entries.GetItem(index)).SetExplicitSize (entry.GetOffset());
+        ((TarEntry)Entries.GetItem(index)).SetSize (entry.GetUncompressedSize());
+        ((TarEntry)Entries.GetItem(index)).SetLink (true);
+        ((TarEntry)Entries.GetItem(index)).SetDeviceNumbers (entry.GetDefaultPayload());
         this.NotifyStage (index);
       }
    }
@@ -757,7 +757,7 @@ internal class ArchiveComponent: ArchiveTaskBase, IArchiveComponent
    {
      for (int i = 0; i < this.Entries.GetCount(); i++)
      {
-       if (((TarEntry)Entries.ItemAt(i)).GetEntryName().Equals(name))
+       if (((TarEntry)Entries.GetItem(i)).GetEntryName().Equals(name))
        {
          return true;
        }
@@ -823,7 +823,7 @@ internal class ArchiveComponent: ArchiveTaskBase, IArchiveComponent
                shouldAdd[idx] = false;
                if (!this.IsEntrySelected(idx))
                {
-                  TarEntry item = (TarEntry)Entries.ItemAt(idx);
+                  TarEntry item = (TarEntry)Entries.GetItem(idx);
                   bool vr;
                   // An item with no source path, no stream and no link is a bare entry. Its
                   // enabled flag is cleared, so the readFile argument passed to CreateEntryWriter
@@ -947,7 +947,7 @@ internal class ArchiveComponent: ArchiveTaskBase, IArchiveComponent
                  this.RequestWarning (j, skip);
                   if (!skip[0])
                   {
-                     TarEntry item=(TarEntry)Entries.ItemAt(j);
+                     TarEntry item=(TarEntry)Entries.GetItem(j);
                      int attributes = item.GetFileMode();
                      this.CreateEntryWriter (item.GetEntryName(), item.GetSourcePath(), attributes, "",
                           item.GetContentStream(), DateTimeConverter.ToArchiveTime(item.GetModifiedTime()),
@@ -1030,7 +1030,7 @@ internal class ArchiveComponent: ArchiveTaskBase, IArchiveComponent
          for (int idx = 0; idx < this.Entries.GetCount() ; idx++)
          {
             // An entry is deleted only if it matches filter and does not match ExcludeFilter.
-            shouldDelete[idx] = (this.MatchesAny(((TarEntry)Entries.ItemAt(idx)).GetEntryName(), filter, false)) && (!this.MatchesAny(((TarEntry)Entries.ItemAt(idx)).GetEntryName(), this.ExcludeFilter, false));
+            shouldDelete[idx] = (this.MatchesAny(((TarEntry)Entries.GetItem(idx)).GetEntryName(), filter, false)) && (!this.MatchesAny(((TarEntry)Entries.GetItem(idx)).GetEntryName(), this.ExcludeFilter, false));
          }
          this.Reader.RemoveEntries(shouldDelete,this);
          this.State = ArchiveComponent.StateReading;
@@ -1082,7 +1082,7 @@ internal class ArchiveComponent: ArchiveTaskBase, IArchiveComponent
          bool[] shouldDelete = new bool[this.Entries.GetCount()];
          for (int idx = 0; idx < this.Entries.GetCount() ; idx++)
          {
-            shouldDelete[idx] = (this.MatchesAny(((TarEntry)Entries.ItemAt(idx)).GetEntryName(), filter, false)) && (!this.MatchesAny(((TarEntry)Entries.ItemAt(idx)).GetEntryName(), this.ExcludeFilter, false));
+            shouldDelete[idx] = (this.MatchesAny(((TarEntry)Entries.GetItem(idx)).GetEntryName(), filter, false)) && (!this.MatchesAny(((TarEntry)Entries.GetItem(idx)).GetEntryName(), this.ExcludeFilter, false));
          }
          this.Reader.CommitUpdates(shouldDelete,snapshot,this);
          this.State=ArchiveComponent.StateReading;
@@ -1285,18 +1285,18 @@ internal class ArchiveComponent: ArchiveTaskBase, IArchiveComponent
      {
        ZipEntryData source = archive.GetEntry (i);
        this.AddNewEntry();
-       ((TarEntry)Entries.ItemAt(i)).SetModifiedTime (DateTimeConverter.FromArchiveTime(source.GetLastModifiedTicks ()));
-       ((TarEntry)Entries.ItemAt(i)).SetEntryName (this.NormalizeEntryName(source.GetEntryName()).Replace ('\u00A0','á'));
-       ((TarEntry)Entries.ItemAt(i)).SetSourcePath (this.ConvertSeparators(source.GetEntryName()).Replace ('\u00A0','á'));
-       ((TarEntry)Entries.ItemAt(i)).SetExplicitSize (source.GetOffset());
-       ((TarEntry)Entries.ItemAt(i)).SetSize (source.GetUncompressedSize());
-       ((TarEntry)Entries.ItemAt(i)).SetFileMode (source.GetAttributes());
-       ((TarEntry)Entries.ItemAt(i)).SetUserName (source.GetComment());
-       ((TarEntry)Entries.ItemAt(i)).SetLinkTarget (password);
-       ((TarEntry)Entries.ItemAt(i)).SetStreamed (source.IsEncrypted());
-       ((TarEntry)Entries.ItemAt(i)).SetUid (source.GetCompressedSize());
-       ((TarEntry)Entries.ItemAt(i)).SetEntryKind ((source.IsEncryptionActive()) ? source.GetEncryptionStrength() : 0);
-       ((TarEntry)Entries.ItemAt(i)).SetLink (true);
+       ((TarEntry)Entries.GetItem(i)).SetModifiedTime (DateTimeConverter.FromArchiveTime(source.GetLastModifiedTicks ()));
+       ((TarEntry)Entries.GetItem(i)).SetEntryName (this.NormalizeEntryName(source.GetEntryName()).Replace ('\u00A0','á'));
+       ((TarEntry)Entries.GetItem(i)).SetSourcePath (this.ConvertSeparators(source.GetEntryName()).Replace ('\u00A0','á'));
+       ((TarEntry)Entries.GetItem(i)).SetExplicitSize (source.GetOffset());
+       ((TarEntry)Entries.GetItem(i)).SetSize (source.GetUncompressedSize());
+       ((TarEntry)Entries.GetItem(i)).SetFileMode (source.GetAttributes());
+       ((TarEntry)Entries.GetItem(i)).SetUserName (source.GetComment());
+       ((TarEntry)Entries.GetItem(i)).SetLinkTarget (password);
+       ((TarEntry)Entries.GetItem(i)).SetStreamed (source.IsEncrypted());
+       ((TarEntry)Entries.GetItem(i)).SetUid (source.GetCompressedSize());
+       ((TarEntry)Entries.GetItem(i)).SetEntryKind ((source.IsEncryptionActive()) ? source.GetEncryptionStrength() : 0);
+       ((TarEntry)Entries.GetItem(i)).SetLink (true);
      }
      this.ArchiveComment = archive.Comment;
      this.scanned = true;
@@ -1397,7 +1397,7 @@ internal class ArchiveComponent: ArchiveTaskBase, IArchiveComponent
    protected internal override void ProcessEntry(int index)
    {
      try {
-       String entryPath = ((TarEntry)Entries.ItemAt(index)).GetSourcePath();
+       String entryPath = ((TarEntry)Entries.GetItem(index)).GetSourcePath();
        // The check runs before any directory or file is created, so an entry resolving outside
        // BasePath writes nothing. It only applies when writing to disk.
        if (WriteToFile && entryPath != null && entryPath.Length > 0 && !this.IsInsideBasePath(entryPath))
@@ -1409,9 +1409,9 @@ internal class ArchiveComponent: ArchiveTaskBase, IArchiveComponent
        if ((Reader.GetEntry(index).GetAttributes() & (1<<4)) != 0)
        {
          // file is a directory actually
-         if ((((TarEntry)Entries.ItemAt(index)).GetSourcePath().Length > 0) && WriteToFile)
+         if ((((TarEntry)Entries.GetItem(index)).GetSourcePath().Length > 0) && WriteToFile)
          {
-           String dirToExtract = BasePath + (((TarEntry)Entries.ItemAt(index)).GetSourcePath());
+           String dirToExtract = BasePath + (((TarEntry)Entries.GetItem(index)).GetSourcePath());
            if ((!new FilePath(dirToExtract).Exists()) &&
                (!new FilePath(dirToExtract).CreateDirectories()
                ))
@@ -1421,16 +1421,16 @@ internal class ArchiveComponent: ArchiveTaskBase, IArchiveComponent
            }
          }
        }
-       else if (ExtractFile ((((TarEntry)Entries.ItemAt(index)).GetSourcePath()),
-                        (((TarEntry)Entries.ItemAt(index)).GetEntryName()),
+       else if (ExtractFile ((((TarEntry)Entries.GetItem(index)).GetSourcePath()),
+                        (((TarEntry)Entries.GetItem(index)).GetEntryName()),
                         Reader.GetInputStream(index), Reader.GetEntry(index).GetLastModifiedTicks(), index))
        {
          if (!Aborted)
          {
-            if (WriteToFile && !((((TarEntry)Entries.ItemAt(index)).GetSourcePath()).Equals("")))
+            if (WriteToFile && !((((TarEntry)Entries.GetItem(index)).GetSourcePath()).Equals("")))
             {
-              this.SetFileAttributes (new FilePath(BasePath + (((TarEntry)Entries.ItemAt(index)).GetSourcePath()))
-                       ,((TarEntry)Entries.ItemAt(index)).GetFileMode());
+              this.SetFileAttributes (new FilePath(BasePath + (((TarEntry)Entries.GetItem(index)).GetSourcePath()))
+                       ,((TarEntry)Entries.GetItem(index)).GetFileMode());
             }
          }
        }

@@ -639,7 +639,7 @@ namespace Asn1Codec {
 
 		public MailAttachment GetAttachment(int e) {
 			EnsureAttachment(e);
-			return (MailAttachment)attachments.GetItemAt(e);
+			return (MailAttachment)attachments.GetItem(e);
 		}
 
 		/// <summary>
@@ -650,8 +650,8 @@ namespace Asn1Codec {
 			if ((e < 0) || (e >= attachments.GetCount())) {
 				throw new MailException(202, "Invalid FileAttachmentIndex.");
 			}
-			if (attachments.GetItemAt(e) == null) {
-				attachments.SetItemAt(new MailAttachment(), e);
+			if (attachments.GetItem(e) == null) {
+				attachments.SetItem(new MailAttachment(), e);
 			}
 		}
 

@@ -75,7 +75,7 @@ internal class Association2 : SchemaItem {
 	public bool ContainsTarget() { return containsTarget; }
 	public bool IsNullable() { return nullable; }
 	public String Partner() { return partner; }
-	public int ConstraintCount() { return constraints.Size(); }
+	public int ConstraintCount() { return constraints.GetCount(); }
 	public int ChildIndex() { return childIndex; }
 	public void SetChildIndex(int o) {
 		childIndex = o;
@@ -85,17 +85,17 @@ internal class Association2 : SchemaItem {
 	/// than an error, so callers can step childIndex through ConstraintCount.
 	/// </summary>
 	public String CurrentPropertyName() {
-		if (childIndex >= constraints.Size()) {
+		if (childIndex >= constraints.GetCount()) {
 			return "";
 		}
-		ReferentialConstraint o = (ReferentialConstraint)(constraints.Get(childIndex));
+		ReferentialConstraint o = (ReferentialConstraint)(constraints.GetItem(childIndex));
 		return o.PropertyName();
 	}
 	public String CurrentReferencedPropertyName() {
-		if (childIndex >= constraints.Size()) {
+		if (childIndex >= constraints.GetCount()) {
 			return "";
 		}
-		ReferentialConstraint o = (ReferentialConstraint)(constraints.Get(childIndex));
+		ReferentialConstraint o = (ReferentialConstraint)(constraints.GetItem(childIndex));
 		return o.ReferencedPropertyName();
 	}
 	public String TypeName() { return typeName; }

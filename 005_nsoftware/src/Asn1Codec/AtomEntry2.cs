@@ -828,7 +828,7 @@ namespace Asn1Codec
 				while (openNames.GetCount() > 0)
 				{
 					writer.WriteEndElement();
-					openNames.RemoveItem((openNames.GetCount() - 1));
+					openNames.RemoveItemAt((openNames.GetCount() - 1));
 				}
 			}
 			writer.WriteEndElement();
@@ -860,7 +860,7 @@ namespace Asn1Codec
 			for (; openNames.GetCount() > depth; )
 			{
 				writer.WriteEndElement();
-				openNames.RemoveItem((openNames.GetCount() - 1));
+				openNames.RemoveItemAt((openNames.GetCount() - 1));
 			}
 			for (; depth < parts.Length; depth++)
 			{
@@ -887,8 +887,8 @@ namespace Asn1Codec
 					if (CodecUtilities.CompareOrdinalText(current.Name(), previous.Name()) < 0)
 					{
 						System.Object item = list.GetItem(j);
-						list.RemoveItem(j);
-						list.InsertItem(item, (j - 1));
+						list.RemoveItemAt(j);
+						list.Insert(item, (j - 1));
 						swapped = true;
 					}
 				}
@@ -1016,7 +1016,7 @@ namespace Asn1Codec
 			System.String result = "";
 			for (System.Int32 i = 0; i < node.Attributes.GetCount(); i++)
 			{
-				PrefixedAttribute attribute = (PrefixedAttribute)node.Attributes.GetElement(i);
+				PrefixedAttribute attribute = (PrefixedAttribute)node.Attributes.GetItem(i);
 				result = (result + attribute.GetLocalName() + "=\"" + attribute.GetValue() + "\" ");
 			}
 			return result.Trim();
@@ -1199,7 +1199,7 @@ namespace Asn1Codec
 					{
 						WriteEndObject();
 					}
-					segments.RemoveItem((segments.GetCount() - 1));
+					segments.RemoveItemAt((segments.GetCount() - 1));
 				}
 			}
 			WriteEndObject();
@@ -1228,8 +1228,8 @@ namespace Asn1Codec
 					if (CodecUtilities.CompareOrdinalText(current.Name, previous.Name) < 0)
 					{
 						System.Object item = list.GetItem(j);
-						list.RemoveItem(j);
-						list.InsertItem(item, (j - 1));
+						list.RemoveItemAt(j);
+						list.Insert(item, (j - 1));
 						swapped = true;
 					}
 				}
@@ -1284,7 +1284,7 @@ namespace Asn1Codec
 						WriteEndObject();
 					}
 				}
-				segments.RemoveItem((segments.GetCount() - 1));
+				segments.RemoveItemAt((segments.GetCount() - 1));
 			}
 			System.Int32 added = 0;
 			for (; depth < parts.Length; depth++)

@@ -122,11 +122,11 @@ namespace Asn1Codec
 	
 		protected internal PrefixedAttribute FindAttribute(ObjectList attributes, string name)
 		{
-			for (int i = 0; i < attributes.Length(); i++)
+			for (int i = 0; i < attributes.GetCount(); i++)
 			{
-				if (((PrefixedAttribute) attributes.ObjectAt(i)).GetLocalName().Equals(name))
+				if (((PrefixedAttribute) attributes.GetItem(i)).GetLocalName().Equals(name))
 				{
-					return (PrefixedAttribute) attributes.ObjectAt(i);
+					return (PrefixedAttribute) attributes.GetItem(i);
 				}
 			}
 			return null;
@@ -610,7 +610,7 @@ namespace Asn1Codec
 			{
 				// && binds tighter than ||: a node is kept when it has children, or when it has
 				// any attribute besides "type".
-				if (node.GetChildCount() != 0 || node.Attributes.Length() != 0 && ! HasOnlyTypeAttributes(node.Attributes))
+				if (node.GetChildCount() != 0 || node.Attributes.GetCount() != 0 && ! HasOnlyTypeAttributes(node.Attributes))
 				{
 					break;
 				}
@@ -628,9 +628,9 @@ namespace Asn1Codec
 		private bool HasOnlyTypeAttributes(ObjectList attributes)
 		{
 			bool onlyType = true;
-			for (int i = 0; i < attributes.Length(); i++)
+			for (int i = 0; i < attributes.GetCount(); i++)
 			{
-				if (! ((PrefixedAttribute) attributes.At(i)).GetLocalName().Equals("type"))
+				if (! ((PrefixedAttribute) attributes.GetItem(i)).GetLocalName().Equals("type"))
 				{
 					onlyType = false;
 				}
@@ -695,9 +695,9 @@ namespace Asn1Codec
 				indent = "\t";
 			}
 			buffer.AddString("\r\n" + indent + "<entry");
-			for (int i = 0; i < namespaceDeclarations.Length(); i++)
+			for (int i = 0; i < namespaceDeclarations.GetCount(); i++)
 			{
-				NamespaceNode declaration = (NamespaceNode) namespaceDeclarations.At(i);
+				NamespaceNode declaration = (NamespaceNode) namespaceDeclarations.GetItem(i);
 				buffer.AddString(" xmlns");
 				// A declaration whose prefix is "xmlns" is the default namespace and is written as
 				// xmlns="..." with no prefix part.
@@ -723,9 +723,9 @@ namespace Asn1Codec
 				// GetPrefix is used as the element name here. Attribute values are escaped,
 				// quotes included.
 				buffer.AddString("\r\n" + indent + "<" + child.GetPrefix());
-				for (int j = 0; j < child.Attributes.Length(); j++)
+				for (int j = 0; j < child.Attributes.GetCount(); j++)
 				{
-					PrefixedAttribute attribute = (PrefixedAttribute) child.Attributes.ObjectAt(j);
+					PrefixedAttribute attribute = (PrefixedAttribute) child.Attributes.GetItem(j);
 					string name = attribute.GetPrefix().Length > 0 ? attribute.GetPrefix() + ":" + attribute.GetLocalName() : attribute.GetLocalName();
 					buffer.AddString(" " + name + "=\"" + EscapeXml(attribute.GetValue(), true) + "\"");
 				}

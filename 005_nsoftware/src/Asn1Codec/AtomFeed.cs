@@ -75,9 +75,9 @@ internal class AtomFeed:CloneableBase
 		// private-ish functions----------------------------------------------------------------
 		protected internal PrefixedAttribute	FindAttribute(ObjectList attributes, string name)
 		{
-			for (int i=0;i<attributes.Size();i++)
+			for (int i=0;i<attributes.GetCount();i++)
 			{
-				if (((PrefixedAttribute)attributes.ElementAt(i)).GetLocalName().Equals(name)) { return (PrefixedAttribute)attributes.ElementAt(i); }
+				if (((PrefixedAttribute)attributes.GetItem(i)).GetLocalName().Equals(name)) { return (PrefixedAttribute)attributes.GetItem(i); }
 			} 
 			return null;
 		}
@@ -551,7 +551,7 @@ internal class AtomFeed:CloneableBase
 				// After an attribute is removed, its element is kept if it still has other
 				// attributes or children. A leaf whose text is its only content has no children,
 				// so it is unlinked.
-				if (node.GetChildCount()!=0 || node.Attributes.Size()!=0) {break;}
+				if (node.GetChildCount()!=0 || node.Attributes.GetCount()!=0) {break;}
 				XPathNode emptyNode=node;
 				node=node.GetParent();
 				node.Unlink(emptyNode);
@@ -630,9 +630,9 @@ internal class AtomFeed:CloneableBase
 				{
 					buffer.Append("\r\n" + indent + "<" + child.GetPrefix());
 
-					for (int j=0;j<child.Attributes.Size();j++) 
+					for (int j=0;j<child.Attributes.GetCount();j++) 
 					{
-						PrefixedAttribute attribute=(PrefixedAttribute)child.Attributes.ElementAt(j);
+						PrefixedAttribute attribute=(PrefixedAttribute)child.Attributes.GetItem(j);
 						string attributeName=(attribute.GetPrefix().Length>0) ? attribute.GetPrefix()+":"+attribute.GetLocalName() : attribute.GetLocalName();
 						// Attribute values are escaped, including quotes.
 						buffer.Append(" " + attributeName + "=\"" + EscapeXml(attribute.GetValue(),true) + "\"");

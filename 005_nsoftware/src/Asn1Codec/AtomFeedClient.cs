@@ -467,7 +467,7 @@ internal class AtomFeedClient : HttpRequestClient2 {
   }
   private void EnsureAtomNamespace() {
     for (int i = 0; i < namespaces.GetCount(); i++) {
-      NamespaceNode ns = (NamespaceNode) namespaces.ElementAt(i);
+      NamespaceNode ns = (NamespaceNode) namespaces.GetItem(i);
       // A namespace with the Atom URI or the default prefix counts as present, so at most one
       // default declaration is added.
       if (AtomNamespace.Equals(ns.GetNamespaceUri()) || xmlnsPrefix.Equals(ns.GetPrefix())) return;
@@ -480,7 +480,7 @@ internal class AtomFeedClient : HttpRequestClient2 {
 
     EnsureAtomNamespace();
     for (int i = 0; i < namespaces.GetCount(); i++) {
-      NamespaceNode ns = (NamespaceNode) namespaces.ElementAt(i);
+      NamespaceNode ns = (NamespaceNode) namespaces.GetItem(i);
       buffer.Append(" xmlns");
       // The default declaration is written as plain xmlns; every other prefix is written as
       // xmlns:prefix.
@@ -610,7 +610,7 @@ internal class EntryCollection : ObjectList, ICloneable {
   internal override void InsertItem(object item, int index) {
     int offset = FindFirstEntryIndex();
     Root.InsertChildAt(((AtomEntry3) item).GetEntryElement(), offset + index);
-    base.InsertItem(item, index);
+    base.Insert(item, index);
   }
 }
 

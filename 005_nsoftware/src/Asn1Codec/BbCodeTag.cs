@@ -65,9 +65,9 @@ namespace Asn1Codec
     public override string ToString()
     {
     string result = "[" + name;
-    for (int index = 0; index < attributeNames.Length(); index++)
+    for (int index = 0; index < attributeNames.GetCount(); index++)
     {
-      result = result + " " + (string)(attributeNames.At(index)) + "=\"" + (string)(attributeValues.At(index)) + "\"";
+      result = result + " " + (string)(attributeNames.GetItem(index)) + "=\"" + (string)(attributeValues.GetItem(index)) + "\"";
     }
     result = result + "]";
     return result;
@@ -76,26 +76,26 @@ namespace Asn1Codec
 
     public string GetAttributeName(int index)
     {
-    return ((string)(attributeNames.At(index)));
+    return ((string)(attributeNames.GetItem(index)));
     }
 
 
     public void SetAttributeName(string value, int index)
     {
-    attributeNames.Put(value, index);
+    attributeNames.SetItem(value, index);
 
     }
 
 
     public string GetAttributeValue(int index)
     {
-    return ((string)(attributeValues.At(index)));
+    return ((string)(attributeValues.GetItem(index)));
     }
 
 
     public void SetAttributeValue(string value, int index)
     {
-    attributeValues.Put(value, index);
+    attributeValues.SetItem(value, index);
 
     }
 
@@ -114,7 +114,7 @@ namespace Asn1Codec
 
     public int GetAttributeCount()
     {
-    return(attributeNames.Length());
+    return(attributeNames.GetCount());
     }
 
 
@@ -124,8 +124,8 @@ namespace Asn1Codec
     /// </summary>
     public void RemoveAttribute(int index)
     {
-    attributeNames.Resize(index);
-    attributeValues.Resize(index);
+    attributeNames.SetSize(index);
+    attributeValues.SetSize(index);
     }
 
 

@@ -1535,14 +1535,14 @@ namespace Asn1Codec
 		{
 			if (children != null)
 			{
-				return children.Length();
+				return children.GetCount();
 			}
 			return 0;
 		}
 
 		public BerCodec GetChild(int index)
 		{
-			return (BerCodec)children.At(index);
+			return (BerCodec)children.GetItem(index);
 		}
 
 		public BerCodec FindChildByTag(int tag)
@@ -1776,12 +1776,12 @@ namespace Asn1Codec
 		}
 		private int PopOffset()
 		{
-			if (pendingOffsets.Length() <= 0)
+			if (pendingOffsets.GetCount() <= 0)
 			{
 				throw new MailException(EncodeErrorCode, "Asn encoding error.");
 			}
 			int offset = (int)pendingOffsets.Last();
-			pendingOffsets.RemoveElementAt(pendingOffsets.Length() - 1);
+			pendingOffsets.RemoveItemAt(pendingOffsets.GetCount() - 1);
 			return offset;
 		}
 	}

@@ -185,8 +185,8 @@ namespace Asn1Codec {
 
 		private void AddNamespace(string prefix, string namespaceUri) {
 			// A linear scan; a mapping is added only when this exact prefix and URI pair is new.
-			for (int i = 0; i < namespaces.Length(); i++) {
-				NamespaceNode mpg = (NamespaceNode)namespaces.At(i);
+			for (int i = 0; i < namespaces.GetCount(); i++) {
+				NamespaceNode mpg = (NamespaceNode)namespaces.GetItem(i);
 				if (prefix.Equals(mpg.GetPrefix()) && namespaceUri.Equals(mpg.GetNamespaceUri())) {
 					return;
 				}

@@ -45,11 +45,11 @@ namespace Asn1Codec {
 			this.WriteString(stream, node.GetPrefix()); //element name
 			this.WriteString(stream, node.GetLocalName()); //element namespace
 			this.WriteString(stream, node.Text.ToString()); //element text
-			this.WriteInt(stream, node.Attributes.Length()); //attribute count
+			this.WriteInt(stream, node.Attributes.GetCount()); //attribute count
 			XPathNode child;
-			for (int i = 0; i < node.Attributes.Length(); i++) {
+			for (int i = 0; i < node.Attributes.GetCount(); i++) {
 				//write the attrs
-				PrefixedAttribute attr = (PrefixedAttribute)node.Attributes.At(i);
+				PrefixedAttribute attr = (PrefixedAttribute)node.Attributes.GetItem(i);
 				this.WriteAttribute(stream, attr);
 			}
 			// The reader uses this count to tell how many child records follow, so it must equal

@@ -61,7 +61,7 @@ namespace Asn1Codec
                 {
                     if (this.chunks.GetCount() > 0)
                     {
-                        byte[] chunk = (byte[])this.chunks.Get(0);
+                        byte[] chunk = (byte[])this.chunks.GetItem(0);
                         int remaining = count - total;
                         if (chunk.Length <= remaining)
                         {

@@ -821,10 +821,10 @@ internal class CalDavClient : DavClient {
     private string GetCalDavPrefix() {
         string prefix = "C:";
         for (int i = 0; i < Namespaces.GetCount(); i++) {
-            NamespaceNode node = (NamespaceNode) Namespaces.GetAt(i);
+            NamespaceNode node = (NamespaceNode) Namespaces.GetItem(i);
             if (node.GetNamespaceUri().Equals(CalDavNamespaceUri) && node.GetPrefix().Length > 0 &&
                 !node.GetPrefix().Equals(CalDavNamespacePrefix)) {
-                prefix = ((NamespaceNode) Namespaces.GetAt(i)).GetPrefix() + ":";
+                prefix = ((NamespaceNode) Namespaces.GetItem(i)).GetPrefix() + ":";
             }
         }
         return prefix;
@@ -835,10 +835,10 @@ internal class CalDavClient : DavClient {
     protected internal override string GetDavPrefix() {
         string prefix = "D:";
         for (int i = 0; i < Namespaces.GetCount(); i++) {
-            NamespaceNode node = (NamespaceNode) Namespaces.GetAt(i);
+            NamespaceNode node = (NamespaceNode) Namespaces.GetItem(i);
             if (node.GetNamespaceUri().Equals(DavNamespace) && node.GetPrefix().Length > 0 &&
                 !node.GetPrefix().Equals(DavNamespacePrefix)) {
-                prefix = ((NamespaceNode) Namespaces.GetAt(i)).GetPrefix() + ":";
+                prefix = ((NamespaceNode) Namespaces.GetItem(i)).GetPrefix() + ":";
             }
         }
         return prefix;
@@ -880,7 +880,7 @@ internal class CalDavClient : DavClient {
         bool hasDav = false;
         bool hasCalDav = false;
         for (int i = 0; i < Namespaces.GetCount(); i++) {
-            NamespaceNode node = (NamespaceNode) Namespaces.GetAt(i);
+            NamespaceNode node = (NamespaceNode) Namespaces.GetItem(i);
             if (DavNamespace.Equals(node.GetNamespaceUri())) {
                 hasDav = true;
             }
@@ -1338,15 +1338,15 @@ internal class CalDavClient : DavClient {
         savedFreeBusyEntries = new Support.ObjectList();
         savedCustomProperties = new Support.ObjectList();
         for (int i = 0;alarms != null && i<alarms.GetCount();i++) {
-            CalendarAlarm alarm = (CalendarAlarm)alarms.GetAt(i);
+            CalendarAlarm alarm = (CalendarAlarm)alarms.GetItem(i);
             savedAlarms.AddItem(CalendarAlarm.CloneFrom(alarm));
         }
         for (int j = 0;freeBusyEntries != null && j<freeBusyEntries.GetCount();j++) {
-            NameValuePair entry = (NameValuePair)freeBusyEntries.GetAt(j);
+            NameValuePair entry = (NameValuePair)freeBusyEntries.GetItem(j);
             savedFreeBusyEntries.AddItem(NameValuePair.FromObject(entry));
         }
         for (int k = 0;customProperties != null && k<customProperties.GetCount();k++) {
-            CalendarProperty property = (CalendarProperty) customProperties.GetAt(k);
+            CalendarProperty property = (CalendarProperty) customProperties.GetItem(k);
             savedCustomProperties.AddItem(CalendarProperty.CloneFrom(property));
         }
         savedTimeZone = TimeZoneComponent.FromObject(timeZone);
@@ -1386,8 +1386,8 @@ internal class CalDavClient : DavClient {
             return false;
         }
         for (int i = 0;i<current.GetCount();i++) {
-            if (!CalendarAlarm.AreEqual((CalendarAlarm) current.GetAt(i),
-                    (CalendarAlarm) saved.GetAt(i))) {
+            if (!CalendarAlarm.AreEqual((CalendarAlarm) current.GetItem(i),
+                    (CalendarAlarm) saved.GetItem(i))) {
                 ClearCalendarSnapshot();
                 return false;
             }
@@ -1405,8 +1405,8 @@ internal class CalDavClient : DavClient {
             return false;
         }
         for (int j = 0;j<current.GetCount();j++) {
-            if (!NameValuePair.AreEqual((NameValuePair) current.GetAt(j),
-                    (NameValuePair) saved.GetAt(j))) {
+            if (!NameValuePair.AreEqual((NameValuePair) current.GetItem(j),
+                    (NameValuePair) saved.GetItem(j))) {
                 ClearCalendarSnapshot();
                 return false;
             }
@@ -1424,8 +1424,8 @@ internal class CalDavClient : DavClient {
             return false;
         }
         for (int k = 0;k<current.GetCount();k++) {
-            if (!CalendarProperty.AreEqual((CalendarProperty) current.GetAt(k),
-                    (CalendarProperty) saved.GetAt(k))) {
+            if (!CalendarProperty.AreEqual((CalendarProperty) current.GetItem(k),
+                    (CalendarProperty) saved.GetItem(k))) {
                 ClearCalendarSnapshot();
                 return false;
             }

@@ -733,7 +733,7 @@ namespace Asn1Codec
 			{
 				for (int i = 0; i < _extensions.GetCount(); i++)
 				{
-					BinaryAttachment extension = (BinaryAttachment)_extensions.GetElement(i);
+					BinaryAttachment extension = (BinaryAttachment)_extensions.GetItem(i);
 					if (oid.Equals(extension.GetName()))
 					{
 						array = extension.GetData();
@@ -762,7 +762,7 @@ namespace Asn1Codec
 			}
 			for (int i = 0; i < _extensions.GetCount(); i++)
 			{
-				BinaryAttachment extension = (BinaryAttachment)_extensions.GetElement(i);
+				BinaryAttachment extension = (BinaryAttachment)_extensions.GetItem(i);
 				if (oid.Equals(extension.GetName()))
 				{
 					extension.SetData(value);
@@ -1220,7 +1220,7 @@ namespace Asn1Codec
 			}
 			for (int i = 0; i < _extensions.GetCount(); i++)
 			{
-				BinaryAttachment extension = (BinaryAttachment)_extensions.GetElement(i);
+				BinaryAttachment extension = (BinaryAttachment)_extensions.GetItem(i);
 				if ("2.5.29.15".Equals(extension.GetName()))
 				{
 					// Only the first matching entry is removed. The loop stops straight after the

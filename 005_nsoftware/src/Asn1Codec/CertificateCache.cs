@@ -289,7 +289,7 @@ namespace Asn1Codec
 			}
 			for (int i = 0; i < expired.Count(); i++)
 			{
-				SystemUtil.SetDictionaryValue(entries, (StrType)expired.Get(i), null);
+				SystemUtil.SetDictionaryValue(entries, (StrType)expired.GetItem(i), null);
 			}
 		}
 	}
@@ -314,7 +314,7 @@ namespace Asn1Codec
 			{
 				throw new MailException(EmptyStackErrorCode, "Stack is empty.");
 			}
-			Object result = items.Get(GetCount() - 1);
+			Object result = items.GetItem(GetCount() - 1);
 			items.RemoveAt(GetCount() - 1);
 			return result;
 		}
@@ -325,7 +325,7 @@ namespace Asn1Codec
 			{
 				throw new MailException(EmptyStackErrorCode, "Stack is empty.");
 			}
-			return items.Get(GetCount() - 1);
+			return items.GetItem(GetCount() - 1);
 		}
 
 		public int GetCount()
@@ -349,7 +349,7 @@ namespace Asn1Codec
 		/// </summary>
 		public Object PeekAt(int depth)
 		{
-			return items.Get(GetCount() - depth - 1);
+			return items.GetItem(GetCount() - depth - 1);
 		}
 	}
 
@@ -447,7 +447,7 @@ namespace Asn1Codec
 			for (int i = 0; i < signedData.Certificates.Count(); i++)
 			{
 				CertificateEntry entry = new CertificateEntry();
-				entry.Certificate = (CertificateBlob)signedData.Certificates.Get(i);
+				entry.Certificate = (CertificateBlob)signedData.Certificates.GetItem(i);
 				entry.LocalKeyId = GetSubjectName(entry.Certificate);
 				Certificates.Add(entry);
 			}
@@ -466,7 +466,7 @@ namespace Asn1Codec
 				return;
 			}
 			ObjectList chain = new ObjectList();
-			CertificateEntry current = (CertificateEntry)list.Get(0);
+			CertificateEntry current = (CertificateEntry)list.GetItem(0);
 			list.RemoveAt(0);
 			chain.Add(current);
 			// Each match is removed from the list, so every entry is used at most once. A
@@ -483,7 +483,7 @@ namespace Asn1Codec
 			}
 			// The walk down to subjects continues from the tail of the chain, after all issuers
 			// have been added in front.
-			current = (CertificateEntry)chain.Get(chain.Count() - 1);
+			current = (CertificateEntry)chain.GetItem(chain.Count() - 1);
 			while (true)
 			{
 				CertificateEntry subject = FindLinked(current, list, false);
@@ -497,7 +497,7 @@ namespace Asn1Codec
 			list.Clear();
 			for (int i = 0; i < chain.Count(); i++)
 			{
-				list.Add(chain.Get(i));
+				list.Add(chain.GetItem(i));
 			}
 		}
 
@@ -513,7 +513,7 @@ namespace Asn1Codec
 			{
 				for (int i = 0; i < list.Count(); i++)
 				{
-					CertificateEntry obj = (CertificateEntry)list.Get(i);
+					CertificateEntry obj = (CertificateEntry)list.GetItem(i);
 					StrType text3 = GetSubjectName(obj.Certificate);
 					if (text2.Equals(text3))
 					{
@@ -526,7 +526,7 @@ namespace Asn1Codec
 			{
 				for (int j = 0; j < list.Count(); j++)
 				{
-					CertificateEntry obj2 = (CertificateEntry)list.Get(j);
+					CertificateEntry obj2 = (CertificateEntry)list.GetItem(j);
 					StrType text4 = GetIssuerName(obj2.Certificate);
 					if (text.Equals(text4))
 					{
@@ -543,7 +543,7 @@ namespace Asn1Codec
 			CertificateEntry found = null;
 			for (int i = 0; i < Certificates.Count(); i++)
 			{
-				CertificateEntry candidate = (CertificateEntry)Certificates.Get(i);
+				CertificateEntry candidate = (CertificateEntry)Certificates.GetItem(i);
 				StrType text = GetSubjectName(candidate.Certificate);
 				// Matching never stops early. With "*" the last entry wins. Exact or
 				// normalized-name matches override earlier picks, and a later exact match replaces
@@ -652,8 +652,8 @@ namespace Asn1Codec
 				string[] array2 = new string[Certificates.Count()];
 				for (int i = 0; i < Certificates.Count(); i++)
 				{
-					array[i] = GetIssuerName(((CertificateEntry)Certificates.Get(i)).Certificate);
-					array2[i] = GetSubjectName(((CertificateEntry)Certificates.Get(i)).Certificate);
+					array[i] = GetIssuerName(((CertificateEntry)Certificates.GetItem(i)).Certificate);
+					array2[i] = GetSubjectName(((CertificateEntry)Certificates.GetItem(i)).Certificate);
 				}
 				for (int j = 0; j < Certificates.Count(); j++)
 				{
@@ -675,7 +675,7 @@ namespace Asn1Codec
 					}
 					if (flag && !flag2)
 					{
-						return GetEncodedCertificate(((CertificateEntry)Certificates.Get(j)).Certificate);
+						return GetEncodedCertificate(((CertificateEntry)Certificates.GetItem(j)).Certificate);
 					}
 				}
 				return null;

@@ -746,7 +746,7 @@ namespace Asn1Codec
 				{
 					if (request.IsQuery())
 					{
-						return "" + customExtensions.Size();
+						return "" + customExtensions.GetCount();
 					}
 					customExtensions.Clear();
 					// Setting the count discards all existing custom extensions and replaces them
@@ -760,7 +760,7 @@ namespace Asn1Codec
 				{
 					// Index settings check only the upper bound against the current count. Set
 					// CertCustomExtensionCount first.
-					if (request.GetIndex() >= customExtensions.Size())
+					if (request.GetIndex() >= customExtensions.GetCount())
 					{
 						throw new MailException(202, "Index out of Extensions boundary");
 					}
@@ -773,7 +773,7 @@ namespace Asn1Codec
 				}
 				else if (request.Matches("CertCustomExtensionOID"))
 				{
-					if (request.GetIndex() >= customExtensions.Size())
+					if (request.GetIndex() >= customExtensions.GetCount())
 					{
 						throw new MailException(202, "Index out of Extensions boundary");
 					}
@@ -786,7 +786,7 @@ namespace Asn1Codec
 				}
 				else if (request.Matches("CertCustomExtensionValue"))
 				{
-					if (request.GetIndex() >= customExtensions.Size())
+					if (request.GetIndex() >= customExtensions.GetCount())
 					{
 						throw new MailException(202, "Index out of Extensions boundary");
 					}
@@ -935,7 +935,7 @@ namespace Asn1Codec
 						// Custom extensions replace the defaults taken from the loaded certificate
 						// only when at least one custom extension exists. An existing key from the
 						// current certificate is passed in so it can be reused.
-						byte[] pfxData = KeyFormatter.EncryptPkcs8Key(subject, serial, password, validityOffset, validityTime, null, (certificate == null) ? null : certificate.GetKey(), (customExtensions.Size() > 0) ? customExtensions : GetDefaultExtensions(), keyLength, signatureAlgorithm, publicKeyAlgorithm);
+						byte[] pfxData = KeyFormatter.EncryptPkcs8Key(subject, serial, password, validityOffset, validityTime, null, (certificate == null) ? null : certificate.GetKey(), (customExtensions.GetCount() > 0) ? customExtensions : GetDefaultExtensions(), keyLength, signatureAlgorithm, publicKeyAlgorithm);
 						if (storeType == 1 || storeType == 0)
 						{
 							LogInfo("Adding newly created certificate into Windows " + ((storeType == 1) ? "machine" : "user") + " store.");
@@ -1001,7 +1001,7 @@ namespace Asn1Codec
 					LogInfo("Issuing certificate and setting it to the Certificate property.");
 					// The current certificate is both issuer and key source here, so it must be
 					// set before this call. The log statement above already dereferences it.
-					byte[] pfxData = KeyFormatter.EncryptPkcs8Key(subject, serial, password, validityOffset, validityTime, certificate, certificate.GetKey(), (customExtensions.Size() > 0) ? customExtensions : GetDefaultExtensions(), keyLength, signatureAlgorithm, publicKeyAlgorithm);
+					byte[] pfxData = KeyFormatter.EncryptPkcs8Key(subject, serial, password, validityOffset, validityTime, certificate, certificate.GetKey(), (customExtensions.GetCount() > 0) ? customExtensions : GetDefaultExtensions(), keyLength, signatureAlgorithm, publicKeyAlgorithm);
 					LogInfo("Adding newly issued certificate into Windows " + ((storeType == 1) ? "machine" : "user") + " store.");
 					Pkcs12Store2 store = new Pkcs12Store2();
 					store.LoadWithPassword(pfxData, password);
@@ -1358,7 +1358,7 @@ namespace Asn1Codec
 					BerCodec extensions = null;
 					// The default extensions come from the loaded certificate, so a request built
 					// after loading a certificate carries that certificate's extensions.
-					for (int i = 0; i < defaultExtensions.Size(); i++)
+					for (int i = 0; i < defaultExtensions.GetCount(); i++)
 					{
 						BinaryAttachment extension = (BinaryAttachment)defaultExtensions[i];
 						BerCodec entry = new BerCodec();
@@ -1567,7 +1567,7 @@ namespace Asn1Codec
 					{
 						client.ScanTokens(CodecUtilities.DecodeUtf8TrimNull(certificateData), password);
 						ObjectList certificates = client.GetCertificates();
-						for (int i = 0; i < certificates.Size(); i++)
+						for (int i = 0; i < certificates.GetCount(); i++)
 						{
 							Certificate2 cert = (Certificate2)(certificates.GetItem(i));
 							ReportCertificateListing(cert.GetStoreData(), cert.GetPrivateKeyName(), cert.GetDistinguishedName(), cert.GetSerialNumber(), cert.HasPrivateKey());
@@ -1805,9 +1805,9 @@ namespace Asn1Codec
 			/// </summary>
 			private void SetCustomExtension(string oid, byte[] value)
 			{
-				for (int i = 0; i < customExtensions.Size(); i++)
+				for (int i = 0; i < customExtensions.GetCount(); i++)
 				{
-					BinaryAttachment extension = (BinaryAttachment)(customExtensions.ItemAt(i));
+					BinaryAttachment extension = (BinaryAttachment)(customExtensions.GetItem(i));
 					if (oid.Equals(extension.GetName()))
 					{
 						if (value == null || value.Length == 0)
@@ -1832,7 +1832,7 @@ namespace Asn1Codec
 			/// </summary>
 			private byte[] GetCustomExtension(string oid)
 			{
-				for (int i = 0; i < customExtensions.Size(); i++)
+				for (int i = 0; i < customExtensions.GetCount(); i++)
 				{
 					BinaryAttachment extension = (BinaryAttachment)(customExtensions.GetItem(i));
 					if (oid.Equals(extension.GetName()))

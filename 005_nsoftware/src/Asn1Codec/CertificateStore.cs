@@ -94,7 +94,7 @@ namespace Asn1Codec
 
 			// This count is recorded so the step at the end can tell whether this load added any
 			// certificate, even when earlier loads already filled the list.
-			int initialCount = Certificates.Length();
+			int initialCount = Certificates.GetCount();
 
 			MatchCursor match = isStructured ? new MatchCursor("", null) : KeyFormatter.PemBlockRegex.FindAll(text);
 			if (match.HasAnyMatch()) 
@@ -205,15 +205,15 @@ namespace Asn1Codec
 					ObjectList keys = new ObjectList();
 					ParseXmlKeyInfo(reader.Root, Alias, Certificates, keys);
 
-					if (Certificates.Length() <= 0 && keys.Length() <= 0) 
+					if (Certificates.GetCount() <= 0 && keys.GetCount() <= 0) 
 					{
 						throw new MailException(271, "Cannot open certificate store: XML encoding method is unknown.");
 					}
 
 					// Only the first XML key is used; any others are parsed but dropped.
-					if (keys.Length() > 0) 
+					if (keys.GetCount() > 0) 
 					{
-						PrivateKey = (StoredKey) keys.At(0);
+						PrivateKey = (StoredKey) keys.GetItem(0);
 					}
 				} 
 				else 
@@ -298,9 +298,9 @@ namespace Asn1Codec
 					}
 
 					ObjectList entries = bcfksStore.GetCertificates();
-					for (int i = 0; i < entries.Length(); i++) 
+					for (int i = 0; i < entries.GetCount(); i++) 
 					{
-						BcfksEntry bcfksEntry = (BcfksEntry) entries.At(i);
+						BcfksEntry bcfksEntry = (BcfksEntry) entries.GetItem(i);
 						CertificateEntry entry = new CertificateEntry();
 						entry.Certificate = bcfksEntry.content;
 						entry.LocalKeyId = GetSubjectName(bcfksEntry.content);
@@ -320,7 +320,7 @@ namespace Asn1Codec
 			// When this load adds no certificate but a private key is present, a throwaway
 			// self-signed certificate is added so subject lookups still find an entry. The entry
 			// is flagged IsLoaded.
-			if (Certificates.Length() == initialCount && PrivateKey != null && PrivateKey.PrivatePart() != null) 
+			if (Certificates.GetCount() == initialCount && PrivateKey != null && PrivateKey.PrivatePart() != null) 
 			{
 				CertificateEntry entry = new CertificateEntry();
 				entry.Certificate = CreateSelfSignedCertificate(PrivateKey);
@@ -1025,9 +1025,9 @@ namespace Asn1Codec
 			{
 				thumbprint = thumbprint.ToLower(System.Globalization.CultureInfo.InvariantCulture);
 			}
-			for (int i = 0; i < Certificates.Length(); i++) 
+			for (int i = 0; i < Certificates.GetCount(); i++) 
 			{
-				CertificateEntry entry = (CertificateEntry) Certificates.At(i);
+				CertificateEntry entry = (CertificateEntry) Certificates.GetItem(i);
 
 				if (thumbprint != null && thumbprint.Length > 0) 
 				{
@@ -1333,9 +1333,9 @@ namespace Asn1Codec
 			}
 			
 			CertificateEntry match = null;
-			for (int i = 0; i < Certificates.Length(); i++) 
+			for (int i = 0; i < Certificates.GetCount(); i++) 
 			{
-				CertificateEntry entry = (CertificateEntry) Certificates.At(i);
+				CertificateEntry entry = (CertificateEntry) Certificates.GetItem(i);
 
 				if (subject.Equals("*")) 
 				{
@@ -1372,9 +1372,9 @@ namespace Asn1Codec
 		public virtual string Hash(string subject, byte[] encoded) 
 		{
 			CertificateEntry match = null;
-			for (int i = 0; i < Certificates.Length(); i++) 
+			for (int i = 0; i < Certificates.GetCount(); i++) 
 			{
-				CertificateEntry entry = (CertificateEntry) Certificates.At(i);
+				CertificateEntry entry = (CertificateEntry) Certificates.GetItem(i);
 
 				if (subject.Equals("*")) 
 				{
@@ -1491,7 +1491,7 @@ namespace Asn1Codec
 		{
 			if (PrivateKey == null) 
 			{
-				if (Certificates.Length() > 0) 
+				if (Certificates.GetCount() > 0) 
 				{
 					return -1;
 				}
@@ -1511,18 +1511,18 @@ namespace Asn1Codec
 			ObjectList chain = new ObjectList();
 			CertificateBlob cert = null;
 
-			for (int i = 0; i < Certificates.Length(); i++)
+			for (int i = 0; i < Certificates.GetCount(); i++)
 			{
-				CertificateEntry entry = (CertificateEntry) Certificates.At(i);
+				CertificateEntry entry = (CertificateEntry) Certificates.GetItem(i);
 				if (entry.LocalKeyId.Equals(localKeyId))
 				{
 					cert = entry.Certificate;
 				}
 			}
 
-			if (cert == null && Certificates.Length() > 0)
+			if (cert == null && Certificates.GetCount() > 0)
 			{
-				cert = ((CertificateEntry) Certificates.At(0)).Certificate;
+				cert = ((CertificateEntry) Certificates.GetItem(0)).Certificate;
 			}
 
 			if (cert != null) 
@@ -1549,9 +1549,9 @@ namespace Asn1Codec
 				return;
 			}
 
-			for (int i = 0; i < Certificates.Length(); i++) 
+			for (int i = 0; i < Certificates.GetCount(); i++) 
 			{
-				CertificateEntry entry = (CertificateEntry) Certificates.At(i);
+				CertificateEntry entry = (CertificateEntry) Certificates.GetItem(i);
 
                 string entrySubject = GetSubjectName(entry.Certificate);
 
@@ -1581,9 +1581,9 @@ namespace Asn1Codec
 
 		public virtual void SetHandler(CertificateManager manager) 
 		{
-			for (int i = 0; i < Certificates.Length(); i++) 
+			for (int i = 0; i < Certificates.GetCount(); i++) 
 			{
-				CertificateBlob cert = ((CertificateEntry) Certificates.At(i)).Certificate;
+				CertificateBlob cert = ((CertificateEntry) Certificates.GetItem(i)).Certificate;
 				manager.ReportCertificateListing(CodecUtilities.EncodePemLabeled(GetEncodedCertificate(cert), "CERTIFICATE"), GetSubjectName(cert), GetIssuerName(cert),
 					GetSerialNumber(cert), false);
 			}

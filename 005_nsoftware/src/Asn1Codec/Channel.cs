@@ -382,10 +382,10 @@ namespace Asn1Codec {
 			Channel ec = new Channel();
             for (int i=0;i<GetCount();i++) {
 				// Cloneable children are deep copied; any other child is shared with the original.
-				if (GetAt(i) is ICloneable){
-					ec.Add(((FeedElement)GetAt(i)).Clone());
+				if (GetItem(i) is ICloneable){
+					ec.Add(((FeedElement)GetItem(i)).Clone());
 				} else {
-					ec.Add(GetAt(i));
+					ec.Add(GetItem(i));
 				}
 			}
 			return ec;

@@ -26,7 +26,7 @@ namespace Asn1Codec
             {
                 return -1;
             }
-            return ((byte[])this.chunks.Get(0))[0];
+            return ((byte[])this.chunks.GetItem(0))[0];
         }
 
         public long GetQueuedLength()
@@ -66,7 +66,7 @@ namespace Asn1Codec
                 {
                     if (this.chunks.GetCount() > 0)
                     {
-                        byte[] data = (byte[])this.chunks.Get(0);
+                        byte[] data = (byte[])this.chunks.GetItem(0);
                         this.chunks.RemoveAt(0);
                         this.queuedLength -= data.Length;
                         byte[] sizeLine = CodecUtilities.EncodeLatin1Bytes(CodecUtilities.FormatHexUpper(data.Length) + "\r\n");

@@ -1171,7 +1171,7 @@ internal class JarArchive : ArchiveComponent {
 		// The scan stops early once both the directory and the manifest have been found. Names are
 		// compared case-insensitively, with or without a leading slash.
 		for (int i = 0; i < Entries.Count() && (metaInfIndex == -1 || manifestIndex == -1); i++) {
-			string name = ((ZipEntry) Entries.Get(i)).GetEntryName();
+			string name = ((ZipEntry) Entries.GetItem(i)).GetEntryName();
 			if (name.ToUpper(System.Globalization.CultureInfo.InvariantCulture).Equals("META-INF/")) {
 				metaInfIndex = i;
 			} else {
@@ -1189,26 +1189,26 @@ internal class JarArchive : ArchiveComponent {
 		// along with the second insert.
 		if (manifestIndex == -1) {
 			Entries.Insert(0, new ZipEntry());
-			((ZipEntry) Entries.Get(0)).SetEntryName("META-INF/MANIFEST.MF");
-			((ZipEntry) Entries.Get(0)).SetSourcePath(manifestPath);
-			((ZipEntry) Entries.Get(0)).SetFileMode(0x20);
-			((ZipEntry) Entries.Get(0)).SetUserName("");
+			((ZipEntry) Entries.GetItem(0)).SetEntryName("META-INF/MANIFEST.MF");
+			((ZipEntry) Entries.GetItem(0)).SetSourcePath(manifestPath);
+			((ZipEntry) Entries.GetItem(0)).SetFileMode(0x20);
+			((ZipEntry) Entries.GetItem(0)).SetUserName("");
 			manifestIndex = 0;
 		}
 		if (metaInfIndex == -1) {
 			Entries.Insert(0, new ZipEntry());
-			((ZipEntry) Entries.Get(0)).SetEntryName("META-INF/");
-			((ZipEntry) Entries.Get(0)).SetSourcePath("");
-			((ZipEntry) Entries.Get(0)).SetFileMode(0x10);
-			((ZipEntry) Entries.Get(0)).SetUserName("");
+			((ZipEntry) Entries.GetItem(0)).SetEntryName("META-INF/");
+			((ZipEntry) Entries.GetItem(0)).SetSourcePath("");
+			((ZipEntry) Entries.GetItem(0)).SetFileMode(0x10);
+			((ZipEntry) Entries.GetItem(0)).SetUserName("");
 			manifestIndex++;
 		}
 		if (!manifestPath.Equals("")) {
-			((ZipEntry) Entries.Get(manifestIndex)).SetSourcePath(manifestPath);
+			((ZipEntry) Entries.GetItem(manifestIndex)).SetSourcePath(manifestPath);
 		}
 		writeMetaInfDirectory = true;
 		// The generated manifest is written only when the manifest entry has no source path.
-		writeDefaultManifest = ((ZipEntry) Entries.Get(manifestIndex)).GetSourcePath().Equals("");
+		writeDefaultManifest = ((ZipEntry) Entries.GetItem(manifestIndex)).GetSourcePath().Equals("");
 		base.Initialize();
 	}
 
@@ -1218,16 +1218,16 @@ internal class JarArchive : ArchiveComponent {
 		// After BeginRun, manifestPath holds the source path of the first manifest entry, or stays
 		// empty if there is none.
 		for (int i = 0; i < Entries.Count(); i++) {
-			string name = ((ZipEntry) Entries.Get(i)).GetEntryName().ToUpper(System.Globalization.CultureInfo.InvariantCulture);
+			string name = ((ZipEntry) Entries.GetItem(i)).GetEntryName().ToUpper(System.Globalization.CultureInfo.InvariantCulture);
 			if (name.Equals("META-INF/MANIFEST.MF") || name.Equals("/META-INF/MANIFEST.MF")) {
-				manifestPath = ((ZipEntry) Entries.Get(i)).GetSourcePath();
+				manifestPath = ((ZipEntry) Entries.GetItem(i)).GetSourcePath();
 				break;
 			}
 		}
 	}
 
 	protected internal override void ProcessEntry(int index, ICommandBuffer output) {
-		string name = ((ZipEntry) Entries.Get(index)).GetEntryName().ToUpper(System.Globalization.CultureInfo.InvariantCulture);
+		string name = ((ZipEntry) Entries.GetItem(index)).GetEntryName().ToUpper(System.Globalization.CultureInfo.InvariantCulture);
 		// Only the directory name without a leading slash is matched here. The flag makes sure the
 		// generated directory is written once per run.
 		if (writeMetaInfDirectory && name.Equals("META-INF/")) {
@@ -1264,13 +1264,13 @@ internal class JarArchive : ArchiveComponent {
 	}
 
 	protected internal override void ProcessEntry(int index) {
-		string name = ((ZipEntry) Entries.Get(index)).GetEntryName().ToUpper(System.Globalization.CultureInfo.InvariantCulture);
+		string name = ((ZipEntry) Entries.GetItem(index)).GetEntryName().ToUpper(System.Globalization.CultureInfo.InvariantCulture);
 		if (name.Equals("META-INF/MANIFEST.MF") || name.Equals("/META-INF/MANIFEST.MF")) {
 			// When a manifest path is known, the manifest is extracted to that path and not to the
 			// usual destination.
 			if (!manifestPath.Equals("") && !Aborted) {
 				try {
-					string sourcePath = ((ZipEntry) Entries.Get(index)).GetSourcePath();
+					string sourcePath = ((ZipEntry) Entries.GetItem(index)).GetSourcePath();
 					ExtractFile(sourcePath, manifestPath, Reader.GetEntryStream(index), Reader.GetEntryData(index).GetLastModifiedTicks(), index);
 				} catch (System.IO.IOException ex) {
 					ThrowWrapped(ex);

@@ -13,10 +13,10 @@ namespace Asn1Codec {
 		public override void Encode(BerCodec output) {
 			BerCodec content = new BerCodec();
 			for (int i = 0; i < this.children.Count(); i++) {
-				if (!(children.ItemAt(i) is PkcsCollection)) {
+				if (!(children.GetItem(i) is PkcsCollection)) {
 					throw new MailException(222, "Type validation error in ContentInfos.");
 				}
-				((PkcsCollection) this.children.ItemAt(i)).Encode(content);
+				((PkcsCollection) this.children.GetItem(i)).Encode(content);
 			}
 			content.SetOffset(this.Tag);
 			output.WriteEncoded(content.BuildEncoded());

@@ -24,8 +24,8 @@ namespace Asn1Codec {
 			if (e.GetBaseUri().Equals("Override")) {
 				IsOverride = true;
 			}
-			for (int i = 0; i < e.Attributes.Length(); i++) {
-				PrefixedAttribute attribute = (PrefixedAttribute)e.Attributes.At(i);
+			for (int i = 0; i < e.Attributes.GetCount(); i++) {
+				PrefixedAttribute attribute = (PrefixedAttribute)e.Attributes.GetItem(i);
 				// Default elements carry Extension and Override elements carry PartName; both are
 				// stored in EntryName.
 				if (attribute.localName.Equals("Extension") || attribute.localName.Equals("PartName")) {

@@ -208,7 +208,7 @@ namespace Asn1Codec
       {
         return this.emptyEntry;
       }
-      return (AtomEntry2) this.entries.Get(this.entryIndex);
+      return (AtomEntry2) this.entries.GetItem(this.entryIndex);
     }
 
     public Support.ObjectList GetCurrentEntryLinks()
@@ -354,7 +354,7 @@ namespace Asn1Codec
       {
         return null;
       }
-      return (Association2) this.GetCurrentEntityType().NavigationProperties().Get(this.navigationPropertyIndex);
+      return (Association2) this.GetCurrentEntityType().NavigationProperties().GetItem(this.navigationPropertyIndex);
     }
 
     public int GetNavigationPropertyCount()
@@ -392,7 +392,7 @@ namespace Asn1Codec
       {
         return null;
       }
-      return (EntitySet) this.entitySets.Get(this.entitySetIndex);
+      return (EntitySet) this.entitySets.GetItem(this.entitySetIndex);
     }
 
     private KeyedEntityType GetCurrentEntityType()
@@ -407,7 +407,7 @@ namespace Asn1Codec
       {
         throw new MailException(ErrorEntityNotFound, "Cannot find entity type: " + entitySet.EntityType() + ".");
       }
-      return (KeyedEntityType) this.entityTypes.Get(i);
+      return (KeyedEntityType) this.entityTypes.GetItem(i);
     }
 
     public int GetEntitySetCount()
@@ -442,7 +442,7 @@ namespace Asn1Codec
       {
         for (int i = 0; i < entityType.Properties().Count(); i++)
         {
-          SchemaProperty property = (SchemaProperty) this.GetCurrentEntityType().Properties().Get(i);
+          SchemaProperty property = (SchemaProperty) this.GetCurrentEntityType().Properties().GetItem(i);
           this.OnPropertyParsed(property.Name(), property.TypeName(), property.IsNullable());
         }
       }
@@ -465,7 +465,7 @@ namespace Asn1Codec
       {
         return null;
       }
-      return (SchemaProperty) this.GetCurrentEntityType().Properties().Get(this.entityPropertyIndex);
+      return (SchemaProperty) this.GetCurrentEntityType().Properties().GetItem(this.entityPropertyIndex);
     }
 
     public int GetEntityPropertyCount()
@@ -512,7 +512,7 @@ namespace Asn1Codec
       {
         return null;
       }
-      return (EntityType) this.complexTypes.Get(this.complexTypeIndex);
+      return (EntityType) this.complexTypes.GetItem(this.complexTypeIndex);
     }
 
     public SchemaProperty GetCurrentComplexProperty()
@@ -526,7 +526,7 @@ namespace Asn1Codec
       {
         return null;
       }
-      return (SchemaProperty) complexType.Properties().Get(this.complexPropertyIndex);
+      return (SchemaProperty) complexType.Properties().GetItem(this.complexPropertyIndex);
     }
 
     public int GetComplexPropertyCount()
@@ -870,7 +870,7 @@ namespace Asn1Codec
               {
                 for (int i1 = 0; i1 < current.Attributes.Count(); i1++)
                 {
-                  PrefixedAttribute attribute = (PrefixedAttribute) current.Attributes.Get(i1);
+                  PrefixedAttribute attribute = (PrefixedAttribute) current.Attributes.GetItem(i1);
                   if (EqualsIgnoreCase(attribute.GetLocalName(), "href"))
                   {
                     string str = attribute.GetValue();
@@ -959,7 +959,7 @@ namespace Asn1Codec
     {
       for (int i = 0; i < this.responseHeaders.Count(); i++) 
       {
-        FtpCommand header = (FtpCommand) this.responseHeaders.ItemAt(i);
+        FtpCommand header = (FtpCommand) this.responseHeaders.GetItem(i);
         if (EqualsIgnoreCase(header.GetCommand(), "etag"))
         {
           return header.GetArgument();
@@ -1047,16 +1047,16 @@ namespace Asn1Codec
       { 
         for (int i = 0; i < this.entityTypes.Count(); i++)
         {
-          KeyedEntityType entityType = (KeyedEntityType) this.entityTypes.Get(i);
+          KeyedEntityType entityType = (KeyedEntityType) this.entityTypes.GetItem(i);
           for (int i2 = 0; i2 < entityType.NavigationProperties().Count(); i2++)
           {
-            Association2 navigation = (Association2) entityType.NavigationProperties().Get(i2);
+            Association2 navigation = (Association2) entityType.NavigationProperties().GetItem(i2);
             int i3 = this.FindByName(associations, navigation.Relationship(), true);
             if (i3 < 0)
             {
               throw new MailException(ErrorEntityNotFound, "Cannot find relationship: " + navigation.Relationship() + ".");
             }
-            Association association = (Association) associations.Get(i3);
+            Association association = (Association) associations.GetItem(i3);
             navigation.SetLongDescription(association.LongDescription());
             navigation.SetSummary(association.Summary());
             AssociationEnd fromEnd = association.FindEnd(navigation.FromRole());
@@ -1102,7 +1102,7 @@ namespace Asn1Codec
       }
       for (int i = 0; i < e.Count(); i++)
       {
-        SchemaItem item = (SchemaItem) e.Get(i);
+        SchemaItem item = (SchemaItem) e.GetItem(i);
         // When qualified, names are compared as "Owner.Name", e.g. "NorthwindModel.Customer"; the
         // comparison ignores case. A blank name never matches.
         if (EqualsIgnoreCase(o, (a ? item.OwnerName() + "." : "") + item.Name()))
@@ -1162,11 +1162,11 @@ namespace Asn1Codec
             }
             if (b && index > 0 && index <= this.GetEntryCount())
             {
-              return (AtomEntry2) this.entries.Get(index - 1);
+              return (AtomEntry2) this.entries.GetItem(index - 1);
             }
             else if (!b && index > 0 && index <= this.GetEntryCount())
             {
-              return (AtomEntry2) this.entries.Get(index - 1);
+              return (AtomEntry2) this.entries.GetItem(index - 1);
             }
             else
             {
@@ -1182,7 +1182,7 @@ namespace Asn1Codec
           {
             if (this.GetEntryCount() > 0)
             {
-              return (AtomEntry2) this.entries.Get(0);
+              return (AtomEntry2) this.entries.GetItem(0);
             }
             else
             {
@@ -1267,7 +1267,7 @@ namespace Asn1Codec
       string str1 = null;
       if (o != null && o.GetProperties().Count() != 0)
       {
-        str1 = ((EntityProperty) o.GetProperties().Get(0)).SourcePath();
+        str1 = ((EntityProperty) o.GetProperties().GetItem(0)).SourcePath();
       }
       if (str1 != null)
       {
@@ -1770,7 +1770,7 @@ namespace Asn1Codec
 
         for (int i2 = 0; i2 < this.xmlReader.GetNamespaces().Count(); i2++)
         {
-          NamespaceNode ns = (NamespaceNode) this.xmlReader.GetNamespaces().Get(i2);
+          NamespaceNode ns = (NamespaceNode) this.xmlReader.GetNamespaces().GetItem(i2);
           string str1 = "xmlns";
           if(!IsBlank(ns.GetPrefix()))
           {
@@ -1781,7 +1781,7 @@ namespace Asn1Codec
 
         for (int i3 = 0; i3 < node.Attributes.Count(); i3++)
         {
-          PrefixedAttribute attribute = (PrefixedAttribute) node.Attributes.ItemAt(i3);
+          PrefixedAttribute attribute = (PrefixedAttribute) node.Attributes.GetItem(i3);
           string base1 = attribute.GetPrefix();
           if (!IsBlank(base1))
           {

@@ -175,7 +175,7 @@ namespace Asn1Codec {
     public void RemoveNamespace(string e) {
       int o=0;
       for(o=0;o<Namespaces.GetCount();o++) {
-        if(((NamespaceNode)Namespaces.Get(o)).GetPrefix().Equals(e)) {
+        if(((NamespaceNode)Namespaces.GetItem(o)).GetPrefix().Equals(e)) {
           Namespaces.RemoveAt(o);
         }
       }
@@ -186,7 +186,7 @@ namespace Asn1Codec {
     /// </summary>
     protected internal virtual void EnsureDavNamespace() {
       for(int e=0;e<Namespaces.GetCount();e++) {
-        NamespaceNode o=(NamespaceNode)Namespaces.GetAt(e);
+        NamespaceNode o=(NamespaceNode)Namespaces.GetItem(e);
         if(DavNamespace.Equals(o.GetNamespaceUri())) {
           return;
         }
@@ -198,7 +198,7 @@ namespace Asn1Codec {
       EnsureDavNamespace();
       try {
         for(int o=0;o<Namespaces.GetCount();o++) {
-          NamespaceNode @as=(NamespaceNode)Namespaces.Get(o);
+          NamespaceNode @as=(NamespaceNode)Namespaces.GetItem(o);
           e.Append(" "+@as.ToString());
         }
       }
@@ -208,15 +208,15 @@ namespace Asn1Codec {
     }
     public DavProperty GetProperty(int e) {
       EnsurePropertyAt(e);
-      return (DavProperty)properties.Get(e);
+      return (DavProperty)properties.GetItem(e);
     }
     internal void EnsurePropertyAt(int e) {
       // Entries added by SetSize may be null, so a valid index is filled in on first access.
       if(e<0||e>=properties.GetCount()) {
         throw new MailException(202,"Invalid DAVPropertyIndex.");
       }
-      if(properties.Get(e)==null) {
-        properties.SetAt(new DavProperty(),e);
+      if(properties.GetItem(e)==null) {
+        properties.SetItem(new DavProperty(),e);
       }
     }
     internal void ClearProperties() {
@@ -246,14 +246,14 @@ namespace Asn1Codec {
     }
     public LockInfo GetResource(int e) {
       EnsureResourceAt(e);
-      return (LockInfo)resources.Get(e);
+      return (LockInfo)resources.GetItem(e);
     }
     private void EnsureResourceAt(int e) {
       if(e<0||e>=GetResourceCount()) {
         throw new MailException(202,"Invalid DAVResourceIndex.");
       }
-      if(resources.Get(e)==null) {
-        resources.SetAt(new LockInfo(),e);
+      if(resources.GetItem(e)==null) {
+        resources.SetItem(new LockInfo(),e);
       }
     }
     public Support.ObjectList GetResourceList() {
@@ -273,7 +273,7 @@ namespace Asn1Codec {
       if(e.IsNamed("IsDir")&&e.IsQuery()) {
         int o=e.GetIndex();
         EnsureResourceAt(o);
-        return ((LockInfo)resources.GetAt(o)).IsExclusive()+"";
+        return ((LockInfo)resources.GetItem(o)).IsExclusive()+"";
       }
       if(e.IsNamed("QueryPropertyNames")) {
         if(!e.IsQuery()) {
@@ -630,9 +630,9 @@ namespace Asn1Codec {
     protected internal virtual string GetDavPrefix() {
       string e="";
       for(int o=0;o<Namespaces.GetCount();o++) {
-        NamespaceNode @as=(NamespaceNode)Namespaces.GetAt(o);
+        NamespaceNode @as=(NamespaceNode)Namespaces.GetItem(o);
         if(@as.GetNamespaceUri().Equals(DavNamespace)&&@as.GetPrefix().Length>0&&!@as.GetPrefix().Equals(XmlnsPrefix)) {
-          e=((NamespaceNode)Namespaces.GetAt(o)).GetPrefix()+":";
+          e=((NamespaceNode)Namespaces.GetItem(o)).GetPrefix()+":";
         }
       }
       return e;
@@ -658,7 +658,7 @@ namespace Asn1Codec {
     }
     private string GetPrefixForNamespace(string e) {
       for(int o=0;o<Namespaces.GetCount();o++) {
-        NamespaceNode @as=(NamespaceNode)Namespaces.GetAt(o);
+        NamespaceNode @as=(NamespaceNode)Namespaces.GetItem(o);
         if(@as.GetNamespaceUri().Equals(e)&&!@as.GetPrefix().Equals(XmlnsPrefix)) {
           return @as.GetPrefix()+":";
         }

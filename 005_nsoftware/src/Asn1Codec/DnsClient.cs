@@ -138,7 +138,7 @@ namespace Asn1Codec {
 				ObjectList all = new ObjectList();
 				for (int i = 0; i < recordSets.Length; i++) {
 					for (int j = 0; j < recordSets[i].GetCount(); j++) {
-						all.Add(recordSets[i].ItemAt(j));
+						all.Add(recordSets[i].GetItem(j));
 					}
 				}
 				return all;
@@ -675,7 +675,7 @@ namespace Asn1Codec {
 							}
 							slot = 0;
 							for (; slot < recordSets[index].GetCount(); slot++) {
-								LogRecord((DnsRecord) recordSets[index].ItemAt(slot));
+								LogRecord((DnsRecord) recordSets[index].GetItem(slot));
 							}
 						}
 					}

@@ -46,9 +46,9 @@ namespace Asn1Codec
 			// Nothing is searched unless a source path has been set.
 			if(source._fPc() > 0)
 			{
-				for(int i=0; i<entries.Length(); i++)
+				for(int i=0; i<entries.GetCount(); i++)
 				{
-					StreamEntry	entry	= (StreamEntry) entries.At(i);
+					StreamEntry	entry	= (StreamEntry) entries.GetItem(i);
 
 					if(id != entry.id)
 						continue;

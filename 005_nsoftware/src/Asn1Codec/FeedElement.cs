@@ -63,7 +63,7 @@ namespace Asn1Codec {
 		/// <summary>Returns the string value of the number of child tags of the specified type.</summary>
 		public string CountChildNamed(string childName) {
 			int count = 0;
-			for (int i = 0; i < Size(); i++) {
+			for (int i = 0; i < GetCount(); i++) {
 				if (GetChild(i).GetName().Equals(childName)) {
 					count++;
 				}
@@ -136,9 +136,9 @@ namespace Asn1Codec {
 		}
 
 		private PrefixedAttribute FindAttribute(string attributeName) {
-			for (int i = 0; i < attributes.Size(); i++) {
-				if (((PrefixedAttribute)attributes.Get(i)).GetLocalName().Equals(attributeName)) {
-					return (PrefixedAttribute)attributes.Get(i);
+			for (int i = 0; i < attributes.GetCount(); i++) {
+				if (((PrefixedAttribute)attributes.GetItem(i)).GetLocalName().Equals(attributeName)) {
+					return (PrefixedAttribute)attributes.GetItem(i);
 				}
 			}
 
@@ -160,11 +160,11 @@ namespace Asn1Codec {
 
 		/// <summary>Returns a tag child item.</summary>
 		public FeedElement GetChild(int index) {
-			return (FeedElement)Get(index);
+			return (FeedElement)GetItem(index);
 		}
 
 		public FeedElement FindChild(string childName) {
-			for (int i = 0; i < Size(); i++) {
+			for (int i = 0; i < GetCount(); i++) {
 				FeedElement child = GetChild(i);
 				if (child.GetName().Equals(childName)) {
 					return child;
@@ -200,13 +200,13 @@ namespace Asn1Codec {
 		}
 
 		public bool HasContent() {
-			return text.Length > 0 || Size() > 0;
+			return text.Length > 0 || GetCount() > 0;
 		}
 
 		/// <summary>Writes the attributes in RSS style; an attribute may carry a namespace prefix.</summary>
 		public void WriteAttributes(Support.TextBuilder output) {
-			for (int i = 0; i < attributes.Size(); i++) {
-				PrefixedAttribute attribute = (PrefixedAttribute)attributes.Get(i);
+			for (int i = 0; i < attributes.GetCount(); i++) {
+				PrefixedAttribute attribute = (PrefixedAttribute)attributes.GetItem(i);
 				output.Append(" ");
 				if (attribute.prefix.Length > 0) {
 					output.Append(attribute.prefix + ":");
@@ -242,7 +242,7 @@ namespace Asn1Codec {
 				// Text is escaped only at indent level 0. Deeper levels pass it through raw
 				// because it may hold markup copied verbatim from the source.
 				output.Append(indentLevel == 0 ? Escape(text, false) : text);
-				for (int i = 0; i < Size(); i++) {
+				for (int i = 0; i < GetCount(); i++) {
 					// Children take the parent's indent level, so a whole subtree is either
 					// escaped or raw.
 					GetChild(i).SetIndentLevel(indentLevel);

@@ -228,7 +228,7 @@ namespace Asn1Codec {
 		public FormFieldPart GetFormVariable(int index) 
 		{
 			EnsureFormVariable(index);
-			return (FormFieldPart)formVariables.GetAt(index);
+			return (FormFieldPart)formVariables.GetItem(index);
 		}
 		/// <summary>
 		/// Rejects out-of-range indexes. A slot left null by SetFormVariableCount is filled with an
@@ -240,9 +240,9 @@ namespace Asn1Codec {
 			{
 				throw new MailException(202, "Invalid FormVarIndex.");
 			}
-			if (formVariables.GetAt(index) == null) 
+			if (formVariables.GetItem(index) == null) 
 			{
-				formVariables.SetAt(new FormFieldPart(), index);
+				formVariables.SetItem(new FormFieldPart(), index);
 			}
 		}
 		public Support.ObjectList GetFormVariables() 

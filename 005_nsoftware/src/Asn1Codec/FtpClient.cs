@@ -2983,7 +2983,7 @@ namespace Asn1Codec
 
 		public ResourceInfo GetDirEntry(int index) {
 			EnsureDirEntry(index);
-			return (ResourceInfo)dirEntries.Get(index);
+			return (ResourceInfo)dirEntries.GetItem(index);
 		}
 
 		internal void EnsureDirEntry(int index) {
@@ -2991,9 +2991,9 @@ namespace Asn1Codec
 			{
 				throw new MailException(202, "Invalid DirEntry index.");
 			}
-			if (dirEntries.Get(index) == null)
+			if (dirEntries.GetItem(index) == null)
 			{
-				dirEntries.Set(new ResourceInfo(), index);
+				dirEntries.SetItem(new ResourceInfo(), index);
 			}
 		}
 

@@ -167,8 +167,8 @@ namespace Asn1Codec
         string format = "%s 1 %" + ownerWidth + "s %" + groupWidth + "s %20s %s %s" + lineEnd;
         for (int i = 0; i < permissions.Count(); i++)
         {
-          listing.AppendFormat(format, permissions.Get(i), owners.Get(i),
-          groups.Get(i), sizes.Get(i), dates.Get(i), names.Get(i));
+          listing.AppendFormat(format, permissions.GetItem(i), owners.GetItem(i),
+          groups.GetItem(i), sizes.GetItem(i), dates.GetItem(i), names.GetItem(i));
         }
         result[0] = listing.GetText();
       }
@@ -217,10 +217,10 @@ namespace Asn1Codec
         int index = 0;
         while (index < entries.Count())
         {
-		  string name = (string)entries.Get(index);
-		  string size = (string)entries.Get(index + 1);
-		  string modified = (string)entries.Get(index + 2);
-		  bool isFile = "true".Equals(((string) entries.Get(index + 3)).ToLower(CultureInfo.InvariantCulture));
+		  string name = (string)entries.GetItem(index);
+		  string size = (string)entries.GetItem(index + 1);
+		  string modified = (string)entries.GetItem(index + 2);
+		  bool isFile = "true".Equals(((string) entries.GetItem(index + 3)).ToLower(CultureInfo.InvariantCulture));
 			if(name.Equals(target))
 			{
 				output.Append("250-Listing "+path+lineEnd);
@@ -247,7 +247,7 @@ namespace Asn1Codec
         int index = 0;
         while (index < entries.Count())
         {
-          string name = (string) entries.Get(index);
+          string name = (string) entries.GetItem(index);
           output.Append(name);
           output.Append(lineEnd);
           index+=fieldCount;
@@ -260,10 +260,10 @@ namespace Asn1Codec
         int index = 0;
         while (index < entries.Count())
         {
-          string name = (string) entries.Get(index);
-          string size = (string) entries.Get(index+1);
-          string modified =(string) entries.Get(index+2);
-          bool isFile = "true".Equals(((string) entries.Get(index + 3)).ToLower(CultureInfo.InvariantCulture));
+          string name = (string) entries.GetItem(index);
+          string size = (string) entries.GetItem(index+1);
+          string modified =(string) entries.GetItem(index+2);
+          bool isFile = "true".Equals(((string) entries.GetItem(index + 3)).ToLower(CultureInfo.InvariantCulture));
 
           if (pattern.Length > 0 && !WildcardMatcher.Matches(name, pattern))
           {
@@ -305,13 +305,13 @@ namespace Asn1Codec
         int index = 0;
         while (index < entries.Count())
         {
-          string name = (string) entries.Get(index);
-          string size = (string) entries.Get(index+1);
-          string modifiedText = (string) entries.Get(index+2);
-          bool isFile = "true".Equals(((string) entries.Get(index + 3)).ToLower(CultureInfo.InvariantCulture));
+          string name = (string) entries.GetItem(index);
+          string size = (string) entries.GetItem(index+1);
+          string modifiedText = (string) entries.GetItem(index+2);
+          bool isFile = "true".Equals(((string) entries.GetItem(index + 3)).ToLower(CultureInfo.InvariantCulture));
           // The permission digits are read as a decimal number such as 755, not as octal bits.
-          int permissionBits = (int) CodecUtilities.ParseDecimalLong((string) entries.Get(index + 4));
-          string facts = (string) entries.Get(index+5);
+          int permissionBits = (int) CodecUtilities.ParseDecimalLong((string) entries.GetItem(index + 4));
+          string facts = (string) entries.GetItem(index+5);
 
           string permissionText = FormatPermissions(permissionBits);
           // Entries with bad permissions or a bad time are skipped and reported through the
@@ -375,9 +375,9 @@ namespace Asn1Codec
           "%s %" + linkWidth + "s %" + ownerWidth + "s %" + groupWidth + "s %20s %s %s" + lineEnd;
         for (int i = 0; i < permissions.Count(); i++)
         {
-          listing.AppendFormat(format, permissions.Get(i), linkCounts.Get(i),
-                           owners.Get(i), groups.Get(i), sizes.Get(i),
-                           dates.Get(i), names.Get(i));
+          listing.AppendFormat(format, permissions.GetItem(i), linkCounts.GetItem(i),
+                           owners.GetItem(i), groups.GetItem(i), sizes.GetItem(i),
+                           dates.GetItem(i), names.GetItem(i));
         }
          return listing.GetText();
       }
@@ -630,8 +630,8 @@ namespace Asn1Codec
       int width = 0;
       for (int i = 0; i < column.Count(); i++)
       {
-        if (column.Get(i).ToString().Length > width)
-          width = column.Get(i).ToString().Length;
+        if (column.GetItem(i).ToString().Length > width)
+          width = column.GetItem(i).ToString().Length;
       }
       return width;
     }
@@ -1121,7 +1121,7 @@ namespace Asn1Codec
             else if (c == separator && !inQuotes)
             {
               value = ExtractSubstring(data, start, pos, true /* strip spaces */, true /* strip quotes */);
-              result.AddElement(new HeaderParameter(name, value));
+              result.Add(new HeaderParameter(name, value));
               start = pos + 1;
               state = 0;
             }
@@ -1133,7 +1133,7 @@ namespace Asn1Codec
       if (state == 1)
       {
         value = ExtractSubstring(data, start, pos, true /* strip spaces */, true /* strip quotes */);
-        result.AddElement(new HeaderParameter(name, value));
+        result.Add(new HeaderParameter(name, value));
       }
 
       // If any names end in '*0', then concatenate this
@@ -1154,7 +1154,7 @@ namespace Asn1Codec
       // language come only from the starting segment.
       for (int i = 0; i < result.Count(); i++)
       {
-        HeaderParameter param = (HeaderParameter) result.GetElement(i);
+        HeaderParameter param = (HeaderParameter) result.GetItem(i);
         string paramName = param.GetName(); // Encoded name
         string paramValue = param.GetValue(); // Encoded value
         // See if the current name is xxx*0.
@@ -1222,7 +1222,7 @@ namespace Asn1Codec
       // were marked as encoded.
       for (int i = 0; i < result.Count(); i++)
       {
-        HeaderParameter param = (HeaderParameter) result.GetElement(i);
+        HeaderParameter param = (HeaderParameter) result.GetItem(i);
         if (param.encoded)
         {
           param.Decode();
@@ -1235,7 +1235,7 @@ namespace Asn1Codec
     {
       for (int i = 0; i < list.Count(); i++)
       {
-        HeaderParameter param = (HeaderParameter) list.GetElement(i);
+        HeaderParameter param = (HeaderParameter) list.GetItem(i);
         if (param.MatchesName(name))
           return true;
       }
@@ -1245,7 +1245,7 @@ namespace Asn1Codec
     {
       for (int i = 0; i < list.Count(); i++)
       {
-        HeaderParameter param = (HeaderParameter) list.GetElement(i);
+        HeaderParameter param = (HeaderParameter) list.GetItem(i);
         if (param.MatchesName(name))
           return param.GetValue();
       }

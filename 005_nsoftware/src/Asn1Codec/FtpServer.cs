@@ -288,9 +288,9 @@ namespace Asn1Codec
             }
           }
         }
-        for (int i = 0; i < idleIds.Size(); i++)
+        for (int i = 0; i < idleIds.GetCount(); i++)
         {
-          String connectionId = (String)idleIds.Get(i);
+          String connectionId = (String)idleIds.GetItem(i);
           LogInfo(connectionId, "The FTP connection '" + connectionId + "' has been idle for '" + idleTimeoutSeconds + "' seconds and will be disconnected.");
           DisconnectSession(connectionId);
         }
@@ -581,9 +581,9 @@ namespace Asn1Codec
 
     public FileEntry FindUser(String userName)
     {
-      for (int i = 0; i < users.Size(); i++)
+      for (int i = 0; i < users.GetCount(); i++)
       {
-        FileEntry user = (FileEntry)users.Get(i);
+        FileEntry user = (FileEntry)users.GetItem(i);
         // Exact, case-sensitive match. The first entry found wins.
         if (user.GetOwner().Equals(userName))
         {

@@ -24,13 +24,13 @@ namespace Asn1Codec {
 		public void SetText(string value) { text = value; }
 
 		public int GetCount() {
-			return headers.Length(); }
+			return headers.GetCount(); }
 
 		public string GetName(int index) {
-			return ((FtpCommand)headers.ObjectAt(index)).GetCommand(); }
+			return ((FtpCommand)headers.GetItem(index)).GetCommand(); }
 
 		public string GetValue(int index) {
-			return ((FtpCommand)headers.ObjectAt(index)).GetArgument(); }
+			return ((FtpCommand)headers.GetItem(index)).GetArgument(); }
 		
 		public void ParseHeaders() { ParseHeaderList(headers, text); }
 
@@ -102,26 +102,26 @@ namespace Asn1Codec {
 				if (strName.Length == 0) {		
 					((FtpCommand)list.Last()).AppendArgument(strValue); }
 				else {
-					list.Append(new FtpCommand(strName, strValue)); } } }
+					list.Add(new FtpCommand(strName, strValue)); } } }
 
 		public static string FormatHeaders(ObjectList list) {
 			string t = "";
-			for (int j = 0; j < list.Length(); j++) {
-				FtpCommand k = (FtpCommand)list.ObjectAt(j);
+			for (int j = 0; j < list.GetCount(); j++) {
+				FtpCommand k = (FtpCommand)list.GetItem(j);
 				// Entries with no name are written as a space-prefixed continuation line.
 				if (k.GetCommand().Length > 0) { t = t + k.GetCommand() + ":"; }
 				t = t + " " + k.GetArgument() + "\r\n"; }
 			return t; }
 		
 		public static bool ContainsHeader(ObjectList list, string name) {
-			for (int j = 0; j < list.Length(); j++) {
-				if (((FtpCommand)list.ObjectAt(j)).MatchesCommand(name)) { return true; } }
+			for (int j = 0; j < list.GetCount(); j++) {
+				if (((FtpCommand)list.GetItem(j)).MatchesCommand(name)) { return true; } }
 			return false; }
 
 		public static FtpCommand FindHeader(ObjectList list, string name) {
 			if (list == null) { return null; }
-			for (int j = 0; j < list.Length(); j++) {
-				FtpCommand k = (FtpCommand)list.ObjectAt(j);
+			for (int j = 0; j < list.GetCount(); j++) {
+				FtpCommand k = (FtpCommand)list.GetItem(j);
 				if (k.MatchesCommand(name)) { return k; } }
 			return null; }
 		

@@ -227,8 +227,8 @@ namespace Asn1Codec
             for (int i = 0; i < headerList.GetCount(); ++i)
             {
                 bool sensitive = false;
-                string name = (((HeaderField)headerList.Get(i)).GetName()).ToLower(System.Globalization.CultureInfo.InvariantCulture);
-                string value = ((HeaderField)headerList.Get(i)).GetValue();
+                string name = (((HeaderField)headerList.GetItem(i)).GetName()).ToLower(System.Globalization.CultureInfo.InvariantCulture);
+                string value = ((HeaderField)headerList.GetItem(i)).GetValue();
                 for (int j = 0; j < neverIndexed.Length; ++j)
                 {
                     if (CodecUtilities.EqualsIgnoreCase(name, neverIndexed[j]))

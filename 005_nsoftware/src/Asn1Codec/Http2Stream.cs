@@ -72,8 +72,8 @@ namespace Asn1Codec
 			MemoryStream block = new MemoryStream();
 			for (int i = 0; i + 1 < headers.GetCount(); i += 2)
 			{
-				string name = ((string) headers.Get(i)).ToLowerInvariant();
-				string value = (string) headers.Get(i + 1);
+				string name = ((string) headers.GetItem(i)).ToLowerInvariant();
+				string value = (string) headers.GetItem(i + 1);
 				bool sensitive = false;
 				foreach (string item in neverIndexed)
 				{
@@ -311,7 +311,7 @@ namespace Asn1Codec
 			bool informational = false;
 			for (int i = 0; i < fields.GetCount(); i += 2)
 			{
-				if ((string) fields.Get(i) == ":status" && ((string) fields.Get(i + 1)).StartsWith("1"))
+				if ((string) fields.GetItem(i) == ":status" && ((string) fields.GetItem(i + 1)).StartsWith("1"))
 				{
 					informational = true;
 				}
@@ -323,8 +323,8 @@ namespace Asn1Codec
 			for (int i = 0; i < fields.GetCount(); i += 2)
 			{
 				ObjectList field = new ObjectList();
-				field.Add(fields.Get(i));
-				field.Add(fields.Get(i + 1));
+				field.Add(fields.GetItem(i));
+				field.Add(fields.GetItem(i + 1));
 				connection.NotifyHost(0, field);
 			}
 			if (!headersDone)

@@ -118,16 +118,16 @@ namespace Asn1Codec {
             // Indexes must already be inside the list; null slots left by SetFormVariableCount are
             // filled with empty parts the first time they are used.
             EnsureFormVariable(index);
-            return (FormFieldPart)formVariables.GetAt(index);
+            return (FormFieldPart)formVariables.GetItem(index);
         }
 
         internal void EnsureFormVariable(int index) {
-            if (index < 0 || index >= formVariables.Size())
+            if (index < 0 || index >= formVariables.GetCount())
                 throw new MailException (202,
                         "Invalid FormVarIndex.");
 
-            if (formVariables.GetAt(index) == null)
-                formVariables.SetAt(new FormFieldPart(), index);
+            if (formVariables.GetItem(index) == null)
+                formVariables.SetItem(new FormFieldPart(), index);
         }
 
         public ObjectList GetFormVariables() // GetFormVars
@@ -137,7 +137,7 @@ namespace Asn1Codec {
 
         public int GetFormVariableCount() // GetFormVarCount
         {
-            return formVariables.Size();
+            return formVariables.GetCount();
         }
 
         public void SetFormVariableCount(int count) // SetFormVarCount
@@ -166,16 +166,16 @@ namespace Asn1Codec {
         public FormDataPart GetFileVariable(int index) // GetFileVar
         {
             EnsureFileVariable(index);
-            return (FormDataPart)fileVariables.GetAt(index);
+            return (FormDataPart)fileVariables.GetItem(index);
         }
 
         internal void EnsureFileVariable(int index) {
-            if (index < 0 || index >= fileVariables.Size())
+            if (index < 0 || index >= fileVariables.GetCount())
                 throw new MailException (202,
                         "Invalid FileVarIndex.");
 
-            if (fileVariables.GetAt(index) == null)
-                fileVariables.SetAt(new FormDataPart(), index);
+            if (fileVariables.GetItem(index) == null)
+                fileVariables.SetItem(new FormDataPart(), index);
         }
 
         public int GetFileVariableCount() // GetFileVarCount
@@ -194,7 +194,7 @@ namespace Asn1Codec {
         }
 
         public int CountFileVariables() {
-            return fileVariables.Size();
+            return fileVariables.GetCount();
         }
 
         /// <summary>
@@ -206,8 +206,8 @@ namespace Asn1Codec {
                 throw new MailException (202,
                         "Invalid FileVarCount.");
 
-            if (count > fileVariables.Size())
-                for (int i = fileVariables.Size(); i < count; i++)
+            if (count > fileVariables.GetCount())
+                for (int i = fileVariables.GetCount(); i < count; i++)
                     fileVariables.Add(new FormDataPart());
             else
                 fileVariables.SetSize(count);

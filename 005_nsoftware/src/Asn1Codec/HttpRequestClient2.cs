@@ -449,9 +449,9 @@ namespace Asn1Codec
 
         public int IndexOfCookie(Cookie e)
         {
-            for (int o = 0; o < cookies.Length(); o++)
+            for (int o = 0; o < cookies.GetCount(); o++)
             {
-                if (e.Equals(cookies.ObjectAt(o))) return o;
+                if (e.Equals(cookies.GetItem(o))) return o;
             }
             return -1;
         }
@@ -460,13 +460,13 @@ namespace Asn1Codec
         {
             // With DontClearCookiesOnUrlChange set, or no cookies stored, nothing is pruned.
             // Otherwise only cookies whose own check passes are kept.
-            if (keepCookiesOnUrlChange || cookies.Length() == 0) return;
+            if (keepCookiesOnUrlChange || cookies.GetCount() == 0) return;
 
             Support.ObjectList kept = new Support.ObjectList();
-            for (int index = 0; index < cookies.Length(); index++)
+            for (int index = 0; index < cookies.GetCount(); index++)
             {
-                Cookie cookie = (Cookie)cookies.At(index);
-                if (cookie._ccb()) kept.Append(cookie);
+                Cookie cookie = (Cookie)cookies.GetItem(index);
+                if (cookie._ccb()) kept.Add(cookie);
             }
             cookies = kept;
         }
@@ -479,11 +479,11 @@ namespace Asn1Codec
             int index = IndexOfCookie(o);
             if (index == -1)
             {
-                cookies.Append(o);
+                cookies.Add(o);
             }
             else
             {
-                cookies.Put(o, index);
+                cookies.SetItem(o, index);
             }
         }
 
@@ -883,10 +883,10 @@ namespace Asn1Codec
                 sb.Add("Cookie: ").Add(httpCookies).Add(CrLfText);
                 httpCookies = "";
             }
-            else if (cookies.Length() > 0)
+            else if (cookies.GetCount() > 0)
             {
                 sb.Add("Cookie: ").Add(GetCookie(0).ToString());
-                for (int count = cookies.Length(), index = 1; index < count; index++) sb.Add("; ").Add(GetCookie(index).ToString());
+                for (int count = cookies.GetCount(), index = 1; index < count; index++) sb.Add("; ").Add(GetCookie(index).ToString());
                 sb.Add(CrLfText);
             }
 
@@ -973,8 +973,8 @@ namespace Asn1Codec
 
                 bool found = false;
 
-                for (int i = 0; i < list.Length(); i++) {
-                    FtpCommand h = (FtpCommand)list.At(i);
+                for (int i = 0; i < list.GetCount(); i++) {
+                    FtpCommand h = (FtpCommand)list.GetItem(i);
                     for (int j = 0; j < header.Length; j++) {
                         if (h.MatchesCommand(header[j])) {
                             // Only the value is masked, so the header names stay visible in the
@@ -993,8 +993,8 @@ namespace Asn1Codec
                 Support.TextBuilder rv = new Support.TextBuilder();
                 rv.Add(prefix);
 
-                for (int i = 0; i < list.Length(); i++) {
-                    FtpCommand h = (FtpCommand)list.At(i);
+                for (int i = 0; i < list.GetCount(); i++) {
+                    FtpCommand h = (FtpCommand)list.GetItem(i);
                     rv.Add(h.GetCommand());
                     rv.Add(": ");
                     rv.Add(h.GetArgument());
@@ -1045,9 +1045,9 @@ namespace Asn1Codec
             }
 
             string sentHeaders = "";
-            for (int i = 0; i < ret.Length(); i += 2)
+            for (int i = 0; i < ret.GetCount(); i += 2)
             {
-                sentHeaders = sentHeaders + (string)ret.At(i) + ": " + (string)ret.At(i + 1) + CrLfText;
+                sentHeaders = sentHeaders + (string)ret.GetItem(i) + ": " + (string)ret.GetItem(i + 1) + CrLfText;
             }
             // requestBytes is replaced with the text form of what HTTP/2 actually sends, so
             // SentHeaders shows the pseudo-headers as well.
@@ -2334,8 +2334,8 @@ namespace Asn1Codec
             // end of headers, 2 for a DATA payload and 3 for the end of the stream.
             if (kind == 0)
             {
-                string name = (string)((Support.ObjectList)data).At(0);
-                string value = (string)((Support.ObjectList)data).At(1);
+                string name = (string)((Support.ObjectList)data).GetItem(0);
+                string value = (string)((Support.ObjectList)data).GetItem(1);
                 byte[] line = CodecUtilities.EncodeUtf8Direct(name + ":" + value);
                 transferredHeaders.PutBytes(line).AppendAll(EmptyBytes.CrLfBytes);
                 if (logLevel >= 3) LogData(CodecUtilities.DecodeUtf8TrimNull(line), LogCategoryResponseHeaders);
@@ -3533,21 +3533,21 @@ namespace Asn1Codec
 
         public int GetCookieCount()
         {
-            return cookies.Length();
+            return cookies.GetCount();
         }
 
         public Cookie GetCookie(int index)
         {
             EnsureCookie(index);
-            return (Cookie)cookies.ObjectAt(index);
+            return (Cookie)cookies.GetItem(index);
         }
 
         internal void EnsureCookie(int index)
         {
-            if (index < 0 || index >= cookies.Length()) throw new MailException(InvalidCookieErrorCode, "Invalid cookie index.");
+            if (index < 0 || index >= cookies.GetCount()) throw new MailException(InvalidCookieErrorCode, "Invalid cookie index.");
             // A null slot is filled with an empty cookie, so the caller always gets an object
             // back.
-            if (cookies.ObjectAt(index) == null) cookies.Put(new Cookie(), index);
+            if (cookies.GetItem(index) == null) cookies.SetItem(new Cookie(), index);
         }
 
         public void AddCookie(Cookie e)
@@ -3557,7 +3557,7 @@ namespace Asn1Codec
 
         public void RemoveCookie(int index)
         {
-            cookies.RemoveElementAt(index);
+            cookies.RemoveItemAt(index);
         }
 
         public Support.ObjectList GetResponseHeaders()
@@ -3567,7 +3567,7 @@ namespace Asn1Codec
 
         public int GetResponseHeaderCount()
         {
-            return responseHeaders.Length();
+            return responseHeaders.GetCount();
         }
 
         public string GetHttpMethod()
@@ -3711,13 +3711,13 @@ namespace Asn1Codec
             reader.SelectXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedSecurityToken/SecurityContextToken");
             // The result is a ';'-joined list: the key, the token's first attribute, its
             // identifier, its expiry and the response's first attribute.
-            result = result + ";" + ((PrefixedAttribute)reader.AttributeList().At(0)).GetValue();
+            result = result + ";" + ((PrefixedAttribute)reader.AttributeList().GetItem(0)).GetValue();
             reader.SelectXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedSecurityToken/SecurityContextToken/Identifier");
             result = result + ";" + reader.CurrentText();
             reader.SelectXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/Lifetime/Expires");
             result = result + ";" + reader.CurrentText();
             reader.SelectXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse");
-            return result + ";" + ((PrefixedAttribute)reader.AttributeList().At(0)).GetValue();
+            return result + ";" + ((PrefixedAttribute)reader.AttributeList().GetItem(0)).GetValue();
         }
 
         private string GetNtlmSecurityData()
@@ -3752,13 +3752,13 @@ namespace Asn1Codec
             byte[] cipher = CodecUtilities.Base64ToBytes(reader.CurrentText());
             string result = CodecUtilities.EncodeBase64ToString(ntlm.UnwrapMessage(cipher, 0, secure));
             reader.SelectXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedSecurityToken/SecurityContextToken");
-            result = result + ";" + ((PrefixedAttribute)reader.AttributeList().At(0)).GetValue();
+            result = result + ";" + ((PrefixedAttribute)reader.AttributeList().GetItem(0)).GetValue();
             reader.SelectXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedSecurityToken/SecurityContextToken/Identifier");
             result = result + ";" + reader.CurrentText();
             reader.SelectXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/Lifetime/Expires");
             result = result + ";" + reader.CurrentText();
             reader.SelectXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse");
-            return result + ";" + ((PrefixedAttribute)reader.AttributeList().At(0)).GetValue();
+            return result + ";" + ((PrefixedAttribute)reader.AttributeList().GetItem(0)).GetValue();
         }
 
         public void LogInfo(string message)
@@ -4328,11 +4328,11 @@ namespace Asn1Codec
                 // An empty name marks a folded continuation line, which is appended to the
                 // previous header. -1 means no limit on headers. The check allows a continuation
                 // at exactly the limit, so the last kept header can still be completed.
-                if (maxHeaders == -1 || responseHeaders.Length() <= maxHeaders) ((FtpCommand)responseHeaders.Last()).AppendArgument(o);
+                if (maxHeaders == -1 || responseHeaders.GetCount() <= maxHeaders) ((FtpCommand)responseHeaders.Last()).AppendArgument(o);
             }
             else
             {
-                if (maxHeaders == -1 || responseHeaders.Length() < maxHeaders) responseHeaders.Append(new FtpCommand(e, o));
+                if (maxHeaders == -1 || responseHeaders.GetCount() < maxHeaders) responseHeaders.Add(new FtpCommand(e, o));
             }
 
             FireHeader(e, o);
@@ -4358,8 +4358,8 @@ namespace Asn1Codec
             int index = IndexOfCookie(e);
             // A cookie that is already stored is always replaced, and MaxHTTPCookies only stops
             // new ones. The event fires even when the cookie is dropped.
-            if (index != -1) cookies.Put(e, index);
-            else if (maxCookies == -1 || cookies.Length() < maxCookies) cookies.Append(e);
+            if (index != -1) cookies.SetItem(e, index);
+            else if (maxCookies == -1 || cookies.GetCount() < maxCookies) cookies.Add(e);
 
             FireSetCookie(e._9g(), e._VPC(), e._NC(), e._oVc(), e._qgA(), e._2n());
         }

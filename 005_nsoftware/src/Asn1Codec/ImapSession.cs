@@ -565,13 +565,13 @@ namespace Asn1Codec {
 				RemoveGmailLabels();
 			}
 			else if (e.NameEquals("GmailId") && e.IsGetRequest()) {
-				return ((EntryRecord2)messageInfos.At(e.IndexValue())).GetComment();
+				return ((EntryRecord2)messageInfos.GetItem(e.IndexValue())).GetComment();
 			}
 			else if (e.NameEquals("GmailLabels") && e.IsGetRequest()) {
-				return ((EntryRecord2)messageInfos.At(e.IndexValue())).GetExtra();
+				return ((EntryRecord2)messageInfos.GetItem(e.IndexValue())).GetExtra();
 			}
 			else if (e.NameEquals("GmailThreadId") && e.IsGetRequest()) {
-				return ((EntryRecord2)messageInfos.At(e.IndexValue())).GetTag();
+				return ((EntryRecord2)messageInfos.GetItem(e.IndexValue())).GetTag();
 			}
 			else {
 				return base.ApplyOption(e);
@@ -947,16 +947,16 @@ namespace Asn1Codec {
 		public NamedAddress GetRecipient(int recipientIndexA)
 		{
 			EnsureRecipient(recipientIndexA);
-			return (NamedAddress)recipients.ObjectAt(recipientIndexA);
+			return (NamedAddress)recipients.GetItem(recipientIndexA);
 		}
 
 		internal void EnsureRecipient(int index)
 		{
-			if (index < 0 ||  index >= recipients.Length()) {
+			if (index < 0 ||  index >= recipients.GetCount()) {
 				throw new MailException(202, "Invalid RecipientIndex.");
 			}
-			if (recipients.ObjectAt(index) == null) {
-				recipients.Put(new NamedAddress(), index);
+			if (recipients.GetItem(index) == null) {
+				recipients.SetItem(new NamedAddress(), index);
 			}
 		}
 
@@ -977,17 +977,17 @@ namespace Asn1Codec {
 
 		public int GetRecipientCount()
 		{
-			return recipients.Length();
+			return recipients.GetCount();
 		}
 
 		public void SetRecipientCount(int value)
 		{
 			if (value >= 0) {
-				if (value <= recipients.Length()) {
-					recipients.Resize(value);
+				if (value <= recipients.GetCount()) {
+					recipients.SetSize(value);
 				}
 				else  {
-					for (int i = recipients.Length(); i < value; i++) {
+					for (int i = recipients.GetCount(); i < value; i++) {
 						recipients.Add(new NamedAddress());
 					}
 				}
@@ -1001,7 +1001,7 @@ namespace Asn1Codec {
 
 		public int GetMessageInfoCount()
 		{
-			return messageInfos.Length();
+			return messageInfos.GetCount();
 		}
 
 		public Support.ObjectList GetMessageParts()
@@ -1011,22 +1011,22 @@ namespace Asn1Codec {
 
 		public int GetMessagePartCount()
 		{
-			return messageParts.Length();
+			return messageParts.GetCount();
 		}
 
 		public StringTriple GetMailbox(int mailboxInfoIndexA)
 		{
 			EnsureMailbox(mailboxInfoIndexA);
-			return (StringTriple)mailboxes.ObjectAt(mailboxInfoIndexA);
+			return (StringTriple)mailboxes.GetItem(mailboxInfoIndexA);
 		}
 
 		internal void EnsureMailbox(int index)
 		{
-			if (index < 0 ||  index >= mailboxes.Length()) {
+			if (index < 0 ||  index >= mailboxes.GetCount()) {
 				throw new MailException(202, "Invalid MailboxIndex.");
 			}
-			if (mailboxes.ObjectAt(index) == null) {
-				mailboxes.Put(new StringTriple(), index);
+			if (mailboxes.GetItem(index) == null) {
+				mailboxes.SetItem(new StringTriple(), index);
 			}
 		}
 
@@ -1036,17 +1036,17 @@ namespace Asn1Codec {
 
 		public int GetMailboxCount()
 		{
-			return mailboxes.Length();
+			return mailboxes.GetCount();
 		}
 
 		public void SetMailboxCount(int value)
 		{
 			if (value >= 0) {
-				if (value <= mailboxes.Length()) {
-					mailboxes.Resize(value);
+				if (value <= mailboxes.GetCount()) {
+					mailboxes.SetSize(value);
 				}
 				else {
-					for (int i = mailboxes.Length(); i < value; i++) {
+					for (int i = mailboxes.GetCount(); i < value; i++) {
 						mailboxes.Add(new StringTriple());
 					}
 				}
@@ -1718,9 +1718,9 @@ namespace Asn1Codec {
 			}
 			ImapTokenizer el = new ImapTokenizer(buffer, true);
 			byte[] sb = el.ReadNextToken(false);
-			ret.Append(ParseAddress(sb));
+			ret.Add(ParseAddress(sb));
 			while ((sb = el.ReadNextToken(false)).Length != 0) {
-				ret.Append(ParseAddress(sb));
+				ret.Add(ParseAddress(sb));
 			}
 			return ret;
 		}
@@ -1743,20 +1743,20 @@ namespace Asn1Codec {
 			// Recipient kinds are 0 for To, 1 for Cc and 2 for Bcc, and GetToHeader and
 			// GetCcHeader filter on them. They are added to the current recipients list, which
 			// ClearMessageInfo replaces for each message.
-			for (int i = 0; i < hTo.Length(); i++)  {
-				NamedAddress r = (NamedAddress)hTo.ObjectAt(i);
+			for (int i = 0; i < hTo.GetCount(); i++)  {
+				NamedAddress r = (NamedAddress)hTo.GetItem(i);
 				r.SetKind(0);
 				recipients.Add(r);
 			}
 			hCc = ParseAddressList(el.ReadNextToken(false));
-			for (int i = 0; i < hCc.Length(); i++) {
-				NamedAddress r = (NamedAddress)hCc.ObjectAt(i);
+			for (int i = 0; i < hCc.GetCount(); i++) {
+				NamedAddress r = (NamedAddress)hCc.GetItem(i);
 				r.SetKind(1);
 				recipients.Add(r);
 			}
 			hBcc = ParseAddressList(el.ReadNextToken(false));
-			for (int i = 0; i < hBcc.Length(); i++) {
-				NamedAddress r = (NamedAddress)hBcc.ObjectAt(i);
+			for (int i = 0; i < hBcc.GetCount(); i++) {
+				NamedAddress r = (NamedAddress)hBcc.GetItem(i);
 				r.SetKind(2);
 				recipients.Add(r);
 			}
@@ -2021,8 +2021,8 @@ namespace Asn1Codec {
 						}
 						else if (CodecUtilities.EqualsIgnoreCase(sName, "Content-Type")) {
 							Support.ObjectList he2 = HeaderParameter.ParseParameters(hdrs.GetValue(i));
-							for (int j = 0; j < he2.Length(); j++) {
-								HeaderParameter he = (HeaderParameter)he2.ObjectAt(j);
+							for (int j = 0; j < he2.GetCount(); j++) {
+								HeaderParameter he = (HeaderParameter)he2.GetItem(j);
 								if (he.MatchesName("charset")) {
 									partCharset = he.GetValue();
 								}
@@ -3012,7 +3012,7 @@ namespace Asn1Codec {
 
 						// Headers, when present, come before the body and are folded, with a CRLF
 						// between headers and body.
-						string data = (headers.Length() > 0 ? BuildHeaderText(true) + CrLfText : "") + GetDecodedMessage();
+						string data = (headers.GetCount() > 0 ? BuildHeaderText(true) + CrLfText : "") + GetDecodedMessage();
 						string extra = null;
 
 						if (messageFlags != null && messageFlags.Length > 0) {
@@ -3367,8 +3367,8 @@ namespace Asn1Codec {
 		internal string BuildHeaderText(bool folded)
 		{
 			string hdr_val = "";
-			for (int i = 0; i < headers.Length(); i++) {
-				FtpCommand jfhd = (FtpCommand)headers.ObjectAt(i);
+			for (int i = 0; i < headers.GetCount(); i++) {
+				FtpCommand jfhd = (FtpCommand)headers.GetItem(i);
 				if (folded) {
 					// Folded output wraps each header at 72 columns.
 					hdr_val = hdr_val + TextEncoder.FoldHeader(jfhd.GetCommand() + ": ", jfhd.GetArgument(), 72) + CrLfText;
@@ -3494,14 +3494,14 @@ namespace Asn1Codec {
 		/// even for headers that were dropped.
 		/// </summary>
 		private void AddHeader(string key, string val, bool wasUnencoded) {
-			if (key.Length == 0 && headers.Length() > 0) {
-				if (headerLimit == -1 || headers.Length() <= headerLimit) {
+			if (key.Length == 0 && headers.GetCount() > 0) {
+				if (headerLimit == -1 || headers.GetCount() <= headerLimit) {
 					((FtpCommand)headers.Last()).AppendArgumentSpaced(val, wasUnencoded);
 				}
 			}
 			else if (key.Length > 0) {
-				if (headerLimit == -1 || headers.Length() < headerLimit) {
-					headers.Append(new FtpCommand(key, val));
+				if (headerLimit == -1 || headers.GetCount() < headerLimit) {
+					headers.Add(new FtpCommand(key, val));
 				}
 			}
 			OnHeader(key, val);
@@ -3526,7 +3526,7 @@ namespace Asn1Codec {
 			// -1 means no limit and 0 stores none. Events fire either way.
 			if (mailboxLimit == -1 || mailboxLimit > 0 && GetMailboxCount() < mailboxLimit) {
 				StringTriple he = new StringTriple(m, s, d);
-				mailboxes.Append(he);
+				mailboxes.Add(he);
 			}
 			if (events != null) {
 				events.FireMailboxList(m, s, d);
@@ -3540,7 +3540,7 @@ namespace Asn1Codec {
 			gmailMessageLabels = gl;
 			if (messageInfoLimit == -1 || messageInfoLimit > 0 && GetMessageInfoCount() < messageInfoLimit) {
 				EntryRecord2 im = new EntryRecord2(mid, mt, ct, ar, f, ps, gm, gt, gl);
-				messageInfos.Append(im);
+				messageInfos.Add(im);
 			}
 			if (events != null && !suppressInfoEvents) {
 				events.FireMessageInfo(mid, mt, ct, ar, f, ps);
@@ -3550,7 +3550,7 @@ namespace Asn1Codec {
 		public virtual void OnMessagePart(string c, long s, string ct, string n, string c2, string id, string pi, string p, string d) {
 			if (messagePartLimit == -1 || messagePartLimit > 0 && GetMessagePartCount() < messagePartLimit) {
 				DocumentRecord im = new DocumentRecord(c, s, ct, n, c2, id, pi, p, d);
-				messageParts.Append(im);
+				messageParts.Add(im);
 			}
 			if (events != null && !suppressInfoEvents) {
 				events.FireMessagePart(c, s, ct, n, c2, id, pi, p, d);

@@ -43,12 +43,12 @@ namespace Asn1Codec
           log.Add("Parsed PEM input data successfully.\r\n");
         BcfksEntry certificate = null;
         KeyContainer privateKey = null;
-        for (int i = 0; i < tags.Length(); i++)
+        for (int i = 0; i < tags.GetCount(); i++)
         {
           KeyContainer key = new KeyContainer();
-          string tag = (string) tags.At(i);
-          Hashtable header = (Hashtable) headers.At(i);
-          byte[] body = (byte[]) bodies.At(i);
+          string tag = (string) tags.GetItem(i);
+          Hashtable header = (Hashtable) headers.GetItem(i);
+          byte[] body = (byte[]) bodies.GetItem(i);
           if (log != null)
             log.Add("current tag: " + tag + "\r\n");
           if (tag.Equals("PKCS7"))
@@ -227,7 +227,7 @@ namespace Asn1Codec
               log.Add("Unknown PEM tag (" + tag + ") was ignored.\r\n");
           }
         }
-        if (tags.Length() == 2 && certificate != null && privateKey != null)
+        if (tags.GetCount() == 2 && certificate != null && privateKey != null)
         {
           byte[] pfx = ExportPkcs12(certificate.content.certificate, password, privateKey, null);
           ImportKeyBlob(store, pfx, password);
@@ -329,17 +329,17 @@ namespace Asn1Codec
         ImportXmlKeyValue(text, xmlCerts, xmlKeys);
         if (format != null)
           format[0] = isEncoded ? TagSet : BlockSize;
-        for (int i = 0; i < xmlCerts.Length(); i++)
+        for (int i = 0; i < xmlCerts.GetCount(); i++)
         {
           StoreBag bag = new StoreBag();
-          bag.CertificateEntry = (BcfksEntry) xmlCerts.At(i);
+          bag.CertificateEntry = (BcfksEntry) xmlCerts.GetItem(i);
           bag.EncodedBytes = CodecUtilities.EncodePemLabeled(bag.CertificateEntry.EncodedBytes(), "CERTIFICATE");
           store.AddBag(bag);
         }
-        for (int j = 0; j < xmlKeys.Length(); j++)
+        for (int j = 0; j < xmlKeys.GetCount(); j++)
         {
           StoreBag bag = new StoreBag();
-          bag.KeyEntry = (KeyContainer) xmlKeys.At(j);
+          bag.KeyEntry = (KeyContainer) xmlKeys.GetItem(j);
           bag.EncodedBytes = CodecUtilities.EncodeLatin1Bytes(ExportPkcs8Pem(bag.KeyEntry));
           store.AddBag(bag);
         }
@@ -622,17 +622,17 @@ namespace Asn1Codec
         result = TlsConstants.ErrorCodeFirst;
       }
       string chainText = "";
-      for (int i = 0; i < chain.Length(); i++)
+      for (int i = 0; i < chain.GetCount(); i++)
       {
         if (chainText.Length > 0)
           chainText += "\r\n";
-        chainText += (string) chain.At(i);
+        chainText += (string) chain.GetItem(i);
       }
       try
       {
         CertChainValidator validator = new CertChainValidator();
         Certificate2 target = certificate;
-        if (chain.Length() > 1 && chainText.Length > 0)
+        if (chain.GetCount() > 1 && chainText.Length > 0)
           target = new Certificate2(9, chainText, "", certificate.GetPrivateKeyName());
         if (result == TlsConstants.NoErrorCode)
         {
@@ -657,8 +657,8 @@ namespace Asn1Codec
             try
             {
               CheckRevocation(certificate, 0, target, chain, trustedCerts);
-              for (int k = 1; k < chain.Length(); k++)
-                CheckRevocation(new Certificate2(9, (string) chain.At(k), "", "*"), k, target, chain, trustedCerts);
+              for (int k = 1; k < chain.GetCount(); k++)
+                CheckRevocation(new Certificate2(9, (string) chain.GetItem(k), "", "*"), k, target, chain, trustedCerts);
               if (!CodecUtilities.IsNullOrEmpty(trustedCerts))
               {
                 string[] trustedPem = SplitPemCertificates(trustedCerts);
@@ -758,16 +758,16 @@ namespace Asn1Codec
     private static void CheckRevocation(Certificate2 certificate, int chainIndex, Certificate2 chainCert, Support.ObjectList chain, string trustedCerts)
     {
       Support.ObjectList distributionPoints = certificate.GetCrlDistributionPoints();
-      for (int i = 0; i < distributionPoints.Length(); i++)
+      for (int i = 0; i < distributionPoints.GetCount(); i++)
       {
-        string url = ((string) distributionPoints.At(i)).Trim();
+        string url = ((string) distributionPoints.GetItem(i)).Trim();
         if (url.StartsWith("http://", StringComparison.Ordinal) || url.StartsWith("https://", StringComparison.Ordinal))
         {
           RevocationList crl = new RevocationList();
           crl.Load(DownloadUrlBytes(url));
           Certificate2 issuer = null;
           byte[] serial;
-          if (chain.Length() > 1)
+          if (chain.GetCount() > 1)
           {
             Certificate2[] chainCerts = chainCert.GetCertificateChain();
             for (int j = chainIndex; j < chainCerts.Length; j++)
@@ -806,14 +806,14 @@ namespace Asn1Codec
           {
             throw new MailException(280, "Server CRL cert signature mismatched.");
           }
-          if (crl.revokedSerials.Length() != 0)
+          if (crl.revokedSerials.GetCount() != 0)
           {
             serial = CodecUtilities.DecodeLatin1ToBytes(certificate.GetSerialNumber());
-            for (int r = 0; r < crl.revokedSerials.Length(); r++)
+            for (int r = 0; r < crl.revokedSerials.GetCount(); r++)
             {
-              if (IntegerBytesEqual((byte[]) crl.revokedSerials.At(r), serial))
+              if (IntegerBytesEqual((byte[]) crl.revokedSerials.GetItem(r), serial))
               {
-                throw new MailException(280, "The certificate was revoked. The revocation date is: " + crl.revocationDates.At(r));
+                throw new MailException(280, "The certificate was revoked. The revocation date is: " + crl.revocationDates.GetItem(r));
               }
             }
           }
@@ -905,26 +905,26 @@ namespace Asn1Codec
     {
       Support.ObjectList original = new Support.ObjectList();
       Support.ObjectList certs = new Support.ObjectList();
-      for (int i = 0; i < entries.Length(); i++)
+      for (int i = 0; i < entries.GetCount(); i++)
       {
-        certs.Add(((CertificateEntry) entries.At(i)).Certificate);
-        original.Add(entries.At(i));
+        certs.Add(((CertificateEntry) entries.GetItem(i)).Certificate);
+        original.Add(entries.GetItem(i));
       }
       OrderChain(certs);
-      for (int j = 0; j < entries.Length(); j++)
+      for (int j = 0; j < entries.GetCount(); j++)
       {
-        int index = certs.IndexOf(((CertificateEntry) original.At(j)).Certificate);
-        entries.Put(original.At(j), index);
+        int index = certs.IndexOf(((CertificateEntry) original.GetItem(j)).Certificate);
+        entries.SetItem(original.GetItem(j), index);
       }
     }
 
     public static void OrderChain(Support.ObjectList certs)
     {
-      if (certs.Length() <= 1)
+      if (certs.GetCount() <= 1)
         return;
       Support.ObjectList ordered = new Support.ObjectList();
-      CertificateBlob current = (CertificateBlob) certs.At(0);
-      certs.RemoveElementAt(0);
+      CertificateBlob current = (CertificateBlob) certs.GetItem(0);
+      certs.RemoveItemAt(0);
       ordered.Add(current);
       while (true)
       {
@@ -932,9 +932,9 @@ namespace Asn1Codec
         if (issuer == null)
           break;
         current = issuer;
-        ordered.InsertItem(current, 0);
+        ordered.Insert(current, 0);
       }
-      current = (CertificateBlob) ordered.At(ordered.Length() - 1);
+      current = (CertificateBlob) ordered.GetItem(ordered.GetCount() - 1);
       while (true)
       {
         CertificateBlob subject = FindNextInChain(current, certs, false);
@@ -943,11 +943,11 @@ namespace Asn1Codec
         current = subject;
         ordered.Add(current);
       }
-      for (int i = 0; i < certs.Length(); i++)
-        ordered.Add(certs.At(i));
+      for (int i = 0; i < certs.GetCount(); i++)
+        ordered.Add(certs.GetItem(i));
       certs.Clear();
-      for (int i = 0; i < ordered.Length(); i++)
-        certs.Add(ordered.At(i));
+      for (int i = 0; i < ordered.GetCount(); i++)
+        certs.Add(ordered.GetItem(i));
     }
 
     private static CertificateBlob FindNextInChain(CertificateBlob cert, Support.ObjectList candidates, bool findIssuer)
@@ -956,26 +956,26 @@ namespace Asn1Codec
       string issuerName = FormatDistinguishedName(cert.certificate.tbsCertificate.issuer.entries);
       if (findIssuer)
       {
-        for (int i = 0; i < candidates.Length(); i++)
+        for (int i = 0; i < candidates.GetCount(); i++)
         {
-          CertificateBlob candidate = (CertificateBlob) candidates.At(i);
+          CertificateBlob candidate = (CertificateBlob) candidates.GetItem(i);
           string candidateSubject = FormatDistinguishedName(candidate.certificate.tbsCertificate.subject.entries);
           if (issuerName.Equals(candidateSubject))
           {
-            candidates.RemoveElementAt(i);
+            candidates.RemoveItemAt(i);
             return candidate;
           }
         }
       }
       else
       {
-        for (int j = 0; j < candidates.Length(); j++)
+        for (int j = 0; j < candidates.GetCount(); j++)
         {
-          CertificateBlob candidate = (CertificateBlob) candidates.At(j);
+          CertificateBlob candidate = (CertificateBlob) candidates.GetItem(j);
           string candidateIssuer = FormatDistinguishedName(candidate.certificate.tbsCertificate.issuer.entries);
           if (subjectName.Equals(candidateIssuer))
           {
-            candidates.RemoveElementAt(j);
+            candidates.RemoveItemAt(j);
             return candidate;
           }
         }

@@ -854,7 +854,7 @@ throw new MailException(292, "Unsupported export format: " + format);
 				if (!CodecUtilities.BytesEqual(current.GetRawCertificateBytes(), candidate.GetRawCertificateBytes())) {
 					try {
 						if (VerifyCertificate(current.GetRawCertificateBytes(), candidate.GetRawCertificateBytes())) {
-							chain.InsertAt(candidate, 0);
+							chain.Insert(candidate, 0);
 							current = candidate;
 							i = -1;
 						}

@@ -194,7 +194,7 @@ namespace Asn1Codec
             Asn1Codec.ExtensionList extensionList = new Asn1Codec.ExtensionList();
             for (int i = 0; i < extensions.Count(); i++)
             {
-               Asn1Codec.BinaryAttachment attachment = (Asn1Codec.BinaryAttachment)extensions.Get(i);
+               Asn1Codec.BinaryAttachment attachment = (Asn1Codec.BinaryAttachment)extensions.GetItem(i);
                string name = attachment.GetName();
                Asn1Codec.ExtensionEntry entry = new Asn1Codec.ExtensionEntry();
                entry.ObjectId.OidText = name;
@@ -924,46 +924,46 @@ namespace Asn1Codec
             }
             for (int i = 0; i < keys.Count(); i++)
             {
-               if (((string)keys.Get(i)).Equals("S"))
+               if (((string)keys.GetItem(i)).Equals("S"))
                {
-                  keys.Set("ST", i);
+                  keys.SetItem("ST", i);
                }
-               if (((string)keys.Get(i)).Equals("EMAIL"))
+               if (((string)keys.GetItem(i)).Equals("EMAIL"))
                {
-                  keys.Set("E", i);
+                  keys.SetItem("E", i);
                }
-               if (((string)keys.Get(i)).Equals("EMAILADDRESS"))
+               if (((string)keys.GetItem(i)).Equals("EMAILADDRESS"))
                {
-                  keys.Set("E", i);
+                  keys.SetItem("E", i);
                }
-               if (((string)keys.Get(i)).Equals("TITLE"))
+               if (((string)keys.GetItem(i)).Equals("TITLE"))
                {
-                  keys.Set("T", i);
+                  keys.SetItem("T", i);
                }
-               if (((string)values.Get(i)).StartsWith("#", StringComparison.Ordinal))
+               if (((string)values.GetItem(i)).StartsWith("#", StringComparison.Ordinal))
                {
-                  string value = Asn1Codec.CodecUtilities.SubstringFrom((string)values.Get(i), 1);
+                  string value = Asn1Codec.CodecUtilities.SubstringFrom((string)values.GetItem(i), 1);
                   Asn1Codec.Asn1Encoder encoded = new Asn1Codec.Asn1Encoder();
                   encoded.SetExplicit(false);
                   encoded.Decode(Asn1Codec.CodecUtilities.DecodeLatin1ToBytes(value));
                   value = Asn1Codec.KeyFormatter.DecodeAttributeValue(encoded);
-                  values.Set(value, i);
+                  values.SetItem(value, i);
                }
             }
             for (int j = 0; j < keys.Count(); j++)
             {
                for (int k = keys.Count() - 1; k > j; k--)
                {
-                  string previousKey = (string)keys.Get(k - 1);
-                  string currentKey = (string)keys.Get(k);
-                  string previousValue = (string)values.Get(k - 1);
-                  string currentValue = (string)values.Get(k);
+                  string previousKey = (string)keys.GetItem(k - 1);
+                  string currentKey = (string)keys.GetItem(k);
+                  string previousValue = (string)values.GetItem(k - 1);
+                  string currentValue = (string)values.GetItem(k);
                   if (Asn1Codec.CodecUtilities.CompareOrdinalText(previousKey, currentKey) > 0 || (Asn1Codec.CodecUtilities.CompareOrdinalText(previousKey, currentKey) == 0 && Asn1Codec.CodecUtilities.CompareOrdinalText(previousValue, currentValue) > 0))
                   {
-                     keys.Set(currentKey, k - 1);
-                     values.Set(currentValue, k - 1);
-                     keys.Set(previousKey, k);
-                     values.Set(previousValue, k);
+                     keys.SetItem(currentKey, k - 1);
+                     values.SetItem(currentValue, k - 1);
+                     keys.SetItem(previousKey, k);
+                     values.SetItem(previousValue, k);
                   }
                }
             }
@@ -976,9 +976,9 @@ namespace Asn1Codec
                result = string.Concat(new object[]
                {
                   result,
-                  keys.Get(l),
+                  keys.GetItem(l),
                   "=",
-                  values.Get(l)
+                  values.GetItem(l)
                });
             }
          }

@@ -232,7 +232,7 @@ namespace Asn1Codec
         }
         public string GetAttributeValue(string name)
         {
-            for (int index = 0; index < attributes.Size(); index++)
+            for (int index = 0; index < attributes.GetCount(); index++)
             {
                 if (((DirectoryAttribute)attributes.GetItem(index)).GetName().Equals(name))
                 {
@@ -408,7 +408,7 @@ namespace Asn1Codec
                 StartAction(3);
                 Support.ObjectList groups = new Support.ObjectList();
                 string primaryGroupId = GetAttributeValue("primaryGroupID");
-                for (int index = 0; index < attributes.Size(); index++)
+                for (int index = 0; index < attributes.GetCount(); index++)
                 {
                     if (((DirectoryAttribute)attributes.GetItem(index)).GetName().Equals("memberOf"))
                     {
@@ -416,20 +416,20 @@ namespace Asn1Codec
                         // so the loop collects values until the next named attribute.
                         groups.Add(DecodeString(GetAttributeValues((DirectoryAttribute)attributes.GetItem(index), false)));
                         index++;
-                        for (; index < attributes.Size() && ((DirectoryAttribute)attributes.GetItem(index)).GetName().Equals(""); index++)
+                        for (; index < attributes.GetCount() && ((DirectoryAttribute)attributes.GetItem(index)).GetName().Equals(""); index++)
                         {
                             groups.Add(DecodeString(GetAttributeValues((DirectoryAttribute)attributes.GetItem(index), false)));
                         }
                         break;
                     }
                 }
-                for (int groupIndex = 0; groupIndex < groups.Size(); groupIndex++)
+                for (int groupIndex = 0; groupIndex < groups.GetCount(); groupIndex++)
                 {
                     attributes.Clear();
                     // The base DN for each group lookup is the group's DN with its first RDN
                     // removed.
-                    baseDn = CodecUtilities.SubstringFrom((string)groups.GetObject(groupIndex), ((string)groups.GetObject(groupIndex)).IndexOf(",", System.StringComparison.Ordinal) + 1);
-                    searchFilter = "(&(objectclass=group)(distinguishedName=" + EscapeFilterValue((string)groups.GetObject(groupIndex)) + "))";
+                    baseDn = CodecUtilities.SubstringFrom((string)groups.GetItem(groupIndex), ((string)groups.GetItem(groupIndex)).IndexOf(",", System.StringComparison.Ordinal) + 1);
+                    searchFilter = "(&(objectclass=group)(distinguishedName=" + EscapeFilterValue((string)groups.GetItem(groupIndex)) + "))";
                     StartAction(3);
                     RaiseGroupFound(GetAttributeValue("name"), GetAttributeValue("description"), GetAttributeValue("distinguishedName"));
                 }
@@ -1096,9 +1096,9 @@ namespace Asn1Codec
                     {
                         AppendField("size", pageSize.ToString() ?? "", trail);
                         AppendField("pageCookie", EncodeForTrail(pageCookie), trail);
-                        for (int index = 0; index < pagedAttributeNames.Size(); index++)
+                        for (int index = 0; index < pagedAttributeNames.GetCount(); index++)
                         {
-                            list.WriteOctetStringValue(EncodeString((string)pagedAttributeNames.GetObject(index)));
+                            list.WriteOctetStringValue(EncodeString((string)pagedAttributeNames.GetItem(index)));
                         }
                     }
                     else
@@ -1191,13 +1191,13 @@ namespace Asn1Codec
                     controls.AppendReader(sortControl);
                 }
             }
-            if (requestControlOids.Size() > 0)
+            if (requestControlOids.GetCount() > 0)
             {
                 if (controls == null)
                 {
                     controls = new BerCodec();
                 }
-                for (int index = 0; index < requestControlOids.Size(); index++)
+                for (int index = 0; index < requestControlOids.GetCount(); index++)
                 {
                     BerCodec control = new BerCodec();
                     control.WriteOctetStringValue((byte[])requestControlOids.GetItem(index));
@@ -1566,7 +1566,7 @@ namespace Asn1Codec
                 catch (MailException)
                 {
                 }
-                if (maxAttributes == -1 || attributes.Size() < maxAttributes)
+                if (maxAttributes == -1 || attributes.GetCount() < maxAttributes)
                 {
                     attributes.Add(new DirectoryAttribute(this, DecodeString(entry.ReadBytesAt(0)), firstValue, UniversalSequenceType));
                 }
@@ -1578,7 +1578,7 @@ namespace Asn1Codec
                     {
                         break;
                     }
-                    if (maxAttributes == -1 || attributes.Size() < maxAttributes)
+                    if (maxAttributes == -1 || attributes.GetCount() < maxAttributes)
                     {
                         attributes.Add(new DirectoryAttribute(this, "", value, UniversalSequenceType));
                     }
@@ -1592,7 +1592,7 @@ namespace Asn1Codec
         }
         internal void CheckAttributeIndex(int index)
         {
-            if (index < 0 || index >= attributes.Size())
+            if (index < 0 || index >= attributes.GetCount())
             {
                 throw new MailException(202, "Invalid LDAPAttributeIndex.");
             }
@@ -1603,7 +1603,7 @@ namespace Asn1Codec
         }
         public int GetAttributeCount()
         {
-            return attributes.Size();
+            return attributes.GetCount();
         }
         private void SetAttributeCount(int count)
         {
@@ -1620,7 +1620,7 @@ namespace Asn1Codec
         }
         public void RemoveAttribute(int index)
         {
-            attributes.RemoveItem(index);
+            attributes.RemoveItemAt(index);
         }
         public StringValue GetReference(int index)
         {
@@ -1629,7 +1629,7 @@ namespace Asn1Codec
         }
         internal void CheckReferenceIndex(int index)
         {
-            if (index < 0 || index >= references.Size())
+            if (index < 0 || index >= references.GetCount())
             {
                 throw new MailException(202, "Invalid LDAPReferenceIndex.");
             }
@@ -1644,7 +1644,7 @@ namespace Asn1Codec
         }
         public int GetReferenceCount()
         {
-            return references.Size();
+            return references.GetCount();
         }
         public string GetBaseDn()
         {
@@ -1798,8 +1798,8 @@ namespace Asn1Codec
                     decoder.Transform(1);
                     value = decoder.GetResultBytes();
                 }
-                oids.AddElement(CodecUtilities.EncodeLatin1Bytes(oid));
-                values.AddElement(value);
+                oids.Add(CodecUtilities.EncodeLatin1Bytes(oid));
+                values.Add(value);
             }
         }
         public string BuildControlsString(Support.ObjectList oids, Support.ObjectList values)
@@ -1807,7 +1807,7 @@ namespace Asn1Codec
             Support.TextBuilder result = new Support.TextBuilder();
             ByteStream encoder = new ByteStream(null, SyncRoot);
             encoder.SetEncodingFormat(8);
-            for (int index = 0; index < oids.Size(); index++)
+            for (int index = 0; index < oids.GetCount(); index++)
             {
                 if (index > 0)
                 {
@@ -2023,8 +2023,8 @@ namespace Asn1Codec
                                 continue;
                             }
                         }
-                        responseControlOids.AddElement(oid);
-                        responseControlValues.AddElement(valueBytes);
+                        responseControlOids.Add(oid);
+                        responseControlValues.Add(valueBytes);
                     }
                     catch (MailException)
                     {

@@ -647,21 +647,21 @@ namespace Asn1Codec
 		}
 		internal int GetAttributeCount()
 		{
-			return this.attributes.Size();
+			return this.attributes.GetCount();
 		}
 		internal string GetAttributeName(int index)
 		{
-			return ((PrefixedAttribute)this.attributes.Get(index)).GetLocalName();
+			return ((PrefixedAttribute)this.attributes.GetItem(index)).GetLocalName();
 		}
 		internal string GetAttributeValueAt(int index)
 		{
-			return ((PrefixedAttribute)this.attributes.Get(index)).GetValue();
+			return ((PrefixedAttribute)this.attributes.GetItem(index)).GetValue();
 		}
 		internal string GetAttribute(string name)
 		{
-			for (int i = 0; i < this.attributes.Size(); i++)
+			for (int i = 0; i < this.attributes.GetCount(); i++)
 			{
-				PrefixedAttribute attribute = (PrefixedAttribute)this.attributes.Get(i);
+				PrefixedAttribute attribute = (PrefixedAttribute)this.attributes.GetItem(i);
 				if (attribute.GetLocalName().Equals(name))
 				{
 					return attribute.GetValue();
@@ -681,9 +681,9 @@ namespace Asn1Codec
 			{
 				return this.GetAttribute(name);
 			}
-			for (int i = 0; i < this.attributes.Size(); i++)
+			for (int i = 0; i < this.attributes.GetCount(); i++)
 			{
-				PrefixedAttribute attribute = (PrefixedAttribute)this.attributes.Get(i);
+				PrefixedAttribute attribute = (PrefixedAttribute)this.attributes.GetItem(i);
 				if (CodecUtilities.EqualsIgnoreCase(attribute.GetLocalName(), name))
 				{
 					return attribute.GetValue();
@@ -1012,11 +1012,11 @@ namespace Asn1Codec
 		public NamespaceNode GetNamespace(int index)
 		{
 			this.CheckNamespaceIndex(index);
-			return (NamespaceNode)this.namespaceDecls.Get(index);
+			return (NamespaceNode)this.namespaceDecls.GetItem(index);
 		}
 		internal void CheckNamespaceIndex(int index)
 		{
-			if (index < 0 || index >= this.namespaceDecls.Size())
+			if (index < 0 || index >= this.namespaceDecls.GetCount())
 			{
 				throw new MailException(202, "Invalid NamespaceIndex.");
 			}
@@ -1027,7 +1027,7 @@ namespace Asn1Codec
 		}
 		public int GetNamespaceCount()
 		{
-			return this.namespaceDecls.Size();
+			return this.namespaceDecls.GetCount();
 		}
 		public string GetExtraNameChars()
 		{
@@ -1241,7 +1241,7 @@ namespace Asn1Codec
 				this.textEnd = this.bufferPos;
 			}
 			this.FlushText(2);
-			if (this.strictMode && this.elementStack.Size() > 0)
+			if (this.strictMode && this.elementStack.GetCount() > 0)
 			{
 				throw new MailException(206, "Document contains unbalanced elements.");
 			}
@@ -1714,9 +1714,9 @@ namespace Asn1Codec
 					this.namespaceDecls.Add(node);
 				}
 				this.namespaceStack.AddDeclaration(node);
-				for (int i = 0; i < this.attributes.Size(); i++)
+				for (int i = 0; i < this.attributes.GetCount(); i++)
 				{
-					PrefixedAttribute attribute = (PrefixedAttribute)this.attributes.ItemAt(i);
+					PrefixedAttribute attribute = (PrefixedAttribute)this.attributes.GetItem(i);
 					if (attribute != null && text.Equals(attribute.GetPrefix()))
 					{
 						attribute.SetNamespaceUri(text2);
@@ -1869,7 +1869,7 @@ namespace Asn1Codec
 					{
 						throw new MailException(201, "Unbalanced element tag: " + text);
 					}
-					this.elementStack.RemoveItem(this.elementStack.Size() - 1);
+					this.elementStack.RemoveItemAt(this.elementStack.GetCount() - 1);
 					System.Collections.Generic.List<NamespaceNode> scope = this.namespaceStack.GetCurrentScope();
 					if (scope != null)
 					{

@@ -166,8 +166,8 @@ namespace Asn1Codec {
 		if (useXmlParser) { return xmlParser._mTC(); }
 		ObjectList locations = jsonParser.GetSelectedLocation();
 		ObjectList entries = new ObjectList();
-		for (int i = 0; i < locations.Length(); i++) {
-			PathNode p = (PathNode)locations.At(i);
+		for (int i = 0; i < locations.GetCount(); i++) {
+			PathNode p = (PathNode)locations.GetItem(i);
 			XPathNode node = new XPathNode(null, "", p.GetName(), "", "", new ObjectList(), new ObjectList(), 0, 0);
 			node.SetText(p.GetNameText());
 			entries.Add(node); }

@@ -251,7 +251,7 @@ namespace Asn1Codec
             maxParts = value;
             // Lowering the limit below the current count removes one stored part through Resize; -1
             // removes nothing.
-            if (parts.Length() > value && value != -1) parts.Resize(value);
+            if (parts.GetCount() > value && value != -1) parts.SetSize(value);
         }
         public int GetMaxParts()
         {
@@ -428,11 +428,11 @@ namespace Asn1Codec
         }
         public MimePart GetPart(int index)
         {
-            if (index < 0 || index >= parts.Length())
+            if (index < 0 || index >= parts.GetCount())
             {
                 throw new MailException(202, "MIMEPart index was outside the bounds of the array.");
             }
-            return (MimePart)parts.At(index);
+            return (MimePart)parts.GetItem(index);
         }
         public string GetPartName(int index)
         {
@@ -681,15 +681,15 @@ namespace Asn1Codec
         }
         public int GetPartCount()
         {
-            return parts.Length();
+            return parts.GetCount();
         }
         public void RemovePart(int index)
         {
-            if (index < 0 || index >= parts.Length())
+            if (index < 0 || index >= parts.GetCount())
             {
                 throw new MailException(ErrorInvalidPartIndex, "Invalid PartIdx index.");
             }
-            parts.Resize(index);
+            parts.SetSize(index);
         }
         #endregion
         #region Private
@@ -716,9 +716,9 @@ namespace Asn1Codec
             {
                 Support.ObjectList headers = rootPart.GetHeaders();
                 string version = "";
-                for (int i = 0; i < headers.Length(); i++)
+                for (int i = 0; i < headers.GetCount(); i++)
                 {
-                    FtpCommand header = (FtpCommand)headers.ObjectAt(i);
+                    FtpCommand header = (FtpCommand)headers.GetItem(i);
                     if (header.MatchesCommand("MIME-Version"))
                     {
                         version = header.GetArgument();
@@ -760,7 +760,7 @@ namespace Asn1Codec
                 // A maxParts of -1 means no limit; otherwise parsing stops quietly once that many
                 // parts are stored.
                 while (maxParts == -1 ||
-                       parts.Length() < maxParts)
+                       parts.GetCount() < maxParts)
                 {
                     reader.SetRequireBoundaryEnd(false);
                     reader.SetBoundary(EmptyBytes.CrLfCrLf);
@@ -893,13 +893,13 @@ namespace Asn1Codec
                 Support.ObjectList rootHeaders = part.GetHeaders();
                 if (!HeaderParser.ContainsHeader(rootHeaders, "MIME-Version"))
                 {
-                    rootHeaders.InsertItem(new FtpCommand("MIME-Version",
+                    rootHeaders.Insert(new FtpCommand("MIME-Version",
                     "1.0"), 0);
                 }
             }
-            for (int i = 0; i < headers.Length(); i++)
+            for (int i = 0; i < headers.GetCount(); i++)
             {
-                FtpCommand header = (FtpCommand)headers.ObjectAt(i);
+                FtpCommand header = (FtpCommand)headers.GetItem(i);
                 string name = header.GetCommand() + ": ";
                 if (!dontFoldHeaders)
                 {
@@ -920,21 +920,21 @@ namespace Asn1Codec
             string text = TextEncoder.ToText(headerBytes);
             Support.ObjectList headers = new Support.ObjectList();
             HeaderParser.ParseHeaderList(headers, text);
-            for (int i = 0; i < headers.Length(); i++)
+            for (int i = 0; i < headers.GetCount(); i++)
             {
-                FtpCommand header = (FtpCommand)headers.ObjectAt(i);
+                FtpCommand header = (FtpCommand)headers.GetItem(i);
                 header.SetArgument(TextEncoder.DecodeHeaderText(header.GetArgument()));
             }
             // A child part is reported with index parts count, because ParseHeaders runs
             // before AddPart. The root is reported as -1.
-            int partIndex = parts.Length();
+            int partIndex = parts.GetCount();
             if (part == rootPart)
             {
                 partIndex = -1;
             }
-            for (int i = 0; i < headers.Length(); i++)
+            for (int i = 0; i < headers.GetCount(); i++)
             {
-                FtpCommand header = (FtpCommand)headers.ObjectAt(i);
+                FtpCommand header = (FtpCommand)headers.GetItem(i);
                 OnHeaderParsed(partIndex, header.GetCommand(), CodecUtilities.EncodeUtf8Bytes(header.GetArgument()));
             }
             part.LoadHeadersFrom(headers, true, part == rootPart);
@@ -1088,7 +1088,7 @@ namespace Asn1Codec
                 WriteBytes(target, CodecUtilities.EncodeLatin1Bytes(headerText));
             }
             // A message with no parts writes only the optional headers, with no boundary lines.
-            if (parts.Length() > 0)
+            if (parts.GetCount() > 0)
             {
                 if (emitLeadingNewline)
                 {
@@ -1098,11 +1098,11 @@ namespace Asn1Codec
                 WriteBytes(target, boundaryBytes);
                 progressPosition = 0;
                 totalLength = 1;
-                for (int i = 0; i < parts.Length(); i++)
+                for (int i = 0; i < parts.GetCount(); i++)
                 {
                     totalLength += GetPartLength(i);
                 }
-                for (int i = 0; i < parts.Length(); i++)
+                for (int i = 0; i < parts.GetCount(); i++)
                 {
                     MimePart part = GetPart(i);
                     WriteBytes(target, EmptyBytes.CrLfBytes);

@@ -242,7 +242,7 @@ namespace Asn1Codec
 				MimeMessage outerMime = new MimeMessage(null, LockObject);
 				// One part is reserved for the body, and one more for each image, attachment and
 				// stylesheet. For example, 2 images and 1 attachment with no stylesheets give 4.
-				int partCount = 1 + images.Length() + attachments.Length() + stylesheets.Length(); // total mimes
+				int partCount = 1 + images.GetCount() + attachments.GetCount() + stylesheets.GetCount(); // total mimes
 				// With no extra parts and no HTML, the plain text is sent as is, without MIME
 				// wrapping.
 				if(partCount == 1 && htmlBuffer.Size == 0)
@@ -340,7 +340,7 @@ namespace Asn1Codec
 						{
 							outerMime.SetContentType(outerMimeContentType);
 						}
-						else if(images.Length() > 0)
+						else if(images.GetCount() > 0)
 						{
 							outerMime.SetContentType("multipart/related");
 						}
@@ -353,7 +353,7 @@ namespace Asn1Codec
 						// attachments, then stylesheets. The count at the top must match this
 						// order.
 						int partIndex = 1; // mime index
-						for(int i = 0; i < images.Length(); i++)
+						for(int i = 0; i < images.GetCount(); i++)
 						{ // each image
 							string path = GetInlineImage(i).GetTitle();
 							path = ResolvePath(path);
@@ -364,8 +364,8 @@ namespace Asn1Codec
 							// path, which must exist.
 							if((data != null) && (data.Length > 0))
 							{
-								outerMime.WritePartData(partIndex, ((DataBlob)images.ObjectAt(i)).GetBytes());
-								outerMime.SetPartContentType(partIndex, ((ResourceEntry)images.ObjectAt(i)).GetMimeType());
+								outerMime.WritePartData(partIndex, ((DataBlob)images.GetItem(i)).GetBytes());
+								outerMime.SetPartContentType(partIndex, ((ResourceEntry)images.GetItem(i)).GetMimeType());
 							}
 							else
 							{
@@ -383,7 +383,7 @@ namespace Asn1Codec
 						for(int i = 0; i < this.GetAttachmentCount(); i++)
 						{
 							ObjectList parts = outerMime.GetParts();
-							MailAttachment attachment = ((MailAttachment)attachments.At(i));
+							MailAttachment attachment = ((MailAttachment)attachments.GetItem(i));
 							// OverrideFilename copies each attachment's name into its file name
 							// before the attachment is placed into its part slot.
 							if(overrideFilename == true)
@@ -391,11 +391,11 @@ namespace Asn1Codec
 								attachment.SetFileName(attachment.GetName());
 							}
 
-							parts.Put(attachment, partIndex);
+							parts.SetItem(attachment, partIndex);
 							partIndex++;
 						}
 
-						for(int i = 0; i < stylesheets.Length(); i++)
+						for(int i = 0; i < stylesheets.GetCount(); i++)
 						{ /* each stylesheet */
 							string path = GetStylesheetLocation(i);
 							// Looks up the existing entry for this location and returns its
@@ -592,11 +592,11 @@ namespace Asn1Codec
 				int index = e.IndexValue();
 				if(e.IsGetRequest())
 				{
-					return ((MailAttachment)attachments.At(index)).GetContentType();
+					return ((MailAttachment)attachments.GetItem(index)).GetContentType();
 				}
 				else
 				{
-					((MailAttachment)attachments.At(index)).SetContentType(e.ValueText());
+					((MailAttachment)attachments.GetItem(index)).SetContentType(e.ValueText());
 				}
 			}
 			else if(e.NameEquals("MessageTextEncoding"))
@@ -629,10 +629,10 @@ namespace Asn1Codec
 
 				if(e.IsGetRequest())
 				{
-					return ((MailAttachment)attachments.At(index)).GetTransferEncodingIndex() + "";
+					return ((MailAttachment)attachments.GetItem(index)).GetTransferEncodingIndex() + "";
 				}
 
-				((MailAttachment)attachments.At(index)).SetTransferEncodingIndex(e.AsInt());
+				((MailAttachment)attachments.GetItem(index)).SetTransferEncodingIndex(e.AsInt());
 			}
 			else if(e.NameEquals("ConvertImgData2CID"))
 			{
@@ -682,29 +682,29 @@ namespace Asn1Codec
 		public MailAttachment GetAttachment(int e)
 		{
 			EnsureAttachment(e);
-			return ((MailAttachment)attachments.ObjectAt(e));
+			return ((MailAttachment)attachments.GetItem(e));
 		} // GetAttachment
 
 		// --------
 		internal void EnsureAttachment(int e)
 		{
-			if((e < 0) || (e >= attachments.Length()))
+			if((e < 0) || (e >= attachments.GetCount()))
 			{
 				throw new MailException(202, "Invalid AttachmentIndex.");
 			}
 
-			if(attachments.ObjectAt(e) == null)
+			if(attachments.GetItem(e) == null)
 			{
 				// Null slots are filled lazily, so index access always yields an attachment
 				// object.
-				attachments.Put(new MailAttachment(), e);
+				attachments.SetItem(new MailAttachment(), e);
 			}
 		} // EnsureAttachment
 
 		// --------
 		public int GetAttachmentCount()
 		{
-			return attachments.Length();
+			return attachments.GetCount();
 		} // GetAttachmentCount
 
 		// --------
@@ -712,7 +712,7 @@ namespace Asn1Codec
 		{
 			if(e >= 0)
 			{
-				attachments.Resize(e);
+				attachments.SetSize(e);
 			}
 		} // ResizeAttachments
 
@@ -839,19 +839,19 @@ namespace Asn1Codec
 		public DataBlob GetInlineImage(int e)
 		{
 			EnsureInlineImage(e);
-			return ((DataBlob)images.ObjectAt(e));
+			return ((DataBlob)images.GetItem(e));
 		} // GetInlineImage
 
 		internal void EnsureInlineImage(int e)
 		{
-			if((e < 0) || (e >= images.Length()))
+			if((e < 0) || (e >= images.GetCount()))
 			{
 				throw new MailException(202, "Inavlid ImageIndex.");
 			}
 
-			if(images.ObjectAt(e) == null)
+			if(images.GetItem(e) == null)
 			{
-				images.Put(new DataBlob(), e);
+				images.SetItem(new DataBlob(), e);
 			}
 		} // EnsureInlineImage
 
@@ -953,9 +953,9 @@ namespace Asn1Codec
 
 		private int FindResource(string e, ObjectList o)
 		{
-			for(int i = 0; i < o.Length(); i++)
+			for(int i = 0; i < o.GetCount(); i++)
 			{
-				if(((ResourceEntry)o.ObjectAt(i)).GetLocation().Equals(e))
+				if(((ResourceEntry)o.GetItem(i)).GetLocation().Equals(e))
 				{
 					return i;
 				}
@@ -970,7 +970,7 @@ namespace Asn1Codec
 			// Looking for an existing entry by location means a resource referenced twice gets one
 			// part and one content id.
 			location = CodecUtilities.TransformUtf8ToText(3, location);
-			if((index == -1) || (index >= list.Length()))
+			if((index == -1) || (index >= list.GetCount()))
 			{
 				// see if it has already been added
 				index = FindResource(location, list);
@@ -1005,14 +1005,14 @@ namespace Asn1Codec
 				}
 
 
-				index = list.Length() - 1;
+				index = list.GetCount() - 1;
 			}
 
-			id = ((DataBlob)list.ObjectAt(index)).GetContentId();
+			id = ((DataBlob)list.GetItem(index)).GetContentId();
 			if
 			(id == null)
 			{	// name isn't set, create one
-				((DataBlob)list.ObjectAt(index)).SetContentId(id = ToContentId(location));
+				((DataBlob)list.GetItem(index)).SetContentId(id = ToContentId(location));
 
 			}
 
@@ -1064,7 +1064,7 @@ namespace Asn1Codec
 			if((pos = FindResource(id, this.images)) >= 0)
 			{
 				// The same image data was already added.
-				return ((DataBlob)this.images.At(pos)).GetContentId();
+				return ((DataBlob)this.images.GetItem(pos)).GetContentId();
 			}
 
 			this.images.Add(new DataBlob(data, id, mediaType));
@@ -1089,13 +1089,13 @@ namespace Asn1Codec
 		// --------
 		private string GetStylesheetLocation(int e)
 		{
-			return ((ResourceEntry)stylesheets.ObjectAt(e)).GetLocation();
+			return ((ResourceEntry)stylesheets.GetItem(e)).GetLocation();
 		} // GetStylesheetLocation
 
 		// --------
 		private string GetStylesheetMimeType(int e)
 		{
-			return ((ResourceEntry)stylesheets.ObjectAt(e)).GetMimeType();
+			return ((ResourceEntry)stylesheets.GetItem(e)).GetMimeType();
 		} // GetStylesheetMimeType
 
 

@@ -168,8 +168,8 @@ namespace Asn1Codec{
 		public void SetDispositionParams(string value){
 			dispositionParams = "";
 			ObjectList parameters = HeaderParameter.ParseParameters(value);
-			for(int i = 0; i < parameters.Size(); i++){
-				HeaderParameter parameter = (HeaderParameter)parameters.ElementAt(i);
+			for(int i = 0; i < parameters.GetCount(); i++){
+				HeaderParameter parameter = (HeaderParameter)parameters.GetItem(i);
 				if(parameter.MatchesName("filename")){
 					fileName = HeaderParser.UnfoldLines(parameter.GetValue());
                     // The filename is cleaned only when the owning message asks for it.
@@ -242,8 +242,8 @@ namespace Asn1Codec{
 			// parameter is present.
 			charset = "";
 			ObjectList parameters = HeaderParameter.ParseParameters(value);
-			for(int i = 0; i < parameters.Size(); i++){
-				HeaderParameter parameter = (HeaderParameter)parameters.ElementAt(i);
+			for(int i = 0; i < parameters.GetCount(); i++){
+				HeaderParameter parameter = (HeaderParameter)parameters.GetItem(i);
 				if(parameter.MatchesName("name")){
 					name = HeaderParser.UnfoldLines(parameter.GetValue());
 				}
@@ -330,9 +330,9 @@ namespace Asn1Codec{
 		public void LoadHeadersFrom(ObjectList list, bool applyContentHeaders, bool keepMimeVersion){
 			otherHeaders.Clear();
 			headers.Clear();
-			for(int i = 0; i < list.Size(); i++){
+			for(int i = 0; i < list.GetCount(); i++){
 				// Header fields are matched by name without regard to the order they appear in.
-				FtpCommand header = (FtpCommand)list.ElementAt(i);
+				FtpCommand header = (FtpCommand)list.GetItem(i);
 				bool keep = false;
 				if(header.MatchesCommand("Content-Type")){
 					if(applyContentHeaders) SetContentType(header.GetArgument());
@@ -350,13 +350,13 @@ namespace Asn1Codec{
 					keep = true;
 				}
 				if(keep){
-					otherHeaders.AddElement(header);
+					otherHeaders.Add(header);
 				}
 			}	
 		}
 		public ObjectList GetHeaders(){
 			// An empty header list is rebuilt from the current fields on every call.
-			if(headers.Size() == 0) BuildHeaders();
+			if(headers.GetCount() == 0) BuildHeaders();
 			return headers;
 		}
 		public void SetHeadersFromText(string text){
@@ -544,27 +544,27 @@ namespace Asn1Codec{
 			headers.Clear();
 			string id = GetContentId();
 			if(id.Length > 0){
-				headers.AddElement(new FtpCommand("Content-Id",id));
+				headers.Add(new FtpCommand("Content-Id",id));
 			}
 			string dispositionValue = GetDisposition();
 			if(dispositionValue.Length > 0){
 				string parameters = GetDispositionParams();
 				if(parameters.Length > 0) dispositionValue += "; " + parameters;
-				headers.AddElement(new FtpCommand("Content-Disposition",dispositionValue));
+				headers.Add(new FtpCommand("Content-Disposition",dispositionValue));
 			}
 			string typeValue = GetContentType();
 			if(typeValue.Length > 0){
 				string parameters = GetContentTypeParams();
 				if(parameters.Length > 0) typeValue += "; " + parameters;
-				headers.AddElement(new FtpCommand("Content-Type",typeValue));
+				headers.Add(new FtpCommand("Content-Type",typeValue));
 			}
 			string encodingValue = GetTransferEncoding();
 			if(encodingValue.Length > 0){
-				headers.AddElement(new FtpCommand("Content-Transfer-Encoding",encodingValue));
+				headers.Add(new FtpCommand("Content-Transfer-Encoding",encodingValue));
 			}
-			for(int i = 0; i < otherHeaders.Size(); i++){
-				FtpCommand header = (FtpCommand)otherHeaders.ElementAt(i);
-				headers.AddElement(header);
+			for(int i = 0; i < otherHeaders.GetCount(); i++){
+				FtpCommand header = (FtpCommand)otherHeaders.GetItem(i);
+				headers.Add(header);
 			}
 		}
 

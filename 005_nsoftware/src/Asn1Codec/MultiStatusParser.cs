@@ -76,14 +76,14 @@ namespace Asn1Codec {
 			{
 				try 
 				{
-					result.Append(" xmlns:").Append((string)prefixes.GetAt(i)).Append("=\"").Append((string)namespaceUris.GetAt(i)).Append("\"");
+					result.Append(" xmlns:").Append((string)prefixes.GetItem(i)).Append("=\"").Append((string)namespaceUris.GetItem(i)).Append("\"");
 				} catch (System.Exception) 
 				{
 				}
 			}
 			for (int j = 0; j < attributes.GetCount(); j++) 
 			{
-				PrefixedAttribute attribute = (PrefixedAttribute)attributes.GetAt(j);
+				PrefixedAttribute attribute = (PrefixedAttribute)attributes.GetItem(j);
 				try 
 				{
 					result.Append(" ").Append(attribute.GetLocalName()).Append("=\"").Append(attribute.GetValue()).Append("\"");
@@ -350,7 +350,7 @@ namespace Asn1Codec {
 									{
 										description += " ";
 									}
-									PrefixedAttribute attribute = (PrefixedAttribute)pendingAttributes.ItemAt(i);
+									PrefixedAttribute attribute = (PrefixedAttribute)pendingAttributes.GetItem(i);
 									description = description + attribute.GetPrefix() + ":" + attribute.GetLocalName() + "=\"" + attribute.GetValue() + "\"";
 								}
 								pendingAttributes.Clear();
@@ -428,7 +428,7 @@ namespace Asn1Codec {
 		private string LookupNamespace(string prefix) {
 			for (int i = 0; i < client.GetNamespaces().GetCount(); i++) 
 			{
-				NamespaceNode node = (NamespaceNode)client.GetNamespaces().ItemAt(i);
+				NamespaceNode node = (NamespaceNode)client.GetNamespaces().GetItem(i);
 				if (node.GetPrefix().Equals(prefix)) 
 				{
 					return node.GetNamespaceUri();
@@ -479,7 +479,7 @@ namespace Asn1Codec {
 			int index;
 			for (int i = 0; i < namespaces.GetCount(); i++) 
 			{
-				if (((NamespaceNode)namespaces.ItemAt(i)).GetNamespaceUri().Equals(uri)) 
+				if (((NamespaceNode)namespaces.GetItem(i)).GetNamespaceUri().Equals(uri)) 
 				{
 					known = true;
 				}
@@ -495,15 +495,15 @@ namespace Asn1Codec {
 				namespaceUris.AddItem(uri);
 				return;
 			}
-			namespaceUris.SetAt(uri, index);
+			namespaceUris.SetItem(uri, index);
 		}
 		public override void OnEndPrefixMapping(string prefix) 
 		{
 			int index = prefixes.IndexOf((object)prefix);
 			if (index > -1) 
 			{
-				prefixes.RemoveItem(index);
-				namespaceUris.RemoveItem(index);
+				prefixes.RemoveItemAt(index);
+				namespaceUris.RemoveItemAt(index);
 			}
 		}
 		public override void AppendCharacters(string text) {

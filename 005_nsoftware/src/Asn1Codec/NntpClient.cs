@@ -1128,7 +1128,7 @@ namespace Asn1Codec
 		public FtpCommand GetHeader(int index)
 		{
 			ValidateHeaderIndex(index);
-			return (FtpCommand)_headers.GetAt(index);
+			return (FtpCommand)_headers.GetItem(index);
 		}
 
 		internal void ValidateHeaderIndex(int index)
@@ -1150,7 +1150,7 @@ namespace Asn1Codec
 		public EntryRecord GetArticleInfo(int index)
 		{
 			EnsureArticleInfo(index);
-			return (EntryRecord)_articleInfos.GetAt(index);
+			return (EntryRecord)_articleInfos.GetItem(index);
 		}
 
 		internal void EnsureArticleInfo(int index)
@@ -1160,8 +1160,8 @@ namespace Asn1Codec
 
 			// An empty slot is filled with a default record, so callers never receive null for a
 			// valid index.
-			if (_articleInfos.GetAt(index) == null)
-				_articleInfos.SetAt(new EntryRecord(), index);
+			if (_articleInfos.GetItem(index) == null)
+				_articleInfos.SetItem(new EntryRecord(), index);
 		}
 
 		public ObjectList GetGroupInfos()
@@ -1177,7 +1177,7 @@ namespace Asn1Codec
 		public FileSnapshot GetGroupInfo(int index)
 		{
 			EnsureGroupInfo(index);
-			return (FileSnapshot)_groupInfos.GetAt(index);
+			return (FileSnapshot)_groupInfos.GetItem(index);
 		}
 
 		internal void EnsureGroupInfo(int index)
@@ -1185,8 +1185,8 @@ namespace Asn1Codec
 			if (index < 0 || index >= _groupInfos.GetCount())
 				throw new MailException(202, "Invalid GroupInfoIndex.");
 
-			if (_groupInfos.GetAt(index) == null)
-				_groupInfos.SetAt(new FileSnapshot(), index);
+			if (_groupInfos.GetItem(index) == null)
+				_groupInfos.SetItem(new FileSnapshot(), index);
 		}
 
 		// Events

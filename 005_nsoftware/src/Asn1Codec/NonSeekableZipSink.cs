@@ -55,11 +55,11 @@ public bool IsBusy( String name )
 // Remembers the current end so Sync can come back after patching.
 LastSeekPosition = file.GetPosition(  ) ;
 // The search runs from the newest mark, so the latest mark with a given name wins.
-for ( int i = MarkNames.Size(  ) - 1 ;
+for ( int i = MarkNames.GetCount(  ) - 1 ;
 i >= 0 ;
 i = checked( i + - 1 ) ) {
-if ( name.Equals( ( String )MarkNames.Get( i ) ) ) {
-file.Seek( ( long )MarkPositions.Get( i ) ) ;
+if ( name.Equals( ( String )MarkNames.GetItem( i ) ) ) {
+file.Seek( ( long )MarkPositions.GetItem( i ) ) ;
 return true ;
  }
  }

@@ -622,7 +622,7 @@ namespace Asn1Codec
                 // handles running out of data.
                 while (item.Type != 0)
                 {
-                    targetInfoItems.AddElement(item);
+                    targetInfoItems.Add(item);
                     item = new TargetInfoItem(targetInfo);
                 }
             }
@@ -864,9 +864,9 @@ namespace Asn1Codec
             // It's OK if there is no list of attributes.
             if (targetInfoItems != null)
             {
-                for (int i = 0; i < targetInfoItems.GetSize(); i++)
+                for (int i = 0; i < targetInfoItems.GetCount(); i++)
                 {
-                    TargetInfoItem item = (TargetInfoItem)targetInfoItems.GetElement(i);
+                    TargetInfoItem item = (TargetInfoItem)targetInfoItems.GetItem(i);
                     blob.WriteBytes(item.GetBytes()); // AV pair
                 }
             }

@@ -409,14 +409,14 @@ namespace Asn1Codec
         private string GetResponseValue(string name) {
             int i = FindResponseField(name, false);
             if (i < 0) return "";
-            return ((HeaderEntry)responseFields.Get(i)).GetValue();
+            return ((HeaderEntry)responseFields.GetItem(i)).GetValue();
         }
 
         private int FindResponseField(string name, bool isRequestParam) {
             name = name.ToLower(CultureInfo.InvariantCulture);
 
             for (int i = 0; i < responseFields.Count(); i++) {
-                HeaderEntry x = (HeaderEntry)responseFields.Get(i);
+                HeaderEntry x = (HeaderEntry)responseFields.GetItem(i);
                 if (x.IsEnabled() == isRequestParam && x.GetName().Equals(name)) 
                 {
                     return i;
@@ -671,7 +671,7 @@ namespace Asn1Codec
 
             for (int n = 0; n < responseFields.Count(); n++)
             {
-                HeaderEntry x = (HeaderEntry)responseFields.Get(n);
+                HeaderEntry x = (HeaderEntry)responseFields.GetItem(n);
                 if (!x.IsEnabled())
                 {
                     string op = x.GetName().ToLower(CultureInfo.InvariantCulture);
@@ -1097,7 +1097,7 @@ namespace Asn1Codec
 
             for (int i = 0; i < responseFields.Count(); ++i)
             {
-                HeaderEntry v = (HeaderEntry)responseFields.Get(i);
+                HeaderEntry v = (HeaderEntry)responseFields.GetItem(i);
                 if (v.IsEnabled())
                 {
                     url.AppendUrlEncoded(v.GetName());
@@ -1352,7 +1352,7 @@ namespace Asn1Codec
         {
             for (int i = 0; i < responseFields.Count(); ++i)
             {
-                HeaderEntry r = (HeaderEntry)responseFields.Get(i);
+                HeaderEntry r = (HeaderEntry)responseFields.GetItem(i);
                 if (CodecUtilities.EqualsIgnoreCase(r.GetName(), name))
                 {
                     return r.GetValue();
@@ -1366,7 +1366,7 @@ namespace Asn1Codec
             int idx = -1;
             for (int i = 0; i < responseFields.Count(); ++i)
             {
-                if (CodecUtilities.EqualsIgnoreCase(((HeaderEntry)responseFields.Get(i)).GetName(), name)) 
+                if (CodecUtilities.EqualsIgnoreCase(((HeaderEntry)responseFields.GetItem(i)).GetName(), name)) 
                 {
                     idx = i;
                     break;
@@ -1423,7 +1423,7 @@ namespace Asn1Codec
             int idx = FindResponseField(name, true);
             if (idx >= 0)
             {
-                ((HeaderEntry)responseFields.Get(idx)).SetValue(value);
+                ((HeaderEntry)responseFields.GetItem(idx)).SetValue(value);
                 return;
             }
             responseFields.Add(new HeaderEntry(name, value));
@@ -1523,7 +1523,7 @@ namespace Asn1Codec
 
                 for (int i = 0; i < responseFields.Count(); i++)
                 {
-                    HeaderEntry x = (HeaderEntry)responseFields.Get(i);
+                    HeaderEntry x = (HeaderEntry)responseFields.GetItem(i);
                     if (x.IsEnabled())
                     {
                         url.AppendUrlEncoded(x.GetName());
@@ -2185,13 +2185,13 @@ namespace Asn1Codec
 
             else if (request.Matches("TokenInfoFieldName"))
             {
-                if (request.IsGet()) return tokenInfoFieldNames.Get(request.GetIndex()) + "";
+                if (request.IsGet()) return tokenInfoFieldNames.GetItem(request.GetIndex()) + "";
                 else
                     return "";
             }
             else if (request.Matches("TokenInfoFieldValue"))
             {
-                if (request.IsGet()) return tokenInfoFieldValues.Get(request.GetIndex()) + "";
+                if (request.IsGet()) return tokenInfoFieldValues.GetItem(request.GetIndex()) + "";
                 else
                     return "";
             }

@@ -59,8 +59,8 @@ internal class OpmlReader : ScriptedSession {
 		if (xmlReader.HasChild("head")) {
 			xmlReader.MoveTo("head");
 			Support.ObjectList headFields = xmlReader.GetChildren();
-			for (int i = 0; i < headFields.Size(); i++) {
-				XPathNode node = (XPathNode)(headFields.Get(i));
+			for (int i = 0; i < headFields.GetCount(); i++) {
+				XPathNode node = (XPathNode)(headFields.GetItem(i));
 				// Each head child is reported by its prefix value with its text.
 				OnHeadField(node.GetPrefix(), node.GetText());
 			}
@@ -70,7 +70,7 @@ internal class OpmlReader : ScriptedSession {
 			xmlReader.MoveTo("body");
 			// Child positions are 1-based; non-outline children of body are skipped but still
 			// stepped past.
-			for (int i = 1; i <= xmlReader.GetChildren().Size(); i++) {
+			for (int i = 1; i <= xmlReader.GetChildren().GetCount(); i++) {
 				xmlReader.MoveTo("[" + i + "]");
 				if (IsElement("outline"))
 					ParseOutline(0);
@@ -137,7 +137,7 @@ internal class OpmlReader : ScriptedSession {
 		// The item is reported before its children, so listeners see parents first.
 		OnOutlineItem(level, text, type, title, url, xmlUrl, htmlUrl, created, description, otherAttributes.Build());
 	
-		for (int i = 1; i <= xmlReader.GetChildren().Size(); i++) {
+		for (int i = 1; i <= xmlReader.GetChildren().GetCount(); i++) {
 			xmlReader.MoveTo("[" + i + "]");
 			if (IsElement("outline"))
 				ParseOutline(level+1);

@@ -29,11 +29,11 @@ internal class PathIterator {
         if (arrayExpression == null || !HasNext()) {
             return null;
         }
-        return (String) arrayExpression.At(self++);
+        return (String) arrayExpression.GetItem(self++);
     }
 
     public bool HasNext() {
-        return arrayExpression != null && self < arrayExpression.Length();
+        return arrayExpression != null && self < arrayExpression.GetCount();
     }
 
     /// <summary>

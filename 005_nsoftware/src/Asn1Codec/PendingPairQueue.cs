@@ -34,7 +34,7 @@ namespace Asn1Codec {
 
 				if (pendingStatus == StatePending) {
 					for (int i = 0; i < _addresses.Count(); i++) {
-						_client.HandleRedirect(_segments.Get(i).ToString(), _addresses.Get(i).ToString());
+						_client.HandleRedirect(_segments.GetItem(i).ToString(), _addresses.GetItem(i).ToString());
 					}
 
 					_addresses.Clear();

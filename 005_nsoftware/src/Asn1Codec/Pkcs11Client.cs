@@ -658,13 +658,13 @@ namespace Asn1Codec
 
             LoadSlots();
 
-            for (int i = 0; i < slotIds.Length(); i++)
+            for (int i = 0; i < slotIds.GetCount(); i++)
             {
                 try
                 {
                     // SetSlotId clears the login and the per-slot state, so each slot is logged
                     // into on its own.
-                    SetSlotId((int)slotIds.At(i));
+                    SetSlotId((int)slotIds.GetItem(i));
                     Login(password);
 
                     LoadKeysAndCertificates();
@@ -1520,7 +1520,7 @@ namespace Asn1Codec
             }
             else
             {
-                Certificate2 key = (Certificate2)certificates.At(keyIndex);
+                Certificate2 key = (Certificate2)certificates.GetItem(keyIndex);
                 ulong pubK = (ulong)SystemUtil.GetDictionaryValue(key.GetAttributes(), "PKCS11_PUBLIC_KEY_HANDLE");
                 // Handles are stored as ulong, and 0 is never a valid PKCS#11 object handle, so >
                 // 0 means present.
@@ -1544,7 +1544,7 @@ namespace Asn1Codec
             if (certIndex < 0 || certIndex >= certificates.Count) {
                 throw new MailException(202, "Invalid certificate index");
             } else {
-                ulong hPubKey = (ulong)SystemUtil.GetDictionaryValue(((Certificate2)certificates.At(certIndex)).GetAttributes(), "PKCS11_PUBLIC_KEY_HANDLE");
+                ulong hPubKey = (ulong)SystemUtil.GetDictionaryValue(((Certificate2)certificates.GetItem(certIndex)).GetAttributes(), "PKCS11_PUBLIC_KEY_HANDLE");
                 if (hPubKey > 0) {
                     DestroyObject((long)hPubKey);
                 }
@@ -2769,12 +2769,12 @@ namespace Asn1Codec
 
         private ulong GetPrivateKeyHandle(int index)
         {
-            if (index >= certificates.Length())
+            if (index >= certificates.GetCount())
             {
                 throw new MailException(202, "CurrentKey is out of the Certificate's boundary");
             }
 
-            ulong rtn = (ulong)SystemUtil.GetDictionaryValue(((Certificate2)certificates.At(index)).GetAttributes(), "PKCS11_PRIVATE_KEY_HANDLE");
+            ulong rtn = (ulong)SystemUtil.GetDictionaryValue(((Certificate2)certificates.GetItem(index)).GetAttributes(), "PKCS11_PRIVATE_KEY_HANDLE");
             if (rtn == 0)
             {
                 throw new MailException(202, "No private key is available for the current key");
@@ -2785,12 +2785,12 @@ namespace Asn1Codec
 
         private ulong GetPublicKeyHandle(int index)
         {
-            if (index >= certificates.Length())
+            if (index >= certificates.GetCount())
             {
                 throw new MailException(202, "CurrentKey is out of the Certificate's boundary");
             }
 
-            ulong rtn = (ulong)SystemUtil.GetDictionaryValue(((Certificate2)certificates.At(index)).GetAttributes(), "PKCS11_PUBLIC_KEY_HANDLE");
+            ulong rtn = (ulong)SystemUtil.GetDictionaryValue(((Certificate2)certificates.GetItem(index)).GetAttributes(), "PKCS11_PUBLIC_KEY_HANDLE");
             if (rtn == 0)
             {
                 throw new MailException(202, "No public key is available for the current key");
@@ -2805,12 +2805,12 @@ namespace Asn1Codec
         /// </summary>
         private ulong GetKeyHandle(int index)
         {
-            if (index < 0 || index >= certificates.Length())
+            if (index < 0 || index >= certificates.GetCount())
             {
                 throw new MailException(202, "CurrentKey is out of the Certificate's boundary");
             }
 
-            Certificate2 key = (Certificate2)certificates.At(index);
+            Certificate2 key = (Certificate2)certificates.GetItem(index);
             ulong rtn = (ulong)SystemUtil.GetDictionaryValue(key.GetAttributes(), "PKCS11_PRIVATE_KEY_HANDLE");
             if (rtn > 0)
             {

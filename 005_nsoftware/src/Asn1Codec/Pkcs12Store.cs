@@ -174,9 +174,9 @@ namespace Asn1Codec
 
         private string GetAttribute(Support.ObjectList attributes, string oid)
         {
-            for (int i = 0; i < attributes.Size(); i++)
+            for (int i = 0; i < attributes.GetCount(); i++)
             {
-                BagAttribute attribute = (BagAttribute)attributes.Get(i);
+                BagAttribute attribute = (BagAttribute)attributes.GetItem(i);
                 if (attribute.AttributeId.Text.Equals(oid))
                 {
                     Asn1Encoder value = attribute.AttributeValues.GetChild(0);
@@ -211,9 +211,9 @@ namespace Asn1Codec
         public override string Hash(string subject, byte[] encoded)
         {
             CertificateEntry found = null;
-            for (int i = 0; i < Certificates.Size(); i++)
+            for (int i = 0; i < Certificates.GetCount(); i++)
             {
-                CertificateEntry entry = (CertificateEntry)Certificates.Get(i);
+                CertificateEntry entry = (CertificateEntry)Certificates.GetItem(i);
                 if (subject.Equals("*"))
                 {
                     found = entry;
@@ -398,17 +398,17 @@ namespace Asn1Codec
         /// </summary>
         private KeyEntry FindKey(string localKeyId)
         {
-            for (int i = 0; i < keys.Size(); i++)
+            for (int i = 0; i < keys.GetCount(); i++)
             {
-                KeyEntry entry = (KeyEntry)keys.Get(i);
+                KeyEntry entry = (KeyEntry)keys.GetItem(i);
                 if (entry.LocalKeyId.Equals(localKeyId))
                 {
                     return entry;
                 }
             }
-            if (FallbackToFirstKey && keys.Size() > 0)
+            if (FallbackToFirstKey && keys.GetCount() > 0)
             {
-                return (KeyEntry)keys.Get(0);
+                return (KeyEntry)keys.GetItem(0);
             }
             return null;
         }
@@ -534,9 +534,9 @@ namespace Asn1Codec
         /// </summary>
         public override int GetCount()
         {
-            if (keys.Size() > 0)
+            if (keys.GetCount() > 0)
             {
-                PrivateKeyInfo encryptedKey = ((KeyEntry)keys.Get(0)).EncryptedKey;
+                PrivateKeyInfo encryptedKey = ((KeyEntry)keys.GetItem(0)).EncryptedKey;
                 byte[] decrypted = null;
                 if (encryptedKey != null)
                 {
@@ -544,9 +544,9 @@ namespace Asn1Codec
                     Asn1Encoder parameters = encryptedKey.EncryptionAlgorithm.Parameters;
                     decrypted = DecryptContent(encryptedKey.EncryptedData.Bytes, algorithmOid, parameters);
                 }
-                else if (((KeyEntry)keys.Get(0)).PlainKey != null)
+                else if (((KeyEntry)keys.GetItem(0)).PlainKey != null)
                 {
-                    decrypted = ((KeyEntry)keys.Get(0)).PlainKey.Encode();
+                    decrypted = ((KeyEntry)keys.GetItem(0)).PlainKey.Encode();
                 }
                 SignedInfoSequence keyInfo = new SignedInfoSequence();
                 keyInfo.Decode(decrypted);
@@ -657,10 +657,10 @@ namespace Asn1Codec
 
         public override void SetHandler(CertificateManager manager)
         {
-            for (int i = 0; i < Certificates.Size(); i++)
+            for (int i = 0; i < Certificates.GetCount(); i++)
             {
-                CertificateBlob certificate = ((CertificateEntry)Certificates.Get(i)).Certificate;
-                manager.ReportCertificateListing(CodecUtilities.EncodePemLabeled(GetEncodedCertificate(certificate), "CERTIFICATE"), CertificateStore.GetSubjectName(certificate), GetIssuerName(certificate), GetSerialNumber(certificate), HasItem(((CertificateEntry)Certificates.Get(i)).LocalKeyId));
+                CertificateBlob certificate = ((CertificateEntry)Certificates.GetItem(i)).Certificate;
+                manager.ReportCertificateListing(CodecUtilities.EncodePemLabeled(GetEncodedCertificate(certificate), "CERTIFICATE"), CertificateStore.GetSubjectName(certificate), GetIssuerName(certificate), GetSerialNumber(certificate), HasItem(((CertificateEntry)Certificates.GetItem(i)).LocalKeyId));
             }
         }
 
@@ -670,9 +670,9 @@ namespace Asn1Codec
             // Certificates are sorted before matching, so which entry wins as last match depends
             // on that order.
             KeyFormatter.SortCertificates(Certificates);
-            for (int i = 0; i < Certificates.Size(); i++)
+            for (int i = 0; i < Certificates.GetCount(); i++)
             {
-                CertificateEntry entry = (CertificateEntry)Certificates.Get(i);
+                CertificateEntry entry = (CertificateEntry)Certificates.GetItem(i);
                 if (subject.Equals("*"))
                 {
                     found = entry;

@@ -247,7 +247,7 @@ namespace Asn1Codec {
 
 		private void ExtractKnownHeaders() {
 			for (int i = 0; i < headers.Count(); i++) {
-				FtpCommand header = (FtpCommand)headers.Get(i);
+				FtpCommand header = (FtpCommand)headers.GetItem(i);
 				if (header.MatchesCommand("subject")) {
 					subject = header.GetArgument();
 				} else if (header.MatchesCommand("from")) {
@@ -586,7 +586,7 @@ namespace Asn1Codec {
 				throw new MailException(202, "Invalid MessageRecipientIndex.");
 			}
 			if (recipients.GetOrNull(index) == null) {
-				recipients.SetAt(new NamedAddress(), index);
+				recipients.SetItem(new NamedAddress(), index);
 			}
 		}
 

@@ -265,7 +265,7 @@ namespace Asn1Codec {
 		/// <returns>The namespace at the given index.</returns>
 		public NamespaceNode GetNamespace(int index) {
 			EnsureNamespace(index);
-			return (NamespaceNode)namespaces.GetAt(index);
+			return (NamespaceNode)namespaces.GetItem(index);
 		}
 
 		/// <summary>
@@ -276,8 +276,8 @@ namespace Asn1Codec {
 			if (index < 0 || index >= namespaces.GetCount()) {
 				throw new MailException(ErrIndexOutOfRange, "Invalid array index.");
 			}
-			if (namespaces.GetAt(index) == null) {
-				namespaces.SetAt(new NamespaceNode(), index);
+			if (namespaces.GetItem(index) == null) {
+				namespaces.SetItem(new NamespaceNode(), index);
 			}
 		}
 
@@ -321,7 +321,7 @@ namespace Asn1Codec {
 		
 		private RssItem GetItem(int itemIndex) {
 			EnsureIndex(itemIndex);
-			return (RssItem)items.ElementAt(itemIndex);
+			return (RssItem)items.GetItem(itemIndex);
 		}
 		
 		/// <summary>
@@ -380,7 +380,7 @@ namespace Asn1Codec {
 					int itemIndex = config.ReadIndex();
 					// An out-of-range index is ignored silently rather than raising an error.
 					if (itemIndex >= 0 && itemIndex < items.GetCount()) {
-						((RssItem)items.GetAt(itemIndex)).SetTrailingText(config.ReadString());
+						((RssItem)items.GetItem(itemIndex)).SetTrailingText(config.ReadString());
 					}
 					return "";
 				}
@@ -543,7 +543,7 @@ namespace Asn1Codec {
 			if (itemIndex <0  ||  (GetItemCount()>0 && itemIndex >= GetItemCount())) {
 				throw(new MailException(202, "Index must be between 0 and ItemCount."));
 			}
-			items.InsertAt(new RssItem(title, link, description), itemIndex);
+			items.Insert(new RssItem(title, link, description), itemIndex);
 			formatChanged = true;
 		}
 	
@@ -688,7 +688,7 @@ namespace Asn1Codec {
 					throw(new MailException(ErrIndexOutOfRange, "Invalid array index."));
 				}
 
-				return (FeedElement)items.GetAt(itemIndex);
+				return (FeedElement)items.GetItem(itemIndex);
 		    } else {
 				throw(new MailException(ErrInvalidProperty, "Invalid property name ("+propertyName+")."));
 			}
@@ -737,8 +737,8 @@ namespace Asn1Codec {
 				// Changed items are serialized again at the current value format; unchanged ones
 				// reuse their stored XML as parsed.
 				if (GetItem(i).IsDirty) {
-					((FeedElement)items.GetAt(i)).SetIndentLevel(GetValueFormat());
-					((FeedElement)items.GetAt(i)).WriteTo(sb);
+					((FeedElement)items.GetItem(i)).SetIndentLevel(GetValueFormat());
+					((FeedElement)items.GetItem(i)).WriteTo(sb);
 				} else {
 					sb.Append(GetItem(i).GetXml());
 				}

@@ -53,8 +53,8 @@ namespace Asn1Codec {
 		internal RssItem(LenientXmlReader reader, XPathNode node, bool includeChildren) : base(reader, node, includeChildren) {
 			Support.TextBuilder builder = new Support.TextBuilder("<item");
 			Support.ObjectList namespaces = node.Namespaces;
-			for (int i = 0; i < namespaces.Size(); i++) {
-				NamespaceNode ns = (NamespaceNode)namespaces.Get(i);
+			for (int i = 0; i < namespaces.GetCount(); i++) {
+				NamespaceNode ns = (NamespaceNode)namespaces.GetItem(i);
 				if (ns.GetPrefix().Length > 0) {
 					builder.Append(" xmlns:" + ns.GetPrefix() + "=\"" + ns.GetNamespaceUri() + "\"");
 				} else {
@@ -249,11 +249,11 @@ namespace Asn1Codec {
 			// The default constructor adds empty title, description and link children, and these
 			// are removed before the children are copied.
 			copy.Clear();
-			for (int i = 0; i < Size(); i++) {
-				if (Get(i) is ICloneable) {
-					copy.Add(((FeedElement)Get(i)).Clone());
+			for (int i = 0; i < GetCount(); i++) {
+				if (GetItem(i) is ICloneable) {
+					copy.Add(((FeedElement)GetItem(i)).Clone());
 				} else {
-					copy.Add(Get(i));
+					copy.Add(GetItem(i));
 				}
 			}
 

@@ -14,10 +14,10 @@ namespace Asn1Codec {
 		public override void Encode(BerCodec output) {
 			BerCodec content = new BerCodec();
 			for (int i = 0; i < this.children.Count(); i++) {
-				if (!(children.ItemAt(i) is Pkcs12Attribute)) {
+				if (!(children.GetItem(i) is Pkcs12Attribute)) {
 					throw new MailException(222, "Type validation error in SafeContents.");
 				}
-				((Pkcs12Attribute) this.children.ItemAt(i)).Encode(content);
+				((Pkcs12Attribute) this.children.GetItem(i)).Encode(content);
 			}
 			content.SetOffset(this.Tag);
 			output.WriteEncoded(content.BuildEncoded());

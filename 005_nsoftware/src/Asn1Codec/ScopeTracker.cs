@@ -10,13 +10,13 @@ namespace Asn1Codec {
 			// Other kinds are ignored and push nothing.
 			if (kind == 0 || kind == 1) {
 				frames.Add(new ScopeFrame(kind));
-				current = (ScopeFrame)frames.GetAt(frames.GetCount() - 1);
+				current = (ScopeFrame)frames.GetItem(frames.GetCount() - 1);
 			}
 		}
 		public void PopScope() {
 			if (frames.GetCount() > 0) {
 				frames.RemoveAt(frames.GetCount() - 1);
-				current = frames.GetCount() > 0 ? (ScopeFrame)frames.GetAt(frames.GetCount() - 1) : null;
+				current = frames.GetCount() > 0 ? (ScopeFrame)frames.GetItem(frames.GetCount() - 1) : null;
 				if (current == null) {
 					rootState = 4;
 				}

@@ -150,7 +150,7 @@ namespace Asn1Codec
 		{
 			if (this.previousThreads.Count() > 0)
 			{
-				this.CurrentThread = (System.Threading.Thread) this.previousThreads.Get(previousThreads.Count() - 1);
+				this.CurrentThread = (System.Threading.Thread) this.previousThreads.GetItem(previousThreads.Count() - 1);
 				this.previousThreads.RemoveAt(previousThreads.Count() - 1);
 			}
 			else

@@ -504,15 +504,15 @@ namespace Asn1Codec {
 
     public TextValue GetRecipient(int index) {
       EnsureRecipient(index);
-      return (TextValue)_recipients.Get(index);
+      return (TextValue)_recipients.GetItem(index);
     }
 
     internal void EnsureRecipient(int index) {
       if (index < 0 || index >= _recipients.Count()) {
         throw new MailException(202, "Invalid SMPPRecipientIndex.");
       }
-      if (_recipients.Get(index) == null) {
-        _recipients.Set(new TextValue(), index);
+      if (_recipients.GetItem(index) == null) {
+        _recipients.SetItem(new TextValue(), index);
       }
     }
 
@@ -1561,7 +1561,7 @@ namespace Asn1Codec {
       }
       TextBuilder2 result = new TextBuilder2();
       for (int i = 0; i < parts.Count(); i++) {
-        byte[] part = (byte[])parts.Get(i);
+        byte[] part = (byte[])parts.GetItem(i);
         string header = CodecUtilities.DecodeLatin1Bytes(CodecUtilities.TransformBytesSegment(8, part, 0, headerLength));
         string body = CodecUtilities.DecodeLatin1Bytes(CodecUtilities.TransformBytesSegment(8, part, headerLength, part.Length - headerLength));
         result.Append(header + "," + body);
@@ -1599,7 +1599,7 @@ namespace Asn1Codec {
       }
       if (withUdh) {
         for (int i = 0; i < parts.Count(); i++) {
-          ((byte[])parts.Get(i))[4] = (byte)(parts.Count() & 255);
+          ((byte[])parts.GetItem(i))[4] = (byte)(parts.Count() & 255);
         }
       }
     }
@@ -1645,7 +1645,7 @@ namespace Asn1Codec {
         for (int i = 0; i < partCount; i++) {
           byte[] part = null;
           if (_useGsm7bit) {
-            part = (byte[])parts.Get(i);
+            part = (byte[])parts.GetItem(i);
           }
           else {
             int length = System.Math.Min(bytes.Length - offset, maxLength - headerLength);
@@ -2511,7 +2511,7 @@ namespace Asn1Codec {
           }
         }
         try {
-          return (CimdMessage)_cimdQueue.Get(0);
+          return (CimdMessage)_cimdQueue.GetItem(0);
         }
         finally {
           _cimdQueue.RemoveAt(0);

@@ -683,7 +683,7 @@ namespace Asn1Codec{
 				throw new MailException(MissingSenderCode,"Please specify a sender (From).");
 			}
 			bool hasTo = false;
-			for(int i = 0; i < recipients.Length(); i++) {
+			for(int i = 0; i < recipients.GetCount(); i++) {
 				if(GetRecipient(i).GetKind() == 0) {
 					hasTo = true;
 					break;
@@ -700,7 +700,7 @@ namespace Asn1Codec{
 			// The envelope sender is the return path when set, otherwise From; only the part
 			// inside angle brackets is used, capped at 256 characters.
 			SendCommandWithStream(verb + " FROM:<" + ExtractAddress(returnPath.Length > 0 ? returnPath : fromAddress) + ">", queueStream);
-			for (int i = 0; i < recipients.Length(); i++) {
+			for (int i = 0; i < recipients.GetCount(); i++) {
 				NamedAddress recipient = GetRecipient(i);
 				// Recipients with an empty address are skipped, which is how Bcc stays out of the
 				// headers yet still gets a RCPT command.
@@ -1022,14 +1022,14 @@ namespace Asn1Codec{
 		}
 		public NamedAddress GetRecipient(int index) {
 			EnsureRecipient(index);
-			return (NamedAddress)(recipients.ObjectAt(index));
+			return (NamedAddress)(recipients.GetItem(index));
 		}
 		internal void EnsureRecipient(int index) {
-			if(index < 0 || index >= recipients.Length()) {
+			if(index < 0 || index >= recipients.GetCount()) {
 				throw new MailException(202, "Invalid MessageRecipientIndex");
 			}
-			if(recipients.ObjectAt(index) == null) {
-				recipients.Put(new NamedAddress(), index);
+			if(recipients.GetItem(index) == null) {
+				recipients.SetItem(new NamedAddress(), index);
 			}
 		}
 		public ObjectList GetRecipients() {

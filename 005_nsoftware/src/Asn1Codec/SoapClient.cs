@@ -154,8 +154,8 @@ using Support;
 		}
 
 		public string GetParameterValue(String name) {
-			for (int  i = 0; i<parameters.Length(); i++) {
-				SoapParameter  parameter = (SoapParameter )(parameters.ObjectAt(i));
+			for (int  i = 0; i<parameters.GetCount(); i++) {
+				SoapParameter  parameter = (SoapParameter )(parameters.GetItem(i));
 				if (parameter.GetName().Equals(name)) {
 					return parameter.GetValue();
 				}
@@ -253,7 +253,7 @@ using Support;
 		}
 
 		public int GetParameterCount() {
-			return parameters.Length();
+			return parameters.GetCount();
 		}
 
 		private void SetParameterCount(int count) {
@@ -261,7 +261,7 @@ using Support;
 				throw (new MailException(202, "SOAPParamCount must be greater than or equal to 0."));
 			}
 
-			parameters.Resize(count);
+			parameters.SetSize(count);
 		}
 
 		public void AddParameterObject(SoapParameter parameter) {
@@ -273,7 +273,7 @@ using Support;
 		}
 
 		public void RemoveParameter(int index) {
-			parameters.RemoveElementAt(index);
+			parameters.RemoveItemAt(index);
 		}
 
 		public bool HasNamespace(String path) {
@@ -285,11 +285,11 @@ using Support;
 		}
 
 		public string GetFirstParameterValue() {
-			if ((parameters.Length()) == 0) {
+			if ((parameters.GetCount()) == 0) {
 				return "";
 			}
 
-			SoapParameter  parameter = (SoapParameter )(parameters.ObjectAt(0));
+			SoapParameter  parameter = (SoapParameter )(parameters.GetItem(0));
 			if (parameter == null) {
 				return "";
 			}
@@ -647,8 +647,8 @@ using Support;
 		/// </summary>
 		private string GetEnvelopePrefix() {
 			String envelopeUri = GetEnvelopeNamespace();
-			for (int i = 0; i<GetNamespaces().Length(); i++) {
-				NamespaceNode  ns = (NamespaceNode )(GetNamespaces().At(i));
+			for (int i = 0; i<GetNamespaces().GetCount(); i++) {
+				NamespaceNode  ns = (NamespaceNode )(GetNamespaces().GetItem(i));
 				if (CodecUtilities.EqualsIgnoreCase(envelopeUri, ns.GetNamespaceUri())) {
 					return ns.GetPrefix();
 				}
@@ -726,8 +726,8 @@ using Support;
 			}
 
 			buffer.AddString(">");
-			for (int index = 0; index<parameters.Length(); index++) {
-				SoapParameter  parameter = (SoapParameter )(parameters.ObjectAt(index));
+			for (int index = 0; index<parameters.GetCount(); index++) {
+				SoapParameter  parameter = (SoapParameter )(parameters.GetItem(index));
 				if (parameter!=null) {
 					String name = parameter.GetName();
 					if (name==null) {

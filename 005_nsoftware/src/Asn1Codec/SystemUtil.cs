@@ -62,15 +62,15 @@ class SystemUtil {
 	}
 	public static int IndexOfItemFrom(ObjectList list, Object val, int startIndex) {
 		// Linear search with Equals, where a null item matches a null value.
-		for(int x=startIndex; x<list.Size();x++) {
-			Object val2 = list.Get(x);
+		for(int x=startIndex; x<list.GetCount();x++) {
+			Object val2 = list.GetItem(x);
 			if((val2==null && val==null) || (val2!=null && val2.Equals(val)) ) { return x; }
 		}
 		return -1;
 	}
 	public static int LastIndexOfItem(ObjectList list, Object val) {
-		for(int x=list.Size()-1;x>=0;x--) {
-			Object val2 = list.Get(x);
+		for(int x=list.GetCount()-1;x>=0;x--) {
+			Object val2 = list.GetItem(x);
 			if((val2==null && val==null) || (val2!=null && val2.Equals(val)) ) { return x; }
 		}
 		return -1;

@@ -344,7 +344,7 @@ namespace Asn1Codec {
 		}
 
 		private void WriteEntry(int idx, StreamAdapter owner) {
-			TarItem h = (TarItem)Entries.Get(idx);
+			TarItem h = (TarItem)Entries.GetItem(idx);
 			string fn = h.GetSourcePath();
 			TarHeader hh = new TarHeader();
 			hh.Name = NormalizeEntryName(h.GetEntryName());
@@ -500,12 +500,12 @@ namespace Asn1Codec {
 				for (int i = 0; i < Entries.Count(); i++) {
 					long clen;
 					if (i == Entries2.Count() - 1) {
-						clen = (ArchiveStream.Length - ((TarHeader)Entries2.GetAt(i)).DataOffset) + 512;
+						clen = (ArchiveStream.Length - ((TarHeader)Entries2.GetItem(i)).DataOffset) + 512;
 					} else {
-						clen = ((TarHeader)Entries2.GetAt(i + 1)).DataOffset - ((TarHeader)Entries2.GetAt(i)).DataOffset;
+						clen = ((TarHeader)Entries2.GetItem(i + 1)).DataOffset - ((TarHeader)Entries2.GetItem(i)).DataOffset;
 					}
 
-					string fn2 = ((TarItem)Entries.Get(i)).GetEntryName();
+					string fn2 = ((TarItem)Entries.GetItem(i)).GetEntryName();
 					if (MatchesAny(fn2, fn, false) && !MatchesAny(fn2, ExcludeFilter, false)) {
 						ArchiveStream.SkipBytes((int)clen);
 					} else {
@@ -909,17 +909,17 @@ namespace Asn1Codec {
 			//load metadata
 			Entries.Clear();
 			for (int i = 0; i < Entries2.Count(); i++) {
-				TarHeader h = (TarHeader)Entries2.Get(i);
+				TarHeader h = (TarHeader)Entries2.GetItem(i);
 				Entries.Add(new TarItem());
-				((TarItem)Entries.Get(i)).SetModifiedTime(DateTimeConverter.FromMillis(h.ModifiedTime * 1000));
-				((TarItem)Entries.Get(i)).SetEntryName(NormalizeEntryName(h.Name));
-				((TarItem)Entries.Get(i)).SetSourcePath(ConvertSeparators(h.Name));
-				((TarItem)Entries.Get(i)).SetExplicitSize(h.Size);
-				((TarItem)Entries.Get(i)).SetSize(((TarItem)Entries.Get(i)).GetExplicitSize());
-				((TarItem)Entries.Get(i)).SetFileMode(0);
-				((TarItem)Entries.Get(i)).SetModeField(h.Mode);
-				((TarItem)Entries.Get(i)).SetMagic(h.SymlinkTarget);
-				((TarItem)Entries.Get(i)).SetGroupName(h.HardlinkTarget);
+				((TarItem)Entries.GetItem(i)).SetModifiedTime(DateTimeConverter.FromMillis(h.ModifiedTime * 1000));
+				((TarItem)Entries.GetItem(i)).SetEntryName(NormalizeEntryName(h.Name));
+				((TarItem)Entries.GetItem(i)).SetSourcePath(ConvertSeparators(h.Name));
+				((TarItem)Entries.GetItem(i)).SetExplicitSize(h.Size);
+				((TarItem)Entries.GetItem(i)).SetSize(((TarItem)Entries.GetItem(i)).GetExplicitSize());
+				((TarItem)Entries.GetItem(i)).SetFileMode(0);
+				((TarItem)Entries.GetItem(i)).SetModeField(h.Mode);
+				((TarItem)Entries.GetItem(i)).SetMagic(h.SymlinkTarget);
+				((TarItem)Entries.GetItem(i)).SetGroupName(h.HardlinkTarget);
 			}
 		}
 		private bool IsBase256Field(long p) {
@@ -1120,15 +1120,15 @@ namespace Asn1Codec {
 			return true;
 		}
 		protected internal override void ProcessEntry(int i) {
-			TarHeader h = (TarHeader)Entries2.GetAt(i);
+			TarHeader h = (TarHeader)Entries2.GetItem(i);
 
-			if (!IsContainedRelativePath(((TarItem)Entries.Get(i)).GetSourcePath())) {
+			if (!IsContainedRelativePath(((TarItem)Entries.GetItem(i)).GetSourcePath())) {
 				ReportError("The entry path points outside of the extraction folder.", 113, i, h.Name);
 				return;
 			}
 
 			if (h.IsDirectory) {
-				FilePath dest = new FilePath(BasePath + ((TarItem)Entries.Get(i)).GetSourcePath());
+				FilePath dest = new FilePath(BasePath + ((TarItem)Entries.GetItem(i)).GetSourcePath());
 				dest.CreateDirectories();
 				if (! dest.IsDirectory()) {
 					ThrowError(113, "Failed to create necessary directories.");
@@ -1139,7 +1139,7 @@ namespace Asn1Codec {
 				ReportError("The current file is a hardlink, and extracting hardlinked files is not supported on the current platform.", 135, i, h.Name);
 			} else {
 				StreamAdapter fin = new SliceStream(ArchiveStream, h.DataOffset, h.Size);
-				ExtractFile(((TarItem)Entries.Get(i)).GetSourcePath(), ((TarItem)Entries.Get(i)).GetEntryName(), fin, h.ModifiedTime * 1000, i);
+				ExtractFile(((TarItem)Entries.GetItem(i)).GetSourcePath(), ((TarItem)Entries.GetItem(i)).GetEntryName(), fin, h.ModifiedTime * 1000, i);
 			}
 
 			if (preservePermissions) {

@@ -389,7 +389,7 @@ namespace Asn1Codec
 			// A lookup from an earlier trace, whose slot has since been reused, is not applied.
 			if (resolveResults[hop] == ar)
 			{
-				HopRecord record = (HopRecord)hops.Get(hop);
+				HopRecord record = (HopRecord)hops.GetItem(hop);
 
 				try
 				{
@@ -474,7 +474,7 @@ namespace Asn1Codec
 				default:
 					return;
 			}
-			HopRecord record =(HopRecord)hops.Get(hop);
+			HopRecord record =(HopRecord)hops.GetItem(hop);
 			// The difference is masked to 32 bits to survive a wrapped tick count.
 			int roundTrip = (int)( (now - record.sentTicks) & 0x00000000FFFFFFFF);
 			if (dllRoundTrip > 0)

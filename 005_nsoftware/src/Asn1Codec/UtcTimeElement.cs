@@ -189,13 +189,13 @@ namespace Asn1Codec
 
 		public int GetChildCount()
 		{
-			return children.Length();
+			return children.GetCount();
 		}
 
 		// return n'th child TLV from the list
 		public Asn1Encoder GetChild(int n)
 		{
-			return (Asn1Encoder)children.At(n);
+			return (Asn1Encoder)children.GetItem(n);
 		}
 
 		protected internal override int DecodeContents(byte[] data, int len)
@@ -204,7 +204,7 @@ namespace Asn1Codec
 			{
 				Asn1Encoder tlv;
 
-				int numChilds = children.Length();
+				int numChilds = children.GetCount();
 
 				// If the last child is still incomplete from an earlier call, decoding resumes
 				// into it instead of starting a new child, so partial buffers can be fed in
@@ -298,11 +298,11 @@ namespace Asn1Codec
 		/// </summary>
 		private static byte[] Lookup(byte[] value, Support.ObjectList keys, Support.ObjectList values)
 		{
-			for (int i = 0; i < keys.Length(); i++)
+			for (int i = 0; i < keys.GetCount(); i++)
 			{
-				if (ByteBuffer.BytesEqual(value, (byte[])keys.ObjectAt(i)) == true)
+				if (ByteBuffer.BytesEqual(value, (byte[])keys.GetItem(i)) == true)
 				{
-					return (byte[])values.ObjectAt(i);
+					return (byte[])values.GetItem(i);
 				}
 			}
 
@@ -316,8 +316,8 @@ namespace Asn1Codec
 		/// </summary>
 		internal void AddEncodingMapping(byte[] t, byte[] id)
 		{
-			encodingKeys.Append(t);
-			encodingValues.Append(id);
+			encodingKeys.Add(t);
+			encodingValues.Add(id);
 		}
 
 		internal byte[] MapEncoding(byte[] t)
@@ -327,8 +327,8 @@ namespace Asn1Codec
 
 		internal void AddDecodingMapping(byte[] t, byte[] id)
 		{
-			decodingKeys.Append(t);
-			decodingValues.Append(id);
+			decodingKeys.Add(t);
+			decodingValues.Add(id);
 		}
 
 		internal byte[] MapDecoding(byte[] t)

@@ -137,14 +137,14 @@ public ExtensionList()
 public override void Encode(BerCodec e)
 {
 	BerCodec cp = new BerCodec();
-	for (int i = 0; i < children.Size(); i++)
+	for (int i = 0; i < children.GetCount(); i++)
 	{
 		// Every child has to be an ExtensionEntry; a child of any other type throws error 222
 		// before anything is written to e.
-		if (!(children.Get(i) is ExtensionEntry))
+		if (!(children.GetItem(i) is ExtensionEntry))
 			throw new MailException(222, "Type validation error in Extensions.");
 		
-		((ExtensionEntry)children.Get(i)).Encode(cp);
+		((ExtensionEntry)children.GetItem(i)).Encode(cp);
 	}
 	cp.SetOffset(TypeTag);
 	e.WriteEncoded(cp.BuildEncoded());
@@ -167,12 +167,12 @@ public SubjectAltNameList()
 public override void Encode(BerCodec e)
 {
 	BerCodec cp = new BerCodec();
-	for (int i = 0; i < children.Size(); i++)
+	for (int i = 0; i < children.GetCount(); i++)
 	{
-		if (!(children.Get(i) is GeneralName))
+		if (!(children.GetItem(i) is GeneralName))
 			throw new MailException(222, "Type validation error in Extensions.");
 		
-		((GeneralName)children.Get(i)).Encode(cp);
+		((GeneralName)children.GetItem(i)).Encode(cp);
 	}
 	cp.SetOffset(TypeTag);
 	e.WriteEncoded(cp.BuildEncoded());
@@ -410,11 +410,11 @@ public ExtendedKeyUsageList()
 public override void Encode(BerCodec e)
 {
 	BerCodec cp = new BerCodec();
-	for (int i = 0; i < children.Size(); i++)
+	for (int i = 0; i < children.GetCount(); i++)
 	{
-			if (!(children.Get(i) is AlgorithmIdentifierAsn ))
+			if (!(children.GetItem(i) is AlgorithmIdentifierAsn ))
 				throw new MailException(222, "Type validation error in ExtKeyUsage.");
-		((AlgorithmIdentifierAsn)children.Get(i)).Encode(cp);
+		((AlgorithmIdentifierAsn)children.GetItem(i)).Encode(cp);
 	}
 	cp.SetOffset(TypeTag);
 	e.WriteEncoded(cp.BuildEncoded());
@@ -557,12 +557,12 @@ public AttributeList2()
 public override void Encode(BerCodec e)
 {
 	BerCodec cp = new BerCodec();
-	for (int i = 0; i < children.Size(); i++)
+	for (int i = 0; i < children.GetCount(); i++)
 	{
-		if (!(children.Get(i) is Asn1Attribute))
+		if (!(children.GetItem(i) is Asn1Attribute))
 			throw new MailException(222, "Type validation error in PrivateKeyAttributes.");
 		
-		((Asn1Attribute)children.Get(i)).Encode(cp);
+		((Asn1Attribute)children.GetItem(i)).Encode(cp);
 	}
 	cp.SetOffset(TypeTag);
 	e.WriteEncoded(cp.BuildEncoded());
@@ -700,12 +700,12 @@ public OtherPrimeInfoList()
 public override void Encode(BerCodec e)
 {
 	BerCodec cp = new BerCodec();
-	for (int i = 0; i < children.Size(); i++)
+	for (int i = 0; i < children.GetCount(); i++)
 	{
 		if (!(
-	children.Get(i) is OtherPrimeInfo ))
+	children.GetItem(i) is OtherPrimeInfo ))
 			throw new MailException(222, "Type validation error in OtherPrimeInfos.");
-		((OtherPrimeInfo)children.Get(i)).Encode(cp);
+		((OtherPrimeInfo)children.GetItem(i)).Encode(cp);
 	}
 	cp.SetOffset(TypeTag);
 	e.WriteEncoded(cp.BuildEncoded());

@@ -199,8 +199,8 @@ namespace Asn1Codec {
         /// there is one, not on this frame.
         /// </summary>
         public void SetFinal(bool final) {
-            if (fragments.Size() > 0)
-                ((WebSocketFrame)fragments.GetAt(fragments.Size() - 1)).isFinal = final;
+            if (fragments.GetCount() > 0)
+                ((WebSocketFrame)fragments.GetItem(fragments.GetCount() - 1)).isFinal = final;
             else
                 isFinal = final;
         }
@@ -242,12 +242,12 @@ namespace Asn1Codec {
 
         public int GetChildCount()
         {
-            return fragments.Size();
+            return fragments.GetCount();
         }
 
         public WebSocketFrame GetChild(int index)
         {
-            return (WebSocketFrame)fragments.ItemAt(index);
+            return (WebSocketFrame)fragments.GetItem(index);
         }
 
         public void SetMode(int mode)
@@ -263,8 +263,8 @@ namespace Asn1Codec {
             ByteBuffer buffer = new ByteBuffer();
             buffer.Append(payload);
 
-            for (int i = 0; i < fragments.Size (); i++)
-                buffer.Append(((WebSocketFrame)fragments.ItemAt(i)).ToBytes());
+            for (int i = 0; i < fragments.GetCount (); i++)
+                buffer.Append(((WebSocketFrame)fragments.GetItem(i)).ToBytes());
 
             return buffer.ToArray ();
         }
@@ -572,13 +572,13 @@ namespace Asn1Codec {
 
                 // Further frames go into a new child only after the newest child is complete, so a
                 // partly received child keeps collecting bytes.
-                if (fragments.Size () <= 0) {
+                if (fragments.GetCount () <= 0) {
                     fragment = new WebSocketFrame ();
                     fragments.Add (fragment);
                 }
                 else {
                     fragment =
-                        (WebSocketFrame)fragments.ItemAt(fragments.Size () - 1);
+                        (WebSocketFrame)fragments.GetItem(fragments.GetCount () - 1);
 
                     if (fragment.IsComplete())
                     {

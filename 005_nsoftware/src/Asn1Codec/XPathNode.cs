@@ -128,9 +128,9 @@ namespace Asn1Codec
 
 		public string GetAttribute(string name_)
 		{
-			for (int i = 0; i < Attributes.Size(); i++)
+			for (int i = 0; i < Attributes.GetCount(); i++)
 			{
-				PrefixedAttribute a = (PrefixedAttribute) Attributes.ElementAt(i);
+				PrefixedAttribute a = (PrefixedAttribute) Attributes.GetItem(i);
 				if (a.GetLocalName().Equals(name_))
 				{
 					return a.GetValue();
@@ -302,7 +302,7 @@ namespace Asn1Codec
 		/// </summary>
 		public string LookupNamespace(string name_)
 		{
-			for (int i = 0; i < Namespaces.Size(); i++)
+			for (int i = 0; i < Namespaces.GetCount(); i++)
 			{
 				NamespaceNode a = (NamespaceNode) Namespaces.GetItem(i);
 				// A declaration matches on either its prefix or its URI, and the URI is returned
@@ -611,9 +611,9 @@ namespace Asn1Codec
 				ns = CodecUtilities.SubstringRange(name_, 0, c);
 				name_ = CodecUtilities.SubstringFrom(name_, c + 1);
 			}
-			for (int i = 0; i < Attributes.Size(); i++)
+			for (int i = 0; i < Attributes.GetCount(); i++)
 			{
-				PrefixedAttribute a = (PrefixedAttribute) Attributes.ElementAt(i);
+				PrefixedAttribute a = (PrefixedAttribute) Attributes.GetItem(i);
 				// Without a prefix in the name, attributes match whatever their prefix.
 				if ((ns.Length <= 0) || a.GetPrefix().Equals(ns))
 				{

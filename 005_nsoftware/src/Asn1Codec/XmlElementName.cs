@@ -55,9 +55,9 @@ namespace Asn1Codec
     /// </summary>
     public NamespaceNode FindAttribute(string value)
     {
-    for (int index = attributes.Length() - 1; index >= 0; index--)
+    for (int index = attributes.GetCount() - 1; index >= 0; index--)
     {
-      NamespaceNode node = (NamespaceNode)attributes.At(index);
+      NamespaceNode node = (NamespaceNode)attributes.GetItem(index);
       if (node.GetPrefix().Equals(value))
       {
         return node;

@@ -558,22 +558,22 @@ namespace Asn1Codec
     public DirectoryItem GetBuddy(int e)
     {
       this.EnsureBuddy(e);
-      return (DirectoryItem) this.buddies.GetAt(e);
+      return (DirectoryItem) this.buddies.GetItem(e);
     }
 
     private void SetBuddy(int e, DirectoryItem o)
     {
       this.EnsureBuddy(e);
-      this.buddies.SetAt(o, e);
+      this.buddies.SetItem(o, e);
     }
 
     private void EnsureBuddy(int e)
     {
-      if (e < 0 || e >= this.buddies.Size())
+      if (e < 0 || e >= this.buddies.GetCount())
         throw new MailException(202, "Invalid XMPPBuddyIndex.");
-      if (this.buddies.GetAt(e) != null)
+      if (this.buddies.GetItem(e) != null)
         return;
-      this.buddies.SetAt(new DirectoryItem(this), e);
+      this.buddies.SetItem(new DirectoryItem(this), e);
     }
 
     public ObjectList GetBuddies()
@@ -583,7 +583,7 @@ namespace Asn1Codec
 
     public int GetBuddyCount()
     {
-      return this.buddies.Size();
+      return this.buddies.GetCount();
     }
 
     public void AddBuddy(DirectoryItem e)
@@ -831,7 +831,7 @@ namespace Asn1Codec
               throw new MailException(SslRequiredErrorCode, "User requires SSL, but the server does not support it.");
           }
           this.Authenticate();
-          if (this.useCompression && this.compressionMethods.Size() > 0)
+          if (this.useCompression && this.compressionMethods.GetCount() > 0)
             this.StartCompression();
           if (this.bindSupported)
           {
@@ -942,7 +942,7 @@ namespace Asn1Codec
       {
         this.registrationFields.Clear();
         this.stanzaReader.SetXPath("/iq/query");
-        int num = this.stanzaReader.GetChildren().Size();
+        int num = this.stanzaReader.GetChildren().GetCount();
         for (int index = 1; index <= num; ++index)
         {
           this.stanzaReader.SetXPath("/iq/query/[" + index + "]");
@@ -1032,7 +1032,7 @@ namespace Asn1Codec
         string message = "Cannot authenticate using plaintext IQ authentication.";
         throw new MailException(AuthFailedErrorCode, message);
       }
-      int num = this.stanzaReader.GetChildren().Size();
+      int num = this.stanzaReader.GetChildren().GetCount();
       TextBuilder builder = new TextBuilder();
       builder.Append("<iq type='set' id='" + this.NextIqId() + "'>");
       builder.Append("<query xmlns='jabber:iq:auth'>");
@@ -1157,9 +1157,9 @@ namespace Asn1Codec
     {
       for (int index1 = 0; index1 < this.authMethods.Length; ++index1)
       {
-        for (int index2 = 0; index2 < this.serverAuthMethods.Size(); ++index2)
+        for (int index2 = 0; index2 < this.serverAuthMethods.GetCount(); ++index2)
         {
-          if (CodecUtilities.EqualsIgnoreCase(this.authMethods[index1], (string) this.serverAuthMethods.GetAt(index2)))
+          if (CodecUtilities.EqualsIgnoreCase(this.authMethods[index1], (string) this.serverAuthMethods.GetItem(index2)))
           {
             if (CodecUtilities.EqualsIgnoreCase(this.authMethods[index1], "SASL/DIGEST-MD5") || CodecUtilities.EqualsIgnoreCase(this.authMethods[index1], "SASL/PLAIN") || CodecUtilities.EqualsIgnoreCase(this.authMethods[index1], "SASL/NTLM") || CodecUtilities.EqualsIgnoreCase(this.authMethods[index1], "SASL/GSSAPI") || CodecUtilities.EqualsIgnoreCase(this.authMethods[index1], "SASL/X-FACEBOOK-PLATFORM") || CodecUtilities.EqualsIgnoreCase(this.authMethods[index1], "SASL/X-MESSENGER-OAUTH2") || CodecUtilities.EqualsIgnoreCase(this.authMethods[index1], "SASL/EXTERNAL"))
             {
@@ -1191,9 +1191,9 @@ namespace Asn1Codec
 
     private void StartCompression()
     {
-      for (int e = 0; e < this.compressionMethods.Size(); ++e)
+      for (int e = 0; e < this.compressionMethods.GetCount(); ++e)
       {
-        if (CodecUtilities.EqualsIgnoreCase("zlib", (string) this.compressionMethods.GetAt(e)))
+        if (CodecUtilities.EqualsIgnoreCase("zlib", (string) this.compressionMethods.GetItem(e)))
         {
           this.SendIq("<compress xmlns='http://jabber.org/protocol/compress'><method>zlib</method></compress>");
           this.compressor = new DeflateCompressor();
@@ -1464,8 +1464,8 @@ namespace Asn1Codec
 
     private void CancelTransfers()
     {
-      for (int e = 0; e < this.transfers.Size(); ++e)
-        ((FileAttachment2) this.transfers.ItemAt(e)).TryCloseStreams(closeStreamAfterTransfer);
+      for (int e = 0; e < this.transfers.GetCount(); ++e)
+        ((FileAttachment2) this.transfers.GetItem(e)).TryCloseStreams(closeStreamAfterTransfer);
       this.transfers.Clear();
     }
 
@@ -1569,7 +1569,7 @@ namespace Asn1Codec
       int code = ProtocolErrorCode;
       string e1 = "XMPP protocol error.";
       this.stanzaReader.SetXPath("/");
-      if (this.stanzaReader.GetChildren().Size() > 0)
+      if (this.stanzaReader.GetChildren().GetCount() > 0)
       {
         this.stanzaReader.SetXPath("[1]");
         e1 = this.stanzaReader.GetElementName();
@@ -1606,7 +1606,7 @@ namespace Asn1Codec
           e1 = e1 + " (" + code + ")";
         else if (type.Equals("cancel") && this.stanzaReader.GetChildCount() == 1)
         {
-          XPathNode node = (XPathNode) this.stanzaReader.GetChildren().ItemAt(0);
+          XPathNode node = (XPathNode) this.stanzaReader.GetChildren().GetItem(0);
           e1 = e1 + " (" + node.GetPrefix() + ")";
         }
         if (this.stanzaReader.TryXPath("text"))
@@ -1636,12 +1636,12 @@ namespace Asn1Codec
     {
       if (this.streamVersion >= 1)
       {
-        for (int e = 1; e <= this.stanzaReader.GetChildren().Size(); ++e)
+        for (int e = 1; e <= this.stanzaReader.GetChildren().GetCount(); ++e)
         {
           this.stanzaReader.SetXPath("[" + e + "]");
           if (this.IsElement("mechanisms", "urn:ietf:params:xml:ns:xmpp-sasl"))
           {
-            for (int index = 1; index <= this.stanzaReader.GetChildren().Size() && !this.mechanismsDone; ++index)
+            for (int index = 1; index <= this.stanzaReader.GetChildren().GetCount() && !this.mechanismsDone; ++index)
             {
               this.stanzaReader.SetXPath("mechanism[" + index + "]");
               this.serverAuthMethods.Add("SASL/" + this.stanzaReader.GetText());
@@ -1671,7 +1671,7 @@ namespace Asn1Codec
           }
           else if (this.IsElement("compression", "http://jabber.org/features/compress"))
           {
-            for (int index = 1; index <= this.stanzaReader.GetChildren().Size(); ++index)
+            for (int index = 1; index <= this.stanzaReader.GetChildren().GetCount(); ++index)
             {
               this.stanzaReader.SetXPath("method[" + index + "]");
               this.compressionMethods.Add(this.stanzaReader.GetText());
@@ -1740,7 +1740,7 @@ namespace Asn1Codec
         {
           int show = e2.Length > 0 ? 0 : 1;
           string status = "";
-          for (int count = this.stanzaReader.GetChildren().Size(), index = 1; index <= count; ++index)
+          for (int count = this.stanzaReader.GetChildren().GetCount(), index = 1; index <= count; ++index)
           {
             this.stanzaReader.SetXPath("[" + index + "]");
             string name = this.stanzaReader.GetElementName();
@@ -1807,7 +1807,7 @@ namespace Asn1Codec
         string s3 = "";
         string s4 = "";
         TextBuilder others = new TextBuilder();
-        int count = this.stanzaReader.GetChildren().Size();
+        int count = this.stanzaReader.GetChildren().GetCount();
         for (int index = 1; index <= count; ++index)
         {
           this.stanzaReader.SetXPath("/message/[" + index + "]");
@@ -1857,7 +1857,7 @@ namespace Asn1Codec
       bool flag = false;
       try
       {
-        if (this.stanzaReader.GetChildren().Size() > 0)
+        if (this.stanzaReader.GetChildren().GetCount() > 0)
         {
           this.stanzaReader.SetXPath("[1]");
           if (this.IsElement("query", "jabber:iq:roster"))
@@ -2054,9 +2054,9 @@ namespace Asn1Codec
 
     private FileAttachment2 FindTransfer(string e, bool o, int @as)
     {
-      for (int by = 0; by < this.transfers.Size(); ++by)
+      for (int by = 0; by < this.transfers.GetCount(); ++by)
       {
-        FileAttachment2 ce = (FileAttachment2) this.transfers.ItemAt(by);
+        FileAttachment2 ce = (FileAttachment2) this.transfers.GetItem(by);
         if (!o && ce.MimeType.Equals(e) && (@as == -1 || ce.MaxLength == @as) || o && ce.Encoding.Equals(e) && (@as == -1 || ce.MaxLength == @as))
           return ce;
       }
@@ -2174,7 +2174,7 @@ namespace Asn1Codec
 
     private void HandleRoster(string e)
     {
-      int num = this.stanzaReader.GetChildren().Size();
+      int num = this.stanzaReader.GetChildren().GetCount();
       if (CodecUtilities.EqualsIgnoreCase(e, "result"))
         this.buddies.Clear();
       for (int index = 0; index < num; ++index)
@@ -2207,7 +2207,7 @@ namespace Asn1Codec
         if (CodecUtilities.EqualsIgnoreCase(subscription, SubscriptionTypes[index]))
           p.Priority = index;
       }
-      int num = this.stanzaReader.GetChildren().Size();
+      int num = this.stanzaReader.GetChildren().GetCount();
       for (int index = 1; index <= num; ++index)
       {
         this.stanzaReader.SetXPath("[" + index + "]");
@@ -2237,7 +2237,7 @@ namespace Asn1Codec
       }
       else
       {
-        if (index == this.buddies.Size())
+        if (index == this.buddies.GetCount())
           return;
         this.SetBuddy(index, e);
         this.FireBuddyUpdate(index);
@@ -2647,9 +2647,9 @@ namespace Asn1Codec
       AppendText(this.markupBuilder, "<" + @as);
       if (CodecUtilities.EqualsIgnoreCase(@as, "PRE"))
         this.inPre = true;
-      for (int ce = 0; ce < this.htmlReader.Attributes.Size(); ++ce)
+      for (int ce = 0; ce < this.htmlReader.Attributes.GetCount(); ++ce)
       {
-        PrefixedAttribute attribute = (PrefixedAttribute) this.htmlReader.Attributes.GetAt(ce);
+        PrefixedAttribute attribute = (PrefixedAttribute) this.htmlReader.Attributes.GetItem(ce);
         string dn = attribute.GetLocalName();
         string value = attribute.GetValue();
         AppendText(this.markupBuilder, " " + dn);

@@ -1090,13 +1090,13 @@ namespace Asn1Codec
 					{
 						zf.WriteFlag(true);
 					}
-					if (progressCallback.GetEntries2().Length() >= 65534) 
+					if (progressCallback.GetEntries2().GetCount() >= 65534) 
 					{
 						zf.WriteFlag(true);
 					}
 
 					bool newFileAdded = false;
-					if (!((TarEntry)entries.At(i)).GetSourcePath().Equals(Entries[i].GetEntryName())) 
+					if (!((TarEntry)entries.GetItem(i)).GetSourcePath().Equals(Entries[i].GetEntryName())) 
 					{
 						newFileAdded = true;
 					}
@@ -1105,7 +1105,7 @@ namespace Asn1Codec
 					if (!newFileAdded) 
 					{
 						// Do a raw copy to the new file
-						ArchiveEntry zn = (ArchiveEntry) entries.At(i);
+						ArchiveEntry zn = (ArchiveEntry) entries.GetItem(i);
 						outputFile = (ZipEntryData)Entries[i].Clone();
 						CopyEntryInfo(zn, outputFile);
 	
@@ -1127,7 +1127,7 @@ namespace Asn1Codec
 					{
 						// Build and compress a new entry.
 	
-						TarEntry packEntry = (TarEntry) entries.At(i);
+						TarEntry packEntry = (TarEntry) entries.GetItem(i);
 
 						outputFile = progressCallback.CreateEntryWriter(
 							packEntry.GetEntryName(), 
@@ -1144,7 +1144,7 @@ namespace Asn1Codec
 							packEntry.IsEnabled(),
 							packEntry.GetExtraBytes());
 
-						((TarEntry)progressCallback.GetEntries2().At(i)).SetUid(outputFile.GetCompressedSize());
+						((TarEntry)progressCallback.GetEntries2().GetItem(i)).SetUid(outputFile.GetCompressedSize());
 					}
 					if (!progressCallback.IsAborted()) 
 					{

@@ -115,7 +115,7 @@ public void MarkRestorePoint(  ) {
 if ( outputSink is NonSeekableZipSink )
 {
  ( (NonSeekableZipSink)outputSink ).Prepare( "restore" ) ;
-restoreEntryCount = entries == null ? 0 : entries.Size(  ) ;
+restoreEntryCount = entries == null ? 0 : entries.GetCount(  ) ;
 restoreArchiveOffset = ArchiveOffset ;
  }
  }
@@ -134,7 +134,7 @@ ObjectList kept = new ObjectList(  ) ;
 for ( int i = 0 ;
 i < restoreEntryCount ;
 i = checked( i + 1 ) ) {
-kept.Add( entries.Get( i ) ) ;
+kept.Add( entries.GetItem( i ) ) ;
  }
 entries = kept ;
  }
@@ -404,9 +404,9 @@ byte[] commentBytes = EncodeName( comment ) ;
 int directorySize = 0 ;
 int entryCount, endOffset ;
 for ( int i = 0 ;
-i < entries.Size( ) ;
+i < entries.GetCount( ) ;
 i = checked( i + 1 ) ) {
-ZipEntryData entry = ( ZipEntryData )entries.Get( i ) ;
+ZipEntryData entry = ( ZipEntryData )entries.GetItem( i ) ;
 int zip64Length = 0 ;
 int method = entry.GetEffectiveCompressionMethod(  ) ;
 WriteInt32( ( int )ZipConstants.CentralHeaderSignature ) ;
@@ -482,13 +482,13 @@ outputSink.WriteSegment( entryComment, 0, entryComment.Length ) ;
 directorySize = checked( directorySize + ZipConstants.CentralHeaderFixedSize + name.Length + zip64Length + extra.Length + entryComment.Length ) ;
  }
 if ( zip64 ) {
-WriteZip64EndRecord( entries.Size(  ), directorySize ) ;
+WriteZip64EndRecord( entries.GetCount(  ), directorySize ) ;
  }
 WriteInt32( ( int )ZipConstants.EndOfCentralSignature ) ;
 WriteInt16( 0 ) ;
 WriteInt16( 0 ) ;
 // 0xFFFF or a cut-down value tells readers to look in the Zip64 end record.
-entryCount = entries.Size(  ) >= ZipConstants.Zip32EntryLimit ? - 1 : entries.Size(  ) ;
+entryCount = entries.GetCount(  ) >= ZipConstants.Zip32EntryLimit ? - 1 : entries.GetCount(  ) ;
 WriteInt16( ( short )entryCount ) ;
 WriteInt16( ( short )entryCount ) ;
 WriteInt32( directorySize ) ;

@@ -96,11 +96,11 @@ return false ;
  }
 WriteSegment( null, 0, 0 ) ;
 MarkedPosition = stream.InnerStream.Position ;
-for ( int i = MarkNames.Size(  ) - 1 ;
+for ( int i = MarkNames.GetCount(  ) - 1 ;
 i >= 0 ;
 i = checked( i + - 1 ) ) {
-if ( name.Equals( ( String )MarkNames.Get( i ) ) ) {
-stream.InnerStream.Seek( ( long )MarkPositions.Get( i ), System.IO.SeekOrigin.Begin  ) ;
+if ( name.Equals( ( String )MarkNames.GetItem( i ) ) ) {
+stream.InnerStream.Seek( ( long )MarkPositions.GetItem( i ), System.IO.SeekOrigin.Begin  ) ;
 return true ;
  }
  }

@@ -36,16 +36,6 @@ namespace Support
 			items.Add(item);
 		}
 
-		public void AddElement(object item)
-		{
-			items.Add(item);
-		}
-
-		public void Append(object item)
-		{
-			items.Add(item);
-		}
-
 		public void Push(object item)
 		{
 			items.Add(item);
@@ -64,72 +54,12 @@ namespace Support
 			return items.Count;
 		}
 
-		public int Size()
-		{
-			return items.Count;
-		}
-
-		public int GetSize()
-		{
-			return items.Count;
-		}
-
-		public int Length()
-		{
-			return items.Count;
-		}
-
 		public bool IsEmpty()
 		{
 			return items.Count == 0;
 		}
 
-		public object Get(int index)
-		{
-			return items[index];
-		}
-
 		public object GetItem(int index)
-		{
-			return items[index];
-		}
-
-		public object GetElement(int index)
-		{
-			return items[index];
-		}
-
-		public object ItemAt(int index)
-		{
-			return items[index];
-		}
-
-		public object ElementAt(int index)
-		{
-			return items[index];
-		}
-
-		public object GetAt(int index)
-		{
-			return items[index];
-		}
-
-		public object At(int index)
-		{
-			return items[index];
-		}
-
-		public object ObjectAt(int index)
-		{
-			return items[index];
-		}
-
-		public object GetItemAt(int index)
-		{
-			return items[index];
-		}
-
-		public object GetObject(int index)
 		{
 			return items[index];
 		}
@@ -147,27 +77,7 @@ namespace Support
 			return items[items.Count - 1];
 		}
 
-		public void Set(object item, int index)
-		{
-			items[index] = item;
-		}
-
-		public void SetAt(object item, int index)
-		{
-			items[index] = item;
-		}
-
-		public void Put(object item, int index)
-		{
-			items[index] = item;
-		}
-
 		public void SetItem(object item, int index)
-		{
-			items[index] = item;
-		}
-
-		public void SetItemAt(object item, int index)
 		{
 			items[index] = item;
 		}
@@ -187,22 +97,7 @@ namespace Support
 			}
 		}
 
-		public void Resize(int size)
-		{
-			SetSize(size);
-		}
-
 		public void Insert(object item, int index)
-		{
-			items.Insert(index, item);
-		}
-
-		public void InsertAt(object item, int index)
-		{
-			items.Insert(index, item);
-		}
-
-		public void InsertItem(object item, int index)
 		{
 			items.Insert(index, item);
 		}
@@ -217,22 +112,12 @@ namespace Support
 			items.RemoveAt(index);
 		}
 
-		public void RemoveItem(int index)
-		{
-			items.RemoveAt(index);
-		}
-
 		/// <summary>
 		/// Removes the first element equal to the given one.
 		/// </summary>
 		public void RemoveItem(object item)
 		{
 			items.Remove(item);
-		}
-
-		public void RemoveElementAt(int index)
-		{
-			items.RemoveAt(index);
 		}
 
 		/// <summary>
