@@ -289,15 +289,15 @@ internal class ArchiveComponent: ArchiveTaskBase, IArchiveComponent
 
    protected internal override string ApplyOption(PropertyRequest request)
    {
-    if (request.Is("StartingOffset"))
+    if (request.Matches("StartingOffset"))
     {
       if (request.IsQuery()) {
          return GetStartingOffset() + "";
       } else {
-         this.SetStartingOffset (request.GetLong());
+         this.SetStartingOffset (request.GetLongValue());
       }
     }
-    else if (request.Is("markastext"))
+    else if (request.Matches("markastext"))
     {
       if (request.IsQuery()) {
          return GetMarkAsText() + "";
@@ -305,7 +305,7 @@ internal class ArchiveComponent: ArchiveTaskBase, IArchiveComponent
          this.SetMarkAsText (request.GetBool());
       }
     }
-    else if (request.Is("writetoprogressevent"))
+    else if (request.Matches("writetoprogressevent"))
     {
       if (request.IsQuery()) {
          return IsStreamingEnabled() + "";
@@ -313,7 +313,7 @@ internal class ArchiveComponent: ArchiveTaskBase, IArchiveComponent
          this.SetStreaming (request.GetBool());
       }
     }
-    else if (request.Is("enablestreamingencryption"))
+    else if (request.Matches("enablestreamingencryption"))
     {
       if (request.IsQuery()) {
          return GetEnableStreamingEncryption() + "";
@@ -321,7 +321,7 @@ internal class ArchiveComponent: ArchiveTaskBase, IArchiveComponent
          this.SetEnableStreamingEncryption (request.GetBool());
       }
     }
-    else if (request.Is("aesgenerateuniquekeys"))
+    else if (request.Matches("aesgenerateuniquekeys"))
     {
       if (request.IsQuery()) {
          return GetAesGenerateUniqueKeys() + "";
@@ -329,7 +329,7 @@ internal class ArchiveComponent: ArchiveTaskBase, IArchiveComponent
          this.SetAesGenerateUniqueKeys (request.GetBool());
       }
     }
-    else if (request.Is("ignoreversion"))
+    else if (request.Matches("ignoreversion"))
     {
       if (request.IsQuery()) {
          return ignoreVersion + "";
@@ -337,7 +337,7 @@ internal class ArchiveComponent: ArchiveTaskBase, IArchiveComponent
          this.ignoreVersion = request.GetBool();
       }
     }
-    else if (request.Is("Files.CompressionLevel"))
+    else if (request.Matches("Files.CompressionLevel"))
     {
       if (request.IsQuery() && (request.GetIndex() < this.Entries.GetCount()))
       {
@@ -348,7 +348,7 @@ internal class ArchiveComponent: ArchiveTaskBase, IArchiveComponent
            ((ArchiveEntry)this.Entries.GetItem(request.GetIndex())).SetChecksum (request.GetInt());
       }
     }
-    else if (request.Is("Files.Salt"))
+    else if (request.Matches("Files.Salt"))
     {
       if (request.IsQuery() && (request.GetIndex() < this.Entries.GetCount()))
       {
@@ -363,7 +363,7 @@ internal class ArchiveComponent: ArchiveTaskBase, IArchiveComponent
            ((ArchiveEntry)this.Entries.GetItem(request.GetIndex())).SetExtraBytes (salt);
       }
     }
-    else if (request.Is("UseFileModifiedByte"))
+    else if (request.Matches("UseFileModifiedByte"))
     {
       if (request.IsQuery()) {
          return useFileModifiedByte + "";
@@ -371,7 +371,7 @@ internal class ArchiveComponent: ArchiveTaskBase, IArchiveComponent
          this.useFileModifiedByte = request.GetBool();
       }
     }
-    else if (request.Is("InheritPermissions"))
+    else if (request.Matches("InheritPermissions"))
     {
       if (request.IsQuery()) {
          return inheritPermissions + "";
@@ -379,7 +379,7 @@ internal class ArchiveComponent: ArchiveTaskBase, IArchiveComponent
          this.inheritPermissions = request.GetBool();
       }
     }
-    else if (request.Is("CompressionMethod"))
+    else if (request.Matches("CompressionMethod"))
     {
       if (request.IsQuery()) {
          return GetCompressionMethod() + "";
@@ -387,7 +387,7 @@ internal class ArchiveComponent: ArchiveTaskBase, IArchiveComponent
          this.SetCompressionMethod (request.GetInt());
       }
     }
-    else if (request.Is("SubAllocSize"))
+    else if (request.Matches("SubAllocSize"))
     {
       if (request.IsQuery()) {
          return GetSubAllocSize() + "";
@@ -395,7 +395,7 @@ internal class ArchiveComponent: ArchiveTaskBase, IArchiveComponent
          this.SetSubAllocSize (request.GetInt());
       }
     }
-    else if (request.Is("MaximumModelOrder"))
+    else if (request.Matches("MaximumModelOrder"))
     {
       if (request.IsQuery()) {
          return GetMaximumModelOrder() + "";
@@ -403,7 +403,7 @@ internal class ArchiveComponent: ArchiveTaskBase, IArchiveComponent
          this.SetMaximumModelOrder (request.GetInt());
       }
     }
-    else if (request.Is("BlockSize"))
+    else if (request.Matches("BlockSize"))
     {
       if (request.IsQuery()) {
          return blockSize + "";
@@ -411,7 +411,7 @@ internal class ArchiveComponent: ArchiveTaskBase, IArchiveComponent
          this.blockSize = request.GetInt();
       }
     }
-    else if (request.Is("CloseArchiveAfterCompress"))
+    else if (request.Matches("CloseArchiveAfterCompress"))
     {
       if (request.IsQuery()) {
          return GetCloseArchiveAfterCompress() + "";
@@ -419,14 +419,14 @@ internal class ArchiveComponent: ArchiveTaskBase, IArchiveComponent
          this.SetCloseArchiveAfterCompress(request.GetBool());
       }
     }
-    else if (request.Is("Files.FileHash"))
+    else if (request.Matches("Files.FileHash"))
     {
       if (request.IsQuery() && (request.GetIndex() < Entries.GetCount()))
       {
            return ((ArchiveEntry)this.Entries.GetItem(request.GetIndex())).GetDeviceString ();
       }
     }
-    else if (request.Is("forceZip64Format"))
+    else if (request.Matches("forceZip64Format"))
     {
       if (request.IsQuery()) {
          return forceZip64 + "";
@@ -434,7 +434,7 @@ internal class ArchiveComponent: ArchiveTaskBase, IArchiveComponent
          this.forceZip64 = request.GetBool();
       }
     }
-    else if (request.Is("usePlatformCompressionApi"))
+    else if (request.Matches("usePlatformCompressionApi"))
     {
       if (request.IsQuery()) {
          return usePlatformCompressionApi + "";
@@ -442,7 +442,7 @@ internal class ArchiveComponent: ArchiveTaskBase, IArchiveComponent
          this.usePlatformCompressionApi = request.GetBool();
       }
     }
-    else if (request.Is("EnableDeleteFileEvents"))
+    else if (request.Matches("EnableDeleteFileEvents"))
     {
       if (request.IsQuery()) {
          return enableDeleteFileEvents + "";
@@ -450,14 +450,14 @@ internal class ArchiveComponent: ArchiveTaskBase, IArchiveComponent
          this.enableDeleteFileEvents = request.GetBool();
       }
     }
-    else if (request.Is("VerifyPassword"))
+    else if (request.Matches("VerifyPassword"))
     {
       if (request.IsQuery()) {
          int index = request.GetIndex();
          return CheckPasswords(index) + "";
       } 
     }
-    else if (request.Is("UseIBM437AsDefaultEncoding"))
+    else if (request.Matches("UseIBM437AsDefaultEncoding"))
     {
       if (request.IsQuery())
       {

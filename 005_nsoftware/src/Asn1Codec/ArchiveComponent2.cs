@@ -71,20 +71,20 @@ namespace Asn1Codec {
 
 
     protected internal override String ApplyOption(PropertyRequest request) {
-      if (request.NameEquals("writetoprogressevent")) {
+      if (request.Matches("writetoprogressevent")) {
         // This branch reads the option; the other branch stores the value and returns an empty
         // string.
-        if (request.IsGetRequest()) {
+        if (request.IsQuery()) {
           return IsStreamingEnabled().ToString() ?? "";
         } else {
-          SetStreaming(request.AsBool());
+          SetStreaming(request.GetBool());
           return "";
         }
-      } else if (request.NameEquals("FileComment")) {
-        if (request.IsGetRequest()) {
+      } else if (request.Matches("FileComment")) {
+        if (request.IsQuery()) {
           return fileComment;
         } else {
-          fileComment = request.RawValue();
+          fileComment = request.GetValue();
           return "";
         }
       } else {

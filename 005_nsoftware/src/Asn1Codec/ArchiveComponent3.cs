@@ -486,62 +486,62 @@ namespace Asn1Codec {
 		}
 
 		protected internal override string ApplyOption(PropertyRequest e) {
-			if (e.NameEquals("encoding")) {
-				if (e.IsGetRequest()) {
+			if (e.Matches("encoding")) {
+				if (e.IsQuery()) {
 					return EncodingName;
 				}
-				SetEncodingName(e.ValueText());
+				SetEncodingName(e.GetValue());
 				return "";
-			} else if (e.NameEquals("overwritereadonlyfiles")) {
-				if (e.IsGetRequest()) {
+			} else if (e.Matches("overwritereadonlyfiles")) {
+				if (e.IsQuery()) {
 					return OverwriteReadOnlyFiles.ToString();
 				}
-				OverwriteReadOnlyFiles = e.AsBool();
+				OverwriteReadOnlyFiles = e.GetBool();
 				return "";
-			} else if (e.NameEquals("DeleteOnAbort")) {
-				if (e.IsGetRequest()) {
+			} else if (e.Matches("DeleteOnAbort")) {
+				if (e.IsQuery()) {
 					return DeleteOnAbort.ToString();
 				}
-				DeleteOnAbort = e.AsBool();
+				DeleteOnAbort = e.GetBool();
 				return "";
-			} else if (e.NameEquals("CloseStreamAfterCompress")) {
-				if (e.IsGetRequest()) {
+			} else if (e.Matches("CloseStreamAfterCompress")) {
+				if (e.IsQuery()) {
 					return CloseStreamAfterCompress.ToString();
 				}
-				CloseStreamAfterCompress = e.AsBool();
+				CloseStreamAfterCompress = e.GetBool();
 				return "";
-			} else if (e.NameEquals("CloseStreamAfterExtract")) {
-				if (e.IsGetRequest()) {
+			} else if (e.Matches("CloseStreamAfterExtract")) {
+				if (e.IsQuery()) {
 					return CloseStreamAfterExtract.ToString();
 				}
-				CloseStreamAfterExtract = e.AsBool();
+				CloseStreamAfterExtract = e.GetBool();
 				return "";
-			} else if (e.NameEquals("WriteToFile")) {
-				if (e.IsGetRequest()) {
+			} else if (e.Matches("WriteToFile")) {
+				if (e.IsQuery()) {
 					return WriteToFile.ToString();
 				}
-				WriteToFile = e.AsBool();
+				WriteToFile = e.GetBool();
 				return "";
-			} else if (e.NameEquals("PreserveModifiedTime")) {
-				if (e.IsGetRequest()) {
+			} else if (e.Matches("PreserveModifiedTime")) {
+				if (e.IsQuery()) {
 					return PreserveModifiedTime.ToString();
 				}
-				PreserveModifiedTime = e.AsBool();
+				PreserveModifiedTime = e.GetBool();
 				return "";
-			} else if (e.NameEquals("fileHashAlgorithm")) {
-				if (e.IsGetRequest()) {
+			} else if (e.Matches("fileHashAlgorithm")) {
+				if (e.IsQuery()) {
 					return FileHashAlgorithm ?? "";
 				}
-				FileHashAlgorithm = e.RawValue();
+				FileHashAlgorithm = e.GetValue();
 				return "";
 			} else {
-				if (!e.NameEquals("CheckForFileLocks")) {
+				if (!e.Matches("CheckForFileLocks")) {
 					return base.ApplyOption(e);
 				}
-				if (e.IsGetRequest()) {
+				if (e.IsQuery()) {
 					return CheckFileLocks.ToString();
 				}
-				CheckFileLocks = e.AsBool();
+				CheckFileLocks = e.GetBool();
 				return "";
 			}
 		}

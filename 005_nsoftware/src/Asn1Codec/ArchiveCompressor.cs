@@ -37,7 +37,7 @@ namespace Asn1Codec {
 		}
 		
 		protected internal override string ApplyOption(PropertyRequest request) {
-			if (request.IsNamed("writetoprogressevent")) {
+			if (request.Matches("writetoprogressevent")) {
 				if (request.IsQuery()) {
 					return IsStreamingEnabled().ToString();
 				}
@@ -46,7 +46,7 @@ namespace Asn1Codec {
 					return "";
 				}
 			}
-			else if (request.IsNamed("MergeExtractedData")) {
+			else if (request.Matches("MergeExtractedData")) {
 				if (request.IsQuery()) {
 					return mergeExtractedData.ToString();
 				}

@@ -254,31 +254,31 @@ namespace Asn1Codec
 
         protected internal override string ApplyOption(PropertyRequest ps)
         {
-            if (ps.Is("excludedattributes"))
+            if (ps.Matches("excludedattributes"))
             {
-                if (ps.IsGet())
+                if (ps.IsQuery())
                 {
                     return this.FormatAttributes();
                 }
                 this.ParseExcludedAttributes(ps.GetValue());
                 return "";
             }
-            if (ps.Is("GuiAvailable"))
+            if (ps.Matches("GuiAvailable"))
             {
-                if (ps.IsGet())
+                if (ps.IsQuery())
                 {
                     return this.GetGuiAvailable().ToString();
                 }
-                base.SetGuiAvailable(ps.GetBoolean());
+                base.SetGuiAvailable(ps.GetBool());
                 return "";
             }
-            if (ps.Is("ExtractFilesOnly"))
+            if (ps.Matches("ExtractFilesOnly"))
             {
-                if (ps.IsGet())
+                if (ps.IsQuery())
                 {
                     return this.GetExtractFilesOnly().ToString();
                 }
-                this.SetExtractFilesOnly(ps.GetBoolean());
+                this.SetExtractFilesOnly(ps.GetBool());
                 return "";
             }
             return base.ApplyOption(ps);

@@ -37,18 +37,18 @@ namespace Asn1Codec
 
         protected internal override string ApplyOption(PropertyRequest ps)
         {
-            if (ps.Is("writetoprogressevent"))
+            if (ps.Matches("writetoprogressevent"))
             {
-                if (ps.IsGet())
+                if (ps.IsQuery())
                 {
                     return this.IsStreamingEnabled().ToString();
                 }
-                base.SetStreaming(ps.GetBoolean());
+                base.SetStreaming(ps.GetBool());
                 return "";
             }
-            if (ps.Is("BlockSize"))
+            if (ps.Matches("BlockSize"))
             {
-                if (ps.IsGet())
+                if (ps.IsQuery())
                 {
                     return this.blockSize.ToString();
                 }
@@ -56,13 +56,13 @@ namespace Asn1Codec
                 this.blockSize = ps.GetInteger();
                 return "";
             }
-            if (ps.Is("MergeExtractedData"))
+            if (ps.Matches("MergeExtractedData"))
             {
-                if (ps.IsGet())
+                if (ps.IsQuery())
                 {
                     return this.mergeExtractedData.ToString();
                 }
-                this.mergeExtractedData = ps.GetBoolean();
+                this.mergeExtractedData = ps.GetBool();
                 return "";
             }
             return base.ApplyOption(ps);

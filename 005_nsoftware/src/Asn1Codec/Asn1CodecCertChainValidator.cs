@@ -472,26 +472,26 @@ namespace Asn1Codec {
 		}
 
 		protected internal override string ApplyOption(PropertyRequest request) {
-			if (request.IsNamed("MessageTextEncoding")) {
-				if (request.IsGet()) {
+			if (request.Matches("MessageTextEncoding")) {
+				if (request.IsQuery()) {
 					return "" + messageTextEncoding;
 				}
 				messageTextEncoding = request.GetInt();
-			} else if (request.IsNamed("OverrideFilename")) {
-				if (request.IsGet()) {
+			} else if (request.Matches("OverrideFilename")) {
+				if (request.IsQuery()) {
 					return "" + GetOverrideFilename();
 				}
 				SetOverrideFilename(request.GetBool());
-			} else if (request.IsNamed("AttachmentType")) {
+			} else if (request.Matches("AttachmentType")) {
 				int typeIndex = request.GetIndex();
-				if (request.IsGet()) {
+				if (request.IsQuery()) {
 					return ((MailAttachment)attachments.GetItem(typeIndex)).GetContentType();
 				}
 				((MailAttachment)attachments.GetItem(typeIndex)).SetContentType(request.GetValue());
 				return "";
-			} else if (request.IsNamed("AttachmentEncoding")) {
+			} else if (request.Matches("AttachmentEncoding")) {
 				int encodingIndex = request.GetIndex();
-				if (request.IsGet()) {
+				if (request.IsQuery()) {
 					return "" + ((MailAttachment)attachments.GetItem(encodingIndex)).GetTransferEncodingIndex();
 				}
 				((MailAttachment)attachments.GetItem(encodingIndex)).SetTransferEncodingIndex(request.GetInt());

@@ -161,8 +161,8 @@ internal class AtomFeedClient : HttpRequestClient2 {
 
   protected internal override string ApplyOption(PropertyRequest request) {
     if (request.IsName("MaxEntries")) {
-      if (request.IsGet()) return maxEntries + "";
-      maxEntries = request.GetIntValue();      
+      if (request.IsQuery()) return maxEntries + "";
+      maxEntries = request.GetInt();      
     }
     else {
       return base.ApplyOption(request);

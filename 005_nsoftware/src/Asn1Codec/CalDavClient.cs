@@ -1542,17 +1542,17 @@ internal class CalDavClient : DavClient {
           /// </summary>
           protected internal override string ApplyOption(PropertyRequest request)
           {
-          if (request.IsNamed("FullRequest"))
+          if (request.Matches("FullRequest"))
           {
               // The full request is the header bytes followed by the body that was sent. The full
               // response is the status line, the headers and the decoded body, separated by Crlf.
               return CodecUtilities.DecodeUtf8TrimNull(requestBytes) + CodecUtilities.DecodeUtf8TrimNull(transferredRequestBuffer.ToArray());
           }
-          else if (request.IsNamed("FullResponse"))
+          else if (request.Matches("FullResponse"))
           {
               return GetStatusLine() + Crlf + GetTransferredHeaders() + Crlf + CodecUtilities.DecodeUtf8TrimNull(GetTransferredData());
           }
-          else if (request.IsNamed("Version"))
+          else if (request.Matches("Version"))
           {
             if (request.IsQuery())
             {
@@ -1563,7 +1563,7 @@ internal class CalDavClient : DavClient {
             version = request.GetValue();
             return "";
           }
-          else if (request.IsNamed("ServerVersion"))
+          else if (request.Matches("ServerVersion"))
           {
             if (request.IsQuery())
             {
@@ -1572,7 +1572,7 @@ internal class CalDavClient : DavClient {
             serverVersion = request.GetValue();
             return "";
           }
-          else if (request.IsNamed("ProductId"))
+          else if (request.Matches("ProductId"))
           {
             if (request.IsQuery())
             {
@@ -1581,7 +1581,7 @@ internal class CalDavClient : DavClient {
             productId = request.GetValue();
             return "";
           }
-          else if (request.IsNamed("ServerProductId"))
+          else if (request.Matches("ServerProductId"))
           {
             if (request.IsQuery())
             {
@@ -1590,7 +1590,7 @@ internal class CalDavClient : DavClient {
             serverProductId = request.GetValue();
             return "";
           }
-          else if (request.IsNamed("DebugTrace"))
+          else if (request.Matches("DebugTrace"))
           {
             if (request.IsQuery())
             {
@@ -1599,7 +1599,7 @@ internal class CalDavClient : DavClient {
             debugTrace = request.GetBool();
             return "";
           }
-          else if (request.IsNamed("AuthScheme"))
+          else if (request.Matches("AuthScheme"))
           {
             if (request.IsQuery())
             {
@@ -1608,7 +1608,7 @@ internal class CalDavClient : DavClient {
             SetAuthScheme(request.GetInt());
             return "";
           }
-          else if (request.IsNamed("ExpandRecurringEvents"))
+          else if (request.Matches("ExpandRecurringEvents"))
           {
             if (request.IsQuery())
             {
@@ -1617,7 +1617,7 @@ internal class CalDavClient : DavClient {
             expandRecurringEvents = request.GetBool();
             return "";
           }
-          else if (request.IsNamed("StartCalendar"))
+          else if (request.Matches("StartCalendar"))
           {
             if (request.IsQuery())
             {
@@ -1626,14 +1626,14 @@ internal class CalDavClient : DavClient {
             }
               return "";
           }
-          else if (request.IsNamed("BuildEvent"))
+          else if (request.Matches("BuildEvent"))
           {
           if (request.IsQuery()){
             WriteEventComponent(calendarBuilder);
           }
             return "";
           }
-          else if (request.IsNamed("EndCalendar"))
+          else if (request.Matches("EndCalendar"))
           {
             if (request.IsQuery()){
             WriteCalendarFooter(calendarBuilder);
@@ -1641,7 +1641,7 @@ internal class CalDavClient : DavClient {
           }
             return "";
           }
-          else if (request.IsNamed("RecurrenceExceptionDatesAttrs"))
+          else if (request.Matches("RecurrenceExceptionDatesAttrs"))
           {
             if (request.IsQuery())
             {

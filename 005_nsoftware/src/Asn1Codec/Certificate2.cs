@@ -208,23 +208,23 @@ namespace Asn1Codec
 					line = CodecUtilities.SubstringRange(line, 0, line.Length - 1);
 				}
 				PropertyRequest property = new PropertyRequest(line);
-				if (property.IsNamed("PersistPFXKey"))
+				if (property.Matches("PersistPFXKey"))
 				{
-					_persistPfxKey = property.GetBoolValue();
+					_persistPfxKey = property.GetBool();
 				}
-				else if (property.IsNamed("UseInternalSecurityAPI"))
+				else if (property.Matches("UseInternalSecurityAPI"))
 				{
-					_useInternalApi = property.GetBoolValue();
+					_useInternalApi = property.GetBool();
 				}
-				else if (property.IsNamed("DNFormat"))
+				else if (property.Matches("DNFormat"))
 				{
-					_dnFormat = property.GetIntValue();
+					_dnFormat = property.GetInt();
 				}
-				else if (property.IsNamed("InitMyCertStore"))
+				else if (property.Matches("InitMyCertStore"))
 				{
-					_initMyCertStore = property.GetBoolValue();
+					_initMyCertStore = property.GetBool();
 				}
-				else if (property.IsNamed("Thumbprint"))
+				else if (property.Matches("Thumbprint"))
 				{
 					_thumbprint = property.GetValue();
 				}
@@ -232,11 +232,11 @@ namespace Asn1Codec
 				{
 					// Any unrecognised property name throws. A single bad line therefore rejects
 					// the whole config, and lines before it have already been applied.
-					if (!property.IsNamed("LoadAnyPFXKey"))
+					if (!property.Matches("LoadAnyPFXKey"))
 					{
 						throw new MailException(202, "Unknown config property name \"" + property.GetName() + "\".");
 					}
-					_loadAnyPfxKey = property.GetBoolValue();
+					_loadAnyPfxKey = property.GetBool();
 				}
 			}
 			// When reloading, the stored inputs are used again, so a changed Thumbprint or

@@ -336,7 +336,7 @@ namespace Asn1Codec
 					{
 						return GetCsp();
 					}
-					SetCsp(request.GetString());
+					SetCsp(request.GetValue());
 				}
 				else if (request.Matches("CertKeyType"))
 				{
@@ -359,7 +359,7 @@ namespace Asn1Codec
 					{
 						return certificateOutputFormat;
 					}
-					certificateOutputFormat = request.GetRawString();
+					certificateOutputFormat = request.GetValue();
 				}
 				else if (request.Matches("ExportFormat"))
 				{
@@ -367,7 +367,7 @@ namespace Asn1Codec
 					{
 						return exportFormat;
 					}
-					exportFormat = request.GetRawString();
+					exportFormat = request.GetValue();
 					// Choosing an export format always turns private-key export back on.
 					exportPrivateKey = true;
 				}
@@ -377,7 +377,7 @@ namespace Asn1Codec
 					{
 						return certComment;
 					}
-					certComment = request.GetString();
+					certComment = request.GetValue();
 				}
 				else if (request.Matches("ImportCertAction"))
 				{
@@ -393,7 +393,7 @@ namespace Asn1Codec
 					{
 						return GetSignatureAlgorithm();
 					}
-					SetSignatureAlgorithm(request.GetString());
+					SetSignatureAlgorithm(request.GetValue());
 				}
 				else if (request.Matches("CertPublicKeyAlgorithm"))
 				{
@@ -401,7 +401,7 @@ namespace Asn1Codec
 					{
 						return GetPublicKeyAlgorithm();
 					}
-					SetPublicKeyAlgorithm(request.GetString());
+					SetPublicKeyAlgorithm(request.GetValue());
 				}
 				else if (request.Matches("ReplaceKey"))
 				{
@@ -427,7 +427,7 @@ namespace Asn1Codec
 					{
 						return requestSubjectAltNames;
 					}
-					requestSubjectAltNames = request.GetRawString();
+					requestSubjectAltNames = request.GetValue();
 				}
 				else if (request.Matches("RequestUsageFlags"))
 				{
@@ -443,7 +443,7 @@ namespace Asn1Codec
 					{
 						return requestExtendedKeyUsage;
 					}
-					requestExtendedKeyUsage = request.GetRawString();
+					requestExtendedKeyUsage = request.GetValue();
 				}
 				else if (request.Matches("CertUsageFlags"))
 				{
@@ -491,7 +491,7 @@ namespace Asn1Codec
 						try
 						{
 							certificate.SetIsNew(true);
-							certificate.SetKeyUsageDescription(request.GetString());
+							certificate.SetKeyUsageDescription(request.GetValue());
 						}
 						finally
 						{
@@ -527,7 +527,7 @@ namespace Asn1Codec
 						try
 						{
 							certificate.SetIsNew(true);
-							certificate.SetSubjectAltNames(request.GetString());
+							certificate.SetSubjectAltNames(request.GetValue());
 						}
 						finally
 						{
@@ -538,7 +538,7 @@ namespace Asn1Codec
 					{
 						// An empty name list removes the subject-alternative-name extension
 						// instead of storing an empty one.
-						byte[] altNameBytes = CodecUtilities.IsNullOrEmpty(request.GetString()) ? null : KeyFormatter.ParseSubjectAltNames(request.GetString()).Encode();
+						byte[] altNameBytes = CodecUtilities.IsNullOrEmpty(request.GetValue()) ? null : KeyFormatter.ParseSubjectAltNames(request.GetValue()).Encode();
 						SetCustomExtension("2.5.29.17", altNameBytes);
 					}
 				}
@@ -554,7 +554,7 @@ namespace Asn1Codec
 						try
 						{
 							certificate.SetIsNew(true);
-							certificate.SetExtendedKeyUsage(request.GetString());
+							certificate.SetExtendedKeyUsage(request.GetValue());
 						}
 						finally
 						{
@@ -564,7 +564,7 @@ namespace Asn1Codec
 					else
 					{
 						// An empty extended key usage list removes the extension in the same way.
-						byte[] ekuBytes = CodecUtilities.IsNullOrEmpty(request.GetString()) ? null : KeyFormatter.EncodeStringList(request.GetString());
+						byte[] ekuBytes = CodecUtilities.IsNullOrEmpty(request.GetValue()) ? null : KeyFormatter.EncodeStringList(request.GetValue());
 						SetCustomExtension("2.5.29.37", ekuBytes);
 					}
 				}
@@ -598,7 +598,7 @@ namespace Asn1Codec
 						{
 							throw new MailException(202, "Cert must be set before attempting to set this configuration setting.");
 						}
-						SystemUtil.SetDictionaryValue(certificate.GetAttributes(), "JWK_2_alg", request.GetRawString());
+						SystemUtil.SetDictionaryValue(certificate.GetAttributes(), "JWK_2_alg", request.GetValue());
 					}
 				}
 				else if (request.Matches("JWKKeyId"))
@@ -617,7 +617,7 @@ namespace Asn1Codec
 						{
 							throw new MailException(202, "Cert must be set before attempting to set this configuration setting.");
 						}
-						SystemUtil.SetDictionaryValue(certificate.GetAttributes(), "JWK_2_kid", request.GetRawString());
+						SystemUtil.SetDictionaryValue(certificate.GetAttributes(), "JWK_2_kid", request.GetValue());
 					}
 				}
 				else if (request.Matches("JWKKeyOps"))
@@ -636,7 +636,7 @@ namespace Asn1Codec
 						{
 							throw new MailException(202, "Cert must be set before attempting to set this configuration setting.");
 						}
-						SystemUtil.SetDictionaryValue(certificate.GetAttributes(), "JWK_1_key_ops", request.GetRawString());
+						SystemUtil.SetDictionaryValue(certificate.GetAttributes(), "JWK_1_key_ops", request.GetValue());
 					}
 				}
 				else if (request.Matches("JWKUse"))
@@ -653,7 +653,7 @@ namespace Asn1Codec
 					{
 						throw new MailException(202, "Cert must be set before attempting to set this configuration setting.");
 					}
-					SystemUtil.SetDictionaryValue(certificate.GetAttributes(), "JWK_2_use", request.GetRawString());
+					SystemUtil.SetDictionaryValue(certificate.GetAttributes(), "JWK_2_use", request.GetValue());
 				}
 				else if (request.Matches("JWKExportX5C"))
 				{
@@ -669,7 +669,7 @@ namespace Asn1Codec
 					{
 						return caCertFilePaths;
 					}
-					caCertFilePaths = request.GetRawString();
+					caCertFilePaths = request.GetValue();
 				}
 				else if (request.Matches("ImportCertFormat") && request.IsQuery())
 				{
@@ -691,7 +691,7 @@ namespace Asn1Codec
 						KeyContainer newKey = new KeyContainer();
 						try
 						{
-							KeyFormatter.ImportPem2(newKey, request.GetRawString());
+							KeyFormatter.ImportPem2(newKey, request.GetValue());
 						}
 						catch (Exception ex)
 						{
@@ -782,7 +782,7 @@ namespace Asn1Codec
 					{
 						return extension.GetName();
 					}
-					extension.SetName(request.GetRawString());
+					extension.SetName(request.GetValue());
 				}
 				else if (request.Matches("CertCustomExtensionValue"))
 				{
@@ -795,7 +795,7 @@ namespace Asn1Codec
 					{
 						return CodecUtilities.EncodeBytesToLatin1Text(extension.GetData());
 					}
-					extension.SetData(CodecUtilities.DecodeLatin1ToBytes(request.GetRawString()));
+					extension.SetData(CodecUtilities.DecodeLatin1ToBytes(request.GetValue()));
 				}
 				else if (request.Matches("X509Algorithm") && request.IsQuery())
 				{

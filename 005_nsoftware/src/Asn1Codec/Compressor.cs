@@ -147,22 +147,22 @@ internal class Compressor : ArchiveComponent3, IArchiveComponent {
 
 	protected internal override string ApplyOption(PropertyRequest request) {
 		if (request.Matches("writetoprogressevent")) {
-			if (request.IsGet()) {
+			if (request.IsQuery()) {
 				return IsStreamingEnabled().ToString() ?? "";
 			}
 			SetStreaming(request.GetBool());
 		} else {
 			if (request.Matches("FileComment")) {
-				if (request.IsGet()) {
+				if (request.IsQuery()) {
 					return fileComment;
 				}
 				fileComment = request.GetValue();
 			} else {
-				if (request.Matches("FileDecompressedSize") && request.IsGet()) {
+				if (request.Matches("FileDecompressedSize") && request.IsQuery()) {
 					return string.Concat((object) GetDecompressedSize()) ?? "";
 				} else {
 					if (request.Matches("SuggestCompressedName")) {
-						if (request.IsGet()) {
+						if (request.IsQuery()) {
 							return suggestCompressedName.ToString() ?? "";
 						}
 						suggestCompressedName = request.GetBool();

@@ -343,188 +343,188 @@ namespace Asn1Codec {
 		protected internal override string GetProperty(PropertyRequest request) {
 
 			if (
-				request.NameEquals("HTMLComments")||
-				request.NameEquals("ErrorOnEmptyAttr")||
-				request.NameEquals("CheckPendingException")||
-				request.NameEquals("CurrentElementOffset") ||
-				request.NameEquals("ValidateLessThanSign") ||
-				request.NameEquals("AllowReservedCharacters")) {
+				request.Matches("HTMLComments")||
+				request.Matches("ErrorOnEmptyAttr")||
+				request.Matches("CheckPendingException")||
+				request.Matches("CurrentElementOffset") ||
+				request.Matches("ValidateLessThanSign") ||
+				request.Matches("AllowReservedCharacters")) {
 				return this.reader._KrA(request);
 
-			} else if (request.NameEquals("IgnoreBadAttributePrefixes")) {
+			} else if (request.Matches("IgnoreBadAttributePrefixes")) {
 				// Each option either returns its current value as text or, when the request is a
 				// set, applies it; a set falls through and returns "".
-				if (request.IsGetRequest()) {
+				if (request.IsQuery()) {
 					return this.reader._Lmb().ToString()??"";
 				} else {
-					this.reader._VPB(request.AsBool());
+					this.reader._VPB(request.GetBool());
 
 				}
 
-			} else if (request.NameEquals("IgnoreBadElementPrefixes")) {
-				if (request.IsGetRequest()) {
+			} else if (request.Matches("IgnoreBadElementPrefixes")) {
+				if (request.IsQuery()) {
 					return this.reader._ENB().ToString()??"";
 				} else {
-					this.reader._WBb(request.AsBool());
+					this.reader._WBb(request.GetBool());
 				}
 
-			} else if (request.NameEquals("CacheContent")) {
+			} else if (request.Matches("CacheContent")) {
 
-				if (request.IsGetRequest()) {
+				if (request.IsQuery()) {
 					return this.reader._lVC().ToString()??"";
 				} else {
-					this.reader._hHc(request.AsBool());
+					this.reader._hHc(request.GetBool());
 				}
 
-			} else if (request.NameEquals("ResolveXPathOnSet")) {
-				if (request.IsGetRequest()) {
+			} else if (request.Matches("ResolveXPathOnSet")) {
+				if (request.IsQuery()) {
 					return this.reader._VBb().ToString()??"";
 				} else {
-					this.reader._BSB(request.AsBool());
+					this.reader._BSB(request.GetBool());
 				}
 
-			} else if (request.NameEquals("CustomNamespace")) {
+			} else if (request.Matches("CustomNamespace")) {
 
 				// This option can only be set; reading it always gives "".
-				if (request.IsGetRequest()) {
+				if (request.IsQuery()) {
 					return "";
 				} else {
-					this.reader._KvB(request.ValueText());
+					this.reader._KvB(request.GetValue());
 				}
 
-			} else if (request.NameEquals("PreserveWhitespace")) {
-				if (request.IsGetRequest()) {
+			} else if (request.Matches("PreserveWhitespace")) {
+				if (request.IsQuery()) {
 					return this.reader._AVB().ToString()??"";
 				} else {
-					this.reader._LPC(request.AsBool());
+					this.reader._LPC(request.GetBool());
 
 				}
 
-			} else if (request.NameEquals("HasXPath") && !request.IsGetRequest()) {
-				return this.reader._aYB(request.ValueText()).ToString()??"";
+			} else if (request.Matches("HasXPath") && !request.IsQuery()) {
+				return this.reader._aYB(request.GetValue()).ToString()??"";
 
-			} else if (request.NameEquals("AllowLeadingDigit")) {
+			} else if (request.Matches("AllowLeadingDigit")) {
 
-				if (request.IsGetRequest()) {
+				if (request.IsQuery()) {
 					return this.reader._guc().ToString()??"";
 				} else {
-					this.reader._cFb(request.AsBool());
+					this.reader._cFb(request.GetBool());
 				}
 
-			} else if (request.NameEquals("FlushOnEOL")) {
+			} else if (request.Matches("FlushOnEOL")) {
 
-				if (request.IsGetRequest()) {
+				if (request.IsQuery()) {
 					return this.reader._5vb().ToString()??"";
 				} else {
-					this.reader._ZP(request.AsBool());
+					this.reader._ZP(request.GetBool());
 				}
 
-			} else if (request.NameEquals("XContents") && request.IsGetRequest()) {
+			} else if (request.Matches("XContents") && request.IsQuery()) {
 				return this.reader._EE();
-			} else if (request.NameEquals("CloseInputStreamAfterProcess")) {
+			} else if (request.Matches("CloseInputStreamAfterProcess")) {
 
-				if (request.IsGetRequest()) {
+				if (request.IsQuery()) {
 					return this.closeInputStream.ToString()??"";
 				} else {
-					this.closeInputStream= request.AsBool();
+					this.closeInputStream= request.GetBool();
 				}
 
-			} else if (request.NameEquals("CloseStream") || request.NameEquals("CloseOutputStreamAfterProcess")) {
+			} else if (request.Matches("CloseStream") || request.Matches("CloseOutputStreamAfterProcess")) {
 
-				if (request.IsGetRequest()) {
+				if (request.IsQuery()) {
 					return this.closeOutputStream.ToString()??"";
 				} else {
-					this.closeOutputStream= request.AsBool();
+					this.closeOutputStream= request.GetBool();
 				}
 
-			} else if (request.NameEquals("QuoteChar")) {
+			} else if (request.Matches("QuoteChar")) {
 
-				if (request.IsGetRequest()) {
+				if (request.IsQuery()) {
 					return this.writer.GetQuoteChar().ToString()??"";
 				} else {
 					// Only the first character of the value is used; an empty value throws here.
-					this.writer.SetQuoteChar(request.ValueText()[0]);
+					this.writer.SetQuoteChar(request.GetValue()[0]);
 				}
 
-			} else if (request.NameEquals("EOL")) {
+			} else if (request.Matches("EOL")) {
 
-				if (request.IsGetRequest()) {
+				if (request.IsQuery()) {
 					return this.writer.GetNewLineChars()??"";
 				} else {
-					this.writer.SetNewLineChars(request.ValueText());
+					this.writer.SetNewLineChars(request.GetValue());
 
 				}
 
-			} else if (request.NameEquals("IncludeXMLDeclaration")) {
+			} else if (request.Matches("IncludeXMLDeclaration")) {
 
-				if (request.IsGetRequest()) {
+				if (request.IsQuery()) {
 					return this.includeDeclaration.ToString()??"";
 				} else {
-					this.includeDeclaration= request.AsBool();
+					this.includeDeclaration= request.GetBool();
 				}
 
-			} else if (request.NameEquals("Indent")) {
+			} else if (request.Matches("Indent")) {
 
-				if (request.IsGetRequest()) {
+				if (request.IsQuery()) {
 					return this.writer.GetIndentChars()??"";
 				} else {
-					this.writer.SetIndentChars(request.ValueText());
+					this.writer.SetIndentChars(request.GetValue());
 				}
 
-			} else if (request.NameEquals("ExtraSpaceChars")) {
+			} else if (request.Matches("ExtraSpaceChars")) {
 
-				if (request.IsGetRequest()) {
+				if (request.IsQuery()) {
 					return this.reader._lub()??"";
 				} else {
-					this.reader._3JC(request.ValueText());
+					this.reader._3JC(request.GetValue());
 				}
 
-			} else if (request.NameEquals("ExtraNameChars")) {
+			} else if (request.Matches("ExtraNameChars")) {
 
-				if (request.IsGetRequest()) {
+				if (request.IsQuery()) {
 					return this.reader._Ve()??"";
 				} else {
-					this.reader._Fzb(request.ValueText());
+					this.reader._Fzb(request.GetValue());
 				}
 
 
-			} else if (request.NameEquals("Offset")) {
+			} else if (request.Matches("Offset")) {
 				// Read-only; a set is accepted and ignored.
-				if (request.IsGetRequest()) {
+				if (request.IsQuery()) {
 					return this.reader._rkC() + "";
 				}
-			} else if (request.NameEquals("IncludeElementPrefix")) {
+			} else if (request.Matches("IncludeElementPrefix")) {
 
-				if (request.IsGetRequest()) {
+				if (request.IsQuery()) {
 					return this.reader._GjC().ToString()??"";
 				} else {
-					this.reader._XnC(request.AsBool());
+					this.reader._XnC(request.GetBool());
 				}
-			} else if (request.NameEquals("DisableEvalEntityEvent")) {
+			} else if (request.Matches("DisableEvalEntityEvent")) {
 
-				if (request.IsGetRequest()) {
+				if (request.IsQuery()) {
 					return this.reader._SnB().ToString()??"";
 				} else {
-					this.reader._TDb(request.AsBool());
+					this.reader._TDb(request.GetBool());
 				}
 
-			} else if (request.NameEquals("FireAttributeEvent")) {
+			} else if (request.Matches("FireAttributeEvent")) {
 
-				if (request.IsGetRequest()) {
+				if (request.IsQuery()) {
 					return this.reader._2tA().ToString()??"";
 				} else {
-					this.reader._ZNA(request.AsBool());
+					this.reader._ZNA(request.GetBool());
 				}
 
-			} else if (request.NameEquals("StringProcessingOptions")) {
+			} else if (request.Matches("StringProcessingOptions")) {
 
-				if (request.IsGetRequest()) {
+				if (request.IsQuery()) {
 					return this.reader._2AB() + "";
 				} else {
-					this.reader._GJb(request.AsInt());
+					this.reader._GJb(request.GetInt());
 				}
 
-			} else if (request.NameEquals("RawText") && request.IsGetRequest()) {
+			} else if (request.Matches("RawText") && request.IsQuery()) {
 				return this.reader._udC();
 
 			} else {

@@ -1842,18 +1842,18 @@ namespace Asn1Codec
     //Get/Set property value.
     protected internal override string ApplyOption(PropertyRequest e) 
     {
-      if (e.Is("TransferredHeaders"))
+      if (e.Matches("TransferredHeaders"))
       {
-        if (e.IsGet())
+        if (e.IsQuery())
         {
           return this.GetTransferredHeaders();
         }
       }
       else
       {
-        if (e.Is("ReadFile") || e.Is("ReadJSONFile"))
+        if (e.Matches("ReadFile") || e.Matches("ReadJSONFile"))
         {
-          if (!e.IsGet())
+          if (!e.IsQuery())
           {
             ByteBuffer buffer1 = new ByteBuffer();
 
@@ -1887,7 +1887,7 @@ namespace Asn1Codec
               }
             }
 
-            if(e.Is("ReadJSONFile"))
+            if(e.Matches("ReadJSONFile"))
             {
               this.ParseJson(buffer1.GetText(), "");
             }
@@ -1898,37 +1898,37 @@ namespace Asn1Codec
             return "";
           }
         }
-        if (e.Is("NameAndEmailFormat"))
+        if (e.Matches("NameAndEmailFormat"))
         {
-          if (e.IsGet())
+          if (e.IsQuery())
           {
             return this.GetNameAndEmailFormat().ToString() ?? "";
           }
-          this.SetNameAndEmailFormat(e.GetIntValue());
+          this.SetNameAndEmailFormat(e.GetInt());
         }
         else
         {
-          if (e.Is("GenerateEntryXML") && e.IsGet())
+          if (e.Matches("GenerateEntryXML") && e.IsQuery())
           {
             return CodecUtilities.DecodeUtf8Bytes(this.GetCurrentEntry().SerializeToAtom(this.xmlReader.GetNamespaces(), true, this.effectiveVersion));
           }
-          if (e.Is("EncodeResourcePath"))
+          if (e.Matches("EncodeResourcePath"))
           {
-            if (e.IsGet())
+            if (e.IsQuery())
             {
               return this.IsEncodeResourcePath().ToString() ?? "";
             }
-            this.SetEncodeResourcePath(e.GetBoolValue());
+            this.SetEncodeResourcePath(e.GetBool());
           }
           else
           {
-            if (e.Is("RequestFormat"))
+            if (e.Matches("RequestFormat"))
             {
-              if (e.IsGet())
+              if (e.IsQuery())
               {
                 return this.requestFormat.ToString() ?? "";
               }
-              this.requestFormat = e.GetIntValue();
+              this.requestFormat = e.GetInt();
             }
             else
             {

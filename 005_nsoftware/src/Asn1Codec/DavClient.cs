@@ -263,19 +263,19 @@ namespace Asn1Codec {
       return resources.GetCount();
     }
     protected internal override string ApplyOption(PropertyRequest e) {
-      if(e.IsNamed("MaxResources")) {
+      if(e.Matches("MaxResources")) {
         if(!e.IsQuery()) {
-          maxResources=e.GetIntValue();
+          maxResources=e.GetInt();
           return "";
         }
         return maxResources+"";
       }
-      if(e.IsNamed("IsDir")&&e.IsQuery()) {
+      if(e.Matches("IsDir")&&e.IsQuery()) {
         int o=e.GetIndex();
         EnsureResourceAt(o);
         return ((LockInfo)resources.GetItem(o)).IsExclusive()+"";
       }
-      if(e.IsNamed("QueryPropertyNames")) {
+      if(e.Matches("QueryPropertyNames")) {
         if(!e.IsQuery()) {
           PropertyNames.ClearAll();
           string[] by=CodecUtilities.SplitByCharsTrimmed(e.GetValue(),",",true);

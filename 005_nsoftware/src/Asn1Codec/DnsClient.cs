@@ -756,39 +756,39 @@ namespace Asn1Codec {
 		}
 
 		protected internal override string HandleSetting(PropertyRequest request) {
-			if (request.IsNamed("DNSProtocolLog")) {
-				if (request.IsGet()) {
+			if (request.Matches("DNSProtocolLog")) {
+				if (request.IsQuery()) {
 					return protocolLog.GetText();
 				}
 				else {
-					protocolLogEnabled = request.GetBoolValue();
+					protocolLogEnabled = request.GetBool();
 				}
 			}
-			else if (request.IsNamed("ConnectionMode")) {
-				if (request.IsGet()) {
+			else if (request.Matches("ConnectionMode")) {
+				if (request.IsQuery()) {
 					return "" + connectionMode;
 				}
 				else {
-					connectionMode = request.GetIntValue();
+					connectionMode = request.GetInt();
 				}
 			}
-			else if (request.IsNamed("DoHMethod")) {
-				if (request.IsGet()) {
+			else if (request.Matches("DoHMethod")) {
+				if (request.IsQuery()) {
 					return "" + dohMethod;
 				}
 				else {
-					dohMethod = request.GetIntValue();
+					dohMethod = request.GetInt();
 				}
 			}
-			else if (request.IsNamed("ResponseTruncated") && request.IsGet()) {
+			else if (request.Matches("ResponseTruncated") && request.IsQuery()) {
 				return "" + responseTruncated;
 			}
-			else if (request.IsNamed("UseIDNs")) {
-				if (request.IsGet()) {
+			else if (request.Matches("UseIDNs")) {
+				if (request.IsQuery()) {
 					return "" + useIdns;
 				}
 				else {
-					useIdns = request.GetBoolValue();
+					useIdns = request.GetBool();
 				}
 			}
 			else {

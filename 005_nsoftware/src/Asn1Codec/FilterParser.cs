@@ -572,26 +572,26 @@ namespace Asn1Codec {
 		}
 
 		protected internal override string ApplyOption( PropertyRequest config ) {
-			if (config.IsNamed( "BindExclusively" ))
+			if (config.Matches( "BindExclusively" ))
 			{
 				if (config.IsQuery()) {
 					return GetBindExclusively().ToString();
 				}
-				SetBindExclusively( config.GetBoolValue() );
+				SetBindExclusively( config.GetBool() );
 			}
-			else if (config.IsNamed( "ShareLocalPort" ))
+			else if (config.Matches( "ShareLocalPort" ))
 			{
 				// ShareLocalPort is the inverse view of BindExclusively.
 				if (config.IsQuery()) {
 					return GetBindExclusively() ? "false" : "true";
 				}
-				SetBindExclusively( !config.GetBoolValue() );
+				SetBindExclusively( !config.GetBool() );
 			}
-			else if (config.IsNamed( "UseBackgroundThread" )) {
+			else if (config.Matches( "UseBackgroundThread" )) {
 				if (config.IsQuery()) {
 					return useBackgroundThread.ToString();
 				}
-				useBackgroundThread = config.GetBoolValue();
+				useBackgroundThread = config.GetBool();
 			}
 			else {
 				return base.ApplyOption( config );

@@ -78,7 +78,7 @@ namespace Asn1Codec {
 		protected internal override string ApplyOption(PropertyRequest request) {
 			if (request.HasName("usePlatformURLEncoder")) 
 			{
-				if (request.IsGet()) 
+				if (request.IsQuery()) 
 				{
 					return "false";
 				}

@@ -647,9 +647,9 @@ namespace Asn1Codec
 		}
 
 		protected internal override string ApplyOption(PropertyRequest request) {
-			if (request.IsNamed("BlockConnectOnPASV") || request.IsNamed("ConnectDIFirst"))
+			if (request.Matches("BlockConnectOnPASV") || request.Matches("ConnectDIFirst"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return GetBlockConnectOnPasv().ToString() ?? "";
 				}
@@ -658,9 +658,9 @@ namespace Asn1Codec
 					SetBlockConnectOnPasv(request.GetBool());
 				}
 			}
-			else if (request.IsNamed("MultilineBanner"))
+			else if (request.Matches("MultilineBanner"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return multilineBanner.ToString() ?? "";
 				}
@@ -669,9 +669,9 @@ namespace Asn1Codec
 					multilineBanner = request.GetBool();
 				}
 			}
-			else if (request.IsNamed("FTPProxyType"))
+			else if (request.Matches("FTPProxyType"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return string.Concat((object)proxyType) ?? "";
 				}
@@ -680,42 +680,42 @@ namespace Asn1Codec
 					proxyType = request.GetInt();
 				}
 			}
-			else if (request.IsNamed("FTPProxyUser"))
+			else if (request.Matches("FTPProxyUser"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return proxyUser;
 				}
 				else
 				{
-					proxyUser = request.GetString();
+					proxyUser = request.GetValue();
 				}
 			}
-			else if (request.IsNamed("FTPProxyPassword"))
+			else if (request.Matches("FTPProxyPassword"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return proxyPassword;
 				}
 				else
 				{
-					proxyPassword = request.GetString();
+					proxyPassword = request.GetValue();
 				}
 			}
-			else if (request.IsNamed("PortRange"))
+			else if (request.Matches("PortRange"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return dataChannel.GetPortRange() ?? "";
 				}
 				else
 				{
-					dataChannel.SetPortRange(request.GetString());
+					dataChannel.SetPortRange(request.GetValue());
 				}
 			}
-			else if (request.IsNamed("PortRangeLastPort"))
+			else if (request.Matches("PortRangeLastPort"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return string.Concat((object)dataChannel.GetBoundPort()) ?? "";
 				}
@@ -724,9 +724,9 @@ namespace Asn1Codec
 					dataChannel.SetBoundPort(request.GetInt());
 				}
 			}
-			else if (request.IsNamed("UseRemoteHostAddressForPassive"))
+			else if (request.Matches("UseRemoteHostAddressForPassive"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return useRemoteHostForPassive.ToString() ?? "";
 				}
@@ -735,9 +735,9 @@ namespace Asn1Codec
 					useRemoteHostForPassive = request.GetBool();
 				}
 			}
-			else if (request.IsNamed("ActiveModePORTAddress"))
+			else if (request.Matches("ActiveModePORTAddress"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return activeModePortAddress ?? "";
 				}
@@ -746,9 +746,9 @@ namespace Asn1Codec
 					activeModePortAddress = request.GetValue();
 				}
 			}
-			else if (request.IsNamed("MaxDirEntries"))
+			else if (request.Matches("MaxDirEntries"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return string.Concat((object)maxDirEntries) ?? "";
 				}
@@ -757,9 +757,9 @@ namespace Asn1Codec
 					maxDirEntries = request.GetInt();
 				}
 			}
-			else if (request.IsNamed("UseClearChannel") || request.IsNamed("UseClearCommandChannel"))
+			else if (request.Matches("UseClearChannel") || request.Matches("UseClearCommandChannel"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return GetGracefulShutdownSsl().ToString() ?? "";
 				}
@@ -768,9 +768,9 @@ namespace Asn1Codec
 					SetGracefulShutdownSsl(request.GetBool());
 				}
 			}
-			else if (request.IsNamed("UseClearDataChannel"))
+			else if (request.Matches("UseClearDataChannel"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return GetUseClearDataChannel().ToString() ?? "";
 				}
@@ -779,9 +779,9 @@ namespace Asn1Codec
 					SetUseClearDataChannel(request.GetBool());
 				}
 			}
-			else if (request.IsNamed("IgnorableErrors"))
+			else if (request.Matches("IgnorableErrors"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return CodecUtilities.JoinStringArray(ignorableErrors, ",");
 				}
@@ -790,16 +790,16 @@ namespace Asn1Codec
 					ignorableErrors = CodecUtilities.SplitByChars(request.GetValue(), ",");
 				}
 			}
-			else if (request.IsNamed("IgnoreDISSLHandshakeErrors"))
+			else if (request.Matches("IgnoreDISSLHandshakeErrors"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return false.ToString() ?? "";
 				}
 			}
-			else if (request.IsNamed("StopSSLBeforeDisconnecting"))
+			else if (request.Matches("StopSSLBeforeDisconnecting"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return stopSslBeforeDisconnecting.ToString() ?? "";
 				}
@@ -808,9 +808,9 @@ namespace Asn1Codec
 					stopSslBeforeDisconnecting = request.GetBool();
 				}
 			}
-			else if (request.IsNamed("UseOldAUTHSSL"))
+			else if (request.Matches("UseOldAUTHSSL"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return GetUseOldAuthSsl().ToString() ?? "";
 				}
@@ -819,9 +819,9 @@ namespace Asn1Codec
 					SetUseOldAuthSsl(request.GetBool());
 				}
 			}
-			else if (request.IsNamed("DisconnectDIWhenSSLComplete"))
+			else if (request.Matches("DisconnectDIWhenSSLComplete"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return GetDisconnectDataOnSslComplete().ToString() ?? "";
 				}
@@ -830,9 +830,9 @@ namespace Asn1Codec
 					SetDisconnectDataOnSslComplete(request.GetBool());
 				}
 			}
-			else if (request.IsNamed("ReuseSSLSessionInDI"))
+			else if (request.Matches("ReuseSSLSessionInDI"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return GetReuseDataSslSession().ToString() ?? "";
 				}
@@ -841,9 +841,9 @@ namespace Asn1Codec
 					SetReuseDataSslSession(request.GetBool());
 				}
 			}
-			else if (request.IsNamed("ReusePISSLSessionInDI"))
+			else if (request.Matches("ReusePISSLSessionInDI"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return GetReuseControlSslSession().ToString() ?? "";
 				}
@@ -852,9 +852,9 @@ namespace Asn1Codec
 					SetReuseControlSslSession(request.GetBool());
 				}
 			}
-			else if (request.IsNamed("UseProtWhenImplicit"))
+			else if (request.Matches("UseProtWhenImplicit"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return useProtWhenImplicit.ToString() ?? "";
 				}
@@ -863,9 +863,9 @@ namespace Asn1Codec
 					useProtWhenImplicit = request.GetBool();
 				}
 			}
-			else if (request.IsNamed("UseEPSV"))
+			else if (request.Matches("UseEPSV"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return useEpsv.ToString() ?? "";
 				}
@@ -874,9 +874,9 @@ namespace Asn1Codec
 					useEpsv = request.GetBool();
 				}
 			}
-			else if (request.IsNamed("UseEPRT"))
+			else if (request.Matches("UseEPRT"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return useEprt.ToString() ?? "";
 				}
@@ -885,9 +885,9 @@ namespace Asn1Codec
 					useEprt = request.GetBool();
 				}
 			}
-			else if (request.IsNamed("SingleLineCommandResponse"))
+			else if (request.Matches("SingleLineCommandResponse"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return singleLineCommandResponse.ToString() ?? "";
 				}
@@ -896,9 +896,9 @@ namespace Asn1Codec
 					singleLineCommandResponse = request.GetBool();
 				}
 			}
-			else if (request.IsNamed("DirEntryFormat"))
+			else if (request.Matches("DirEntryFormat"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					if (dirEntryFormat == null)
 					{
@@ -911,9 +911,9 @@ namespace Asn1Codec
 					dirEntryFormat = new FileEntryParser(request.GetValue());
 				}
 			}
-			else if (request.IsNamed("DirEntryPattern"))
+			else if (request.Matches("DirEntryPattern"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return GetDirEntryPattern();
 				}
@@ -922,9 +922,9 @@ namespace Asn1Codec
 					SetDirEntryPattern(request.GetValue());
 				}
 			}
-			else if (request.IsNamed("IgnoreEntries"))
+			else if (request.Matches("IgnoreEntries"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return CodecUtilities.JoinStringArray(ignoreEntries, ",");
 				}
@@ -933,9 +933,9 @@ namespace Asn1Codec
 					ignoreEntries = CodecUtilities.SplitByAnyChar(request.GetValue(), ",", true, false);
 				}
 			}
-			else if (request.IsNamed("CheckTotalEntry"))
+			else if (request.Matches("CheckTotalEntry"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					if (!checkTotalEntry)
 					{
@@ -951,9 +951,9 @@ namespace Asn1Codec
 					checkTotalEntry = request.GetBool();
 				}
 			}
-			else if (request.IsNamed("SynchronizeDIEvents"))
+			else if (request.Matches("SynchronizeDIEvents"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return synchronizeEvents.ToString() ?? "";
 				}
@@ -962,9 +962,9 @@ namespace Asn1Codec
 					synchronizeEvents = request.GetBool();
 				}
 			}
-			else if (request.IsNamed("CalculatePercentDone"))
+			else if (request.Matches("CalculatePercentDone"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return GetCalculatePercentDone().ToString() ?? "";
 				}
@@ -973,9 +973,9 @@ namespace Asn1Codec
 					SetCalculatePercentDone(request.GetBool());
 				}
 			}
-			else if (request.IsNamed("PreserveFileTime"))
+			else if (request.Matches("PreserveFileTime"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return GetPreserveFileTime().ToString() ?? "";
 				}
@@ -984,9 +984,9 @@ namespace Asn1Codec
 					SetPreserveFileTime(request.GetBool());
 				}
 			}
-			else if (request.IsNamed("FileTimeFormat"))
+			else if (request.Matches("FileTimeFormat"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return fileTimeFormat;
 				}
@@ -995,9 +995,9 @@ namespace Asn1Codec
 					fileTimeFormat = request.GetValue();
 				}
 			}
-			else if (request.IsNamed("UseModeZ"))
+			else if (request.Matches("UseModeZ"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return GetModeZ().ToString() ?? "";
 				}
@@ -1006,9 +1006,9 @@ namespace Asn1Codec
 					SetModeZ(request.GetBool());
 				}
 			}
-			else if (request.IsNamed("ModeZCompressionLevel"))
+			else if (request.Matches("ModeZCompressionLevel"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return string.Concat((object)GetCompressionLevel()) ?? "";
 				}
@@ -1017,9 +1017,9 @@ namespace Asn1Codec
 					SetCompressionLevel(request.GetInt());
 				}
 			}
-			else if (request.IsNamed("DILinger"))
+			else if (request.Matches("DILinger"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return dataChannel.GetLinger().ToString() ?? "";
 				}
@@ -1028,9 +1028,9 @@ namespace Asn1Codec
 					dataChannel.SetLinger(request.GetBool());
 				}
 			}
-			else if (request.IsNamed("DILingerTime"))
+			else if (request.Matches("DILingerTime"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return string.Concat((object)dataChannel.GetLingerTime()) ?? "";
 				}
@@ -1039,9 +1039,9 @@ namespace Asn1Codec
 					dataChannel.SetLingerTime(request.GetInt());
 				}
 			}
-			else if (request.IsNamed("DIMaxLineLength"))
+			else if (request.Matches("DIMaxLineLength"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return string.Concat((object)dataChannel.GetMaxLineLength()) ?? "";
 				}
@@ -1050,9 +1050,9 @@ namespace Asn1Codec
 					dataChannel.SetMaxLineLength(request.GetInt());
 				}
 			}
-			else if (request.IsNamed("RealTimeUpload"))
+			else if (request.Matches("RealTimeUpload"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return dataChannel.IsStreaming().ToString() ?? "";
 				}
@@ -1061,9 +1061,9 @@ namespace Asn1Codec
 					dataChannel.SetStreaming(request.GetBool());
 				}
 			}
-			else if (request.IsNamed("RealTimeUploadAgeLimit"))
+			else if (request.Matches("RealTimeUploadAgeLimit"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return string.Concat((object)dataChannel.GetConcurrency()) ?? "";
 				}
@@ -1072,20 +1072,20 @@ namespace Asn1Codec
 					dataChannel.SetConcurrency(request.GetInt());
 				}
 			}
-			else if (request.IsNamed("MaxTransferRate"))
+			else if (request.Matches("MaxTransferRate"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return string.Concat((object)dataChannel.GetMaxTransferRate()) ?? "";
 				}
 				else
 				{
-					dataChannel.SetMaxTransferRate(request.GetLong());
+					dataChannel.SetMaxTransferRate(request.GetLongValue());
 				}
 			}
-			else if (request.IsNamed("AppendToLocalFile"))
+			else if (request.Matches("AppendToLocalFile"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					if (!appendToLocalFile)
 					{
@@ -1101,9 +1101,9 @@ namespace Asn1Codec
 					appendToLocalFile = request.GetBool();
 				}
 			}
-			else if (request.IsNamed("UseMLSD"))
+			else if (request.Matches("UseMLSD"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					if (!useMlsd)
 					{
@@ -1119,9 +1119,9 @@ namespace Asn1Codec
 					useMlsd = request.GetBool();
 				}
 			}
-			else if (request.IsNamed("UseMLST"))
+			else if (request.Matches("UseMLST"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					if (!useMlst)
 					{
@@ -1137,9 +1137,9 @@ namespace Asn1Codec
 					useMlst = request.GetBool();
 				}
 			}
-			else if (request.IsNamed("ActiveModeIP"))
+			else if (request.Matches("ActiveModeIP"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return activeModeIp ?? "";
 				}
@@ -1148,9 +1148,9 @@ namespace Asn1Codec
 					activeModeIp = request.GetValue();
 				}
 			}
-			else if (request.IsNamed("DILocalPort"))
+			else if (request.Matches("DILocalPort"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return string.Concat((object)dataLocalPort) ?? "";
 				}
@@ -1159,9 +1159,9 @@ namespace Asn1Codec
 					dataLocalPort = request.GetInt();
 				}
 			}
-			else if (request.IsNamed("VirtualHostName"))
+			else if (request.Matches("VirtualHostName"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return virtualHostName;
 				}
@@ -1170,9 +1170,9 @@ namespace Asn1Codec
 					virtualHostName = request.GetValue();
 				}
 			}
-			else if (request.IsNamed("AutoSelectDataIP"))
+			else if (request.Matches("AutoSelectDataIP"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					if (!autoSelectDataIp)
 					{
@@ -1188,13 +1188,13 @@ namespace Asn1Codec
 					autoSelectDataIp = request.GetBool();
 				}
 			}
-			else if (request.IsNamed("RawDirListData") && request.IsGet())
+			else if (request.Matches("RawDirListData") && request.IsQuery())
 			{
 				return CodecUtilities.EncodeBytesToLatin1Text(RawDirListData);
 			}
-			else if (request.IsNamed("ApplyFileMaskLocally"))
+			else if (request.Matches("ApplyFileMaskLocally"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					if (!applyFileMaskLocally)
 					{

@@ -416,51 +416,51 @@ namespace Asn1Codec
 
     protected internal override string ApplyOption(PropertyRequest request)
     {
-      if (request.NameIs("DefaultDIInBufferSize"))
+      if (request.Matches("DefaultDIInBufferSize"))
       {
-        if (request.IsGet())
+        if (request.IsQuery())
         {
           return defaultDataInBufferSize + "";
         }
-        defaultDataInBufferSize = request.IntValue();
+        defaultDataInBufferSize = request.GetInt();
       }
-      else if (request.NameIs("DefaultDIOutBufferSize"))
+      else if (request.Matches("DefaultDIOutBufferSize"))
       {
-        if (request.IsGet())
+        if (request.IsQuery())
         {
           return defaultDataOutBufferSize + "";
         }
-        defaultDataOutBufferSize = request.IntValue();
+        defaultDataOutBufferSize = request.GetInt();
       }
-      else if (request.NameIs("DefaultRemoteRootDir"))
+      else if (request.Matches("DefaultRemoteRootDir"))
       {
-        if (request.IsGet())
+        if (request.IsQuery())
         {
           return GetDefaultRemoteRootDir();
         }
-        defaultRemoteRootDir = request.Value();
+        defaultRemoteRootDir = request.GetValue();
       }
-      else if (request.NameIs("RemoteRootDir"))
+      else if (request.Matches("RemoteRootDir"))
       {
         // For RemoteRootDir the request key is the connection id. An unknown session or a user who
         // is not logged in is ignored and gives an empty string.
-        String connectionId = request.Key();
+        String connectionId = request.GetConnectionId();
         FtpSession session = this.GetSession(connectionId);
         if (session != null)
         {
           if (session.GetCurrentUser() != null)
           {
-            if (request.IsGet())
+            if (request.IsQuery())
             {
               return session.GetCurrentUser().GetLinkName();
             }
-            session.GetCurrentUser().SetLinkName(request.Value());
+            session.GetCurrentUser().SetLinkName(request.GetValue());
           }
         }
       }
-      else if (request.NameIs("AllowActiveMode"))
+      else if (request.Matches("AllowActiveMode"))
       {
-        if (request.IsGet())
+        if (request.IsQuery())
         {
           if (!IsAllowActiveMode())
           {
@@ -471,11 +471,11 @@ namespace Asn1Codec
             return "True";
           }
         }
-        SetAllowActiveMode(request.BoolValue());
+        SetAllowActiveMode(request.GetBool());
       }
-      else if (request.NameIs("AllowOverwrite"))
+      else if (request.Matches("AllowOverwrite"))
       {
-        if (request.IsGet())
+        if (request.IsQuery())
         {
           if (!IsAllowOverwrite())
           {
@@ -486,11 +486,11 @@ namespace Asn1Codec
             return "True";
           }
         }
-        SetAllowOverwrite(request.BoolValue());
+        SetAllowOverwrite(request.GetBool());
       }
-      else if (request.NameIs("AllowCompression"))
+      else if (request.Matches("AllowCompression"))
       {
-        if (request.IsGet())
+        if (request.IsQuery())
         {
           if (!IsAllowCompression())
           {
@@ -501,55 +501,55 @@ namespace Asn1Codec
             return "True";
           }
         }
-        SetAllowCompression(request.BoolValue());
+        SetAllowCompression(request.GetBool());
       }
-      else if (request.NameIs("WelcomeMessage"))
+      else if (request.Matches("WelcomeMessage"))
       {
-        if (request.IsGet())
+        if (request.IsQuery())
         {
           return GetWelcomeMessage();
         }
-        SetWelcomeMessage(request.Value());
+        SetWelcomeMessage(request.GetValue());
       }
-      else if (request.NameIs("ConnectionBacklog"))
+      else if (request.Matches("ConnectionBacklog"))
       {
-        if (request.IsGet())
+        if (request.IsQuery())
         {
           return GetBacklog() + "";
         }
-        this.SetBacklog(request.IntValue());
+        this.SetBacklog(request.GetInt());
       }
-      else if (request.NameIs("DefaultConnectionTimeout"))
+      else if (request.Matches("DefaultConnectionTimeout"))
       {
-        if (request.IsGet())
+        if (request.IsQuery())
         {
           return GetConnectionTimeout() + "";
         }
-        this.SetConnectionTimeout(request.IntValue());
+        this.SetConnectionTimeout(request.GetInt());
       }
-      else if (request.NameIs("IncludeFiletimeAge"))
+      else if (request.Matches("IncludeFiletimeAge"))
       {
-        if (request.IsGet())
+        if (request.IsQuery())
         {
           return GetIncludeFiletimeAge() + "";
         }
-        SetIncludeFiletimeAge(request.IntValue());
+        SetIncludeFiletimeAge(request.GetInt());
       }
-      else if (request.NameIs("DIPortRange") || request.NameIs("PassiveModePortRange"))
+      else if (request.Matches("DIPortRange") || request.Matches("PassiveModePortRange"))
       {
-        if (request.IsGet())
+        if (request.IsQuery())
         {
           return GetPassiveModePortRange();
         }
-        SetPassiveModePortRange(request.Value());
+        SetPassiveModePortRange(request.GetValue());
       }
-      else if (request.NameIs("PassiveModeAddress"))
+      else if (request.Matches("PassiveModeAddress"))
       {
-        if (request.IsGet())
+        if (request.IsQuery())
         {
           return GetPassiveModeAddress();
         }
-        SetPassiveModeAddress(request.Value());
+        SetPassiveModeAddress(request.GetValue());
       }
       else
       {

@@ -45,26 +45,26 @@ namespace Asn1Codec {
         }
 
         protected internal override string ApplyOption(PropertyRequest request) {
-            if (request.IsNamed("DontFoldHeaders"))
+            if (request.Matches("DontFoldHeaders"))
                 return Request.ApplyOption(request);
 
-            if (request.IsNamed("FoldHeaders")) {
+            if (request.Matches("FoldHeaders")) {
                 // The stored flag is the inverse, DontFoldHeaders, so both get and set invert it.
-                if (request.IsGet())
+                if (request.IsQuery())
                     return (!Request.IsDontFoldHeaders()).ToString () ?? "";
 
                 Request.SetDontFoldHeaders(!request.GetBool());
             }
-            else if (request.IsNamed("FileVarContentTransferEncoding")) {
+            else if (request.Matches("FileVarContentTransferEncoding")) {
                 int index = request.GetIndex();
 
-                if (request.IsGet())
+                if (request.IsQuery())
                     return GetFileVariable(index).GetBoundary2 ();
 
                 GetFileVariable(index).SetBoundary2(request.GetValue());
             }
-            else if (request.IsNamed("HTTPMethod")) {
-                if (request.IsGet()) {
+            else if (request.Matches("HTTPMethod")) {
+                if (request.IsQuery()) {
                     // An empty method reports as POST, because Send always runs the POST action.
                     if (GetHttpMethod ().Length != 0)
                         return GetHttpMethod ();

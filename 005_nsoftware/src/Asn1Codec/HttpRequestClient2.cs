@@ -3825,447 +3825,447 @@ namespace Asn1Codec
 
         protected internal override string ApplyOption(PropertyRequest e)
         {
-            if (e.NameEquals("UsePlatformHTTPClient"))
+            if (e.Matches("UsePlatformHTTPClient"))
             {
-                if (e.IsGetRequest()) return GetUsePlatformHttpClient().ToString();
-                else SetUsePlatformHttpClient(e.AsBool());
+                if (e.IsQuery()) return GetUsePlatformHttpClient().ToString();
+                else SetUsePlatformHttpClient(e.GetBool());
             }
-            else if (e.NameEquals("HttpVersion"))
+            else if (e.Matches("HttpVersion"))
             {
-                if (e.IsGetRequest()) return GetHttpVersion();
-                else SetHttpVersion(e.RawValue());
+                if (e.IsQuery()) return GetHttpVersion();
+                else SetHttpVersion(e.GetValue());
             }
-            else if (e.NameEquals("UseChunkedEncoding"))
+            else if (e.Matches("UseChunkedEncoding"))
             {
-                if (e.IsGetRequest()) return GetUseChunkedEncoding().ToString();
-                else SetUseChunkedEncoding(e.AsBool());
+                if (e.IsQuery()) return GetUseChunkedEncoding().ToString();
+                else SetUseChunkedEncoding(e.GetBool());
             }
-            else if (e.NameEquals("IgnoreInvalidChunkHeaders"))
+            else if (e.Matches("IgnoreInvalidChunkHeaders"))
             {
             }
-            else if (e.NameEquals("AllowHTTPCompression"))
+            else if (e.Matches("AllowHTTPCompression"))
             {
-                if (e.IsGetRequest()) return GetAllowCompression().ToString();
-                else SetAllowCompression(e.AsBool());
+                if (e.IsQuery()) return GetAllowCompression().ToString();
+                else SetAllowCompression(e.GetBool());
             }
-            else if (e.NameEquals("UserAgent"))
+            else if (e.Matches("UserAgent"))
             {
-                if (e.IsGetRequest()) return GetUserAgent();
-                else SetUserAgent(e.RawValue());
+                if (e.IsQuery()) return GetUserAgent();
+                else SetUserAgent(e.GetValue());
             }
-            else if (e.NameEquals("Authorization"))
+            else if (e.Matches("Authorization"))
             {
-                if (e.IsGetRequest()) return GetAuthorization();
-                else SetAuthorization(e.RawValue());
+                if (e.IsQuery()) return GetAuthorization();
+                else SetAuthorization(e.GetValue());
             }
-            else if (e.NameEquals("AuthorizationString"))
+            else if (e.Matches("AuthorizationString"))
             {
-                if (e.IsGetRequest()) return GetAuthorizationString();
-                else SetAuthorizationString(e.RawValue());
+                if (e.IsQuery()) return GetAuthorizationString();
+                else SetAuthorizationString(e.GetValue());
             }
-            else if (e.NameEquals("TransferredDataLimit") || e.NameEquals("MaxTransferredData"))
+            else if (e.Matches("TransferredDataLimit") || e.Matches("MaxTransferredData"))
             {
-                if (e.IsGetRequest()) return transferredDataLimit + "";
-                else transferredDataLimit = e.AsLong();
+                if (e.IsQuery()) return transferredDataLimit + "";
+                else transferredDataLimit = e.GetLongValue();
             }
-            else if (e.NameEquals("TransferredData") && e.IsGetRequest())
+            else if (e.Matches("TransferredData") && e.IsQuery())
             {
                 return CodecUtilities.DecodeUtf8Bytes(GetTransferredData());
             }
-            else if (e.NameEquals("ResetTransferredData") && e.IsGetRequest())
+            else if (e.Matches("ResetTransferredData") && e.IsQuery())
             {
                 ResetReceivedData();
             }
-            else if (e.NameEquals("TransferredHeaders") && e.IsGetRequest())
+            else if (e.Matches("TransferredHeaders") && e.IsQuery())
             {
                 return GetTransferredHeaders();
             }
-            else if (e.NameEquals("StatusLine") && e.IsGetRequest())
+            else if (e.Matches("StatusLine") && e.IsQuery())
             {
                 return GetStatusLine();
             }
-            else if (e.NameEquals("TransferredRequest"))
+            else if (e.Matches("TransferredRequest"))
             {
-                if (e.IsGetRequest()) return GetTransferredRequest();
-                else SetTransferredRequest(CodecUtilities.EqualsIgnoreCase(e.ValueText(), "On"));
+                if (e.IsQuery()) return GetTransferredRequest();
+                else SetTransferredRequest(CodecUtilities.EqualsIgnoreCase(e.GetValue(), "On"));
             }
-            else if (e.NameEquals("SentHeaders") && e.IsGetRequest())
+            else if (e.Matches("SentHeaders") && e.IsQuery())
             {
                 if (requestBytes != null) return MaskSecureHeaders(CodecUtilities.DecodeUtf8Bytes(requestBytes), secureHeaderFields);
                 else return "";
             }
-            else if (e.NameEquals("SecureHeaderFields"))
+            else if (e.Matches("SecureHeaderFields"))
             {
-                if (e.IsGetRequest()) return secureHeaderFields;
-                else secureHeaderFields = e.ValueText();
+                if (e.IsQuery()) return secureHeaderFields;
+                else secureHeaderFields = e.GetValue();
             }
-            else if (e.NameEquals("ReturnedContentType") && e.IsGetRequest())
+            else if (e.Matches("ReturnedContentType") && e.IsQuery())
             {
                 return GetResponseContentType();
             }
-            else if (e.NameEquals("KeepAlive"))
+            else if (e.Matches("KeepAlive"))
             {
-                if (e.IsGetRequest()) return GetTcpKeepAlive().ToString();
-                else SetTcpKeepAlive(e.AsBool());
+                if (e.IsQuery()) return GetTcpKeepAlive().ToString();
+                else SetTcpKeepAlive(e.GetBool());
             }
-            else if (e.NameEquals("ProxyAuthScheme"))
+            else if (e.Matches("ProxyAuthScheme"))
             {
-                if (e.IsGetRequest()) return proxySettings.GetAuthScheme() + "";
-                else proxySettings.SetAuthScheme(e.AsInt());
+                if (e.IsQuery()) return proxySettings.GetAuthScheme() + "";
+                else proxySettings.SetAuthScheme(e.GetInt());
             }
-            else if (e.NameEquals("ProxyAuthorization"))
+            else if (e.Matches("ProxyAuthorization"))
             {
-                if (e.IsGetRequest()) return proxySettings.GetAuthorization();
-                else proxySettings.SetProprietaryAuthorization(e.RawValue());
+                if (e.IsQuery()) return proxySettings.GetAuthorization();
+                else proxySettings.SetProprietaryAuthorization(e.GetValue());
             }
-            else if (e.NameEquals("ProxyPassword"))
+            else if (e.Matches("ProxyPassword"))
             {
-                if (e.IsGetRequest()) return proxySettings.GetPassword();
-                else proxySettings.SetPassword(e.RawValue());
+                if (e.IsQuery()) return proxySettings.GetPassword();
+                else proxySettings.SetPassword(e.GetValue());
             }
-            else if (e.NameEquals("ProxyUser"))
+            else if (e.Matches("ProxyUser"))
             {
-                if (e.IsGetRequest()) return proxySettings.GetUserName();
-                else proxySettings.SetUserName(e.RawValue());
+                if (e.IsQuery()) return proxySettings.GetUserName();
+                else proxySettings.SetUserName(e.GetValue());
             }
-            else if (e.NameEquals("ProxyServer"))
+            else if (e.Matches("ProxyServer"))
             {
-                if (e.IsGetRequest()) return proxySettings.GetHost();
-                else proxySettings.SetHost(e.RawValue());
+                if (e.IsQuery()) return proxySettings.GetHost();
+                else proxySettings.SetHost(e.GetValue());
             }
-            else if (e.NameEquals("ProxyPort"))
+            else if (e.Matches("ProxyPort"))
             {
-                if (e.IsGetRequest()) return proxySettings.GetPort() + "";
-                else proxySettings.SetPort(e.AsInt());
+                if (e.IsQuery()) return proxySettings.GetPort() + "";
+                else proxySettings.SetPort(e.GetInt());
             }
-            else if (e.NameEquals("ProxySSL"))
+            else if (e.Matches("ProxySSL"))
             {
-                if (e.IsGetRequest()) return proxySettings.GetAuthLevel() + "";
-                else proxySettings.SetAuthLevel(e.AsInt());
+                if (e.IsQuery()) return proxySettings.GetAuthLevel() + "";
+                else proxySettings.SetAuthLevel(e.GetInt());
             }
-            else if (e.NameEquals("ProxyKerberosSPN"))
+            else if (e.Matches("ProxyKerberosSPN"))
             {
-                if (e.IsGetRequest()) return proxySettings.GetDomain();
-                else proxySettings.SetDomain(e.RawValue());
+                if (e.IsQuery()) return proxySettings.GetDomain();
+                else proxySettings.SetDomain(e.GetValue());
             }
-            else if (e.NameEquals("IfModifiedSince"))
+            else if (e.Matches("IfModifiedSince"))
             {
-                if (e.IsGetRequest()) return GetIfModifiedSince();
-                else SetIfModifiedSince(e.ValueText());
+                if (e.IsQuery()) return GetIfModifiedSince();
+                else SetIfModifiedSince(e.GetValue());
             }
-            else if (e.NameEquals("LocalFile"))
+            else if (e.Matches("LocalFile"))
             {
-                if (e.IsGetRequest()) return GetFilePath();
-                else SetFilePath(e.ValueText());
+                if (e.IsQuery()) return GetFilePath();
+                else SetFilePath(e.GetValue());
             }
-            else if (e.NameEquals("MaxHTTPCookies"))
+            else if (e.Matches("MaxHTTPCookies"))
             {
-                if (e.IsGetRequest()) return maxCookies + "";
-                else maxCookies = e.AsInt();
+                if (e.IsQuery()) return maxCookies + "";
+                else maxCookies = e.GetInt();
             }
-            else if (e.NameEquals("MaxHeaders"))
+            else if (e.Matches("MaxHeaders"))
             {
-                if (e.IsGetRequest()) return maxHeaders + "";
-                else maxHeaders = e.AsInt();
+                if (e.IsQuery()) return maxHeaders + "";
+                else maxHeaders = e.GetInt();
             }
-            else if (e.NameEquals("AcceptEncoding"))
+            else if (e.Matches("AcceptEncoding"))
             {
-                if (e.IsGetRequest()) return acceptEncoding ?? "";
-                else acceptEncoding = e.RawValue();
+                if (e.IsQuery()) return acceptEncoding ?? "";
+                else acceptEncoding = e.GetValue();
             }
-            else if (e.NameEquals("EncodeURL"))
+            else if (e.Matches("EncodeURL"))
             {
-                if (e.IsGetRequest()) return GetEncodeUrl().ToString();
-                else SetEncodeUrl(e.AsBool());
+                if (e.IsQuery()) return GetEncodeUrl().ToString();
+                else SetEncodeUrl(e.GetBool());
             }
-            else if (e.NameEquals("EncodeQueryString"))
+            else if (e.Matches("EncodeQueryString"))
             {
-                if (e.IsGetRequest()) return encodeQueryString.ToString();
-                else encodeQueryString = e.AsBool();
+                if (e.IsQuery()) return encodeQueryString.ToString();
+                else encodeQueryString = e.GetBool();
             }
-            else if (e.NameEquals("EncodeRedirectLocation"))
+            else if (e.Matches("EncodeRedirectLocation"))
             {
-                if (e.IsGetRequest()) return encodeRedirectLocation.ToString();
-                else encodeRedirectLocation = e.AsBool();
+                if (e.IsQuery()) return encodeRedirectLocation.ToString();
+                else encodeRedirectLocation = e.GetBool();
             }
-            else if (e.NameEquals("GetOn302Redirect"))
+            else if (e.Matches("GetOn302Redirect"))
             {
-                if (e.IsGetRequest()) return getOn302Redirect.ToString();
-                else getOn302Redirect = e.AsBool();
+                if (e.IsQuery()) return getOn302Redirect.ToString();
+                else getOn302Redirect = e.GetBool();
             }
-            else if (e.NameEquals("AbsoluteURI"))
+            else if (e.Matches("AbsoluteURI"))
             {
-                if (e.IsGetRequest()) return absoluteUri.ToString();
-                else absoluteUri = e.AsBool();
+                if (e.IsQuery()) return absoluteUri.ToString();
+                else absoluteUri = e.GetBool();
             }
-            else if (e.NameEquals("AuthenticateAfterHeader"))
+            else if (e.Matches("AuthenticateAfterHeader"))
             {
                 // AuthenticateAfterHeader is the inverse of PreAuthenticate and stored in the same
                 // field.
-                if (e.IsGetRequest()) return (!preAuthenticate).ToString();
-                else preAuthenticate = !e.AsBool();
+                if (e.IsQuery()) return (!preAuthenticate).ToString();
+                else preAuthenticate = !e.GetBool();
             }
-            else if (e.NameEquals("PreAuthenticate"))
+            else if (e.Matches("PreAuthenticate"))
             {
-                if (e.IsGetRequest()) return preAuthenticate.ToString();
-                else preAuthenticate = e.AsBool();
+                if (e.IsQuery()) return preAuthenticate.ToString();
+                else preAuthenticate = e.GetBool();
             }
-            else if (e.NameEquals("Append"))
+            else if (e.Matches("Append"))
             {
-                if (e.IsGetRequest()) return append.ToString();
-                else append = e.AsBool();
+                if (e.IsQuery()) return append.ToString();
+                else append = e.GetBool();
             }
-            else if (e.NameEquals("PostDataAfterNegotiate"))
+            else if (e.Matches("PostDataAfterNegotiate"))
             {
-                if (e.IsGetRequest()) return postDataAfterNegotiate.ToString();
-                else postDataAfterNegotiate = e.AsBool();
+                if (e.IsQuery()) return postDataAfterNegotiate.ToString();
+                else postDataAfterNegotiate = e.GetBool();
             }
-            else if (e.NameEquals("DontClearCookiesOnUrlChange"))
+            else if (e.Matches("DontClearCookiesOnUrlChange"))
             {
-                if (e.IsGetRequest()) return keepCookiesOnUrlChange.ToString();
-                else keepCookiesOnUrlChange = e.AsBool();
+                if (e.IsQuery()) return keepCookiesOnUrlChange.ToString();
+                else keepCookiesOnUrlChange = e.GetBool();
             }
-            else if (e.NameEquals("FollowRedirects"))
+            else if (e.Matches("FollowRedirects"))
             {
-                if (e.IsGetRequest()) return GetFollowRedirects() + "";
-                else SetFollowRedirects(e.AsInt());
+                if (e.IsQuery()) return GetFollowRedirects() + "";
+                else SetFollowRedirects(e.GetInt());
             }
-            else if (e.NameEquals("MaxRedirectAttempts"))
+            else if (e.Matches("MaxRedirectAttempts"))
             {
-                if (e.IsGetRequest()) return maxRedirectAttempts + "";
-                else maxRedirectAttempts = e.AsInt();
+                if (e.IsQuery()) return maxRedirectAttempts + "";
+                else maxRedirectAttempts = e.GetInt();
             }
-            else if (e.NameEquals("HttpCookies"))
+            else if (e.Matches("HttpCookies"))
             {
-                if (e.IsGetRequest()) return httpCookies ?? "";
-                else httpCookies = e.RawValue();
+                if (e.IsQuery()) return httpCookies ?? "";
+                else httpCookies = e.GetValue();
             }
-            else if (e.NameEquals("BytesTransferred") && e.IsGetRequest())
+            else if (e.Matches("BytesTransferred") && e.IsQuery())
             {
                 return bytesReceived + "";
             }
-            else if (e.NameEquals("ChunkSize"))
+            else if (e.Matches("ChunkSize"))
             {
-                if (e.IsGetRequest()) return chunkSize + "";
+                if (e.IsQuery()) return chunkSize + "";
                 else
                 {
-                    chunkSize = e.AsInt();
+                    chunkSize = e.GetInt();
                     // ChunkSize also sets the HTTP/2 maximum frame size, so uploads use the same
                     // piece size on both protocols.
                     http2.SetMaxFrameSize(chunkSize);
                 }
             }
-            else if (e.NameEquals("AllowIdenticalRedirectURL"))
+            else if (e.Matches("AllowIdenticalRedirectURL"))
             {
-                if (e.IsGetRequest()) return allowIdenticalRedirectUrl.ToString();
-                else allowIdenticalRedirectUrl = e.AsBool();
+                if (e.IsQuery()) return allowIdenticalRedirectUrl.ToString();
+                else allowIdenticalRedirectUrl = e.GetBool();
             }
-            else if (e.NameEquals("ProxyAuthenticateAfterHeader"))
+            else if (e.Matches("ProxyAuthenticateAfterHeader"))
             {
-                if (e.IsGetRequest()) return (!proxyPreAuthenticate).ToString();
-                else proxyPreAuthenticate = !e.AsBool();
+                if (e.IsQuery()) return (!proxyPreAuthenticate).ToString();
+                else proxyPreAuthenticate = !e.GetBool();
             }
-            else if (e.NameEquals("SpnegoSecurityData"))
+            else if (e.Matches("SpnegoSecurityData"))
             {
                 // Only setting the option to "kerberos" runs the Kerberos exchange. Reading it, or
                 // setting any other value, runs NTLM.
-                if (!e.IsGetRequest() && CodecUtilities.EqualsIgnoreCase(e.RawValue(), "kerberos"))
+                if (!e.IsQuery() && CodecUtilities.EqualsIgnoreCase(e.GetValue(), "kerberos"))
                 {
                     return GetKerberosSecurityData();
                 }
                 else
                     return GetNtlmSecurityData();
             }
-            else if (e.NameEquals("OtherHeaders"))
+            else if (e.Matches("OtherHeaders"))
             {
-                if (e.IsGetRequest()) return GetOtherHeaders() ?? "";
-                else SetOtherHeaders(e.RawValue());
+                if (e.IsQuery()) return GetOtherHeaders() ?? "";
+                else SetOtherHeaders(e.GetValue());
             }
-            else if (e.NameEquals("KerberosToken") && !e.IsGetRequest())
+            else if (e.Matches("KerberosToken") && !e.IsQuery())
             {
                 SetAuthScheme(AuthProprietary);
-                SetAuthorization("Negotiate " + e.ValueText());
+                SetAuthorization("Negotiate " + e.GetValue());
             }
-            else if (e.NameEquals("NegotiatedHTTPVersion") && e.IsGetRequest())
+            else if (e.Matches("NegotiatedHTTPVersion") && e.IsQuery())
             {
                 return negotiatedHttpVersion;
             }
-            else if (e.NameEquals("LogLevel"))
+            else if (e.Matches("LogLevel"))
             {
-                if (e.IsGetRequest()) return GetLogLevel() + "";
-                else SetLogLevel(e.AsInt());
+                if (e.IsQuery()) return GetLogLevel() + "";
+                else SetLogLevel(e.GetInt());
             }
-            else if (e.NameEquals("AllowNTLMFallback"))
+            else if (e.Matches("AllowNTLMFallback"))
             {
-                if (e.IsGetRequest()) return allowNtlmFallback.ToString();
-                else allowNtlmFallback = e.AsBool();
+                if (e.IsQuery()) return allowNtlmFallback.ToString();
+                else allowNtlmFallback = e.GetBool();
             }
-            else if (e.NameEquals("AllowHTTPFallback"))
+            else if (e.Matches("AllowHTTPFallback"))
             {
-                if (e.IsGetRequest()) return allowHttpFallback.ToString();
-                else allowHttpFallback = e.AsBool();
+                if (e.IsQuery()) return allowHttpFallback.ToString();
+                else allowHttpFallback = e.GetBool();
             }
-            else if (e.NameEquals("HTTP2HeadersWithoutIndexing"))
+            else if (e.Matches("HTTP2HeadersWithoutIndexing"))
             {
-                if (e.IsGetRequest()) return http2.GetConnectionHeader();
-                else http2.SetConnectionHeader(e.RawValue());
+                if (e.IsQuery()) return http2.GetConnectionHeader();
+                else http2.SetConnectionHeader(e.GetValue());
             }
-            else if (e.NameEquals("UseInternalKerberos"))
+            else if (e.Matches("UseInternalKerberos"))
             {
-                if (e.IsGetRequest()) return useInternalKerberos.ToString();
-                else useInternalKerberos = e.AsBool();
+                if (e.IsQuery()) return useInternalKerberos.ToString();
+                else useInternalKerberos = e.GetBool();
             }
-            else if (e.NameEquals("KerberosKeytabFile"))
+            else if (e.Matches("KerberosKeytabFile"))
             {
                 return kerberos.KerberosOption(e);
             }
-            else if (e.NameEquals("KerberosEncryptionTypes"))
+            else if (e.Matches("KerberosEncryptionTypes"))
             {
                 return kerberos.KerberosOption(e);
             }
-            else if (e.NameEquals("KerberosUseTCP"))
+            else if (e.Matches("KerberosUseTCP"))
             {
-                if (e.IsGetRequest()) return kerberos.GetUseTcp().ToString();
-                else kerberos.SetUseTcp(e.AsBool());
+                if (e.IsQuery()) return kerberos.GetUseTcp().ToString();
+                else kerberos.SetUseTcp(e.GetBool());
             }
-            else if (e.NameEquals("KerberosCredentialsCacheFile"))
+            else if (e.Matches("KerberosCredentialsCacheFile"))
             {
-                if (e.IsGetRequest()) return kerberos.GetCredentialsCacheFile();
-                else kerberos.SetCredentialsCacheFile(e.RawValue());
+                if (e.IsQuery()) return kerberos.GetCredentialsCacheFile();
+                else kerberos.SetCredentialsCacheFile(e.GetValue());
             }
-            else if (e.NameEquals("KerberosTGSKDCHost"))
+            else if (e.Matches("KerberosTGSKDCHost"))
             {
-                if (e.IsGetRequest()) return kerberos.GetTgsKdcHost();
-                else kerberos.SetTgsKdcHost(e.RawValue());
+                if (e.IsQuery()) return kerberos.GetTgsKdcHost();
+                else kerberos.SetTgsKdcHost(e.GetValue());
             }
-            else if (e.NameEquals("KerberosTGSKDCPort"))
+            else if (e.Matches("KerberosTGSKDCPort"))
             {
-                if (e.IsGetRequest()) return kerberos.GetTgsKdcPort() + "";
-                else kerberos.SetTgsKdcPort(e.AsInt());
+                if (e.IsQuery()) return kerberos.GetTgsKdcPort() + "";
+                else kerberos.SetTgsKdcPort(e.GetInt());
             }
-            else if (e.NameEquals("KerberosTGSRealm") || e.NameEquals("KerberosServiceRealm"))
+            else if (e.Matches("KerberosTGSRealm") || e.Matches("KerberosServiceRealm"))
             {
-                if (e.IsGetRequest()) return kerberos.GetTgsRealm();
-                else kerberos.SetTgsRealm(e.RawValue());
+                if (e.IsQuery()) return kerberos.GetTgsRealm();
+                else kerberos.SetTgsRealm(e.GetValue());
             }
-            else if (e.NameEquals("KerberosKDCPort"))
+            else if (e.Matches("KerberosKDCPort"))
             {
-                if (e.IsGetRequest()) return kerberos.GetKdcPort() + "";
-                else kerberos.SetKdcPort(e.AsInt());
+                if (e.IsQuery()) return kerberos.GetKdcPort() + "";
+                else kerberos.SetKdcPort(e.GetInt());
             }
-            else if (e.NameEquals("KerberosAutoRefreshToken"))
+            else if (e.Matches("KerberosAutoRefreshToken"))
             {
-                if (e.IsGetRequest()) return kerberos.GetAutoRefreshToken().ToString();
-                else kerberos.SetAutoRefreshToken(e.AsBool());
+                if (e.IsQuery()) return kerberos.GetAutoRefreshToken().ToString();
+                else kerberos.SetAutoRefreshToken(e.GetBool());
             }
-            else if (e.NameEquals("KerberosMaxAuthRetryCount"))
+            else if (e.Matches("KerberosMaxAuthRetryCount"))
             {
-                if (e.IsGetRequest()) return kerberos.GetMaxAuthRetryCount() + "";
-                else kerberos.SetMaxAuthRetryCount(e.AsInt());
+                if (e.IsQuery()) return kerberos.GetMaxAuthRetryCount() + "";
+                else kerberos.SetMaxAuthRetryCount(e.GetInt());
             }
-            else if (e.NameEquals("KerberosGSSChecksum"))
+            else if (e.Matches("KerberosGSSChecksum"))
             {
-                if (e.IsGetRequest()) return kerberos.Setting("GSSChecksum");
-                else kerberos.Setting("GSSChecksum=" + e.RawValue());
+                if (e.IsQuery()) return kerberos.Setting("GSSChecksum");
+                else kerberos.Setting("GSSChecksum=" + e.GetValue());
             }
-            else if (e.NameEquals("KerberosIncludePAC"))
+            else if (e.Matches("KerberosIncludePAC"))
             {
-                if (e.IsGetRequest()) return kerberos.Setting("IncludePAC");
+                if (e.IsQuery()) return kerberos.Setting("IncludePAC");
                 else
                 {
                     // Including the PAC needs the internal Kerberos client over TCP, so both are
                     // switched on.
                     useInternalKerberos = true;
                     kerberos.SetUseTcp(true);
-                    kerberos.Setting("IncludePAC=" + e.AsBool().ToString());
+                    kerberos.Setting("IncludePAC=" + e.GetBool().ToString());
                 }
             }
-            else if (e.NameEquals("KerberosIntermediateTGSCount"))
+            else if (e.Matches("KerberosIntermediateTGSCount"))
             {
-                if (e.IsGetRequest()) return kerberos.Setting("IntermediateTGSCount");
-                else kerberos.Setting("IntermediateTGSCount=" + e.AsInt());
+                if (e.IsQuery()) return kerberos.Setting("IntermediateTGSCount");
+                else kerberos.Setting("IntermediateTGSCount=" + e.GetInt());
             }
-            else if (e.NameEquals("KerberosIntermediateTGSKDCHosts"))
+            else if (e.Matches("KerberosIntermediateTGSKDCHosts"))
             {
-                if (e.IsGetRequest()) return kerberos.Setting("IntermediateTGSKDCHosts");
-                else kerberos.Setting("IntermediateTGSKDCHosts=" + e.RawValue());
+                if (e.IsQuery()) return kerberos.Setting("IntermediateTGSKDCHosts");
+                else kerberos.Setting("IntermediateTGSKDCHosts=" + e.GetValue());
             }
-            else if (e.NameEquals("KerberosIntermediateTGSKDCPorts"))
+            else if (e.Matches("KerberosIntermediateTGSKDCPorts"))
             {
-                if (e.IsGetRequest()) return kerberos.Setting("IntermediateTGSKDCPorts");
-                else kerberos.Setting("IntermediateTGSKDCPorts=" + e.AsInt());
+                if (e.IsQuery()) return kerberos.Setting("IntermediateTGSKDCPorts");
+                else kerberos.Setting("IntermediateTGSKDCPorts=" + e.GetInt());
             }
-            else if (e.NameEquals("KerberosIntermediateTGSRealms"))
+            else if (e.Matches("KerberosIntermediateTGSRealms"))
             {
-                if (e.IsGetRequest()) return kerberos.Setting("IntermediateTGSRealms");
-                else kerberos.Setting("IntermediateTGSRealms=" + e.RawValue());
+                if (e.IsQuery()) return kerberos.Setting("IntermediateTGSRealms");
+                else kerberos.Setting("IntermediateTGSRealms=" + e.GetValue());
             }
-            else if (e.NameEquals("RetryErrorCodes"))
+            else if (e.Matches("RetryErrorCodes"))
             {
-                if (e.IsGetRequest()) return retryErrorCodes;
-                else retryErrorCodes = e.ValueText();
+                if (e.IsQuery()) return retryErrorCodes;
+                else retryErrorCodes = e.GetValue();
             }
-            else if (e.NameEquals("UseIDNs"))
+            else if (e.Matches("UseIDNs"))
             {
-                if (e.IsGetRequest()) return useIdns.ToString();
-                else useIdns = e.AsBool();
+                if (e.IsQuery()) return useIdns.ToString();
+                else useIdns = e.GetBool();
             }
-            else if (e.NameEquals("PreserveConnection"))
+            else if (e.Matches("PreserveConnection"))
             {
-                if (e.IsGetRequest()) return preserveConnection.ToString();
-                else preserveConnection = e.AsBool();
+                if (e.IsQuery()) return preserveConnection.ToString();
+                else preserveConnection = e.GetBool();
             }
-            else if (e.NameEquals("FireTransferForProxyAuthErrors"))
+            else if (e.Matches("FireTransferForProxyAuthErrors"))
             {
-                if (e.IsGetRequest()) return fireTransferForProxyAuthErrors.ToString();
-                else fireTransferForProxyAuthErrors = e.AsBool();
+                if (e.IsQuery()) return fireTransferForProxyAuthErrors.ToString();
+                else fireTransferForProxyAuthErrors = e.GetBool();
             }
-            else if (e.NameEquals("AlwaysFireStartTransfer"))
+            else if (e.Matches("AlwaysFireStartTransfer"))
             {
-                if (e.IsGetRequest()) return alwaysFireStartTransfer.ToString();
-                else alwaysFireStartTransfer = e.AsBool();
+                if (e.IsQuery()) return alwaysFireStartTransfer.ToString();
+                else alwaysFireStartTransfer = e.GetBool();
             }
-            else if (e.NameEquals("UsePlatformDeflate"))
+            else if (e.Matches("UsePlatformDeflate"))
             {
-                if (e.IsGetRequest()) return contentDecoder.IsRawDeflate().ToString();
-                else contentDecoder.SetRawDeflate(e.AsBool());
+                if (e.IsQuery()) return contentDecoder.IsRawDeflate().ToString();
+                else contentDecoder.SetRawDeflate(e.GetBool());
             }
-            else if (e.NameEquals("CompressHTTPRequest"))
+            else if (e.Matches("CompressHTTPRequest"))
             {
-                if (e.IsGetRequest()) return contentDecoder.IsComplete().ToString();
-                else contentDecoder.SetComplete(e.AsBool());
+                if (e.IsQuery()) return contentDecoder.IsComplete().ToString();
+                else contentDecoder.SetComplete(e.GetBool());
             }
-            else if (e.NameEquals("CalculateAuthorization"))
+            else if (e.Matches("CalculateAuthorization"))
             {
-                if (e.IsGetRequest()) return calculateAuthorization.ToString();
-                else calculateAuthorization = e.AsBool();
+                if (e.IsQuery()) return calculateAuthorization.ToString();
+                else calculateAuthorization = e.GetBool();
             }
-            else if (e.NameEquals("InBufferSize"))
+            else if (e.Matches("InBufferSize"))
             {
                 // The receive buffer is resized here too, and the option is then also passed to
                 // the base class.
-                if (!e.IsGetRequest()) transferredData.Reserve(e.AsInt());
+                if (!e.IsQuery()) transferredData.Reserve(e.GetInt());
                 return base.ApplyOption(e);
             }
-            else if (e.NameEquals("HTTP2LocalWindowSize"))
+            else if (e.Matches("HTTP2LocalWindowSize"))
             {
-                if (e.IsGetRequest()) return http2.GetInitialWindowSize() + "";
-                else http2.SetInitialWindowSize(e.AsInt());
+                if (e.IsQuery()) return http2.GetInitialWindowSize() + "";
+                else http2.SetInitialWindowSize(e.GetInt());
             }
-            else if (e.NameEquals("ReuseDigest"))
+            else if (e.Matches("ReuseDigest"))
             {
-                if (e.IsGetRequest()) return reuseDigest.ToString();
-                else reuseDigest = e.AsBool();
+                if (e.IsQuery()) return reuseDigest.ToString();
+                else reuseDigest = e.GetBool();
             }
-            else if (e.NameEquals("HTTP2KeepaliveInterval"))
+            else if (e.Matches("HTTP2KeepaliveInterval"))
             {
-                if (e.IsGetRequest()) return http2.GetReadTimeout() + "";
-                else http2.SetReadTimeout(e.AsInt());
+                if (e.IsQuery()) return http2.GetReadTimeout() + "";
+                else http2.SetReadTimeout(e.GetInt());
             }
-            else if (e.NameEquals("FallBackToHttpProxy"))
+            else if (e.Matches("FallBackToHttpProxy"))
             {
-                if (e.IsGetRequest()) return fallBackToHttpProxy.ToString();
-                else fallBackToHttpProxy = e.AsBool();
+                if (e.IsQuery()) return fallBackToHttpProxy.ToString();
+                else fallBackToHttpProxy = e.GetBool();
             }
             else return base.ApplyOption(e);
             return "";

@@ -141,54 +141,54 @@ namespace Asn1Codec
 
 		protected internal override string HandleOption(PropertyRequest request)
 		{
-			if (request.NameEquals("UseICMPDLL"))
+			if (request.Matches("UseICMPDLL"))
 			{
-				if(request.IsGetRequest()) return IsIcmpDllEnabled().ToString() ?? "";
-				if (!EmptyBytes.IsWindows() && request.AsBool())
+				if(request.IsQuery()) return IsIcmpDllEnabled().ToString() ?? "";
+				if (!EmptyBytes.IsWindows() && request.GetBool())
 					throw new MailException(_ty, "UseICMPDLL is not supported on this operating system.");
 
-				SetIcmpDllEnabled(request.AsBool());
+				SetIcmpDllEnabled(request.GetBool());
 			}
-			else if (request.NameEquals("UseIPHLPDLL"))
+			else if (request.Matches("UseIPHLPDLL"))
 			{
-				if (request.IsGetRequest()) return IsIphlpDllEnabled().ToString() ?? "";
-				if (!EmptyBytes.IsWindows() && request.AsBool())
+				if (request.IsQuery()) return IsIphlpDllEnabled().ToString() ?? "";
+				if (!EmptyBytes.IsWindows() && request.GetBool())
 					throw new MailException(_ty, "UseIPHLPDLL is not supported on this operating system.");
 
-				SetIphlpDllEnabled(request.AsBool());
+				SetIphlpDllEnabled(request.GetBool());
 			}
-			else if (request.NameEquals("IcmpDllTimeout") || request.NameEquals("IphlpDllTimeout"))
+			else if (request.Matches("IcmpDllTimeout") || request.Matches("IphlpDllTimeout"))
 			{
-				if (request.IsGetRequest()) return (_bAA() + "") ?? "";
+				if (request.IsQuery()) return (_bAA() + "") ?? "";
 				if (!EmptyBytes.IsWindows())
 					throw new MailException(_ty, request._iz() + " is not supported on this operating system.");
 
-				_JOB(request.AsInt());
+				_JOB(request.GetInt());
 			}
-			else if (request.NameEquals("MaxMessageSize"))
+			else if (request.Matches("MaxMessageSize"))
 			{
-				if (request.IsGetRequest()) return GetMaxMessageSize() + "";
-				SetMaxMessageSize(request.AsInt());
+				if (request.IsQuery()) return GetMaxMessageSize() + "";
+				SetMaxMessageSize(request.GetInt());
 			}
-			else if (request.NameEquals("MulticastTTL"))
+			else if (request.Matches("MulticastTTL"))
 			{
-				if (request.IsGetRequest()) return GetMulticastTtl() + "";
-				SetMulticastTtl(request.AsInt());
+				if (request.IsQuery()) return GetMulticastTtl() + "";
+				SetMulticastTtl(request.GetInt());
 			}
-			else if (request.NameEquals("UseThreads"))
+			else if (request.Matches("UseThreads"))
 			{
-				if (request.IsGetRequest()) return useThreads.ToString() ?? "";
-				useThreads = request.AsBool();
+				if (request.IsQuery()) return useThreads.ToString() ?? "";
+				useThreads = request.GetBool();
 			}
-			else if (request.NameEquals("ReceiveAllMode"))
+			else if (request.Matches("ReceiveAllMode"))
 			{
-				if (request.IsGetRequest()) return GetReceiveAllMode() + "";
-				SetReceiveAllMode(request.AsInt());
+				if (request.IsQuery()) return GetReceiveAllMode() + "";
+				SetReceiveAllMode(request.GetInt());
 			}
-			else if (request.NameEquals("UseConnection"))
+			else if (request.Matches("UseConnection"))
 			{
-				if (request.IsGetRequest()) return _tic().ToString() ?? "";
-				_6EB(request.AsBool());
+				if (request.IsQuery()) return _tic().ToString() ?? "";
+				_6EB(request.GetBool());
 			}
 			else
 				return base.HandleOption(request);

@@ -315,263 +315,263 @@ namespace Asn1Codec {
 
 		protected internal override string ApplyOption(PropertyRequest e) {
 			// Set this property or call the appropriate method.
-			if (e.NameEquals("AlwaysReturnUIDs")) {
-				if (e.IsGetRequest()) {
+			if (e.Matches("AlwaysReturnUIDs")) {
+				if (e.IsQuery()) {
 					return (alwaysReturnUids).ToString() ?? "";
 				} else {
-					alwaysReturnUids = e.AsBool(); 
+					alwaysReturnUids = e.GetBool(); 
 				}
 			}
-			else if (e.NameEquals("PrivateSimpleSearch")) {
-				if (e.IsGetRequest()) {
+			else if (e.Matches("PrivateSimpleSearch")) {
+				if (e.IsQuery()) {
 					return SimpleSearch();
 				}
 			}
-			else if (e.NameEquals("FetchOption")) {
-				if (e.IsGetRequest()) {
+			else if (e.Matches("FetchOption")) {
+				if (e.IsQuery()) {
 					return fetchItems;
 				} else {
-					fetchItems = e.ValueText(); 
+					fetchItems = e.GetValue(); 
 				}
 			}
-			else if (e.NameEquals("EnableIMAPIDLE")) {
-				if (e.IsGetRequest()) {
+			else if (e.Matches("EnableIMAPIDLE")) {
+				if (e.IsQuery()) {
 					return (enableIdle).ToString() ?? "";
 				} else {
-					enableIdle = e.AsBool(); 
+					enableIdle = e.GetBool(); 
 				}
 			}
-			else if (e.NameEquals("MessagePartLimit")) {
-				if (e.IsGetRequest()) {
+			else if (e.Matches("MessagePartLimit")) {
+				if (e.IsQuery()) {
 					return (messagePartLimit).ToString() ?? "";
 				} else {
-					messagePartLimit = e.AsInt(); 
+					messagePartLimit = e.GetInt(); 
 				}
 			}
-			else if (e.NameEquals("MessageInfoLimit")) {
-				if (e.IsGetRequest()) {
+			else if (e.Matches("MessageInfoLimit")) {
+				if (e.IsQuery()) {
 					return (messageInfoLimit).ToString() ?? "";
 				} else {
-					messageInfoLimit = e.AsInt(); 
+					messageInfoLimit = e.GetInt(); 
 				}
 			}
-			else if (e.NameEquals("MailboxLimit")) {
-				if (e.IsGetRequest()) {
+			else if (e.Matches("MailboxLimit")) {
+				if (e.IsQuery()) {
 					return (mailboxLimit).ToString() ?? "";
 				} else {
-					mailboxLimit = e.AsInt(); 
+					mailboxLimit = e.GetInt(); 
 				}
 			}
-			else if (e.NameEquals("HeaderLimit")) {
-				if (e.IsGetRequest()) {
+			else if (e.Matches("HeaderLimit")) {
+				if (e.IsQuery()) {
 					return (headerLimit).ToString() ?? "";
 				} else {
-					headerLimit = e.AsInt(); 
+					headerLimit = e.GetInt(); 
 				}
 			}
-			else if (e.NameEquals("IgnoreEmptyHeaderFields")) {
-				if (e.IsGetRequest()) {
+			else if (e.Matches("IgnoreEmptyHeaderFields")) {
+				if (e.IsQuery()) {
 					return (ignoreEmptyHeaderFields).ToString() ?? "";
 				} else {
-					ignoreEmptyHeaderFields = e.AsBool(); 
+					ignoreEmptyHeaderFields = e.GetBool(); 
 				}
 			}
-			else if (e.NameEquals("AuthorizationIdentity")) {
-				if (e.IsGetRequest()) {
+			else if (e.Matches("AuthorizationIdentity")) {
+				if (e.IsQuery()) {
 					return authorizationId ?? "";
 				} else {
-					authorizationId = e.ValueText(); 
+					authorizationId = e.GetValue(); 
 				}
 			}
-			else if (e.NameEquals("AutoDecodeText")) {
-				if (e.IsGetRequest()) {
+			else if (e.Matches("AutoDecodeText")) {
+				if (e.IsQuery()) {
 					return (autoDecodeText).ToString() ?? "";
 				} else {
-					autoDecodeText = e.AsBool(); 
+					autoDecodeText = e.GetBool(); 
 				}
 			}
-			else if (e.NameEquals("AutoDecodeHeaders")) {
-				if (e.IsGetRequest()) {
+			else if (e.Matches("AutoDecodeHeaders")) {
+				if (e.IsQuery()) {
 					return (GetDecodeHeaders()).ToString() ?? "";
 				} else {
-					SetDecodeHeaders(e.AsBool()); 
+					SetDecodeHeaders(e.GetBool()); 
 				}
 			}
-			else if (e.NameEquals("FetchAfterSearch")) {
-				if (e.IsGetRequest()) {
+			else if (e.Matches("FetchAfterSearch")) {
+				if (e.IsQuery()) {
 					return (!skipFetchAfterSearch).ToString() ?? "";
 				} else {
-					skipFetchAfterSearch = !e.AsBool(); 
+					skipFetchAfterSearch = !e.GetBool(); 
 				}
 			}
-			else if (e.NameEquals("MessageSizeLong")) {
-				if (e.IsGetRequest()) {
+			else if (e.Matches("MessageSizeLong")) {
+				if (e.IsQuery()) {
 					return (messageSizeLong).ToString() ?? "";
 				} else {
-					messageSizeLong = e.AsLong(); 
+					messageSizeLong = e.GetLongValue(); 
 				}
 			}
-			else if (e.NameEquals("FetchMessageMIMEPartHeaders")) {
-				if (e.IsGetRequest()) {
+			else if (e.Matches("FetchMessageMIMEPartHeaders")) {
+				if (e.IsQuery()) {
 					return "";
 				}
 				else {
-					FetchMimePartHeaders(e.RawValue());
+					FetchMimePartHeaders(e.GetValue());
 					return mimePartHeaders;
 				}
 			}
-			else if (e.NameEquals("UTF7MailboxNames")) {
-				if (e.IsGetRequest()) {
+			else if (e.Matches("UTF7MailboxNames")) {
+				if (e.IsQuery()) {
 					return (utf7MailboxNames).ToString() ?? "";
 				} else {
-					utf7MailboxNames = e.AsBool(); 
+					utf7MailboxNames = e.GetBool(); 
 				}
 			}
-			else if (e.NameEquals("AppendToMailboxDateTime")) {
-				if (e.IsGetRequest()) {
+			else if (e.Matches("AppendToMailboxDateTime")) {
+				if (e.IsQuery()) {
 					return appendDateTime;
 				}
 				else {
-					appendDateTime = e.ValueText();
+					appendDateTime = e.GetValue();
 				}
 			}
-			else if (e.NameEquals("UseAttachmentNameParam")) {
-				if (e.IsGetRequest()) {
+			else if (e.Matches("UseAttachmentNameParam")) {
+				if (e.IsQuery()) {
 					return (useAttachmentNameParam).ToString() ?? "";
 				} else {
-					useAttachmentNameParam = e.AsBool(); 
+					useAttachmentNameParam = e.GetBool(); 
 				}
 			}
-			else if (e.NameEquals("AuthMechanism")) {
-				if (e.IsGetRequest()) {
+			else if (e.Matches("AuthMechanism")) {
+				if (e.IsQuery()) {
 					return (GetRetryCount()).ToString() ?? "";
 				} else {
-					SetRetryCount(e.AsInt()); 
+					SetRetryCount(e.GetInt()); 
 				}
 			}
-			else if (e.NameEquals("IncludeHeaders")) {
-				if (e.IsGetRequest()) {
+			else if (e.Matches("IncludeHeaders")) {
+				if (e.IsQuery()) {
 					return (includeHeaders).ToString() ?? "";
 				} else {
-					includeHeaders = e.AsBool(); 
+					includeHeaders = e.GetBool(); 
 				}
 			}
-			else if (e.NameEquals("FetchTextAndHeaders")) {
-				if (e.IsGetRequest()) {
+			else if (e.Matches("FetchTextAndHeaders")) {
+				if (e.IsQuery()) {
 					return (fetchTextAndHeaders).ToString() ?? "";
 				} else {
-					fetchTextAndHeaders = e.AsBool(); 
+					fetchTextAndHeaders = e.GetBool(); 
 				}
 			}
-			else if (e.NameEquals("SendIDCommand")) {
-				if (e.IsGetRequest()) {
+			else if (e.Matches("SendIDCommand")) {
+				if (e.IsQuery()) {
 					return (sendIdCommand).ToString() ?? "";
 				} else {
-					sendIdCommand = e.AsBool(); 
+					sendIdCommand = e.GetBool(); 
 				}
 			}
-			else if (e.NameEquals("CharsetAlias")) {
-				if (e.IsGetRequest()) {
+			else if (e.Matches("CharsetAlias")) {
+				if (e.IsQuery()) {
 					return GetCharsetAliases();
 				} else {
-					SetCharsetAliases(e.ValueText()); 
+					SetCharsetAliases(e.GetValue()); 
 				}
 			}
-			else if (e.NameEquals("FetchMessageInfoResp")) {
-				if (e.IsGetRequest()) {
+			else if (e.Matches("FetchMessageInfoResp")) {
+				if (e.IsQuery()) {
 					return GetLastFetchResponse();
 				} else {
-					ParseFetchInfoResponse(e.ValueText()); 
+					ParseFetchInfoResponse(e.GetValue()); 
 				}
 			}
-			else if (e.NameEquals("MessageHeadersStringFolded")) {
-				if (e.IsGetRequest()) {
+			else if (e.Matches("MessageHeadersStringFolded")) {
+				if (e.IsQuery()) {
 					return headersFolded ? "True" : "False";
 				} else {
-					headersFolded = e.AsBool(); 
+					headersFolded = e.GetBool(); 
 				}
 			}
-			else if (e.NameEquals("IsIDLING") && e.IsGetRequest()) {
+			else if (e.Matches("IsIDLING") && e.IsQuery()) {
 				if (IsConnected2() && (currentAction == ActionIdle || currentAction == StateIdling)) {
 					return "True";
 				}
 				return "False";
 			}
-			else if (e.NameEquals("Profile")) {
-				if (e.IsGetRequest()) {
+			else if (e.Matches("Profile")) {
+				if (e.IsQuery()) {
 					return profile;
 				} else {
-					SetProfile(e.RawValue()); 
+					SetProfile(e.GetValue()); 
 				}
 			}
-			else if (e.NameEquals("GmailMessageLabels")) {
-				if (e.IsGetRequest()) {
+			else if (e.Matches("GmailMessageLabels")) {
+				if (e.IsQuery()) {
 					return gmailMessageLabels;
 				} else {
-					gmailMessageLabels = e.RawValue(); 
+					gmailMessageLabels = e.GetValue(); 
 				}
 			}
-			else if (e.NameEquals("GmailMessageId")) {
-				if (e.IsGetRequest()) {
+			else if (e.Matches("GmailMessageId")) {
+				if (e.IsQuery()) {
 					return gmailMessageId;
 				} else {
-					gmailMessageId = e.RawValue(); 
+					gmailMessageId = e.GetValue(); 
 				}
 			}
-			else if (e.NameEquals("GmailMessageThreadId")) {
-				if (e.IsGetRequest()) {
+			else if (e.Matches("GmailMessageThreadId")) {
+				if (e.IsQuery()) {
 					return gmailMessageThreadId;
 				} else {
-					gmailMessageThreadId = e.RawValue(); 
+					gmailMessageThreadId = e.GetValue(); 
 				}
 			}
-			else if (e.NameEquals("GmailSearchCriteriaString")) {
-				if (e.IsGetRequest()) {
+			else if (e.Matches("GmailSearchCriteriaString")) {
+				if (e.IsQuery()) {
 					return gmailSearchRaw;
 				} else {
-					gmailSearchRaw = e.RawValue(); 
+					gmailSearchRaw = e.GetValue(); 
 				}
 			}
-			else if (e.NameEquals("GmailSearchCriteriaId")) {
-				if (e.IsGetRequest()) {
+			else if (e.Matches("GmailSearchCriteriaId")) {
+				if (e.IsQuery()) {
 					return gmailSearchMsgId;
 				} else {
-					gmailSearchMsgId = e.RawValue(); 
+					gmailSearchMsgId = e.GetValue(); 
 				}
 			}
-			else if (e.NameEquals("GmailSearchCriteriaThreadId")) {
-				if (e.IsGetRequest()) {
+			else if (e.Matches("GmailSearchCriteriaThreadId")) {
+				if (e.IsQuery()) {
 					return gmailSearchThreadId;
 				}
 				else {
-					gmailSearchThreadId = e.RawValue();
+					gmailSearchThreadId = e.GetValue();
 				}
 			}
-			else if (e.NameEquals("GmailSearchCriteriaLabels")) {
-				if (e.IsGetRequest()) {
+			else if (e.Matches("GmailSearchCriteriaLabels")) {
+				if (e.IsQuery()) {
 					return gmailSearchLabels;
 				}
 				else {
-					gmailSearchLabels = e.RawValue();
+					gmailSearchLabels = e.GetValue();
 				}
 			}
-			else if (e.NameEquals("GmailResetMessageLabels") && e.IsGetRequest()) {
+			else if (e.Matches("GmailResetMessageLabels") && e.IsQuery()) {
 				ResetGmailLabels();
 			}
-			else if (e.NameEquals("GmailAddMessageLabels") && !e.IsGetRequest()) {
-				AddGmailLabels(e.RawValue());
+			else if (e.Matches("GmailAddMessageLabels") && !e.IsQuery()) {
+				AddGmailLabels(e.GetValue());
 			}
-			else if (e.NameEquals("GmailUnsetMessageLabels") && e.IsGetRequest()) {
+			else if (e.Matches("GmailUnsetMessageLabels") && e.IsQuery()) {
 				RemoveGmailLabels();
 			}
-			else if (e.NameEquals("GmailId") && e.IsGetRequest()) {
-				return ((EntryRecord2)messageInfos.GetItem(e.IndexValue())).GetComment();
+			else if (e.Matches("GmailId") && e.IsQuery()) {
+				return ((EntryRecord2)messageInfos.GetItem(e.GetIndex())).GetComment();
 			}
-			else if (e.NameEquals("GmailLabels") && e.IsGetRequest()) {
-				return ((EntryRecord2)messageInfos.GetItem(e.IndexValue())).GetExtra();
+			else if (e.Matches("GmailLabels") && e.IsQuery()) {
+				return ((EntryRecord2)messageInfos.GetItem(e.GetIndex())).GetExtra();
 			}
-			else if (e.NameEquals("GmailThreadId") && e.IsGetRequest()) {
-				return ((EntryRecord2)messageInfos.GetItem(e.IndexValue())).GetTag();
+			else if (e.Matches("GmailThreadId") && e.IsQuery()) {
+				return ((EntryRecord2)messageInfos.GetItem(e.GetIndex())).GetTag();
 			}
 			else {
 				return base.ApplyOption(e);

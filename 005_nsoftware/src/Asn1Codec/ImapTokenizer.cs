@@ -530,43 +530,43 @@ namespace Asn1Codec
 		{
 			if (request.Matches("MaxConnections"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return string.Concat((this.GetMaxConnections())) ?? "";
 				}
 				else
 				{
-					this.SetMaxConnections(request.GetIntValue());
+					this.SetMaxConnections(request.GetInt());
 				}
 
 			}
 			else if (request.Matches("MaxLineLength") || request.Matches("DefaultMaxLineLength"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return string.Concat((this.GetMaxLineLength2())) ?? "";
 				}
 				else
 				{
-					this.SetMaxLineLength2(request.GetIntValue());
+					this.SetMaxLineLength2(request.GetInt());
 				}
 
 			}
 			else if (request.Matches("PreferredDHGroupBits"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return string.Concat((this.preferredDhGroupBits)) ?? "";
 				}
 				else
 				{
-					this.preferredDhGroupBits = request.GetIntValue();
+					this.preferredDhGroupBits = request.GetInt();
 				}
 
 			}
 			else if (request.Matches("SSLProvider"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return this.GetUserName() ?? "";
 				}
@@ -578,25 +578,25 @@ namespace Asn1Codec
 			}
 			else if (request.Matches("SSLCipherStrength"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return string.Concat((this.GetPort())) ?? "";
 				}
 				else
 				{
-					this.SetPort(request.GetIntValue());
+					this.SetPort(request.GetInt());
 				}
 
 			}
 			else if (request.Matches("SSLEnabledProtocols"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return string.Concat((this.GetTimeout())) ?? "";
 				}
 				else
 				{
-					this.SetTimeout(request.GetIntValue());
+					this.SetTimeout(request.GetInt());
 				}
 
 			}
@@ -607,7 +607,7 @@ namespace Asn1Codec
 				if (!CodecUtilities.IsNullOrEmpty(request.GetConnectionId()))
 				{
 					ClientConnection connection = (ClientConnection) this.GetConnection(request.GetConnectionId());
-					if (request.IsGet())
+					if (request.IsQuery())
 					{
 						return connection.GetRemoteUser();
 					}
@@ -619,78 +619,78 @@ namespace Asn1Codec
 				}
 				else
 				{
-					if (request.IsGet())
+					if (request.IsQuery())
 					{
 						return this.GetSslEnabledCipherSuites();
 					}
 					else
 					{
-						this.SetSslEnabledCipherSuites(request.GetRawValue());
+						this.SetSslEnabledCipherSuites(request.GetValue());
 					}
 				}
 
 			}
 			else if (request.Matches("SSLSecurityFlags"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return string.Concat((this.GetBufferSize())) ?? "";
 				}
 				else
 				{
-					this.SetBufferSize(request.GetIntValue());
+					this.SetBufferSize(request.GetInt());
 				}
 
 			}
 			else if (request.Matches("SSLClientMode"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return (this.IsConnected().ToString()) ?? "";
 				}
 				else
 				{
-					this.SetSslClientMode(request.GetBoolValue());
+					this.SetSslClientMode(request.GetBool());
 				}
 
 			}
 			else if (request.Matches("KeepAlive"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return (this.GetTcpKeepAlive().ToString()) ?? "";
 				}
 				else
 				{
-					this.SetTcpKeepAlive(request.GetBoolValue());
+					this.SetTcpKeepAlive(request.GetBool());
 				}
 			}
 			else if (request.Matches("Linger"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return (this.GetLinger().ToString()) ?? "";
 				}
 				else
 				{
-					this.SetLinger(request.GetBoolValue());
+					this.SetLinger(request.GetBool());
 				}
 
 			}
 			else if (request.Matches("DefaultConnectionTimeout"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return string.Concat((this.GetDefaultConnectionTimeout())) ?? "";
 				}
 				else
 				{
-					this.SetDefaultConnectionTimeout(request.GetIntValue());
+					this.SetDefaultConnectionTimeout(request.GetInt());
 				}
 			}
 			else if (request.Matches("AllowedClients"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return this.GetAllowedClients();
 				}
@@ -701,13 +701,13 @@ namespace Asn1Codec
 			}
 			else if (request.Matches("DefaultIdleTimeout"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return string.Concat((this.GetDefaultIdleTimeout())) ?? "";
 				}
 				else
 				{
-					this.SetDefaultIdleTimeout(request.GetIntValue());
+					this.SetDefaultIdleTimeout(request.GetInt());
 				}
 			}
 			else if (request.Matches("IdleTimeout"))
@@ -715,13 +715,13 @@ namespace Asn1Codec
 				if (!CodecUtilities.IsNullOrEmpty(request.GetConnectionId()))
 				{
 					TcpClientControl connection = this.GetConnection(request.GetConnectionId());
-					if (request.IsGet())
+					if (request.IsQuery())
 					{
 						return string.Concat((connection.GetInterval())) ?? "";
 					}
 					else
 					{
-						connection.SetInterval(request.GetIntValue());
+						connection.SetInterval(request.GetInt());
 					}
 
 				}
@@ -729,7 +729,7 @@ namespace Asn1Codec
 			}
 			else if (request.Matches("SSLNegotiatedVersion") || request.Matches("SSLNegotiatedCipher") || request.Matches("SSLNegotiatedCipherSuite") || request.Matches("SSLNegotiatedKeySize") || request.Matches("SSLNegotiatedKeyExchange") || request.Matches("SSLNegotiatedKeyExchangeSize"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					if (!CodecUtilities.IsNullOrEmpty(request.GetConnectionId()))
 					{

@@ -168,13 +168,13 @@ using Support;
 				Reset();
 		}
 		protected internal override string ApplyOption(PropertyRequest request) {
-			if (request.IsNamed("CacheContent")) {
-				if (request.IsGet()) {
+			if (request.Matches("CacheContent")) {
+				if (request.IsQuery()) {
 					return (GetRetainBuffer()).ToString();
 				}
 			// Only a set falls through to the empty return. A get returns the flag text, and
 			// unknown names go to the base class.
-			SetRetainBuffer(request.GetBoolValue());
+			SetRetainBuffer(request.GetBool());
 			}
 			else {
 				return base.ApplyOption(request);

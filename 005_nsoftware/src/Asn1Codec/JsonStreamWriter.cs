@@ -440,12 +440,12 @@ namespace Asn1Codec {
 				if (e.IsQuery()) {
 					return parser.GetRecordStartDelimiter();
 				}
-				parser.SetRecordStartDelimiter(e.GetString());
+				parser.SetRecordStartDelimiter(e.GetValue());
 			} else if (e.Matches("RecordEndDelimiter")) {
 				if (e.IsQuery()) {
 					return parser.GetRecordEndDelimiter();
 				}
-				parser.SetRecordEndDelimiter(e.GetString());
+				parser.SetRecordEndDelimiter(e.GetValue());
 			} else if (e.Matches("InputFormat")) {
 				if (e.IsQuery()) {
 					return parser.GetInputFormat().ToString() ?? "";

@@ -564,18 +564,18 @@ namespace Asn1Codec
         }
         protected internal override string ApplyOption(PropertyRequest request)
         {
-            if (request.IsNamed("IgnoreUnidentifiedPackets"))
+            if (request.Matches("IgnoreUnidentifiedPackets"))
             {
                 if (!request.IsQuery())
                 {
-                    ignoreUnidentifiedPackets = request.GetBoolValue();
+                    ignoreUnidentifiedPackets = request.GetBool();
                 }
                 else
                 {
                     return ignoreUnidentifiedPackets.ToString() ?? "";
                 }
             }
-            else if (request.IsNamed("RequestControls"))
+            else if (request.Matches("RequestControls"))
             {
                 if (!request.IsQuery())
                 {
@@ -586,7 +586,7 @@ namespace Asn1Codec
                     return BuildControlsString(requestControlOids, requestControlValues);
                 }
             }
-            else if (request.IsNamed("ResponseControls"))
+            else if (request.Matches("ResponseControls"))
             {
                 if (!request.IsQuery())
                 {
@@ -597,69 +597,69 @@ namespace Asn1Codec
                     return BuildControlsString(responseControlOids, responseControlValues);
                 }
             }
-            else if (request.IsNamed("MaxAttributes"))
+            else if (request.Matches("MaxAttributes"))
             {
                 if (!request.IsQuery())
                 {
-                    maxAttributes = request.GetIntValue();
+                    maxAttributes = request.GetInt();
                 }
                 else
                 {
                     return maxAttributes.ToString() ?? "";
                 }
             }
-            else if (request.IsNamed("AuthMechanism") || request.IsNamed("AuthScheme"))
+            else if (request.Matches("AuthMechanism") || request.Matches("AuthScheme"))
             {
                 if (!request.IsQuery())
                 {
-                    SetRetryCount(request.GetIntValue());
+                    SetRetryCount(request.GetInt());
                 }
                 else
                 {
                     return GetRetryCount().ToString() ?? "";
                 }
             }
-            else if (request.IsNamed("FriendlyGUID"))
+            else if (request.Matches("FriendlyGUID"))
             {
                 if (request.IsQuery())
                 {
                     return GetFriendlyGuid().ToString() ?? "";
                 }
-                SetFriendlyGuid(request.GetBoolValue());
+                SetFriendlyGuid(request.GetBool());
             }
-            else if (request.IsNamed("FriendlySID"))
+            else if (request.Matches("FriendlySID"))
             {
                 if (request.IsQuery())
                 {
                     return GetFriendlySid().ToString() ?? "";
                 }
-                SetFriendlySid(request.GetBoolValue());
+                SetFriendlySid(request.GetBool());
             }
-            else if (request.IsNamed("ListGroupsFilter"))
+            else if (request.Matches("ListGroupsFilter"))
             {
                 if (request.IsQuery())
                 {
                     return listGroupsFilter;
                 }
-                listGroupsFilter = request.GetTextValue();
+                listGroupsFilter = request.GetValue();
             }
-            else if (request.IsNamed("ListGroupMembersFilter"))
+            else if (request.Matches("ListGroupMembersFilter"))
             {
                 if (request.IsQuery())
                 {
                     return listGroupMembersFilter;
                 }
-                listGroupMembersFilter = request.GetTextValue();
+                listGroupMembersFilter = request.GetValue();
             }
-            else if (request.IsNamed("ListComputersFilter"))
+            else if (request.Matches("ListComputersFilter"))
             {
                 if (request.IsQuery())
                 {
                     return listComputersFilter;
                 }
-                listComputersFilter = request.GetTextValue();
+                listComputersFilter = request.GetValue();
             }
-            else if (request.IsNamed("UsersDN"))
+            else if (request.Matches("UsersDN"))
             {
                 if (request.IsQuery())
                 {
@@ -667,7 +667,7 @@ namespace Asn1Codec
                 }
                 usersDn = request.GetValue();
             }
-            else if (request.IsNamed("ComputersDN"))
+            else if (request.Matches("ComputersDN"))
             {
                 if (request.IsQuery())
                 {
@@ -675,17 +675,17 @@ namespace Asn1Codec
                 }
                 computersDn = request.GetValue();
             }
-            else if (EmptyBytes.IsWindows() && request.IsNamed("DomainController") && request.IsQuery())
+            else if (EmptyBytes.IsWindows() && request.Matches("DomainController") && request.IsQuery())
             {
                 return DomainLocator.FindDomainController(null);
             }
-            else if (EmptyBytes.IsWindows() && request.IsNamed("UseDefaultDC"))
+            else if (EmptyBytes.IsWindows() && request.Matches("UseDefaultDC"))
             {
                 if (request.IsQuery())
                 {
                     return useDefaultDc.ToString() ?? "";
                 }
-                useDefaultDc = request.GetBoolValue();
+                useDefaultDc = request.GetBool();
             }
             else
             {

@@ -299,93 +299,93 @@ namespace Asn1Codec
 		}
 		protected internal override string Config(PropertyRequest request)
 		{
-			if (request.Is("IgnoreBadAttributePrefixes"))
+			if (request.Matches("IgnoreBadAttributePrefixes"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return Convert.ToString(this.GetIgnoreBadAttributePrefixes());
 				}
 				this.SetIgnoreBadAttributePrefixes(request.GetBool());
 			}
-			else if (request.Is("IgnoreBadElementPrefixes"))
+			else if (request.Matches("IgnoreBadElementPrefixes"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return Convert.ToString(this.GetIgnoreBadElementPrefixes());
 				}
 				this.SetIgnoreBadElementPrefixes(request.GetBool());
 			}
-			else if (request.Is("CacheContent"))
+			else if (request.Matches("CacheContent"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return Convert.ToString(this.GetCacheContent());
 				}
 				this.SetCacheContent(request.GetBool());
 			}
-			else if (request.Is("DisableEvalEntityEvent"))
+			else if (request.Matches("DisableEvalEntityEvent"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return Convert.ToString(this.GetDisableEntityEvents());
 				}
 				this.SetDisableEntityEvents(request.GetBool());
 			}
-			else if (request.Is("HTMLComments"))
+			else if (request.Matches("HTMLComments"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return Convert.ToString(this.htmlComments);
 				}
 				this.htmlComments = request.GetBool();
 			}
-			else if (request.Is("ResolveXPathOnSet"))
+			else if (request.Matches("ResolveXPathOnSet"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return Convert.ToString(this.resolveXPathOnSet);
 				}
 				this.resolveXPathOnSet = request.GetBool();
 			}
-			else if (request.Is("CustomNamespace"))
+			else if (request.Matches("CustomNamespace"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return "";
 				}
-				this.AddCustomNamespace(request.GetString());
+				this.AddCustomNamespace(request.GetValue());
 			}
-			else if (request.Is("PreserveWhitespace"))
+			else if (request.Matches("PreserveWhitespace"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return Convert.ToString(this.preserveWhitespace);
 				}
 				this.preserveWhitespace = request.GetBool();
 			}
-			else if (request.Is("ErrorOnEmptyAttr"))
+			else if (request.Matches("ErrorOnEmptyAttr"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return Convert.ToString(this.errorOnEmptyAttr);
 				}
 				this.errorOnEmptyAttr = request.GetBool();
 			}
-			else if (request.Is("HasXPath") && !request.IsGet())
+			else if (request.Matches("HasXPath") && !request.IsQuery())
 			{
-				return Convert.ToString(this.XPathExists(request.GetString()));
+				return Convert.ToString(this.XPathExists(request.GetValue()));
 			}
-			else if (request.Is("CheckPendingException"))
+			else if (request.Matches("CheckPendingException"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return Convert.ToString(this.checkPendingException);
 				}
 				this.checkPendingException = request.GetBool();
 			}
-			else if (request.Is("AllowLeadingDigit"))
+			else if (request.Matches("AllowLeadingDigit"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return Convert.ToString(this.GetAllowLeadingDigit());
 				}
@@ -393,17 +393,17 @@ namespace Asn1Codec
 			}
 			else
 			{
-				if (request.Is("XContents") && request.IsGet())
+				if (request.Matches("XContents") && request.IsQuery())
 				{
 					return this.GetInnerXml();
 				}
-				if (request.Is("RawText") && request.IsGet())
+				if (request.Matches("RawText") && request.IsQuery())
 				{
 					return this.GetRawText();
 				}
-				if (request.Is("StringProcessingOptions"))
+				if (request.Matches("StringProcessingOptions"))
 				{
-					if (request.IsGet())
+					if (request.IsQuery())
 					{
 						return Convert.ToString(this.GetStringProcessingOptions());
 					}
@@ -411,7 +411,7 @@ namespace Asn1Codec
 				}
 				else
 				{
-					if (request.Is("CurrentElementOffset") && request.IsGet())
+					if (request.Matches("CurrentElementOffset") && request.IsQuery())
 					{
 						if (!this.cacheContent)
 						{
@@ -421,17 +421,17 @@ namespace Asn1Codec
 						}
 						return Convert.ToString(this.elementOffset);
 					}
-					else if (request.Is("ValidateLessThanSign"))
+					else if (request.Matches("ValidateLessThanSign"))
 					{
-						if (request.IsGet())
+						if (request.IsQuery())
 						{
 							return Convert.ToString(this.validateLessThanSign);
 						}
 						this.validateLessThanSign = request.GetBool();
 					}
-					else if (request.Is("AllowReservedCharacters"))
+					else if (request.Matches("AllowReservedCharacters"))
 					{
-						if (request.IsGet())
+						if (request.IsQuery())
 						{
 							if (!this.allowReservedChars)
 							{
@@ -444,9 +444,9 @@ namespace Asn1Codec
 							this.allowReservedChars = request.GetBool();
 						}
 					}
-					else if (request.Is("TreatEntityAsText"))
+					else if (request.Matches("TreatEntityAsText"))
 					{
-						if (request.IsGet())
+						if (request.IsQuery())
 						{
 							return Convert.ToString(this.GetTreatEntityAsText());
 						}

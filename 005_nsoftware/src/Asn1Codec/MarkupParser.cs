@@ -37,26 +37,26 @@ namespace Asn1Codec {
 		base.HandleInterruptRequest(value); }
 
 	protected internal override string ApplyOption(PropertyRequest request) {
-		if (request.NameEquals("From")) {
-			if (request.IsGetRequest()) { return GetFromHeader() != null ? GetFromHeader() : ""; }
-			SetFromHeader(request.RawValue());
+		if (request.Matches("From")) {
+			if (request.IsQuery()) { return GetFromHeader() != null ? GetFromHeader() : ""; }
+			SetFromHeader(request.GetValue());
 		} else 
-		if (request.NameEquals("CacheContent")) {
-			if (request.IsGetRequest()) { return xmlParser._lVC().ToString() != null ? xmlParser._lVC().ToString() : ""; }
-			xmlParser._hHc(request.AsBool());
+		if (request.Matches("CacheContent")) {
+			if (request.IsQuery()) { return xmlParser._lVC().ToString() != null ? xmlParser._lVC().ToString() : ""; }
+			xmlParser._hHc(request.GetBool());
 		} else 
-		if (request.NameEquals("ParseJSON")) {		
+		if (request.Matches("ParseJSON")) {		
 			// Setting ParseJSON reparses the current body as JSON; reading it returns an empty
 			// string.
-			if (!request.IsGetRequest()) { ParseJson(); }
+			if (!request.IsQuery()) { ParseJson(); }
 		} else 
-		if (request.NameEquals("AttachedFile")) {
-			if (request.IsGetRequest()) { return GetFileName(); }
-			SetFileName(request.ValueText());
+		if (request.Matches("AttachedFile")) {
+			if (request.IsQuery()) { return GetFileName(); }
+			SetFileName(request.GetValue());
 		} else 
-		if (request.NameEquals("StringProcessingOptions")) {
-			if (request.IsGetRequest()) { return (GetStringProcessingOptions() + "") != null ? (GetStringProcessingOptions() + "") : ""; }
-			SetStringProcessingOptions(request.AsInt());
+		if (request.Matches("StringProcessingOptions")) {
+			if (request.IsQuery()) { return (GetStringProcessingOptions() + "") != null ? (GetStringProcessingOptions() + "") : ""; }
+			SetStringProcessingOptions(request.GetInt());
 		} else {
 			return base.ApplyOption(request); }
 		return "";

@@ -158,85 +158,85 @@ namespace Asn1Codec
 
         protected internal override string ApplyOption(PropertyRequest request)
         {
-            if (request.NameEquals("TempFilePath"))
+            if (request.Matches("TempFilePath"))
             {
-                if (request.IsGetRequest()) return GetTempFilePath();
-                else SetTempFilePath(request.ValueText());
+                if (request.IsQuery()) return GetTempFilePath();
+                else SetTempFilePath(request.GetValue());
             }
-            else if (request.NameEquals("MaxParts"))
+            else if (request.Matches("MaxParts"))
             {
-                if (request.IsGetRequest()) return GetMaxParts() + "";
-                else SetMaxParts(request.AsInt());
+                if (request.IsQuery()) return GetMaxParts() + "";
+                else SetMaxParts(request.GetInt());
             }
-            else if (request.NameEquals("IncludeHeaders"))
+            else if (request.Matches("IncludeHeaders"))
             {
-                if (request.IsGetRequest()) return includeHeaders + "";
-                else includeHeaders = request.AsBool();
+                if (request.IsQuery()) return includeHeaders + "";
+                else includeHeaders = request.GetBool();
             }
-            else if (request.NameEquals("RequireVersionHeader"))
+            else if (request.Matches("RequireVersionHeader"))
             {
-                if (request.IsGetRequest()) return requireVersionHeader + "";
-                else requireVersionHeader = request.AsBool();
+                if (request.IsQuery()) return requireVersionHeader + "";
+                else requireVersionHeader = request.GetBool();
             }
-            else if (request.NameEquals("DontFoldHeaders"))
+            else if (request.Matches("DontFoldHeaders"))
             {
-                if (request.IsGetRequest()) return IsDontFoldHeaders() + "";
-                else SetDontFoldHeaders(request.AsBool());
+                if (request.IsQuery()) return IsDontFoldHeaders() + "";
+                else SetDontFoldHeaders(request.GetBool());
             }
-            else if (request.NameEquals("FoldHeaders"))
+            else if (request.Matches("FoldHeaders"))
             {
-                if (request.IsGetRequest()) return !IsDontFoldHeaders() + "";
-                else SetDontFoldHeaders(!request.AsBool());
+                if (request.IsQuery()) return !IsDontFoldHeaders() + "";
+                else SetDontFoldHeaders(!request.GetBool());
             }
-            else if (request.NameEquals("DontQuoteBoundary"))
+            else if (request.Matches("DontQuoteBoundary"))
             {
-                if (request.IsGetRequest()) return IsDontQuoteBoundary() + "";
-                else SetDontQuoteBoundary(request.AsBool());
+                if (request.IsQuery()) return IsDontQuoteBoundary() + "";
+                else SetDontQuoteBoundary(request.GetBool());
             }
-            else if (request.NameEquals("AllowBlankLineBeforeHeaders"))
+            else if (request.Matches("AllowBlankLineBeforeHeaders"))
             {
-                if (request.IsGetRequest()) return IsAllowBlankLineBeforeHeaders() + "";
-                else SetAllowBlankLineBeforeHeaders(request.AsBool());
+                if (request.IsQuery()) return IsAllowBlankLineBeforeHeaders() + "";
+                else SetAllowBlankLineBeforeHeaders(request.GetBool());
             }
-            else if (request.NameEquals("IgnoreInvalidQPEncoding"))
+            else if (request.Matches("IgnoreInvalidQPEncoding"))
             {
-                if (request.IsGetRequest()) return ignoreInvalidQPEncoding + "";
-                else ignoreInvalidQPEncoding = request.AsBool();
+                if (request.IsQuery()) return ignoreInvalidQPEncoding + "";
+                else ignoreInvalidQPEncoding = request.GetBool();
             }
-            else if (request.NameEquals("AutoJapaneseCharset"))
+            else if (request.Matches("AutoJapaneseCharset"))
             {
-                if (request.IsGetRequest()) return IsAutoJapaneseCharset() + "";
-                else SetAutoJapaneseCharset(request.AsBool());
+                if (request.IsQuery()) return IsAutoJapaneseCharset() + "";
+                else SetAutoJapaneseCharset(request.GetBool());
             }
-            else if (request.NameEquals("AllowMissingBoundary"))
+            else if (request.Matches("AllowMissingBoundary"))
             {
-                if (request.IsGetRequest()) return IsAllowMissingBoundary() + "";
-                else SetAllowMissingBoundary(request.AsBool());
+                if (request.IsQuery()) return IsAllowMissingBoundary() + "";
+                else SetAllowMissingBoundary(request.GetBool());
             }
-            else if (request.NameEquals("SanitizeFilename"))
+            else if (request.Matches("SanitizeFilename"))
             {
-                if (request.IsGetRequest()) return IsSanitizeFilename() + "";
-                else SetSanitizeFilename(request.AsBool());
+                if (request.IsQuery()) return IsSanitizeFilename() + "";
+                else SetSanitizeFilename(request.GetBool());
             }
-            else if (request.NameEquals("AlternateCharsetNames"))
+            else if (request.Matches("AlternateCharsetNames"))
             {
-                if (request.IsGetRequest()) return alternateCharsetNames;
-                else alternateCharsetNames = request.RawValue();
+                if (request.IsQuery()) return alternateCharsetNames;
+                else alternateCharsetNames = request.GetValue();
             }
-            else if (request.NameEquals("BodyOffset") && request.IsGetRequest())
+            else if (request.Matches("BodyOffset") && request.IsQuery())
             {
                 if (rootPart == null) return "";
                 else return rootPart.bodyStart + "";
             }
-            else if (request.NameEquals("PartsOffset") && request.IsGetRequest())
+            else if (request.Matches("PartsOffset") && request.IsQuery())
             {
-                MimePart part = GetPart(request.IndexValue());
+                MimePart part = GetPart(request.GetIndex());
                 if (part == null) return "";
                 else return part.expectedSize + "";
             }
-            else if (request.NameEquals("PartsLength") && request.IsGetRequest())
+            else if (request.Matches("PartsLength") && request.IsQuery())
             {
-                MimePart part = GetPart(request.IndexValue());
+                MimePart part = GetPart(request.GetIndex());
                 if (part == null) return "";
                 else return part.cachedSize + "";
             }

@@ -542,115 +542,115 @@ namespace Asn1Codec
 
 		protected internal override string ApplyOption(PropertyRequest e)
 		{
-			if(e.NameEquals("CurrentDirectory"))
+			if(e.Matches("CurrentDirectory"))
 			{
-				if(e.IsGetRequest())
+				if(e.IsQuery())
 				{
 					return GetCurrentDirectory();
 				}
 				else
 				{
-					SetCurrentDirectory(e.ValueText());
+					SetCurrentDirectory(e.GetValue());
 				}
 			}
-			else if(e.NameEquals("TempFilePath"))
+			else if(e.Matches("TempFilePath"))
 			{
-				if(e.IsGetRequest())
+				if(e.IsQuery())
 				{
 					return GetTempFilePath();
 				}
 				else
 				{
-					SetTempFilePath(e.ValueText());
+					SetTempFilePath(e.GetValue());
 				}
 			}
-			else if(e.NameEquals("OuterMimeContentType"))
+			else if(e.Matches("OuterMimeContentType"))
 			{
-				if(e.IsGetRequest())
+				if(e.IsQuery())
 				{
 					return GetOuterMimeContentType();
 				}
 				else
 				{
-					SetOuterMimeContentType(e.ValueText());
+					SetOuterMimeContentType(e.GetValue());
 				}
 			}
-			else if(e.NameEquals("OverrideFilename"))
+			else if(e.Matches("OverrideFilename"))
 			{
-				if(e.IsGetRequest())
+				if(e.IsQuery())
 				{
 					return GetOverrideFilename().ToString();
 				}
 				else
 				{
-					SetOverrideFilename(e.AsBool());
+					SetOverrideFilename(e.GetBool());
 				}
 
 			}
-			else if(e.NameEquals("AttachmentType"))
+			else if(e.Matches("AttachmentType"))
 			{
-				int index = e.IndexValue();
-				if(e.IsGetRequest())
+				int index = e.GetIndex();
+				if(e.IsQuery())
 				{
 					return ((MailAttachment)attachments.GetItem(index)).GetContentType();
 				}
 				else
 				{
-					((MailAttachment)attachments.GetItem(index)).SetContentType(e.ValueText());
+					((MailAttachment)attachments.GetItem(index)).SetContentType(e.GetValue());
 				}
 			}
-			else if(e.NameEquals("MessageTextEncoding"))
+			else if(e.Matches("MessageTextEncoding"))
 			{
-				if(e.IsGetRequest())
+				if(e.IsQuery())
 				{
 					return messageTextEncoding + "";
 				}
 
 				// Setting falls through to the shared empty return. Getting returns early.
-				messageTextEncoding = e.AsInt();
+				messageTextEncoding = e.GetInt();
 			}
-			else if(e.NameEquals("HTMLComments"))
+			else if(e.Matches("HTMLComments"))
 			{
 				// HTMLComments is forwarded to the HTML reader and not stored here.
 				return htmlReader.ApplyOption(e);
 			}
-			else if(e.NameEquals("UseTempFile"))
+			else if(e.Matches("UseTempFile"))
 			{
-				if(e.IsGetRequest())
+				if(e.IsQuery())
 				{
 					return GetUseTempFile().ToString();
 				}
 
-				SetUseTempFile(e.AsBool());
+				SetUseTempFile(e.GetBool());
 			}
-			else if(e.NameEquals("AttachmentEncoding"))
+			else if(e.Matches("AttachmentEncoding"))
 			{
-				int index = e.IndexValue();
+				int index = e.GetIndex();
 
-				if(e.IsGetRequest())
+				if(e.IsQuery())
 				{
 					return ((MailAttachment)attachments.GetItem(index)).GetTransferEncodingIndex() + "";
 				}
 
-				((MailAttachment)attachments.GetItem(index)).SetTransferEncodingIndex(e.AsInt());
+				((MailAttachment)attachments.GetItem(index)).SetTransferEncodingIndex(e.GetInt());
 			}
-			else if(e.NameEquals("ConvertImgData2CID"))
+			else if(e.Matches("ConvertImgData2CID"))
 			{
-				if(e.IsGetRequest())
+				if(e.IsQuery())
 				{
 					return convertImgDataToCid.ToString();
 				}
 
-				convertImgDataToCid = e.AsBool();
+				convertImgDataToCid = e.GetBool();
 			}
-			else if(e.NameEquals("RemoveStyleContent"))
+			else if(e.Matches("RemoveStyleContent"))
 			{
-				if(e.IsGetRequest())
+				if(e.IsQuery())
 				{
 					return removeStyleContent.ToString();
 				}
 
-				removeStyleContent = e.AsBool();
+				removeStyleContent = e.GetBool();
 			}
 
 			else

@@ -2091,24 +2091,24 @@ namespace Asn1Codec
 
             if (request.Matches("AuthorizationURL"))
             {
-                if (request.IsGet()) return authorizationUrl;
+                if (request.IsQuery()) return authorizationUrl;
                 else
                 {
-                    authorizationUrl = request.GetString();
+                    authorizationUrl = request.GetValue();
                     buildAuthorizationUrl = IsEmpty(authorizationUrl);
                 }
             }
             else if (request.Matches("WebServerHost"))
             {
-                if (request.IsGet()) return webServerHost;
+                if (request.IsQuery()) return webServerHost;
                 else
                 {
-                    webServerHost = request.GetString();
+                    webServerHost = request.GetValue();
                 }
             }
             else if (request.Matches("ReUseWebServer"))
             {
-                if (request.IsGet()) return reuseWebServer + "";
+                if (request.IsQuery()) return reuseWebServer + "";
                 else
                 {
                     reuseWebServer = request.GetBool();
@@ -2116,31 +2116,31 @@ namespace Asn1Codec
             }
             else if (request.Matches("AuthorizationTokenType"))
             {
-                if (request.IsGet()) return GetTokenTypeName();
+                if (request.IsQuery()) return GetTokenTypeName();
                 else
                 {
-                    SetTokenType(request.GetString());
+                    SetTokenType(request.GetValue());
                 }
             }
             else if (request.Matches("WebServerResponse"))
             {
-                if (request.IsGet()) return GetSuccessPage();
+                if (request.IsQuery()) return GetSuccessPage();
                 else
                 {
-                    SetSuccessPage(request.GetString());
+                    SetSuccessPage(request.GetValue());
                 }
             }
             else if (request.Matches("WebServerFailedResponse"))
             {
-                if (request.IsGet()) return GetFailedPage();
+                if (request.IsQuery()) return GetFailedPage();
                 else
                 {
-                    SetFailedPage(request.GetString());
+                    SetFailedPage(request.GetValue());
                 }
             }
             else if (request.Matches("PollingInterval"))
             {
-                if (request.IsGet()) return pollingInterval + "";
+                if (request.IsQuery()) return pollingInterval + "";
                 else
                 {
                     pollingInterval = request.GetInt();
@@ -2150,14 +2150,14 @@ namespace Asn1Codec
 
             else if (request.Matches("BrowserResponseTimeout"))
             {
-                if (request.IsGet()) return browserResponseTimeout + "";
+                if (request.IsQuery()) return browserResponseTimeout + "";
                 else
                 {
                     browserResponseTimeout = request.GetInt();
                 }
             }
 
-            else if (request.Matches("DeviceUserCode") && request.IsGet())
+            else if (request.Matches("DeviceUserCode") && request.IsQuery())
             {
                 return GetResponseValue("user_code");
             }
@@ -2165,10 +2165,10 @@ namespace Asn1Codec
             // the information obtained after token validation.
             else if (request.Matches("TokenInfoURL"))
             {
-                if (request.IsGet()) return tokenInfoUrl + "";
+                if (request.IsQuery()) return tokenInfoUrl + "";
                 else
                 {
-                    tokenInfoUrl = request.GetRawString();
+                    tokenInfoUrl = request.GetValue();
                 }
             }
             else if (request.Matches("ValidateToken"))
@@ -2178,20 +2178,20 @@ namespace Asn1Codec
             }
             else if (request.Matches("TokenInfoFieldCount"))
             {
-                if (request.IsGet()) return tokenInfoFieldNames.Count() + "";
+                if (request.IsQuery()) return tokenInfoFieldNames.Count() + "";
                 else
                     return "";
             }
 
             else if (request.Matches("TokenInfoFieldName"))
             {
-                if (request.IsGet()) return tokenInfoFieldNames.GetItem(request.GetIndex()) + "";
+                if (request.IsQuery()) return tokenInfoFieldNames.GetItem(request.GetIndex()) + "";
                 else
                     return "";
             }
             else if (request.Matches("TokenInfoFieldValue"))
             {
-                if (request.IsGet()) return tokenInfoFieldValues.GetItem(request.GetIndex()) + "";
+                if (request.IsQuery()) return tokenInfoFieldValues.GetItem(request.GetIndex()) + "";
                 else
                     return "";
             }
@@ -2201,59 +2201,59 @@ namespace Asn1Codec
 
             else if (request.Matches("JWTCertStoreType"))
             {
-                if (request.IsGet()) return jwtCertStoreType + "";
+                if (request.IsQuery()) return jwtCertStoreType + "";
                 jwtCertStoreType = request.GetInt();
             }
             else if (request.Matches("JWTCertStore"))
             {
-                if (request.IsGet()) return jwtCertStore;
-                jwtCertStore = request.GetString();
+                if (request.IsQuery()) return jwtCertStore;
+                jwtCertStore = request.GetValue();
             }
             else if (request.Matches("JWTCertStorePassword"))
             {
-                if (request.IsGet()) return jwtCertStorePassword;
-                jwtCertStorePassword = request.GetString();
+                if (request.IsQuery()) return jwtCertStorePassword;
+                jwtCertStorePassword = request.GetValue();
             }
             else if (request.Matches("JWTCertSubject"))
             {
-                if (request.IsGet()) return jwtCertSubject;
-                jwtCertSubject = request.GetString();
+                if (request.IsQuery()) return jwtCertSubject;
+                jwtCertSubject = request.GetValue();
             }
             else if (request.Matches("JWTIssuer"))
             {
-                if (request.IsGet()) return jwtIssuer;
-                jwtIssuer = request.GetString();
+                if (request.IsQuery()) return jwtIssuer;
+                jwtIssuer = request.GetValue();
             }
             else if (request.Matches("JWTAudience"))
             {
-                if (request.IsGet()) return jwtAudience;
-                jwtAudience = request.GetString();
+                if (request.IsQuery()) return jwtAudience;
+                jwtAudience = request.GetValue();
             }
             else if (request.Matches("JWTSubject"))
             {
-                if (request.IsGet()) return jwtSubject;
-                jwtSubject = request.GetString();
+                if (request.IsQuery()) return jwtSubject;
+                jwtSubject = request.GetValue();
             }
             else if (request.Matches("JWTSignatureAlgorithm"))
             {
-                if (request.IsGet()) return GetJwtAlgorithm();
-                SetJwtAlgorithm(request.GetString());
+                if (request.IsQuery()) return GetJwtAlgorithm();
+                SetJwtAlgorithm(request.GetValue());
             }
             else if (request.Matches("JWTValidityTime"))
             {
-                if (request.IsGet()) return jwtValidityTime + "";
+                if (request.IsQuery()) return jwtValidityTime + "";
                 jwtValidityTime = request.GetInt();
             }
 
             else if (request.Matches("JWTJSONKey"))
             {
-                if (request.IsGet()) return GetJwtJsonKey();
-                LoadJwtJsonKey(request.GetString());
+                if (request.IsQuery()) return GetJwtJsonKey();
+                LoadJwtJsonKey(request.GetValue());
             }
 
             else if (request.Matches("FormVarCount"))
             {
-                if (request.IsGet()) return formVarNames.Count() + "";
+                if (request.IsQuery()) return formVarNames.Count() + "";
                 int n = request.GetInt();
                 formVarNames.SetCount(n);
                 formVarValues.SetCount(n);
@@ -2262,63 +2262,63 @@ namespace Asn1Codec
             {
                 int idx = request.GetIndex();
                 if (idx >= formVarValues.Count()) return "";
-                if (request.IsGet()) return formVarValues.Get(idx);
-                formVarValues.Set(idx, request.GetString());
+                if (request.IsQuery()) return formVarValues.Get(idx);
+                formVarValues.Set(idx, request.GetValue());
                 return "";
             }
             else if (request.Matches("FormVarName"))
             {
                 int idx = request.GetIndex();
                 if (idx >= formVarNames.Count()) return "";
-                if (request.IsGet()) return formVarNames.Get(idx);
-                formVarNames.Set(idx, request.GetString());
+                if (request.IsQuery()) return formVarNames.Get(idx);
+                formVarNames.Set(idx, request.GetValue());
                 return "";
             }
 
             // who is the api endpoint we're talking to
             else if (request.Matches("Office365Resource"))
             {
-                if (request.IsGet()) return GetOffice365Resource();
-                SetOffice365Resource(request.GetString());
+                if (request.IsQuery()) return GetOffice365Resource();
+                SetOffice365Resource(request.GetValue());
                 return "";
             }
 
             else if (request.Matches("Office365ServiceCapability"))
             {
-                if (request.IsGet()) return office365ServiceCapability;
-                office365ServiceCapability = request.GetString();
+                if (request.IsQuery()) return office365ServiceCapability;
+                office365ServiceCapability = request.GetValue();
                 return "";
             }
 
             else if (request.Matches("Office365ServiceAPIVersion"))
             {
-                if (request.IsGet()) return office365ServiceApiVersion;
-                office365ServiceApiVersion = request.GetString();
+                if (request.IsQuery()) return office365ServiceApiVersion;
+                office365ServiceApiVersion = request.GetValue();
                 return "";
             }
 
             else if (request.Matches("Office365ServiceEndpoint"))
             {
-                if (request.IsGet()) return office365ServiceEndpoint;
+                if (request.IsQuery()) return office365ServiceEndpoint;
                 return "";
             }
             else if (request.Matches("IncludeEmptyRedirectURI"))
             {
-                if (request.IsGet()) return includeEmptyRedirectUri?"True":"False";
+                if (request.IsQuery()) return includeEmptyRedirectUri?"True":"False";
                 else
                 {
                     includeEmptyRedirectUri = request.GetBool();
                 }
             }
 
-            else if (request.Matches("AccessTokenExp") && request.IsGet())
+            else if (request.Matches("AccessTokenExp") && request.IsQuery())
             {
                 return GetExpiresIn() + "";
             }
 
             else if (request.Matches("AuthMethod"))
             {
-                if (request.IsGet()) return authMethod + "";
+                if (request.IsQuery()) return authMethod + "";
                 else
                 {
                     authMethod = request.GetInt();
@@ -2328,7 +2328,7 @@ namespace Asn1Codec
 
             else if (request.Matches("CodeChallengeMethod"))
             {
-                if (request.IsGet()) return codeChallengeMethod + "";
+                if (request.IsQuery()) return codeChallengeMethod + "";
                 else
                 {
                     codeChallengeMethod = request.GetInt();
@@ -2337,30 +2337,30 @@ namespace Asn1Codec
 
             else if (request.Matches("DeviceGrantType"))
             {
-                if (request.IsGet()) return deviceGrantType;
+                if (request.IsQuery()) return deviceGrantType;
                 else
                 {
-                    deviceGrantType = request.GetString();
+                    deviceGrantType = request.GetValue();
                 }
             }
 
             else if (request.Matches("CreateNoWindow"))
             {
-                if (request.IsGet()) return createNoWindow + "";
+                if (request.IsQuery()) return createNoWindow + "";
                 else
                 {
                     createNoWindow = request.GetBool();
                 }
             }
-            else if (request.Matches("Microsoft365AdminConsentTenant") && request.IsGet())
+            else if (request.Matches("Microsoft365AdminConsentTenant") && request.IsQuery())
             {
                 return adminConsentTenant;
             }
-            else if (request.Matches("Microsoft365AdminConsentError") && request.IsGet())
+            else if (request.Matches("Microsoft365AdminConsentError") && request.IsQuery())
             {
                 return adminConsentError;
             }
-            else if (request.Matches("Microsoft365AdminConsentErrorDesc") && request.IsGet())
+            else if (request.Matches("Microsoft365AdminConsentErrorDesc") && request.IsQuery())
             {
                 return adminConsentErrorDescription;
             }

@@ -314,15 +314,15 @@ namespace Asn1Codec {
 		/// ignored and yields "".
 		/// </summary>
 		protected internal override String ApplyOption(PropertyRequest request) {
-			if (request.IsNamed("normalizePartName")) {
+			if (request.Matches("normalizePartName")) {
 				if (request.IsQuery()) {
 					return GetNormalizePartNames() + "";
 				}
 				else {
-					SetNormalizePartNames(request.GetBoolean());
+					SetNormalizePartNames(request.GetBool());
 				}
 			}
-			else if (request.IsNamed("RelationshipIsExternal")) {
+			else if (request.Matches("RelationshipIsExternal")) {
 				int index = request.GetIndex();
 				if (request.IsQuery()) {
 					return ((PackageRelationship) this.GetRootRelationships().GetItem(index)).IsExternal() + "";

@@ -64,23 +64,23 @@ namespace Asn1Codec
 
 		protected internal override string ApplyOption(PropertyRequest request)
 		{
-			if (request.NameEquals("CacheContent"))
+			if (request.Matches("CacheContent"))
 			{
 				if (request.IsQuery())
 				{
 					return string.Concat((object)parser.GetRetainBuffer()) ?? "";
 				}
-				parser.SetRetainBuffer(request.BoolValue());
+				parser.SetRetainBuffer(request.GetBool());
 			}
-			else if (request.NameEquals("RequireJSONContentType"))
+			else if (request.Matches("RequireJSONContentType"))
 			{
 				if (request.IsQuery())
 				{
 					return string.Concat((object)GetRequireJsonContentType()) ?? "";
 				}
-				SetRequireJsonContentType(request.BoolValue());
+				SetRequireJsonContentType(request.GetBool());
 			}
-			else if (request.NameEquals("ReturnRawString"))
+			else if (request.Matches("ReturnRawString"))
 			{
 				if (request.IsQuery())
 				{
@@ -88,9 +88,9 @@ namespace Asn1Codec
 					// reading flip the value.
 					return string.Concat((object)!parser.IsFullStringMode()) ?? "";
 				}
-				parser.SetFullStringMode(!request.BoolValue());
+				parser.SetFullStringMode(!request.GetBool());
 			}
-			else if (request.NameEquals("AttachedFile"))
+			else if (request.Matches("AttachedFile"))
 			{
 				if (request.IsQuery())
 				{
@@ -98,61 +98,61 @@ namespace Asn1Codec
 				}
 				SetFileName(request.StringValue());
 			}
-			else if (request.NameEquals("IgnoreExtraChars"))
+			else if (request.Matches("IgnoreExtraChars"))
 			{
 				if (request.IsQuery())
 				{
 					return string.Concat((object)parser.GetIgnoreExtraChars()) ?? "";
 				}
-				parser.SetIgnoreExtraChars(request.BoolValue());
+				parser.SetIgnoreExtraChars(request.GetBool());
 			}
-			else if (request.NameEquals("FireEventsOnBrackets"))
+			else if (request.Matches("FireEventsOnBrackets"))
 			{
 				if (request.IsQuery())
 				{
 					return string.Concat((object)parser.GetWriteMarkup()) ?? "";
 				}
-				parser.SetWriteMarkup(request.BoolValue());
+				parser.SetWriteMarkup(request.GetBool());
 			}
-			else if (request.NameEquals("XPathZeroBased"))
+			else if (request.Matches("XPathZeroBased"))
 			{
 				if (request.IsQuery())
 				{
 					return string.Concat((object)parser.GetFastPathSelect()) ?? "";
 				}
-				parser.SetFastPathSelect(request.BoolValue());
+				parser.SetFastPathSelect(request.GetBool());
 			}
-			else if (request.NameEquals("TrackNameStackIndexes"))
+			else if (request.Matches("TrackNameStackIndexes"))
 			{
 				if (request.IsQuery())
 				{
 					return string.Concat((object)parser.GetCompactArrays()) ?? "";
 				}
-				parser.SetCompactArrays(request.BoolValue());
+				parser.SetCompactArrays(request.GetBool());
 			}
-			else if (request.NameEquals("FireEndElementBeforeStackUpdate"))
+			else if (request.Matches("FireEndElementBeforeStackUpdate"))
 			{
 				if (request.IsQuery())
 				{
 					return string.Concat((object)parser.GetWriteEvents()) ?? "";
 				}
-				parser.SetWriteEvents(request.BoolValue());
+				parser.SetWriteEvents(request.GetBool());
 			}
-			else if (request.NameEquals("StringProcessingOptions"))
+			else if (request.Matches("StringProcessingOptions"))
 			{
 				if (request.IsQuery())
 				{
 					return string.Concat((object)parser.GetStringMode()) ?? "";
 				}
-				parser.SetStringMode(request.IntValue());
+				parser.SetStringMode(request.GetInt());
 			}
-			else if (request.NameEquals("XpathNotation"))
+			else if (request.Matches("XpathNotation"))
 			{
 				if (request.IsQuery())
 				{
 					return string.Concat((object)parser.GetPathMode()) ?? "";
 				}
-				parser.SetPathMode(request.IntValue());
+				parser.SetPathMode(request.GetInt());
 			}
 			else
 			{

@@ -68,7 +68,7 @@ namespace Asn1Codec
 				{
 					return dataCharValue.ToString();
 				}
-				dataCharValue = e.IntValue();
+				dataCharValue = e.GetInt();
 			}
 			else
 			{

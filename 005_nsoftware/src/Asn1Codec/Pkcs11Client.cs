@@ -325,26 +325,26 @@ namespace Asn1Codec
         {
             // These three options are stored as Latin-1 text so that arbitrary bytes survive the
             // string round trip one to one.
-            if (request.NameEquals("AlgorithmParameter")) {
-                if (request.IsGetRequest()) {
+            if (request.Matches("AlgorithmParameter")) {
+                if (request.IsQuery()) {
                     return CodecUtilities.EncodeBytesToLatin1Text(algorithmParameter);
                 } else {
-                    algorithmParameter = CodecUtilities.DecodeLatin1ToBytes(request.RawValue());
+                    algorithmParameter = CodecUtilities.DecodeLatin1ToBytes(request.GetValue());
                     return "";
-                }			}else if (request.NameEquals("KeyId")) {
-				    if(request.IsGetRequest()){
+                }			}else if (request.Matches("KeyId")) {
+				    if(request.IsQuery()){
 					    return CodecUtilities.EncodeBytesToLatin1Text(currentKeyId);
 				    }else{
-					    currentKeyId = CodecUtilities.DecodeLatin1ToBytes(request.RawValue());
+					    currentKeyId = CodecUtilities.DecodeLatin1ToBytes(request.GetValue());
                         return "";
                 }
-			}else if (request.NameEquals("KeyLength")) {
-				    if (request.IsGetRequest()) {
+			}else if (request.Matches("KeyLength")) {
+				    if (request.IsQuery()) {
 					    return "" + keyLength;
 				    } else {
 					    // KeyLength <= 0 means unset. Secret key generation then omits the length,
 					    // and key pair generation uses 1024 bits.
-					    keyLength = request.AsInt();
+					    keyLength = request.GetInt();
                         return "";
                     }
             }else {

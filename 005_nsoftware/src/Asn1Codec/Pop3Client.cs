@@ -102,50 +102,50 @@ namespace Asn1Codec {
 		}
 
 		protected internal override string ApplyOption(PropertyRequest request) {
-			if (request.NameIs("MaxHeaders")) {
-				if (request.IsGet()) {
+			if (request.Matches("MaxHeaders")) {
+				if (request.IsQuery()) {
 					return maxHeaders.ToString();
 				}
-				maxHeaders = request.GetIntValue();
-			} else if (request.NameIs("IncludeHeaders")) {
-				if (request.IsGet()) {
+				maxHeaders = request.GetInt();
+			} else if (request.Matches("IncludeHeaders")) {
+				if (request.IsQuery()) {
 					return includeHeaders.ToString();
 				}
-				includeHeaders = request.GetBoolValue();
-			} else if (request.NameIs("GetMessageSize")) {
-				if (request.IsGet()) {
+				includeHeaders = request.GetBool();
+			} else if (request.Matches("GetMessageSize")) {
+				if (request.IsQuery()) {
 					return fetchMessageSize.ToString();
 				}
-				fetchMessageSize = request.GetBoolValue();
-			} else if (request.NameIs("AuthorizationIdentity")) {
-				if (request.IsGet()) {
+				fetchMessageSize = request.GetBool();
+			} else if (request.Matches("AuthorizationIdentity")) {
+				if (request.IsQuery()) {
 					return authorizationIdentity ?? "";
 				}
-				authorizationIdentity = request.GetStringValue();
-			} else if (request.NameIs("AutoDecodeHeaders")) {
-				if (request.IsGet()) {
+				authorizationIdentity = request.GetValue();
+			} else if (request.Matches("AutoDecodeHeaders")) {
+				if (request.IsQuery()) {
 					return GetAutoDecodeHeaders().ToString();
 				}
-				SetAutoDecodeHeaders(request.GetBoolValue());
-			} else if (request.NameIs("PopulateMessageText")) {
-				if (request.IsGet()) {
+				SetAutoDecodeHeaders(request.GetBool());
+			} else if (request.Matches("PopulateMessageText")) {
+				if (request.IsQuery()) {
 					return populateMessageText.ToString();
 				}
-				populateMessageText = request.GetBoolValue();
+				populateMessageText = request.GetBool();
 			} else {
 				// Both names keep a local copy of the charset for ResetSession, and the base class
 				// still handles the option.
-				if (request.NameIs("charset") || request.NameIs("encoding")) {
-					if (!request.IsGet()) {
-						charset = request.GetRawValue();
+				if (request.Matches("charset") || request.Matches("encoding")) {
+					if (!request.IsQuery()) {
+						charset = request.GetValue();
 					}
 					return base.ApplyOption(request);
 				}
-				if (request.NameIs("AllowTerminationOctetInBody")) {
-					if (request.IsGet()) {
+				if (request.Matches("AllowTerminationOctetInBody")) {
+					if (request.IsQuery()) {
 						return allowTerminationOctetInBody.ToString();
 					}
-					allowTerminationOctetInBody = request.GetBoolValue();
+					allowTerminationOctetInBody = request.GetBool();
 				} else {
 					return base.ApplyOption(request);
 				}

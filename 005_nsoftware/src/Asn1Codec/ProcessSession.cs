@@ -65,7 +65,7 @@ namespace Asn1Codec
 				{
 					return IsStderrEnabled() ? "True" : "False";
 				}
-				SetStderrEnabled(e.BoolValue());
+				SetStderrEnabled(e.GetBool());
 			}
 			else if (e.Matches("StderrPort"))
 			{
@@ -73,7 +73,7 @@ namespace Asn1Codec
 				{
 					return GetStderrPort().ToString();
 				}
-				SetStderrPort(e.IntValue());
+				SetStderrPort(e.GetInt());
 			}
 			else if (e.Matches("MaxStdOut"))
 			{
@@ -81,7 +81,7 @@ namespace Asn1Codec
 				{
 					return GetMaxStdOut().ToString();
 				}
-				SetMaxStdOut(e.IntValue());
+				SetMaxStdOut(e.GetInt());
 			}
 			else if (e.Matches("MaxStdErr"))
 			{
@@ -89,7 +89,7 @@ namespace Asn1Codec
 				{
 					return GetMaxStdErr().ToString();
 				}
-				SetMaxStdErr(e.IntValue());
+				SetMaxStdErr(e.GetInt());
 			}
 			else
 			{

@@ -45,39 +45,9 @@ namespace Asn1Codec
 			return isQuery;
 		}
 
-		public bool IsGet()
-		{
-			return isQuery;
-		}
-
-		public bool IsGetRequest()
-		{
-			return isQuery;
-		}
-
 		public bool Matches(string other)
 		{
 			return string.Equals(name, other, StringComparison.OrdinalIgnoreCase);
-		}
-
-		public bool NameIs(string other)
-		{
-			return Matches(other);
-		}
-
-		public bool IsNamed(string other)
-		{
-			return Matches(other);
-		}
-
-		public bool Is(string other)
-		{
-			return Matches(other);
-		}
-
-		public bool NameEquals(string other)
-		{
-			return Matches(other);
 		}
 
 		public string GetName()
@@ -102,62 +72,9 @@ namespace Asn1Codec
 			return int.TryParse(key, NumberStyles.Integer, CultureInfo.InvariantCulture, out index) ? index : 0;
 		}
 
-		public string GetRawValue()
-		{
-			return value;
-		}
-
-		public string GetRawString()
-		{
-			return value;
-		}
-
 		public string GetValue()
 		{
 			return value;
-		}
-
-		public string GetString()
-		{
-			return value;
-		}
-
-		public string GetStringValue()
-		{
-			return value;
-		}
-
-		public string RawValue()
-		{
-			return value;
-		}
-
-		public string ValueText()
-		{
-			return value;
-		}
-
-		public string Value()
-		{
-			return value;
-		}
-
-		public string GetTextValue()
-		{
-			return value;
-		}
-
-		/// <summary>
-		/// The text inside the brackets after the name (a connection id), or "".
-		/// </summary>
-		public string Key()
-		{
-			return key;
-		}
-
-		public int IndexValue()
-		{
-			return GetIndex();
 		}
 
 		/// <summary>
@@ -174,54 +91,9 @@ namespace Asn1Codec
 			return long.TryParse(v, NumberStyles.Integer, CultureInfo.InvariantCulture, out number) && number != 0;
 		}
 
-		public bool GetBoolValue()
-		{
-			return GetBool();
-		}
-
-		public bool GetBoolean()
-		{
-			return GetBool();
-		}
-
-		public bool BoolValue()
-		{
-			return GetBool();
-		}
-
-		public bool AsBool()
-		{
-			return GetBool();
-		}
-
 		public int GetInt()
 		{
 			return (int) GetLongValue();
-		}
-
-		public int GetIntValue()
-		{
-			return GetInt();
-		}
-
-		public int AsInt()
-		{
-			return GetInt();
-		}
-
-		public int IntValue()
-		{
-			return GetInt();
-		}
-
-		public long GetLong()
-		{
-			return GetLongValue();
-		}
-
-		public long AsLong()
-		{
-			return GetLongValue();
 		}
 
 		public long GetLongValue()

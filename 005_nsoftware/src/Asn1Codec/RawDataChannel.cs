@@ -39,7 +39,7 @@ namespace Asn1Codec
 			{
 				if (!e.IsQuery())
 				{
-					SetUseConnection(e.BoolValue());
+					SetUseConnection(e.GetBool());
 					return "";
 				}
 				return IsUseConnection().ToString();
@@ -48,7 +48,7 @@ namespace Asn1Codec
 			{
 				if (!e.IsQuery())
 				{
-					SetAcceptData(e.BoolValue());
+					SetAcceptData(e.GetBool());
 					return "";
 				}
 				return IsAcceptData().ToString();

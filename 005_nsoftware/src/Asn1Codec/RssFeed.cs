@@ -352,22 +352,22 @@ namespace Asn1Codec {
 		/// one; unknown names go to the base class.
 		/// </summary>
 		protected internal override string ApplyOption(PropertyRequest config) {
-			if (config.NameEquals("ValueFormat")) {
+			if (config.Matches("ValueFormat")) {
 				if(config.IsQuery()) {
 					return GetValueFormat()+"";
 				}
 				SetValueFormat(config.ReadInt());
 				return "";
-			} else if(config.NameEquals("GetPropertyCount")) {
+			} else if(config.Matches("GetPropertyCount")) {
 				return GetPropertyCount(config.ReadName());
-			} else if(config.NameEquals("MaxItems")) {
+			} else if(config.Matches("MaxItems")) {
 				if (config.IsQuery()) {
 					return maxItems + "";
 				}
 				// Applies only to later parses; items already loaded are not trimmed.
 				maxItems = config.ReadInt();
 				return "";
-			} else if(config.NameEquals("XMLProlog")) {
+			} else if(config.Matches("XMLProlog")) {
 				if(config.IsQuery()) {
 					return prolog;
 				}
@@ -375,7 +375,7 @@ namespace Asn1Codec {
 				// The prolog is part of the written output, so changing it forces a rebuild.
 				formatChanged = true;
 				return "";
-			} else if(config.NameEquals("ItemAdditionalData")) {
+			} else if(config.Matches("ItemAdditionalData")) {
 				if(!config.IsQuery()) {
 					int itemIndex = config.ReadIndex();
 					// An out-of-range index is ignored silently rather than raising an error.
@@ -385,7 +385,7 @@ namespace Asn1Codec {
 					return "";
 				}
 				// fall thru
-			} else if(config.NameEquals("CheckContentType")) {
+			} else if(config.Matches("CheckContentType")) {
 				if(config.IsQuery()) {
 					return _validfmt + "";
 				}

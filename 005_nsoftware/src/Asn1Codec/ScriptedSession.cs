@@ -181,7 +181,7 @@ namespace Asn1Codec
 		{
 			if (request.Matches("AbsoluteTimeout"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return ("" + GetAbsoluteTimeout());
 				}
@@ -189,7 +189,7 @@ namespace Asn1Codec
 			}
 			else if (request.Matches("UseMasterThread"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return ("" + GetUseMasterThread());
 				}
@@ -197,7 +197,7 @@ namespace Asn1Codec
 			}
 			else if (request.Matches("SynchronizeEvents"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return ("" + GetSynchronizeEvents());
 				}
@@ -205,7 +205,7 @@ namespace Asn1Codec
 			}
 			else if (request.Matches("TimeoutInMilliseconds"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					// This option is a flag over the unit: true means counts are in milliseconds
 					// (unit 1), false means seconds (unit 1000).
@@ -215,7 +215,7 @@ namespace Asn1Codec
 			}
 			else if (request.Matches("GuiAvailable"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return ("" + GetGuiAvailable());
 				}
@@ -223,21 +223,21 @@ namespace Asn1Codec
 			}
 			else if (request.Matches("RecordToFile"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return (GetRecordToFile());
 				}
-				SetRecordToFile(request.GetString());
+				SetRecordToFile(request.GetValue());
 			}
 			else if (request.Matches("RecordToString"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					// The recorded bytes are returned as UTF-8 text; when recording to memory is
 					// off this returns an empty string.
 					return ((RecordToString != null) ? CodecUtilities.DecodeUtf8Bytes(RecordToString.ToArray()) : "");
 				}
-				else if (CodecUtilities.EqualsIgnoreCase(request.GetRawValue(), "on"))
+				else if (CodecUtilities.EqualsIgnoreCase(request.GetValue(), "on"))
 				{
 					this.RecordToString = new ByteBuffer();
 				}
@@ -248,7 +248,7 @@ namespace Asn1Codec
 			}
 			else if (request.Matches("UseCustomAWTEventQueue"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return ("" + GetUseCustomAwtEventQueue());
 				}
@@ -256,23 +256,23 @@ namespace Asn1Codec
 			}
 			else if (request.Matches("ThreadCulture"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return (GetThreadCulture());
 				}
-				SetThreadCulture(request.GetString());
+				SetThreadCulture(request.GetValue());
 			}
 			else if (request.Matches("ThreadUICulture"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return (GetThreadUiCulture());
 				}
-				SetThreadUiCulture(request.GetString());
+				SetThreadUiCulture(request.GetValue());
 			}
 			else if (request.Matches("UseDaemonThreads"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return ("" + UseDaemonThreads);
 				}
@@ -280,7 +280,7 @@ namespace Asn1Codec
 			}
 			else if (request.Matches("LogLevel"))
 			{
-				if (request.IsGet())
+				if (request.IsQuery())
 				{
 					return ("" + GetLogLevel());
 				}

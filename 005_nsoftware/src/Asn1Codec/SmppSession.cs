@@ -738,267 +738,267 @@ namespace Asn1Codec {
 
     protected internal override string ApplyOption(PropertyRequest request) {
       if (request.IsName("AddressRange")) {
-        if (request.IsGet()) {
+        if (request.IsQuery()) {
           return GetAddressRange();
         }
         SetAddressRange(request.GetValue());
       }
       else if (request.IsName("SourceTON")) {
-        if (request.IsGet()) {
+        if (request.IsQuery()) {
           return "" + GetSourceTon();
         }
-        SetSourceTon(request.GetIntValue());
+        SetSourceTon(request.GetInt());
       }
       else if (request.IsName("SourceNPI")) {
-        if (request.IsGet()) {
+        if (request.IsQuery()) {
           return "" + GetSourceNpi();
         }
-        SetSourceNpi(request.GetIntValue());
+        SetSourceNpi(request.GetInt());
       }
       else if (request.IsName("DestinationTON")) {
-        if (request.IsGet()) {
+        if (request.IsQuery()) {
           return "" + GetDestinationTon();
         }
-        SetDestinationTon(request.GetIntValue());
+        SetDestinationTon(request.GetInt());
       }
       else if (request.IsName("DestinationNPI")) {
-        if (request.IsGet()) {
+        if (request.IsQuery()) {
           return "" + GetDestinationNpi();
         }
-        SetDestinationNpi(request.GetIntValue());
+        SetDestinationNpi(request.GetInt());
       }
       else if (request.IsName("ANSISpecificFeatures")) {
-        if (request.IsGet()) {
+        if (request.IsQuery()) {
           return "" + GetAnsiFeatures();
         }
-        SetAnsiFeatures(request.GetIntValue());
+        SetAnsiFeatures(request.GetInt());
       }
       else if (request.IsName("GSMSpecificFeatures")) {
-        if (request.IsGet()) {
+        if (request.IsQuery()) {
           return "" + GetGsmFeatures();
         }
-        SetGsmFeatures(request.GetIntValue());
+        SetGsmFeatures(request.GetInt());
       }
       else if (request.IsName("MessageInError")) {
-        if (request.IsGet()) {
+        if (request.IsQuery()) {
           return "" + _messageInError;
         }
-        _messageInError = request.GetIntValue();
+        _messageInError = request.GetInt();
       }
       else if (request.IsName("MessageMode")) {
-        if (request.IsGet()) {
+        if (request.IsQuery()) {
           return "" + GetMessageMode();
         }
-        SetMessageMode(request.GetIntValue());
+        SetMessageMode(request.GetInt());
       }
       else if (request.IsName("MessageType")) {
-        if (request.IsGet()) {
+        if (request.IsQuery()) {
           return "" + GetMessageType();
         }
-        SetMessageType(request.GetIntValue());
+        SetMessageType(request.GetInt());
       }
       else if (request.IsName("ProtocolId")) {
-        if (request.IsGet()) {
+        if (request.IsQuery()) {
           return "" + GetProtocolId();
         }
-        SetProtocolId(request.GetIntValue());
+        SetProtocolId(request.GetInt());
       }
       else if (request.IsName("DataCoding")) {
-        if (request.IsGet()) {
+        if (request.IsQuery()) {
           return "" + GetDataCoding();
         }
-        SetDataCoding(request.GetIntValue());
+        SetDataCoding(request.GetInt());
       }
       else if (request.IsName("HexString")) {
-        if (request.IsGet()) {
+        if (request.IsQuery()) {
           return "";
         }
         return SendMessageBytes(CodecUtilities.TransformBytes(8, CodecUtilities.EncodeUtf8Bytes(request.GetValue())), "", true, true);
       }
       else if (request.IsName("MCReceipt")) {
-        if (request.IsGet()) {
+        if (request.IsQuery()) {
           return "" + GetMcReceipt();
         }
-        SetMcReceipt(request.GetIntValue());
+        SetMcReceipt(request.GetInt());
       }
       else if (request.IsName("SMEAcknowledgement")) {
-        if (request.IsGet()) {
+        if (request.IsQuery()) {
           return "" + GetSmeAcknowledgement();
         }
-        SetSmeAcknowledgement(request.GetIntValue());
+        SetSmeAcknowledgement(request.GetInt());
       }
       else if (request.IsName("IntermediateNotification")) {
-        if (request.IsGet()) {
+        if (request.IsQuery()) {
           return "" + GetIntermediateNotification();
         }
-        SetIntermediateNotification(request.GetBoolValue());
+        SetIntermediateNotification(request.GetBool());
       }
       else if (request.IsName("BindAsTransmitter")) {
-        if (request.IsGet()) {
+        if (request.IsQuery()) {
           return "" + IsBindAsTransmitter();
         }
-        SetBindAsTransmitter(request.GetBoolValue());
+        SetBindAsTransmitter(request.GetBool());
       }
       else if (request.IsName("BindAsReceiver")) {
-        if (request.IsGet()) {
+        if (request.IsQuery()) {
           return "" + IsBindAsReceiver();
         }
-        SetBindAsReceiver(request.GetBoolValue());
+        SetBindAsReceiver(request.GetBool());
       }
       else if (request.IsName("SynchronousSendMessage") || request.IsName("SynchronousSendCommand")) {
-        if (request.IsGet()) {
+        if (request.IsQuery()) {
           return "" + _synchronous;
         }
-        _synchronous = request.GetBoolValue();
+        _synchronous = request.GetBool();
       }
-      else if (request.IsName("MessageInServiceType") && request.IsGet()) {
+      else if (request.IsName("MessageInServiceType") && request.IsQuery()) {
         return _msgInServiceType;
       }
-      else if (request.IsName("MessageInSourceAddressTON") && request.IsGet()) {
+      else if (request.IsName("MessageInSourceAddressTON") && request.IsQuery()) {
         return "" + _msgInSourceTon;
       }
-      else if (request.IsName("MessageInSourceAddressNPI") && request.IsGet()) {
+      else if (request.IsName("MessageInSourceAddressNPI") && request.IsQuery()) {
         return "" + _msgInSourceNpi;
       }
-      else if (request.IsName("MessageInSourceAddress") && request.IsGet()) {
+      else if (request.IsName("MessageInSourceAddress") && request.IsQuery()) {
         return _msgInSourceAddress;
       }
-      else if (request.IsName("MessageInDestinationAddressTON") && request.IsGet()) {
+      else if (request.IsName("MessageInDestinationAddressTON") && request.IsQuery()) {
         return "" + _msgInDestinationTon;
       }
-      else if (request.IsName("MessageInDestinationAddressNPI") && request.IsGet()) {
+      else if (request.IsName("MessageInDestinationAddressNPI") && request.IsQuery()) {
         return "" + _msgInDestinationNpi;
       }
-      else if (request.IsName("MessageInDestinationAddress") && request.IsGet()) {
+      else if (request.IsName("MessageInDestinationAddress") && request.IsQuery()) {
         return _msgInDestinationAddress;
       }
-      else if (request.IsName("MessageInESMClass") && request.IsGet()) {
+      else if (request.IsName("MessageInESMClass") && request.IsQuery()) {
         return "" + _msgInEsmClass;
       }
-      else if (request.IsName("MessageInProtID") && request.IsGet()) {
+      else if (request.IsName("MessageInProtID") && request.IsQuery()) {
         return "" + _msgInProtocolId;
       }
-      else if (request.IsName("MessageInPriority") && request.IsGet()) {
+      else if (request.IsName("MessageInPriority") && request.IsQuery()) {
         return "" + _msgInPriority;
       }
-      else if (request.IsName("messageInScheduledDelivery") && request.IsGet()) {
+      else if (request.IsName("messageInScheduledDelivery") && request.IsQuery()) {
         return _msgInScheduledDelivery;
       }
-      else if (request.IsName("MessageInValidityPeriod") && request.IsGet()) {
+      else if (request.IsName("MessageInValidityPeriod") && request.IsQuery()) {
         return _msgInValidityPeriod;
       }
-      else if (request.IsName("MessageInRegisteredDelivery") && request.IsGet()) {
+      else if (request.IsName("MessageInRegisteredDelivery") && request.IsQuery()) {
         return "" + _msgInRegisteredDelivery;
       }
-      else if (request.IsName("MessageInReplaceIfPresent") && request.IsGet()) {
+      else if (request.IsName("MessageInReplaceIfPresent") && request.IsQuery()) {
         return "" + _msgInReplaceIfPresent;
       }
-      else if (request.IsName("MessageInDataCoding") && request.IsGet()) {
+      else if (request.IsName("MessageInDataCoding") && request.IsQuery()) {
         return "" + _msgInDataCoding;
       }
-      else if (request.IsName("MessageInSMDefaultMsgId") && request.IsGet()) {
+      else if (request.IsName("MessageInSMDefaultMsgId") && request.IsQuery()) {
         return "" + _msgInDefaultMsgId;
       }
-      else if (request.IsName("MessageInMessage") && request.IsGet()) {
+      else if (request.IsName("MessageInMessage") && request.IsQuery()) {
         return _msgInMessage;
       }
-      else if (request.IsName("MessageInTimestamp") && request.IsGet()) {
+      else if (request.IsName("MessageInTimestamp") && request.IsQuery()) {
         return _msgInTimestamp;
       }
-      else if (request.IsName("MessageInReceiptedMessageId") && request.IsGet()) {
+      else if (request.IsName("MessageInReceiptedMessageId") && request.IsQuery()) {
         return _msgInReceiptedMessageId;
       }
       else if (request.IsName("CustomTLV")) {
-        if (request.IsGet()) {
+        if (request.IsQuery()) {
           return _customTlv;
         }
         _customTlv = request.GetValue();
       }
       else if (request.IsName("SplitLargeMessages")) {
-        if (request.IsGet()) {
+        if (request.IsQuery()) {
           return "" + _splitLargeMessages;
         }
-        _splitLargeMessages = request.GetBoolValue();
+        _splitLargeMessages = request.GetBool();
       }
-      else if (request.IsName("DoSplitLargeMessages") && !request.IsGet()) {
+      else if (request.IsName("DoSplitLargeMessages") && !request.IsQuery()) {
         return SplitLargeMessage(request.GetValue());
       }
       else if (request.IsName("SplitMessageMethod")) {
-        if (request.IsGet()) {
+        if (request.IsQuery()) {
           return "" + _splitMessageMethod;
         }
-        _splitMessageMethod = request.GetIntValue();
+        _splitMessageMethod = request.GetInt();
       }
       else if (request.IsName("ParseIncomingMessagePDU")) {
-        if (!request.IsGet()) {
+        if (!request.IsQuery()) {
           ParseDeliverSm(CodecUtilities.TransformBytes(8, CodecUtilities.EncodeUtf8Bytes(request.GetValue())));
         }
       }
       else if (request.IsName("SendSubmitPDU")) {
-        if (request.IsGet()) {
+        if (request.IsQuery()) {
           return "" + _sendSubmitPdu;
         }
-        _sendSubmitPdu = request.GetBoolValue();
+        _sendSubmitPdu = request.GetBool();
       }
       else if (request.IsName("SubAddr")) {
-        if (request.IsGet()) {
+        if (request.IsQuery()) {
           return "" + _subAddress;
         }
-        _subAddress = request.GetIntValue();
+        _subAddress = request.GetInt();
       }
       else if (request.IsName("WaitForBanner")) {
-        if (request.IsGet()) {
+        if (request.IsQuery()) {
           return _waitForBanner;
         }
         _waitForBanner = request.GetValue();
       }
       else if (request.IsName("StatusReportRequest")) {
-        if (request.IsGet()) {
+        if (request.IsQuery()) {
           return "" + _statusReportRequest;
         }
-        _statusReportRequest = request.GetIntValue();
+        _statusReportRequest = request.GetInt();
       }
       else if (request.IsName("MaxSMSLength")) {
-        if (request.IsGet()) {
+        if (request.IsQuery()) {
           return "" + _maxSmsLength;
         }
-        _maxSmsLength = request.GetIntValue();
+        _maxSmsLength = request.GetInt();
       }
       else if (request.IsName("MaxCIMDSMSLength")) {
-        if (request.IsGet()) {
+        if (request.IsQuery()) {
           return "" + _maxCimdSmsLength;
         }
-        _maxCimdSmsLength = request.GetIntValue();
+        _maxCimdSmsLength = request.GetInt();
       }
       else if (request.IsName("DetectCIMDUDH")) {
-        if (request.IsGet()) {
+        if (request.IsQuery()) {
           return "" + _detectCimdUdh;
         }
-        _detectCimdUdh = request.GetBoolValue();
+        _detectCimdUdh = request.GetBool();
       }
       else if (request.IsName("UseGSM7bitEncoding")) {
-        if (request.IsGet()) {
+        if (request.IsQuery()) {
           return "" + _useGsm7bit;
         }
-        _useGsm7bit = request.GetBoolValue();
+        _useGsm7bit = request.GetBool();
       }
       else if (request.IsName("UseGSM7bitEncodingCompression")) {
-        if (request.IsGet()) {
+        if (request.IsQuery()) {
           return "" + _gsm7bitCompression;
         }
-        _gsm7bitCompression = request.GetBoolValue();
+        _gsm7bitCompression = request.GetBool();
       }
       else if (request.IsName("binaryDataCoding")) {
-        if (request.IsGet()) {
+        if (request.IsQuery()) {
           return "" + _binaryDataCoding;
         }
-        _binaryDataCoding = request.GetBoolValue();
+        _binaryDataCoding = request.GetBool();
       }
       else if (request.IsName("DefaultEncoding")) {
-        if (request.IsGet()) {
+        if (request.IsQuery()) {
           return _defaultEncoding ?? "";
         }
-        _defaultEncoding = request.GetRawValue();
+        _defaultEncoding = request.GetValue();
       }
       else {
         return base.ApplyOption(request);

@@ -148,117 +148,117 @@ namespace Asn1Codec{
 		}
 		/// <summary>Gets/sets attributes of the class.</summary>
 		protected internal override string ApplyOption(PropertyRequest request) {
-			if(request.NameEquals("KeepQueue")) {
-				if(request.IsGetRequest()) {
+			if(request.Matches("KeepQueue")) {
+				if(request.IsQuery()) {
 					return keepQueue.ToString() ?? "";
 				}
 				else {
-					keepQueue = request.AsBool();
+					keepQueue = request.GetBool();
 					return "";
 				}
-			} else if(request.NameEquals("MaxHeaderLength")) {
-				if(request.IsGetRequest()) {
+			} else if(request.Matches("MaxHeaderLength")) {
+				if(request.IsQuery()) {
 					return(GetMaxHeaderLength()) + "" ?? "";
 				}
 				else {
-					SetMaxHeaderLength(request.AsInt());
+					SetMaxHeaderLength(request.GetInt());
 					return "";
 				}
-			} else if(request.NameEquals("AllowEmptyTo")) {
-				if(request.IsGetRequest()) {
+			} else if(request.Matches("AllowEmptyTo")) {
+				if(request.IsQuery()) {
 					return GetAllowEmptyTo().ToString() ?? "";
 				}
 				else {
-					SetAllowEmptyTo(request.AsBool());
+					SetAllowEmptyTo(request.GetBool());
 					return "";
 				}
-			} else if(request.NameEquals("Hello")) {
-				if(request.IsGetRequest()) {
+			} else if(request.Matches("Hello")) {
+				if(request.IsQuery()) {
 					return GetHelloName() ?? "";
 				}
 				else {
-					SetHelloName(request.ValueText());
+					SetHelloName(request.GetValue());
 					return "";
 				}
-			} else if(request.NameEquals("StopOnBccErrors")) {
-				if(request.IsGetRequest()) {
+			} else if(request.Matches("StopOnBccErrors")) {
+				if(request.IsQuery()) {
 					return stopOnBccErrors.ToString() ?? "";
 				}
 				else {
-					stopOnBccErrors = request.AsBool();
+					stopOnBccErrors = request.GetBool();
 					return "";
 				}
-			} else if(request.NameEquals("StopOnToErrors")) {
-				if(request.IsGetRequest()) {
+			} else if(request.Matches("StopOnToErrors")) {
+				if(request.IsQuery()) {
 					return stopOnToErrors.ToString() ?? "";
 				}
 				else {
-					stopOnToErrors = request.AsBool();
+					stopOnToErrors = request.GetBool();
 					return "";
 				}
-			} else if(request.NameEquals("StopOnCcErrors")) {
-				if(request.IsGetRequest()) {
+			} else if(request.Matches("StopOnCcErrors")) {
+				if(request.IsQuery()) {
 					return stopOnCcErrors.ToString() ?? "";
 				}
 				else {
-					stopOnCcErrors = request.AsBool();
+					stopOnCcErrors = request.GetBool();
 					return "";
 				}
-			} else if(request.NameEquals("OtherHeaders")) {
-				if(request.IsGetRequest()) {
+			} else if(request.Matches("OtherHeaders")) {
+				if(request.IsQuery()) {
 					return GetOtherHeaders();
 				}
 				else {
-					SetOtherHeaders(request.RawValue());
+					SetOtherHeaders(request.GetValue());
 					return "";
 				}
-			} else if(request.NameEquals("ReturnPath")) {
-				if(request.IsGetRequest()) {
+			} else if(request.Matches("ReturnPath")) {
+				if(request.IsQuery()) {
 					return GetReturnPath();
 				}
 				else {
-					SetReturnPath(request.RawValue());
+					SetReturnPath(request.GetValue());
 					return "";
 				}
-			} else if(request.NameEquals("FoldHeaders")) {
-				if(request.IsGetRequest()) {
+			} else if(request.Matches("FoldHeaders")) {
+				if(request.IsQuery()) {
 					return foldHeaders.ToString() ?? "";
 				}
 				else {
-					foldHeaders = request.AsBool();
+					foldHeaders = request.GetBool();
 					return "";
 				}
-			} else if(request.NameEquals("AuthorizationIdentity")) {
-				if(request.IsGetRequest()) {
+			} else if(request.Matches("AuthorizationIdentity")) {
+				if(request.IsQuery()) {
 					return authorizationIdentity ?? "";
 				}
 				else {
-					authorizationIdentity = request.ValueText();
+					authorizationIdentity = request.GetValue();
 					return "";
 				}
-			} else if(request.NameEquals("MessageIdAlgorithm")) {
-				if(request.IsGetRequest()) {
+			} else if(request.Matches("MessageIdAlgorithm")) {
+				if(request.IsQuery()) {
 					return messageIdAlgorithm;
 				}
 				else {
-					messageIdAlgorithm = request.ValueText();
+					messageIdAlgorithm = request.GetValue();
 					return "";
 				}
 					
-			} else if(request.NameEquals("SendRSET")) {
-				if(request.IsGetRequest()) {
+			} else if(request.Matches("SendRSET")) {
+				if(request.IsQuery()) {
 					return sendRset.ToString() ?? "";
 				}
 				else {
-					sendRset = request.AsBool();
+					sendRset = request.GetBool();
 					return "";
 				}
-			} else if(request.NameEquals("MessageHeadersString")) { // read-only
-				if(request.IsGetRequest()) {
+			} else if(request.Matches("MessageHeadersString")) { // read-only
+				if(request.IsQuery()) {
 					return GetHeadersString();
 				}
-			}else if(request.NameEquals("TransferText")) { // read-only
-				if(request.IsGetRequest()) {
+			}else if(request.Matches("TransferText")) { // read-only
+				if(request.IsQuery()) {
 					return CodecUtilities.DecodeLatin1Bytes(TransferBytes);
 				}
 			}

@@ -59,19 +59,19 @@ using Support;
 		}
 
 		protected internal override string ApplyOption(PropertyRequest request) {
-			if (request.NameEquals("SingleLineMessage")) {
-				if (request.IsGetRequest()) {
+			if (request.Matches("SingleLineMessage")) {
+				if (request.IsQuery()) {
 					return (singleLineMessage).ToString();
 				}
 
-				singleLineMessage = request.AsBool();
+				singleLineMessage = request.GetBool();
 			}
-			else if (request.NameEquals("LoginId")) {
-				if (request.IsGetRequest()) {
+			else if (request.Matches("LoginId")) {
+				if (request.IsQuery()) {
 					return loginId;
 				}
 
-				loginId = request.ValueText();
+				loginId = request.GetValue();
 			}
 			else {
 					return base.ApplyOption(request);

@@ -83,43 +83,43 @@ using Support;
 		}
 
 		protected internal override string ApplyOption(PropertyRequest request) {
-			if (request.NameEquals("IgnoreBadAttributePrefixes") || request.NameEquals("IgnoreBadElementPrefixes") || request.NameEquals("CacheContent") || request.NameEquals("PreserveWhitespace")) {
+			if (request.Matches("IgnoreBadAttributePrefixes") || request.Matches("IgnoreBadElementPrefixes") || request.Matches("CacheContent") || request.Matches("PreserveWhitespace")) {
 				return xmlReader._KrA(request);
 			}
 
-			if (request.NameEquals("MethodNamespacePrefix")) {
-				if (request.IsGetRequest()) {
+			if (request.Matches("MethodNamespacePrefix")) {
+				if (request.IsQuery()) {
 					return methodNamespacePrefix;
 				}
 
-				methodNamespacePrefix = request.RawValue();
+				methodNamespacePrefix = request.GetValue();
 			}
-			else if (request.NameEquals("EncodingStyleNamespacePrefix")) {
-				if (request.IsGetRequest()) {
+			else if (request.Matches("EncodingStyleNamespacePrefix")) {
+				if (request.IsQuery()) {
 					return encodingStyleNamespacePrefix;
 				}
 
-				encodingStyleNamespacePrefix = request.RawValue();
+				encodingStyleNamespacePrefix = request.GetValue();
 			}
-			else if (request.NameEquals("XSubTree") && request.IsGetRequest()) {
+			else if (request.Matches("XSubTree") && request.IsQuery()) {
 				return GetSubTreeXml();
 			}
-			else if (request.NameEquals("RequestPacket") && request.IsGetRequest()) {
+			else if (request.Matches("RequestPacket") && request.IsQuery()) {
 				return GetRequestPacket();
 			}
-			else if (request.NameEquals("MethodAttributes")) {
-				if (request.IsGetRequest()) {
+			else if (request.Matches("MethodAttributes")) {
+				if (request.IsQuery()) {
 					return methodAttributes;
 				}
 
-				methodAttributes = request.RawValue();
+				methodAttributes = request.GetValue();
 			}
-			else if (request.NameEquals("ParseResponse")) {
-				if (request.IsGetRequest()) {
+			else if (request.Matches("ParseResponse")) {
+				if (request.IsQuery()) {
 					return (parseResponse).ToString();
 				}
 
-				parseResponse = request.AsBool();
+				parseResponse = request.GetBool();
 			}
 			else {
 					return base.ApplyOption(request);

@@ -215,79 +215,79 @@ namespace Asn1Codec
     /// </summary>
     override protected internal System.String ApplyOption(PropertyRequest request)
     {
-      if (request.Is("AllowPlatformAES")) {
-        if (request.IsGet()) {
+      if (request.Matches("AllowPlatformAES")) {
+        if (request.IsQuery()) {
           return System.Convert.ToString(_allowPlatformAes);
         }
         _allowPlatformAes = request.GetBool();
-      } else if (request.Is("AllowWeakDHKeys")) {
-        if (request.IsGet()) {
+      } else if (request.Matches("AllowWeakDHKeys")) {
+        if (request.IsQuery()) {
           return System.Convert.ToString(_allowWeakDhKeys);
         }
         _allowWeakDhKeys = request.GetBool();
-      } else if (request.Is("ReuseSSLSession")) {
-        if (request.IsGet()) {
+      } else if (request.Matches("ReuseSSLSession")) {
+        if (request.IsQuery()) {
           return System.Convert.ToString(_reuseSession);
         }
         _reuseSession = request.GetBool();
-      } else if (request.Is("SSLIncludeCertChain")) {
-        if (request.IsGet()) {
+      } else if (request.Matches("SSLIncludeCertChain")) {
+        if (request.IsQuery()) {
           return System.Convert.ToString(_includeCertChain);
         }
         _includeCertChain = request.GetBool();
-      } else if (request.Is("LogSSLPackets")) {
-        if (request.IsGet()) {
+      } else if (request.Matches("LogSSLPackets")) {
+        if (request.IsQuery()) {
           return System.Convert.ToString(_logPackets);
         }
         _logPackets = request.GetBool();
-      } else if (request.Is("DebugEnabled")) {
-        if (request.IsGet()) {
+      } else if (request.Matches("DebugEnabled")) {
+        if (request.IsQuery()) {
           return System.Convert.ToString(_debugEnabled);
         }
         _debugEnabled = request.GetBool();
-      } else if (request.Is("EnableRenegotiation")) {
-        if (request.IsGet()) {
+      } else if (request.Matches("EnableRenegotiation")) {
+        if (request.IsQuery()) {
           return System.Convert.ToString(_enableRenegotiation);
         }
         _enableRenegotiation = request.GetBool();
-      } else if (request.Is("PreferredDHGroupBits")) {
-        if (request.IsGet()) {
+      } else if (request.Matches("PreferredDHGroupBits")) {
+        if (request.IsQuery()) {
           return System.Convert.ToString(_preferredDhGroupBits);
         }
         _preferredDhGroupBits = request.GetInt();
-      } else if (request.Is("SSLSecurityFlags")) {
-        if (request.IsGet()) {
+      } else if (request.Matches("SSLSecurityFlags")) {
+        if (request.IsQuery()) {
           return System.Convert.ToString(_securityFlags);
         }
         _securityFlags = request.GetInt();
-      } else if (request.Is("ALPNExtension")) {
-        if (request.IsGet()) {
+      } else if (request.Matches("ALPNExtension")) {
+        if (request.IsQuery()) {
           return _alpnExtension;
         }
-        _alpnExtension = request.GetString();
-      } else if (request.Is("RecvALPNExtension") && request.IsGet()) {
+        _alpnExtension = request.GetValue();
+      } else if (request.Matches("RecvALPNExtension") && request.IsQuery()) {
         // Before StartSsl there is no connection, so this returns an empty string.
         return _connection == null ? "" : _connection.GetSelectedAlpn();
-      } else if (request.Is("CACertFilePaths")) {
-        if (request.IsGet()) {
+      } else if (request.Matches("CACertFilePaths")) {
+        if (request.IsQuery()) {
           return _caCertFilePaths;
         }
-        _caCertFilePaths = request.GetString();
-      } else if (request.Is("SSLServerCACerts")) {
-        if (request.IsGet()) {
+        _caCertFilePaths = request.GetValue();
+      } else if (request.Matches("SSLServerCACerts")) {
+        if (request.IsQuery()) {
           return _serverCaCerts;
         }
-        _serverCaCerts = request.GetString();
-      } else if (request.Is("SSLCACerts")) {
-        if (request.IsGet()) {
+        _serverCaCerts = request.GetValue();
+      } else if (request.Matches("SSLCACerts")) {
+        if (request.IsQuery()) {
           return _caCerts;
         }
-        _caCerts = request.GetString();
-      } else if (request.Is("HostName")) {
-        if (request.IsGet()) {
+        _caCerts = request.GetValue();
+      } else if (request.Matches("HostName")) {
+        if (request.IsQuery()) {
           return _hostName;
         }
-        _hostName = request.GetString();
+        _hostName = request.GetValue();
       } else {
         return base.ApplyOption(request);
       }

@@ -116,83 +116,83 @@ internal class Syslog2 : RawDataChannel {
 	}
 
 	protected internal override string HandleSetting(PropertyRequest request) {
-		if (request.NameIs("UseHostname")) {
-			if (request.IsGet()) {
+		if (request.Matches("UseHostname")) {
+			if (request.IsQuery()) {
 				return useHostName.ToString();
 			}
-			useHostName = request.GetBoolValue();
+			useHostName = request.GetBool();
 		}
-		else if (request.NameIs("UseLocalTime")) {
-			if (request.IsGet()) {
+		else if (request.Matches("UseLocalTime")) {
+			if (request.IsQuery()) {
 				return useLocalTime.ToString();
 			}
-			useLocalTime = request.GetBoolValue();
+			useLocalTime = request.GetBool();
 		}
-		else if (request.NameIs("Version")) {
-			if (request.IsGet()) {
+		else if (request.Matches("Version")) {
+			if (request.IsQuery()) {
 				return aVersion.ToString();
 			}
-			aVersion = request.GetIntValue();
+			aVersion = request.GetInt();
 		}
-		else if (request.NameIs("AppName")) {
-			if (request.IsGet()) {
+		else if (request.Matches("AppName")) {
+			if (request.IsQuery()) {
 				return appName;
 			}
-			appName = request.GetStringValue();
+			appName = request.GetValue();
 		}
-		else if (request.NameIs("ProcId")) {
-			if (request.IsGet()) {
+		else if (request.Matches("ProcId")) {
+			if (request.IsQuery()) {
 				return procId;
 			}
-			procId = request.GetStringValue();
+			procId = request.GetValue();
 		}
-		else if (request.NameIs("MsgId")) {
-			if (request.IsGet()) {
+		else if (request.Matches("MsgId")) {
+			if (request.IsQuery()) {
 				return msgId;
 			}
-			msgId = request.GetStringValue();
+			msgId = request.GetValue();
 		}
-		else if (request.NameIs("StructData")) {
-			if (request.IsGet()) {
+		else if (request.Matches("StructData")) {
+			if (request.IsQuery()) {
 				return structData;
 			}
-			structData = request.GetStringValue();
+			structData = request.GetValue();
 		}
-		else if (request.NameIs("SDElementCount")) {
-			if (request.IsGet()) {
+		else if (request.Matches("SDElementCount")) {
+			if (request.IsQuery()) {
 				return aSDElementList.Count.ToString();
 			}
-			resizeSDElementList(aSDElementList, request.GetIntValue());
+			resizeSDElementList(aSDElementList, request.GetInt());
 		}
-		else if (request.NameIs("SDElementIndex")) {
-			if (request.IsGet()) {
+		else if (request.Matches("SDElementIndex")) {
+			if (request.IsQuery()) {
 				return aSDElementIndex.ToString();
 			}
-			aSDElementIndex = request.GetIntValue();
+			aSDElementIndex = request.GetInt();
 			if (aSDElementIndex >= aSDElementList.Count) {
 				aSDElementIndex = 0;
 				throw new MailException(202, "Invalid Index (SDElementIndex).");
 			}
 		}
-		else if (request.NameIs("SDElementId")) {
+		else if (request.Matches("SDElementId")) {
 			if (aSDElementIndex >= aSDElementList.Count) {
 				throw new MailException(202, "Invalid Index (SDElementIndex).");
 			}
-			if (request.IsGet()) {
+			if (request.IsQuery()) {
 				return aSDElementList[aSDElementIndex].GetName();
 			}
-			aSDElementList[aSDElementIndex].SetName(request.GetStringValue());
+			aSDElementList[aSDElementIndex].SetName(request.GetValue());
 		}
-		else if (request.NameIs("SDParamCount")) {
+		else if (request.Matches("SDParamCount")) {
 			if (aSDElementIndex >= aSDElementList.Count) {
 				throw new MailException(202, "Invalid Index (SDElementIndex).");
 			}
-			if (request.IsGet()) {
+			if (request.IsQuery()) {
 				return aSDElementList[aSDElementIndex].GetAttributeCount().ToString();
 			}
-			aSDElementList[aSDElementIndex].RemoveAttribute(request.GetIntValue());
+			aSDElementList[aSDElementIndex].RemoveAttribute(request.GetInt());
 		}
-		else if (request.NameIs("SDParamName")) {
+		else if (request.Matches("SDParamName")) {
 			if (aSDElementIndex >= aSDElementList.Count) {
 				throw new MailException(202, "Invalid Index (SDElementIndex).");
 			}
@@ -201,12 +201,12 @@ internal class Syslog2 : RawDataChannel {
 			if (paramIndex >= element.GetAttributeCount()) {
 				throw new MailException(202, "Invalid Index (SDParamIndex).");
 			}
-			if (request.IsGet()) {
+			if (request.IsQuery()) {
 				return element.GetAttributeName(paramIndex);
 			}
-			element.SetAttributeName(request.GetStringValue(), paramIndex);
+			element.SetAttributeName(request.GetValue(), paramIndex);
 		}
-		else if (request.NameIs("SDParamValue")) {
+		else if (request.Matches("SDParamValue")) {
 			if (aSDElementIndex >= aSDElementList.Count) {
 				throw new MailException(202, "Invalid Index (SDElementIndex).");
 			}
@@ -215,70 +215,70 @@ internal class Syslog2 : RawDataChannel {
 			if (paramIndex >= element.GetAttributeCount()) {
 				throw new MailException(202, "Invalid Index (SDParamIndex).");
 			}
-			if (request.IsGet()) {
+			if (request.IsQuery()) {
 				return element.GetAttributeValue(paramIndex);
 			}
-			element.SetAttributeValue(request.GetStringValue(), paramIndex);
+			element.SetAttributeValue(request.GetValue(), paramIndex);
 		}
-		else if (request.NameIs("ReceivedAppName")) {
-			if (request.IsGet()) {
+		else if (request.Matches("ReceivedAppName")) {
+			if (request.IsQuery()) {
 				return receivedAppName;
 			}
-			receivedAppName = request.GetStringValue();
+			receivedAppName = request.GetValue();
 		}
-		else if (request.NameIs("ReceivedProcId")) {
-			if (request.IsGet()) {
+		else if (request.Matches("ReceivedProcId")) {
+			if (request.IsQuery()) {
 				return receivedProcId;
 			}
-			receivedProcId = request.GetStringValue();
+			receivedProcId = request.GetValue();
 		}
-		else if (request.NameIs("ReceivedMsgId")) {
-			if (request.IsGet()) {
+		else if (request.Matches("ReceivedMsgId")) {
+			if (request.IsQuery()) {
 				return receivedMsgId;
 			}
-			receivedMsgId = request.GetStringValue();
+			receivedMsgId = request.GetValue();
 		}
-		else if (request.NameIs("ReceivedStructData")) {
-			if (request.IsGet()) {
+		else if (request.Matches("ReceivedStructData")) {
+			if (request.IsQuery()) {
 				return receivedStructData;
 			}
-			receivedStructData = request.GetStringValue();
+			receivedStructData = request.GetValue();
 		}
-		else if (request.NameIs("ReceivedSDElementCount")) {
-			if (request.IsGet()) {
+		else if (request.Matches("ReceivedSDElementCount")) {
+			if (request.IsQuery()) {
 				return rSDElementList.Count.ToString();
 			}
-			resizeSDElementList(rSDElementList, request.GetIntValue());
+			resizeSDElementList(rSDElementList, request.GetInt());
 		}
-		else if (request.NameIs("ReceivedSDElementIndex")) {
-			if (request.IsGet()) {
+		else if (request.Matches("ReceivedSDElementIndex")) {
+			if (request.IsQuery()) {
 				return rSDElementIndex.ToString();
 			}
-			rSDElementIndex = request.GetIntValue();
+			rSDElementIndex = request.GetInt();
 			if (rSDElementIndex >= rSDElementList.Count) {
 				rSDElementIndex = 0;
 				throw new MailException(202, "Invalid Index (SDElementIndex).");
 			}
 		}
-		else if (request.NameIs("ReceivedSDElementId")) {
+		else if (request.Matches("ReceivedSDElementId")) {
 			if (rSDElementIndex >= rSDElementList.Count) {
 				throw new MailException(202, "Invalid Index (SDElementIndex).");
 			}
-			if (request.IsGet()) {
+			if (request.IsQuery()) {
 				return rSDElementList[rSDElementIndex].GetName();
 			}
-			rSDElementList[rSDElementIndex].SetName(request.GetStringValue());
+			rSDElementList[rSDElementIndex].SetName(request.GetValue());
 		}
-		else if (request.NameIs("ReceivedSDParamCount")) {
+		else if (request.Matches("ReceivedSDParamCount")) {
 			if (rSDElementIndex >= rSDElementList.Count) {
 				throw new MailException(202, "Invalid Index (SDElementIndex).");
 			}
-			if (request.IsGet()) {
+			if (request.IsQuery()) {
 				return rSDElementList[rSDElementIndex].GetAttributeCount().ToString();
 			}
-			rSDElementList[rSDElementIndex].RemoveAttribute(request.GetIntValue());
+			rSDElementList[rSDElementIndex].RemoveAttribute(request.GetInt());
 		}
-		else if (request.NameIs("ReceivedSDParamName")) {
+		else if (request.Matches("ReceivedSDParamName")) {
 			if (rSDElementIndex >= rSDElementList.Count) {
 				throw new MailException(202, "Invalid Index (SDElementIndex).");
 			}
@@ -287,12 +287,12 @@ internal class Syslog2 : RawDataChannel {
 			if (paramIndex >= element.GetAttributeCount()) {
 				throw new MailException(202, "Invalid Index (SDParamIndex).");
 			}
-			if (request.IsGet()) {
+			if (request.IsQuery()) {
 				return element.GetAttributeName(paramIndex);
 			}
-			element.SetAttributeName(request.GetStringValue(), paramIndex);
+			element.SetAttributeName(request.GetValue(), paramIndex);
 		}
-		else if (request.NameIs("ReceivedSDParamValue")) {
+		else if (request.Matches("ReceivedSDParamValue")) {
 			if (rSDElementIndex >= rSDElementList.Count) {
 				throw new MailException(202, "Invalid Index (SDElementIndex).");
 			}
@@ -301,16 +301,16 @@ internal class Syslog2 : RawDataChannel {
 			if (paramIndex >= element.GetAttributeCount()) {
 				throw new MailException(202, "Invalid Index (SDParamIndex).");
 			}
-			if (request.IsGet()) {
+			if (request.IsQuery()) {
 				return element.GetAttributeValue(paramIndex);
 			}
-			element.SetAttributeValue(request.GetStringValue(), paramIndex);
+			element.SetAttributeValue(request.GetValue(), paramIndex);
 		}
-		else if (request.NameIs("TCPMessageDelimiter")) {
-			if (request.IsGet()) {
+		else if (request.Matches("TCPMessageDelimiter")) {
+			if (request.IsQuery()) {
 				return tcpMessageDelimiter.ToString();
 			}
-			tcpMessageDelimiter = request.GetIntValue();
+			tcpMessageDelimiter = request.GetInt();
 		}
 		else {
 			if (!isTcp) {

@@ -1037,7 +1037,7 @@ namespace Asn1Codec {
 
 		protected internal override string ApplyOption(PropertyRequest pargs) {
 			if (pargs.Matches("setfilepermissions")) {
-				if (pargs.IsGet()) {
+				if (pargs.IsQuery()) {
 					return GetPreservePermissions().ToString() ?? "";
 				}
 				SetPreservePermissions(pargs.GetBool());
@@ -1045,7 +1045,7 @@ namespace Asn1Codec {
 			}
 
 			if (pargs.Matches("writetoprogressevent")) {
-				if (pargs.IsGet()) {
+				if (pargs.IsQuery()) {
 					return IsStreamingEnabled().ToString() ?? "";
 				}
 				SetStreaming(pargs.GetBool());
@@ -1053,7 +1053,7 @@ namespace Asn1Codec {
 			}
 
 			if (pargs.Matches("extranullbytes")) {
-				if (pargs.IsGet()) {
+				if (pargs.IsQuery()) {
 					return extraNullBytes + "" ?? "";
 				}
 				extraNullBytes = pargs.GetInt();
@@ -1061,7 +1061,7 @@ namespace Asn1Codec {
 			}
 
 			if (pargs.Matches("UseBzip2Compression")) {
-				if (pargs.IsGet()) {
+				if (pargs.IsQuery()) {
 					return GetUseBzip2().ToString() ?? "";
 				}
 				SetUseBzip2(pargs.GetBool());
@@ -1069,7 +1069,7 @@ namespace Asn1Codec {
 			}
 
 			if (pargs.Matches("BlockSize")) {
-				if (pargs.IsGet()) {
+				if (pargs.IsQuery()) {
 					return GetBlockSize() + "" ?? "";
 				}
 				SetBlockSize(pargs.GetInt());
@@ -1077,15 +1077,15 @@ namespace Asn1Codec {
 			}
 
 			if (pargs.Matches("TempPath")) {
-				if (pargs.IsGet()) {
+				if (pargs.IsQuery()) {
 					return GetTempPath() ?? "";
 				}
-				SetTempPath(pargs.GetString());
+				SetTempPath(pargs.GetValue());
 				return "";
 			}
 
 			if (pargs.Matches("SymlinkAction")) {
-				if (pargs.IsGet()) {
+				if (pargs.IsQuery()) {
 					return GetSymlinkAction() + "" ?? "";
 				}
 				SetSymlinkAction(pargs.GetInt());
@@ -1093,7 +1093,7 @@ namespace Asn1Codec {
 			}
 			
 			if (pargs.Matches("CompressionLevel")) {
-				if (pargs.IsGet()) {
+				if (pargs.IsQuery()) {
 					return GetCompressionLevel() + "" ?? "";
 				}
 				SetCompressionLevel(pargs.GetInt());

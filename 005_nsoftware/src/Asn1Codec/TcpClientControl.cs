@@ -481,148 +481,148 @@ namespace Asn1Codec
 		/// </summary>
 		protected internal override string ApplyOption(PropertyRequest request)
 		{
-			if (request.NameIs("Domain"))
+			if (request.Matches("Domain"))
 			{
 				if (request.IsQuery())
 				{
 					return domain;
 				}
-				domain = request.GetRawValue();
+				domain = request.GetValue();
 			}
 			else
 			{
-				if (request.NameIs("ShareLocalPort"))
+				if (request.Matches("ShareLocalPort"))
 				{
 					if (request.IsQuery())
 					{
 						return transport.IsDefault().ToString() ?? "";
 					}
-					transport.SetFlushRequested(request.GetBoolValue());
+					transport.SetFlushRequested(request.GetBool());
 				}
 				else
 				{
-					if (request.NameIs("LocalHost"))
+					if (request.Matches("LocalHost"))
 					{
 						if (request.IsQuery())
 						{
 							return GetLocalHost();
 						}
-						SetLocalHost(request.GetStringValue());
+						SetLocalHost(request.GetValue());
 					}
 					else
 					{
-						if (request.NameIs("LocalPort"))
+						if (request.Matches("LocalPort"))
 						{
 							if (request.IsQuery())
 							{
 								return ("") + (GetLocalPort());
 							}
-							SetLocalPort(request.GetIntValue());
+							SetLocalPort(request.GetInt());
 						}
 						else
 						{
-							if (request.NameIs("FirewallData"))
+							if (request.Matches("FirewallData"))
 							{
 								if (request.IsQuery())
 								{
 									return CodecUtilities.DecodeUtf8Bytes(GetFirewallData());
 								}
-								SetFirewallData(CodecUtilities.EncodeUtf8Bytes(request.GetRawValue()));
+								SetFirewallData(CodecUtilities.EncodeUtf8Bytes(request.GetValue()));
 							}
 							else
 							{
-								if (request.NameIs("FirewallListener"))
+								if (request.Matches("FirewallListener"))
 								{
 									if (request.IsQuery())
 									{
 										return (GetFirewallListener().ToString() ?? "");
 									}
-									SetFirewallListener(request.GetBoolValue());
+									SetFirewallListener(request.GetBool());
 								}
 								else
 								{
-									if (request.NameIs("SingleLineMode"))
+									if (request.Matches("SingleLineMode"))
 									{
 										if (request.IsQuery())
 										{
 											return (GetSingleLineMode().ToString() ?? "");
 										}
-										SetSingleLineMode(request.GetBoolValue());
+										SetSingleLineMode(request.GetBool());
 									}
 									else
 									{
-										if (request.NameIs("TcpNoDelay"))
+										if (request.Matches("TcpNoDelay"))
 										{
 											if (request.IsQuery())
 											{
 												return (GetTcpNoDelay().ToString() ?? "");
 											}
-											SetTcpNoDelay(request.GetBoolValue());
+											SetTcpNoDelay(request.GetBool());
 										}
 										else
 										{
-											if (request.NameIs("InBufferSize"))
+											if (request.Matches("InBufferSize"))
 											{
 												if (request.IsQuery())
 												{
 													return ("") + (GetInBufferSize());
 												}
-												SetInBufferSize(request.GetIntValue());
+												SetInBufferSize(request.GetInt());
 											}
 											else
 											{
-												if (request.NameIs("OutBufferSize"))
+												if (request.Matches("OutBufferSize"))
 												{
 													if (request.IsQuery())
 													{
 														return ("") + (GetOutBufferSize());
 													}
-													SetOutBufferSize(request.GetIntValue());
+													SetOutBufferSize(request.GetInt());
 												}
 												else
 												{
-													if (request.NameIs("MaxLineLength"))
+													if (request.Matches("MaxLineLength"))
 													{
 														if (request.IsQuery())
 														{
 															return ("") + (GetMaxLineLength());
 														}
-														SetMaxLineLength(request.GetIntValue());
+														SetMaxLineLength(request.GetInt());
 													}
 													else
 													{
-														if (request.NameIs("UseHTTPPolicyFileMethod"))
+														if (request.Matches("UseHTTPPolicyFileMethod"))
 														{
 															if (request.IsQuery())
 															{
 																return (GetUseHttpPolicyFile().ToString() ?? "");
 															}
-															SetUseHttpPolicyFile(request.GetBoolValue());
+															SetUseHttpPolicyFile(request.GetBool());
 														}
 														else
 														{
 															// Both option names control the same flag.
-															if (request.NameIs("hf13FireConnectionStatusFromMainThread") || request.NameIs("SynchronizeConnectionStatusEvent"))
+															if (request.Matches("hf13FireConnectionStatusFromMainThread") || request.Matches("SynchronizeConnectionStatusEvent"))
 															{
 																if (request.IsQuery())
 																{
 																	return (synchronizeConnectionStatus.ToString() ?? "");
 																}
-																synchronizeConnectionStatus = request.GetBoolValue();
+																synchronizeConnectionStatus = request.GetBool();
 															}
 															else
 															{
-																if (request.NameIs("HF12FireFromMasterThread"))
+																if (request.Matches("HF12FireFromMasterThread"))
 																{
 																	if (request.IsQuery())
 																	{
 																		return (GetUseMasterThread().ToString() ?? "");
 																	}
-																	SetUseMasterThread(request.GetBoolValue());
+																	SetUseMasterThread(request.GetBool());
 																}
 																else
 																{
-																	if (request.NameIs("UseIPv6"))
+																	if (request.Matches("UseIPv6"))
 																	{
 																		if (request.IsQuery())
 																		{
@@ -633,19 +633,19 @@ namespace Asn1Codec
 																			// A value of exactly "2" is read as an IP version
 																			// number. Any other value is read as a boolean for
 																			// UseIPv6.
-																			if (request.GetStringValue().Trim().Equals(("") + (2)))
+																			if (request.GetValue().Trim().Equals(("") + (2)))
 																			{
-																				SetIPVersion(request.GetIntValue());
+																				SetIPVersion(request.GetInt());
 																			}
 																			else
 																			{
-																				SetUseIPv6(request.GetBoolValue());
+																				SetUseIPv6(request.GetBool());
 																			}
 																		}
 																	}
 																	else
 																	{
-																		if (request.NameIs("MaxTransferRate"))
+																		if (request.Matches("MaxTransferRate"))
 																		{
 																			if (request.IsQuery())
 																			{
@@ -655,18 +655,18 @@ namespace Asn1Codec
 																		}
 																		else
 																		{
-																			if (request.NameIs("RaiseProxyReadErrors"))
+																			if (request.Matches("RaiseProxyReadErrors"))
 																			{
 																				if (request.IsQuery())
 																				{
 																					return (raiseProxyReadErrors.ToString() ?? "");
 																				}
-																				raiseProxyReadErrors = request.GetBoolValue();
+																				raiseProxyReadErrors = request.GetBool();
 																			}
 																			else
 																			{
 																				TcpConnection connection;
-																				if (request.NameIs("RecvBufferSize"))
+																				if (request.Matches("RecvBufferSize"))
 																				{
 																					// This cast assumes that the transport is the
 																					// TcpConnection created in the constructor.
@@ -675,244 +675,244 @@ namespace Asn1Codec
 																					{
 																						return ("") + (connection.GetRecvBufferCapacity());
 																					}
-																					connection.SetRecvBufferSize(request.GetIntValue());
+																					connection.SetRecvBufferSize(request.GetInt());
 																				}
 																				else
 																				{
-																					if (request.NameIs("IgnoreResetErrors"))
+																					if (request.Matches("IgnoreResetErrors"))
 																					{
 																						if (request.IsQuery())
 																						{
 																							return (transport.HasData().ToString() ?? "");
 																						}
-																						transport.SetAckEnabled(request.GetBoolValue());
+																						transport.SetAckEnabled(request.GetBool());
 																					}
 																					else
 																					{
-																						if (request.NameIs("MustUseThreadPool"))
+																						if (request.Matches("MustUseThreadPool"))
 																						{
 																							if (request.IsQuery())
 																							{
 																								return (transport.IsReady().ToString() ?? "");
 																							}
-																							transport.SetForceClose(request.GetBoolValue());
+																							transport.SetForceClose(request.GetBool());
 																						}
 																						else
 																						{
-																							if (request.NameIs("Blocking"))
+																							if (request.Matches("Blocking"))
 																							{
 																								if (request.IsQuery())
 																								{
 																									return (transport.IsActive().ToString() ?? "");
 																								}
-																								transport.SetBlocking(request.GetBoolValue());
+																								transport.SetBlocking(request.GetBool());
 																							}
 																							else
 																							{
-																								if (request.NameIs("ForceDisconnectOnSSLExpiredContext"))
+																								if (request.Matches("ForceDisconnectOnSSLExpiredContext"))
 																								{
 																									if (request.IsQuery())
 																									{
 																										return (ShouldForceDisconnectOnSslExpiry().ToString() ?? "");
 																									}
-																									SetForceDisconnectOnSslExpiry(request.GetBoolValue());
+																									SetForceDisconnectOnSslExpiry(request.GetBool());
 																								}
 																								else
 																								{
-																									if (request.NameIs("CertChainFlags"))
+																									if (request.Matches("CertChainFlags"))
 																									{
 																										if (request.IsQuery())
 																										{
 																											return ("") + (certChainFlags);
 																										}
-																										certChainFlags = request.GetIntValue();
+																										certChainFlags = request.GetInt();
 																									}
 																									else
 																									{
-																										if (request.NameIs("GracefullyShutDownSSL"))
+																										if (request.Matches("GracefullyShutDownSSL"))
 																										{
 																											if (request.IsQuery())
 																											{
 																												return (transport.IsExpired().ToString() ?? "");
 																											}
-																											transport.SetKeepBlocking(request.GetBoolValue());
+																											transport.SetKeepBlocking(request.GetBool());
 																										}
 																										else
 																										{
-																											if (request.NameIs("SSLAlgorithmList"))
+																											if (request.Matches("SSLAlgorithmList"))
 																											{
 																												if (request.IsQuery())
 																												{
 																													return GetSslEnabledCipherSuites();
 																												}
-																												SetSslEnabledCipherSuites(request.GetRawValue());
+																												SetSslEnabledCipherSuites(request.GetValue());
 																											}
 																											else
 																											{
-																												if (request.NameIs("SSLSecurityFlags"))
+																												if (request.Matches("SSLSecurityFlags"))
 																												{
 																													if (request.IsQuery())
 																													{
 																														return ("") + (GetBufferSize());
 																													}
-																													SetBufferSize(request.GetIntValue());
+																													SetBufferSize(request.GetInt());
 																												}
 																												else
 																												{
-																													if (request.NameIs("TLS12SignatureAlgorithms"))
+																													if (request.Matches("TLS12SignatureAlgorithms"))
 																													{
 																														if (request.IsQuery())
 																														{
 																															return tls12SignatureAlgorithms;
 																														}
-																														tls12SignatureAlgorithms = TlsConnection.ValidateTls12SigAlgs(request.GetStringValue());
+																														tls12SignatureAlgorithms = TlsConnection.ValidateTls12SigAlgs(request.GetValue());
 																													}
 																													else
 																													{
-																														if (request.NameIs("ALPNExtension"))
+																														if (request.Matches("ALPNExtension"))
 																														{
 																															if (request.IsQuery())
 																															{
 																																return alpnExtension;
 																															}
-																															alpnExtension = request.GetStringValue();
+																															alpnExtension = request.GetValue();
 																														}
 																														else
 																														{
-																															if (request.NameIs("SSLExtensions"))
+																															if (request.Matches("SSLExtensions"))
 																															{
 																																if (request.IsQuery())
 																																{
 																																	return (CodecUtilities.EncodeBytesToLatin1Text(sslExtensions) ?? "");
 																																}
-																																sslExtensions = CodecUtilities.DecodeLatin1ToBytes(request.GetStringValue());
+																																sslExtensions = CodecUtilities.DecodeLatin1ToBytes(request.GetValue());
 																															}
 																															else
 																															{
-																																if (request.NameIs("AllowWeakDHKeys"))
+																																if (request.Matches("AllowWeakDHKeys"))
 																																{
 																																	if (request.IsQuery())
 																																	{
 																																		return (allowWeakDhKeys.ToString() ?? "");
 																																	}
-																																	allowWeakDhKeys = request.GetBoolValue();
+																																	allowWeakDhKeys = request.GetBool();
 																																}
 																																else
 																																{
-																																	if (request.NameIs("SSLIncludeCertChain"))
+																																	if (request.Matches("SSLIncludeCertChain"))
 																																	{
 																																		if (request.IsQuery())
 																																		{
 																																			return (GetSslIncludeCertChain().ToString() ?? "");
 																																		}
-																																		SetSslIncludeCertChain(request.GetBoolValue());
+																																		SetSslIncludeCertChain(request.GetBool());
 																																	}
 																																	else
 																																	{
-																																		if (request.NameIs("SSLEnabledCipherSuites"))
+																																		if (request.Matches("SSLEnabledCipherSuites"))
 																																		{
 																																			if (request.IsQuery())
 																																			{
 																																				return GetSslEnabledCipherSuites();
 																																			}
-																																			SetSslEnabledCipherSuites(request.GetRawValue());
+																																			SetSslEnabledCipherSuites(request.GetValue());
 																																		}
 																																		else
 																																		{
-																																			if (request.NameIs("ReuseSSLSession"))
+																																			if (request.Matches("ReuseSSLSession"))
 																																			{
 																																				if (request.IsQuery())
 																																				{
 																																					return (GetReuseSslSession().ToString() ?? "");
 																																				}
-																																				SetReuseSslSession(request.GetBoolValue());
+																																				SetReuseSslSession(request.GetBool());
 																																			}
 																																			else
 																																			{
-																																				if (request.NameIs("SSLProvider"))
+																																				if (request.Matches("SSLProvider"))
 																																				{
 																																					if (request.IsQuery())
 																																					{
 																																						return (GetUserName() ?? "");
 																																					}
-																																					SetUserName(request.GetStringValue());
+																																					SetUserName(request.GetValue());
 																																				}
 																																				else
 																																				{
-																																					if (request.NameIs("SSLCipherStrength"))
+																																					if (request.Matches("SSLCipherStrength"))
 																																					{
 																																						if (request.IsQuery())
 																																						{
 																																							return ("") + (GetPort());
 																																						}
-																																						SetPort(request.GetIntValue());
+																																						SetPort(request.GetInt());
 																																					}
 																																					else
 																																					{
-																																						if (request.NameIs("SSLEnabledProtocols"))
+																																						if (request.Matches("SSLEnabledProtocols"))
 																																						{
 																																							if (request.IsQuery())
 																																							{
 																																								return ("") + (GetTimeout());
 																																							}
-																																							SetTimeout(request.GetIntValue());
+																																							SetTimeout(request.GetInt());
 																																						}
 																																						else
 																																						{
-																																							if (request.NameIs("SSLClientMode"))
+																																							if (request.Matches("SSLClientMode"))
 																																							{
 																																								if (request.IsQuery())
 																																								{
 																																									return (IsConnected().ToString() ?? "");
 																																								}
-																																								SetSslClientMode(request.GetBoolValue());
+																																								SetSslClientMode(request.GetBool());
 																																							}
 																																							else
 																																							{
-																																								if (request.NameIs("UseDefaultCredentials"))
+																																								if (request.Matches("UseDefaultCredentials"))
 																																								{
 																																									if (request.IsQuery())
 																																									{
 																																										return (IsSecure().ToString() ?? "");
 																																									}
-																																									SetUseDefaultCredentials(request.GetBoolValue());
+																																									SetUseDefaultCredentials(request.GetBool());
 																																								}
 																																								else
 																																								{
-																																									if (request.NameIs("AcceptAnyServerCert"))
+																																									if (request.Matches("AcceptAnyServerCert"))
 																																									{
 																																										if (request.IsQuery())
 																																										{
 																																											return (GetAcceptAnyServerCert().ToString() ?? "");
 																																										}
-																																										SetAcceptAnyServerCert(request.GetBoolValue());
+																																										SetAcceptAnyServerCert(request.GetBool());
 																																									}
 																																									else
 																																									{
-																																										if (request.NameIs("SSLEnableRenegotiation"))
+																																										if (request.Matches("SSLEnableRenegotiation"))
 																																										{
 																																											if (request.IsQuery())
 																																											{
 																																												return (GetSslEnableRenegotiation().ToString() ?? "");
 																																											}
-																																											SetSslEnableRenegotiation(request.GetBoolValue());
+																																											SetSslEnableRenegotiation(request.GetBool());
 																																										}
 																																										else
 																																										{
-																																											if (request.NameIs("ExtendedProtection"))
+																																											if (request.Matches("ExtendedProtection"))
 																																											{
 																																												if (request.IsQuery())
 																																												{
 																																													return (extendedProtection.ToString() ?? "");
 																																												}
-																																												extendedProtection = request.GetBoolValue();
+																																												extendedProtection = request.GetBool();
 																																											}
 																																											else
 																																											{
 																																												// The six firewall options below recreate the
 																																												// settings object if SetFirewall(null) cleared it,
 																																												// so that a query or set never sees null.
-																																												if (request.NameIs("FirewallAutoDetect"))
+																																												if (request.Matches("FirewallAutoDetect"))
 																																												{
 																																													if (firewall == null)
 																																													{
@@ -922,11 +922,11 @@ namespace Asn1Codec
 																																													{
 																																														return (firewall.GetAutoDetect().ToString() ?? "");
 																																													}
-																																													firewall.SetAutoDetect(request.GetBoolValue());
+																																													firewall.SetAutoDetect(request.GetBool());
 																																												}
 																																												else
 																																												{
-																																													if (request.NameIs("FirewallType"))
+																																													if (request.Matches("FirewallType"))
 																																													{
 																																														if (firewall == null)
 																																														{
@@ -936,11 +936,11 @@ namespace Asn1Codec
 																																														{
 																																															return ("") + (firewall.GetFirewallType());
 																																														}
-																																														firewall.SetFirewallType(request.GetIntValue());
+																																														firewall.SetFirewallType(request.GetInt());
 																																													}
 																																													else
 																																													{
-																																														if (request.NameIs("FirewallHost"))
+																																														if (request.Matches("FirewallHost"))
 																																														{
 																																															if (firewall == null)
 																																															{
@@ -950,11 +950,11 @@ namespace Asn1Codec
 																																															{
 																																																return firewall.GetHost();
 																																															}
-																																															firewall.SetHost(request.GetStringValue());
+																																															firewall.SetHost(request.GetValue());
 																																														}
 																																														else
 																																														{
-																																															if (request.NameIs("FirewallPort"))
+																																															if (request.Matches("FirewallPort"))
 																																															{
 																																																if (firewall == null)
 																																																{
@@ -964,11 +964,11 @@ namespace Asn1Codec
 																																																{
 																																																	return ("") + (firewall.GetPort());
 																																																}
-																																																firewall.SetPort(request.GetIntValue());
+																																																firewall.SetPort(request.GetInt());
 																																															}
 																																															else
 																																															{
-																																																if (request.NameIs("FirewallUser"))
+																																																if (request.Matches("FirewallUser"))
 																																																{
 																																																	if (firewall == null)
 																																																	{
@@ -978,11 +978,11 @@ namespace Asn1Codec
 																																																	{
 																																																		return firewall.GetUser();
 																																																	}
-																																																	firewall.SetUser(request.GetStringValue());
+																																																	firewall.SetUser(request.GetValue());
 																																																}
 																																																else
 																																																{
-																																																	if (request.NameIs("FirewallPassword"))
+																																																	if (request.Matches("FirewallPassword"))
 																																																	{
 																																																		if (firewall == null)
 																																																		{
@@ -992,11 +992,11 @@ namespace Asn1Codec
 																																																		{
 																																																			return firewall.GetPassword();
 																																																		}
-																																																		firewall.SetPassword(request.GetStringValue());
+																																																		firewall.SetPassword(request.GetValue());
 																																																	}
 																																																	else
 																																																	{
-																																																		if (request.NameIs("FirewallAuthorization"))
+																																																		if (request.Matches("FirewallAuthorization"))
 																																																		{
 																																																			if (firewall == null)
 																																																			{
@@ -1006,124 +1006,124 @@ namespace Asn1Codec
 																																																			{
 																																																				return firewall.GetAuthorization();
 																																																			}
-																																																			firewall.SetAuthorization(request.GetStringValue());
+																																																			firewall.SetAuthorization(request.GetValue());
 																																																		}
 																																																		else
 																																																		{
-																																																			if (request.NameIs("CloseStreamAfterTransfer"))
+																																																			if (request.Matches("CloseStreamAfterTransfer"))
 																																																			{
 																																																				if (request.IsQuery())
 																																																				{
 																																																					return (closeStreamAfterTransfer.ToString() ?? "");
 																																																				}
-																																																				closeStreamAfterTransfer = request.GetBoolValue();
+																																																				closeStreamAfterTransfer = request.GetBool();
 																																																			}
 																																																			else
 																																																			{
-																																																				if (request.NameIs("UseSystemSSPI"))
+																																																				if (request.Matches("UseSystemSSPI"))
 																																																				{
 																																																					if (request.IsQuery())
 																																																					{
 																																																						return (useSystemSspi.ToString() ?? "");
 																																																					}
-																																																					useSystemSspi = request.GetBoolValue();
+																																																					useSystemSspi = request.GetBool();
 																																																				}
 																																																				else
 																																																				{
-																																																					if (request.NameIs("KerberosSPN"))
+																																																					if (request.Matches("KerberosSPN"))
 																																																					{
 																																																						if (request.IsQuery())
 																																																						{
 																																																							return kerberosSpn;
 																																																						}
-																																																						kerberosSpn = request.GetStringValue();
+																																																						kerberosSpn = request.GetValue();
 																																																					}
 																																																					else
 																																																					{
-																																																						if (request.NameIs("TCPKeepAlive"))
+																																																						if (request.Matches("TCPKeepAlive"))
 																																																						{
 																																																							if (request.IsQuery())
 																																																							{
 																																																								return (GetTcpKeepAlive().ToString() ?? "");
 																																																							}
-																																																							SetTcpKeepAlive(request.GetBoolValue());
+																																																							SetTcpKeepAlive(request.GetBool());
 																																																						}
 																																																						else
 																																																						{
-																																																							if (request.NameIs("KeepAliveTime"))
+																																																							if (request.Matches("KeepAliveTime"))
 																																																							{
 																																																								if (request.IsQuery())
 																																																								{
 																																																									return ("") + (GetKeepAliveTime());
 																																																								}
-																																																								SetKeepAliveTime(request.GetIntValue());
+																																																								SetKeepAliveTime(request.GetInt());
 																																																							}
 																																																							else
 																																																							{
-																																																								if (request.NameIs("KeepAliveInterval"))
+																																																								if (request.Matches("KeepAliveInterval"))
 																																																								{
 																																																									if (request.IsQuery())
 																																																									{
 																																																										return ("") + (GetKeepAliveInterval());
 																																																									}
-																																																									SetKeepAliveInterval(request.GetIntValue());
+																																																									SetKeepAliveInterval(request.GetInt());
 																																																								}
 																																																								else
 																																																								{
-																																																									if (request.NameIs("LingerTime"))
+																																																									if (request.Matches("LingerTime"))
 																																																									{
 																																																										if (request.IsQuery())
 																																																										{
 																																																											return ("") + (GetLingerTime());
 																																																										}
-																																																										SetLingerTime(request.GetIntValue());
+																																																										SetLingerTime(request.GetInt());
 																																																									}
 																																																									else
 																																																									{
-																																																										if (request.NameIs("Linger"))
+																																																										if (request.Matches("Linger"))
 																																																										{
 																																																											if (request.IsQuery())
 																																																											{
 																																																												return (GetLinger().ToString() ?? "");
 																																																											}
-																																																											SetLinger(request.GetBoolValue());
+																																																											SetLinger(request.GetBool());
 																																																										}
 																																																										else
 																																																										{
-																																																											if (request.NameIs("NoLMResponseNTLMv1"))
+																																																											if (request.Matches("NoLMResponseNTLMv1"))
 																																																											{
 																																																												if (request.IsQuery())
 																																																												{
 																																																													return (noLmResponse.ToString() ?? "");
 																																																												}
-																																																												noLmResponse = request.GetBoolValue();
+																																																												noLmResponse = request.GetBool();
 																																																											}
 																																																											else
 																																																											{
-																																																												if (request.NameIs("UseNTLMV2"))
+																																																												if (request.Matches("UseNTLMV2"))
 																																																												{
 																																																													if (request.IsQuery())
 																																																													{
 																																																														return (GetUseNtlmV2().ToString() ?? "");
 																																																													}
-																																																													SetUseNtlmV2(request.GetBoolValue());
+																																																													SetUseNtlmV2(request.GetBool());
 																																																												}
 																																																												else
 																																																												{
-																																																													if (request.NameIs("KerberosKDC"))
+																																																													if (request.Matches("KerberosKDC"))
 																																																													{
 																																																														if (request.IsQuery())
 																																																														{
 																																																															return kerberosKdc;
 																																																														}
-																																																														kerberosKdc = request.GetStringValue();
+																																																														kerberosKdc = request.GetValue();
 																																																													}
 																																																													else
 																																																													{
 																																																														// With no authenticator yet, a query of these names
 																																																														// falls out of the chain and returns "". A set of
 																																																														// these names is ignored.
-																																																														if ((request.NameIs("KerberosLog") || request.NameIs("NegotiateLog")) && request.IsQuery())
+																																																														if ((request.Matches("KerberosLog") || request.Matches("NegotiateLog")) && request.IsQuery())
 																																																														{
 																																																															if (authenticator != null)
 																																																															{
@@ -1132,157 +1132,157 @@ namespace Asn1Codec
 																																																														}
 																																																														else
 																																																														{
-																																																															if (request.NameIs("HTTPErrorEncoding"))
+																																																															if (request.Matches("HTTPErrorEncoding"))
 																																																															{
 																																																																if (request.IsQuery())
 																																																																{
 																																																																	return httpErrorEncoding;
 																																																																}
-																																																																httpErrorEncoding = request.GetStringValue();
+																																																																httpErrorEncoding = request.GetValue();
 																																																															}
 																																																															else
 																																																															{
-																																																																if (request.NameIs("ConnectionTimeout"))
+																																																																if (request.Matches("ConnectionTimeout"))
 																																																																{
 																																																																	if (request.IsQuery())
 																																																																	{
 																																																																		return ("") + (connectionTimeout);
 																																																																	}
-																																																																	connectionTimeout = request.GetIntValue();
+																																																																	connectionTimeout = request.GetInt();
 																																																																}
 																																																																else
 																																																																{
-																																																																	if (request.NameIs("CACertFilePaths"))
+																																																																	if (request.Matches("CACertFilePaths"))
 																																																																	{
 																																																																		if (request.IsQuery())
 																																																																		{
 																																																																			return (caCertFilePaths ?? "");
 																																																																		}
-																																																																		caCertFilePaths = request.GetRawValue();
+																																																																		caCertFilePaths = request.GetValue();
 																																																																	}
 																																																																	else
 																																																																	{
-																																																																		if (request.NameIs("TLS13SignatureAlgorithms"))
+																																																																		if (request.Matches("TLS13SignatureAlgorithms"))
 																																																																		{
 																																																																			if (request.IsQuery())
 																																																																			{
 																																																																				return tls13SignatureAlgorithms;
 																																																																			}
-																																																																			tls13SignatureAlgorithms = TlsConnection.ValidateTls13SigAlgs(request.GetStringValue());
+																																																																			tls13SignatureAlgorithms = TlsConnection.ValidateTls13SigAlgs(request.GetValue());
 																																																																		}
 																																																																		else
 																																																																		{
-																																																																			if (request.NameIs("TLS13KeyShareGroups"))
+																																																																			if (request.Matches("TLS13KeyShareGroups"))
 																																																																			{
 																																																																				if (request.IsQuery())
 																																																																				{
 																																																																					return tls13KeyShareGroups;
 																																																																				}
-																																																																				tls13KeyShareGroups = TlsConnection.ValidateSupportedGroups(request.GetStringValue(), true);
+																																																																				tls13KeyShareGroups = TlsConnection.ValidateSupportedGroups(request.GetValue(), true);
 																																																																			}
 																																																																			else
 																																																																			{
-																																																																				if (request.NameIs("TLS13SupportedGroups"))
+																																																																				if (request.Matches("TLS13SupportedGroups"))
 																																																																				{
 																																																																					if (request.IsQuery())
 																																																																					{
 																																																																						return tls13SupportedGroups;
 																																																																					}
-																																																																					tls13SupportedGroups = TlsConnection.ValidateSupportedGroups(request.GetStringValue(), true);
+																																																																					tls13SupportedGroups = TlsConnection.ValidateSupportedGroups(request.GetValue(), true);
 																																																																				}
 																																																																				else
 																																																																				{
-																																																																					if (request.NameIs("TLS12SupportedGroups"))
+																																																																					if (request.Matches("TLS12SupportedGroups"))
 																																																																					{
 																																																																						if (request.IsQuery())
 																																																																						{
 																																																																							return tls12SupportedGroups;
 																																																																						}
-																																																																						tls12SupportedGroups = TlsConnection.ValidateSupportedGroups(request.GetStringValue(), false);
+																																																																						tls12SupportedGroups = TlsConnection.ValidateSupportedGroups(request.GetValue(), false);
 																																																																					}
 																																																																					else
 																																																																					{
-																																																																						if (request.NameIs("LogSSLPackets"))
+																																																																						if (request.Matches("LogSSLPackets"))
 																																																																						{
 																																																																							if (request.IsQuery())
 																																																																							{
 																																																																								return (logSslPackets.ToString() ?? "");
 																																																																							}
-																																																																							logSslPackets = request.GetBoolValue();
+																																																																							logSslPackets = request.GetBool();
 																																																																						}
 																																																																						else
 																																																																						{
-																																																																							if (request.NameIs("ProxyExceptionsList"))
+																																																																							if (request.Matches("ProxyExceptionsList"))
 																																																																							{
 																																																																								if (request.IsQuery())
 																																																																								{
 																																																																									return GetProxyExceptions();
 																																																																								}
-																																																																								SetProxyExceptions(request.GetRawValue());
+																																																																								SetProxyExceptions(request.GetValue());
 																																																																							}
 																																																																							else
 																																																																							{
-																																																																								if (request.NameIs("MaskSensitive"))
+																																																																								if (request.Matches("MaskSensitive"))
 																																																																								{
 																																																																									if (request.IsQuery())
 																																																																									{
 																																																																										return (GetMaskSensitive().ToString() ?? "");
 																																																																									}
-																																																																									SetMaskSensitive(request.GetBoolValue());
+																																																																									SetMaskSensitive(request.GetBool());
 																																																																								}
 																																																																								else
 																																																																								{
-																																																																									if (request.NameIs("AllowPlatformAES"))
+																																																																									if (request.Matches("AllowPlatformAES"))
 																																																																									{
 																																																																										if (request.IsQuery())
 																																																																										{
 																																																																											return (allowPlatformAes.ToString() ?? "");
 																																																																										}
-																																																																										allowPlatformAes = request.GetBoolValue();
+																																																																										allowPlatformAes = request.GetBool();
 																																																																									}
 																																																																									else
 																																																																									{
-																																																																										if (request.NameIs("ReduceMemoryAllocation"))
+																																																																										if (request.Matches("ReduceMemoryAllocation"))
 																																																																										{
 																																																																											if (request.IsQuery())
 																																																																											{
 																																																																												return (reduceMemoryAllocation.ToString() ?? "");
 																																																																											}
-																																																																											reduceMemoryAllocation = request.GetBoolValue();
+																																																																											reduceMemoryAllocation = request.GetBool();
 																																																																										}
 																																																																										else
 																																																																										{
-																																																																											if (request.NameIs("CACerts") || request.NameIs("SSLCACerts"))
+																																																																											if (request.Matches("CACerts") || request.Matches("SSLCACerts"))
 																																																																											{
 																																																																												if (request.IsQuery())
 																																																																												{
 																																																																													return caCerts;
 																																																																												}
-																																																																												caCerts = request.GetRawValue();
+																																																																												caCerts = request.GetValue();
 																																																																											}
 																																																																											else
 																																																																											{
-																																																																												if (request.NameIs("SSLServerCACerts"))
+																																																																												if (request.Matches("SSLServerCACerts"))
 																																																																												{
 																																																																													if (request.IsQuery())
 																																																																													{
 																																																																														return sslServerCaCerts;
 																																																																													}
-																																																																													sslServerCaCerts = request.GetRawValue();
+																																																																													sslServerCaCerts = request.GetValue();
 																																																																												}
 																																																																												else
 																																																																												{
-																																																																													if (request.NameIs("CheckCRL") || request.NameIs("SSLCheckCRL"))
+																																																																													if (request.Matches("CheckCRL") || request.Matches("SSLCheckCRL"))
 																																																																													{
 																																																																														if (request.IsQuery())
 																																																																														{
 																																																																															return (checkCrl.ToString() ?? "");
 																																																																														}
-																																																																														checkCrl = request.GetBoolValue();
+																																																																														checkCrl = request.GetBool();
 																																																																													}
 																																																																													else
 																																																																													{
-																																																																														if (request.NameIs("RemoteHostIP") && request.IsQuery())
+																																																																														if (request.Matches("RemoteHostIP") && request.IsQuery())
 																																																																														{
 																																																																															return GetRemoteHostIp();
 																																																																														}
@@ -1293,7 +1293,7 @@ namespace Asn1Codec
 																																																																																// Negotiated TLS details are only known after a
 																																																																																// handshake. Until the transport has saved them,
 																																																																																// these queries return "".
-																																																																																if (request.NameIs("SSLNegotiatedVersion") || request.NameIs("SSLNegotiatedCipher") || request.NameIs("SSLNegotiatedCipherSuite") || request.NameIs("SSLNegotiatedKeySize") || request.NameIs("SSLNegotiatedKeyExchange") || request.NameIs("SSLNegotiatedKeyExchangeSize"))
+																																																																																if (request.Matches("SSLNegotiatedVersion") || request.Matches("SSLNegotiatedCipher") || request.Matches("SSLNegotiatedCipherSuite") || request.Matches("SSLNegotiatedKeySize") || request.Matches("SSLNegotiatedKeyExchange") || request.Matches("SSLNegotiatedKeyExchangeSize"))
 																																																																																{
 																																																																																	System.Collections.Hashtable negotiated = null;
 																																																																																	if (transport != null)

@@ -173,60 +173,60 @@ namespace Asn1Codec
 
   protected internal override string HandleSetting(PropertyRequest request)
   {
-    if (request.NameEquals("CloseStreamAfterTransfer"))
+    if (request.Matches("CloseStreamAfterTransfer"))
     {
-      if(request.IsGetRequest())
+      if(request.IsQuery())
       {
         return ""+closeStreamAfterTransfer;
       }
       else
       {
-        closeStreamAfterTransfer = request.AsBool();
+        closeStreamAfterTransfer = request.GetBool();
         return "";
       }
     }
-  else  if (request.NameEquals("TransferMode"))
+  else  if (request.Matches("TransferMode"))
     {
-     if(request.IsGetRequest())
+     if(request.IsQuery())
       {
         return ""+GetTransferMode();
       }
       else
       {
-        SetTransferMode(request.AsInt());
+        SetTransferMode(request.GetInt());
       }
     }
-  else if (request.NameEquals("BlockSize"))
+  else if (request.Matches("BlockSize"))
     {
-     if(request.IsGetRequest())
+     if(request.IsQuery())
       {
         return ""+GetBlockSize();
       }
       else
       {
-        SetBlockSize(request.AsInt());
+        SetBlockSize(request.GetInt());
       }
     }
- else  if (request.NameEquals("RollOverNumber"))
+ else  if (request.Matches("RollOverNumber"))
     {
-     if(request.IsGetRequest())
+     if(request.IsQuery())
       {
         return ""+GetRolloverNumber();
       }
       else
       {
-        SetRolloverNumber(request.AsInt());
+        SetRolloverNumber(request.GetInt());
       }
     }
-  else if (request.NameEquals("SendRolloverOption"))
+  else if (request.Matches("SendRolloverOption"))
     {
-     if(request.IsGetRequest())
+     if(request.IsQuery())
       {
         return ""+IsSendRolloverOption();
       }
       else
       {
-        SetSendRolloverOption(request.AsBool());
+        SetSendRolloverOption(request.GetBool());
       }
     }
     else

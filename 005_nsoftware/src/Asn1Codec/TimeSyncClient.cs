@@ -70,9 +70,9 @@ namespace Asn1Codec {
 		}
 
 		protected internal override string HandleSetting(PropertyRequest request) {
-			if (request.NameEquals("ReturnSecondsFraction")) {
-				if (request.IsGetRequest()) return returnSecondsFraction.ToString();
-				returnSecondsFraction = request.AsBool();
+			if (request.Matches("ReturnSecondsFraction")) {
+				if (request.IsQuery()) return returnSecondsFraction.ToString();
+				returnSecondsFraction = request.GetBool();
 			} else return base.HandleSetting(request);
 			return "";
 		}

@@ -111,7 +111,7 @@ namespace Asn1Codec
 					else
 					{ return "False"; }
 				}
-				if (e.BoolValue())
+				if (e.GetBool())
 				{ timeoutUnit = 1; }
 				else
 				{ timeoutUnit = 1000; }

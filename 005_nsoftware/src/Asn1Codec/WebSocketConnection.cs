@@ -407,21 +407,21 @@ namespace Asn1Codec
 
 		protected internal override string ApplyOption(PropertyRequest request)
 		{
-			if (request.NameIs("StatusLine"))
+			if (request.Matches("StatusLine"))
 			{
 				if (request.IsQuery())
 				{
 					return GetStatusLine();
 				}
 			}
-			else if (request.NameIs("TransferredData"))
+			else if (request.Matches("TransferredData"))
 			{
 				if (request.IsQuery())
 				{
 					return CodecUtilities.DecodeUtf8Bytes(GetTransferredData());
 				}
 			}
-			else if (request.NameIs("MaxFrameSize"))
+			else if (request.Matches("MaxFrameSize"))
 			{
 				if (request.IsQuery())
 				{
@@ -429,7 +429,7 @@ namespace Asn1Codec
 				}
 				maxFrameSize = request.GetInt();
 			}
-			else if (request.NameIs("DisconnectStatusCode"))
+			else if (request.Matches("DisconnectStatusCode"))
 			{
 				if (request.IsQuery())
 				{
@@ -437,15 +437,15 @@ namespace Asn1Codec
 				}
 				disconnectStatusCode = request.GetInt();
 			}
-			else if (request.NameIs("DisconnectStatusDescription"))
+			else if (request.Matches("DisconnectStatusDescription"))
 			{
 				if (request.IsQuery())
 				{
 					return disconnectStatusDescription;
 				}
-				disconnectStatusDescription = request.GetString();
+				disconnectStatusDescription = request.GetValue();
 			}
-			else if (request.NameIs("BufferMessage"))
+			else if (request.Matches("BufferMessage"))
 			{
 				if (request.IsQuery())
 				{
@@ -453,14 +453,14 @@ namespace Asn1Codec
 				}
 				bufferMessage = request.GetBool();
 			}
-			else if (request.NameIs("URL"))
+			else if (request.Matches("URL"))
 			{
 				if (request.IsQuery())
 				{
 					return GetRequestUrl() ?? "";
 				}
 			}
-			else if (request.NameIs("DisconnectTimeout"))
+			else if (request.Matches("DisconnectTimeout"))
 			{
 				if (request.IsQuery())
 				{
@@ -468,7 +468,7 @@ namespace Asn1Codec
 				}
 				disconnectTimeout = request.GetInt();
 			}
-			else if (request.NameIs("MessageLength"))
+			else if (request.Matches("MessageLength"))
 			{
 				if (request.IsQuery())
 				{

@@ -110,14 +110,14 @@ namespace Asn1Codec {
 
 		/* Property overrides */
 		protected internal override string ApplyOption(PropertyRequest setvalue) {
-			if (setvalue.IsNamed("CloseStream")) {
+			if (setvalue.Matches("CloseStream")) {
 				if (setvalue.IsQuery())
 					return GetCloseOutput().ToString() ?? "";
-				SetCloseOutput(setvalue.GetBoolValue());
+				SetCloseOutput(setvalue.GetBool());
 				return "";
 			}
 
-			if (setvalue.IsNamed("QuoteChar")) {
+			if (setvalue.Matches("QuoteChar")) {
 				if (setvalue.IsQuery())
 					return GetQuoteChar().ToString() ?? "";
 				// Only the first character of the value is used.

@@ -598,134 +598,134 @@ namespace Asn1Codec
 
     protected internal override string ApplyOption(PropertyRequest e)
     {
-      if (e.Is("MessageXML"))
+      if (e.Matches("MessageXML"))
       {
-        if (e.IsGet())
+        if (e.IsQuery())
           return this.GetMessageFrom();
       }
-      else if (e.Is("ParseHTML"))
+      else if (e.Matches("ParseHTML"))
       {
-        if (e.IsGet())
+        if (e.IsQuery())
         {
           bool flag = this.parseHtml;
           return flag.ToString() ?? "";
         }
         this.parseHtml = e.GetBool();
       }
-      else if (e.Is("AuthorizationIdentity"))
+      else if (e.Matches("AuthorizationIdentity"))
       {
-        if (e.IsGet())
+        if (e.IsQuery())
           return this.GetAuthorizationIdentity();
-        this.SetAuthorizationIdentity(e.GetString());
+        this.SetAuthorizationIdentity(e.GetValue());
       }
-      else if (e.Is("DefaultAuthMethods"))
+      else if (e.Matches("DefaultAuthMethods"))
       {
-        if (e.IsGet())
+        if (e.IsQuery())
           return this.GetDefaultAuthMethods();
-        this.SetDefaultAuthMethods(e.GetString());
+        this.SetDefaultAuthMethods(e.GetValue());
       }
-      else if (e.Is("IgnorePresence"))
+      else if (e.Matches("IgnorePresence"))
       {
-        if (e.IsGet())
+        if (e.IsQuery())
         {
           bool flag = this.ignorePresence;
           return flag.ToString() ?? "";
         }
         this.ignorePresence = e.GetBool();
       }
-      else if (e.Is("RetrieveRoster"))
+      else if (e.Matches("RetrieveRoster"))
       {
-        if (e.IsGet())
+        if (e.IsQuery())
         {
           bool flag = this.retrieveRoster;
           return flag.ToString() ?? "";
         }
         this.retrieveRoster = e.GetBool();
       }
-      else if (e.Is("UseCompression"))
+      else if (e.Matches("UseCompression"))
       {
-        if (e.IsGet())
+        if (e.IsQuery())
         {
           bool flag = this.useCompression;
           return flag.ToString() ?? "";
         }
         this.useCompression = e.GetBool();
       }
-      else if (e.Is("SendSubscriptionResponse"))
+      else if (e.Matches("SendSubscriptionResponse"))
       {
-        if (e.IsGet())
+        if (e.IsQuery())
         {
           bool flag = this.sendSubscriptionResponse;
           return flag.ToString() ?? "";
         }
         this.sendSubscriptionResponse = e.GetBool();
       }
-      else if (e.Is("FireAsMessage"))
+      else if (e.Matches("FireAsMessage"))
       {
-        if (e.IsGet())
+        if (e.IsQuery())
         {
           if (this.fireAsMessageCodes.Length <= 0)
             return this.fireAsMessageCodes;
           return CodecUtilities.SubstringRange(this.fireAsMessageCodes, 1, this.fireAsMessageCodes.Length - 1);
         }
-        this.fireAsMessageCodes = "," + e.GetString() + ",";
+        this.fireAsMessageCodes = "," + e.GetValue() + ",";
       }
-      else if (e.Is("FacebookAccessToken") || e.Is("AccessToken"))
+      else if (e.Matches("FacebookAccessToken") || e.Matches("AccessToken"))
       {
-        if (e.IsGet())
+        if (e.IsQuery())
           return this.accessToken;
-        this.accessToken = e.GetString();
+        this.accessToken = e.GetValue();
       }
-      else if (e.Is("FacebookAppId") || e.Is("ClientId"))
+      else if (e.Matches("FacebookAppId") || e.Matches("ClientId"))
       {
-        if (e.IsGet())
+        if (e.IsQuery())
           return this.clientId;
-        this.clientId = e.GetString();
+        this.clientId = e.GetValue();
       }
-      else if (e.Is("EscapeNameAndGroup"))
+      else if (e.Matches("EscapeNameAndGroup"))
       {
-        if (e.IsGet())
+        if (e.IsQuery())
         {
           bool flag = this.escapeNameAndGroup;
           return flag.ToString() ?? "";
         }
         this.escapeNameAndGroup = e.GetBool();
       }
-      else if (e.Is("Overwrite"))
+      else if (e.Matches("Overwrite"))
       {
-        if (e.IsGet())
+        if (e.IsQuery())
         {
           bool flag = this.overwrite;
           return flag.ToString() ?? "";
         }
         this.overwrite = e.GetBool();
       }
-      else if (e.Is("BlockSize"))
+      else if (e.Matches("BlockSize"))
       {
-        if (e.IsGet())
+        if (e.IsQuery())
         {
           int num = this.blockSize;
           return num.ToString() ?? "";
         }
         this.blockSize = e.GetInt();
       }
-      else if (e.Is("EnableMessageDeliveryReceipts"))
+      else if (e.Matches("EnableMessageDeliveryReceipts"))
       {
-        if (e.IsGet())
+        if (e.IsQuery())
         {
           bool flag = this.deliveryReceipts;
           return flag.ToString() ?? "";
         }
         this.deliveryReceipts = e.GetBool();
       }
-      else if (e.Is("MessageDeliveryReceiptId"))
+      else if (e.Matches("MessageDeliveryReceiptId"))
       {
-        if (e.IsGet())
+        if (e.IsQuery())
           return this.deliveryReceiptId;
       }
-      else if (e.Is("MessageId"))
+      else if (e.Matches("MessageId"))
       {
-        if (e.IsGet())
+        if (e.IsQuery())
         {
           int num = this.messageCounter;
           return num.ToString() ?? "";
@@ -734,9 +734,9 @@ namespace Asn1Codec
       }
       else
       {
-        if (!e.Is("MessageDelayTimestamp"))
+        if (!e.Matches("MessageDelayTimestamp"))
           return base.ApplyOption(e);
-        if (e.IsGet())
+        if (e.IsQuery())
           return this.GetMessageDelayStamp();
       }
       return "";
