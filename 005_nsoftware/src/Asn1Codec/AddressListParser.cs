@@ -58,16 +58,16 @@ namespace Asn1Codec
 
         if(entry.GetKind() == opCode)
         {
-          if(builder.Size != 0)
+          if(builder.Length != 0)
           {
-            builder.Add(", ");
+            builder.Append(", ");
           }
 
-          builder.Add(entry.FormatAddress());
+          builder.Append(entry.FormatAddress());
         }
       }
 
-      return builder.Result();
+      return builder.GetText();
     }
 
   internal AddressListParser(string value)

@@ -802,26 +802,26 @@ namespace Asn1Codec
 				switch (c)
 				{
 				case '<':
-					builder.Add("&lt;");
+					builder.Append("&lt;");
 					continue;
 				case '>':
-					builder.Add("&gt;");
+					builder.Append("&gt;");
 					continue;
 				case '&':
-					builder.Add("&amp;");
+					builder.Append("&amp;");
 					continue;
 				case '"':
 					if (escapeQuotes)
 					{
-						builder.Add("&quot;");
+						builder.Append("&quot;");
 						continue;
 					}
-					builder.AddChar(c);
+					builder.Append(c);
 					continue;
 				}
-				builder.AddChar(c);
+				builder.Append(c);
 			}
-			return builder.Result();
+			return builder.GetText();
 		}
 
 		

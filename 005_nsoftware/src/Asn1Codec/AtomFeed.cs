@@ -733,7 +733,7 @@ internal class AtomFeed:CloneableBase
 						break;
 				}
 			}
-			return builder.GetString();
+			return builder.GetText();
 		}
 
 		private string TypeToString(int type)

@@ -185,7 +185,7 @@ internal class AtomFeedClient : HttpRequestClient2 {
     // The slug header is added to a copy of the user headers, so the stored headers never collect
     // repeated Slug lines.
     if (slug.Length > 0) headers.Append((otherHeaders.Length > 0 ? Crlf : "") + "Slug: " + slug + Crlf);
-    base.SetOtherHeaders(headers.Build());
+    base.SetOtherHeaders(headers.GetText());
   }
 
 

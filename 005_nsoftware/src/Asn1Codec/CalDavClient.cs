@@ -1265,13 +1265,13 @@ internal class CalDavClient : DavClient {
         // "A\nB" and "A\rB" both become "A\r\nB", while an existing "\r\n" is left alone.
         for (int i = 0; i < text.Length; i++){
             if (i > 0 && text[i] == '\n' && text[i - 1] != '\r') {
-                normalized.AppendChar('\r');
+                normalized.Append('\r');
             }
 
-            normalized.AppendChar(text[i]);
+            normalized.Append(text[i]);
             if (text[i] == '\r') {
                 if (i == text.Length - 1 || text[i + 1] != '\n') {
-                    normalized.AppendChar('\n');
+                    normalized.Append('\n');
                 }
             }
         }
@@ -1451,17 +1451,17 @@ internal class CalDavClient : DavClient {
         for (; i < text.Length; i++) {
             current = text[i];
             if (current == '<'){
-                escaped.AppendText("&lt;");
+                escaped.Append("&lt;");
             } else if (current == '>') {
-                escaped.AppendText("&gt;");
+                escaped.Append("&gt;");
             }else if (current == '\'') {
-                escaped.AppendText("&apos;");
+                escaped.Append("&apos;");
             }else if (current == '"') {
-                escaped.AppendText("&quot;");
+                escaped.Append("&quot;");
             }else if (current == '&') {
-                escaped.AppendText("&amp;");
+                escaped.Append("&amp;");
             }else {
-                escaped.AppendChar(current);
+                escaped.Append(current);
             }
         }
         return escaped.GetText();

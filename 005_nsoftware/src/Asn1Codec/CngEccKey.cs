@@ -747,18 +747,18 @@ internal class CngEccKey: AsymmetricAlgorithm{
     
     Support.TextBuilder ms =  new Support.TextBuilder();
     // write the encoding type
-    ms.AppendString("EC");
-    ms.AppendChar(forKeyAgreement ? 'K' : 'S'); // 'K' for ECDH keys, 'S' for ECDSA keys
+    ms.Append("EC");
+    ms.Append(forKeyAgreement ? 'K' : 'S'); // 'K' for ECDH keys, 'S' for ECDSA keys
 
     int dwDataSize = _key.GetKeySize();
     if (_key.CurveId == 0) {
-      ms.AppendString(isPrivate ? "2" : "1");
+      ms.Append(isPrivate ? "2" : "1");
     }
     else if (_key.CurveId == 1) {
-      ms.AppendString(isPrivate ? "4" : "3");
+      ms.Append(isPrivate ? "4" : "3");
     }
     else if (_key.CurveId == 2) {
-      ms.AppendString(isPrivate ? "6" : "5");
+      ms.Append(isPrivate ? "6" : "5");
     }
     else {
       throw new MailException(702, "Not supported curve.");

@@ -45,7 +45,7 @@ return EmptyString;}
 /// Searches a lower-cased copy but cuts the value from the original headers, so the value keeps its
 /// case. The name is not lower-cased here, so callers must pass it in lower case.
 /// </summary>
-internal static string GetHeaderValue(string headers,string name){string lower=headers.ToLower(System.Globalization.CultureInfo.InvariantCulture);name+=": ";int start=(lower.StartsWith(name,StringComparison.Ordinal))?0:lower.IndexOf(CrLf+name,StringComparison.Ordinal)+2;if(start==-1||start==1){return EmptyString;}start+=name.Length;TextBuilder value=new TextBuilder();int end=start;do{end=lower.IndexOf(CrLf,start,StringComparison.Ordinal);value.Add(((end==-1)?SubstringFrom(headers,start):SubstringRange(headers,start,end)));start=end+2;}while((end!=-1)&&((end+2<headers.Length)&&((headers[end+2]==' ')||(headers[end+2]=='\t'))));return value.Result();}
+internal static string GetHeaderValue(string headers,string name){string lower=headers.ToLower(System.Globalization.CultureInfo.InvariantCulture);name+=": ";int start=(lower.StartsWith(name,StringComparison.Ordinal))?0:lower.IndexOf(CrLf+name,StringComparison.Ordinal)+2;if(start==-1||start==1){return EmptyString;}start+=name.Length;TextBuilder value=new TextBuilder();int end=start;do{end=lower.IndexOf(CrLf,start,StringComparison.Ordinal);value.Append(((end==-1)?SubstringFrom(headers,start):SubstringRange(headers,start,end)));start=end+2;}while((end!=-1)&&((end+2<headers.Length)&&((headers[end+2]==' ')||(headers[end+2]=='\t'))));return value.GetText();}
 internal static int ParseIntOrZero(string text){try{return int.Parse(text);}catch(Exception){return 0;}}
 /// <summary>
 /// An empty decode result is also rejected. The inner throw is caught and reported under the same
@@ -173,8 +173,8 @@ return value;}
 /// </summary>
 internal static string FormatHexByte(int value){try{string hex=FormatHexUpper(value).ToUpper(CultureInfo.InvariantCulture);if(hex.Length>2){return SubstringRange(hex,0,2);}else if(hex.Length<2){return "0"+hex;}return hex;}catch(Exception){throw new MailException(202,"Invalid argument.");}}
 internal static string ToHexStringSpaced(byte[] data){return JoinHexBytes(data," ");}
-internal static string JoinHexBytes(byte[] data,string separator){if(data==null){return EmptyString;}TextBuilder builder=new TextBuilder();for(int i=0;i<data.Length;i++){builder.Add(FormatHexByte(data[i]));if(i<(data.Length-1)){builder.Add(separator);}}
-return builder.Result();}
+internal static string JoinHexBytes(byte[] data,string separator){if(data==null){return EmptyString;}TextBuilder builder=new TextBuilder();for(int i=0;i<data.Length;i++){builder.Append(FormatHexByte(data[i]));if(i<(data.Length-1)){builder.Append(separator);}}
+return builder.GetText();}
 public static byte[] ExtractPemCertificate(byte[] data){return ExtractPemBlock(data,"CERTIFICATE");}
 internal static byte[] EncodePemCertificate(byte[] data){return EncodePemLabeled(data,"CERTIFICATE");}
 internal static byte[] EncodePemLabeled(byte[] data,string label){return EncodePemIndented(data,label,5);}
@@ -220,11 +220,11 @@ return true;}
 /// such a run is dropped at the start of the text or right after a line break.
 /// </summary>
 internal static string NormalizeLineEndings(string text){TextBuilder builder=new TextBuilder();char previous='\0';for(int i=0;i<text.Length;i++){char current=text[i];switch(current){case '\n':if(previous=='\r'){previous='\0';continue;}
-builder.Add("\r\n");break;case '\r':if(previous=='\n'){previous='\0';continue;}
-builder.Add("\r\n");break;case '\t':case ' ':switch(previous){case '\n':case '\r':break;default:if(previous!='\0'){builder.AddChar(' ');}
+builder.Append("\r\n");break;case '\r':if(previous=='\n'){previous='\0';continue;}
+builder.Append("\r\n");break;case '\t':case ' ':switch(previous){case '\n':case '\r':break;default:if(previous!='\0'){builder.Append(' ');}
 break;}
-previous='\0';continue;default:builder.AddChar(current);break;}
-previous=current;}return builder.Result();}
+previous='\0';continue;default:builder.Append(current);break;}
+previous=current;}return builder.GetText();}
 public static string TrimChars(string text,char[] trimChars){if(IsNullOrEmpty(text)){return EmptyString;}if((trimChars==null)||(trimChars.Length==0)){return text;}int start=text.Length;for(int i=0;i<text.Length;i++){char current=text[i];bool found=false;for(int j=0;j<trimChars.Length;j++){if(current==trimChars[j]){found=true;break;}}
 if(!found){start=i;break;}}
 int last=text.Length-1;for(int i=text.Length-1;i>=0;i--){char current=text[i];bool found=false;for(int j=0;j<trimChars.Length;j++){if(current==trimChars[j]){found=true;break;}}
@@ -237,8 +237,8 @@ return SubstringRange(text,start,last+1);}
 public static int RoundUpToMultiple(int value,int multiple){int remainder=value%multiple;if(remainder!=0){return value+(multiple-remainder);}
 return value;}
 public static string JoinWithSeparator(string separator,string[] items){return JoinWithSeparatorRange(separator,items,0,(items!=null)?items.Length:0);}
-public static string JoinWithSeparatorRange(string separator,string[] items,int start,int limit){if(items==null){return EmptyString;}limit=System.Math.Min(limit,items.Length-start);int first=start;limit+=start;TextBuilder builder=new TextBuilder();for(;start<limit;start++){if(start!=first){builder.Add(separator);}
-builder.Add(items[start]);}return builder.Result();}
+public static string JoinWithSeparatorRange(string separator,string[] items,int start,int limit){if(items==null){return EmptyString;}limit=System.Math.Min(limit,items.Length-start);int first=start;limit+=start;TextBuilder builder=new TextBuilder();for(;start<limit;start++){if(start!=first){builder.Append(separator);}
+builder.Append(items[start]);}return builder.GetText();}
 /// <summary>
 /// A delimiter ends a part; trim strips whitespace from both ends of each part. Empty parts are
 /// kept only when keepEmpty is set, and the empty string gives an empty array.
@@ -269,7 +269,7 @@ internal static bool IsHexDigits(byte[] data){int lowerFirst=97;int lowerLast=10
 return true;}
 public static char CharAtBuilder(TextBuilder builder,int index){return builder.CharAt(index);}
 public static string SubstringBuilder(TextBuilder builder,int start,int end){return builder.Substring(start,end-start);}
-public static string SubstringFromBuilder(TextBuilder builder,int start){return SubstringBuilder(builder,start,builder.Size);}
+public static string SubstringFromBuilder(TextBuilder builder,int start){return SubstringBuilder(builder,start,builder.Length);}
 public static string SubstringFrom(string text,int start){return text.Substring(start);}
 public static string SubstringRange(string text,int start,int end){return text.Substring(start,end-start);}
 public static bool EqualsIgnoreCase(string first,string second){return CompareIgnoreCase(first,second)==0;}
@@ -346,8 +346,8 @@ public static void WriteInt64(long value,byte[] buffer,int offset){WriteBigEndia
 /// </summary>
 public static void WriteBigEndian(long value,byte[] buffer,int offset,int length){int i=offset+length-1;while(i>=offset){buffer[i]=(byte)(value&0xffL);i--;value>>=8;}}
 public static void WriteLittleEndian(long value,byte[] buffer,int offset,int length){int i=offset;int end=offset+length;while(i<end){buffer[i]=(byte)(value&0xffL);i++;value>>=8;}}
-public static string JoinStringArray(string[] items,string separator){TextBuilder builder=new TextBuilder();for(int i=0;i<items.Length;i++){builder.Add(items[i]+((i<items.Length-1)?separator:EmptyString));}
-return builder.Result();}
+public static string JoinStringArray(string[] items,string separator){TextBuilder builder=new TextBuilder();for(int i=0;i<items.Length;i++){builder.Append(items[i]+((i<items.Length-1)?separator:EmptyString));}
+return builder.GetText();}
 public static bool IsNullOrEmpty(string text){return text==null||!(text.Length>0);}
 public static string NewGuidText(){return Guid.NewGuid().ToString();}
 /// <summary>

@@ -57,7 +57,7 @@ namespace Asn1Codec {
 					content.Append(reader.GetRange(child.Start, child.Index));
 				}
 			}
-			text = content.Build();
+			text = content.GetText();
 		}
 
 		/// <summary>Returns the string value of the number of child tags of the specified type.</summary>
@@ -230,7 +230,7 @@ namespace Asn1Codec {
 		public string Serialize() {
 			Support.TextBuilder output = new Support.TextBuilder();
 			WriteBody(output);
-			return output.Build();
+			return output.GetText();
 		}
 
 		public virtual void WriteBody (Support.TextBuilder output) {
@@ -273,7 +273,7 @@ namespace Asn1Codec {
 				// Whitespace is passed through unchanged; quotes become entities only in attribute
 				// values, where escapeQuotes is set.
 				case ' ':
-					result.AppendChar(c);
+					result.Append(c);
 					break;
 				case '<':
 					result.Append("&lt;");
@@ -288,16 +288,16 @@ namespace Asn1Codec {
 					if (escapeQuotes) {
 						result.Append("&quot;");
 					} else {
-						result.AppendChar(c);
+						result.Append(c);
 					}
 					break;
 				default:
-					result.AppendChar(c);
+					result.Append(c);
 					break;
 				}
 			}
 
-			return result.Build();
+			return result.GetText();
 		}
 
 		public void WriteTo(Support.TextBuilder output) {

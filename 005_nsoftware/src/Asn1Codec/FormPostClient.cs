@@ -66,11 +66,11 @@ namespace Asn1Codec {
 			{
 				FormFieldPart variable = GetFormVariable(i);
 				query.Append(CodecUtilities.TransformUtf8ToTrimmedString(3, variable.GetName()));
-				query.AppendChar('=');
+				query.Append('=');
 				query.Append(CodecUtilities.TransformUtf8ToTrimmedString(3, variable.GetFieldName()));
 				if (i < GetFormVariableCount() - 1) 
 				{
-					query.AppendChar('&');
+					query.Append('&');
 				}
 			}
 			return query.GetText();

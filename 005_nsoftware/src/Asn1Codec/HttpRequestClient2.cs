@@ -823,71 +823,71 @@ namespace Asn1Codec
 
             if (appendStatusLine)
             {
-                sb.Add(method + " ");
+                sb.Append(method + " ");
 
                 bool bypassProxy = ProxyConfiguration.IsInBypassList(GetProxyExceptions(), host, port, scheme);
                 if (proxySettings.GetHost().Length > 0 && proxySettings.ResolveAuthLevel(CodecUtilities.EqualsIgnoreCase(scheme, httpsScheme)) != ProxySslTunnel && !bypassProxy)
                 {
-                    sb.Add(scheme + "://" + host);
-                    if (!defaultPort) sb.Add(":" + port);
+                    sb.Append(scheme + "://" + host);
+                    if (!defaultPort) sb.Append(":" + port);
                 }
 
-                if (absoluteUri) sb.Add(url);
-                else sb.Add(path);
+                if (absoluteUri) sb.Append(url);
+                else sb.Append(path);
 
                 // After a fallback, the version actually in use (for example 1.1 when 2.0 was
                 // asked for) goes in the request line.
-                sb.Add(" HTTP/" + (CodecUtilities.IsNullOrEmpty(negotiatedHttpVersion) ? httpVersion : negotiatedHttpVersion) + CrLfText);
+                sb.Append(" HTTP/" + (CodecUtilities.IsNullOrEmpty(negotiatedHttpVersion) ? httpVersion : negotiatedHttpVersion) + CrLfText);
             }
 
             // A Host line in OtherHeaders replaces the built one, but only when it is the first
             // header there, because only the first five characters are checked.
             if (!CodecUtilities.EqualsIgnoreCase(otherHeaders.Length > 4 ? CodecUtilities.SubstringRange(otherHeaders, 0, 5) : "", "host:") && !absoluteUri)
             {
-                sb.Add("Host: " + host);
-                if (!defaultPort) sb.Add(":" + port);
-                sb.Add(CrLfText);
+                sb.Append("Host: " + host);
+                if (!defaultPort) sb.Append(":" + port);
+                sb.Append(CrLfText);
             }
 
-            if (authorization.Length > 0) sb.Add("Authorization: " + authorization + CrLfText);
-            if (proxySettings.GetAuthorization().Length > 0) sb.Add("Proxy-Authorization: " + proxySettings.GetAuthorization() + CrLfText);
+            if (authorization.Length > 0) sb.Append("Authorization: " + authorization + CrLfText);
+            if (proxySettings.GetAuthorization().Length > 0) sb.Append("Proxy-Authorization: " + proxySettings.GetAuthorization() + CrLfText);
 
-            if (acceptTypes.Length > 0) sb.Add("Accept: " + acceptTypes + CrLfText);
-            if (allowCompression && acceptEncoding.Length > 0) sb.Add("Accept-Encoding: " + acceptEncoding + CrLfText);
+            if (acceptTypes.Length > 0) sb.Append("Accept: " + acceptTypes + CrLfText);
+            if (allowCompression && acceptEncoding.Length > 0) sb.Append("Accept-Encoding: " + acceptEncoding + CrLfText);
 
-            if (fromHeader.Length > 0) sb.Add("From: " + fromHeader + CrLfText);
-            if (userAgent.Length > 0) sb.Add("User-Agent: " + userAgent + CrLfText);
+            if (fromHeader.Length > 0) sb.Append("From: " + fromHeader + CrLfText);
+            if (userAgent.Length > 0) sb.Append("User-Agent: " + userAgent + CrLfText);
 
-            if (ifModifiedSince.Length > 0) sb.Add("If-Modified-Since: " + ifModifiedSince + CrLfText);
-            if (referer.Length > 0) sb.Add("Referer: " + referer + CrLfText);
-            if (pragma.Length > 0) sb.Add("Pragma: " + pragma + CrLfText);
+            if (ifModifiedSince.Length > 0) sb.Append("If-Modified-Since: " + ifModifiedSince + CrLfText);
+            if (referer.Length > 0) sb.Append("Referer: " + referer + CrLfText);
+            if (pragma.Length > 0) sb.Append("Pragma: " + pragma + CrLfText);
 
             if (httpVersion.Equals(Http11Version) || httpVersion.Equals(Http20Version))
             {
-                if (rangeBytes.Length > 0) sb.Add("Range: bytes=" + rangeBytes + CrLfText);
+                if (rangeBytes.Length > 0) sb.Append("Range: bytes=" + rangeBytes + CrLfText);
 
                 // "Connection: close" is left out while an NTLM or Negotiate handshake may be
                 // running and when a proxy is in use, because both need the socket kept or leave
                 // the choice to the proxy.
-                if (!keepAlive && !persistentAuth && proxySettings.GetHost().Length == 0) sb.Add("Connection: close\r\n");
+                if (!keepAlive && !persistentAuth && proxySettings.GetHost().Length == 0) sb.Append("Connection: close\r\n");
             }
             else if (httpVersion.Equals(Http10Version))
             {
-                if (keepAlive) sb.Add("Connection: Keep-Alive\r\n");
+                if (keepAlive) sb.Append("Connection: Keep-Alive\r\n");
             }
 
             // HttpCookies is a one-shot override: it is sent on the next request in place of the
             // stored cookies, then cleared.
             if (httpCookies.Length > 0)
             {
-                sb.Add("Cookie: ").Add(httpCookies).Add(CrLfText);
+                sb.Append("Cookie: ").Append(httpCookies).Append(CrLfText);
                 httpCookies = "";
             }
             else if (cookies.GetCount() > 0)
             {
-                sb.Add("Cookie: ").Add(GetCookie(0).ToString());
-                for (int count = cookies.GetCount(), index = 1; index < count; index++) sb.Add("; ").Add(GetCookie(index).ToString());
-                sb.Add(CrLfText);
+                sb.Append("Cookie: ").Append(GetCookie(0).ToString());
+                for (int count = cookies.GetCount(), index = 1; index < count; index++) sb.Append("; ").Append(GetCookie(index).ToString());
+                sb.Append(CrLfText);
             }
 
             OnBuildHeaders(sb);
@@ -898,22 +898,22 @@ namespace Asn1Codec
             {
                 if (pendingAction != ActionGet && pendingAction != ActionHead && pendingAction != ActionDelete)
                 {
-                    if (!ShouldSendBody()) sb.Add("Content-Length: 0\r\n");
+                    if (!ShouldSendBody()) sb.Append("Content-Length: 0\r\n");
                     else
                     {
-                        if (contentType.Length > 0) sb.Add("Content-Type: " + contentType + CrLfText);
+                        if (contentType.Length > 0) sb.Append("Content-Type: " + contentType + CrLfText);
 
-                        if (useChunkedEncoding) sb.Add("Transfer-Encoding: chunked\r\n");
+                        if (useChunkedEncoding) sb.Append("Transfer-Encoding: chunked\r\n");
                         else if (contentDecoder.IsComplete()) {
-                            sb.Add("Content-encoding: gzip\r\n");
-                            sb.Add("Content-Length: " + GetCompressedLength() + CrLfText);
+                            sb.Append("Content-encoding: gzip\r\n");
+                            sb.Append("Content-Length: " + GetCompressedLength() + CrLfText);
                         }
                         else
                         {
                             // The uncompressed length is post data plus the upload source. For
                             // example, 10 bytes of post data and a 90-byte file give
                             // "Content-Length: 100".
-                            sb.Add("Content-Length: " + (postData.Length + GetUploadSize()) + CrLfText);
+                            sb.Append("Content-Length: " + (postData.Length + GetUploadSize()) + CrLfText);
                         }
                     }
                 }
@@ -921,10 +921,10 @@ namespace Asn1Codec
 
             // OtherHeaders are appended as given and then the blank line ends the block, so they
             // must already end in CRLF. TrimToHeader in SetOtherHeaders is relied on for that.
-            if (otherHeaders.Length > 0) sb.Add(otherHeaders);
-            sb.Add(CrLfText);
+            if (otherHeaders.Length > 0) sb.Append(otherHeaders);
+            sb.Append(CrLfText);
 
-            return sb.Result();
+            return sb.GetText();
         }
 
         private bool ShouldSendBody()
@@ -991,18 +991,18 @@ namespace Asn1Codec
                 if (!found) return str;
 
                 Support.TextBuilder rv = new Support.TextBuilder();
-                rv.Add(prefix);
+                rv.Append(prefix);
 
                 for (int i = 0; i < list.GetCount(); i++) {
                     FtpCommand h = (FtpCommand)list.GetItem(i);
-                    rv.Add(h.GetCommand());
-                    rv.Add(": ");
-                    rv.Add(h.GetArgument());
-                    rv.Add(CrLfText);
+                    rv.Append(h.GetCommand());
+                    rv.Append(": ");
+                    rv.Append(h.GetArgument());
+                    rv.Append(CrLfText);
                 }
 
-                rv.Add(CrLfText);
-                return rv.Result();
+                rv.Append(CrLfText);
+                return rv.GetText();
 
             } catch (Exception) {
                 return str;

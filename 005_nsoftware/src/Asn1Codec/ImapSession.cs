@@ -1398,7 +1398,7 @@ namespace Asn1Codec {
 				Support.TextBuilder sb2 = new Support.TextBuilder();
 				while (true) {
 					base.ReceiveResponse();
-					sb2.Add(ResponseText);
+					sb2.Append(ResponseText);
 					// A line ending in "{n}" announces an IMAP literal of n bytes. The loop keeps
 					// reading and appending until the server sends a line with no trailing literal
 					// marker.
@@ -1411,7 +1411,7 @@ namespace Asn1Codec {
 					int n = int.Parse(CodecUtilities.SubstringRange(ResponseText, i, ResponseText.Length - 1));
 					// A CRLF is put back between the announcing line and the literal so that later
 					// parsing sees the literal as it was sent.
-					sb2.Add(CrLfText);
+					sb2.Append(CrLfText);
 					ProgressTrackers[1].Total = n;
 					if (n > 0) {
 						if (currentAction != ActionFetchInfo) {
@@ -1442,7 +1442,7 @@ namespace Asn1Codec {
 									if (currentAction != ActionFetchInfo) {
 										OnTransfer(1, total, ss);
 									}
-                                    sb2.Add(ss);
+                                    sb2.Append(ss);
 								}
 							}
 							SetAutoRead(false);
@@ -1457,7 +1457,7 @@ namespace Asn1Codec {
 				}
 				// ResponseText ends up as the whole logical response: every line plus every
 				// literal joined together.
-				ResponseText = sb2.Result();
+				ResponseText = sb2.GetText();
 			}
 			finally {
 				transport._TEc(false);
@@ -1703,10 +1703,10 @@ namespace Asn1Codec {
             sb = el.ReadNextToken(false);
             // ReadNextToken gives an empty array once the list runs out, and that ends the loop.
             while (sb.Length != 0) {
-				ret.Add(", ").Add(ParseAddress(sb).FormatAddress());
+				ret.Append(", ").Append(ParseAddress(sb).FormatAddress());
                 sb = el.ReadNextToken(false);
 			}
-			return ret.Result();
+			return ret.GetText();
 		}
 
 		private Support.ObjectList ParseAddressList(byte[] buffer)
@@ -2464,34 +2464,34 @@ namespace Asn1Codec {
 			// Tags are increasing upper-case hex numbers. StartIdle and SendAuthLine read
 			// commandTag afterwards to match the tagged reply.
 			string tag = CodecUtilities.FormatHexUpper(++commandTag);
-			os.Add(tag).AddChar(' ');
-			os.Add(cmd);
+			os.Append(tag).Append(' ');
+			os.Append(cmd);
 			if (arg1 != null) {
 				// An empty argument is sent as "" so the server still sees an argument in that
 				// position.
-				os.Add(" ").Add(arg1.Length > 0 ? arg1 : "\"\"");
+				os.Append(" ").Append(arg1.Length > 0 ? arg1 : "\"\"");
 			}
 			if (arg2 != null) {
-				os.Add(" ");
+				os.Append(" ");
 				// For LOGIN with masking, the trace copy ends with asterisks matching the password
 				// length, or 2 when it is empty. The real text is what gets sent.
 				if (cmd.Equals("LOGIN") && GetMaskSensitive()) {
-					sb.Add(os.Result());
+					sb.Append(os.GetText());
 					for (int i = arg2.Length > 0 ? arg2.Length : 2; i > 0; i--) {
-						sb.AddChar('*');
+						sb.Append('*');
 	    			}
 				}
-				os.Add(arg2.Length > 0 ? arg2 : "\"\"");
+				os.Append(arg2.Length > 0 ? arg2 : "\"\"");
 			}
 			if (literal != null) {
 				// The literal count is in encoded bytes, not chars, because the server counts
 				// bytes.
 				int length = TextEncoder.ToBytes(literal).Length;
-				os.Add(" {").AddNumber(length).Add("}");
+				os.Append(" {").AddNumber(length).Append("}");
 			}
-			string rsp = os.Result();
+			string rsp = os.GetText();
 			if (cmd.Equals("LOGIN") && GetMaskSensitive()) {
-				OnMessage(0, sb.Result());
+				OnMessage(0, sb.GetText());
 			}
 			else {
 				OnMessage(0, rsp);

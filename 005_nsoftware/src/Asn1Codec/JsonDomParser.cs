@@ -470,10 +470,10 @@ using Support;
 			}
 			// The source slice is used only when offsets are tracked, no decoded value is held,
 			// and the stored value start is not before the node start.
-			if (_trackOffsets && (SelectedNode.NameBuffer).Count <= 0 && SelectedNode.ItemIndex >= SelectedNode.OriginalIndex) {
+			if (_trackOffsets && (SelectedNode.NameBuffer).Length <= 0 && SelectedNode.ItemIndex >= SelectedNode.OriginalIndex) {
 				return Substring(_buffer, SelectedNode.ItemIndex, SelectedNode.Version);
 			}
-			return (SelectedNode.NameBuffer).GetValue();		}
+			return (SelectedNode.NameBuffer).GetText();		}
 		public PathStack GetContainerStack() {
 			return _pathStack;
 		}
@@ -1518,7 +1518,7 @@ using Support;
 						DocumentRoot.NameBuffer.SetValue(value);
 						// A value with no stored characters clears the raw-value offset, so
 						// GetSelectedRawValue falls back to the empty value.
-						if (_trackOffsets && DocumentRoot.NameBuffer.Count == 0) {
+						if (_trackOffsets && DocumentRoot.NameBuffer.Length == 0) {
 							DocumentRoot.ItemIndex = 0;
 						}
 					}

@@ -308,7 +308,7 @@ namespace Asn1Codec
           {
             if (c != ' ')
             {
-              name.AppendChar(c);
+              name.Append(c);
             }
           }
           continue;
@@ -318,11 +318,11 @@ namespace Asn1Codec
           if (c == '"')
           {
             inQuotes = false;
-            value.AppendChar(c);
+            value.Append(c);
           }
           else
           {
-            value.AppendChar(c);
+            value.Append(c);
           }
         }
         else
@@ -330,7 +330,7 @@ namespace Asn1Codec
           if (c == '"')
           {
             inQuotes = true;
-            value.AppendChar(c);
+            value.Append(c);
           }
           else
           {
@@ -341,7 +341,7 @@ namespace Asn1Codec
             }
             else
             {
-              value.AppendChar(c);
+              value.Append(c);
             }
           }
         }

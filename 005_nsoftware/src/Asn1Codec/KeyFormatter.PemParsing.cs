@@ -386,7 +386,7 @@ namespace Asn1Codec
 				return "";
 			}
 			builder.Append(footer);
-			return builder.GetString();
+			return builder.GetText();
 		}
 
 		public static bool ParsePemBlocks(string text, ObjectList labels, ObjectList headerList, ObjectList dataList)

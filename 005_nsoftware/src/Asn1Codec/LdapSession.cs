@@ -1278,12 +1278,12 @@ namespace Asn1Codec
                         dump.Append("  ");
                         shown = ' ';
                     }
-                    dump.AppendChar(' ');
-                    text.AppendChar(shown);
+                    dump.Append(' ');
+                    text.Append(shown);
                 }
-                dump.Append("  ").Append(text.Build());
+                dump.Append("  ").Append(text.GetText());
             }
-            return dump.Build();
+            return dump.GetText();
         }
         private string DescribeResultCode(int code)
         {
@@ -1811,18 +1811,18 @@ namespace Asn1Codec
             {
                 if (index > 0)
                 {
-                    result.AppendChar(' ');
+                    result.Append(' ');
                 }
                 encoder.SetInputBytes((byte[])values.GetItem(index));
                 encoder.Transform(2);
                 result.Append(CodecUtilities.DecodeLatin1Bytes((byte[])oids.GetItem(index)));
-                result.AppendChar(' ');
+                result.Append(' ');
                 byte[] encoded = encoder.GetOutputBytes();
                 // An empty value is written as "-".
                 string text = (encoded.Length != 0) ? CodecUtilities.DecodeLatin1Bytes(encoded) : "-";
                 result.Append(text);
             }
-            return result.Build();
+            return result.GetText();
         }
         public string GetSortKeys()
         {

@@ -55,8 +55,8 @@ namespace Asn1Codec {
 					if (offset >= packet.Length) return packet.Length;
 				} else {
 					if (offset + 1 + packet[offset] >= packet.Length) return packet.Length;
-					if (name.Size > 0) name.AddChar('.');
-					name.Add(CodecUtilities.DecodeLatin1Range(packet, offset + 1, packet[offset]));
+					if (name.Length > 0) name.Append('.');
+					name.Append(CodecUtilities.DecodeLatin1Range(packet, offset + 1, packet[offset]));
 					offset += packet[offset] + 1;
 				}
 
@@ -107,7 +107,7 @@ namespace Asn1Codec {
 
 				if (answerCount == 0) {
 					errorText = "No mail servers were found.";
-					RaiseResponse(responseId, domain.Result(), "", 0, 0, 100, errorText, false);
+					RaiseResponse(responseId, domain.GetText(), "", 0, 0, 100, errorText, false);
 					return;
 				}
 
@@ -141,15 +141,15 @@ namespace Asn1Codec {
 						ReadDomainName(data, offset + 2, exchange);
 						if (preference < bestPreference) {
 							bestPreference = preference;
-							bestServer = exchange.Result();
+							bestServer = exchange.GetText();
 						}
-						RaiseResponse(responseId, domain.Result(), exchange.Result(), preference, timeToLive, responseCode, "OK", false);
+						RaiseResponse(responseId, domain.GetText(), exchange.GetText(), preference, timeToLive, responseCode, "OK", false);
 					}
 					offset += dataLength;
 				}
 				if (!mxFound) {
 					errorText = "No mail servers were found.";
-					RaiseResponse(responseId, domain.Result(), "", 0, 0, 100, errorText, false);
+					RaiseResponse(responseId, domain.GetText(), "", 0, 0, 100, errorText, false);
 					return;
 				}
 				bestMailServer = bestServer;
@@ -158,7 +158,7 @@ namespace Asn1Codec {
 			}
 
 			ReadDomainName(data, offset, domain);
-			RaiseResponse(responseId, domain.Result(), "", 0, 0, responseCode, errorText, false);
+			RaiseResponse(responseId, domain.GetText(), "", 0, 0, responseCode, errorText, false);
 		}
 
 		public virtual void RaiseResponse(int responseId, string domain, string mailServer, int preference, int timeToLive, int statusCode, string description, bool lastResponse) {

@@ -245,7 +245,7 @@ class MimeHeaderEncoder : CodecUtilities
                 }
                 else
                 {
-                    word.AppendChar(c);
+                    word.Append(c);
                 }
             }
 

@@ -905,15 +905,15 @@ namespace Asn1Codec
                 {
                     // Folded headers wrap at 70 columns; int.MaxValue keeps each header on one
                     // line.
-                    builder.Add(TextEncoder.FoldHeader(name, header.GetArgument(), 70));
+                    builder.Append(TextEncoder.FoldHeader(name, header.GetArgument(), 70));
                 }
                 else
                 {
-                    builder.Add(TextEncoder.FoldHeader(name, header.GetArgument(), int.MaxValue));
+                    builder.Append(TextEncoder.FoldHeader(name, header.GetArgument(), int.MaxValue));
                 }
-                builder.Add(CrLfText);
+                builder.Append(CrLfText);
             }
-            return builder.Result();
+            return builder.GetText();
         }
         private void ParseHeaders(MimePart part)
         {

@@ -245,9 +245,9 @@ namespace Asn1Codec
 				int partCount = 1 + images.GetCount() + attachments.GetCount() + stylesheets.GetCount(); // total mimes
 				// With no extra parts and no HTML, the plain text is sent as is, without MIME
 				// wrapping.
-				if(partCount == 1 && htmlBuffer.Size == 0)
+				if(partCount == 1 && htmlBuffer.Length == 0)
 				{
-					base.SetMessageText(textBuffer.Result());
+					base.SetMessageText(textBuffer.GetText());
 					SetOtherHeadersRaw(GetOtherHeaders());
 				}
 				else
@@ -262,7 +262,7 @@ namespace Asn1Codec
 						outerMime.GetParts().Add(new MimePart());
 					}
 
-					if(htmlBuffer.Size > 0)
+					if(htmlBuffer.Length > 0)
 					{
 						// we have html to deal with
 						mimeout = new MimeMessage(null, LockObject);  // the html mimeout
@@ -275,12 +275,12 @@ namespace Asn1Codec
 						mimeout._tjA(_uK());
 						mimeout.SetContentType("multipart/alternative");
 
-						mimeout.WritePartData(0, TextEncoder.ToBytes(textBuffer.Result()));
+						mimeout.WritePartData(0, TextEncoder.ToBytes(textBuffer.GetText()));
 						mimeout.SetPartContentType(0, "text/plain");
 						mimeout.SetPartEncoding(0, messageTextEncoding);
 
 
-						mimeout.WritePartData(1, TextEncoder.ToBytes(htmlBuffer.Result()));
+						mimeout.WritePartData(1, TextEncoder.ToBytes(htmlBuffer.GetText()));
 						mimeout.SetPartEncoding(1, messageTextEncoding);
 						mimeout.SetPartContentType(1, "text/html");
 
@@ -324,13 +324,13 @@ namespace Asn1Codec
 							outerMime.SetPartContentId(0, "charset=\"" + TextEncoder._HGb() + "\"");
 						}
 
-						outerMime.WritePartData(0, (textBuffer == null) ? EmptyBytes.NoBytes : TextEncoder.ToBytes(textBuffer.Result()));
+						outerMime.WritePartData(0, (textBuffer == null) ? EmptyBytes.NoBytes : TextEncoder.ToBytes(textBuffer.GetText()));
 						outerMime.SetPartContentType(0, "text/plain");
 						outerMime.SetPartEncoding(0, messageTextEncoding);
 					}
 					else
 					{
-						base.SetMessageText(textBuffer.Result());
+						base.SetMessageText(textBuffer.GetText());
 					}
 
 					if(partCount > 1)
@@ -865,7 +865,7 @@ namespace Asn1Codec
 		public string GetPlainText()
 		{
 			// Despite its name, this returns the HTML buffer.
-			return htmlBuffer.Result();
+			return htmlBuffer.GetText();
 		} // GetPlainText
 
 		// --------
@@ -941,14 +941,14 @@ namespace Asn1Codec
 				char c = e[i];
 				if(Char.IsLetterOrDigit(c))
 				{
-					result.AddChar(c);
+					result.Append(c);
 				}
 				else
 				{
 					result.AddNumber((int) c);
 				}
 			}
-			return result.Result();
+			return result.GetText();
 		} // ToContentId
 
 		private int FindResource(string e, ObjectList o)
@@ -1103,7 +1103,7 @@ namespace Asn1Codec
 		// --------
 		public override string GetMessageText()
 		{
-			return textBuffer.Result();
+			return textBuffer.GetText();
 		} // GetMessageText
 
 		// --------
@@ -1112,7 +1112,7 @@ namespace Asn1Codec
 			textBuffer._zCc(0);
 			if(e != null)
 			{
-				textBuffer.Add(e);
+				textBuffer.Append(e);
 			}
 		} // SetMessageText
 
@@ -1205,9 +1205,9 @@ namespace Asn1Codec
 
 			// The whitespace state continues from the text already produced, so runs of whitespace
 			// split across callbacks still collapse.
-			if(textBuffer.Size > 0)
+			if(textBuffer.Length > 0)
 			{
-				char c = CodecUtilities.CharAtBuilder(textBuffer, textBuffer.Size - 1);
+				char c = CodecUtilities.CharAtBuilder(textBuffer, textBuffer.Length - 1);
 				if((c == ' ') || (c == '\n'))
 					lastWasSpace = true;
 			}
@@ -1223,43 +1223,43 @@ namespace Asn1Codec
 				switch(c)
 				{
 					case LtMarker:
-						textBuffer.AddChar('<');
+						textBuffer.Append('<');
 						lastWasSpace = false;
-						htmlBuffer.Add("&lt;");
+						htmlBuffer.Append("&lt;");
 						continue;
 					case GtMarker:
-						textBuffer.AddChar('>');
+						textBuffer.Append('>');
 						lastWasSpace = false;
-						htmlBuffer.Add("&gt;");
+						htmlBuffer.Append("&gt;");
 						continue;
 					case AmpMarker:
-						textBuffer.AddChar('&');
+						textBuffer.Append('&');
 						lastWasSpace = false;
-						htmlBuffer.Add("&amp;");
+						htmlBuffer.Append("&amp;");
 						continue;
 					case NbspMarker:
-						textBuffer.AddChar(' ');
+						textBuffer.Append(' ');
 						// Non-breaking space counts as whitespace, so following spaces collapse
 						// onto it.
 						lastWasSpace = true;
-						htmlBuffer.Add("&nbsp;");
+						htmlBuffer.Append("&nbsp;");
 						continue;
 					case QuotMarker:
-						textBuffer.AddChar('"');
+						textBuffer.Append('"');
 						lastWasSpace = false;
-						htmlBuffer.Add("&quot;");
+						htmlBuffer.Append("&quot;");
 						continue;
 				}
 
 				if((c == '\t') || (c == '\n') || (c == '\r') || (c == ' '))
 				{
-					htmlBuffer.AddChar(c);
+					htmlBuffer.Append(c);
 					// Inside PRE, whitespace is kept literally in the plain text. Elsewhere, a run
 					// collapses to a single space. The HTML buffer keeps the original whitespace
 					// either way.
 					if(inPreTag)
 					{
-						textBuffer.AddChar(c);
+						textBuffer.Append(c);
 					}
 					else if(lastWasSpace)
 					{ /* previous character is a space; trim */
@@ -1267,23 +1267,23 @@ namespace Asn1Codec
 					}
 					else
 					{
-						textBuffer.AddChar(' ');
+						textBuffer.Append(' ');
 					}
 
 					lastWasSpace = true;
 					continue;
 				}
 
-				textBuffer.AddChar(c);
+				textBuffer.Append(c);
 				lastWasSpace = false;
-				htmlBuffer.AddChar(c);
+				htmlBuffer.Append(c);
 			}
 		} // CreateFolder
 		private static char LastChar(TextBuilder e)
 		{
 			// 0xFF stands for "no previous character" on an empty builder.
-			if(e.Size == 0) return (char) 0xFF;
-			return CodecUtilities.CharAtBuilder(e, e.Size - 1);
+			if(e.Length == 0) return (char) 0xFF;
+			return CodecUtilities.CharAtBuilder(e, e.Length - 1);
 		}	// LastChar
 
 		// --------
@@ -1301,14 +1301,14 @@ namespace Asn1Codec
 		// --------
 		public void ListItems(string e)
 		{
-			if(textBuffer.Size > 0)
+			if(textBuffer.Length > 0)
 			{
-				char last = CodecUtilities.CharAtBuilder(textBuffer, textBuffer.Size - 1);
+				char last = CodecUtilities.CharAtBuilder(textBuffer, textBuffer.Length - 1);
 				if((last != ' ') && (last != '\n'))
-					textBuffer.AddChar(' ');
+					textBuffer.Append(' ');
 			}
 
-			htmlBuffer.Add(e);
+			htmlBuffer.Append(e);
 		} // ListItems
 
 		// Maps an entity name to its marker character.
@@ -1351,7 +1351,7 @@ namespace Asn1Codec
 			bool isBody = CodecUtilities.EqualsIgnoreCase(tagName, "BODY");
 			bool isBase = CodecUtilities.EqualsIgnoreCase(tagName, "BASE");
 
-			htmlBuffer.Add("<").Add(tagName);
+			htmlBuffer.Append("<").Append(tagName);
 
 			if(CodecUtilities.EqualsIgnoreCase(tagName, "PRE"))
 			{
@@ -1374,7 +1374,7 @@ namespace Asn1Codec
 					value = CodecUtilities.SubstringFrom(value, 8);
 				}
 
-				htmlBuffer.Add(" " + name);
+				htmlBuffer.Append(" " + name);
 
 				if(value.Length > 0)
 				{
@@ -1393,7 +1393,7 @@ namespace Asn1Codec
 					// character.
 					char quote = value.IndexOf("\"") > 0 ? '\'' : '"';
 
-					htmlBuffer.Add("=" + quote);
+					htmlBuffer.Append("=" + quote);
 
 					if(isImg && !isAbsolute && CodecUtilities.EqualsIgnoreCase(name, "SRC") == true)
 					{
@@ -1408,34 +1408,34 @@ namespace Asn1Codec
 								}
 								else
 								{
-									htmlBuffer.Add("cid:" + cid);
+									htmlBuffer.Append("cid:" + cid);
 								}
 
 							}
 							else
 							{
-								htmlBuffer.Add(value);
+								htmlBuffer.Append(value);
 							}
 
 						}
 						else
 						{
-							htmlBuffer.Add("cid:" + AddImage(-1, CombinePaths(this.baseHref, value)));
+							htmlBuffer.Append("cid:" + AddImage(-1, CombinePaths(this.baseHref, value)));
 						}
 					}
 					else if(isLink && !isAbsolute && CodecUtilities.EqualsIgnoreCase(name, "HREF") == true && value[0] != '/')
 					{
-						htmlBuffer.Add("cid:" + AddStylesheet(-1, CombinePaths(this.baseHref, value)));
+						htmlBuffer.Append("cid:" + AddStylesheet(-1, CombinePaths(this.baseHref, value)));
 					}
 					else if(isBody && !isAbsolute && CodecUtilities.EqualsIgnoreCase(name, "BACKGROUND") == true)
 					{
 						if(IsImageFile(value) == true)
 						{
-							htmlBuffer.Add("cid:" + AddImage(-1, CombinePaths(this.baseHref, value)));
+							htmlBuffer.Append("cid:" + AddImage(-1, CombinePaths(this.baseHref, value)));
 						}
 						else
 						{
-							htmlBuffer.Add("cid:" + AddStylesheet(-1, CombinePaths(this.baseHref, value)));
+							htmlBuffer.Append("cid:" + AddStylesheet(-1, CombinePaths(this.baseHref, value)));
 						}
 
 					}
@@ -1444,7 +1444,7 @@ namespace Asn1Codec
 						// BASE applies only to attributes parsed after it, so resources that
 						// appear earlier are resolved without it.
 						this.baseHref = value;
-						htmlBuffer.Add(value);
+						htmlBuffer.Append(value);
 
 					}
 					else
@@ -1455,47 +1455,47 @@ namespace Asn1Codec
 							switch(chars[j])
 							{
 								case LtMarker:
-									htmlBuffer.Add("&lt;");
+									htmlBuffer.Append("&lt;");
 									continue;
 								case GtMarker:
-									htmlBuffer.Add("&gt;");
+									htmlBuffer.Append("&gt;");
 									continue;
 								case AmpMarker:
-									htmlBuffer.Add("&amp;");
+									htmlBuffer.Append("&amp;");
 									continue;
 								case NbspMarker:
-									htmlBuffer.Add("&nbsp;");
+									htmlBuffer.Append("&nbsp;");
 									continue;
 								case QuotMarker:
-									htmlBuffer.Add("&quot;");
+									htmlBuffer.Append("&quot;");
 									continue;
 							}
 
-							htmlBuffer.AddChar(chars[j]);
+							htmlBuffer.Append(chars[j]);
 						}
 					}
 
-					htmlBuffer.AddChar(quote);
+					htmlBuffer.Append(quote);
 				}
 			}
 
-			htmlBuffer.Add(">");
+			htmlBuffer.Append(">");
 
 			// Only insert a little bit of whitespace to the plain text.
 			if(CodecUtilities.EqualsIgnoreCase(tagName, "P"))
 			{
 				// Paragraph starts add a blank line. Other block tags add CrLfText, and list and cell
 				// tags also add a two-space indent.
-				textBuffer.Add("\r\n\r\n");
+				textBuffer.Append("\r\n\r\n");
 			}
 			else if(CodecUtilities.EqualsIgnoreCase(tagName, "BR") || CodecUtilities.EqualsIgnoreCase(tagName, "LI") || CodecUtilities.EqualsIgnoreCase(tagName, "DT") || CodecUtilities.EqualsIgnoreCase(tagName, "DD") || CodecUtilities.EqualsIgnoreCase(tagName, "UL") || CodecUtilities.EqualsIgnoreCase(tagName, "H1") || CodecUtilities.EqualsIgnoreCase(tagName, "H2") || CodecUtilities.EqualsIgnoreCase(tagName, "H3") || CodecUtilities.EqualsIgnoreCase(tagName, "H4") || CodecUtilities.EqualsIgnoreCase(tagName, "H5") || CodecUtilities.EqualsIgnoreCase(tagName, "H6") || CodecUtilities.EqualsIgnoreCase(tagName, "H7") || CodecUtilities.EqualsIgnoreCase(tagName, "H8") || CodecUtilities.EqualsIgnoreCase(tagName, "H9") || CodecUtilities.EqualsIgnoreCase(tagName, "DIV") || CodecUtilities.EqualsIgnoreCase(tagName, "OL") || CodecUtilities.EqualsIgnoreCase(tagName, "TR"))
 			{
-				textBuffer.Add(CrLfText);
+				textBuffer.Append(CrLfText);
 			}
 
 			if(CodecUtilities.EqualsIgnoreCase(tagName, "TD") || CodecUtilities.EqualsIgnoreCase(tagName, "TH") || CodecUtilities.EqualsIgnoreCase(tagName, "LI") || CodecUtilities.EqualsIgnoreCase(tagName, "DT") || CodecUtilities.EqualsIgnoreCase(tagName, "DD"))
 			{
-				textBuffer.Add("  ");
+				textBuffer.Append("  ");
 			}
 
 		} // CopyItem
@@ -1516,20 +1516,20 @@ namespace Asn1Codec
 
 			if(!isEmpty)
 			{
-				htmlBuffer.Add("</" + tagName + ">");
+				htmlBuffer.Append("</" + tagName + ">");
 			}
 		} // Upload
 
 		// --------
 		public void GoToParent(string e)
 		{
-			htmlBuffer.Add("<?" + e + ">");
+			htmlBuffer.Append("<?" + e + ">");
 		} // GoToParent
 
 		// --------
 		public void DeleteFolder(string e)
 		{
-			htmlBuffer.Add("<!--" + e + "-->");
+			htmlBuffer.Append("<!--" + e + "-->");
 		} // DeleteFolder
 
 		// --------
@@ -1540,12 +1540,12 @@ namespace Asn1Codec
 			if(e.ToLower(CultureInfo.InvariantCulture).StartsWith("if") || CodecUtilities.EqualsIgnoreCase(e, "endif") == true)
 			{
 				// check if it's an "endif" or an "if" clause
-				htmlBuffer.Add("<![" + e + "]>");
+				htmlBuffer.Append("<![" + e + "]>");
 
 			}
 			else
 			{
-				htmlBuffer.Add("<![ " + e + " [" + o + "]]>");
+				htmlBuffer.Append("<![ " + e + " [" + o + "]]>");
 
 			}
 
@@ -1554,7 +1554,7 @@ namespace Asn1Codec
 		// --------
 		public void ChangeFolder(string e)
 		{
-			htmlBuffer.Add("<!" + e + ">");
+			htmlBuffer.Append("<!" + e + ">");
 		} // ChangeFolder
 
 		private bool IsImageFile(string e)

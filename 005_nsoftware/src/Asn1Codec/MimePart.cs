@@ -209,7 +209,7 @@ namespace Asn1Codec{
                 }
                 if(invalid) text.SetCharAt(i,'_');
 			}
-			return text.ToText();
+			return text.GetText();
 		}
 
 		public string GetDispositionParams(){
@@ -515,7 +515,7 @@ namespace Asn1Codec{
 				if(text.Length > 0) text.Append("; ");
 				text.Append(contentTypeParams);
 			}
-			return text.ToText();
+			return text.GetText();
 		}
 
 		protected internal virtual string BuildDispositionParams(){
@@ -533,7 +533,7 @@ namespace Asn1Codec{
 				if(text.Length > 0) text.Append("; ");
 				text.Append(dispositionParams);
 			}
-			return text.ToText();
+			return text.GetText();
 		}
 
 		/// <summary>

@@ -51,7 +51,7 @@ namespace Asn1Codec {
 				char c = text[i];
 				if (propertyXml != null) 
 				{
-					propertyXml.AppendChar(c);
+					propertyXml.Append(c);
 				}
 				if (responseXml != null) 
 				{
@@ -415,7 +415,7 @@ namespace Asn1Codec {
 				try 
 				{
 					char c = (char) int.Parse(CodecUtilities.SubstringFrom(name, 1));
-					output.AppendChar(c);
+					output.Append(c);
 				} catch (System.Exception) 
 				{
 				}

@@ -89,7 +89,7 @@ namespace Asn1Codec
 				x.Append(":" + prefix);
 			}
 			x.Append("=\"" + namespaceUri + "\"");
-			return x.ToText();
+			return x.GetText();
 		}
 
         /// <summary>

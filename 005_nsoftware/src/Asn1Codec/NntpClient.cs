@@ -467,7 +467,7 @@ namespace Asn1Codec
 
 			headers.Append(CrLf);
 
-			SendString(headers.ToText());
+			SendString(headers.GetText());
 
 			// The progress total is the upload file size plus the in-memory body. For example,
 			// 1000 + 200 gives 1200. When the total is 0, no progress events fire and only the
@@ -927,7 +927,7 @@ namespace Asn1Codec
 		public string GetPostHeaders()
 		{
 			if (_headersText != null)
-				return _headersText.ToText();
+				return _headersText.GetText();
 			else
 				return "";
 		}

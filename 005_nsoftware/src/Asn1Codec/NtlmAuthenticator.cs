@@ -236,9 +236,9 @@ namespace Asn1Codec
                         _trace.Append("\tauth=\"").Append(protocol).Append("\", remote host=\"").Append(remoteHost).Append("\"");
                         _trace.Append(", user=\"").Append(user).Append("\", domain=\"").Append(domain).Append("\"");
                         _trace.Append(", password(len)=\"").Append((password != null) ? (password.Length + "") : "null").Append("\"");
-                        _trace.Append(", server side=\"").AppendObject(_isServer).Append("\", credentials=\"").Append((_credentialsHandle == null) ? "null" : _credentialsHandle.ToString()).Append("\"");
+                        _trace.Append(", server side=\"").Append(_isServer).Append("\", credentials=\"").Append((_credentialsHandle == null) ? "null" : _credentialsHandle.ToString()).Append("\"");
                         _trace.Append(", security context=\"").Append((_contextHandle == null) ? "null" : _contextHandle.ToString()).Append("\", schannel context=\"").Append((schannelContext == null) ? "null" : schannelContext.ToString()).Append("\"");
-                        _trace.Append(", extended protection=\"").AppendObject(_extendedProtection).Append("\", flags=\"").AppendObject(_requestFlags).Append("\"").Append("\r\n");
+                        _trace.Append(", extended protection=\"").Append(_extendedProtection).Append("\", flags=\"").Append(_requestFlags).Append("\"").Append("\r\n");
 
                         if (inputToken != null && inputToken.Length != 0)
                         {
@@ -276,7 +276,7 @@ namespace Asn1Codec
                 _trace.Append("\tprotocol=\"").Append(protocol).Append("\", user=\"").Append(user).Append("\"");
                 _trace.Append(", domain=\"").Append(domain).Append("\", password(len)=\"").Append((password != null) ? (password.Length + "") : "null").Append("\"");
                 _trace.Append(", server=\"").Append(remoteHost).Append("\"");
-                _trace.Append(", server side=\"").AppendObject(_isServer).Append("\r\n");
+                _trace.Append(", server side=\"").Append(_isServer).Append("\r\n");
 
                 if (inputToken != null && inputToken.Length != 0)
                 {
@@ -1273,7 +1273,7 @@ namespace Asn1Codec
             if (ByteBuffer.StartsWith(token, CodecUtilities.EncodeUtf8Bytes(Signature)))
             {
                 log.Append("Found NTLM token:").Append("\r\n");
-                log.Append("\tLength: ").AppendObject(token.Length).Append("\r\n");
+                log.Append("\tLength: ").Append(token.Length).Append("\r\n");
                 try
                 {
                     PacketBuffer reader = new BigEndianPacketBuffer(token);
@@ -1333,7 +1333,7 @@ namespace Asn1Codec
                                         case 3: log.Append("3 (DNS server name)"); break;
                                         case 4: log.Append("4 (DNS domain name)"); break;
                                         case 7: log.Append("7 (Timestamp)"); break;
-                                        default: log.AppendObject(item.Type); break;
+                                        default: log.Append(item.Type); break;
                                     }
 
                                     string value = CodecUtilities.DecodeBytesCharsetChecked(item.Value, UnicodeCharset);
@@ -1514,7 +1514,7 @@ namespace Asn1Codec
                                 else if (element.GetBaseOffset() == 0xa2)
                                 {
                                     byte[] mechToken = element.ReadValueBytes();
-                                    log.Append("\t\tFound mech token, length is ").AppendObject(mechToken.Length).Append(".");
+                                    log.Append("\t\tFound mech token, length is ").Append(mechToken.Length).Append(".");
                                     // Only a mech token with the 0x60 bits set in its first byte
                                     // is opened further.
                                     if (mechToken.Length != 0 && (mechToken[0] & 0x60) == 0x60)
@@ -1550,7 +1550,7 @@ namespace Asn1Codec
                                             }
                                             else
                                             {
-                                                log.Append("Unknown type(").AppendObject(tokenId).Append(")").Append("\r\n");
+                                                log.Append("Unknown type(").Append(tokenId).Append(")").Append("\r\n");
                                             }
                                         }
                                         else
@@ -1571,7 +1571,7 @@ namespace Asn1Codec
                         }
                         else
                         {
-                            log.Append("Unknown token type (").AppendObject(reader.GetBaseOffset()).Append(").").Append("\r\n");
+                            log.Append("Unknown token type (").Append(reader.GetBaseOffset()).Append(").").Append("\r\n");
                         }
                     }
                     else
@@ -1596,10 +1596,10 @@ namespace Asn1Codec
         {
             log.Append("\tOS Version: Version ");
             log.AppendNumber(reader.ReadByte());
-            log.AppendChar('.');
+            log.Append('.');
             log.AppendNumber(reader.ReadByte());
             log.Append(" (Build ");
-            log.AppendObject(reader.ReadInt16());
+            log.Append(reader.ReadInt16());
             log.Append("); ");
             reader.ReadBytes(3); // Reserved
             log.Append("NTLM Current Revision ");
@@ -1641,7 +1641,7 @@ namespace Asn1Codec
             token.TrimToContent(); // Set Context
 
             BerCodec field = token.ReadChildReader(); // pvno	[0]	INTEGER,	-- Kerberos version number (5)
-            log.Append(indent).Append("Pvno : ").AppendObject(field.ReadInt32()).Append("\r\n");
+            log.Append(indent).Append("Pvno : ").Append(field.ReadInt32()).Append("\r\n");
 
             field = token.ReadChildReader(); // msg-type [1]	INTEGER, 	-- Request type
             int messageType = field.ReadInt32();
@@ -1672,7 +1672,7 @@ namespace Asn1Codec
                 field = ticket.ReadChildReader(); // tkt-vno	[0]	INTEGER,	-- 5
 
                 log.Append(indent).Append("Ticket: ").Append("\r\n");
-                log.Append(indent).Append("\tTkt-vno: ").AppendObject(field.ReadInt32()).Append("\r\n");
+                log.Append(indent).Append("\tTkt-vno: ").Append(field.ReadInt32()).Append("\r\n");
 
                 field = ticket.ReadChildReader(); // realm	        [1]	Realm
 
@@ -1680,7 +1680,7 @@ namespace Asn1Codec
 
                 field = ticket.ReadChildReader(); // sname	        [2]	PrincipalName
                 field.TrimToContent();
-                log.Append(indent).Append("\tPrincipal Name: type(").AppendObject(field.ReadChildReader().ReadInt32()).Append(")").Append("\r\n");
+                log.Append(indent).Append("\tPrincipal Name: type(").Append(field.ReadChildReader().ReadInt32()).Append(")").Append("\r\n");
 
                 field = field.ReadChildReader(); // Get principal names
 
@@ -1693,7 +1693,7 @@ namespace Asn1Codec
                 field = token.ReadChildReader();  // authenticator	[4]	EncryptedData
                 field = field.ReadChildReader();
                 field.TrimToContent();
-                log.Append(indent).Append("Authenticator Encryption Type: ").AppendObject(field.ReadInt32()).Append("\r\n");
+                log.Append(indent).Append("Authenticator Encryption Type: ").Append(field.ReadInt32()).Append("\r\n");
             }
             else if (messageType == 30) // KRB-ERROR
             {
@@ -1701,7 +1701,7 @@ namespace Asn1Codec
             }
             else
             {
-                log.Append("Unknown (").AppendObject(messageType).Append(")").Append("\r\n");
+                log.Append("Unknown (").Append(messageType).Append(")").Append("\r\n");
             }
         }
 

@@ -835,7 +835,7 @@ namespace Asn1Codec
                 AppendJsonField("typ", "JWT", header);
                 AppendJsonField("alg", jwtSignatureAlgorithm, header);
                 EndJsonObject(header);
-                jwtAssertion = CodecUtilities.TransformUtf8ToTrimmedString(Base64UrlTransform, header.ToText());
+                jwtAssertion = CodecUtilities.TransformUtf8ToTrimmedString(Base64UrlTransform, header.GetText());
 
                 long claimsIat = DateTimeHelper.CreateNow().ToUnixMilliseconds() / 1000L;
                 TextBuilder claims = new TextBuilder();
@@ -848,7 +848,7 @@ namespace Asn1Codec
                 AppendJsonField("sub", jwtSubject, claims);
                 EndJsonObject(claims);
 
-                jwtAssertion += "." + CodecUtilities.TransformUtf8ToTrimmedString(Base64UrlTransform, claims.ToText());
+                jwtAssertion += "." + CodecUtilities.TransformUtf8ToTrimmedString(Base64UrlTransform, claims.GetText());
 
                 if (!IsEmpty(jwtSignatureAlgorithm) && CodecUtilities.EqualsIgnoreCase(jwtSignatureAlgorithm, Rs256))
                     jwtAssertion += "." + CodecUtilities.DecodeUtf8TrimNull(CodecUtilities.TransformBytesNoFlag(Base64UrlTransform, SignJwt(jwtAssertion, jwtCertStoreType, jwtCertStore, jwtCertStorePassword, jwtCertSubject)));

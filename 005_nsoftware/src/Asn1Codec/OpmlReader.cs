@@ -135,7 +135,7 @@ internal class OpmlReader : ScriptedSession {
 		}
 		
 		// The item is reported before its children, so listeners see parents first.
-		OnOutlineItem(level, text, type, title, url, xmlUrl, htmlUrl, created, description, otherAttributes.Build());
+		OnOutlineItem(level, text, type, title, url, xmlUrl, htmlUrl, created, description, otherAttributes.GetText());
 	
 		for (int i = 1; i <= xmlReader.GetChildren().GetCount(); i++) {
 			xmlReader.MoveTo("[" + i + "]");

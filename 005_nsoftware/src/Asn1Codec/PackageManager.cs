@@ -353,7 +353,7 @@ namespace Asn1Codec {
 			}
 			TextBuilder builder = new TextBuilder();
 			for (int i = 0; i < parts.GetCount(); i++) {
-				builder.AppendChar('/').AppendText(parts.GetItem(i) + "");
+				builder.Append('/').Append(parts.GetItem(i) + "");
 			}
 			return builder.GetText();
 		}

@@ -467,7 +467,7 @@ namespace Asn1Codec
 						if (escaped == '[' || escaped == ']' || escaped == '\\')
 						{
 							i++;
-							builder.AppendChar(step[i]);
+							builder.Append(step[i]);
 							continue;
 						}
 					}
@@ -480,7 +480,7 @@ namespace Asn1Codec
 							break;
 						}
 					}
-					builder.AppendChar(current);
+					builder.Append(current);
 				}
 				return builder.GetText();
 			}
@@ -703,7 +703,7 @@ namespace Asn1Codec
 		public void SetNameText(string text)
 		{
 			NameBuffer.SetLength(0);
-			NameBuffer.AppendText(text);
+			NameBuffer.Append(text);
 		}
 
 		public override object Clone()

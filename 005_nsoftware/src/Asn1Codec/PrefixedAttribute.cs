@@ -110,13 +110,13 @@ namespace Asn1Codec {
 		public override string ToString() {
 			TextBuilder buf = new TextBuilder();
 			if (this.prefix.Length > 0) {
-				buf.Add(this.prefix + ":");
+				buf.Append(this.prefix + ":");
 			}
 			// The value is not escaped; single quotes are used when it contains a double quote,
 			// for example a="x" is written as a='a="x"'.
 			char q = this.value.IndexOf("\"", System.StringComparison.Ordinal) >= 0 ? '\'': '"';
-			buf.Add(this.localName + "=" + q + this.value + q);
-			return buf.Result();
+			buf.Append(this.localName + "=" + q + this.value + q);
+			return buf.GetText();
 		}
 
 		/// <summary>

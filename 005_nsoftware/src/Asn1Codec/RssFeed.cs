@@ -745,7 +745,7 @@ namespace Asn1Codec {
 			}
 			this.channel.WriteCloseTag(sb);
 			sb.Append("</rss>\r\n");
-			feed = CodecUtilities.EncodeUtf8Bytes(sb.ToText());
+			feed = CodecUtilities.EncodeUtf8Bytes(sb.GetText());
 			// Cleared only after a build completes, so a failed build leaves the feed marked for
 			// rebuilding.
 			formatChanged = false;

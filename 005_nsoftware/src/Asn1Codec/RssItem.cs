@@ -66,7 +66,7 @@ namespace Asn1Codec {
 			// any attributes other than namespaces on the original item tag are not kept in xml.
 			builder.Append(">" + reader.GetRange(node.End, node.Line) + "</item>");
 
-			xml = builder.Build();
+			xml = builder.GetText();
 		}
 
 		/// <summary>Gets the RSS item formatted text.</summary>
@@ -74,7 +74,7 @@ namespace Asn1Codec {
 			if (IsDirty) {
 				Support.TextBuilder output = new Support.TextBuilder();
 				WriteTo(output);
-				xml = output.Build();
+				xml = output.GetText();
 			}
 
 			return xml;

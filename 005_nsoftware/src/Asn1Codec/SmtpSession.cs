@@ -572,10 +572,10 @@ namespace Asn1Codec{
 				TextBuilder builder = new TextBuilder();
 				string to = GetToAddresses();
 				if(to.Length > 0) {
-					builder.Add(FormatHeader("To: ", to, true) + CrLfText);
+					builder.Append(FormatHeader("To: ", to, true) + CrLfText);
 				}
 				if(fromAddress.Length > 0) {
-					builder.Add(FormatHeader("From: ", fromAddress, true) + CrLfText);
+					builder.Append(FormatHeader("From: ", fromAddress, true) + CrLfText);
 				}
 				if(TextEncoder.GetEncodingName().Length > 0) {
 					int contentTypeIndex = GetOtherHeaders().ToLower().IndexOf("content-type:");
@@ -584,14 +584,14 @@ namespace Asn1Codec{
 					// count.
 					if(contentTypeIndex == -1 || (contentTypeIndex > 0 && GetOtherHeaders().LastIndexOf(CrLfText, contentTypeIndex) + 2 != contentTypeIndex )) {
 						// There is no Content-Type in the other headers.
-						builder.Add(FormatHeader("Content-Type: ", "text/plain; charset=" + TextEncoder.GetEncodingName(), false) + CrLfText);
+						builder.Append(FormatHeader("Content-Type: ", "text/plain; charset=" + TextEncoder.GetEncodingName(), false) + CrLfText);
 					}
 				}
 				if(subject.Length > 0) {
-					builder.Add(FormatHeader("Subject: ",subject,true) + CrLfText);
+					builder.Append(FormatHeader("Subject: ",subject,true) + CrLfText);
 				}
 				if(replyTo.Length > 0) {
-					builder.Add(FormatHeader("Reply-To: ",replyTo,true) + CrLfText);
+					builder.Append(FormatHeader("Reply-To: ",replyTo,true) + CrLfText);
 				}
 				
 					string dateValue = "";
@@ -607,7 +607,7 @@ namespace Asn1Codec{
 					dateValue = dateHeader;
 				}
 				if(dateValue.Length > 0) {
-					builder.Add(FormatHeader("Date: ",dateValue,false) + CrLfText);
+					builder.Append(FormatHeader("Date: ",dateValue,false) + CrLfText);
 				}
 					
 					string id = "";
@@ -622,56 +622,56 @@ namespace Asn1Codec{
 					id = messageId;
 				}
 				if(id.Length>0) {
-					builder.Add(FormatHeader("Message-Id: ",id,false) + CrLfText);
+					builder.Append(FormatHeader("Message-Id: ",id,false) + CrLfText);
 				}
 				string cc = GetCcAddresses();
 				if(cc.Length > 0) {
-				  	builder.Add(FormatHeader("Cc: ", cc,true) + CrLfText);
+				  	builder.Append(FormatHeader("Cc: ", cc,true) + CrLfText);
 				}
 				if(returnReceiptTo.Length > 0) {
-					builder.Add("Return-Receipt-To: " + returnReceiptTo + CrLfText);
+					builder.Append("Return-Receipt-To: " + returnReceiptTo + CrLfText);
 				}
 				if(dispositionNotificationTo.Length > 0) {
-					builder.Add("Disposition-Notification-To: " + dispositionNotificationTo + CrLfText);
+					builder.Append("Disposition-Notification-To: " + dispositionNotificationTo + CrLfText);
 				}
 				switch(priority) {
 					case 1:
-						builder.Add("Priority: Normal\r\n");
+						builder.Append("Priority: Normal\r\n");
 						break;
 					case 2:
-						builder.Add("Priority: Urgent\r\n");
+						builder.Append("Priority: Urgent\r\n");
 						break;
 					case 3:
-						builder.Add("Priority: Non-Urgent\r\n");
+						builder.Append("Priority: Non-Urgent\r\n");
 						break;
 				}
 				switch(importance) {
 					case 1:
-						builder.Add("Importance: High\r\n");
+						builder.Append("Importance: High\r\n");
 						break;
 					case 2:
-						builder.Add("Importance: Normal\r\n");
+						builder.Append("Importance: Normal\r\n");
 						break;
 					case 3:
-						builder.Add("Importance: Low\r\n");
+						builder.Append("Importance: Low\r\n");
 						break;
 				}
 				switch(sensitivity) {
 					case 1:
-						builder.Add("Sensitivity: Personal\r\n");
+						builder.Append("Sensitivity: Personal\r\n");
 						break;
 					case 2:
-						builder.Add("Sensitivity: Private\r\n");
+						builder.Append("Sensitivity: Private\r\n");
 						break;
 					case 3:
-						builder.Add("Sensitivity: Company-Confidential\r\n");
+						builder.Append("Sensitivity: Company-Confidential\r\n");
 						break;
 				}
 				if(GetOtherHeaders().Length > 0) {
-					builder.Add(GetOtherHeaders());
+					builder.Append(GetOtherHeaders());
 				}
 				// The string contains the full header.
-				 headersString = builder.Result();
+				 headersString = builder.GetText();
 				 headers = ParseHeaders(headersString);
 
 			}

@@ -470,34 +470,34 @@ using Support;
 					case '\r' :
 					case ' ' :
 					{
-							builder.AddChar(c);
+							builder.Append(c);
 							break;
 						}
 
 					case '<' :
 					{
-							builder.Add("&lt;");
+							builder.Append("&lt;");
 							break;
 						}
 
 					case '>' :
 					{
-							builder.Add("&gt;");
+							builder.Append("&gt;");
 							break;
 						}
 
 					case '&' :
 					{
-							builder.Add("&amp;");
+							builder.Append("&amp;");
 							break;
 						}
 
 					case '"' :
 					{
 							if (escapeQuotes) {
-								builder.Add("&quot;");
+								builder.Append("&quot;");
 							} else {
-							builder.AddChar(c);
+							builder.Append(c);
 							}
 
 							break;
@@ -505,14 +505,14 @@ using Support;
 
 					default :
 					{
-							builder.AddChar(c);
+							builder.Append(c);
 							break;
 						}
 
 				}
 			}
 
-			return builder.Result();
+			return builder.GetText();
 		}
 
 		private void PerformAction(int action) {
@@ -637,7 +637,7 @@ using Support;
 			// The SOAPAction header is sent only for version 0; version 1 carries the action in
 			// the content type.
 			if (GetSoapVersion() == 0) {
-				headers.Add("SOAPAction: " + soapAction + CrLfText);
+				headers.Append("SOAPAction: " + soapAction + CrLfText);
 			}
 		}
 
@@ -820,14 +820,14 @@ using Support;
 				for (int j = 0; j<xmlReader._69b._PX(); j++) {
 					PrefixedAttribute  attribute = (PrefixedAttribute )(xmlReader._69b._Bwb(j));
 					if (!first) {
-						attributes.AddChar(' ');
+						attributes.Append(' ');
 					}
 
-					attributes.Add(attribute.GetLocalName()).Add("=\"").Add(attribute.GetValue()).Add("\"");
+					attributes.Append(attribute.GetLocalName()).Append("=\"").Append(attribute.GetValue()).Append("\"");
 					first = false;
 				}
 
-				parameters.Add(new SoapParameter(xmlReader._8g(), xmlReader.CurrentText(), attributes.Result()));
+				parameters.Add(new SoapParameter(xmlReader._8g(), xmlReader.CurrentText(), attributes.GetText()));
 			}
 		}
 

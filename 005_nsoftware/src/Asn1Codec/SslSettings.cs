@@ -76,7 +76,7 @@ using Support;
 		}
 
 		public string GetLog() {
-			return log.Result();
+			return log.GetText();
 		}
 
 		public virtual void FireSSLServerAuthentication(byte[] certEncoded, String subject, String issuer, String status, bool[] accept) {
@@ -126,7 +126,7 @@ using Support;
 		}
 
 		public virtual void FireSSLStatus(String status) {
-			log.Add(status + "\r\n");
+			log.Append(status + "\r\n");
 		}
 	}
 

@@ -451,7 +451,7 @@ namespace Asn1Codec
 
     public string GetMessageBody()
     {
-      return this.messageBody.ToText();
+      return this.messageBody.GetText();
     }
 
     public void SetMessageBody(string e)
@@ -518,8 +518,8 @@ namespace Asn1Codec
         this.markupBuilder = new TextBuilder();
         this.plainTextBuilder = new TextBuilder();
         this.htmlReader.ProcessText(e);
-        this.messageMarkup = this.markupBuilder.ToText();
-        this.messagePlainText = this.plainTextBuilder.ToText();
+        this.messageMarkup = this.markupBuilder.GetText();
+        this.messagePlainText = this.plainTextBuilder.GetText();
       }
       else
         this.messageMarkup = e;
@@ -990,7 +990,7 @@ namespace Asn1Codec
                 if (field.Value.Length > 0)
                     builder.Append("<" + field.Name + ">" + field.Value + "</" + field.Name + ">");
             }
-            string e1 = "<iq type='set' to='" + this.GetServerName() + "' id='" + this.NextIqId() + "'><query xmlns='jabber:iq:register'>" + builder.ToText() + "</query></iq>";
+            string e1 = "<iq type='set' to='" + this.GetServerName() + "' id='" + this.NextIqId() + "'><query xmlns='jabber:iq:register'>" + builder.GetText() + "</query></iq>";
             try
             {
                 this.SendAndWaitFor(e1, "iq", "", false);
@@ -1061,7 +1061,7 @@ namespace Asn1Codec
       }
       builder.Append("</query>");
       builder.Append("</iq>");
-      this.SendIq(builder.ToText());
+      this.SendIq(builder.GetText());
     }
 
     private void AuthenticateSasl(string e)
@@ -1248,7 +1248,7 @@ namespace Asn1Codec
                 str1 = "<body/>";
             if (this.deliveryReceipts)
                 s7 = "<request xmlns='urn:xmpp:receipts'/>";
-            string str2 = "<message" + s1 + s2 + s3 + " id='" + s4 + "'>" + s5 + s6 + str1 + this.messageMarkup + this.messageBody.ToText() + s7 + "</message>";
+            string str2 = "<message" + s1 + s2 + s3 + " id='" + s4 + "'>" + s5 + s6 + str1 + this.messageMarkup + this.messageBody.GetText() + s7 + "</message>";
             this.messageThread = this.messageSubject = this.messageMarkup = this.messagePlainText = "";
             this.messageBody.SetLength(0);
             if (flag)
@@ -1304,7 +1304,7 @@ namespace Asn1Codec
           o.Append("<group>" + s + "</group>");
         }
       }
-      string s1 = "<iq from='" + this.GetJidResource() + "' type='set' id='" + this.NextIqId() + "'><query xmlns='jabber:iq:roster'><item jid='" + e.Address.BaseAddress + "'" + (e.Category.Length > 0 ? " name='" + (this.escapeNameAndGroup ? this.EscapeXml(e.Category) : e.Category) + "'" : "") + (e.Description.Length > 0 ? " nickname='" + (this.escapeNameAndGroup ? this.EscapeXml(e.Description) : e.Description) + "'" : "") + ">" + o.ToText() + "</item></query></iq>";
+      string s1 = "<iq from='" + this.GetJidResource() + "' type='set' id='" + this.NextIqId() + "'><query xmlns='jabber:iq:roster'><item jid='" + e.Address.BaseAddress + "'" + (e.Category.Length > 0 ? " name='" + (this.escapeNameAndGroup ? this.EscapeXml(e.Category) : e.Category) + "'" : "") + (e.Description.Length > 0 ? " nickname='" + (this.escapeNameAndGroup ? this.EscapeXml(e.Description) : e.Description) + "'" : "") + ">" + o.GetText() + "</item></query></iq>";
       this.SendIq(s1);
     }
 
@@ -1832,7 +1832,7 @@ namespace Asn1Codec
         lock (this.syncRoot)
         {
           this.messageXml = this.ResponseText;
-          this.FireMessageIn(e3, e1, o, s1, s2, s3, s4, others.ToText());
+          this.FireMessageIn(e3, e1, o, s1, s2, s3, s4, others.GetText());
           this.messageXml = "";
           this.deliveryReceiptId = "";
           this.delayStamp = "";
@@ -2510,11 +2510,11 @@ namespace Asn1Codec
             o.Append("&amp;");
             continue;
           default:
-            o.AppendChar(ch);
+            o.Append(ch);
             continue;
         }
       }
-      return o.ToText();
+      return o.GetText();
     }
 
     private static void AppendText(TextBuilder e, string o)
@@ -2528,7 +2528,7 @@ namespace Asn1Codec
     {
       if (e == null)
         return;
-      e.AppendChar(o);
+      e.Append(o);
     }
 
     public void CreateFolder(string e)

@@ -30,16 +30,6 @@ namespace Support
 			get { return text.Length; }
 		}
 
-		public int Count
-		{
-			get { return text.Length; }
-		}
-
-		public int Size
-		{
-			get { return text.Length; }
-		}
-
 		public TextBuilder Append(string value)
 		{
 			text.Append(value);
@@ -58,40 +48,9 @@ namespace Support
 			return this;
 		}
 
-		public TextBuilder Add(string value)
-		{
-			return Append(value);
-		}
-
-		public TextBuilder AppendString(string value)
-		{
-			return Append(value);
-		}
-
-		public TextBuilder AppendText(string value)
-		{
-			return Append(value);
-		}
-
-		public TextBuilder AppendChar(char value)
-		{
-			return Append(value);
-		}
-
-		public TextBuilder AddChar(char value)
-		{
-			return Append(value);
-		}
-
 		public TextBuilder AppendNumber(long value)
 		{
 			text.Append(value.ToString(CultureInfo.InvariantCulture));
-			return this;
-		}
-
-		public TextBuilder AppendObject(object value)
-		{
-			text.Append(value);
 			return this;
 		}
 
@@ -146,32 +105,7 @@ namespace Support
 			text.Append(value);
 		}
 
-		public string GetValue()
-		{
-			return text.ToString();
-		}
-
 		public string GetText()
-		{
-			return text.ToString();
-		}
-
-		public string GetString()
-		{
-			return text.ToString();
-		}
-
-		public string ToText()
-		{
-			return text.ToString();
-		}
-
-		public string Result()
-		{
-			return text.ToString();
-		}
-
-		public string Build()
 		{
 			return text.ToString();
 		}
