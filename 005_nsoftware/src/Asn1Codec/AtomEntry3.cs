@@ -688,31 +688,31 @@ namespace Asn1Codec
 			string indent = "";
 			if (parentNode == null)
 			{
-				buffer.AddString("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
+				buffer.AppendString("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
 			}
 			else
 			{
 				indent = "\t";
 			}
-			buffer.AddString("\r\n" + indent + "<entry");
+			buffer.AppendString("\r\n" + indent + "<entry");
 			for (int i = 0; i < namespaceDeclarations.GetCount(); i++)
 			{
 				NamespaceNode declaration = (NamespaceNode) namespaceDeclarations.GetItem(i);
-				buffer.AddString(" xmlns");
+				buffer.AppendString(" xmlns");
 				// A declaration whose prefix is "xmlns" is the default namespace and is written as
 				// xmlns="..." with no prefix part.
 				if (! declaration.GetPrefix().Equals("xmlns"))
 				{
-					buffer.AddString(":");
-					buffer.AddString(declaration.GetPrefix());
+					buffer.AppendString(":");
+					buffer.AppendString(declaration.GetPrefix());
 				}
-				buffer.AddString("=\"");
-				buffer.AddString(declaration.GetNamespaceUri());
-				buffer.AddString("\"");
+				buffer.AppendString("=\"");
+				buffer.AppendString(declaration.GetNamespaceUri());
+				buffer.AppendString("\"");
 			}
-			buffer.AddString(">");
+			buffer.AppendString(">");
 			this.WriteChildren(EntryElement, buffer, indent + "\t");
-			buffer.AddString("\r\n" + indent + "</entry>");
+			buffer.AppendString("\r\n" + indent + "</entry>");
 		}
 		
 		private void WriteChildren(XPathNode element, ByteBuffer buffer, string indent)
@@ -722,32 +722,32 @@ namespace Asn1Codec
 				XPathNode child = element.GetChildAt(i);
 				// GetPrefix is used as the element name here. Attribute values are escaped,
 				// quotes included.
-				buffer.AddString("\r\n" + indent + "<" + child.GetPrefix());
+				buffer.AppendString("\r\n" + indent + "<" + child.GetPrefix());
 				for (int j = 0; j < child.Attributes.GetCount(); j++)
 				{
 					PrefixedAttribute attribute = (PrefixedAttribute) child.Attributes.GetItem(j);
 					string name = attribute.GetPrefix().Length > 0 ? attribute.GetPrefix() + ":" + attribute.GetLocalName() : attribute.GetLocalName();
-					buffer.AddString(" " + name + "=\"" + EscapeXml(attribute.GetValue(), true) + "\"");
+					buffer.AppendString(" " + name + "=\"" + EscapeXml(attribute.GetValue(), true) + "\"");
 				}
 				// An element with neither children nor text is written self-closed.
 				if (child.GetChildCount() == 0 && child.GetText().Length == 0)
 				{
-					buffer.AddString("/>");
+					buffer.AppendString("/>");
 				}
 				else
 				{
-					buffer.AddString(">");
+					buffer.AppendString(">");
 					if (child.GetChildCount() > 0)
 					{
 						this.WriteChildren(child, buffer, indent + "\t");
-						buffer.AddString("\r\n" + indent + "</" + child.GetPrefix() + ">");
+						buffer.AppendString("\r\n" + indent + "</" + child.GetPrefix() + ">");
 					}
 					else if (child.GetText().Length > 0)
 					{
 						// Text is written right after the start tag with no newline or indent, so
 						// leaf values are not padded with whitespace.
 						this.WriteText(child, buffer);
-						buffer.AddString("</" + child.GetPrefix() + ">");
+						buffer.AppendString("</" + child.GetPrefix() + ">");
 					}
 				}
 			}
@@ -763,7 +763,7 @@ namespace Asn1Codec
 		{
 			if (this.FindAttribute(element.Attributes, "type") == null)
 			{
-				buffer.AddString(element.GetText());
+				buffer.AppendString(element.GetText());
 				return;
 			}
 			string type = this.FindAttribute(element.Attributes, "type").GetValue();
@@ -771,7 +771,7 @@ namespace Asn1Codec
 			{
 			case 0:
 			case 1:
-				buffer.AddString(EscapeXml(element.GetText(), false));
+				buffer.AppendString(EscapeXml(element.GetText(), false));
 				return;
 			case 2:
 				string text = element.GetText();
@@ -780,11 +780,11 @@ namespace Asn1Codec
 				{
 					text = "<div xmlns=\"http://www.w3.org/1999/xhtml\">" + text + "</div>";
 				}
-				buffer.AddString(text);
+				buffer.AppendString(text);
 				return;
 			case 3:
 			default:
-				buffer.AddString(element.GetText());
+				buffer.AppendString(element.GetText());
 				return;
 			}
 		}

@@ -476,7 +476,7 @@ internal class AtomFeedClient : HttpRequestClient2 {
   }
   private void BuildOutput() {
     ByteBuffer buffer = new ByteBuffer();
-    buffer.Write("<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n<feed");
+    buffer.Append("<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n<feed");
 
     EnsureAtomNamespace();
     for (int i = 0; i < namespaces.GetCount(); i++) {

@@ -208,7 +208,7 @@ namespace Asn1Codec {
 				// timestamp and random bytes.
 				if (qop.Length > 0 && !sessionKey.StartsWith("*",StringComparison.Ordinal)) {
 					ByteBuffer seed = new ByteBuffer();
-					seed.SetCharset(charset);
+					seed.SetEncoding(charset);
 					seed.AppendString(qop);
 					seed.AppendString(algorithm);
 					seed.AppendString(realm);
@@ -219,7 +219,7 @@ namespace Asn1Codec {
 					using (RandomNumberGenerator rng = RandomNumberGenerator.Create()) {
 						rng.GetBytes(randomBytes);
 					}
-					seed.AppendBytes(randomBytes);
+					seed.Append(randomBytes);
 					SetSessionKey(EncodeToString(1, Digest(6, seed.ToArray()), charset));
 				}
 			} else if (step == 2) {
@@ -244,57 +244,57 @@ namespace Asn1Codec {
 			}
 
 			ByteBuffer buffer = new ByteBuffer();
-			buffer.SetCharset(charset);
+			buffer.SetEncoding(charset);
 			buffer.AppendString(user);
-			buffer.AppendBytes(colon);
+			buffer.Append(colon);
 			buffer.AppendString(realm);
-			buffer.AppendBytes(colon);
+			buffer.Append(colon);
 			buffer.AppendString(password);
 			// For md5-sess, A1 is the hash of user:realm:password followed by :nonce:cnonce, plus
 			// :authzid when one is given.
 			if (CodecUtilities.EqualsIgnoreCase(algorithm, "md5-sess")) {
-				buffer.SetBytes(Digest(hashFormat, buffer.ToArray()));
-				buffer.AppendBytes(colon);
+				buffer.Assign(Digest(hashFormat, buffer.ToArray()));
+				buffer.Append(colon);
 				buffer.AppendString(nonce);
-				buffer.AppendBytes(colon);
+				buffer.Append(colon);
 				buffer.AppendString(cnonce);
 				if (authorizationId != null && authorizationId.Length > 0) {
-					buffer.AppendBytes(colon);
+					buffer.Append(colon);
 					buffer.AppendString(authorizationId);
 				}
 			}
 
 			byte[] a1 = buffer.ToArray();
 			buffer.SetString(requestMethod);
-			buffer.AppendBytes(colon);
+			buffer.Append(colon);
 			buffer.AppendString(digestUri);
 			// Only auth-int and auth-conf include the entity body hash in A2, so the default
 			// all-zero hash is used only under those modes.
 			if (CodecUtilities.EqualsIgnoreCase(qop, "auth-int") || CodecUtilities.EqualsIgnoreCase(qop, "auth-conf")) {
-				buffer.AppendBytes(colon);
+				buffer.Append(colon);
 				buffer.AppendString(entityBodyHash);
 			}
 
 			byte[] a2 = buffer.ToArray();
 			// Response = hex(H(hex(H(A1)):nonce:nc:cnonce:qop:hex(H(A2)))).
-			buffer.SetBytes(ToHex(Digest(hashFormat, a1)));
-			buffer.AppendBytes(colon);
+			buffer.Assign(ToHex(Digest(hashFormat, a1)));
+			buffer.Append(colon);
 			buffer.AppendString(nonce);
-			buffer.AppendBytes(colon);
-			buffer.AppendBytes(nonceCountHex);
-			buffer.AppendBytes(colon);
+			buffer.Append(colon);
+			buffer.Append(nonceCountHex);
+			buffer.Append(colon);
 			buffer.AppendString(cnonce);
-			buffer.AppendBytes(colon);
+			buffer.Append(colon);
 			buffer.AppendString(qop);
-			buffer.AppendBytes(colon);
-			buffer.AppendBytes(ToHex(Digest(hashFormat, a2)));
+			buffer.Append(colon);
+			buffer.Append(ToHex(Digest(hashFormat, a2)));
 			byte[] response = ToHex(Digest(hashFormat, buffer.ToArray()));
 
 			buffer.SetString("username=\"" + user + "\"");
 			buffer.AppendString(",realm=\"" + realm + "\"");
 			buffer.AppendString(",nonce=\"" + nonce + "\"");
 			buffer.AppendString(",cnonce=\"" + cnonce + "\"");
-			buffer.AppendString(",nc=").AppendBytes(nonceCountHex);
+			buffer.AppendString(",nc=").Append(nonceCountHex);
 			if (qop.Length > 0) {
 				buffer.AppendString(",qop=" + qop);
 			}
@@ -303,12 +303,12 @@ namespace Asn1Codec {
 				buffer.AppendString(",digest-uri=\"" + digestUri + "\"");
 			}
 
-			buffer.AppendString(",response=").AppendBytes(response);
+			buffer.AppendString(",response=").Append(response);
 			// charset is always sent, even when the challenge did not include it.
 			buffer.AppendString(",charset=" + charset);
 
 			if (securityLayer != -1) {
-				buffer.SetBytes(Encode(securityLayer, buffer.ToArray()));
+				buffer.Assign(Encode(securityLayer, buffer.ToArray()));
 			}
 
 			return buffer.GetString();

@@ -551,12 +551,12 @@ namespace Asn1Codec
 
 			while (!child.HasNoMoreData())
 			{
-				collected.AppendAll(child.ReadValueBytes());
+				collected.Append(child.ReadValueBytes());
 			}
 
 			child.SkipEndOfContents();
 
-			return collected.ToBytes();
+			return collected.ToArray();
 		}
 
 		internal string ReadIpAddress(int level)

@@ -177,7 +177,7 @@ namespace Asn1Codec{
 				// The loop stops at the first negative result, so text ends at the next boundary
 				// (-2) or at the end of the stream (-1).
 				while((count = Read(chunk)) >= 0){
-					data.Write(chunk,0,count);
+					data.Append(chunk,0,count);
 				}
 				return encoder.GetStringFromBytes(data.ToArray());
 			}
@@ -191,7 +191,7 @@ namespace Asn1Codec{
 			try{
 				int count;
 				while((count = Read(chunk)) >= 0){
-					data.Write(chunk,0,count);
+					data.Append(chunk,0,count);
 				}
 				return data.ToArray();
 			}

@@ -65,26 +65,6 @@ namespace Asn1Codec
 			length = 0;
 		}
 
-		public void Reset()
-		{
-			Clear();
-		}
-
-		public void Erase()
-		{
-			Clear();
-		}
-
-		public void EmptyOut()
-		{
-			Clear();
-		}
-
-		public int ByteCount()
-		{
-			return length;
-		}
-
 		/// <summary>
 		/// Makes room for at least the given number of bytes.
 		/// </summary>
@@ -114,11 +94,6 @@ namespace Asn1Codec
 			return Append(bytes);
 		}
 
-		public ByteBuffer SetBytes(byte[] bytes)
-		{
-			return Assign(bytes);
-		}
-
 		/// <summary>
 		/// Replaces the contents with the text, encoded as AppendString encodes it.
 		/// </summary>
@@ -126,11 +101,6 @@ namespace Asn1Codec
 		{
 			Clear();
 			return AppendString(text);
-		}
-
-		public byte GetByteAt(int index)
-		{
-			return ByteAt(index);
 		}
 		public byte ByteAt(int index)
 		{
@@ -174,66 +144,6 @@ namespace Asn1Codec
 			return Append((byte) value);
 		}
 
-		public ByteBuffer WriteByte(int value)
-		{
-			return Append((byte) value);
-		}
-
-		public ByteBuffer AppendBytes(byte[] bytes)
-		{
-			return Append(bytes);
-		}
-
-		public ByteBuffer AppendRange(byte[] bytes, int offset, int count)
-		{
-			return Append(bytes, offset, count);
-		}
-
-		public ByteBuffer Write(byte[] bytes)
-		{
-			return Append(bytes);
-		}
-
-		public ByteBuffer Write(byte[] bytes, int offset, int count)
-		{
-			return Append(bytes, offset, count);
-		}
-
-		public ByteBuffer AppendAll(byte[] bytes)
-		{
-			return Append(bytes);
-		}
-
-		public ByteBuffer AddBytes(byte[] bytes)
-		{
-			return Append(bytes);
-		}
-
-		public ByteBuffer PutBytes(byte[] bytes)
-		{
-			return Append(bytes);
-		}
-
-		public ByteBuffer AddByte(byte value)
-		{
-			return Append(value);
-		}
-
-		public ByteBuffer AppendPart(byte[] bytes, int offset, int count)
-		{
-			return Append(bytes, offset, count);
-		}
-
-		public ByteBuffer AddRange(byte[] bytes, int offset, int count)
-		{
-			return Append(bytes, offset, count);
-		}
-
-		public ByteBuffer PutRange(byte[] bytes, int offset, int count)
-		{
-			return Append(bytes, offset, count);
-		}
-
 		/// <summary>
 		/// Appends the number as decimal text.
 		/// </summary>
@@ -255,11 +165,6 @@ namespace Asn1Codec
 			return Append(CodecUtilities.EncodeLatin1Bytes(text ?? ""));
 		}
 
-		public ByteBuffer AddString(string text)
-		{
-			return AppendString(text);
-		}
-
 		/// <summary>
 		/// Appends text in the buffer's charset.
 		/// </summary>
@@ -273,11 +178,6 @@ namespace Asn1Codec
 			charset = charsetName ?? "";
 		}
 
-		public void SetCharset(string charsetName)
-		{
-			SetEncoding(charsetName);
-		}
-
 		public byte[] ToArray()
 		{
 			byte[] copy = new byte[length];
@@ -285,25 +185,10 @@ namespace Asn1Codec
 			return copy;
 		}
 
-		public byte[] ToBytes()
-		{
-			return ToArray();
-		}
-
-		public byte[] GetBuffer()
-		{
-			return ToArray();
-		}
-
 		/// <summary>
 		/// A copy of the bytes from start to the end.
 		/// </summary>
 		public byte[] GetBytesFrom(int start)
-		{
-			return Slice(start, length);
-		}
-
-		public byte[] ToArrayFrom(int start)
 		{
 			return Slice(start, length);
 		}
@@ -330,11 +215,6 @@ namespace Asn1Codec
 		public string GetString()
 		{
 			return CodecUtilities.DecodeLatin1Bytes(ToArray());
-		}
-
-		public string AsText()
-		{
-			return ToText();
 		}
 
 		public override string ToString()
@@ -377,26 +257,6 @@ namespace Asn1Codec
 			Buffer.BlockCopy(data, start + count, data, start, length - start - count);
 			length -= count;
 			return this;
-		}
-
-		public ByteBuffer Remove(int start, int count)
-		{
-			return RemoveRange(start, count);
-		}
-
-		public ByteBuffer DeleteRange(int start, int count)
-		{
-			return RemoveRange(start, count);
-		}
-
-		public int IndexOf(byte[] pattern)
-		{
-			return Find(pattern);
-		}
-
-		public int IndexOfFrom(byte[] pattern, int start)
-		{
-			return FindFrom(pattern, start);
 		}
 
 		/// <summary>
@@ -491,11 +351,6 @@ namespace Asn1Codec
 			return first.Length == second.Length && RegionMatches(first, 0, second, 0, first.Length);
 		}
 
-		public static bool BytesEqual(byte[] first, byte[] second)
-		{
-			return AreEqual(first, second);
-		}
-
 		public static bool StartsWith(byte[] data, byte[] prefix)
 		{
 			return data != null && prefix != null && RegionMatches(data, 0, prefix, 0, prefix.Length);
@@ -504,16 +359,6 @@ namespace Asn1Codec
 		public static bool EndsWith(byte[] data, byte[] suffix)
 		{
 			return data != null && suffix != null && data.Length >= suffix.Length && RegionMatches(data, data.Length - suffix.Length, suffix, 0, suffix.Length);
-		}
-
-		public static bool HasSuffix(byte[] data, byte[] suffix)
-		{
-			return EndsWith(data, suffix);
-		}
-
-		public static bool HasPrefix(byte[] data, byte[] prefix)
-		{
-			return StartsWith(data, prefix);
 		}
 	}
 }

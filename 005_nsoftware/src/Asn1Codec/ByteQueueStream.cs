@@ -16,12 +16,12 @@ internal class ByteQueueStream : ByteSourceBase {
 
   public void WriteAll ( byte[] data )
   {
-    queue.AppendAll ( data );
+    queue.Append ( data );
   }
 
   public void WriteRange ( byte[] data, int offset, int length )
   {
-    queue.PutRange ( data, offset, length );
+    queue.Append ( data, offset, length );
   }
 
   /// <summary>
@@ -29,22 +29,22 @@ internal class ByteQueueStream : ByteSourceBase {
   /// </summary>
   public void DiscardConsumed ()
   {
-    if ( readIndex >= 0 && queue.ByteCount () > 0 )
+    if ( readIndex >= 0 && queue.GetLength () > 0 )
     {
-      queue.DeleteRange ( 0, readIndex );
+      queue.RemoveRange ( 0, readIndex );
       readIndex = -1;
     }
   }
 
   public override int ReadByte ()
   {
-    if ( ++readIndex >= 0 && readIndex < queue.ByteCount () )
+    if ( ++readIndex >= 0 && readIndex < queue.GetLength () )
     {
       return queue._hYA ( readIndex ) & 255;
     }
     // Reaching the end clears the whole queue, so bytes written later start from index zero.
     readIndex = -1;
-    queue.Erase ();
+    queue.Clear ();
     return -1;
   }
 
@@ -52,14 +52,14 @@ internal class ByteQueueStream : ByteSourceBase {
   {
     if ( readIndex < 0 )
     {
-      return queue.ByteCount ();
+      return queue.GetLength ();
     }
-    return queue.ByteCount () - readIndex - 1;
+    return queue.GetLength () - readIndex - 1;
   }
 
   public void Clear ()
   {
-    queue.Erase ();
+    queue.Clear ();
     readIndex = -1;
   }
 

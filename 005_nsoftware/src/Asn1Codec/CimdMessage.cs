@@ -343,15 +343,15 @@ namespace Asn1Codec
 			// its value; a tab here means an empty value and is also left out of the data.
 			if ((b != (byte)58) && (b != (byte)9))
 			{
-				data.AddByte((byte)b);
+				data.Append((byte)b);
 			}
 			// A value runs until the next tab (9); if the value was empty, the tab already
 			// consumed above is not the terminator, so this loop reads on into the next field.
 			while ((b = ReadByte()) != (byte)9)
 			{
-				data.AddByte((byte)b);
+				data.Append((byte)b);
 			}
-			return (data.ToBytes());
+			return (data.ToArray());
 		}
 
 		public int ReadErrorCode()

@@ -185,10 +185,10 @@ namespace Asn1Codec{
 
 					_keyObject = Marshal.AllocHGlobal(objectLength);
 					ByteBuffer dataKeyBlob = new ByteBuffer();
-					dataKeyBlob.Write(BCryptNative.KeyDataBlobMagic);
-					dataKeyBlob.Write(new byte[]{0x01, 0x00, 0x00, 0x00});
-					dataKeyBlob.Write(BitConverter.GetBytes(dataKey.Length), 0, 4);
-					dataKeyBlob.Write(dataKey, 0, dataKey.Length);
+					dataKeyBlob.Append(BCryptNative.KeyDataBlobMagic);
+					dataKeyBlob.Append(new byte[]{0x01, 0x00, 0x00, 0x00});
+					dataKeyBlob.Append(BitConverter.GetBytes(dataKey.Length), 0, 4);
+					dataKeyBlob.Append(dataKey, 0, dataKey.Length);
 
 					status = (int)BCryptNative.ImportKey(_algorithmHandle, IntPtr.Zero, BCryptNative.KeyDataBlobType, out _keyHandle, _keyObject, objectLength, dataKeyBlob.ToArray(), dataKeyBlob.GetLength(), 0);
 					if (status != 0) {
@@ -199,10 +199,10 @@ namespace Asn1Codec{
 					// come from one provider.
 					_tweakKeyObject = Marshal.AllocHGlobal(objectLength);
 					ByteBuffer tweakKeyBlob = new ByteBuffer();
-					tweakKeyBlob.Write(BCryptNative.KeyDataBlobMagic);
-					tweakKeyBlob.Write(new byte[]{0x01, 0x00, 0x00, 0x00});
-					tweakKeyBlob.Write(BitConverter.GetBytes(tweakKey.Length), 0, 4);
-					tweakKeyBlob.Write(tweakKey, 0, tweakKey.Length);
+					tweakKeyBlob.Append(BCryptNative.KeyDataBlobMagic);
+					tweakKeyBlob.Append(new byte[]{0x01, 0x00, 0x00, 0x00});
+					tweakKeyBlob.Append(BitConverter.GetBytes(tweakKey.Length), 0, 4);
+					tweakKeyBlob.Append(tweakKey, 0, tweakKey.Length);
 
 					status = (int)BCryptNative.ImportKey(_algorithmHandle, IntPtr.Zero, BCryptNative.KeyDataBlobType, out _tweakKeyHandle, _tweakKeyObject, objectLength, tweakKeyBlob.ToArray(), tweakKeyBlob.GetLength(), 0);
 					if (status != 0) {

@@ -333,7 +333,7 @@ internal class CodecStream : ScriptedSession {
     }
     input = null;
     headerSkipper = null;
-    collected.Erase ();
+    collected.Clear ();
     collecting = false;
   }
 
@@ -353,7 +353,7 @@ internal class CodecStream : ScriptedSession {
     {
       if ( collecting )
       {
-        collected.AppendAll ( data );
+        collected.Append ( data );
       }
       if ( sink != null )
       {
@@ -371,7 +371,7 @@ internal class CodecStream : ScriptedSession {
       ArrayUtil.CopyArray ( data, offset, chunk, 0, length );
       if ( collecting )
       {
-        collected.AppendAll ( chunk );
+        collected.Append ( chunk );
       }
       if ( sink != null )
       {
@@ -390,7 +390,7 @@ internal class CodecStream : ScriptedSession {
 
   public byte[] GetCollectedBytes ()
   {
-    return collected.ToBytes ();
+    return collected.ToArray ();
   }
 
   /// <summary>
@@ -402,7 +402,7 @@ internal class CodecStream : ScriptedSession {
     try
     {
       collecting = true;
-      collected.Erase ();
+      collected.Clear ();
       CompressBuffer ( true );
     }
     finally
@@ -416,7 +416,7 @@ internal class CodecStream : ScriptedSession {
     try
     {
       collecting = true;
-      collected.Erase ();
+      collected.Clear ();
       DecompressBuffer ();
     }
     finally

@@ -192,7 +192,7 @@ for(int i=dashCount;i<5;i++){padding+=" ";}
 // Only data with bytes above 127 (within the first 5000) is Base64-encoded here. Other data is
 // taken to be text already and is copied as is.
 byte[] beginLine=EncodeLatin1Bytes(dashes+padding+"BEGIN "+label.ToUpper(CultureInfo.InvariantCulture)+padding+dashes+"\r\n");byte[] endLine=EncodeLatin1Bytes(dashes+padding+"END "+label.ToUpper(CultureInfo.InvariantCulture)+padding+dashes+"\r\n");if(ContainsHighBytes(data)){using(ByteStream stream=new ByteStream(null,new object())){stream.SetDecodedRange(data,0,data.Length);stream.UseFormat(1);stream.UseLineLength(lineLength);stream.PerformAction(2);data=stream.EncodedBytes();}
-}byte[] lineEnd=(ByteBuffer.HasSuffix(data,LineBreakBytes))?NoBytes:LineBreakBytes;return new ByteBuffer().AppendAll(beginLine).AddString(headers).AppendAll(data).AppendAll(lineEnd).AppendAll(endLine).ToBytes();}
+}byte[] lineEnd=(ByteBuffer.EndsWith(data,LineBreakBytes))?NoBytes:LineBreakBytes;return new ByteBuffer().Append(beginLine).AppendString(headers).Append(data).Append(lineEnd).Append(endLine).ToArray();}
 /// <summary>
 /// Only the first 5000 bytes are inspected, to bound the cost on large inputs.
 /// </summary>
@@ -207,12 +207,12 @@ return true;}
 /// When the BEGIN marker is absent, the data is read as a file path. If that file exists, its
 /// contents replace the data.
 /// </summary>
-internal static byte[] ExtractPemBlock(byte[] data,string label){if(data==null||data.Length==0){return NoBytes;}byte[] beginMarker=EncodeLatin1Bytes("-----BEGIN "+label.ToUpper(System.Globalization.CultureInfo.InvariantCulture)+"-----");byte[] endMarker=EncodeLatin1Bytes("-----END "+label.ToUpper(System.Globalization.CultureInfo.InvariantCulture)+"-----");ByteBuffer buffer=new ByteBuffer();buffer.AddBytes(data);int start=buffer.Find(beginMarker);int end;if(start==-1){FilePath file=new FilePath(DecodeUtf8Bytes(data));if(file.FileExists()){StreamAdapter reader=null;try{reader=StreamAdapter.Adapt(new BufferedReadStream(StreamAdapter.AsStream(new FileReadStream(file))));data=new byte[(int)file.FileLength];int read=0;int total=0;while((read=reader.ReadBytes(data,total,(data.Length-total)))>0){total+=read;}
+internal static byte[] ExtractPemBlock(byte[] data,string label){if(data==null||data.Length==0){return NoBytes;}byte[] beginMarker=EncodeLatin1Bytes("-----BEGIN "+label.ToUpper(System.Globalization.CultureInfo.InvariantCulture)+"-----");byte[] endMarker=EncodeLatin1Bytes("-----END "+label.ToUpper(System.Globalization.CultureInfo.InvariantCulture)+"-----");ByteBuffer buffer=new ByteBuffer();buffer.Append(data);int start=buffer.Find(beginMarker);int end;if(start==-1){FilePath file=new FilePath(DecodeUtf8Bytes(data));if(file.FileExists()){StreamAdapter reader=null;try{reader=StreamAdapter.Adapt(new BufferedReadStream(StreamAdapter.AsStream(new FileReadStream(file))));data=new byte[(int)file.FileLength];int read=0;int total=0;while((read=reader.ReadBytes(data,total,(data.Length-total)))>0){total+=read;}
 // With no BEGIN marker the block starts at 0, and with no END marker it runs to the end. The
 // result is Base64-decoded only when the first 5000 bytes are all below 128; otherwise the raw
 // bytes are returned.
-reader.CloseAdapter();buffer.AddBytes(data);}catch(IOException){return NoBytes;}}start=buffer.Find(beginMarker);}if(start>=0){start+=beginMarker.Length;}else if(start<0){start=0;}end=buffer.FindFrom(endMarker,start);if(end<start){end=data.Length;}data=SliceBytes(data,start,end-start);if(!ContainsHighBytes(data)){data=DecodeBase64FromBytes(data);}return data;}
-internal static bool PemCertificatesEqual(byte[] first,byte[] second){return ByteBuffer.BytesEqual(ExtractPemCertificate(first),ExtractPemCertificate(second));}
+reader.CloseAdapter();buffer.Append(data);}catch(IOException){return NoBytes;}}start=buffer.Find(beginMarker);}if(start>=0){start+=beginMarker.Length;}else if(start<0){start=0;}end=buffer.FindFrom(endMarker,start);if(end<start){end=data.Length;}data=SliceBytes(data,start,end-start);if(!ContainsHighBytes(data)){data=DecodeBase64FromBytes(data);}return data;}
+internal static bool PemCertificatesEqual(byte[] first,byte[] second){return ByteBuffer.AreEqual(ExtractPemCertificate(first),ExtractPemCertificate(second));}
 internal static bool BytesEqual(byte[] first,byte[] second){if(first==null&&second==null){return true;}else if(first==null||second==null||first.Length!=second.Length){return false;}for(int i=0;i<first.Length;i++){if(first[i]!=second[i]){return false;}}
 return true;}
 /// <summary>
@@ -367,11 +367,11 @@ return true;}
 /// Pure ASCII passes at once. Otherwise the bytes must survive a UTF-8 decode and re-encode
 /// unchanged, because invalid sequences are replaced on decode.
 /// </summary>
-public static bool IsValidUtf8(byte[] data){bool ascii=true;for(int i=0;i<data.Length;i++){if((data[i]&0xFF)>=0x80){ascii=false;break;}}if(ascii){return true;}return ByteBuffer.BytesEqual(EncodeUtf8Direct(DecodeUtf8Segment(data,0,data.Length)),data);}
+public static bool IsValidUtf8(byte[] data){bool ascii=true;for(int i=0;i<data.Length;i++){if((data[i]&0xFF)>=0x80){ascii=false;break;}}if(ascii){return true;}return ByteBuffer.AreEqual(EncodeUtf8Direct(DecodeUtf8Segment(data,0,data.Length)),data);}
 /// <summary>
 /// Same round-trip test, but pure ASCII returns false, so only genuine multi-byte UTF-8 qualifies.
 /// </summary>
-public static bool IsNonAsciiUtf8(byte[] data){bool ascii=true;for(int i=0;i<data.Length;i++){if((data[i]&0xFF)>=0x80){ascii=false;break;}}if(ascii){return false;}return ByteBuffer.BytesEqual(EncodeUtf8Direct(DecodeUtf8Segment(data,0,data.Length)),data);}
+public static bool IsNonAsciiUtf8(byte[] data){bool ascii=true;for(int i=0;i<data.Length;i++){if((data[i]&0xFF)>=0x80){ascii=false;break;}}if(ascii){return false;}return ByteBuffer.AreEqual(EncodeUtf8Direct(DecodeUtf8Segment(data,0,data.Length)),data);}
 /// <summary>
 /// Returns the first character difference. When one string is a prefix of the other, it returns the
 /// next character code of the longer string, positive either way.

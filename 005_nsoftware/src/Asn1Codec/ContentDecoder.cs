@@ -29,7 +29,7 @@ namespace Asn1Codec
             this.gzipHeader = null;
             if (output != null)
             {
-                output.Reset();
+                output.Clear();
             }
             this.contentEncoding = null;
             this.compressed = null;
@@ -67,7 +67,7 @@ namespace Asn1Codec
                 }
                 else
                 {
-                    this.output.Reset();
+                    this.output.Clear();
                 }
                 if (rawDeflate)
                 {
@@ -184,11 +184,11 @@ namespace Asn1Codec
                 {
                     return false;
                 }
-                int cmf = (this.zlibHeader.GetByteAt(0) & 0xFF);
-                int flg = (this.zlibHeader.GetByteAt(1) & 0xFF);
+                int cmf = (this.zlibHeader.ByteAt(0) & 0xFF);
+                int flg = (this.zlibHeader.ByteAt(1) & 0xFF);
                 if (cmf == 0x78 && (flg == 0x01 || flg == 0x5E || flg == 0x9C || flg == 0xDA))
                 {
-                    buffer = this.zlibHeader.ToArrayFrom(2);
+                    buffer = this.zlibHeader.GetBytesFrom(2);
                 }
                 else
                 {
@@ -226,7 +226,7 @@ namespace Asn1Codec
 
         public byte[] GetDecodedBytes()
         {
-            return this.output.GetBuffer();
+            return this.output.ToArray();
         }
 
         public int GetDecodedLength()

@@ -67,9 +67,9 @@ namespace Asn1Codec {
 			ByteBuffer transient = new ByteBuffer();
 			int num;
 			while ((num = ReadDecompressed(array, 0, array.Length)) > 0) {
-				transient.PutRange(array, 0, num);
+				transient.Append(array, 0, num);
 			}
-			return transient.ToBytes();
+			return transient.ToArray();
 		}
 
 		public void SetDecompressInput(byte[] e, int o, int @as) {

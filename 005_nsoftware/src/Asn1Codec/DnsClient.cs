@@ -358,7 +358,7 @@ namespace Asn1Codec {
 						position++;
 					}
 					packet.AppendByte((byte)(position - labelStart));
-					packet.AppendRange(nameBytes, labelStart, position);
+					packet.Append(nameBytes, labelStart, position);
 					if (position < nameBytes.Length) {
 						position++;
 					}
@@ -618,7 +618,7 @@ namespace Asn1Codec {
 					int additionalCount = ((data[position++] & 255) * ByteRange + (data[position++] & 255));
 					Log("\t\tquestions = ").Log("" + questionCount).Log(", answers = ").Log("" + answerCount);
 					Log(", authority records = ").Log("" + authorityCount).Log(", additional = ").Log("" + additionalCount).Log(NewLine).Log(NewLine);
-					responseBuffer.SetBytes(data, data.Length);
+					responseBuffer.Assign(data, data.Length);
 					int index = 0;
 					for (; index < questionCount; index++) {
 						position = ReadName(responseBuffer, position, questionName);
@@ -737,7 +737,7 @@ namespace Asn1Codec {
 				if (name.GetLength() > 0) {
 					name.AppendByte(46);
 				}
-				name.AppendRange(bytes, offset + 1, offset + 1 + bytes[offset]);
+				name.Append(bytes, offset + 1, offset + 1 + bytes[offset]);
 				offset = offset + 1 + (bytes[offset] & 255);
 			}
 			return end < 0 ? length : end;
@@ -934,7 +934,7 @@ namespace Asn1Codec {
 			ByteBuffer packet = new ByteBuffer();
 			packet.AppendByte((byte)((message.Length >> 8) & 255));
 			packet.AppendByte((byte)(message.Length & 255));
-			packet.AppendBytes(message);
+			packet.Append(message);
 			tcp.SendBytesChecked(packet.GetBytes());
 		}
 
@@ -962,7 +962,7 @@ namespace Asn1Codec {
 					Array.Copy(text, offset, payload, 0, payload.Length);
 					text = payload;
 				}
-				pending.AppendBytes(text);
+				pending.Append(text);
 				remainingLength -= text.Length;
 				if (remainingLength <= 0) {
 					byte[] message = pending.GetBytes();

@@ -160,7 +160,7 @@ internal class DnsQueryControl : IClientEventSink, ISslEvents {
 			int length = CodecUtilities.ReadBigEndianInt(buffer.ToArray(), 0, 2);
 			if (buffer.Length() >= length + 2) {
 				client.OnDataIn(buffer.GetBytesFrom(2), host, port);
-				buffer.Remove(0, length + 2);
+				buffer.RemoveRange(0, length + 2);
 				try {
 					tcpClient.DisconnectInternal(false,false);
 				}

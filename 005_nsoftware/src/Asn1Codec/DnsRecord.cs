@@ -319,9 +319,9 @@ internal class DnsRecord : CloneableBase {
 					}
 					if (bestStart == 0) {
 						if (bestLength == 6 || (bestLength == 5 && messageData[start + RecordTypeNull] == 255 && messageData[start + RecordTypeNull + 1] == 255)) {
-							fieldBuffer.SetBytes(doubleColon);
+							fieldBuffer.Assign(doubleColon);
 							if (bestLength == 5) {
-								fieldBuffer.SetBytes(CodecUtilities.EncodeUtf8Bytes("::ffff:"));
+								fieldBuffer.Assign(CodecUtilities.EncodeUtf8Bytes("::ffff:"));
 							}
 							fieldBuffer.Append(CodecUtilities.EncodeUtf8Bytes((messageData[start + RecordTypePtr] & 255) + ""));
 							fieldBuffer.AppendByte((byte)'.');
@@ -487,7 +487,7 @@ internal class DnsRecord : CloneableBase {
 							offset++;
 							if (index != 2) {
 								fieldBuffer.Clear();
-								fieldBuffer.AppendRange(messageData, offset, offset + dataLength - 5);
+								fieldBuffer.Append(messageData, offset, offset + dataLength - 5);
 							}
 						}
 					}
@@ -555,7 +555,7 @@ internal class DnsRecord : CloneableBase {
 			if (output.Length() > 0) {
 				output.AppendByte((byte)'.');
 			}
-			output.AppendRange(data, offset + 1, offset + 1 + data[offset]);
+			output.Append(data, offset + 1, offset + 1 + data[offset]);
 			offset = offset + 1 + data[offset];
 			if (!recurse) {
 				return result >= 0 ? result : offset;

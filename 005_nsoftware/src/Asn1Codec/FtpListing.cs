@@ -1048,7 +1048,7 @@ namespace Asn1Codec
     {
       byte[] bytes = CodecUtilities.EncodeLatin1Bytes(value);
       ByteBuffer buffer = new ByteBuffer();
-      buffer.SetCharset(charset);
+      buffer.SetEncoding(charset);
       int pos = 0;
       while (pos < bytes.Length)
       {

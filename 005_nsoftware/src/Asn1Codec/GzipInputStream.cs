@@ -56,7 +56,7 @@ internal class GzipInputStream : DecoderStream {
     // Reads at most 500 bytes; a longer string or end of stream before the zero terminator throws.
     while ( ( value = UnderlyingStream.ReadByte () ) > 0 && count++ < 500 )
     {
-      bytes.AddByte ( ( byte ) ( value & 255 ) );
+      bytes.Append ( ( byte ) ( value & 255 ) );
     }
     // Adds one for the terminator when one was read.
     BytesConsumed += count + ( value > 0 ? 0 : 1 );
@@ -66,9 +66,9 @@ internal class GzipInputStream : DecoderStream {
     }
     if ( CodecUtilities.IsNullOrEmpty ( charset ) )
     {
-      return CodecUtilities.DecodeUtf8Bytes ( bytes.ToBytes () );
+      return CodecUtilities.DecodeUtf8Bytes ( bytes.ToArray () );
     }
-    return CodecUtilities.DecodeBytesCharsetChecked ( bytes.ToBytes (), charset );
+    return CodecUtilities.DecodeBytesCharsetChecked ( bytes.ToArray (), charset );
   }
 
   public bool HasAvailable ()

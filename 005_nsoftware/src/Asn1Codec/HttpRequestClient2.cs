@@ -509,7 +509,7 @@ namespace Asn1Codec
             redirectLocation = "";
             responseContentType = "";
             responseState = StateStatusLine;
-            transferredHeaders.EmptyOut();
+            transferredHeaders.Clear();
             ResetReceivedData();
             ComputeAuthorization(true);
             ComputeProxyAuthorization();
@@ -1203,7 +1203,7 @@ namespace Asn1Codec
                         postDataMemWrapper.AddPart(new MemoryStream(postData));
                         BytesTransferred += postData.Length;
                         if (transferredRequestBuffer != null)
-                            transferredRequestBuffer.AddRange(postData, 0, postData.Length);
+                            transferredRequestBuffer.Append(postData, 0, postData.Length);
                     }
                     if (postDataStream != null)
                     {
@@ -1215,7 +1215,7 @@ namespace Asn1Codec
                             byte[] a = new byte[4096];
                             int r = 0;
                             while ((r = postDataStream.Read(a, 0, a.Length)) > 0) {
-                                transferredRequestBuffer.AddRange(a, 0, r);
+                                transferredRequestBuffer.Append(a, 0, r);
                                 ms.Write(a, 0, r);
                             }
                             if (hasInputStream) postDataStream.Dispose();
@@ -1254,13 +1254,13 @@ namespace Asn1Codec
                         statusLine = "HTTP/" + GetHttpVersion() + " " + intStatus + " " + reasonText;
 
                         hdrs.Clear();
-                        transferredHeaders.EmptyOut();
+                        transferredHeaders.Clear();
                         foreach (KeyValuePair<string, IEnumerable<string>> respHdr in resp.Headers)
                         {
                             string hname = respHdr.Key;
                             foreach (string hval in respHdr.Value)
                             {
-                                transferredHeaders.PutBytes(CodecUtilities.EncodeWithCharset(hname + ": " + hval + CrLfText, TextEncoder.EncodingName()));
+                                transferredHeaders.Append(CodecUtilities.EncodeWithCharset(hname + ": " + hval + CrLfText, TextEncoder.EncodingName()));
                                 ProcessHeader(hname, hval);
                             }
                         }
@@ -1274,7 +1274,7 @@ namespace Asn1Codec
                                 using (Stream resultStream = resultTask.Result)
                                 {
                                     CloseOutputs();
-                                    transferredData.Erase();
+                                    transferredData.Clear();
 
                                     if (HasTarget())
                                     {
@@ -1299,11 +1299,11 @@ namespace Asn1Codec
                                         {
                                             if (transferredDataLimit > 0)
                                             {
-                                                r = Math.Min(r, (int)(transferredDataLimit - transferredData.ByteCount()));
+                                                r = Math.Min(r, (int)(transferredDataLimit - transferredData.GetLength()));
                                             }
                                             if (r > 0)
                                             {
-                                                transferredData.AddRange(a, 0, r);
+                                                transferredData.Append(a, 0, r);
                                             }
                                             OnData(DirectionDownload, bytesReceived, CodecUtilities.SliceBytes(a, 0, r));
                                         }
@@ -1371,7 +1371,7 @@ namespace Asn1Codec
             wwwAuthenticate = "";
             proxyAuthenticate = "";
             responseHeaders.Clear();
-            transferredHeaders.EmptyOut();
+            transferredHeaders.Clear();
 
             if (!IsConnected2()) PrepareConnection(method);
             else LogInfo("Already Connected. Sending Request: " + method + " (HTTP " + httpVersion + ") to " + GetRequestUrl());
@@ -1482,7 +1482,7 @@ namespace Asn1Codec
         protected internal void SendHttp2Request(string method, bool canUpload)
         {
             responseHeaders.Clear();
-            transferredHeaders.EmptyOut();
+            transferredHeaders.Clear();
 
             if (!IsConnected2()) PrepareConnection(method);
             else LogInfo("Already Connected. Sending Request: " + method + " (HTTP " + httpVersion + ") to " + GetRequestUrl());
@@ -1806,7 +1806,7 @@ namespace Asn1Codec
                     // The status line text is taken back from receivedData after the checks. The
                     // status event above used the parsed code and reason.
                     statusLine = receivedData;
-                    transferredHeaders.EmptyOut();
+                    transferredHeaders.Clear();
                     responseHeaders.Clear();
                     responseState = StateHeaders;
                     SetAutoRead(true);
@@ -2096,7 +2096,7 @@ namespace Asn1Codec
                 // header block falls through to the decision about the body.
                 if (length > 0)
                 {
-                    transferredHeaders.AddRange(data, 0, length).AppendAll(EmptyBytes.CrLfBytes);
+                    transferredHeaders.Append(data, 0, length).Append(EmptyBytes.CrLfBytes);
                     string line = CodecUtilities.DecodeLatin1Range(data, 0, length);
                     string headerName = HeaderParser.GetNameFromLine(line);
                     string headerValue = HeaderParser.GetValueFromLine(line);
@@ -2226,7 +2226,7 @@ namespace Asn1Codec
             {
                 if (length > 0)
                 {
-                    transferredHeaders.AddRange(data, 0, length).AppendAll(EmptyBytes.CrLfBytes);
+                    transferredHeaders.Append(data, 0, length).Append(EmptyBytes.CrLfBytes);
                     string line = CodecUtilities.DecodeLatin1Range(data, 0, length);
                     string headerName = HeaderParser.GetNameFromLine(line);
                     string headerValue = HeaderParser.GetValueFromLine(line);
@@ -2293,8 +2293,8 @@ namespace Asn1Codec
                     // A limit of 0 means no cap. Otherwise only what fits is buffered: with a
                     // limit of 1000, 900 already stored and 300 arriving, 100 are kept. Events
                     // still see the whole piece.
-                    if (transferredDataLimit > 0L) count = Math.Min(count, (int)(transferredDataLimit - transferredData.ByteCount()));
-                    if (count > 0) transferredData.AddRange(data, 0, count);
+                    if (transferredDataLimit > 0L) count = Math.Min(count, (int)(transferredDataLimit - transferredData.GetLength()));
+                    if (count > 0) transferredData.Append(data, 0, count);
                     if (reduceMemoryAllocation) lastReceivedCount = length;
                     if (!suppressTransferEvents && length > 0) OnData(DirectionDownload, bytesReceived, data);
                 }
@@ -2337,7 +2337,7 @@ namespace Asn1Codec
                 string name = (string)((Support.ObjectList)data).GetItem(0);
                 string value = (string)((Support.ObjectList)data).GetItem(1);
                 byte[] line = CodecUtilities.EncodeUtf8Direct(name + ":" + value);
-                transferredHeaders.PutBytes(line).AppendAll(EmptyBytes.CrLfBytes);
+                transferredHeaders.Append(line).Append(EmptyBytes.CrLfBytes);
                 if (logLevel >= 3) LogData(CodecUtilities.DecodeUtf8TrimNull(line), LogCategoryResponseHeaders);
                 ProcessHeader(name, value);
                 return;
@@ -2398,8 +2398,8 @@ namespace Asn1Codec
                     if (bodyMode == BodyModeBuffer)
                     {
                         int count = length;
-                        if (transferredDataLimit > 0L) count = Math.Min(count, (int)(transferredDataLimit - transferredData.ByteCount()));
-                        if (count > 0) transferredData.AddRange(bytes, 0, count);
+                        if (transferredDataLimit > 0L) count = Math.Min(count, (int)(transferredDataLimit - transferredData.GetLength()));
+                        if (count > 0) transferredData.Append(bytes, 0, count);
                         if (reduceMemoryAllocation) lastReceivedCount = length;
                         if (!suppressTransferEvents && length > 0) OnData(DirectionDownload, bytesReceived, bytes);
                     }
@@ -2473,7 +2473,7 @@ namespace Asn1Codec
                         // The two bytes after every chunk's data must be exactly CRLF. Anything
                         // else is reported as malformed chunked encoding, but parsing still moves
                         // on to the next chunk header.
-                        if (!ByteBuffer.BytesEqual(chunkTerminator, EmptyBytes.CrLfBytes))
+                        if (!ByteBuffer.AreEqual(chunkTerminator, EmptyBytes.CrLfBytes))
                         {
                             MailException ex = new MailException(ChunkedDataErrorCode, "Malformed encoding found in chunked-encoding.");
                             OnStatus(ex.ErrorCode(), ex.GetDescription());
@@ -2616,7 +2616,7 @@ namespace Asn1Codec
             totalBytesReceived = 0L;
             chunkState = TransferModeNone;
             bodyMode = BodyModeNone;
-            if (transferredRequestBuffer != null) transferredRequestBuffer.Erase();
+            if (transferredRequestBuffer != null) transferredRequestBuffer.Clear();
         }
 
         internal void ClearPendingAction()
@@ -2794,7 +2794,7 @@ namespace Asn1Codec
                     redirectLocation = "";
                     responseContentType = "";
                     responseState = StateStatusLine;
-                    transferredHeaders.EmptyOut();
+                    transferredHeaders.Clear();
                     ResetReceivedData();
                     try
                     {
@@ -3142,7 +3142,7 @@ namespace Asn1Codec
         public string GetTransferredRequest()
         {
             if (transferredRequestBuffer == null) return "";
-            return CodecUtilities.DecodeUtf8Bytes(transferredRequestBuffer.ToBytes());
+            return CodecUtilities.DecodeUtf8Bytes(transferredRequestBuffer.ToArray());
         }
 
         public bool GetAllowCompression()
@@ -3582,17 +3582,17 @@ namespace Asn1Codec
 
         public byte[] GetTransferredData()
         {
-            return transferredData.ToBytes();
+            return transferredData.ToArray();
         }
 
         public void SetTransferredData(byte[] e)
         {
-            transferredData.AddBytes(e);
+            transferredData.Append(e);
         }
 
         public string GetTransferredHeaders()
         {
-            return transferredHeaders.AsText();
+            return transferredHeaders.ToText();
         }
 
         public override int GetLogLevel()
@@ -3615,10 +3615,10 @@ namespace Asn1Codec
         {
             if (reduceMemoryAllocation)
             {
-                transferredData.EmptyOut();
+                transferredData.Clear();
                 return;
             }
-            transferredData.Erase();
+            transferredData.Clear();
         }
 
         private byte[] ParseSpnegoResponse(byte[] token)
@@ -4305,7 +4305,7 @@ namespace Asn1Codec
         {
             if (transferredRequestBuffer != null)
             {
-                transferredRequestBuffer.AddRange(o, 0, o.Length);
+                transferredRequestBuffer.Append(o, 0, o.Length);
             }
             totalBytesReceived += e;
             base.ReportBytes(e, o);

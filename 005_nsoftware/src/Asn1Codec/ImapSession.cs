@@ -1179,20 +1179,20 @@ namespace Asn1Codec {
 		{
 			try {
 				if (messageTextCharset.Length > 0) {
-					return CodecUtilities.DecodeBytesCharsetChecked(messageText.ToBytes(), ResolveCharsetAlias(messageTextCharset));
+					return CodecUtilities.DecodeBytesCharsetChecked(messageText.ToArray(), ResolveCharsetAlias(messageTextCharset));
 				}
-				return TextEncoder.ToText(messageText.ToBytes());
+				return TextEncoder.ToText(messageText.ToArray());
 			} catch (System.Exception e) {
 				MailException imapex = new MailException(e);
 				OnStatus(imapex.ErrorCode(), imapex.GetDescription());
-				return CodecUtilities.DecodeBytesCharsetChecked(messageText.ToBytes(), null);
+				return CodecUtilities.DecodeBytesCharsetChecked(messageText.ToArray(), null);
 			}
 		}
 
 		public void SetMessageDataText(string value)
 		{
 			string str = value != null ? value : "";
-			messageText.AddBytes(TextEncoder.ToBytes(str));
+			messageText.Append(TextEncoder.ToBytes(str));
 			messageTextCharset = "";
 		}
 
@@ -1430,13 +1430,13 @@ namespace Asn1Codec {
 								transport._4JB(r);
 								SetAutoRead(true);
 								WaitRemaining();
-								if (ReceiveBuffer.ByteCount() > 0) {
-									int avail = System.Math.Min(r, ReceiveBuffer.ByteCount());
+								if (ReceiveBuffer.GetLength() > 0) {
+									int avail = System.Math.Min(r, ReceiveBuffer.GetLength());
 									total += avail;
 									// Latin-1 maps each byte to one char, so the literal's byte
 									// count equals the length of the decoded string.
 									string ss = CodecUtilities.DecodeLatin1Bytes(ReceiveBuffer.CopyRange(0, avail));
-									ReceiveBuffer.DeleteRange(0, avail);
+									ReceiveBuffer.RemoveRange(0, avail);
 									// Metadata fetches raise no transfer events. Only content
 									// fetches report progress.
 									if (currentAction != ActionFetchInfo) {
@@ -1521,7 +1521,7 @@ namespace Asn1Codec {
 			if (sse != null) {
 				ImapTokenizer.ReadQuotedString(sse, 0, os);
 			}
-			return os.AsText();
+			return os.ToText();
 		}
 
 		private string DecodeToken(byte[] buffer)
@@ -1962,14 +1962,14 @@ namespace Asn1Codec {
 				// Any "%" with at least two more bytes after it becomes the byte from the next two
 				// hex digits. A "%" near the end is copied as is.
 				if (b == '%' && i + 2 < bytes.Length) {
-					dec.AddByte((byte)(CodecUtilities.ParseHexInt(TextEncoder.DecodeRange(bytes, i + 1, 2)) & 0xff));
+					dec.Append((byte)(CodecUtilities.ParseHexInt(TextEncoder.DecodeRange(bytes, i + 1, 2)) & 0xff));
 					i += 2;
 				}
 				else {
-					dec.AddByte(b);
+					dec.Append(b);
 				}
 			}
-			return CodecUtilities.DecodeBytesCharsetChecked(dec.ToBytes(), charset);
+			return CodecUtilities.DecodeBytesCharsetChecked(dec.ToArray(), charset);
 		}
 
 		private void ParseFetchResponse()
@@ -2290,7 +2290,7 @@ namespace Asn1Codec {
 				}
 			}
 			else {
-				messageText.PutBytes(bts);
+				messageText.Append(bts);
 			}
 			OnTransfer(1, total, str);
 		}
@@ -3397,14 +3397,14 @@ namespace Asn1Codec {
 		}
 
 		public void WriteMessageData(byte[] newMessageA, bool resetMessageTextCharsetA) {
-			messageText.AddBytes(newMessageA);
+			messageText.Append(newMessageA);
 			if (resetMessageTextCharsetA) {
 				messageTextCharset = "";
 			}
 		}
 
 		public byte[] GetMessageData() {
-			return messageText.ToBytes();
+			return messageText.ToArray();
 		}
 
 		/// <summary>

@@ -492,7 +492,7 @@ namespace Asn1Codec
 			// Reversal mutates the caller's array, so a field passed here is no longer big-endian
 			// afterwards.
 			Array.Reverse (value); //LH endian output 
-			buffer.AppendRange (value, 0, length);
+			buffer.Append (value, 0, length);
 			for (int i = 0; i < padding; i++) {
 				buffer.AppendByte (0);
 			}

@@ -383,8 +383,8 @@ namespace Asn1Codec
 					// padding, a coordinate with leading zero bytes would make the point the wrong
 					// length.
 					publicPoint.AppendByte(4);
-					publicPoint.AppendBytes(EcKeyData.PadToLength(key.PublicX, coordinateLength));
-					publicPoint.AppendBytes(EcKeyData.PadToLength(key.PublicY, coordinateLength));
+					publicPoint.Append(EcKeyData.PadToLength(key.PublicX, coordinateLength));
+					publicPoint.Append(EcKeyData.PadToLength(key.PublicY, coordinateLength));
 					// Tag 161 is context-specific [1] constructed. It holds the optional public
 					// point inside the private key, and it is written only when both coordinates
 					// exist.
@@ -397,8 +397,8 @@ namespace Asn1Codec
 			} else {
 				ByteBuffer publicPoint = new ByteBuffer();
 				publicPoint.AppendByte(4);
-				publicPoint.AppendBytes(EcKeyData.PadToLength(key.PublicX, coordinateLength));
-				publicPoint.AppendBytes(EcKeyData.PadToLength(key.PublicY, coordinateLength));
+				publicPoint.Append(EcKeyData.PadToLength(key.PublicX, coordinateLength));
+				publicPoint.Append(EcKeyData.PadToLength(key.PublicY, coordinateLength));
 				encoder.WriteUnsignedBytes(publicPoint.ToArray(), 3);
 			}
 			encoder.BeginSetOf();

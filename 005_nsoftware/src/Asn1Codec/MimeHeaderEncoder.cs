@@ -325,14 +325,14 @@ class MimeHeaderEncoder : CodecUtilities
 
                 byte[] b = b64.GetEncodedData();
 
-                line.Write(tagBytes, 0, tagBytes.Length);
-                line.Write(b, 0, b.Length);
-                line.Write(tarBytes, 0, tarBytes.Length);
+                line.Append(tagBytes, 0, tagBytes.Length);
+                line.Append(b, 0, b.Length);
+                line.Append(tarBytes, 0, tarBytes.Length);
                 // Every chunk except the last ends with CRLF so that the next encoded word starts
                 // a folded line.
                 if(ret2 < str.Length)
                 {
-                    line.Write(PlatformInfo.CrLfBytes, 0, PlatformInfo.CrLfBytes.Length);
+                    line.Append(PlatformInfo.CrLfBytes, 0, PlatformInfo.CrLfBytes.Length);
                 }
 
                 lineLength = AppendToken(ret, line.ToArray(), lineLength, lineLen);
@@ -676,14 +676,14 @@ class MimeHeaderEncoder : CodecUtilities
         byte[] marker = CodecUtilities.EncodeLatin1Bytes("\n.");
         ByteBuffer dest = new ByteBuffer();
 
-        if(input.IndexOf(marker2) == 0)
+        if(input.Find(marker2) == 0)
         {
             dest.Append(marker2).Append(marker2);
             i = 1;
         }
 
         // A match at index 0 is stuffed like any other line break followed by a dot.
-        while((markerPos = input.IndexOfFrom(marker, i)) >= 0)
+        while((markerPos = input.FindFrom(marker, i)) >= 0)
         {
             dest.Append(input.Slice(i, markerPos)).Append(marker).Append(marker2);
             i = markerPos + 2;

@@ -707,9 +707,9 @@ namespace Asn1Codec
             if (headerBytes.Length == 0)
             {
                 ByteBuffer buffer = new ByteBuffer();
-                buffer.AddBytes(reader.ReadAllBytes());
-                buffer.AppendAll(EmptyBytes.CrLfBytes);
-                headerBytes = buffer.ToBytes();
+                buffer.Append(reader.ReadAllBytes());
+                buffer.Append(EmptyBytes.CrLfBytes);
+                headerBytes = buffer.ToArray();
             }
             ParseHeaders(rootPart);
             if (requireVersionHeader)
@@ -774,31 +774,31 @@ namespace Asn1Codec
                         // if no empty line
                         line = reader.ReadAllBytes();
                         if (line.Length != 0 &&
-                            !ByteBuffer.HasPrefix(line,
+                            !ByteBuffer.StartsWith(line,
                              CodecUtilities.EncodeUtf8Bytes("--")) &&
-                            !ByteBuffer.HasPrefix(line, EmptyBytes.CrLfBytes))
+                            !ByteBuffer.StartsWith(line, EmptyBytes.CrLfBytes))
                         {
                             ByteBuffer prefixed = new ByteBuffer(EmptyBytes.CrLfBytes);
-                            prefixed.AppendAll(line);
-                            line = prefixed.ToBytes();
+                            prefixed.Append(line);
+                            line = prefixed.ToArray();
                         }
                     }
                     // A line starting with "--" just after a boundary is the closing "--" of the
                     // final boundary, so parsing ends.
-                    if (ByteBuffer.HasPrefix(line, CodecUtilities.EncodeUtf8Bytes("--")))
+                    if (ByteBuffer.StartsWith(line, CodecUtilities.EncodeUtf8Bytes("--")))
                     {
                         break;
                     }
                     MimePart part = CreateChildPart();
                     // A line that starts with a line ending means headers follow. The two leading
                     // bytes are removed, and the part start moves past them.
-                    if (ByteBuffer.HasPrefix(line, EmptyBytes.CrLfBytes))
+                    if (ByteBuffer.StartsWith(line, EmptyBytes.CrLfBytes))
                     {
                         ByteBuffer trimmed = new ByteBuffer();
-                        trimmed.AppendPart(line, 2, line.Length - 2);
-                        trimmed.AppendAll(EmptyBytes.CrLfBytes);
+                        trimmed.Append(line, 2, line.Length - 2);
+                        trimmed.Append(EmptyBytes.CrLfBytes);
                         partStart += 2;
-                        headerBytes = trimmed.ToBytes();
+                        headerBytes = trimmed.ToArray();
                     }
                     else
                     {

@@ -336,7 +336,7 @@ namespace Asn1Codec
 			}
 			_receiveState = state;
 			_bytesReceived = 0;
-			_lineBuffer.Reset();
+			_lineBuffer.Clear();
 
 			SetAutoRead(true);
 
@@ -972,7 +972,7 @@ namespace Asn1Codec
 			}
 
 			_body = new ByteBuffer().Append(HeaderEncoder.EncodeToBytes(value));
-			_body.SetCharset(HeaderEncoder.GetEncodingName());
+			_body.SetEncoding(HeaderEncoder.GetEncodingName());
 		}
 
 		public string GetNewGroupsDate()
@@ -1292,7 +1292,7 @@ namespace Asn1Codec
 					{
 						HeaderEncoder.ParseCharsetParameter(value);
 						if (_body != null)
-							_body.SetCharset(HeaderEncoder.GetCharset());
+							_body.SetEncoding(HeaderEncoder.GetCharset());
 					}
 					else if (CodecUtilities.EqualsIgnoreCase(_lastHeaderName, "Subject")
 						|| CodecUtilities.EqualsIgnoreCase(_lastHeaderName, "From")
@@ -1398,7 +1398,7 @@ namespace Asn1Codec
 						// Only save up to the indicated number of lines
 						if (_bodyLineLimit == 0 || _linesReceived <= _bodyLineLimit)
 						{
-							_body.Write(data);
+							_body.Append(data);
 
 							if (endOfLine)
 								_body.Append(EmptyBytes.CrLf);
@@ -1418,10 +1418,10 @@ namespace Asn1Codec
 					// List lines may arrive split across packets. They are gathered in _lineBuffer
 					// and parsed only on end of line, and the buffer is reset after each complete
 					// line.
-					_lineBuffer.Write(data);
+					_lineBuffer.Append(data);
 
 					// Skip terminating period
-					if (_lineBuffer.GetLength() == 0 || (_lineBuffer.GetLength() == 1 && _lineBuffer.GetBuffer()[0] == 46))
+					if (_lineBuffer.GetLength() == 0 || (_lineBuffer.GetLength() == 1 && _lineBuffer.ToArray()[0] == 46))
 					{
 						_receiveState = StateNone;
 						break;
@@ -1451,7 +1451,7 @@ namespace Asn1Codec
 							ReportError(ex);
 						}
 						// reset the line buffer for the next read
-						_lineBuffer.Reset();
+						_lineBuffer.Clear();
 					}
 					break;
 				}

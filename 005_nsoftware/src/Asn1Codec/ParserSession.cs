@@ -190,7 +190,7 @@ namespace Asn1Codec
 				int read = 0;
 				while ((read = stream.Read(chunk, 0, chunk.Length)) > 0)
 				{
-					buffer.Write(chunk, 0, read);
+					buffer.Append(chunk, 0, read);
 				}
 			}
 			catch (System.IO.IOException)

@@ -764,7 +764,7 @@ namespace Asn1Codec {
 			if (messageBuffer == null) {
 				messageBuffer = new ByteBuffer();
 			}
-			messageBuffer.Write(data);
+			messageBuffer.Append(data);
 		}
 
 		public byte[] GetMessageData() {
@@ -856,7 +856,7 @@ namespace Asn1Codec {
 						RecordError(ex);
 					}
 					if (messageBuffer != null && populateMessageText) {
-						messageBuffer.Append(data).AppendBytes(isLineEnd ? EmptyBytes.CrLf : EmptyBytes.Empty);
+						messageBuffer.Append(data).Append(isLineEnd ? EmptyBytes.CrLf : EmptyBytes.Empty);
 					}
 				}
 				if (isLineEnd) {
@@ -912,7 +912,7 @@ namespace Asn1Codec {
 					if (CodecUtilities.EqualsIgnoreCase(lastHeaderName, "Content-Type")) {
 						TextEncoder.ParseContentType(value);
 						if (messageBuffer != null) {
-							messageBuffer.SetCharset(TextEncoder.GetCharset());
+							messageBuffer.SetEncoding(TextEncoder.GetCharset());
 						}
 					}
 				}
@@ -956,7 +956,7 @@ namespace Asn1Codec {
 						RecordError(ex);
 					}
 					if (messageBuffer != null && populateMessageText) {
-						messageBuffer.Append(data).AppendBytes(isLineEnd ? EmptyBytes.CrLf : EmptyBytes.Empty);
+						messageBuffer.Append(data).Append(isLineEnd ? EmptyBytes.CrLf : EmptyBytes.Empty);
 					}
 					if (TextEncoder.GetCharset().Length > 0) {
 						data = CodecUtilities.EncodeUtf8Bytes(TextEncoder.DecodeBytes(data));

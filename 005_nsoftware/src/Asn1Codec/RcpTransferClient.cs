@@ -130,7 +130,7 @@ namespace Asn1Codec
 			if (remoteFile.Length == 0) {
 				throw new MailException(MissingRemoteFileErrorCode,
 					"A valid remote file is required for this operation."); }
-			errorOutput.Erase();
+			errorOutput.Clear();
 			SetCustomData(EmptyBytes._u6c);
 			// -1 marks the header phase: RaiseDataIn hands data to the base class until the file
 			// size has been parsed.
@@ -236,7 +236,7 @@ namespace Asn1Codec
 	/// <summary>
 	/// Stdout collected here supplies the error text when the download reply is not a "C" line.
 	/// </summary>
-	public override void OnStdoutData(byte[] data, bool endOfMessage) { errorOutput.AppendAll(data); }
+	public override void OnStdoutData(byte[] data, bool endOfMessage) { errorOutput.Append(data); }
 
 }
 }

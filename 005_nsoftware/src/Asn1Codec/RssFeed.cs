@@ -631,7 +631,7 @@ namespace Asn1Codec {
 				byte[] chunk = new byte[DefaultBufferLength];
 				int read = 0;
 				while ((read = input.Read(chunk, 0, chunk.Length)) > 0) {
-					buffer.Write(chunk, 0, read);
+					buffer.Append(chunk, 0, read);
 				}
 			} catch (IOException) {
 				// Any read failure becomes a MailException with ErrFileRead naming the file.

@@ -2225,7 +2225,7 @@ namespace Asn1Codec {
       CheckProtocol(1);
       if (_waitForBanner != null && _waitForBanner.Length > 0) {
         UpdateWaitStart();
-        while (_cimdBuffer.IndexOf(CodecUtilities.EncodeLatin1Bytes(_waitForBanner)) < 0) {
+        while (_cimdBuffer.Find(CodecUtilities.EncodeLatin1Bytes(_waitForBanner)) < 0) {
           WaitRemaining();
         }
       }

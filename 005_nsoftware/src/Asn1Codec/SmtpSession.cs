@@ -733,10 +733,10 @@ namespace Asn1Codec{
 				ProgressTrackers[0].Total = totalSize; 
 				BytesTransferred = 0;
 				OnProgress(0);
-				ByteBuffer buffer = new ByteBuffer().AddBytes(body);
+				ByteBuffer buffer = new ByteBuffer().Append(body);
 				// The body is dot-stuffed so a line starting with '.' is not read by the server as
 				// the end of the data.
-				SendDataTo(MimeHeaderEncoder.DotStuffBody(buffer).ToBytes(), 2, queueStream );
+				SendDataTo(MimeHeaderEncoder.DotStuffBody(buffer).ToArray(), 2, queueStream );
 				if(uploadSize != 0) {
 					SendFileTo(FileName, 2, 1, false, queueStream);
 				}

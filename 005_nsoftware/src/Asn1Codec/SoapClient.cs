@@ -680,10 +680,10 @@ using Support;
 			String envelopeUri = GetEnvelopeNamespace();
 			ByteBuffer  buffer = new ByteBuffer();
 			buffer._rGB("UTF-8");
-			buffer.AddString("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
-			buffer.AddString("<" + prefix + ":Envelope xmlns:" + prefix + "=\"" + envelopeUri + "\"");
+			buffer.AppendString("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
+			buffer.AppendString("<" + prefix + ":Envelope xmlns:" + prefix + "=\"" + envelopeUri + "\"");
 			if (encodingStyle.Length>0) {
-				buffer.AddString(" " + prefix + ":" + encodingStyleNamespacePrefix + "=\"" + encodingStyle + "\"");
+				buffer.AppendString(" " + prefix + ":" + encodingStyleNamespacePrefix + "=\"" + encodingStyle + "\"");
 			}
 
 			for (int i = 0; i<xmlReader._1nc(); i++) {
@@ -691,41 +691,41 @@ using Support;
 				// The envelope namespace is already declared on the Envelope element, so it is
 				// skipped here to avoid declaring it twice.
 				if (!ns.MatchesNamespace(envelopeUri)) {
-					buffer.AddString(" xmlns:" + ns.GetPrefix() + "=\"" + ns.GetNamespaceUri() + "\"");
+					buffer.AppendString(" xmlns:" + ns.GetPrefix() + "=\"" + ns.GetNamespaceUri() + "\"");
 				}
 			}
 
-			buffer.AddString(">");
+			buffer.AppendString(">");
 			if (headerXml.Length>0) {
-				buffer.AddString("<" + prefix + ":Header>" + headerXml + "</" + prefix + ":Header>");
+				buffer.AppendString("<" + prefix + ":Header>" + headerXml + "</" + prefix + ":Header>");
 			}
 
-			buffer.AddString("<" + prefix + ":Body><");
+			buffer.AppendString("<" + prefix + ":Body><");
 			if (methodNamespacePrefix.Length>0) {
-				buffer.AddString(methodNamespacePrefix + ":");
+				buffer.AppendString(methodNamespacePrefix + ":");
 			}
 
-			buffer.AddString(methodName);
+			buffer.AppendString(methodName);
 			if (methodUri.Length>0) {
-				buffer.AddString(" xmlns");
+				buffer.AppendString(" xmlns");
 				if (methodNamespacePrefix.Length>0) {
-					buffer.AddString(":" + methodNamespacePrefix);
+					buffer.AppendString(":" + methodNamespacePrefix);
 				}
 
-				buffer.AddString("=\"" + methodUri + "\"");
+				buffer.AppendString("=\"" + methodUri + "\"");
 			}
 
 			if (methodAttributes!=null && methodAttributes.Length>0) {
 				// A leading space is added only when missing, so the attributes never run into the
 				// namespace declaration.
 				if (!methodAttributes.StartsWith(" ", System.StringComparison.Ordinal)) {
-					buffer.AddString(" ");
+					buffer.AppendString(" ");
 				}
 
-				buffer.AddString(methodAttributes);
+				buffer.AppendString(methodAttributes);
 			}
 
-			buffer.AddString(">");
+			buffer.AppendString(">");
 			for (int index = 0; index<parameters.GetCount(); index++) {
 				SoapParameter  parameter = (SoapParameter )(parameters.GetItem(index));
 				if (parameter!=null) {
@@ -748,15 +748,15 @@ using Support;
 					attributes = " " + attributes;
 					}
 
-					buffer.AddString("<" + name + attributes + ">");
+					buffer.AppendString("<" + name + attributes + ">");
 					int length = parameter.GetLength();
 					if (length == 0) {
-						buffer.AddString("");
+						buffer.AppendString("");
 					}
 					else if (parameterEncoding == 0) {
 						String  value = parameter.GetValue();
 						value = EscapeXml(value, false);
-						buffer.AddString(value);
+						buffer.AppendString(value);
 					}
 					else {
 						int offset = 0;
@@ -764,26 +764,26 @@ using Support;
 						// Copies in 64 KiB chunks, e.g. 150000 bytes go as 65536, 65536 and 18928.
 						while (remaining > 0) {
 							int chunk = ((remaining > ChunkSize) ? ChunkSize : remaining);
-							buffer.AppendAll(parameter.GetBytesChunk(offset, chunk));
+							buffer.Append(parameter.GetBytesChunk(offset, chunk));
 							remaining -= chunk;
 							offset += chunk;
 						}
 					}
 
-					buffer.AddString("</" + name + ">");
+					buffer.AppendString("</" + name + ">");
 				}
 			}
 
 			if (methodNamespacePrefix.Length>0) {
-				buffer.AddString("</" + methodNamespacePrefix + ":");
+				buffer.AppendString("</" + methodNamespacePrefix + ":");
 			}
 			else {
-			buffer.AddString("</");
+			buffer.AppendString("</");
 			}
 
-			buffer.AddString(methodName + "></" + prefix + ":Body>");
-			buffer.AddString("</" + prefix + ":Envelope>");
-			SetPostData(buffer.ToBytes());
+			buffer.AppendString(methodName + "></" + prefix + ":Body>");
+			buffer.AppendString("</" + prefix + ":Envelope>");
+			SetPostData(buffer.ToArray());
 		}
 
 		protected internal void LoadResponseXml() {

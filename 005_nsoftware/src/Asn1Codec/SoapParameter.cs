@@ -51,7 +51,7 @@ using Support;
 		}
 
 		public int GetLength() {
-			return data.ByteCount();
+			return data.GetLength();
 		}
 
 		public string GetParameterType() {
@@ -67,7 +67,7 @@ using Support;
 		}
 
 		public void SetBytes(byte[] value) {
-			data.AddBytes(value);
+			data.Append(value);
 		}
 
 		public void SetParameterType(String value) {
@@ -80,7 +80,7 @@ using Support;
 		/// </summary>
 		public override object Clone() {
 			SoapParameter copy = (SoapParameter)MemberwiseClone();
-			int length = data.ByteCount();
+			int length = data.GetLength();
 			copy.data = new ByteBuffer();
 			copy.data._rGB("UTF-8");
 			copy.data._MH(data.CopyRange(0, length), length);

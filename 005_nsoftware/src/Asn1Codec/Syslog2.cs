@@ -810,7 +810,7 @@ internal class TcpTransport : IClientEventSink, ISslEvents, ISslMultiConnectionE
 		if (data.Length == 0) {
 			return;
 		}
-		sendBuffer.Reset();
+		sendBuffer.Clear();
 		if (delimiter > 0 && delimiter <= 4) {
 			sendBuffer.Append(data);
 			if (delimiter == Syslog2.DelimiterCr) {
@@ -831,7 +831,7 @@ internal class TcpTransport : IClientEventSink, ISslEvents, ISslMultiConnectionE
 			sendBuffer.Append(CodecUtilities.EncodeLatin1Bytes(data.Length + " "));
 			sendBuffer.Append(data);
 		}
-		SendToConnection(sendBuffer.GetBuffer(), sendBuffer.GetLength());
+		SendToConnection(sendBuffer.ToArray(), sendBuffer.GetLength());
 	}
 
 	public void SendToConnection(byte[] data, int length) {
@@ -892,7 +892,7 @@ internal class TcpTransport : IClientEventSink, ISslEvents, ISslMultiConnectionE
 			buffer = (ByteBuffer)SystemUtil.GetDictionaryValue(_buffer, key);
 		}
 		buffer.Append(text);
-		byte[] data = buffer.GetBuffer();
+		byte[] data = buffer.ToArray();
 		int length = buffer.GetLength();
 		int offset = 0;
 		while (offset < length) {
@@ -926,7 +926,7 @@ internal class TcpTransport : IClientEventSink, ISslEvents, ISslMultiConnectionE
 				}
 				else {
 					if (offset > 0) {
-						buffer.Remove(0, offset);
+						buffer.RemoveRange(0, offset);
 					}
 					return;
 				}
@@ -946,14 +946,14 @@ internal class TcpTransport : IClientEventSink, ISslEvents, ISslMultiConnectionE
 				}
 				else {
 					if (offset > 0) {
-						buffer.Remove(0, offset);
+						buffer.RemoveRange(0, offset);
 					}
 					return;
 				}
 			}
 		}
 		if (offset > 0) {
-			buffer.Remove(0, offset);
+			buffer.RemoveRange(0, offset);
 		}
 	}
 

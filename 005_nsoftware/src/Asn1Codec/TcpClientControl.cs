@@ -3232,7 +3232,7 @@ namespace Asn1Codec
 			{
 				if (endOfLine)
 				{
-					responseBuffer.AppendRange(data, 0, data.Length);
+					responseBuffer.Append(data, 0, data.Length);
 					int lineLength = responseBuffer.GetLength();
 					if (responseBuffer.ByteAt(lineLength - 1) == 13)
 					{
@@ -4319,7 +4319,7 @@ namespace Asn1Codec
 				{
 					// With reduceMemoryAllocation, the buffer can be larger than its payload, and
 					// payloadLength gives the valid count.
-					lineBuffer.Write(data, 0, ((reduceMemoryAllocation) ? (payloadLength) : (data.Length)));
+					lineBuffer.Append(data, 0, ((reduceMemoryAllocation) ? (payloadLength) : (data.Length)));
 					if (endOfLine || (readLimit > 0 && lineBuffer.GetLength() >= readLimit))
 					{
 						if (readCharset == null)
@@ -4715,7 +4715,7 @@ namespace Asn1Codec
 			{
 				if (data != null && length > 0)
 				{
-					blockBuffer.AppendRange(data, offset, offset + length);
+					blockBuffer.Append(data, offset, offset + length);
 				}
 				while (blockBuffer.GetLength() >= blockSize && blockBuffer.GetLength() > 0)
 				{

@@ -189,10 +189,10 @@ namespace Asn1Codec
     /// </summary>
     private void FlushData()
     {
-      if (buffer.ByteCount()>0)
+      if (buffer.GetLength()>0)
       {
-        this.OnDataReceived(buffer.ToBytes());
-        buffer.Erase();
+        this.OnDataReceived(buffer.ToArray());
+        buffer.Clear();
       }
     }
 
@@ -208,7 +208,7 @@ namespace Asn1Codec
         // parser state is left as it was.
         if (paused)
         {
-          buffer.PutRange(data, index, data.Length-index);
+          buffer.Append(data, index, data.Length-index);
           this.FlushData();
           return;
         }
@@ -223,14 +223,14 @@ namespace Asn1Codec
             }
             else
            {
-              buffer.AddByte(current);
+              buffer.Append(current);
             }
           break;
           case StateIac:
             // IAC IAC is an escaped 0xFF data byte, not a command.
             if (current == 0xFF)
             {
-              buffer.AddByte(0xff);
+              buffer.Append(0xff);
               state = StateData;
               break;
             }
@@ -285,7 +285,7 @@ namespace Asn1Codec
             }
             else
             {
-              buffer.AddByte(current);
+              buffer.Append(current);
             }
             break;
           case StateSubOptionIac:
@@ -293,15 +293,15 @@ namespace Asn1Codec
           // subnegotiation is not reported.
           if (current == 0xFF)
           {
-            buffer.AddByte(0xff);
+            buffer.Append(0xff);
             state = StateSubOption;
           }
           else if (current == 0xF0)
           {
-            if (buffer.ByteCount() > 0)
+            if (buffer.GetLength() > 0)
             {
-              this.OnSubOptionReceived(buffer.ToBytes());
-              buffer.Erase();
+              this.OnSubOptionReceived(buffer.ToArray());
+              buffer.Clear();
             }
             state =  StateData;
           }

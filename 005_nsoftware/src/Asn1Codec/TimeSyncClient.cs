@@ -120,15 +120,15 @@ namespace Asn1Codec {
 			packet = new ByteBuffer();
 			try {
 				if (protocol == ProtocolNtp) {
-					packet.AddByte((byte)27);               // Leap Indicator : 00, Version Number : 011, Mode : 011
-					for (int index = 1; index < NtpPacketLength; index++) packet.AddByte((byte)0);  // Rest of fields are all 0          
+					packet.Append((byte)27);               // Leap Indicator : 00, Version Number : 011, Mode : 011
+					for (int index = 1; index < NtpPacketLength; index++) packet.Append((byte)0);  // Rest of fields are all 0          
 				}
 				else {
-					packet.AppendAll(CodecUtilities.EncodeLatin1Bytes("time?"));
+					packet.Append(CodecUtilities.EncodeLatin1Bytes("time?"));
 				}
 
 				_YFb(true);
-				_MNb(packet.ToBytes());
+				_MNb(packet.ToArray());
 				lock (_Jlb) {
 					while (timeText.Length == 0) {
 						_qdB();

@@ -173,14 +173,14 @@ namespace Asn1Codec {
 		public byte[] ComputeSignature(byte[] messages, bool isLocal) {
 			byte[] hash = ComputeHashOfMessages(messages);
 			ByteBuffer buffer = new ByteBuffer();
-			for (int i = 0; i < 64; i++) buffer.WriteByte(32); 
+			for (int i = 0; i < 64; i++) buffer.AppendByte(32); 
 			if (IsClientSide) {
-				if (isLocal) buffer.Write(TlsConstants.ClientCertVerifyLabel); 
-				else buffer.Write(TlsConstants.ServerCertVerifyLabel);
+				if (isLocal) buffer.Append(TlsConstants.ClientCertVerifyLabel); 
+				else buffer.Append(TlsConstants.ServerCertVerifyLabel);
 			}
-			else if (isLocal) buffer.Write(TlsConstants.ServerCertVerifyLabel); else buffer.Write(TlsConstants.ClientCertVerifyLabel);
-			buffer.WriteByte(0);
-			buffer.Write(hash);
+			else if (isLocal) buffer.Append(TlsConstants.ServerCertVerifyLabel); else buffer.Append(TlsConstants.ClientCertVerifyLabel);
+			buffer.AppendByte(0);
+			buffer.Append(hash);
 			int scheme = isLocal ? SigningAlgorithmId : SigningHashAlgorithm;
 			if (scheme == 2055 || scheme == 2056) return buffer.ToArray(); 
 			return CryptoHelper.CreateHashAlgorithm(TlsConstants.GetSignatureHashName(scheme)).ComputeHash(buffer.ToArray());

@@ -569,16 +569,16 @@ namespace Asn1Codec
 			byte[] delimiter = GetCustomData();
 			if (delimiter.Length != 0)
 			{
-				index = ReceiveBuffer.IndexOf(delimiter);
+				index = ReceiveBuffer.Find(delimiter);
 				delimiterLength = delimiter.Length;
 			}
 			if (index != -1 && consume)
 			{
-				byte[] buffered = ReceiveBuffer.GetBuffer();
+				byte[] buffered = ReceiveBuffer.ToArray();
 				// The reply text excludes the terminator; the terminator is then removed together
 				// with the reply.
 				ResponseText = DecodeResponse(buffered, 0, index);
-				ReceiveBuffer.Remove(0, index + delimiterLength);
+				ReceiveBuffer.RemoveRange(0, index + delimiterLength);
 			}
 			return index != -1;
 		}

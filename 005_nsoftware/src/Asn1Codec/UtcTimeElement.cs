@@ -300,7 +300,7 @@ namespace Asn1Codec
 		{
 			for (int i = 0; i < keys.GetCount(); i++)
 			{
-				if (ByteBuffer.BytesEqual(value, (byte[])keys.GetItem(i)) == true)
+				if (ByteBuffer.AreEqual(value, (byte[])keys.GetItem(i)) == true)
 				{
 					return (byte[])values.GetItem(i);
 				}

@@ -393,7 +393,7 @@ namespace Asn1Codec
 			SendFrame(new WebSocketFrame(13, OpcodePing, true, payload, 0, payload.Length, -1));
 
 			// wait for the pong
-			while (!ByteBuffer.BytesEqual(payload, pongData))
+			while (!ByteBuffer.AreEqual(payload, pongData))
 			{
 				ProcessPending();
 			}
@@ -551,7 +551,7 @@ namespace Asn1Codec
 					// Parse may consume only part of the buffer; the rest stays for the next pass
 					// or the next call once more bytes arrive.
 					consumed = currentFrame.Parse(receiveBuffer.ToArray(), 0);
-					receiveBuffer.Remove(0, consumed);
+					receiveBuffer.RemoveRange(0, consumed);
 					// No whole frame and no partial payload yet means more bytes are needed, so
 					// the loop stops until the next read.
 					if (!currentFrame.IsComplete() && !currentFrame.HasData())

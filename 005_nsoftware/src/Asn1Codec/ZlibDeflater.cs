@@ -25,7 +25,7 @@ internal class ZlibDeflater
   {
     Int32 written = encoder.Encode(buffer, 0, buffer.Length);
     if (written > 0)
-      output.PutRange(buffer, 0, written);
+      output.Append(buffer, 0, written);
     return written;
   }
 
@@ -58,7 +58,7 @@ internal class ZlibDeflater
       offset += chunk;
       count -= chunk;
     }
-    return output.ToBytes();
+    return output.ToArray();
   }
 
   public virtual Byte[] Finish()
@@ -66,14 +66,14 @@ internal class ZlibDeflater
     ByteBuffer output = new ByteBuffer();
     // With no earlier compress call the stream still needs its header, even for empty input.
     if (!headerWritten) WriteHeader(output);
-    output.AppendAll(FlushOutput());
+    output.Append(FlushOutput());
 
     encoder.BeginStream();
     while (!encoder.IsFinishComplete())
       DrainEncoder(output);
     // The trailer must come after the final deflate block, as zlib readers expect it last.
     WriteTrailer(output);
-    return output.ToBytes();
+    return output.ToArray();
   }
 
   public virtual Byte[] FlushOutput()
@@ -86,19 +86,19 @@ internal class ZlibDeflater
         throw new MailException(199, "Unable to deflate all input.");
     }
     Int32 written = encoder.FlushWithEndMarker(buffer, 0, buffer.Length);
-    output.PutRange(buffer, 0, written);
-    return output.ToBytes();
+    output.Append(buffer, 0, written);
+    return output.ToArray();
   }
 
   private void WriteHeader(ByteBuffer output)
   {
-    output.PutRange(ZlibHeader, 0, 2);
+    output.Append(ZlibHeader, 0, 2);
   }
 
 	private void WriteTrailer(ByteBuffer output)
 	{
     Byte[] sum = checksum.Digest();
-    output.PutRange(sum, 0, sum.Length);
+    output.Append(sum, 0, sum.Length);
   }
 
   private Byte[] buffer;
