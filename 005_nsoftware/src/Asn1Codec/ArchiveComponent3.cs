@@ -382,7 +382,7 @@ namespace Asn1Codec {
 					return false;
 				}
 				e = array[0];
-				output = StreamAdapter.Adapt(new BufferedReaderAdapter(StreamAdapter.AsStream(new FileSource(e, dn))));
+				output = StreamAdapter.FromStream(new BufferedReaderAdapter(StreamAdapter.ToStream(new FileSource(e, dn))));
 			}
 			try {
 				byte[] array2 = new byte[ArchiveComponent3.BufferSize];

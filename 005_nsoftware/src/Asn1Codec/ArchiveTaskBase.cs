@@ -446,7 +446,7 @@ namespace Asn1Codec
                 if (!(flag)) {
                     entry = (TarEntry)this.Entries.GetItem(indx);
                     if (entry.GetContentStream() != null) {
-                        this.TotalSize += entry.GetContentStream().Data.Length;
+                        this.TotalSize += entry.GetContentStream().BaseStream.Length;
                     } else {
                         this.TotalSize += entry.GetSize();
                     }

@@ -374,7 +374,7 @@ internal class AtomFeedClient : HttpRequestClient2 {
     // Building first clears the dirty flags, so GetOutput returns this same buffer.
     BuildOutput();
     try {
-      StreamAdapter stream = StreamAdapter.Wrap(new BufferedReaderAdapter(StreamAdapter.Open(new FileSource(fileName))));
+      StreamAdapter stream = StreamAdapter.FromStream(new BufferedReaderAdapter(StreamAdapter.Open(new FileSource(fileName))));
       byte[] data = GetOutput();
       stream.Write(data, 0, data.Length);
       stream.Close();

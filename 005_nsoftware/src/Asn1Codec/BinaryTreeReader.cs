@@ -20,7 +20,7 @@ namespace Asn1Codec {
 		public void LoadFromFile(LenientXmlReader target, string fileName) {
 			StreamAdapter st = null;
 			try {
-				st = StreamAdapter.Adapt(FilePath.OpenStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read));
+				st = StreamAdapter.FromStream(FilePath.OpenStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read));
 			} catch (Exception e2) {
 				throw new MailException(e2);
 			}

@@ -13,7 +13,7 @@ namespace Asn1Codec {
 			StreamAdapter buf = null;
 			try {
 				// Create mode replaces an existing file.
-				buf = StreamAdapter.Adapt(FilePath.OpenStream(fileName, FileMode.Create, FileAccess.ReadWrite, FileShare.Read));
+				buf = StreamAdapter.FromStream(FilePath.OpenStream(fileName, FileMode.Create, FileAccess.ReadWrite, FileShare.Read));
 				this.WriteSignature(buf);
 				XPathNode root = source.Root;
 				// Layout: a 2-byte signature, then the root node written depth-first, each node

@@ -77,16 +77,16 @@ internal class CodecStream : ScriptedSession {
       DecoderStream result = null;
       if ( MethodId == MethodGzip )
       {
-        result = new GzipInputStream ( StreamAdapter.Adapt ( stream ) );
+        result = new GzipInputStream ( StreamAdapter.FromStream ( stream ) );
       }
       else if ( MethodId == MethodDeflate )
       {
-        result = new ZlibInflaterStream ( StreamAdapter.Adapt ( stream ), false );
+        result = new ZlibInflaterStream ( StreamAdapter.FromStream ( stream ), false );
         ( ( ZlibInflaterStream ) result ).SetHeaderRead ( true );
       }
       else if ( MethodId == MethodStored )
       {
-        result = new DecoderStream ( StreamAdapter.Adapt ( stream ) );
+        result = new DecoderStream ( StreamAdapter.FromStream ( stream ) );
       }
       if ( result != null )
       {
@@ -103,7 +103,7 @@ internal class CodecStream : ScriptedSession {
   public Stream WrapForRead ( Stream stream )
   {
     StreamAdapter adapter = new StreamAdapter ( stream );
-    DecoderStream decoderStream = CreateDecoder ( StreamAdapter.AsStream ( adapter ) );
+    DecoderStream decoderStream = CreateDecoder ( StreamAdapter.ToStream ( adapter ) );
     if ( decoderStream is GzipInputStream )
     {
       try
@@ -132,27 +132,27 @@ internal class CodecStream : ScriptedSession {
     CompressedOutputStream output = null;
     if ( MethodId == MethodGzip )
     {
-      output = new GzipOutputStream ( StreamAdapter.Adapt ( stream ) );
+      output = new GzipOutputStream ( StreamAdapter.FromStream ( stream ) );
     }
     else if ( MethodId == MethodDeflate )
     {
-      output = new ZlibCompressStream ( StreamAdapter.Adapt ( stream ) );
+      output = new ZlibCompressStream ( StreamAdapter.FromStream ( stream ) );
     }
     else if ( MethodId == MethodStored )
     {
-      output = new CompressedOutputStream ( StreamAdapter.Adapt ( stream ) );
+      output = new CompressedOutputStream ( StreamAdapter.FromStream ( stream ) );
     }
     if ( output != null )
     {
       output.SetLeaveOpen ( leaveOpen );
       output.SetLevel ( level );
     }
-    return StreamAdapter.Adapt ( new ReadableStreamWrapper ( output ) );
+    return StreamAdapter.FromStream ( new ReadableStreamWrapper ( output ) );
   }
 
   public Stream WrapForWrite ( Stream stream )
   {
-    return StreamAdapter.AsStream ( CreateEncoder ( stream ) );
+    return StreamAdapter.ToStream ( CreateEncoder ( stream ) );
   }
 
   /// <summary>
@@ -169,7 +169,7 @@ internal class CodecStream : ScriptedSession {
         {
           memoryBuffer = new MemoryBuffer ();
         }
-        compressStream = CreateEncoder ( StreamAdapter.AsStream ( memoryBuffer ) );
+        compressStream = CreateEncoder ( StreamAdapter.ToStream ( memoryBuffer ) );
       }
       if ( input != null && input.Length != 0 )
       {

@@ -33,7 +33,7 @@ namespace Asn1Codec {
 			try {
 				if (outputBuffer == null) {
 					outputBuffer = new MemoryStream();
-					compressor = new ZlibCompressStream(StreamAdapter.Adapt(outputBuffer));
+					compressor = new ZlibCompressStream(StreamAdapter.FromStream(outputBuffer));
 					// The memory buffer must stay open after the compressor closes, so
 					// FinishCompression can still read the tail.
 					compressor.SetLeaveOpen(true);

@@ -2535,7 +2535,7 @@ namespace Asn1Codec
 								// The local file is opened for appending when resuming (StartByte
 								// > 0) or when AppendToLocalFile is set, so the file must already
 								// exist.
-								downloadTarget = StreamAdapter.Wrap(new BufferedReaderAdapter(StreamAdapter.Adapt(new FileSource(localFile, startByte > 0L || appendToLocalFile))));
+								downloadTarget = StreamAdapter.FromStream(new BufferedReaderAdapter(StreamAdapter.FromStream(new FileSource(localFile, startByte > 0L || appendToLocalFile))));
 								closeStreams = true;
 							}
 							else
@@ -2588,7 +2588,7 @@ namespace Asn1Codec
 							ProgressTrackers[1].Total = 0L;
 							if (uploadSource == null)
 							{
-								uploadSource = StreamAdapter.Wrap(new BufferedReadStream(StreamAdapter.Adapt(new FileReadStream(localFile))));
+								uploadSource = StreamAdapter.FromStream(new BufferedReadStream(StreamAdapter.FromStream(new FileReadStream(localFile))));
 								closeStreams = true;
 								if (calculatePercentDone)
 								{

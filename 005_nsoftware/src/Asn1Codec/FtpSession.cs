@@ -1515,7 +1515,7 @@ internal partial class FtpSession : ClientConnection
 				}
 				else
 				{
-					uploadStream = Support.StreamAdapter.Wrap(new Support.BufferedReaderAdapter(Support.StreamAdapter.OpenOutput(new Support.FileSource(outputPath, append))));
+					uploadStream = Support.StreamAdapter.FromStream(new Support.BufferedReaderAdapter(Support.StreamAdapter.ToStream(new Support.FileSource(outputPath, append))));
 				}
 				LogInfo("Uploaded client file to server at \"" + targetPath + "\"(" + outputPath + ")");
 			}

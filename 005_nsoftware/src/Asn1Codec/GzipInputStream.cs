@@ -101,12 +101,12 @@ internal class GzipInputStream : DecoderStream {
   {
     try
     {
-      long position = sourceStream.UnderlyingStream.Position;
-      sourceStream.UnderlyingStream.Seek ( -8L, SeekOrigin.End );
+      long position = sourceStream.BaseStream.Position;
+      sourceStream.BaseStream.Seek ( -8L, SeekOrigin.End );
       byte[] trailer = new byte[4];
       sourceStream.Read ( trailer, 0, 4 );
       expectedCrc = ConvertLittleEndian ( trailer, 0, 4 ) & 0xffffffffL;
-      sourceStream.UnderlyingStream.Seek ( position, SeekOrigin.Begin );
+      sourceStream.BaseStream.Seek ( position, SeekOrigin.Begin );
     }
     catch ( Exception )
     {

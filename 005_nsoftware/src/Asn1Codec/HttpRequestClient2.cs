@@ -1177,7 +1177,7 @@ namespace Asn1Codec
 
                 if (canUpload)
                 {
-                    postDataStream = Support.StreamAdapter.AsStream(UploadStream);
+                    postDataStream = Support.StreamAdapter.ToStream(UploadStream);
                     uploadSource = "UploadStream";
 
                     if (postDataStream == null && FileName != null && FileName.Length > 0)
@@ -1452,7 +1452,7 @@ namespace Asn1Codec
                         }
                         else if (FileName != null && FileName.Length > 0)
                         {
-                            try { SendBody(Support.StreamAdapter.Adapt(new Support.BufferedReadStream(Support.StreamAdapter.AsStream(new Support.FileReadStream(FileName)))), "AttachedFile", true); }
+                            try { SendBody(Support.StreamAdapter.FromStream(new Support.BufferedReadStream(Support.StreamAdapter.ToStream(new Support.FileReadStream(FileName)))), "AttachedFile", true); }
                             catch (IOException e) { throw new MailException(e, ProtocolErrorCode, "Cannot open AttachedFile: " + MailException.GetMessageText(e)); }
                         }
                     }
@@ -1583,7 +1583,7 @@ namespace Asn1Codec
                     }
                     else if (FileName != null && FileName.Length > 0)
                     {
-                        try { SendHttp2Body(Support.StreamAdapter.Adapt(new Support.BufferedReadStream(Support.StreamAdapter.AsStream(new Support.FileReadStream(FileName)))), "AttachedFile", true); }
+                        try { SendHttp2Body(Support.StreamAdapter.FromStream(new Support.BufferedReadStream(Support.StreamAdapter.ToStream(new Support.FileReadStream(FileName)))), "AttachedFile", true); }
                         catch (IOException e) { throw new MailException(e, ProtocolErrorCode, "Cannot open AttachedFile: " + MailException.GetMessageText(e)); }
                     }
 
@@ -2564,7 +2564,7 @@ namespace Asn1Codec
                     bool closeSource = closeStreamAfterTransfer;
                     if (source == null && !CodecUtilities.IsNullOrEmpty(FileName))
                     {
-                        source = Support.StreamAdapter.Adapt(new Support.BufferedReadStream(Support.StreamAdapter.AsStream(new Support.FileReadStream(FileName))));
+                        source = Support.StreamAdapter.FromStream(new Support.BufferedReadStream(Support.StreamAdapter.ToStream(new Support.FileReadStream(FileName))));
                         closeSource = true;
                     }
                     try

@@ -511,7 +511,7 @@ namespace Asn1Codec
                             }
                             // The source is reopened from the file name stored in sourceData, so
                             // it must still name the file that was loaded.
-                            source = Support.StreamAdapter.Adapt(new Support.BufferedReadStream(Support.StreamAdapter.AsStream(new Support.FileReadStream(fileName))));
+                            source = Support.StreamAdapter.FromStream(new Support.BufferedReadStream(Support.StreamAdapter.ToStream(new Support.FileReadStream(fileName))));
                         }
                         catch (System.IO.IOException)
                         {
@@ -545,7 +545,7 @@ namespace Asn1Codec
                     try
                     {
                         tempFile = Support.FilePath.Of(tempFilePath);
-                        codec.Output = Support.StreamAdapter.Adapt(new Support.BufferedReaderAdapter(Support.StreamAdapter.AsStream(new Support.FileSource(tempFile))));
+                        codec.Output = Support.StreamAdapter.FromStream(new Support.BufferedReaderAdapter(Support.StreamAdapter.ToStream(new Support.FileSource(tempFile))));
                     }
                     catch (System.IO.IOException)
                     {
@@ -983,7 +983,7 @@ namespace Asn1Codec
                     {
                         try
                         {
-                            source = Support.StreamAdapter.Adapt(new Support.BufferedReadStream(Support.StreamAdapter.AsStream(new Support.FileReadStream(part.GetSourceText()))));
+                            source = Support.StreamAdapter.FromStream(new Support.BufferedReadStream(Support.StreamAdapter.ToStream(new Support.FileReadStream(part.GetSourceText()))));
                         }
                         catch (System.IO.IOException)
                         {
@@ -1166,7 +1166,7 @@ namespace Asn1Codec
                             headerBytes = CodecUtilities.EncodeUtf8Bytes(GetRootMarker());
                             fileName = CodecUtilities.DecodeUtf8Bytes(sourceData);
                         }
-                        source = Support.StreamAdapter.Adapt(new Support.BufferedReadStream(Support.StreamAdapter.AsStream(new Support.FileReadStream(fileName))));
+                        source = Support.StreamAdapter.FromStream(new Support.BufferedReadStream(Support.StreamAdapter.ToStream(new Support.FileReadStream(fileName))));
                         // Clearing the parts also replaces the root part, so the saved source
                         // bytes are put back into the new root's content right after.
                         ClearParts();
@@ -1209,7 +1209,7 @@ namespace Asn1Codec
                         ParseMessage(source, source.AvailableBytes());
                         break;
                     case ActionSaveToFile:
-                        target = Support.StreamAdapter.Adapt(new Support.BufferedReaderAdapter(Support.StreamAdapter.AsStream(new Support.FileSource(CodecUtilities.DecodeUtf8Bytes(rootPart.content)))));
+                        target = Support.StreamAdapter.FromStream(new Support.BufferedReaderAdapter(Support.StreamAdapter.ToStream(new Support.FileSource(CodecUtilities.DecodeUtf8Bytes(rootPart.content)))));
                         WriteMessage(target);
                         break;
                     case ActionSaveToMemory:

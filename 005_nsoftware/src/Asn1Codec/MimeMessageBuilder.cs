@@ -226,7 +226,7 @@ namespace Asn1Codec
 					tempFileHandle = FilePath.Of(tempFilePath);
 					try
 					{
-						os = StreamAdapter.Adapt(new BufferedReaderAdapter(StreamAdapter.AsStream(new FileSource(tempFileHandle))));
+						os = StreamAdapter.FromStream(new BufferedReaderAdapter(StreamAdapter.ToStream(new FileSource(tempFileHandle))));
 					}
 					catch (IOException)
 					{
@@ -796,7 +796,7 @@ namespace Asn1Codec
 					StreamAdapter fileStream = null;
 					try
 					{
-						fileStream = StreamAdapter.Adapt(new BufferedReadStream(StreamAdapter.AsStream(new FileReadStream(sourceFilePath))));
+						fileStream = StreamAdapter.FromStream(new BufferedReadStream(StreamAdapter.ToStream(new FileReadStream(sourceFilePath))));
 						TextReader reader = SystemUtil.CreateTextReaderWithEncoding(fileStream, TextEncoder._HGb());
 						while((count = reader.Read(buffer, 0, buffer.Length)) > 0)
 						{

@@ -728,7 +728,7 @@ namespace Asn1Codec{
 			long totalSize = (uploadSize + body.Length);
 			// A stream is sent only when no file size is known and the stream is readable; errors
 			// while sending it are ignored so the message still ends properly.
-			bool sendStream = uploadSize == 0 && UploadStream != null && (UploadStream.UnderlyingStream != null ? UploadStream.UnderlyingStream.CanRead : false);
+			bool sendStream = uploadSize == 0 && UploadStream != null && (UploadStream.BaseStream != null ? UploadStream.BaseStream.CanRead : false);
 			if(totalSize != 0 || sendStream) {
 				ProgressTrackers[0].Total = totalSize; 
 				BytesTransferred = 0;
@@ -1234,7 +1234,7 @@ namespace Asn1Codec{
 			lock(LockObject) {
 				try {
 					CloseQueueStream();
-					queueStream = StreamAdapter.Adapt(new BufferedReaderAdapter(StreamAdapter.AsStream(new FileSource(path))));
+					queueStream = StreamAdapter.FromStream(new BufferedReaderAdapter(StreamAdapter.ToStream(new FileSource(path))));
 				} catch(System.IO.IOException ex) {
 					throw new MailException(ErrorOpeningFile, ex.Message);
 				}

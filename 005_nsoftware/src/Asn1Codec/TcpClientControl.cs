@@ -2740,7 +2740,7 @@ namespace Asn1Codec
 			{
 				sendingFile = true;
 				fileBytesSent = 0;
-				SendStreamData(Support.StreamAdapter.Wrap(new Support.BufferedReadStream(Support.StreamAdapter.FromStream(new Support.FileReadStream(fileName)))), (true));
+				SendStreamData(Support.StreamAdapter.FromStream(new Support.BufferedReadStream(Support.StreamAdapter.FromStream(new Support.FileReadStream(fileName)))), (true));
 			}
 			catch (System.IO.IOException error)
 			{

@@ -405,7 +405,7 @@ namespace Asn1Codec
           }
           try
           {
-            output = StreamAdapter.Adapt(new BufferedReaderAdapter(StreamAdapter.AsStream(new FileSource(localFile))));
+            output = StreamAdapter.FromStream(new BufferedReaderAdapter(StreamAdapter.ToStream(new FileSource(localFile))));
         } catch(System.IO.IOException ex)
           {
             string message = "Cannot open local file: " + MailException.GetMessageText(ex);
@@ -509,7 +509,7 @@ namespace Asn1Codec
           }
           try
           {
-            input = StreamAdapter.Adapt(new BufferedReadStream(StreamAdapter.AsStream(new FileReadStream(localFile))));
+            input = StreamAdapter.FromStream(new BufferedReadStream(StreamAdapter.ToStream(new FileReadStream(localFile))));
           }
           catch (System.IO.IOException ex)
           {

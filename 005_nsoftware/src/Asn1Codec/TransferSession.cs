@@ -479,7 +479,7 @@ namespace Asn1Codec
 			StreamAdapter source = null;
 			try
 			{
-				source = StreamAdapter.Wrap(new BufferedReadStream(StreamAdapter.FromInput(new FileReadStream(fileName))));
+				source = StreamAdapter.FromStream(new BufferedReadStream(StreamAdapter.FromStream(new FileReadStream(fileName))));
 				if (format == 1)
 				{
 					source = new DotStuffingReader(source);

@@ -400,7 +400,7 @@ namespace Asn1Codec {
 			if (activeStream == null) {
 				if (filePath.Length > 0) {
 					try {
-						activeStream = StreamAdapter.Wrap(new BufferedReaderAdapter(StreamAdapter.Open(new FileSource(filePath))));
+						activeStream = StreamAdapter.FromStream(new BufferedReaderAdapter(StreamAdapter.Open(new FileSource(filePath))));
 						closeActiveStream = true;
 						hasOutput = false;
 					} catch (IOException) {

@@ -85,22 +85,22 @@ public void Prepare( String name )
 if ( stream != null && handler == null ) {
 WriteSegment( null, 0, 0 ) ;
 MarkNames.Add( name ) ;
-MarkPositions.Add( stream.InnerStream.Position ) ;
+MarkPositions.Add( stream.BaseStream.Position ) ;
  }
  }
 public bool IsBusy( String name )
 {
 // A false result here makes the writer use data descriptors.
-if ( handler != null || stream == null || ! stream.InnerStream.CanSeek ) {
+if ( handler != null || stream == null || ! stream.BaseStream.CanSeek ) {
 return false ;
  }
 WriteSegment( null, 0, 0 ) ;
-MarkedPosition = stream.InnerStream.Position ;
+MarkedPosition = stream.BaseStream.Position ;
 for ( int i = MarkNames.GetCount(  ) - 1 ;
 i >= 0 ;
 i = checked( i + - 1 ) ) {
 if ( name.Equals( ( String )MarkNames.GetItem( i ) ) ) {
-stream.InnerStream.Seek( ( long )MarkPositions.GetItem( i ), System.IO.SeekOrigin.Begin  ) ;
+stream.BaseStream.Seek( ( long )MarkPositions.GetItem( i ), System.IO.SeekOrigin.Begin  ) ;
 return true ;
  }
  }
@@ -108,16 +108,16 @@ return false ;
  }
 public void Sync(  )
  {
-if ( handler != null || stream == null || ! stream.InnerStream.CanSeek ) {
+if ( handler != null || stream == null || ! stream.BaseStream.CanSeek ) {
 return ;
  }
 WriteSegment( null, 0, 0 ) ;
-stream.InnerStream.Seek( MarkedPosition, System.IO.SeekOrigin.Begin  ) ;
+stream.BaseStream.Seek( MarkedPosition, System.IO.SeekOrigin.Begin  ) ;
  }
 public bool IsOpen(  )
  {
 // True means sizes cannot be patched afterwards, so flag bit 3 and descriptors are used.
-if ( handler == null && stream != null && stream.InnerStream.CanSeek ) {
+if ( handler == null && stream != null && stream.BaseStream.CanSeek ) {
 return false ;
  }
 return true ;

@@ -41,41 +41,6 @@ namespace Support
 			return stream as StreamAdapter ?? new StreamAdapter(stream);
 		}
 
-		public static StreamAdapter Wrap(Stream stream)
-		{
-			return FromStream(stream);
-		}
-
-		public static StreamAdapter Adapt(Stream stream)
-		{
-			return FromStream(stream);
-		}
-
-		public static StreamAdapter FromInput(Stream stream)
-		{
-			return FromStream(stream);
-		}
-
-		public static Stream OpenOutput(StreamAdapter stream)
-		{
-			return ToStream(stream);
-		}
-
-		public Stream InnerStream
-		{
-			get { return BaseStream; }
-		}
-
-		public Stream UnderlyingStream
-		{
-			get { return BaseStream; }
-		}
-
-		public Stream Data
-		{
-			get { return BaseStream; }
-		}
-
 		public long GetLength()
 		{
 			return Length;
@@ -89,11 +54,6 @@ namespace Support
 		public int AvailableBytes()
 		{
 			return Available();
-		}
-
-		public static Stream AsStream(StreamAdapter stream)
-		{
-			return ToStream(stream);
 		}
 
 		public static Stream ToStream(StreamAdapter stream)

@@ -3409,7 +3409,7 @@ namespace nsoftware.BribeNex {
 			try {
 				// The stream is wrapped and handed to the session for a later append. It is not
 				// read here.
-				obj.ApplyConnectionSettings(StreamAdapter.Wrap(messageStream));
+				obj.ApplyConnectionSettings(StreamAdapter.FromStream(messageStream));
 			}
 			catch(MailException _e) {
 				throw new BribeNexImapException(_e);
@@ -3427,7 +3427,7 @@ namespace nsoftware.BribeNex {
 			return System.Threading.Tasks.Task.Run(() => {
 				MailException ex = null;
 				try { 
-					obj.ApplyConnectionSettings(StreamAdapter.Wrap(messageStream));
+					obj.ApplyConnectionSettings(StreamAdapter.FromStream(messageStream));
 				}
 				catch(MailException _e) {
 					ex = _e;

@@ -628,7 +628,7 @@ public class Mime : System.ComponentModel.Component, IProgressEvents {
     }
     try {
       // The caller keeps ownership of the stream; it must stay open until decoding finishes.
-      obj.LoadFromStream(StreamAdapter.Wrap(inputStream));
+      obj.LoadFromStream(StreamAdapter.FromStream(inputStream));
     } catch (MailException ex) {
       throw new BribeNexMimeException(ex);
     }
@@ -649,7 +649,7 @@ public class Mime : System.ComponentModel.Component, IProgressEvents {
       try {
         // For the async form the stream must stay usable until the Completed event or the Task
         // ends.
-        obj.LoadFromStream(StreamAdapter.Wrap(inputStream));
+        obj.LoadFromStream(StreamAdapter.FromStream(inputStream));
       }
       catch (MailException outerEx) {
         ex = outerEx;
@@ -772,7 +772,7 @@ public class Mime : System.ComponentModel.Component, IProgressEvents {
       rtk_pass = true;
     }
     try {
-      obj.SaveToStream(StreamAdapter.Wrap(outputStream));
+      obj.SaveToStream(StreamAdapter.FromStream(outputStream));
     } catch (MailException ex) {
       throw new BribeNexMimeException(ex);
     }
@@ -791,7 +791,7 @@ public class Mime : System.ComponentModel.Component, IProgressEvents {
     return Task.Run(() => {
       MailException ex = null;
       try {
-        obj.SaveToStream(StreamAdapter.Wrap(outputStream));
+        obj.SaveToStream(StreamAdapter.FromStream(outputStream));
       }
       catch (MailException outerEx) {
         ex = outerEx;

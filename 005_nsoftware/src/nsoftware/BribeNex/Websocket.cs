@@ -1617,7 +1617,7 @@ namespace nsoftware.BribeNex {
         // The receive stream is handed to the connection's SetSendStream method. Callers of
         // SetReceiveStream depend on exactly this pairing, so it must not be swapped with the one
         // in SetSendStream.
-        obj.SetSendStream(StreamAdapter.Wrap(receiveStream));
+        obj.SetSendStream(StreamAdapter.FromStream(receiveStream));
       }
       catch(MailException e) { throw new BribeNexWebsocketException(e); }
     }
@@ -1641,7 +1641,7 @@ namespace nsoftware.BribeNex {
         try {
           // This does the same wrapping as SetReceiveStream, but on a pool thread. The stream is
           // taken from the closure when the task runs, not when the method is called.
-          obj.SetSendStream(StreamAdapter.Wrap(receiveStream));
+          obj.SetSendStream(StreamAdapter.FromStream(receiveStream));
         } catch (MailException e) {
           ex = e;
         } finally {
@@ -1674,7 +1674,7 @@ namespace nsoftware.BribeNex {
       try {
         // SetSendStream calls SendStream, which pushes the wrapped stream to the remote host. It
         // does not just store the stream for later use.
-        obj.SendStream(StreamAdapter.Wrap(sendStream));
+        obj.SendStream(StreamAdapter.FromStream(sendStream));
       }
       catch(MailException e) { throw new BribeNexWebsocketException(e); }
     }
@@ -1696,7 +1696,7 @@ namespace nsoftware.BribeNex {
       return Task.Run(delegate() {
         MailException ex = null;
         try {
-          obj.SendStream(StreamAdapter.Wrap(sendStream));
+          obj.SendStream(StreamAdapter.FromStream(sendStream));
         } catch (MailException e) {
           ex = e;
         } finally {

@@ -1205,13 +1205,13 @@ namespace nsoftware.IPWorks
 		/// </summary>
 		public void SetDownloadStream(Stream downloadStream)
 		{
-			Run(() => obj.DownloadToStream(Support.StreamAdapter.Wrap(downloadStream)));
+			Run(() => obj.DownloadToStream(Support.StreamAdapter.FromStream(downloadStream)));
 		}
 
 		public void SetUploadStream(Stream uploadStream)
 		{
 			// The stream is wrapped the same way as for downloads before it is handed to obj.
-			Run(() => obj.UploadFromStream(Support.StreamAdapter.Wrap(uploadStream)));
+			Run(() => obj.UploadFromStream(Support.StreamAdapter.FromStream(uploadStream)));
 		}
 
 		public void StoreUnique()

@@ -1502,7 +1502,7 @@ public void SetMessageHTMLStream(System.IO.Stream messageStream) {
  }
 
  try {
-  obj.SetInputStream(StreamAdapter.Wrap(messageStream));
+  obj.SetInputStream(StreamAdapter.FromStream(messageStream));
  }
  catch (MailException _ex) {
   throw new IPWorksHtmlmailerException(_ex);
@@ -1522,7 +1522,7 @@ public void SetMessageHTMLStream(System.IO.Stream messageStream) {
    try {
     // The stream is wrapped on the worker thread. The caller must keep messageStream open and
     // unused until the task finishes.
-    obj.SetInputStream(StreamAdapter.Wrap(messageStream));
+    obj.SetInputStream(StreamAdapter.FromStream(messageStream));
     return;
    }
    catch (MailException _e) {

@@ -1695,7 +1695,7 @@ namespace nsoftware.IPWorks {
 			try {
 				// The stream is wrapped before it is handed to the request client. Response data
 				// is then expected to go to this stream rather than to LocalFile.
-				this.obj.SetDownloadStream(StreamAdapter.Wrap(downloadStream));
+				this.obj.SetDownloadStream(StreamAdapter.FromStream(downloadStream));
 			}
 			catch(MailException _e) {				throw new IPWorksHttpException(_e);
 			}
@@ -1709,7 +1709,7 @@ namespace nsoftware.IPWorks {
 			try {
 				// The stream is wrapped in the same way; the client reads the request body from
 				// it.
-				this.obj.SetUploadStream2(StreamAdapter.Wrap(uploadStream));
+				this.obj.SetUploadStream2(StreamAdapter.FromStream(uploadStream));
 			}
 			catch(MailException _e) {				throw new IPWorksHttpException(_e);
 			}

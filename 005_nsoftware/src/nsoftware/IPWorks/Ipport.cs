@@ -1565,7 +1565,7 @@ namespace nsoftware.IPWorks {
       }
       try {
         // The stream is wrapped by StreamAdapter before it is handed to the control.
-        obj.SetSendStream(Support.StreamAdapter.Wrap((System.IO.Stream)receiveStream));
+        obj.SetSendStream(Support.StreamAdapter.FromStream((System.IO.Stream)receiveStream));
       }
       catch ( Asn1Codec.MailException e1) {
         throw new IPWorksIpportException(e1);
@@ -1584,7 +1584,7 @@ namespace nsoftware.IPWorks {
       return System.Threading.Tasks.Task.Run(() => {
         Asn1Codec.MailException __ex = null;
         try {
-          obj.SetSendStream(Support.StreamAdapter.Wrap((System.IO.Stream)receiveStream));
+          obj.SetSendStream(Support.StreamAdapter.FromStream((System.IO.Stream)receiveStream));
         } catch (Asn1Codec.MailException _ex) {
         __ex = _ex;
         } finally {
@@ -1613,7 +1613,7 @@ namespace nsoftware.IPWorks {
       }
       try {
         // The whole stream is sent in this call, so the stream must stay open until it returns.
-        obj.SendStream(Support.StreamAdapter.Wrap((System.IO.Stream)sendStream));
+        obj.SendStream(Support.StreamAdapter.FromStream((System.IO.Stream)sendStream));
       }
       catch ( Asn1Codec.MailException e1) {
         throw new IPWorksIpportException(e1);
@@ -1632,7 +1632,7 @@ namespace nsoftware.IPWorks {
       return System.Threading.Tasks.Task.Run(() => {
         Asn1Codec.MailException __ex = null;
         try {
-          obj.SendStream(Support.StreamAdapter.Wrap((System.IO.Stream)sendStream));
+          obj.SendStream(Support.StreamAdapter.FromStream((System.IO.Stream)sendStream));
         } catch (Asn1Codec.MailException _ex) {
         __ex = _ex;
         } finally {

@@ -1058,7 +1058,7 @@ namespace nsoftware.IPWorks {
 				DoLicenseCheck();
 				this.rtk_pass = true;
 			}
-			try { this.obj.SetInputStream(Support.StreamAdapter.Wrap(inputStream)); }
+			try { this.obj.SetInputStream(Support.StreamAdapter.FromStream(inputStream)); }
 			catch (Asn1Codec.MailException e) { throw new IPWorksJsonException(e); }
 		}
 		/// <summary>The input stream to read the JSON document from.</summary>
@@ -1073,7 +1073,7 @@ namespace nsoftware.IPWorks {
 			return System.Threading.Tasks.Task.Run(() => {
 				Asn1Codec.MailException ce_ = null;
 				try {
-					this.obj.SetInputStream(Support.StreamAdapter.Wrap(inputStream));
+					this.obj.SetInputStream(Support.StreamAdapter.FromStream(inputStream));
 				}
 				catch (Asn1Codec.MailException e1) { ce_ = e1; }
 				finally {
@@ -1134,7 +1134,7 @@ namespace nsoftware.IPWorks {
 				DoLicenseCheck();
 				this.rtk_pass = true;
 			}
-			try { this.obj.SetOutputStream(Support.StreamAdapter.Wrap(outputStream)); }
+			try { this.obj.SetOutputStream(Support.StreamAdapter.FromStream(outputStream)); }
 			catch (Asn1Codec.MailException e) { throw new IPWorksJsonException(e); }
 		}
 		/// <summary>The stream into which processed XML will be written.</summary>
@@ -1149,7 +1149,7 @@ namespace nsoftware.IPWorks {
 			return System.Threading.Tasks.Task.Run(() => {
 				Asn1Codec.MailException ce_ = null;
 				try {
-					this.obj.SetOutputStream(Support.StreamAdapter.Wrap(outputStream));
+					this.obj.SetOutputStream(Support.StreamAdapter.FromStream(outputStream));
 				}
 				catch (Asn1Codec.MailException e1) { ce_ = e1; }
 				finally {

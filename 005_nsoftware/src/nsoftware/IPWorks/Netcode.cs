@@ -400,7 +400,7 @@ obj.SetProgressStep(Convert.ToInt32(1));
 	public void SetInputStream(System.IO.Stream inputStream) {
 		if (!rtk_pass) { DoLicenseCheck(); rtk_pass = true; }
 		// The caller's stream is wrapped in an adapter before it is handed to the inner stream.
-		try { obj.SetInputStream(StreamAdapter.Wrap(inputStream)); }
+		try { obj.SetInputStream(StreamAdapter.FromStream(inputStream)); }
 		catch (MailException e) { throw new IPWorksNetcodeException(e); }
 	}
 	#region Asynchronous methods
@@ -412,7 +412,7 @@ obj.SetProgressStep(Convert.ToInt32(1));
 		asyncMethodName = "SetInputStreamAsync";
 		return Task.Run(() => {
 			MailException ex = null;
-			try { obj.SetInputStream(StreamAdapter.Wrap(inputStream));
+			try { obj.SetInputStream(StreamAdapter.FromStream(inputStream));
 			} catch (MailException e) { ex = e; } finally { asyncMethodName = ""; if (SetInputStreamCompleted != null) {
 			NetcodeAsyncCompletedEventArgs e = new NetcodeAsyncCompletedEventArgs();
 			if (ex != null) { e._ErrorCode = ex.ErrorCode(); e._Description = ex.GetDescription(); }
@@ -425,7 +425,7 @@ obj.SetProgressStep(Convert.ToInt32(1));
 	///<summary>Sets the output stream.</summary>
 	public void SetOutputStream(System.IO.Stream outputStream) {
 		if (!rtk_pass) { DoLicenseCheck(); rtk_pass = true; }
-		try { obj.SetOutputStream(StreamAdapter.Wrap(outputStream)); }
+		try { obj.SetOutputStream(StreamAdapter.FromStream(outputStream)); }
 		catch (MailException e) { throw new IPWorksNetcodeException(e); }
 	}
 	#region Asynchronous methods
@@ -437,7 +437,7 @@ obj.SetProgressStep(Convert.ToInt32(1));
 		asyncMethodName = "SetOutputStreamAsync";
 		return Task.Run(() => {
 			MailException ex = null;
-			try { obj.SetOutputStream(StreamAdapter.Wrap(outputStream));
+			try { obj.SetOutputStream(StreamAdapter.FromStream(outputStream));
 			} catch (MailException e) { ex = e; } finally { asyncMethodName = ""; if (SetOutputStreamCompleted != null) {
 			NetcodeAsyncCompletedEventArgs e = new NetcodeAsyncCompletedEventArgs();
 			if (ex != null) { e._ErrorCode = ex.ErrorCode(); e._Description = ex.GetDescription(); }

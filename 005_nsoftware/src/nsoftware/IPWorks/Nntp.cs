@@ -1892,7 +1892,7 @@ e.Charset = obj.GetCharset();
 				{
 			if (!rtk_pass) {DoLicenseCheck(); rtk_pass = true;}
 			try {
-				obj.SetTransferSource(Support.StreamAdapter.Wrap(articleStream));
+				obj.SetTransferSource(Support.StreamAdapter.FromStream(articleStream));
 			}
 			catch(Asn1Codec.MailException e) {
 				throw new IPWorksNntpException(e);
@@ -1909,7 +1909,7 @@ e.Charset = obj.GetCharset();
 					// The stream is wrapped on the worker thread, not the calling thread. The
 					// caller must keep articleStream open until SetArticleStreamCompleted fires or
 					// the Task finishes.
-					obj.SetTransferSource(Support.StreamAdapter.Wrap(articleStream));
+					obj.SetTransferSource(Support.StreamAdapter.FromStream(articleStream));
 					return;
 				}
 				catch(Asn1Codec.MailException exCore) {

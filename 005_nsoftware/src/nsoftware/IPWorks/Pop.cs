@@ -1762,7 +1762,7 @@ public class Pop:Component, IFtpEvents, ISslEvents {
     try {
       // The stream is wrapped and handed to the client. Later retrievals write to it, and this
       // class neither closes nor disposes it.
-      obj.OnMessageEvent(StreamAdapter.Wrap(messageStream));
+      obj.OnMessageEvent(StreamAdapter.FromStream(messageStream));
     }
     catch(MailException _e) {
       throw new IPWorksPopException(_e);
@@ -1790,7 +1790,7 @@ public class Pop:Component, IFtpEvents, ISslEvents {
           try {
             // The stream is captured by the lambda, so the caller must keep it open until the task
             // finishes.
-            obj.OnMessageEvent(StreamAdapter.Wrap(messageStream));
+            obj.OnMessageEvent(StreamAdapter.FromStream(messageStream));
           }
           catch (MailException _ex) {
             ex = _ex;

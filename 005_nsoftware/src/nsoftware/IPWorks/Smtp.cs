@@ -2382,7 +2382,7 @@ public void SetMessageStream(Stream messageStream) {
       }
   try
   {
-    obj.AttachStream(StreamAdapter.Wrap(messageStream));
+    obj.AttachStream(StreamAdapter.FromStream(messageStream));
   }
   catch(Asn1Codec.MailException e)
   {
@@ -2407,7 +2407,7 @@ public Task SetMessageStreamAsync(Stream messageStream) {
     MailException e = null;
     try
     {
-      obj.AttachStream(StreamAdapter.Wrap(messageStream));
+      obj.AttachStream(StreamAdapter.FromStream(messageStream));
     }
     catch(MailException ex)
     {

@@ -632,7 +632,7 @@ namespace nsoftware.IPWorks {
       try {
         // The stream is wrapped before it goes to the client, so the caller keeps the original
         // Stream object.
-        obj.SetOutputStream(StreamAdapter.Wrap(downloadStream));
+        obj.SetOutputStream(StreamAdapter.FromStream(downloadStream));
       } catch (MailException ex) {
         throw new IPWorksTftpException(ex);
       }
@@ -648,7 +648,7 @@ namespace nsoftware.IPWorks {
       }
 
       try {
-        obj.SetInputStream(StreamAdapter.Wrap(uploadStream));
+        obj.SetInputStream(StreamAdapter.FromStream(uploadStream));
       } catch (MailException ex) {
         throw new IPWorksTftpException(ex);
       }

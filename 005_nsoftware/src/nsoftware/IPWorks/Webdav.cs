@@ -1801,7 +1801,7 @@ namespace nsoftware.IPWorks {
 				DoLicenseCheck();
 				rtk_pass = true;
 			}
-			try { obj.SetDownloadStream(Support.StreamAdapter.Wrap(downloadStream));  }
+			try { obj.SetDownloadStream(Support.StreamAdapter.FromStream(downloadStream));  }
 			catch(Asn1Codec.MailException ex) { throw new IPWorksWebdavException(ex); }
 		}
 
@@ -1852,7 +1852,7 @@ namespace nsoftware.IPWorks {
 				DoLicenseCheck();
 				rtk_pass = true;
 			}
-			try { obj.SetUploadStream2(Support.StreamAdapter.Wrap(uploadStream));  }
+			try { obj.SetUploadStream2(Support.StreamAdapter.FromStream(uploadStream));  }
 			catch(Asn1Codec.MailException ex) { throw new IPWorksWebdavException(ex); }
 		}
 

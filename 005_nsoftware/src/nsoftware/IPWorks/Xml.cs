@@ -1619,7 +1619,7 @@ namespace nsoftware.IPWorks {
 			}
 			// The caller's stream is wrapped, not copied. It must stay open and readable until
 			// parsing that uses it has finished.
-			try { obj.SetInputStream(StreamAdapter.Wrap(inputStream)); }
+			try { obj.SetInputStream(StreamAdapter.FromStream(inputStream)); }
 			catch (MailException ex) { throw new IPWorksXmlException(ex); }
 		}
 		
@@ -1637,7 +1637,7 @@ namespace nsoftware.IPWorks {
 				try {
 					// The stream is wrapped on the worker thread. The caller must not use it in
 					// the meantime.
-					obj.SetInputStream(StreamAdapter.Wrap(inputStream));
+					obj.SetInputStream(StreamAdapter.FromStream(inputStream));
 				} catch (MailException ce) { err = ce; } finally {
 					this.asyncMethodName = "";
 					if (SetInputStreamCompleted != null) {
@@ -1660,7 +1660,7 @@ namespace nsoftware.IPWorks {
 			}
 			// The caller's stream is wrapped, not copied. It must stay open and writable until
 			// writing to it has finished.
-			try { obj.SetOutputStream(StreamAdapter.Wrap(outputStream)); }
+			try { obj.SetOutputStream(StreamAdapter.FromStream(outputStream)); }
 			catch (MailException ex) { throw new IPWorksXmlException(ex); }
 		}
 		
@@ -1678,7 +1678,7 @@ namespace nsoftware.IPWorks {
 				try {
 					// The stream is wrapped on the worker thread. The caller must not use it in
 					// the meantime.
-					obj.SetOutputStream(StreamAdapter.Wrap(outputStream));
+					obj.SetOutputStream(StreamAdapter.FromStream(outputStream));
 				} catch (MailException ce) { err = ce; } finally {
 					this.asyncMethodName = "";
 					if (SetOutputStreamCompleted != null) {

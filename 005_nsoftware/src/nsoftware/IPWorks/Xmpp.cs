@@ -2045,7 +2045,7 @@ namespace nsoftware.IPWorks
 			try {
     		  // The stream is wrapped on every call. Ownership of the stream stays with the
     		  // caller, and this wrapper never closes it.
-    		  obj.SetSendStream(StreamAdapter.Wrap(receiveStream));
+    		  obj.SetSendStream(StreamAdapter.FromStream(receiveStream));
    			} catch (MailException _e) { throw new IPWorksXmppException(_e); }
 		}
 		public System.Threading.Tasks.Task SetReceiveStreamAsync(Stream receiveStream)
@@ -2061,7 +2061,7 @@ namespace nsoftware.IPWorks
 			return System.Threading.Tasks.Task.Run(() => {
 		        MailException ex = null;
 				try {
-    				obj.SetSendStream(StreamAdapter.Wrap(receiveStream));
+    				obj.SetSendStream(StreamAdapter.FromStream(receiveStream));
 				} catch (MailException _e) { ex = _e; } finally {
 		            asyncMethodName = "";
 		            if (SetReceiveStreamCompleted != null) {
@@ -2087,7 +2087,7 @@ namespace nsoftware.IPWorks
 			try {
     		  // filename is passed with the wrapped stream. The Async form wraps the stream on the
     		  // worker thread, so the stream must stay open until the Task completes.
-    		  obj.SetFileSource(StreamAdapter.Wrap(sendStream), filename);
+    		  obj.SetFileSource(StreamAdapter.FromStream(sendStream), filename);
    			} catch (MailException _e) { throw new IPWorksXmppException(_e); }
 		}
 		public System.Threading.Tasks.Task SetSendStreamAsync(Stream sendStream, string filename)
@@ -2103,7 +2103,7 @@ namespace nsoftware.IPWorks
 			return System.Threading.Tasks.Task.Run(() => {
 		        MailException ex = null;
 				try {
-    				obj.SetFileSource(StreamAdapter.Wrap(sendStream), filename);
+    				obj.SetFileSource(StreamAdapter.FromStream(sendStream), filename);
 				} catch (MailException _e) { ex = _e; } finally {
 		            asyncMethodName = "";
 		            if (SetSendStreamCompleted != null) {
