@@ -16,7 +16,7 @@ namespace Asn1Codec {
 			TextBuilder2 copy = new TextBuilder2();
 			copy.AppendBytes(this.GetBytes());
 			this.Clear();
-			return this.DecodeInteger(copy.GetBytes(), copy.GetLength());
+			return this.DecodeInteger(copy.GetBytes(), copy.Length());
 		}
 
 		public int WriteTagEight() {
@@ -24,7 +24,7 @@ namespace Asn1Codec {
 		}
 
 		public int GetOidSize() {
-			return this.WriteOid(this.GetString(), this.GetLength());
+			return this.WriteOid(this.GetString(), this.Length());
 		}
 
 		/// <summary>
@@ -37,7 +37,7 @@ namespace Asn1Codec {
 		}
 
 		public int GetIa5Size() {
-			return this.WriteIa5String(this.GetString(), this.GetLength());
+			return this.WriteIa5String(this.GetString(), this.Length());
 		}
 
 		public int WriteIa5String(string text, int length) {

@@ -1076,15 +1076,15 @@ namespace Asn1Codec
 		{
 			if (needsComma)
 			{
-				buffer.AppendChar(',');
+				buffer.Append(',');
 			}
-			buffer.AppendChar('{');
+			buffer.Append('{');
 			needsComma = false;
 		}
 		
 		public void WriteEndObject()
 		{
-			buffer.AppendChar('}');
+			buffer.Append('}');
 			needsComma = true;
 		}
 		
@@ -1092,15 +1092,15 @@ namespace Asn1Codec
 		{
 			if (needsComma)
 			{
-				buffer.AppendChar(',');
+				buffer.Append(',');
 			}
-			buffer.AppendChar('[');
+			buffer.Append('[');
 			needsComma = false;
 		}
 		
 		public void WriteEndArray()
 		{
-			buffer.AppendChar(']');
+			buffer.Append(']');
 			needsComma = true;
 		}
 		
@@ -1112,10 +1112,10 @@ namespace Asn1Codec
 		{
 			if (needsComma)
 			{
-				buffer.AppendChar(',');
+				buffer.Append(',');
 			}
 			needsComma = false;
-			buffer.AppendChar('"');
+			buffer.Append('"');
 			buffer.AppendText(EscapeText(name));
 			buffer.AppendText("\":");
 		}
@@ -1138,17 +1138,17 @@ namespace Asn1Codec
 		{
 			if (needsComma)
 			{
-				buffer.AppendChar(',');
+				buffer.Append(',');
 			}
 			if (quoted)
 			{
-				buffer.AppendChar('"');
+				buffer.Append('"');
 				value = EscapeText(value);
 			}
 			buffer.AppendText(value);
 			if (quoted)
 			{
-				buffer.AppendChar('"');
+				buffer.Append('"');
 			}
 			needsComma = true;
 		}

@@ -1473,7 +1473,7 @@ internal class CalDavClient : DavClient {
         builder.Append("<" + prefix + name);
         if (attributes.Length > 0) {
             if (attributes[0] != ' ') {
-                builder.AppendChar(' ');
+                builder.Append(' ');
             }
             builder.Append(attributes);
         }
@@ -1501,7 +1501,7 @@ internal class CalDavClient : DavClient {
         builder.Append("<" + prefix + name);
         if (attributes.Length > 0) {
             if (attributes[0] != ' ') {
-                builder.AppendChar(' ');
+                builder.Append(' ');
             }
             builder.Append(attributes);
         }

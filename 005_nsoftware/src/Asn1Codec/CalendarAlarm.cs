@@ -220,7 +220,7 @@ namespace Asn1Codec
 			}
 			CalDavClient.WriteProperty(builder, "END", "VALARM");
 
-			return builder.ToText();
+			return builder.GetText();
 		}
 
 		public object Clone() {

@@ -19,7 +19,7 @@ namespace Asn1Codec
 		{
 			PacketBuffer	buffer			= new PacketBuffer(
 									KeyFormatter.ReadFileBytes(
-										source.Result()));
+										source.GetText()));
 
 			// Two header bytes come first, then records until the buffer is empty; the kind byte
 			// controls how each record is read.
@@ -65,9 +65,9 @@ namespace Asn1Codec
 					{
 						// Parts are joined with '/', e.g. "a", "b" gives "a/b".
 						if(part != 0)
-							pathBuilder.Add("/");
+							pathBuilder.Append("/");
 
-						pathBuilder.Add(entry.parts._EwA(part));
+						pathBuilder.Append(entry.parts._EwA(part));
 					}
 	                
 					return true;

@@ -3187,7 +3187,7 @@ namespace Asn1Codec
             // as "xxxxxx" and its length stays visible.
             TextBuilder2 builder = new TextBuilder2();
             builder.AppendRepeated(text.Length, 'x');
-            return builder.Result();
+            return builder.GetText();
         }
 
         private void ComputeProxyAuthorization()

@@ -595,18 +595,18 @@ using Support;
 			case StateRecordStart:
 				// Whitespace is skipped only before the first delimiter char. Inside a partly
 				// matched delimiter, any mismatch throws.
-				if (_delimiterBuffer.GetLength() == 0 && charClass == CharSpace) {
+				if (_delimiterBuffer.Length() == 0 && charClass == CharSpace) {
 					return;
 				}
-				if (_delimiterBuffer.GetLength() < _recordStartDelimiter.Length) {
-					if (c == _recordStartDelimiter[_delimiterBuffer.GetLength()]) {
-						_delimiterBuffer.AppendChar(c);
+				if (_delimiterBuffer.Length() < _recordStartDelimiter.Length) {
+					if (c == _recordStartDelimiter[_delimiterBuffer.Length()]) {
+						_delimiterBuffer.Append(c);
 					}
 					else {
 						throw new MailException(ErrorSyntax, "Invalid record start delimiter found.");
 					}
 				}
-				if (_delimiterBuffer.GetLength() != _recordStartDelimiter.Length) {
+				if (_delimiterBuffer.Length() != _recordStartDelimiter.Length) {
 					break;
 				}
 				_delimiterBuffer.Clear();
@@ -997,14 +997,14 @@ using Support;
 			case StateRecordEnd:
 				// The end delimiter is matched one char at a time. The record is reported only
 				// once the whole delimiter has been seen.
-				if (_delimiterBuffer.GetLength() < _recordEndDelimiter.Length) {
-					if (c == _recordEndDelimiter[_delimiterBuffer.GetLength()]) {
-						_delimiterBuffer.AppendChar(c);
+				if (_delimiterBuffer.Length() < _recordEndDelimiter.Length) {
+					if (c == _recordEndDelimiter[_delimiterBuffer.Length()]) {
+						_delimiterBuffer.Append(c);
 					}
 					else {
 						throw new MailException(ErrorSyntax, "Invalid record end delimiter found.");
 					}
-					if (_delimiterBuffer.GetLength() != _recordEndDelimiter.Length) {
+					if (_delimiterBuffer.Length() != _recordEndDelimiter.Length) {
 						break;
 					}
 					OnEndDocument();
@@ -1227,7 +1227,7 @@ using Support;
 					text.Append(",");
 				}
 				if (node.GetItemCount() > 0) {
-					text.SetRange(0, text.GetLength() - 1);
+					text.SetRange(0, text.Length() - 1);
 				}
 				if (indent != null) {
 					text.Append(LineBreak + indent);
@@ -1241,7 +1241,7 @@ using Support;
 					text.Append(",");
 				}
 				if (node.GetItemCount() > 0) {
-					text.SetRange(0, text.GetLength() - 1);
+					text.SetRange(0, text.Length() - 1);
 				}
 				if (indent != null) {
 					text.Append(LineBreak + indent);
@@ -1651,13 +1651,13 @@ using Support;
 			TextBuilder2 text = new TextBuilder2();
 			text.SetText(value);
 			text.Trim();
-			if (text.GetLength() == 0) {
+			if (text.Length() == 0) {
 				return text.GetText();
 			}
 			bool negative = false;
 			bool allZero = true;
 			int index = 0;
-			for (; index < text.GetLength() & allZero; index++) {
+			for (; index < text.Length() & allZero; index++) {
 				char c = text.CharAt(index);
 				if (c == '-') {
 					negative = true;

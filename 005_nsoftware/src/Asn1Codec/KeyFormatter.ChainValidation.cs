@@ -24,7 +24,7 @@ namespace Asn1Codec
         if (new Support.FilePath(path).FileExists())
         {
           if (log != null)
-            log.Add("Input data is in file format.\r\n");
+            log.Append("Input data is in file format.\r\n");
           data = ReadFileBytes(path);
           if (fromFile != null)
             fromFile[0] = true;
@@ -40,7 +40,7 @@ namespace Asn1Codec
       if (ParsePemBlocks(text, tags, headers, bodies))
       {
         if (log != null)
-          log.Add("Parsed PEM input data successfully.\r\n");
+          log.Append("Parsed PEM input data successfully.\r\n");
         BcfksEntry certificate = null;
         KeyContainer privateKey = null;
         for (int i = 0; i < tags.GetCount(); i++)
@@ -50,7 +50,7 @@ namespace Asn1Codec
           Hashtable header = (Hashtable) headers.GetItem(i);
           byte[] body = (byte[]) bodies.GetItem(i);
           if (log != null)
-            log.Add("current tag: " + tag + "\r\n");
+            log.Append("current tag: " + tag + "\r\n");
           if (tag.Equals("PKCS7"))
           {
             Pkcs7Bag pkcs7 = new Pkcs7Bag();
@@ -224,7 +224,7 @@ namespace Asn1Codec
               store.AddBag(bag);
             }
             else if (log != null)
-              log.Add("Unknown PEM tag (" + tag + ") was ignored.\r\n");
+              log.Append("Unknown PEM tag (" + tag + ") was ignored.\r\n");
           }
         }
         if (tags.GetCount() == 2 && certificate != null && privateKey != null)
@@ -253,13 +253,13 @@ namespace Asn1Codec
           bag.EncodedBytes = data;
           store.AddBag(bag);
           if (log != null)
-            log.Add("Successfully parsed ASN.1 input data as PFX certificate.\r\n");
+            log.Append("Successfully parsed ASN.1 input data as PFX certificate.\r\n");
           return;
         }
         catch (Exception ex)
         {
           if (log != null)
-            log.Add("Parsing ASN.1 input data as PFX certificate failed: " + MailException.GetMessageText(ex) + "\r\n");
+            log.Append("Parsing ASN.1 input data as PFX certificate failed: " + MailException.GetMessageText(ex) + "\r\n");
           if (ex is MailException && ((MailException) ex).ErrorCode() == 500)
           {
             if (format != null)
@@ -277,13 +277,13 @@ namespace Asn1Codec
           bag.EncodedBytes = CodecUtilities.EncodePemLabeled(data, "CERTIFICATE");
           store.AddBag(bag);
           if (log != null)
-            log.Add("Successfully parsed ASN.1 input data as X509 certificate.\r\n");
+            log.Append("Successfully parsed ASN.1 input data as X509 certificate.\r\n");
           return;
         }
         catch (Exception ex)
         {
           if (log != null)
-            log.Add("Parsing ASN.1 input data as X509 certificate failed: " + MailException.GetMessageText(ex) + "\r\n");
+            log.Append("Parsing ASN.1 input data as X509 certificate failed: " + MailException.GetMessageText(ex) + "\r\n");
         }
         try
         {
@@ -296,13 +296,13 @@ namespace Asn1Codec
           bag.EncodedBytes = data;
           store.AddBag(bag);
           if (log != null)
-            log.Add("Successfully parsed ASN.1 input data as P7B certificate.\r\n");
+            log.Append("Successfully parsed ASN.1 input data as P7B certificate.\r\n");
           return;
         }
         catch (Exception ex)
         {
           if (log != null)
-            log.Add("Parsing ASN.1 input data as P7B certificate failed: " + MailException.GetMessageText(ex) + "\r\n");
+            log.Append("Parsing ASN.1 input data as P7B certificate failed: " + MailException.GetMessageText(ex) + "\r\n");
         }
         try
         {
@@ -315,13 +315,13 @@ namespace Asn1Codec
           bag.EncodedBytes = data;
           store.AddBag(bag);
           if (log != null)
-            log.Add("Successfully parsed ASN.1 input data as PFX certificate.\r\n");
+            log.Append("Successfully parsed ASN.1 input data as PFX certificate.\r\n");
           return;
         }
         catch (Exception ex)
         {
           if (log != null)
-            log.Add("Parsing ASN.1 input data as BCFKS certificate failed: " + MailException.GetMessageText(ex) + "\r\n");
+            log.Append("Parsing ASN.1 input data as BCFKS certificate failed: " + MailException.GetMessageText(ex) + "\r\n");
         }
       }
       try
@@ -344,13 +344,13 @@ namespace Asn1Codec
           store.AddBag(bag);
         }
         if (log != null)
-          log.Add("Successfully parsed ASCII input data as XML.\r\n");
+          log.Append("Successfully parsed ASCII input data as XML.\r\n");
         return;
       }
       catch (Exception ex)
       {
         if (log != null)
-          log.Add("Parsing input data as XML failed: " + MailException.GetMessageText(ex) + "\r\n");
+          log.Append("Parsing input data as XML failed: " + MailException.GetMessageText(ex) + "\r\n");
       }
       try
       {
@@ -363,13 +363,13 @@ namespace Asn1Codec
         bag.EncodedBytes = CodecUtilities.EncodeLatin1Bytes(ExportPkcs8Pem(key));
         store.AddBag(bag);
         if (log != null)
-          log.Add("Successfully parsed ASCII input data as PPK.\r\n");
+          log.Append("Successfully parsed ASCII input data as PPK.\r\n");
         return;
       }
       catch (Exception ex)
       {
         if (log != null)
-          log.Add("Parsing input data as PPK failed: " + MailException.GetMessageText(ex) + "\r\n");
+          log.Append("Parsing input data as PPK failed: " + MailException.GetMessageText(ex) + "\r\n");
         if (MailException.GetMessageText(ex).Equals(DecodeErrorMessage))
         {
           if (format != null)
@@ -388,13 +388,13 @@ namespace Asn1Codec
         bag.EncodedBytes = CodecUtilities.EncodeLatin1Bytes(ExportPkcs8Pem(key));
         store.AddBag(bag);
         if (log != null)
-          log.Add("Successfully parsed ASCII input data as JWK.\r\n");
+          log.Append("Successfully parsed ASCII input data as JWK.\r\n");
         return;
       }
       catch (Exception ex)
       {
         if (log != null)
-          log.Add("Parsing input data as JWK failed: " + MailException.GetMessageText(ex) + "\r\n");
+          log.Append("Parsing input data as JWK failed: " + MailException.GetMessageText(ex) + "\r\n");
       }
       try
       {
@@ -407,13 +407,13 @@ namespace Asn1Codec
         bag.EncodedBytes = CodecUtilities.EncodeLatin1Bytes(ExportPkcs8Pem(key));
         store.AddBag(bag);
         if (log != null)
-          log.Add("Successfully parsed ASCII input data as OpenSSH public key.\r\n");
+          log.Append("Successfully parsed ASCII input data as OpenSSH public key.\r\n");
         return;
       }
       catch (Exception ex)
       {
         if (log != null)
-          log.Add("Parsing input data as OpenSSH public key failed: " + MailException.GetMessageText(ex) + "\r\n");
+          log.Append("Parsing input data as OpenSSH public key failed: " + MailException.GetMessageText(ex) + "\r\n");
       }
       try
       {
@@ -426,16 +426,16 @@ namespace Asn1Codec
         bag.EncodedBytes = CodecUtilities.EncodeLatin1Bytes(ExportPkcs8Pem(key));
         store.AddBag(bag);
         if (log != null)
-          log.Add("Successfully parsed ASCII input data as SSH public key without header.\r\n");
+          log.Append("Successfully parsed ASCII input data as SSH public key without header.\r\n");
         return;
       }
       catch (Exception ex)
       {
         if (log != null)
-          log.Add("Parsing input data as SSH public key without header failed: " + MailException.GetMessageText(ex) + "\r\n");
+          log.Append("Parsing input data as SSH public key without header failed: " + MailException.GetMessageText(ex) + "\r\n");
       }
       if (log != null)
-        log.Add("All attempts to parse the input data failed.\n");
+        log.Append("All attempts to parse the input data failed.\n");
     }
 
     /// <summary>

@@ -663,7 +663,7 @@ namespace Asn1Codec
               // the prefix alone when there is no password. Any change to this prefix makes the
               // file fail verification when it is loaded.
               TextBuilder2 macKey = new TextBuilder2();
-              macKey.AppendAscii("putty-private-key-file-mac-key");
+              macKey.Append("putty-private-key-file-mac-key");
               if (password.Length > 0)
                   macKey.Append(password);
               // The MAC covers key type, encryption name, comment, public blob and the padded but
@@ -753,7 +753,7 @@ namespace Asn1Codec
 
           // encode private part in base64
           privateEncoder = new ByteStream(null, new object());
-          privateEncoder.Write(privateText.GetBytes(), 0, privateText.GetLength());
+          privateEncoder.Write(privateText.GetBytes(), 0, privateText.Length());
           privateEncoder.SetLineBreakMode(1);
           privateEncoder.SetLineLength(64);
           privateEncoder.Flush();
@@ -774,7 +774,7 @@ namespace Asn1Codec
                          "Comment: " + comment + "\r\n" +
                          "Public-Lines: " + (int)((publicBlob.GetLength() + 47) / 48) + "\r\n" +
                          publicLines + "\r\n" +
-                         "Private-Lines: " + (int)((privateText.GetLength() + 47) / 48) + "\r\n" +
+                         "Private-Lines: " + (int)((privateText.Length() + 47) / 48) + "\r\n" +
                          privateLines + "\r\n" +
                          "Private-MAC: " + mac + "\r\n");
       }

@@ -490,7 +490,7 @@ namespace Asn1Codec
 								state = 4;
 								break;
 							}
-							if (buffer.GetLength() > 0)
+							if (buffer.Length() > 0)
 							{
 								buffer.Append("\r\n");
 							}

@@ -833,7 +833,7 @@ namespace Asn1Codec
                token.CopyFrom(input);
                token.Keep(0, 1);
                input.RemoveStart(1);
-               result = token.ToText();
+               result = token.GetText();
             }
             else
             {
@@ -852,7 +852,7 @@ namespace Asn1Codec
                            token.CopyFrom(input);
                            token.Keep(0, i + 1);
                            input.RemoveStart(i + 1);
-                           return token.ToText();
+                           return token.GetText();
                         }
                      }
                   }
@@ -873,13 +873,13 @@ namespace Asn1Codec
                            token.CopyFrom(input);
                            token.Keep(0, j);
                            input.RemoveStart(j);
-                           return token.ToText();
+                           return token.GetText();
                         }
                      }
                   }
                   token.CopyFrom(input);
                   input.Clear();
-                  result = token.ToText();
+                  result = token.GetText();
                }
             }
          }

@@ -1447,7 +1447,7 @@ namespace Asn1Codec
 				if (this.XPathExists(xpath))
 				{
 					this.SetXPath(xpath);
-					result.SetValue(this.GetAttribute(name));
+					result.SetText(this.GetAttribute(name));
 				}
 			}
 			catch (Exception)
@@ -1462,7 +1462,7 @@ namespace Asn1Codec
 				if (this.XPathExists(xpath))
 				{
 					this.SetXPath(xpath);
-					result.SetValue(this.GetCurrentText());
+					result.SetText(this.GetCurrentText());
 				}
 			}
 			catch (Exception)

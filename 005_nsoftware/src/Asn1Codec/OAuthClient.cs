@@ -1101,13 +1101,13 @@ namespace Asn1Codec
                 if (v.IsEnabled())
                 {
                     url.AppendUrlEncoded(v.GetName());
-                    url.AppendChar('=');
+                    url.Append('=');
                     url.AppendUrlEncoded(v.GetValue());
-                    url.AppendChar('&');
+                    url.Append('&');
                 }
             }
 
-            url.SetLength(url.GetLength() - 1);
+            url.SetLength(url.Length() - 1);
             authorizationUrl = url.GetText();
 
             bool oldFlag = buildAuthorizationUrl;
@@ -1502,7 +1502,7 @@ namespace Asn1Codec
             {
                 TextBuilder2 url = new TextBuilder2();
                 url.SetText(serverAuthUrl);
-                url.AppendChar(serverAuthUrl.IndexOf("?", StringComparison.Ordinal) < 0 ? '?' : '&');
+                url.Append(serverAuthUrl.IndexOf("?", StringComparison.Ordinal) < 0 ? '?' : '&');
                 AddRequestParam("client_id", clientId);
                 if (CodecUtilities.IsNullOrEmpty(responseType))
                     AddRequestParam("response_type", clientProfile == BrowserProfile || IsApplicationGrant(ImplicitGrant) ? "token" : "code");
@@ -1527,13 +1527,13 @@ namespace Asn1Codec
                     if (x.IsEnabled())
                     {
                         url.AppendUrlEncoded(x.GetName());
-                        url.AppendChar('=');
+                        url.Append('=');
                         url.AppendUrlEncoded(x.GetValue());
-                        url.AppendChar('&');
+                        url.Append('&');
                     }
                 }
 
-                url.SetLength(url.GetLength() - 1);
+                url.SetLength(url.Length() - 1);
                 return url.GetText();
             }
 

@@ -1504,7 +1504,7 @@ namespace Asn1Codec {
             continue;
           }
         }
-        builder.AppendChar(character);
+        builder.Append(character);
       }
       return builder.ToBytes();
     }
@@ -1569,7 +1569,7 @@ namespace Asn1Codec {
           result.Append(";");
         }
       }
-      return result.ToText();
+      return result.GetText();
     }
 
     private static void SplitGsm7bit(string text, int maxLength, byte reference, bool withUdh, bool pack, Support.ObjectList parts) {

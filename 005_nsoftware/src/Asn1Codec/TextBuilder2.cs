@@ -20,11 +20,6 @@ namespace Asn1Codec
 			text = new StringBuilder(initial ?? "");
 		}
 
-		public int GetLength()
-		{
-			return text.Length;
-		}
-
 		public int Length()
 		{
 			return text.Length;
@@ -58,16 +53,6 @@ namespace Asn1Codec
 			return this;
 		}
 
-		public TextBuilder2 Add(string value)
-		{
-			return Append(value);
-		}
-
-		public TextBuilder2 AppendChar(char value)
-		{
-			return Append(value);
-		}
-
 		/// <summary>
 		/// Appends bytes as Latin-1 text, one character a byte.
 		/// </summary>
@@ -81,16 +66,6 @@ namespace Asn1Codec
 				}
 			}
 			return this;
-		}
-
-		public TextBuilder2 AppendAscii(byte[] value)
-		{
-			return AppendBytes(value);
-		}
-
-		public TextBuilder2 AppendAscii(string value)
-		{
-			return Append(value);
 		}
 
 		/// <summary>
@@ -124,16 +99,6 @@ namespace Asn1Codec
 		{
 			text.Length = 0;
 			text.Append(value);
-		}
-
-		public void SetValue(string value)
-		{
-			SetText(value);
-		}
-
-		public void Load(string value)
-		{
-			SetText(value);
 		}
 
 		/// <summary>
@@ -209,16 +174,6 @@ namespace Asn1Codec
 		}
 
 		public string GetText()
-		{
-			return text.ToString();
-		}
-
-		public string ToText()
-		{
-			return text.ToString();
-		}
-
-		public string Result()
 		{
 			return text.ToString();
 		}

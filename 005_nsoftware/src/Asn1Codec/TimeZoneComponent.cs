@@ -82,7 +82,7 @@ namespace Asn1Codec {
 				CalDavClient.WriteProperty(builder, "END", "DAYLIGHT");
 			}
 			CalDavClient.WriteProperty(builder, "END", "VTIMEZONE");
-			return builder.Result();
+			return builder.GetText();
 		}
 
 		/// <summary>

@@ -22,9 +22,9 @@ namespace Asn1Codec {
 		/// </summary>
 		public int WriteOpenTagWithBreak(string name, bool lineBreak) {
 			int result = 0;
-			this.AppendChar('<');
+			this.Append('<');
 			this.Append(name);
-			this.AppendChar('>');
+			this.Append('>');
 			if (lineBreak) {
 				this.Append("\r\n");
 			}
@@ -45,7 +45,7 @@ namespace Asn1Codec {
 
 		public int WriteEmptyTag(string name) {
 			int result = 0;
-			this.AppendChar('<');
+			this.Append('<');
 			if (this.escapeNames) {
 				this.AppendEscaped(name);
 			} else {
@@ -64,13 +64,13 @@ namespace Asn1Codec {
 			if (!writeEmpty && (value == null || TextLength(value) == 0)) {
 				return 0;
 			}
-			this.AppendChar('<');
+			this.Append('<');
 			if (this.escapeNames) {
 				this.AppendEscaped(name);
 			} else {
 				this.Append(name);
 			}
-			this.AppendChar('>');
+			this.Append('>');
 			if (this.escapeNames) {
 				this.AppendEscaped(value);
 			} else {

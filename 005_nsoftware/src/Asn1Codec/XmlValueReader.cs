@@ -103,12 +103,12 @@ namespace Asn1Codec {
 			TextBuilder2 listOpenTag = new TextBuilder2();
 			TextBuilder2 listCloseTag = new TextBuilder2();
 			TextBuilder2 source = new TextBuilder2();
-			openTag.AppendChar('<');
+			openTag.Append('<');
 			openTag.Append(name);
 			closeTag.Append("</");
 			closeTag.Append(name);
-			closeTag.AppendChar('>');
-			listOpenTag.AppendChar('<');
+			closeTag.Append('>');
+			listOpenTag.Append('<');
 			listOpenTag.Append(name);
 			listOpenTag.Append("s>");
 			listCloseTag.Append("</");
@@ -121,7 +121,7 @@ namespace Asn1Codec {
 				result.Assign(xml);
 				return;
 			}
-			end += closeTag.GetLength();
+			end += closeTag.Length();
 			result.AppendHead(source.GetString(), start);
 			result.Append(listOpenTag.GetString());
 			source.Slice(start, end);

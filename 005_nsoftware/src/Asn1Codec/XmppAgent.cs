@@ -1127,15 +1127,15 @@ namespace Asn1Codec
       {
         this.SendAndWaitFor("<auth xmlns='urn:ietf:params:xml:ns:xmpp-sasl' mechanism='X-FACEBOOK-PLATFORM'/>", "challenge", "urn:ietf:params:xml:ns:xmpp-sasl", false);
         TextBuilder2 builder = new TextBuilder2();
-        builder.Load(CodecUtilities.TransformUtf8ToTrimmedText(1, this.stanzaReader.GetText()));
+        builder.SetText(CodecUtilities.TransformUtf8ToTrimmedText(1, this.stanzaReader.GetText()));
         builder.TrimEndChar('&');
-        builder.AppendChar('&');
+        builder.Append('&');
         builder.Append("access_token=");
         builder.Append(CodecUtilities.TransformUtf8ToTrimmedString(3, this.accessToken));
-        builder.AppendChar('&');
+        builder.Append('&');
         builder.Append("api_key=");
         builder.Append(CodecUtilities.TransformUtf8ToTrimmedString(3, this.clientId));
-        this.SendAndWait("<response xmlns='urn:ietf:params:xml:ns:xmpp-sasl'>" + CodecUtilities.TransformUtf8ToTrimmedString(1, builder.ToText()) + "</response>", SaslResultNames, SaslResultNamespaces, false);
+        this.SendAndWait("<response xmlns='urn:ietf:params:xml:ns:xmpp-sasl'>" + CodecUtilities.TransformUtf8ToTrimmedString(1, builder.GetText()) + "</response>", SaslResultNames, SaslResultNamespaces, false);
       }
       else if (CodecUtilities.EqualsIgnoreCase(e, "SASL/X-MESSENGER-OAUTH2"))
         this.SendAndWait("<auth xmlns=\"urn:ietf:params:xml:ns:xmpp-sasl\" mechanism=\"X-MESSENGER-OAUTH2\">" + this.accessToken + "</auth>", SaslResultNames, SaslResultNamespaces, false);
