@@ -839,7 +839,7 @@ internal class ArchiveComponent: ArchiveTaskBase, IArchiveComponent
                      // A zero time is replaced with the current time.
                      if (item.GetModifiedTime() == 0)
                      {
-                        long tt=ArrayUtil.GetCurrentTime();
+                        long tt=ArrayUtil.CurrentTimeMillis();
                         tt=DateTimeConverter.FromArchiveTime(tt);
                         item.SetModifiedTime(tt);
                      }

@@ -556,7 +556,7 @@ namespace Asn1Codec {
 			// A partly filled buffer is trimmed so listeners only see the bytes actually read.
 			if (o != 0 && o < e.Length) {
 				byte[] array = new byte[o];
-				ArrayUtil.CopyArray(e, 0, array, 0, o);
+				ArrayUtil.Copy(e, 0, array, 0, o);
 				OnProgress(array, @as, by, (int)num);
 				return;
 			}

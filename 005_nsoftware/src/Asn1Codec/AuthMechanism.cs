@@ -214,7 +214,7 @@ namespace Asn1Codec {
 					seed.AppendString(realm);
 					seed.AppendString(nonce);
 					seed.AppendString(opaque);
-					seed.AppendValue(Support.ArrayUtil.GetTimestamp());
+					seed.AppendValue(Support.ArrayUtil.GetTicks());
 					byte[] randomBytes = new byte[16];
 					using (RandomNumberGenerator rng = RandomNumberGenerator.Create()) {
 						rng.GetBytes(randomBytes);

@@ -149,8 +149,8 @@ namespace Asn1Codec
 			Length += bytes.Length;
 			Buffer = new byte[Length];
 
-			ArrayUtil.CopyArray(existing, 0, Buffer, 0, existing.Length); // existing data
-			ArrayUtil.CopyArray(bytes, 0, Buffer, existing.Length, bytes.Length); // new data
+			ArrayUtil.Copy(existing, 0, Buffer, 0, existing.Length); // existing data
+			ArrayUtil.Copy(bytes, 0, Buffer, existing.Length, bytes.Length); // new data
 		}
 
 		internal bool HasNoMoreData()
@@ -216,7 +216,7 @@ namespace Asn1Codec
 			Length -= Position;
 			byte[] existing = Buffer;
 			Buffer = new byte[Length];
-			ArrayUtil.CopyArray(existing, Position, Buffer, 0, Length);
+			ArrayUtil.Copy(existing, Position, Buffer, 0, Length);
 			Position = 0;
 		}
 
@@ -230,7 +230,7 @@ namespace Asn1Codec
 			}
 
 			byte[] content = new byte[ContentLength];
-			ArrayUtil.CopyArray(Buffer, Position, content, 0, ContentLength);
+			ArrayUtil.Copy(Buffer, Position, content, 0, ContentLength);
 			Buffer = content;
 			Length = ContentLength;
 			Position = savedPosition = skippedLevels = 0;
@@ -256,7 +256,7 @@ namespace Asn1Codec
 			{
 				SkipTo(1);
 				byte[] result = new byte[savedPosition];
-				ArrayUtil.CopyArray(Buffer, 0, result, 0, result.Length);
+				ArrayUtil.Copy(Buffer, 0, result, 0, result.Length);
 				DiscardConsumed();
 				/* pops value, leaving rest */
 				savedPosition = Position = 0;
@@ -534,7 +534,7 @@ namespace Asn1Codec
 				}
 
 				value = new byte[ContentLength]; // sure of length in defined length
-				ArrayUtil.CopyArray(Buffer, Position, value, 0, ContentLength);
+				ArrayUtil.Copy(Buffer, Position, value, 0, ContentLength);
 				Position += ContentLength;
 
 				return value;
@@ -585,7 +585,7 @@ namespace Asn1Codec
 			}
 
 			byte[] bits = new byte[value.Length - 1];
-			ArrayUtil.CopyArray(value, 1, bits, 0, bits.Length);
+			ArrayUtil.Copy(value, 1, bits, 0, bits.Length);
 			return bits;
 		}
 
@@ -640,7 +640,7 @@ namespace Asn1Codec
 			}
 
 			result = new int[count];
-			ArrayUtil.CopyArray(values, 0, result, 0, count);
+			ArrayUtil.Copy(values, 0, result, 0, count);
 			value = result[1];
 			result[0] = value / 40;
 			result[1] = value % 40;
@@ -824,7 +824,7 @@ namespace Asn1Codec
 			}
 
 			int[] result = new int[count];
-			ArrayUtil.CopyArray(values, 0, result, 0, count);
+			ArrayUtil.Copy(values, 0, result, 0, count);
 
 			return result;
 		}
@@ -1139,7 +1139,7 @@ namespace Asn1Codec
 
 			byte[] padded = new byte[bytes.Length + 1];
 			padded[0] = 0;
-			ArrayUtil.CopyArray(bytes, 0, padded, 1, bytes.Length);
+			ArrayUtil.Copy(bytes, 0, padded, 1, bytes.Length);
 			WriteBytesWithLength(padded, tag);
 		}
 
@@ -1234,7 +1234,7 @@ namespace Asn1Codec
 				}
 			}
 
-			byte[] bytes = encoded.GetBytes();
+			byte[] bytes = encoded.ToArray();
 
 			try
 			{
@@ -1256,7 +1256,7 @@ namespace Asn1Codec
 					WriteHeader(output, other.outerTag, (int)other.output.Size());
 				}
 
-				output.AddAll(other.output.GetBytes());
+				output.AddAll(other.output.ToArray());
 			}
 			catch (IOException ex)
 			{
@@ -1327,12 +1327,12 @@ namespace Asn1Codec
 						WriteHeader(stream, outerTag, (int)output.Size());
 					}
 
-					stream.AddAll(output.GetBytes());
+					stream.AddAll(output.ToArray());
 					if (result.PreambleSize != 0)
 					{
 						stream.AddAll(new byte[2]);
 					}
-					result.EncodedBytes = stream.GetBytes();
+					result.EncodedBytes = stream.ToArray();
 				}
 				catch (IOException ex)
 				{
@@ -1341,7 +1341,7 @@ namespace Asn1Codec
 			}
 			else
 			{
-				result.EncodedBytes = output.GetBytes();
+				result.EncodedBytes = output.ToArray();
 				result.PreambleSize = LeadingLength;
 			}
 
@@ -1700,7 +1700,7 @@ namespace Asn1Codec
 			}
 			int contentStart = start + 2;
 			int contentLength = (int)output.Size() - contentStart;
-			byte[] bytes = output.GetBytes();
+			byte[] bytes = output.ToArray();
 			if (contentLength < 0x80)
 			{
 				bytes[start + 1] = (byte)contentLength;
@@ -1718,9 +1718,9 @@ namespace Asn1Codec
 				}
 				bytes[start + 1] = (byte)(lengthSize | 0x80);
 				byte[] expanded = new byte[bytes.Length + lengthSize];
-				ArrayUtil.CopyArray(bytes, 0, expanded, 0, start + 2);
-				ArrayUtil.CopyArray(lengthBytes, 4 - lengthSize, expanded, start + 2, lengthSize);
-				ArrayUtil.CopyArray(bytes, start + 2, expanded, start + 2 + lengthSize, bytes.Length - start - 2);
+				ArrayUtil.Copy(bytes, 0, expanded, 0, start + 2);
+				ArrayUtil.Copy(lengthBytes, 4 - lengthSize, expanded, start + 2, lengthSize);
+				ArrayUtil.Copy(bytes, start + 2, expanded, start + 2 + lengthSize, bytes.Length - start - 2);
 				bytes = expanded;
 			}
 			output.Discard();

@@ -96,39 +96,26 @@ namespace Asn1Codec
 		}
 
 		public BigNumber Add(BigNumber other) { return new BigNumber(value.Add(other.value)); }
-		public BigNumber Minus(BigNumber other) { return Subtract(other); }
 		public BigNumber Subtract(BigNumber other) { return new BigNumber(value.Subtract(other.value)); }
-		public BigNumber Times(BigNumber other) { return Multiply(other); }
 		public BigNumber Multiply(BigNumber other) { return new BigNumber(value.Multiply(other.value)); }
 		public BigNumber Divide(BigNumber other) { return new BigNumber(value.Divide(other.value)); }
-		public BigNumber Modulo(BigNumber modulus) { return Mod(modulus); }
 		public BigNumber Mod(BigNumber modulus) { return new BigNumber(value.Mod(modulus.value)); }
-		public BigNumber InverseMod(BigNumber modulus) { return ModInverse(modulus); }
 		public BigNumber ModInverse(BigNumber modulus) { return new BigNumber(value.ModInverse(modulus.value)); }
-		public BigNumber PowMod(BigNumber exponent, BigNumber modulus) { return ModPow(exponent, modulus); }
 		public BigNumber ModPow(BigNumber exponent, BigNumber modulus) { return new BigNumber(value.ModPow(exponent.value, modulus.value)); }
 		public BigNumber Pow(int exponent) { return new BigNumber(value.Pow(exponent)); }
 		public BigNumber ShiftLeft(int bits) { return new BigNumber(value.ShiftLeft(bits)); }
 		public BigNumber Gcd(BigNumber other) { return new BigNumber(value.Gcd(other.value)); }
 		public bool IsProbablePrime(int certainty) { return value.IsProbablePrime(certainty); }
 		public bool TestBit(int bit) { return value.TestBit(bit); }
-
-		public int Compare(BigNumber other) { return CompareTo(other); }
 		public int CompareTo(BigNumber other) { return value.CompareTo(other.value); }
-
-		public int BitSize() { return value.BitLength; }
 		public int BitLength() { return value.BitLength; }
-		public int GetBitLength() { return value.BitLength; }
-		public int ToInt() { return value.IntValue; }
 		public int IntValue() { return value.IntValue; }
 		public int Signum() { return value.SignValue; }
 
 		/// <summary>Two's-complement big-endian bytes, with a leading zero when the top bit is set.</summary>
 		public byte[] ToByteArray() { return value.ToByteArray(); }
-		public byte[] GetBytes() { return value.ToByteArray(); }
 		/// <summary>Magnitude bytes without a sign byte.</summary>
 		public byte[] ToUnsignedBytes() { return value.ToByteArrayUnsigned(); }
-		public byte[] ToByteArrayUnsigned() { return value.ToByteArrayUnsigned(); }
 
 		public string ToString(int radix) { return value.ToString(radix); }
 		public override string ToString() { return value.ToString(); }

@@ -32,7 +32,7 @@ internal class BitOutputBuffer {
   public void GrowBuffer ()
   {
     byte[] larger = new byte[outputBytes.Length * 2];
-    ArrayUtil.CopyArray ( outputBytes, 0, larger, 0, outputBytes.Length );
+    ArrayUtil.Copy ( outputBytes, 0, larger, 0, outputBytes.Length );
     outputBytes = larger;
     growThreshold = outputBytes.Length - 20;
   }
@@ -89,7 +89,7 @@ internal class BitOutputBuffer {
       bitCount -= 8;
     }
     length = Math.Min ( length, writeIndex - readIndex );
-    ArrayUtil.CopyArray ( outputBytes, readIndex, buffer, offset, length );
+    ArrayUtil.Copy ( outputBytes, readIndex, buffer, offset, length );
     readIndex += length;
     // Once everything is read both indexes go back to zero, which also makes IsEmpty true.
     if ( readIndex == writeIndex )

@@ -66,7 +66,7 @@ namespace Asn1Codec {
 			for(; j>i; j--) {
 				if (bytes[j] != ' ') { break; } }
 			byte[] trimmed = new byte[j+1-i];
-			ArrayUtil.CopyArray(bytes, i, trimmed, 0, j+1-i);
+			ArrayUtil.Copy(bytes, i, trimmed, 0, j+1-i);
 			return trimmed; }
 	}
 }

@@ -34,11 +34,11 @@ namespace Asn1Codec {
 			int end = Buffer.Length;
 			if (@as + end > Buffer.Length) {
 				byte[] array = new byte[Buffer.Length];
-				ArrayUtil.CopyArray(Buffer, 0, array, 0, Buffer.Length);
+				ArrayUtil.Copy(Buffer, 0, array, 0, Buffer.Length);
 				Buffer = new byte[@as + end];
-				ArrayUtil.CopyArray(array, 0, Buffer, 0, array.Length);
+				ArrayUtil.Copy(array, 0, Buffer, 0, array.Length);
 			}
-			ArrayUtil.CopyArray(e, o, Buffer, end, @as);
+			ArrayUtil.Copy(e, o, Buffer, end, @as);
 		}
 
 		public override int ReadByte() {
@@ -46,7 +46,7 @@ namespace Asn1Codec {
 			// grow without bound.
 			if (ReadPosition > 65536) {
 				byte[] array = new byte[Buffer.Length - ReadPosition];
-				ArrayUtil.CopyArray(Buffer, ReadPosition, array, 0, Buffer.Length - ReadPosition);
+				ArrayUtil.Copy(Buffer, ReadPosition, array, 0, Buffer.Length - ReadPosition);
 				Buffer = array;
 				ReadPosition = 0;
 			}

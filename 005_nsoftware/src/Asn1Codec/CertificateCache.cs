@@ -124,7 +124,7 @@ namespace Asn1Codec
 		{
 			rawData = raw;
 			auxData = aux;
-			createdAt = ArrayUtil.GetTimeMillis();
+			createdAt = ArrayUtil.CurrentTimeMillis();
 		}
 
 		public byte[] GetRawData()
@@ -161,7 +161,7 @@ namespace Asn1Codec
 			{
 				return false;
 			}
-			return ArrayUtil.GetTimeMillis() < createdAt + ExpiryMilliseconds;
+			return ArrayUtil.CurrentTimeMillis() < createdAt + ExpiryMilliseconds;
 		}
 
 		/// <summary>

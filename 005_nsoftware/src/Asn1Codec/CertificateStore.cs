@@ -843,37 +843,37 @@ namespace Asn1Codec
 					publicBlob.WriteString("ssh-rsa");
 					// The public blob writes E then N, and the private blob writes them in
 					// the opposite order, matching the order each OpenSSH section expects.
-					publicBlob.WriteBuffer(rsa.E.GetBytes());
-					publicBlob.WriteBuffer(rsa.N.GetBytes());
+					publicBlob.WriteBuffer(rsa.E.ToByteArray());
+					publicBlob.WriteBuffer(rsa.N.ToByteArray());
 
 					output.WriteBuffer(publicBlob.ToArray());
 
 					privateBlob.WriteString("ssh-rsa");
-					privateBlob.WriteBuffer(rsa.N.GetBytes());
-					privateBlob.WriteBuffer(rsa.E.GetBytes());
-					privateBlob.WriteBuffer(rsa.PrivateKeyExponent.GetBytes());
-					privateBlob.WriteBuffer(rsa.QInverse.GetBytes());
-					privateBlob.WriteBuffer(rsa.PrimeP.GetBytes());
-					privateBlob.WriteBuffer(rsa.PrimeQ.GetBytes());
+					privateBlob.WriteBuffer(rsa.N.ToByteArray());
+					privateBlob.WriteBuffer(rsa.E.ToByteArray());
+					privateBlob.WriteBuffer(rsa.PrivateKeyExponent.ToByteArray());
+					privateBlob.WriteBuffer(rsa.QInverse.ToByteArray());
+					privateBlob.WriteBuffer(rsa.PrimeP.ToByteArray());
+					privateBlob.WriteBuffer(rsa.PrimeQ.ToByteArray());
 				} 
 				else if (keyAlgorithm == 2) 
 				{
 					publicBlob.WriteString("ssh-dss");
 
 					DsaKey dsa = (DsaKey) key;
-					publicBlob.WriteBuffer(dsa.PrimeP.GetBytes());
-					publicBlob.WriteBuffer(dsa.SubprimeQ.GetBytes());
-					publicBlob.WriteBuffer(dsa.GeneratorG.GetBytes());
-					publicBlob.WriteBuffer(dsa.PublicY.GetBytes());
+					publicBlob.WriteBuffer(dsa.PrimeP.ToByteArray());
+					publicBlob.WriteBuffer(dsa.SubprimeQ.ToByteArray());
+					publicBlob.WriteBuffer(dsa.GeneratorG.ToByteArray());
+					publicBlob.WriteBuffer(dsa.PublicY.ToByteArray());
 
 					output.WriteBuffer(publicBlob.ToArray());
 
 					privateBlob.WriteString("ssh-dss");
-					privateBlob.WriteBuffer(dsa.PrimeP.GetBytes());
-					privateBlob.WriteBuffer(dsa.SubprimeQ.GetBytes());
-					privateBlob.WriteBuffer(dsa.GeneratorG.GetBytes());
-					privateBlob.WriteBuffer(dsa.PublicY.GetBytes());
-					privateBlob.WriteBuffer(dsa.PrivateX.GetBytes());
+					privateBlob.WriteBuffer(dsa.PrimeP.ToByteArray());
+					privateBlob.WriteBuffer(dsa.SubprimeQ.ToByteArray());
+					privateBlob.WriteBuffer(dsa.GeneratorG.ToByteArray());
+					privateBlob.WriteBuffer(dsa.PublicY.ToByteArray());
+					privateBlob.WriteBuffer(dsa.PrivateX.ToByteArray());
 				} 
 				else if (keyAlgorithm == 3) 
 				{
@@ -907,8 +907,8 @@ namespace Asn1Codec
 
 					EcKeyData point = new EcKeyData();
 					point.CurveNumber = curveId;
-					point._5FB = EcKeyData._PEc(ecKey.PointX.GetBytes(), point._9zb());
-					point._Q6b = EcKeyData._PEc(ecKey.PointY.GetBytes(), point._9zb());
+					point._5FB = EcKeyData._PEc(ecKey.PointX.ToByteArray(), point._9zb());
+					point._Q6b = EcKeyData._PEc(ecKey.PointY.ToByteArray(), point._9zb());
 
 					// The public point is written uncompressed (argument false) in both the public
 					// and private sections.
@@ -920,7 +920,7 @@ namespace Asn1Codec
 
 					privateBlob.WriteString(curveName);
 					privateBlob.WriteBuffer(pointBytes);
-					privateBlob.WriteBuffer(ecKey.PrivateD.GetBytes());
+					privateBlob.WriteBuffer(ecKey.PrivateD.ToByteArray());
 				}
 				else if (keyAlgorithm == 4) 
 				{
@@ -940,8 +940,8 @@ namespace Asn1Codec
 					// one string. It goes in through WriteBytes, which adds no extra length
 					// prefix.
 					byte[] combined = new byte[privateBytes.Length + publicBytes.Length];
-					ArrayUtil.CopyArray(privateBytes, 0, combined, 0, privateBytes.Length);
-					ArrayUtil.CopyArray(publicBytes, 0, combined, privateBytes.Length, publicBytes.Length);
+					ArrayUtil.Copy(privateBytes, 0, combined, 0, privateBytes.Length);
+					ArrayUtil.Copy(publicBytes, 0, combined, privateBytes.Length, publicBytes.Length);
 					edBuffer.WriteBuffer(combined);
 					privateBlob.WriteBytes(edBuffer.ToArray());
 				}

@@ -23,7 +23,7 @@ namespace Asn1Codec
 			capacity = (2 * capacity);
 			if(capacity < 0) capacity = int.MaxValue;
 			char[] grown = new char[capacity];
-			ArrayUtil.CopyArray(chars, 0, grown, 0, length);
+			ArrayUtil.Copy(chars, 0, grown, 0, length);
 			chars = grown;
 		}
 

@@ -184,7 +184,7 @@ internal class CodecStream : ScriptedSession {
         compressStream.Close ();
         compressStream = null;
       }
-      byte[] output = memoryBuffer.GetBytes ();
+      byte[] output = memoryBuffer.ToArray ();
       EmitCompressed ( output );
       if ( finish )
       {
@@ -368,7 +368,7 @@ internal class CodecStream : ScriptedSession {
     {
       // Copied because the read buffer is reused on the next loop pass.
       byte[] chunk = new byte[length];
-      ArrayUtil.CopyArray ( data, offset, chunk, 0, length );
+      ArrayUtil.Copy ( data, offset, chunk, 0, length );
       if ( collecting )
       {
         collected.Append ( chunk );

@@ -23,7 +23,7 @@ return EmptyString;}
 /// Divides the millisecond clock by 1000 to get seconds, then masks to the low 32 bits, so the
 /// result always fits an unsigned 32-bit field.
 /// </summary>
-public static long UnixTimeSeconds(){return ArrayUtil.NowMillis()/1000L&4294967295L;}
+public static long UnixTimeSeconds(){return ArrayUtil.CurrentTimeMillis()/1000L&4294967295L;}
 public static string NullToEmptyString(string text){return((text!=null)?text:EmptyString);}
 public static byte[] NullToEmptyBytes(byte[] data){return((data!=null)?data:NoBytes);}
 public static string NullToEmptyText(string text){return((text!=null)?text:EmptyString);}

@@ -635,7 +635,7 @@ namespace Asn1Codec {
 		}
 
 		public static byte[] GetTrimmedKeyBytes(BigNumber value) {
-			return TrimLeadingZero(value.GetBytes());
+			return TrimLeadingZero(value.ToByteArray());
 		}
 
 		/// <summary>
@@ -652,7 +652,7 @@ namespace Asn1Codec {
 		}
 
 		public static byte[] GetPaddedKeyBytes(BigNumber value) {
-			return PadLeadingZero(value.GetBytes());
+			return PadLeadingZero(value.ToByteArray());
 		}
 
 		/// <summary>
@@ -880,16 +880,16 @@ namespace Asn1Codec {
 			BigNumber candidate = residue.Gcd(modulus);
 			BigNumber two = BigNumber.ValueOf(2L);
 			if (!candidate.Equals(BigNumber.Unity)) {
-				if (lower.Compare(candidate) <= 0 && candidate.Compare(upper) <= 0) {
+				if (lower.CompareTo(candidate) <= 0 && candidate.CompareTo(upper) <= 0) {
 					return candidate;
 				} else {
 					return null;
 				}
 			} else if (modulus.TestBit(0)) {
-				return FindPrimeCandidate(lower, upper, BigNumber.Unity.Minus(residue).Times(modulus).Modulo(two).Add(residue), modulus.Times(two));
+				return FindPrimeCandidate(lower, upper, BigNumber.Unity.Subtract(residue).Multiply(modulus).Mod(two).Add(residue), modulus.Multiply(two));
 			} else {
-				lower = residue.Minus(lower).Modulo(modulus).Add(lower);
-				if (lower.Compare(upper) == 1) {
+				lower = residue.Subtract(lower).Mod(modulus).Add(lower);
+				if (lower.CompareTo(upper) == 1) {
 					return null;
 				}
 				PrimeStepEnumerator enumerator = new PrimeStepEnumerator(lower, upper, modulus);
@@ -926,16 +926,16 @@ namespace Asn1Codec {
 						return null;
 					}
 				}
-				BigNumber range = upper.Minus(lower);
+				BigNumber range = upper.Subtract(lower);
 				do {
-					candidate = new BigNumber(range.BitSize(), random);
-				} while (candidate.Compare(range) > 0);
+					candidate = new BigNumber(range.BitLength(), random);
+				} while (candidate.CompareTo(range) > 0);
 
 				candidate = candidate.Add(lower);
 				// Each random start is searched only within a window above it, capped at upper, so
 				// a single attempt stays bounded.
-				BigNumber bound = candidate.Add(modulus.Times(BigNumber.ValueOf(upper.BitSize())));
-				if (bound.Compare(upper) > 0) {
+				BigNumber bound = candidate.Add(modulus.Multiply(BigNumber.ValueOf(upper.BitLength())));
+				if (bound.CompareTo(upper) > 0) {
 					bound = upper;
 				}
 				candidate = FindPrimeCandidate(candidate, bound, residue, modulus);

@@ -21,7 +21,7 @@ namespace Asn1Codec {
 			if (count > bufferedCount) {
 				byte[] previous = buffer;
 				buffer = new byte[count];
-				ArrayUtil.CopyArray(previous, bufferPosition, buffer, 0, bufferedCount);
+				ArrayUtil.Copy(previous, bufferPosition, buffer, 0, bufferedCount);
 				int nRet = base.Read(buffer, bufferedCount, count - bufferedCount);
 				if (nRet == -1) {
 					if (bufferedCount == 0) {

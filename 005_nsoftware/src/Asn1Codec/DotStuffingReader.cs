@@ -31,7 +31,7 @@ namespace Asn1Codec {
 			if (count > bufferedCount) {
 				byte[] previous = buffer;
 				buffer = new byte[count];
-				ArrayUtil.CopyArray(previous, bufferPosition, buffer, 0, bufferedCount);
+				ArrayUtil.Copy(previous, bufferPosition, buffer, 0, bufferedCount);
 				int read = innerStream.Read(buffer, bufferedCount, count - bufferedCount);
 				// End of stream is returned only once no buffered bytes remain.
 				if (read == -1) {

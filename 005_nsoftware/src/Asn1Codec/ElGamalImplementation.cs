@@ -120,7 +120,7 @@ namespace Asn1Codec {
       BigNumber first = new BigNumber(1, data[0]), second = new BigNumber(1, data[1]);
       // a^(p-1-x) equals a^-x mod p because a^(p-1) is 1 for a prime p. Multiplying it by b
       // therefore removes the y^k mask without computing an inverse.
-      byte[] plain = first.ModPow(prime.Subtract(BigNumber.One).Subtract(privateKey), prime).Multiply(second).Mod(prime).ToByteArrayUnsigned();
+      byte[] plain = first.ModPow(prime.Subtract(BigNumber.One).Subtract(privateKey), prime).Multiply(second).Mod(prime).ToUnsignedBytes();
       if (plain.Length > modulusLength) {
         throw new InvalidPaddingException("Invalid cipher text length.");
       }
@@ -184,10 +184,10 @@ namespace Asn1Codec {
       System.Byte[][] result = new System.Byte[2][];
       // The ciphertext is the pair (g^k mod p, m * y^k mod p), in that order; Decrypt expects
       // exactly these two entries.
-      result[0] = generator.ModPow(k, prime).ToByteArrayUnsigned();
+      result[0] = generator.ModPow(k, prime).ToUnsignedBytes();
       result[1] = null;
       shared = publicKey.ModPow(k, prime);
-      result[1] = message.Multiply(shared).Mod(prime).ToByteArrayUnsigned();
+      result[1] = message.Multiply(shared).Mod(prime).ToUnsignedBytes();
       return result;
     }
     public void Clear() {

@@ -133,8 +133,8 @@ namespace Asn1Codec {
 			Names = new Support.ObjectList();
 			Values = new Support.ObjectList();
 			Support.StringTokenizer tokenizer = new Support.StringTokenizer(parameterText, ",", false);
-			while (tokenizer.HasMore()) {
-				string token = tokenizer.Next();
+			while (tokenizer.HasMoreTokens()) {
+				string token = tokenizer.NextToken();
 				int separator = token.IndexOf("=", StringComparison.Ordinal);
 				if (separator == -1) {
 					Names.Add(token.Trim());

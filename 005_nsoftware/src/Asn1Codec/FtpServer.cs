@@ -269,7 +269,7 @@ namespace Asn1Codec
         // A copy of the connection table is scanned, because disconnecting below can change the
         // live table.
         IEnumerator keys = SystemUtil.GetDictionaryKeyEnumerator((Hashtable)Connections.Clone());
-        long now = ArrayUtil.GetTimestamp();
+        long now = ArrayUtil.GetTicks();
         // The idle limit is turned into timestamp units so it can be compared with last-activity
         // ticks.
         long timeout = (long)idleTimeoutSeconds * TimeUnitsPerSecond;

@@ -660,8 +660,8 @@ namespace Asn1Codec
             if (!ProxyConfiguration.IsDetectionAvailable(raiseProxyReadErrors)) return "";
 
             Support.StringTokenizer tokens = new Support.StringTokenizer(ProxyConfiguration.GetEmptyAuthorization(raiseProxyReadErrors), ";");
-            while (tokens.HasMore()) {
-                string entry = tokens.Next();
+            while (tokens.HasMoreTokens()) {
+                string entry = tokens.NextToken();
                 int separator = entry.IndexOf("=", StringComparison.Ordinal);
                 if (separator < 0) {
                     separator = entry.IndexOf("://", StringComparison.Ordinal);
@@ -685,8 +685,8 @@ namespace Asn1Codec
 
             Support.StringTokenizer tokens = new Support.StringTokenizer(ProxyConfiguration.GetEmptyAuthorization(raiseProxyReadErrors), ";");
             int result = 0;
-            while (tokens.HasMore()) {
-                string entry = tokens.Next();
+            while (tokens.HasMoreTokens()) {
+                string entry = tokens.NextToken();
                 int separator = entry.IndexOf("=", StringComparison.Ordinal);
                 int colon = entry.LastIndexOf(":", StringComparison.Ordinal);
                 if (colon > -1) {
@@ -1705,8 +1705,8 @@ namespace Asn1Codec
             try
             {
                 Support.StringTokenizer tokens = new Support.StringTokenizer(line);
-                tokens.Next();
-                return tokens.Next();
+                tokens.NextToken();
+                return tokens.NextToken();
             }
             catch (Exception)
             {
@@ -1726,8 +1726,8 @@ namespace Asn1Codec
             try
             {
                 Support.StringTokenizer tokens = new Support.StringTokenizer(line);
-                tokens.Next();
-                string code = tokens.Next();
+                tokens.NextToken();
+                string code = tokens.NextToken();
                 return CodecUtilities.SubstringFrom(line, line.IndexOf(code, StringComparison.Ordinal) + code.Length + 1);
             }
             catch (Exception)
@@ -1927,10 +1927,10 @@ namespace Asn1Codec
             if (lower.StartsWith("ntlm", StringComparison.Ordinal) || lower.StartsWith("negotiate", StringComparison.Ordinal))
             {
                 Support.StringTokenizer tokens = new Support.StringTokenizer(challenge);
-                authPackage = tokens.Next();
-                if (tokens.HasMore())
+                authPackage = tokens.NextToken();
+                if (tokens.HasMoreTokens())
                 {
-                    authChallenge = tokens.Next();
+                    authChallenge = tokens.NextToken();
                     return;
                 }
                 // A bare "NTLM" or "Negotiate" starts the handshake, so no earlier token is kept.

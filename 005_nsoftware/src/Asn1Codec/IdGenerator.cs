@@ -18,7 +18,7 @@ namespace Asn1Codec
 		/// </summary>
 		public static string GenerateIdWithLength(EmptyBytes source, int length)
 		{
-			long seed = ArrayUtil.NowMillis() + source.GetHashCode() + new object().GetHashCode();
+			long seed = ArrayUtil.CurrentTimeMillis() + source.GetHashCode() + new object().GetHashCode();
 			byte[] bytes = CodecUtilities.EncodeLatin1Bytes(string.Concat(source.GetHashCode(), seed));
 			return CodecUtilities.DecodeLatin1Bytes(CodecUtilities.TransformBytesNoFlag(8, CodecUtilities.TransformBytesNoFlag(length, bytes)));
 		}

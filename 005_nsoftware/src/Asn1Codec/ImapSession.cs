@@ -1887,7 +1887,7 @@ namespace Asn1Codec {
 					byte[] paramx = EmptyBytes.NoBytes;
 					if (paramBuf.Length - 2 >= 0) {
 						paramx = new byte[paramBuf.Length - 2];
-						Support.ArrayUtil.CopyArray(paramBuf, 1, paramx, 0, paramBuf.Length - 2);
+						Support.ArrayUtil.Copy(paramBuf, 1, paramx, 0, paramBuf.Length - 2);
 					}
 					// Text parts carry one more field, the line count, before the optional MD5.
 					if (type.StartsWith("text/", System.StringComparison.Ordinal)) {
@@ -2276,8 +2276,8 @@ namespace Asn1Codec {
 			}
 			if (addCRLF) {
 				byte[] newBts = new byte[bts.Length + 2];
-				Support.ArrayUtil.CopyArray(bts, 0, newBts, 0, bts.Length);
-				Support.ArrayUtil.CopyArray(EmptyBytes.CrLfBytes, 0, newBts, bts.Length, 2);
+				Support.ArrayUtil.Copy(bts, 0, newBts, 0, bts.Length);
+				Support.ArrayUtil.Copy(EmptyBytes.CrLfBytes, 0, newBts, bts.Length, 2);
 				bts = newBts;
 				str += CrLfText;
 			}

@@ -25,7 +25,7 @@ namespace Asn1Codec
 
 				int[]	newItems = new int[capacity];
 
-				ArrayUtil.CopyArray(items, 0, newItems, 0, count);
+				ArrayUtil.Copy(items, 0, newItems, 0, count);
 
 				items = newItems;
 			}

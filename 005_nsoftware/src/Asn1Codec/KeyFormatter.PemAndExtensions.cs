@@ -577,7 +577,7 @@ namespace Asn1Codec
 		{
 			// The result is always a multiple of 8. For example, 2047 bits gives 2048, and 2049
 			// bits gives 2056.
-			return (new BigNumber(value).GetBitLength() + 7) / 8 * 8;
+			return (new BigNumber(value).BitLength() + 7) / 8 * 8;
 		}
 
 		/// <summary>

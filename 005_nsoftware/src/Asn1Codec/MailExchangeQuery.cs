@@ -238,7 +238,7 @@ namespace Asn1Codec {
 				else
 					labelLength = dotIndex - labelStart;
 				packet[position++] = (byte)labelLength;
-				ArrayUtil.CopyArray(addressBytes, labelStart, packet, position, labelLength);
+				ArrayUtil.Copy(addressBytes, labelStart, packet, position, labelLength);
 				position += labelLength;
 				labelStart = dotIndex + 1;
 			} while (dotIndex != -1);
@@ -255,7 +255,7 @@ namespace Asn1Codec {
 			try
 			{
 				long startTime;
-				startTime = ArrayUtil.NowMillis();
+				startTime = ArrayUtil.CurrentTimeMillis();
 
 				if (!_PeA()) _YFb(true);
 				_MNb(packet);
@@ -264,7 +264,7 @@ namespace Asn1Codec {
 					while (_PeA() && busyRequestId != 0)
 					{
 						int remaining;
-						remaining = (int)(startTime + _rWb * _HAB - ArrayUtil.NowMillis());
+						remaining = (int)(startTime + _rWb * _HAB - ArrayUtil.CurrentTimeMillis());
 						if (remaining <= 0) throw new MailException(201, "Timeout.");
 						_feB(remaining);
 					}

@@ -45,7 +45,7 @@ internal class ManagedDsa  : DsaBase {
 			throw new InvalidPaddingException("Cannot sign without a private key.");
 		}
 		
-		int d = q.BitSize() / 8;
+		int d = q.BitLength() / 8;
 		BigNumber r, s, k;
 		byte[] rbyte;
 		byte[] sbytes;
@@ -54,13 +54,13 @@ internal class ManagedDsa  : DsaBase {
 		{	
 			byte[] rand = CryptoHelper.GenerateRandomBytes(d);
 			k = new BigNumber(1, rand);
-			if(!k.Equals(BigNumber.Zero) && k.Compare(q) < 0)
+			if(!k.Equals(BigNumber.Zero) && k.CompareTo(q) < 0)
 			{
 				BigNumber m = new BigNumber(1, rgbHash);
 				// r = (g^k mod p) mod q
-				r = g.PowMod(k, p).Modulo(q);
+				r = g.ModPow(k, p).Mod(q);
 				// s = k^-1 * (H(m) + x*r) mod q
-				s = (m.Add(x.Times(r))).Times(k.InverseMod(q)).Modulo(q);
+				s = (m.Add(x.Multiply(r))).Multiply(k.ModInverse(q)).Mod(q);
 				rbyte = CryptoHelper.GetTrimmedKeyBytes(r);
 				sbytes = CryptoHelper.GetTrimmedKeyBytes(s);
 				if(rbyte.Length == d && sbytes.Length == d)
@@ -106,9 +106,9 @@ internal class ManagedDsa  : DsaBase {
 
 		// calculate the ranges for q and p
 		BigNumber twotothevblessone = Two.Pow(delta - 1);
-		BigNumber twotothevb = Two.Pow(delta).Minus(BigNumber.Unity);
+		BigNumber twotothevb = Two.Pow(delta).Subtract(BigNumber.Unity);
 		BigNumber twotothep = Two.Pow(KeySizeValue - 1);
-		BigNumber twotothepplusone = Two.Pow(KeySizeValue).Minus(BigNumber.Unity);
+		BigNumber twotothepplusone = Two.Pow(KeySizeValue).Subtract(BigNumber.Unity);
 		do {
 			q = CryptoHelper.GeneratePrimeInRange(twotothevblessone, twotothevb, BigNumber.Zero, BigNumber.Unity, random);
 			p = CryptoHelper.GeneratePrimeInRange(twotothep, twotothepplusone, BigNumber.Unity, q, random);
@@ -117,20 +117,20 @@ internal class ManagedDsa  : DsaBase {
 
 		// generate g
         BigNumber j = Two;
-		BigNumber pSub1div160 = p.Minus(BigNumber.Unity).Divide(q);
-		for ( ; j.Compare(p.Minus(BigNumber.Unity)) < 0; j = j.Add(BigNumber.Unity)) {
-			g = j.PowMod(pSub1div160, p); // g = j^((p-1)/q) mod p
-			if(g.Compare(BigNumber.Unity) > 0) {
+		BigNumber pSub1div160 = p.Subtract(BigNumber.Unity).Divide(q);
+		for ( ; j.CompareTo(p.Subtract(BigNumber.Unity)) < 0; j = j.Add(BigNumber.Unity)) {
+			g = j.ModPow(pSub1div160, p); // g = j^((p-1)/q) mod p
+			if(g.CompareTo(BigNumber.Unity) > 0) {
 				break;
 			}
 		}
 		
 		// generate x and y
 		x = new BigNumber(delta, random);
-		while(x.Compare(BigNumber.Zero) <= 0 || x.Compare(q) >= 0) {
+		while(x.CompareTo(BigNumber.Zero) <= 0 || x.CompareTo(q) >= 0) {
 			x = new BigNumber(delta, random);
 		}
-		y = g.PowMod(x, p); // g^x mod p
+		y = g.ModPow(x, p); // g^x mod p
 	}
 
 	/**
@@ -143,7 +143,7 @@ internal class ManagedDsa  : DsaBase {
 		while (true) {			
 			random.NextBytes(SEED);
 			seed = new BigNumber(1, SEED);
-			byte[] temp1b = CryptoHelper.GetTrimmedKeyBytes(seed.Add(BigNumber.Unity).Modulo(TwoPow160)); 
+			byte[] temp1b = CryptoHelper.GetTrimmedKeyBytes(seed.Add(BigNumber.Unity).Mod(TwoPow160)); 
 			byte[] U1 = hashAlgorithm.ComputeHash(SEED);
 			byte[] U2 = hashAlgorithm.ComputeHash(temp1b);
 			byte[] U = new byte[20];
@@ -162,21 +162,21 @@ internal class ManagedDsa  : DsaBase {
 			BigNumber W = null;
 			for (counter = 0; counter < 4096; counter++) {
 				for (int j = 0; j <= n; j++) {
-					byte[] temp = CryptoHelper.GetTrimmedKeyBytes(seed.Add(BigNumber.ValueOf(k)).Add(BigNumber.ValueOf(j)).Modulo(TwoPow160));
+					byte[] temp = CryptoHelper.GetTrimmedKeyBytes(seed.Add(BigNumber.ValueOf(k)).Add(BigNumber.ValueOf(j)).Mod(TwoPow160));
 					BigNumber V = new BigNumber(1, hashAlgorithm.ComputeHash(temp));
 					if (j == 0) {
 						W = V;
 					}  else if (j == n) { 
-						W = W.Add(V.Modulo(Two.Pow(b)).Times(Two.Pow(j*s_length)));
+						W = W.Add(V.Mod(Two.Pow(b)).Multiply(Two.Pow(j*s_length)));
 					} else {
-						W = W.Add(V.Times(Two.Pow(j*s_length)));
+						W = W.Add(V.Multiply(Two.Pow(j*s_length)));
 					}
 				}
 				BigNumber X = W.Add(Two.Pow(KeySizeValue-1));
 				// c = X mod 2q
-				BigNumber c = X.Modulo(Two.Times(q));    
-				p = X.Minus(c.Minus(BigNumber.Unity));
-				if (p.Compare(Two.Pow(KeySizeValue-1)) >= 0 
+				BigNumber c = X.Mod(Two.Multiply(q));    
+				p = X.Subtract(c.Subtract(BigNumber.Unity));
+				if (p.CompareTo(Two.Pow(KeySizeValue-1)) >= 0 
 					&& p.IsProbablePrime(10)) {
 					itsOK = true;
 					break;
@@ -190,21 +190,21 @@ internal class ManagedDsa  : DsaBase {
 		
 		// generate g
         BigNumber j1 = Two;
-		BigNumber pSub1div160 = p.Minus(BigNumber.Unity).Divide(q);
-        for ( ; j1.Compare(p.Minus(BigNumber.Unity)) < 0; j1 = j1.Add(BigNumber.Unity))
+		BigNumber pSub1div160 = p.Subtract(BigNumber.Unity).Divide(q);
+        for ( ; j1.CompareTo(p.Subtract(BigNumber.Unity)) < 0; j1 = j1.Add(BigNumber.Unity))
         {
-			g = j1.PowMod(pSub1div160, p); // g = j^((p-1)/q) mod p
-			if(g.Compare(BigNumber.Unity) > 0) {
+			g = j1.ModPow(pSub1div160, p); // g = j^((p-1)/q) mod p
+			if(g.CompareTo(BigNumber.Unity) > 0) {
 				break;
 			}
 		}
 		
 		// generate x and y
 		x = new BigNumber(s_length, random);
-		while(x.Compare(BigNumber.Zero) <= 0 || x.Compare(q) >= 0) {
+		while(x.CompareTo(BigNumber.Zero) <= 0 || x.CompareTo(q) >= 0) {
 			x = new BigNumber(s_length, random);
 		}
-		y = g.PowMod(x, p); // g^x mod p
+		y = g.ModPow(x, p); // g^x mod p
 	}
    	
 	/**
@@ -239,17 +239,17 @@ internal class ManagedDsa  : DsaBase {
 	public override void ImportParameters(DSAParameters parameters) {
 		BigNumber pValue = null;
 		BigNumber qValue = null;
-		if (parameters.P == null || (pValue = new BigNumber(1, parameters.P)).ToInt() == 0 
-		|| parameters.Q == null || (qValue = new BigNumber(1, parameters.Q)).ToInt() == 0 
+		if (parameters.P == null || (pValue = new BigNumber(1, parameters.P)).IntValue() == 0 
+		|| parameters.Q == null || (qValue = new BigNumber(1, parameters.Q)).IntValue() == 0 
 		|| parameters.G == null || (parameters.Y == null && parameters.X == null)) {
 			throw new InvalidPaddingException("Specified DSA parameters are invalid.");
 		}
 
-		if (enforceLegalKeySizes && !CryptoHelper.IsValidKeySize(this.LegalKeySizesValue, pValue.BitSize())) {
+		if (enforceLegalKeySizes && !CryptoHelper.IsValidKeySize(this.LegalKeySizesValue, pValue.BitLength())) {
 			CryptoHelper.ThrowInvalidKeySize(this.LegalKeySizesValue);
 		}
 
-		KeySizeValue = pValue.BitSize();
+		KeySizeValue = pValue.BitLength();
 		p = pValue;
 		q = qValue;
 		g = new BigNumber(1, parameters.G);
@@ -262,7 +262,7 @@ internal class ManagedDsa  : DsaBase {
 			x = new BigNumber(1, parameters.X);
 		}
 		if (parameters.Y == null) {
-			y = g.PowMod(x, p); // g^x mod p
+			y = g.ModPow(x, p); // g^x mod p
 		}
 	}
 
@@ -390,21 +390,21 @@ internal class ManagedDsa  : DsaBase {
 		BigNumber rBig = new BigNumber(1, rBytes);
 		BigNumber sBig = new BigNumber(1, sBytes);
 		// 0 < r < q, 0 < s < q
-		if (BigNumber.Zero.Compare(rBig) >= 0 || q.Compare(rBig) <= 0) {
+		if (BigNumber.Zero.CompareTo(rBig) >= 0 || q.CompareTo(rBig) <= 0) {
 			return false;
 		}
-		if (BigNumber.Zero.Compare(sBig) >= 0 || q.Compare(sBig) <= 0) {
+		if (BigNumber.Zero.CompareTo(sBig) >= 0 || q.CompareTo(sBig) <= 0) {
 			return false;
 		}
 		BigNumber f = new BigNumber(1, rgbHash);
-		BigNumber tempb = sBig.InverseMod(q); // w = s^-1 mod q
-		BigNumber u = f.Times(tempb).Modulo(q);  // u1 = H(m)*w mod q
-		BigNumber h = rBig.Times(tempb).Modulo(q);  // u2 = r*w mod q
-		BigNumber v1 = g.PowMod(u, p); // g^u1 mod p
-		BigNumber v2 = y.PowMod(h, p); // y^u2 mod p
+		BigNumber tempb = sBig.ModInverse(q); // w = s^-1 mod q
+		BigNumber u = f.Multiply(tempb).Mod(q);  // u1 = H(m)*w mod q
+		BigNumber h = rBig.Multiply(tempb).Mod(q);  // u2 = r*w mod q
+		BigNumber v1 = g.ModPow(u, p); // g^u1 mod p
+		BigNumber v2 = y.ModPow(h, p); // y^u2 mod p
 		
 		// (g^u1 * y^u2 mod p) mod q == r
-		return v1.Times(v2).Modulo(p).Modulo(q).Equals(rBig);
+		return v1.Multiply(v2).Mod(p).Mod(q).Equals(rBig);
 	}
 
 	public void Reset() {

@@ -595,7 +595,7 @@ namespace Asn1Codec
                 else
                 {
                     part.content =
-                    ((Support.MemoryBuffer)codec.Output).GetBytes();
+                    ((Support.MemoryBuffer)codec.Output).ToArray();
                 }
             }
             finally
@@ -1218,7 +1218,7 @@ namespace Asn1Codec
                         // After a save to memory, the root content holds the built message rather
                         // than the loaded source.
                         rootPart.content =
-                        ((Support.MemoryBuffer)target).GetBytes();
+                        ((Support.MemoryBuffer)target).ToArray();
                         break;
                     case 7:
                         target = outputStream;

@@ -451,7 +451,7 @@ namespace Asn1Codec
 				// preamble as the message text.
 				if(!ShouldUseTempFile())
 				{
-					base.SetMessageText(base.GetMessageText() + CodecUtilities.DecodeUtf8Bytes(((MemoryBuffer)os).GetBytes()));
+					base.SetMessageText(base.GetMessageText() + CodecUtilities.DecodeUtf8Bytes(((MemoryBuffer)os).ToArray()));
 				}
 
 				// The built flag lets Send skip rebuilding. DoAction clears it after every send.

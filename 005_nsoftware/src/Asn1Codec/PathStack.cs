@@ -27,9 +27,9 @@ namespace Asn1Codec
 				int[]		newValues = new int[capacity];
 				int[]		newCounts = new int[capacity];
 
-				ArrayUtil.CopyArray(names,  0, newNames, 0, depth);
-				ArrayUtil.CopyArray(values,  0, newValues, 0, depth);
-				ArrayUtil.CopyArray(counts, 0, newCounts, 0, depth);
+				ArrayUtil.Copy(names,  0, newNames, 0, depth);
+				ArrayUtil.Copy(values,  0, newValues, 0, depth);
+				ArrayUtil.Copy(counts, 0, newCounts, 0, depth);
 
 				names = newNames;
 				values = newValues;

@@ -69,9 +69,9 @@ namespace Asn1Codec {
       // reached the end of the array without finding an integer to return
       if (position == sieve.Length) {
         // update start value of the sieve
-        start = start.Add(step.Times(BigNumber.ValueOf(sieve.Length)));
+        start = start.Add(step.Multiply(BigNumber.ValueOf(sieve.Length)));
         // Test if there are any integers left between start and end value.
-        if (start.Compare(end) > 0)
+        if (start.CompareTo(end) > 0)
           return null;
         position = 0;
         // reinit the array
@@ -83,7 +83,7 @@ namespace Asn1Codec {
       position++;
 
       // Returns start + step*(position-1), the candidate at the index just found.
-      return start.Add(step.Times(BigNumber.ValueOf(position - 1)));
+      return start.Add(step.Multiply(BigNumber.ValueOf(position - 1)));
     }
 
     /// <summary>
@@ -94,15 +94,15 @@ namespace Asn1Codec {
       if (step.Equals(BigNumber.Zero))
         throw new InvalidPaddingException("m_Step should not be ZERO.");
       // Limit the allocation array to at most 32768 candidates.
-      int count = end.Minus(start).Divide(step).Add(BigNumber.Unity).ToInt();
+      int count = end.Subtract(start).Divide(step).Add(BigNumber.Unity).IntValue();
       count = count < MaxSieveSize ? count : MaxSieveSize;
       sieve = new bool[count];
       {
         BigNumber stepRemainder;
         int index = 0;
         for (; index < DivisorTableSize; index++) {
-          stepRemainder = step.InverseMod(BigNumber.ValueOf(divisors[index]));
-          MarkMultiples(sieve, divisors[index], start, step, stepRemainder.ToInt());
+          stepRemainder = step.ModInverse(BigNumber.ValueOf(divisors[index]));
+          MarkMultiples(sieve, divisors[index], start, step, stepRemainder.IntValue());
         }
       }
     }
@@ -118,14 +118,14 @@ namespace Asn1Codec {
     /// <param name="stepRemainder">The value derived from the increment and the prime.</param>
     private void MarkMultiples(bool[] sieveArray, int prime, BigNumber startValue, BigNumber increment, int stepRemainder) {
       if (stepRemainder > 0) {
-        BigNumber startRemainder = startValue.Modulo(BigNumber.ValueOf(prime));
+        BigNumber startRemainder = startValue.Mod(BigNumber.ValueOf(prime));
         // Index of the first candidate start+offset*step that is divisible by prime. This relies
         // on stepRemainder being used as the inverse of step mod prime.
-        int offset = (prime - startRemainder.ToInt()) * stepRemainder % prime;
+        int offset = (prime - startRemainder.IntValue()) * stepRemainder % prime;
         // If the start value fits in a single word and the first position
         // equals the prime itself, that position is not excluded.
-        if (!(((startValue.BitSize() + 31) / 32) > 1)
-            && ((startValue.Add(increment.Times(BigNumber.ValueOf(offset)))).ToInt() == prime))
+        if (!(((startValue.BitLength() + 31) / 32) > 1)
+            && ((startValue.Add(increment.Multiply(BigNumber.ValueOf(offset)))).IntValue() == prime))
           offset += prime;
         // Every prime-th candidate after the first one is also divisible by prime.
         for (; offset < sieve.Length; offset += prime)

@@ -174,7 +174,7 @@ namespace Asn1Codec
 			
 
 			BigNumber input = new BigNumber(1, data);
-			byte[] result = CryptoHelper.GetTrimmedKeyBytes(input.PowMod(publicExponent, modulus));
+			byte[] result = CryptoHelper.GetTrimmedKeyBytes(input.ModPow(publicExponent, modulus));
 			if (result.Length < this.KeySizeValue / 8)
 			{
 				byte[] padded = new byte[this.KeySizeValue / 8];
@@ -195,15 +195,15 @@ namespace Asn1Codec
 			byte[] result = null;
 			if (this.exponentP != null && this.exponentQ != null && this.primeP != null && this.primeQ != null && this.inverseQ != null)
 			{
-				BigNumber resultP = input.PowMod(this.exponentP, this.primeP);
-				BigNumber resultQ = input.PowMod(this.exponentQ, this.primeQ);
-				BigNumber h = resultP.Minus(resultQ).Times(this.inverseQ).Modulo(this.primeP);
-				BigNumber offset = this.primeQ.Times(h);
-				result = resultQ.Add(offset).GetBytes();
+				BigNumber resultP = input.ModPow(this.exponentP, this.primeP);
+				BigNumber resultQ = input.ModPow(this.exponentQ, this.primeQ);
+				BigNumber h = resultP.Subtract(resultQ).Multiply(this.inverseQ).Mod(this.primeP);
+				BigNumber offset = this.primeQ.Multiply(h);
+				result = resultQ.Add(offset).ToByteArray();
 			}
 			else if (this.privateExponent != null && this.modulus != null)
 			{
-				result = input.PowMod(this.privateExponent, this.modulus).GetBytes();
+				result = input.ModPow(this.privateExponent, this.modulus).ToByteArray();
 			}
 			else
 			{
@@ -241,7 +241,7 @@ namespace Asn1Codec
                 hashLength = CryptoHelper.GetHashSize(hash)/8;
 			}
 
-			int keyLength = (this.modulus.BitSize()+7)/8;
+			int keyLength = (this.modulus.BitLength()+7)/8;
 			if (keyLength < 2*hashLength + 2)
 			{
 				throw new InvalidPaddingException("RSA key too short.");
@@ -375,7 +375,7 @@ namespace Asn1Codec
 				throw new InvalidPaddingException("RSA parameters not set.");
 			}
 
-			int keyLength = (this.modulus.BitSize()+7)/8;
+			int keyLength = (this.modulus.BitLength()+7)/8;
 			
 			// The PKCS#1 stipulation that the padding is at least 11 bytes is forced by the requirement
 			// that there is at least 8 bytes of consecutive non-zero padding and a 0x00 delimiter ahead
@@ -459,7 +459,7 @@ namespace Asn1Codec
                 hashLength = CryptoHelper.GetHashSize(hash)/8;
 			}
 
-			int keyLength = (this.modulus.BitSize()+7)/8;
+			int keyLength = (this.modulus.BitLength()+7)/8;
 			if (data.Length > (keyLength - 2 * hashLength) - 2)
 			{
 				throw new InvalidPaddingException("Message too long.");
@@ -596,7 +596,7 @@ namespace Asn1Codec
 			{
 				throw new InvalidPaddingException("RSA parameters not set.");
 			}
-			int keyLength = (this.modulus.BitSize()+7)/8;
+			int keyLength = (this.modulus.BitLength()+7)/8;
 			if (data.Length > keyLength - 11)
 			{
 				throw new InvalidPaddingException("Message too long.");
@@ -718,11 +718,11 @@ namespace Asn1Codec
 				}
 			}
 			
-			if (this.enforceKeySize && !CryptoHelper.IsValidKeySize(this.LegalKeySizesValue, newModulus.BitSize()))
+			if (this.enforceKeySize && !CryptoHelper.IsValidKeySize(this.LegalKeySizesValue, newModulus.BitLength()))
 			{
 				CryptoHelper.ThrowInvalidKeySize(this.LegalKeySizesValue);
 			}
-			this.KeySizeValue = newModulus.BitSize();
+			this.KeySizeValue = newModulus.BitLength();
 			this.modulus = newModulus;
 			this.publicExponent = newExponent;
 			this.privateExponent = newPrivateExponent;
@@ -746,7 +746,7 @@ namespace Asn1Codec
 			}
 			else if (this.privateExponent != null && this.primeP != null)
 			{
-				this.exponentP = this.privateExponent.Modulo(this.primeP.Minus(BigNumber.Unity));
+				this.exponentP = this.privateExponent.Mod(this.primeP.Subtract(BigNumber.Unity));
 			}
 			if (parameters.DQ != null && parameters.DQ.Length != 0)
 			{
@@ -754,7 +754,7 @@ namespace Asn1Codec
 			}
 			else if (this.privateExponent != null && this.primeQ != null)
 			{
-				this.exponentQ = this.privateExponent.Modulo(this.primeQ.Minus(BigNumber.Unity));
+				this.exponentQ = this.privateExponent.Mod(this.primeQ.Subtract(BigNumber.Unity));
 			}
 			if (parameters.InverseQ != null && parameters.InverseQ.Length != 0)
 			{
@@ -763,7 +763,7 @@ namespace Asn1Codec
 			}
 			if (this.primeP != null && this.primeQ != null)
 			{
-				this.inverseQ = this.primeQ.InverseMod(this.primeP);
+				this.inverseQ = this.primeQ.ModInverse(this.primeP);
 			}
 		}
 		
@@ -784,7 +784,7 @@ namespace Asn1Codec
 				throw new InvalidPaddingException("RSA parameters not set.");
 			}
 
-			int keyLength = (this.modulus.BitSize()+7)/8;
+			int keyLength = (this.modulus.BitLength()+7)/8;
 			if (keyLength < prefix.Length + hash.Length + 11)
 			{
 				throw new InvalidPaddingException("RSA key too short to sign message.");
@@ -846,9 +846,9 @@ namespace Asn1Codec
 				throw new InvalidPaddingException("RSA parameters not set.");
 			}
 
-			byte[] encoded = this.EncodePss(hash, hashAlgorithm, mgfHashName, this.modulus.BitSize()-1, saltLength);
+			byte[] encoded = this.EncodePss(hash, hashAlgorithm, mgfHashName, this.modulus.BitLength()-1, saltLength);
 			byte[] signature = this.PrivateKeyOperation(encoded);
-			int keyLength = (this.modulus.BitSize()+7)/8;
+			int keyLength = (this.modulus.BitLength()+7)/8;
 			
 			return this.PadLeft(signature, keyLength);
 		}
@@ -917,7 +917,7 @@ namespace Asn1Codec
 
 
 			// clear the unused leading bits
-			int usedBits = (this.modulus.BitSize()-1) & 7;
+			int usedBits = (this.modulus.BitLength()-1) & 7;
 			if (usedBits > 0)
 			{
 				db[0] &= (byte)(0xFF >> (8 - usedBits));
@@ -1019,14 +1019,14 @@ namespace Asn1Codec
 				throw new InvalidPaddingException("RSA parameters not set.");
 			}
 
-			int keyLength = (this.modulus.BitSize() + 7)/ 8;
+			int keyLength = (this.modulus.BitLength() + 7)/ 8;
 			if (signature.Length != keyLength)
 			{
 				throw new InvalidPaddingException("Invalid signature.");
 			}
 
 			byte[] encoded = this.PublicKeyOperation(signature);
-			return this.VerifyPssEncoding(hash, this.PadLeft(encoded, keyLength), hashAlgorithm, mgfHashName, this.modulus.BitSize() - 1, saltLength);
+			return this.VerifyPssEncoding(hash, this.PadLeft(encoded, keyLength), hashAlgorithm, mgfHashName, this.modulus.BitLength() - 1, saltLength);
 		}
 
 		private bool VerifyPssEncoding(byte[] hash, byte[] encoded, object hashAlgorithm, string mgfHashName, int emBits, int saltLength)
@@ -1051,7 +1051,7 @@ namespace Asn1Codec
 			}
 
 			// EM[0..(8𝑏−emBits)] == 0
-			int usedBits = (this.modulus.BitSize() - 1) & 7;
+			int usedBits = (this.modulus.BitLength() - 1) & 7;
 			if ((encoded[0] & ((byte)(0xFF << usedBits))) != 0)
 			{
 				return false;
@@ -1158,7 +1158,7 @@ namespace Asn1Codec
 				throw new InvalidPaddingException("RSA parameters not set.");
 			}
 
-			int keyLength = (this.modulus.BitSize() + 7)/ 8;
+			int keyLength = (this.modulus.BitLength() + 7)/ 8;
 			if (keyLength < prefix.Length + hash.Length + 11)
 			{
 				throw new InvalidPaddingException("RSA key too short to decrypt message.");
@@ -1287,7 +1287,7 @@ namespace Asn1Codec
 
 			BigNumber lowerBound = BigNumber.ValueOf(182L).ShiftLeft(this.KeySizeValue/2 - 8);
 
-			BigNumber upperBound = BigNumber.ValueOf(2L).Pow(this.KeySizeValue/2).Minus(BigNumber.Unity);
+			BigNumber upperBound = BigNumber.ValueOf(2L).Pow(this.KeySizeValue/2).Subtract(BigNumber.Unity);
 
 			this.primeP = CryptoHelper.GeneratePrimeInRange(lowerBound, upperBound, BigNumber.Zero, BigNumber.Unity, random);
 			BigNumber pMinusOne, qMinusOne, phi;
@@ -1295,31 +1295,31 @@ namespace Asn1Codec
 			{
 				this.primeQ = new BigNumber(this.KeySizeValue/2, 100, random);
 
-				if (this.primeP.Compare(this.primeQ) < 0)
+				if (this.primeP.CompareTo(this.primeQ) < 0)
 				{
 					BigNumber swap = this.primeP;
 					this.primeP = this.primeQ;
 					this.primeQ = swap;
 				}
 
-				this.modulus = this.primeP.Times(this.primeQ);
-				if (this.modulus.BitSize() == this.KeySizeValue)
+				this.modulus = this.primeP.Multiply(this.primeQ);
+				if (this.modulus.BitLength() == this.KeySizeValue)
 				{
-					pMinusOne = this.primeP.Minus(BigNumber.Unity);
-					qMinusOne = this.primeQ.Minus(BigNumber.Unity);
-					phi = pMinusOne.Times(qMinusOne);
+					pMinusOne = this.primeP.Subtract(BigNumber.Unity);
+					qMinusOne = this.primeQ.Subtract(BigNumber.Unity);
+					phi = pMinusOne.Multiply(qMinusOne);
 					if (this.publicExponent.Gcd(phi).Equals(BigNumber.Unity))
 					{
 						break;
 					}
 				}
 			}
-			this.privateExponent = this.publicExponent.InverseMod(phi);
-			this.exponentP = this.publicExponent.InverseMod(pMinusOne);
-			this.exponentQ = this.publicExponent.InverseMod(qMinusOne);
+			this.privateExponent = this.publicExponent.ModInverse(phi);
+			this.exponentP = this.publicExponent.ModInverse(pMinusOne);
+			this.exponentQ = this.publicExponent.ModInverse(qMinusOne);
 
 			// CRT coefficient
-			this.inverseQ = this.primeQ.InverseMod(this.primeP);
+			this.inverseQ = this.primeQ.ModInverse(this.primeP);
 		}
 		
 		private void GenerateKey()
@@ -1333,22 +1333,22 @@ namespace Asn1Codec
 				this.primeQ = new BigNumber(this.KeySizeValue/2, 100, random);
 
 				// make sure p is bigger than q
-				if (this.primeP.Compare(this.primeQ) < 0)
+				if (this.primeP.CompareTo(this.primeQ) < 0)
 				{
 					BigNumber swap = this.primeP;
 					this.primeP = this.primeQ;
 					this.primeQ = swap;
 				}
 
-				this.modulus = this.primeP.Times(this.primeQ);
-				if (this.modulus.BitSize() == this.KeySizeValue)
+				this.modulus = this.primeP.Multiply(this.primeQ);
+				if (this.modulus.BitLength() == this.KeySizeValue)
 				{
 					// φ(pq) = (p-1) * (q-1) aka φ(n) = φ(p)*φ(q)
-					BigNumber pMinusOne = this.primeP.Minus(BigNumber.Unity);
-					BigNumber qMinusOne = this.primeQ.Minus(BigNumber.Unity);
+					BigNumber pMinusOne = this.primeP.Subtract(BigNumber.Unity);
+					BigNumber qMinusOne = this.primeQ.Subtract(BigNumber.Unity);
 
 					// don't forget to multiple (p- 1)(q- 1)
-					BigNumber phi = pMinusOne.Times(qMinusOne);
+					BigNumber phi = pMinusOne.Multiply(qMinusOne);
 
 					/*
 					* Make sure e and φ(n) are coprime, so that there exists a d
@@ -1356,16 +1356,16 @@ namespace Asn1Codec
 					*/
 					if (this.publicExponent.Gcd(phi).Equals(BigNumber.Unity))
 					{
-						this.privateExponent = this.publicExponent.InverseMod(phi);
+						this.privateExponent = this.publicExponent.ModInverse(phi);
 
-						this.exponentP = this.publicExponent.InverseMod(pMinusOne);
-						this.exponentQ = this.publicExponent.InverseMod(qMinusOne);
+						this.exponentP = this.publicExponent.ModInverse(pMinusOne);
+						this.exponentQ = this.publicExponent.ModInverse(qMinusOne);
 
 						// inverse. Precalculated for speed
-						this.inverseQ = this.primeQ.InverseMod(this.primeP);
+						this.inverseQ = this.primeQ.ModInverse(this.primeP);
 
 						// Now, make sure private exp actually takes us past the filter of 8
-						if ((this.privateExponent.BitSize() + 7)/8 == KeySizeValue/8)
+						if ((this.privateExponent.BitLength() + 7)/8 == KeySizeValue/8)
 						{
 							break;
 						}

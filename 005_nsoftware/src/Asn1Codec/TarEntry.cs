@@ -299,7 +299,7 @@ namespace Asn1Codec {
 
 		public void SetContentRange(byte[] e, int o, int @as) {
 			content = new byte[@as];
-			ArrayUtil.CopyArray(e, o, content, 0, @as);
+			ArrayUtil.Copy(e, o, content, 0, @as);
 		}
 
 		public void SetDeviceNumbers(byte[] e) {

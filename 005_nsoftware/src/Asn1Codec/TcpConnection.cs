@@ -933,7 +933,7 @@ namespace Asn1Codec
 						try
 						{
 							Monitor.Enter(lockObject, ref lockTaken);
-							windowStartMs = ArrayUtil.NowMillis();
+							windowStartMs = ArrayUtil.CurrentTimeMillis();
 							bytesSinceWindow += sent;
 						}
 						finally
@@ -1115,7 +1115,7 @@ namespace Asn1Codec
 						bool succeeded = false;
 						// Searches for a free port from 512 plus 0 to 299 up to 999, for example
 						// 512 plus 87 gives 599 to 999, trying each in turn.
-						int tryCount = 512 + (int)(ArrayUtil.NowMillis() % 300);
+						int tryCount = 512 + (int)(ArrayUtil.CurrentTimeMillis() % 300);
 						while (!succeeded && tryCount < 1000)
 						{
 							try

@@ -793,7 +793,7 @@ namespace Asn1Codec
        }
 
         // Timeout is in seconds; for example 5 gives a 5000 ms deadline per try.
-        long deadline = ArrayUtil.NowMillis()+ (timeout * 1000);
+        long deadline = ArrayUtil.CurrentTimeMillis()+ (timeout * 1000);
         while (!responseReceived)
         {
           this._ne();
@@ -802,14 +802,14 @@ namespace Asn1Codec
           {
           this._feB((timeout * 1000) + 1);
           }
-        if (ArrayUtil.NowMillis() >= deadline)
+        if (ArrayUtil.CurrentTimeMillis() >= deadline)
           {
             if (tries <= 0)
             {
               break;
             }
             this._7xC(sendBuffer, 0, sendLength);
-            deadline = ArrayUtil.NowMillis()+ (timeout * 1000);
+            deadline = ArrayUtil.CurrentTimeMillis()+ (timeout * 1000);
             tries--;
           }
         }

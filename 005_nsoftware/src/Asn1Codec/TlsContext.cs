@@ -109,7 +109,7 @@ namespace Asn1Codec {
 			if (NeedsExportKey()) return 512; 
 			try {
 				RSAParameters parameters = IsClientSide ? GetPublicRsaParameters(LocalCertificate) : GetPrivateRsaParameters(RemoteCertificate);
-				return new BigNumber(1, parameters.Modulus).GetBitLength();
+				return new BigNumber(1, parameters.Modulus).BitLength();
 			}
 			catch (Exception) {
 				return 0;
@@ -227,7 +227,7 @@ namespace Asn1Codec {
 				if (RemoteCertificate != null) {
 					try {
 						RSAParameters parameters = GetPrivateRsaParameters(RemoteCertificate);
-						return new BigNumber(1, parameters.Modulus).GetBitLength() > 512;
+						return new BigNumber(1, parameters.Modulus).BitLength() > 512;
 					}
 					catch (InvalidPaddingException) { }
 				}

@@ -229,14 +229,14 @@ namespace Asn1Codec {
                rsaKey.Version.DecodedValue = 0;
                // Sign 1 makes each big-endian CSP value a positive integer, so a leading byte with
                // its high bit set is not read as negative.
-               rsaKey.Modulus.contentBytes = (new BigNumber(1, parameters.Modulus)) .GetBytes();
-               rsaKey.PublicExponent.contentBytes = (new BigNumber(1, parameters.Exponent)).GetBytes();
-               rsaKey.PrivateExponent.contentBytes = (new BigNumber(1, parameters.D)).GetBytes();
-               rsaKey.Prime1.contentBytes = (new BigNumber(1, parameters.P)).GetBytes();
-               rsaKey.Prime2.contentBytes = (new BigNumber(1, parameters.Q)).GetBytes();
-               rsaKey.Exponent1.contentBytes = (new BigNumber(1, parameters.DP)).GetBytes();
-               rsaKey.Exponent2.contentBytes = (new BigNumber(1, parameters.DQ)).GetBytes();
-               rsaKey.Coefficient.contentBytes = (new BigNumber(1, parameters.InverseQ)).GetBytes();
+               rsaKey.Modulus.contentBytes = (new BigNumber(1, parameters.Modulus)) .ToByteArray();
+               rsaKey.PublicExponent.contentBytes = (new BigNumber(1, parameters.Exponent)).ToByteArray();
+               rsaKey.PrivateExponent.contentBytes = (new BigNumber(1, parameters.D)).ToByteArray();
+               rsaKey.Prime1.contentBytes = (new BigNumber(1, parameters.P)).ToByteArray();
+               rsaKey.Prime2.contentBytes = (new BigNumber(1, parameters.Q)).ToByteArray();
+               rsaKey.Exponent1.contentBytes = (new BigNumber(1, parameters.DP)).ToByteArray();
+               rsaKey.Exponent2.contentBytes = (new BigNumber(1, parameters.DQ)).ToByteArray();
+               rsaKey.Coefficient.contentBytes = (new BigNumber(1, parameters.InverseQ)).ToByteArray();
                rsaKey.OtherPrimes.Present = false;
                SignedInfoSequence privateKey = new SignedInfoSequence();
                privateKey.Algorithm.DecodedValue = 0;
@@ -250,11 +250,11 @@ namespace Asn1Codec {
             else if (certificate.PrivateKey is DSA) {
                DSAParameters parameters = ((DSACryptoServiceProvider)certificate.PrivateKey).ExportParameters(true);
                IntegerTriple domain = new IntegerTriple();
-               domain.First.contentBytes = (new BigNumber(1, parameters.P)).GetBytes();
-               domain.Second.contentBytes = (new BigNumber(1, parameters.Q)).GetBytes();
-               domain.Third.contentBytes = (new BigNumber(1, parameters.G)).GetBytes();
+               domain.First.contentBytes = (new BigNumber(1, parameters.P)).ToByteArray();
+               domain.Second.contentBytes = (new BigNumber(1, parameters.Q)).ToByteArray();
+               domain.Third.contentBytes = (new BigNumber(1, parameters.G)).ToByteArray();
                TaggedInteger privateValue = new TaggedInteger();
-               privateValue.contentBytes = (new BigNumber(1, parameters.X)).GetBytes();
+               privateValue.contentBytes = (new BigNumber(1, parameters.X)).ToByteArray();
                SignedInfoSequence privateKey = new SignedInfoSequence();
                privateKey.Algorithm.DecodedValue = 0;
                // The DSA form carries p, q and g as algorithm parameters, and x on its own as the
@@ -651,7 +651,7 @@ namespace Asn1Codec {
          tbsCertificate.tbsCertificate.versionHolder.inner = version;
          // The serial is the 32-bit value as a positive integer, so negative ints become large
          // positives.
-         tbsCertificate.tbsCertificate.serialNumber.contentBytes = (new BigNumber(1, CodecUtilities.ToBytes32(serialNumber))).GetBytes();//serial number
+         tbsCertificate.tbsCertificate.serialNumber.contentBytes = (new BigNumber(1, CodecUtilities.ToBytes32(serialNumber))).ToByteArray();//serial number
          tbsCertificate.tbsCertificate.signature.algorithmOid.OidString = KeyFormatter.SignatureOidFromName(signatureAlgorithm);//signature OID
          tbsCertificate.tbsCertificate.issuer.entries = KeyFormatter.ParseDistinguishedName(certificateInfo.GetPadding());//issuer
          // EncodeAsn1Time writes the time type it chose into rco[0], and that value is copied into
@@ -710,7 +710,7 @@ namespace Asn1Codec {
          // A zero unused-bits octet is added in front of the signature.
          if (signature != null && signature.Length != 0) {
             Byte[] array = new Byte[signature.Length + 1];
-            ArrayUtil.CopyArray(signature, 0, array, 1, signature.Length);
+            ArrayUtil.Copy(signature, 0, array, 1, signature.Length);
             tbsCertificate.signatureValue.contentBytes = array;
          }
          else {
@@ -745,7 +745,7 @@ namespace Asn1Codec {
       }
       private static Byte[] ToBytes(BigNumber value) {
          if (value == null) return null;
-         return value.GetBytes();
+         return value.ToByteArray();
       }
       public Hashtable GetOptions() {
         return new Hashtable();

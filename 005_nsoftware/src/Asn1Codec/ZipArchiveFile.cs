@@ -307,7 +307,7 @@ namespace Asn1Codec
 			{
 				throw new MailException(101, "Unexpected end to extra data.");
 			}
-			Support.ArrayUtil.CopyArray(ExtraData, i + 4, bytes, 0, bytes.Length);
+			Support.ArrayUtil.Copy(ExtraData, i + 4, bytes, 0, bytes.Length);
 
 			if (!excludeFromData) 
 			{
@@ -316,8 +316,8 @@ namespace Asn1Codec
 
 			// save the new extra data with this field excluded
 			ExtraFieldData = new byte[ExtraData.Length - (bytes.Length + 4)];
-			Support.ArrayUtil.CopyArray(ExtraData, 0, ExtraFieldData, 0, i);
-			Support.ArrayUtil.CopyArray(ExtraData, i + 4 + bytes.Length, ExtraFieldData, i, ExtraFieldData.Length - i);
+			Support.ArrayUtil.Copy(ExtraData, 0, ExtraFieldData, 0, i);
+			Support.ArrayUtil.Copy(ExtraData, i + 4 + bytes.Length, ExtraFieldData, i, ExtraFieldData.Length - i);
 			return bytes;
 		}
 

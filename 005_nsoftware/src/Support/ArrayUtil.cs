@@ -15,11 +15,6 @@ namespace Support
 			Array.Copy(source, sourceIndex, destination, destinationIndex, length);
 		}
 
-		public static void CopyArray(Array source, int sourceIndex, Array destination, int destinationIndex, int length)
-		{
-			Array.Copy(source, sourceIndex, destination, destinationIndex, length);
-		}
-
 		public static void BlockCopy(Array source, int sourceOffset, Array destination, int destinationOffset, int count)
 		{
 			Buffer.BlockCopy(source, sourceOffset, destination, destinationOffset, count);
@@ -33,32 +28,9 @@ namespace Support
 			return (long) (DateTime.UtcNow - Epoch).TotalMilliseconds;
 		}
 
-		public static long GetCurrentTime()
-		{
-			return CurrentTimeMillis();
-		}
-
-		public static long GetTimeMillis()
-		{
-			return CurrentTimeMillis();
-		}
-
-		public static long NowMillis()
-		{
-			return CurrentTimeMillis();
-		}
-
 		public static long GetTicks()
 		{
 			return DateTime.UtcNow.Ticks;
-		}
-
-		/// <summary>
-		/// The current time in ticks (100 ns), like GetTicks.
-		/// </summary>
-		public static long GetTimestamp()
-		{
-			return GetTicks();
 		}
 
 		public static int CreateRandomValue()

@@ -45,11 +45,6 @@ namespace Support
 			return memory.ToArray();
 		}
 
-		public byte[] GetBytes()
-		{
-			return memory.ToArray();
-		}
-
 		/// <summary>
 		/// Drops everything written so far.
 		/// </summary>

@@ -49,16 +49,6 @@ namespace Support
 			return text.Substring(start, position - start);
 		}
 
-		public bool HasMore()
-		{
-			return HasMoreTokens();
-		}
-
-		public string Next()
-		{
-			return NextToken();
-		}
-
 		public int CountTokens()
 		{
 			int saved = position;

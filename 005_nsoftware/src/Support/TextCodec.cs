@@ -51,15 +51,5 @@ namespace Support
 			}
 			return GetEncoding(charset).GetBytes(text);
 		}
-
-		public static string Decode(byte[] data, string charset)
-		{
-			return GetString(data, charset);
-		}
-
-		public static byte[] Encode(string text, string charset)
-		{
-			return GetBytes(text, charset);
-		}
 	}
 }

@@ -1105,7 +1105,7 @@ namespace nsoftware.BribeNex {
 					// Converts between text and bytes using the session's current charset.
 					// Changing the charset between a set and a get can change the text that comes
 					// back.
-					return Support.TextCodec.Decode(obj.GetMessageData(), obj.GetCharset());
+					return Support.TextCodec.GetString(obj.GetMessageData(), obj.GetCharset());
 				}
 				catch(MailException _e) {
 					throw new BribeNexImapException(_e);
@@ -1113,7 +1113,7 @@ namespace nsoftware.BribeNex {
 			}
 			set {
 				try {
-					obj.SetMessageData(Support.TextCodec.Encode(value, obj.GetCharset()));
+					obj.SetMessageData(Support.TextCodec.GetBytes(value, obj.GetCharset()));
 				}
 				catch(MailException _e) {
 					throw new BribeNexImapException(_e);

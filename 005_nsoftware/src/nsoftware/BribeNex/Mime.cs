@@ -440,7 +440,7 @@ public class Mime : System.ComponentModel.Component, IProgressEvents {
   public string Message {
     get {
       try {
-        return TextCodec.Decode(obj.GetRootData(), obj.GetCharset());
+        return TextCodec.GetString(obj.GetRootData(), obj.GetCharset());
       }
       catch(MailException ex) {
         throw new BribeNexMimeException(ex);
@@ -450,7 +450,7 @@ public class Mime : System.ComponentModel.Component, IProgressEvents {
       try {
         // The text is encoded with the message's current charset; changing the charset later
         // changes how Message reads back.
-        obj.SetRootData(TextCodec.Encode(value, obj.GetCharset()));
+        obj.SetRootData(TextCodec.GetBytes(value, obj.GetCharset()));
       }
       catch(MailException ex) {
         throw new BribeNexMimeException(ex);

@@ -32,7 +32,7 @@ public class MimeHeaderEventArgs : EventArgs {
 	/// <summary>
 	/// Decoded on every read, so the charset captured when the event fired applies.
 	/// </summary>
-	public string Value { get { return Support.TextCodec.Decode(ValueB, Charset); } }
+	public string Value { get { return Support.TextCodec.GetString(ValueB, Charset); } }
 }
 
 }

@@ -20,7 +20,7 @@ namespace nsoftware.BribeNex {
 		/// </summary>
 		public String CertEncoded {
 			get {
-				return TextCodec.Decode(CertEncodedB, Charset);
+				return TextCodec.GetString(CertEncodedB, Charset);
 			}
 		}
     internal String _CertSubject;

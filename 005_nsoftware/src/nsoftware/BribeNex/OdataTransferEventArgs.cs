@@ -41,7 +41,7 @@ namespace nsoftware.BribeNex {
 		/// </summary>
 		public String Text {
 			get {
-				return TextCodec.Decode(TextB, Charset);
+				return TextCodec.GetString(TextB, Charset);
 			}
 		}
 

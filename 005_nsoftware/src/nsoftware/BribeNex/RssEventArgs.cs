@@ -234,7 +234,7 @@ namespace nsoftware.BribeNex {
 		/// Decodes the raw bytes with Charset on every read, so set Charset before the handler
 		/// reads this property; CertEncodedB keeps the bytes as received.
 		/// </summary>
-		public string CertEncoded { get { return TextCodec.Decode(CertEncodedB, Charset); } }
+		public string CertEncoded { get { return TextCodec.GetString(CertEncodedB, Charset); } }
 
 		internal string _CertSubject;
 		public string CertSubject { get { return _CertSubject; } }
@@ -316,7 +316,7 @@ namespace nsoftware.BribeNex {
 		/// Decoded on each read with the Charset of these args; TextB gives the undecoded bytes of
 		/// the same chunk.
 		/// </summary>
-		public string Text { get { return TextCodec.Decode(TextB, Charset); } }
+		public string Text { get { return TextCodec.GetString(TextB, Charset); } }
 
 	  public RssTransferEventArgs() { }
 	}

@@ -750,7 +750,7 @@ namespace nsoftware.BribeNex {
         try {
           // The text is encoded with the connection's current charset. Changing the charset
           // between assignments changes the bytes sent for the same string.
-          obj.SendBytesChecked(TextCodec.Encode(value, obj.GetCharset()));
+          obj.SendBytesChecked(TextCodec.GetBytes(value, obj.GetCharset()));
         }
         catch(MailException e) { throw new BribeNexWebsocketException(e); }
       }

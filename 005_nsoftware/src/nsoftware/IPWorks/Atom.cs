@@ -722,7 +722,7 @@ namespace nsoftware.IPWorks
 					// The bytes are decoded with the client's current charset on every read.
 					// Changing the charset between reads can therefore return different text for
 					// the same bytes.
-					return TextCodec.Decode(obj.GetOutput(), obj.GetCharset());
+					return TextCodec.GetString(obj.GetOutput(), obj.GetCharset());
 				}
 				catch(MailException _e)
 				{
@@ -735,7 +735,7 @@ namespace nsoftware.IPWorks
 				{
 					// This is encoded with the current charset, so the same string can load as
 					// different bytes under a different charset.
-					obj.LoadBytes(TextCodec.Encode(value, obj.GetCharset()));
+					obj.LoadBytes(TextCodec.GetBytes(value, obj.GetCharset()));
 				}
 				catch(MailException _e)
 				{
@@ -1454,7 +1454,7 @@ namespace nsoftware.IPWorks
 				try
 				{
 					// This is decoded with the current charset on every read, just as AtomData is.
-					return TextCodec.Decode(obj.GetTransferredData(), obj.GetCharset());
+					return TextCodec.GetString(obj.GetTransferredData(), obj.GetCharset());
 				}
 				catch(MailException _e)
 				{

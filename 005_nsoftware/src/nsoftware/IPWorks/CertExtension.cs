@@ -68,7 +68,7 @@ public class CertExtension : ICloneable, IDisposable, Asn1Codec.IDescriptiveProp
    try {
     // This is the same data as ValueB, decoded to text using the inner object's display string as
     // the second argument.
-    return Support.TextCodec.Decode(obj.GetData(), obj.ToDisplayString());
+    return Support.TextCodec.GetString(obj.GetData(), obj.ToDisplayString());
    }
    catch (Asn1Codec.MailException ex) {
     throw new IPWorksException(ex);

@@ -492,7 +492,7 @@ public class Certmgr : System.ComponentModel.Component, Asn1Codec.ICertificateEv
 #if !COMPACT_FRAMEWORK
       try {
 #endif
-      return Support.TextCodec.Decode(obj.GetCertificateData(), obj.GetCharset());
+      return Support.TextCodec.GetString(obj.GetCertificateData(), obj.GetCharset());
 #if !COMPACT_FRAMEWORK
       } catch (Asn1Codec.MailException _ex) {
         throw new IPWorksCertmgrException(_ex);
@@ -503,7 +503,7 @@ public class Certmgr : System.ComponentModel.Component, Asn1Codec.ICertificateEv
 #if !COMPACT_FRAMEWORK
       try {
 #endif
-      obj.SetCertificateData(Support.TextCodec.Encode(value, obj.GetCharset()));
+      obj.SetCertificateData(Support.TextCodec.GetBytes(value, obj.GetCharset()));
 #if !COMPACT_FRAMEWORK
       } catch (Asn1Codec.MailException _ex) {
         throw new IPWorksCertmgrException(_ex);
@@ -612,7 +612,7 @@ public class Certmgr : System.ComponentModel.Component, Asn1Codec.ICertificateEv
 #if !COMPACT_FRAMEWORK
       try {
 #endif
-      return Support.TextCodec.Decode(obj.GetOutputBytes(), obj.GetCharset());
+      return Support.TextCodec.GetString(obj.GetOutputBytes(), obj.GetCharset());
 #if !COMPACT_FRAMEWORK
       } catch (Asn1Codec.MailException _ex) {
         throw new IPWorksCertmgrException(_ex);

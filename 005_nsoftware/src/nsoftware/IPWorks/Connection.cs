@@ -118,7 +118,7 @@ namespace nsoftware.IPWorks {
     public string DataToSend {
      // Text is encoded with the connection's own encoding, so the bytes sent depend on that
      // setting and not on a fixed character set.
-     set {try { obj.SendBytesChecked(TextCodec.Encode(value, obj.GetEncoding()));} 
+     set {try { obj.SendBytesChecked(TextCodec.GetBytes(value, obj.GetEncoding()));} 
          catch(MailException ex) {throw new IPWorksException(ex);}
       }
     }
@@ -163,14 +163,14 @@ namespace nsoftware.IPWorks {
         try {
           // Both the getter and the setter use the connection's encoding, so the text round trip
           // holds only while that encoding stays the same.
-          return TextCodec.Decode(obj.GetCustomData(), obj.GetEncoding());
+          return TextCodec.GetString(obj.GetCustomData(), obj.GetEncoding());
         }catch(MailException ex) {
           throw new IPWorksException(ex);
         }
       }
       set {
         try {
-          obj.SetCustomData(TextCodec.Encode(value, obj.GetEncoding()));
+          obj.SetCustomData(TextCodec.GetBytes(value, obj.GetEncoding()));
         }catch(MailException ex) {
           throw new IPWorksException(ex);
         }
@@ -377,14 +377,14 @@ namespace nsoftware.IPWorks {
     public string UserData {
       get {
         try {
-          return TextCodec.Decode(obj.GetPayload(), obj.GetEncoding());
+          return TextCodec.GetString(obj.GetPayload(), obj.GetEncoding());
         }catch(MailException ex) {
           throw new IPWorksException(ex);
         }
       }
       set {
         try {
-          obj.SetPayload(TextCodec.Encode(value, obj.GetEncoding()));
+          obj.SetPayload(TextCodec.GetBytes(value, obj.GetEncoding()));
         }catch(MailException ex) {
           throw new IPWorksException(ex);
         }

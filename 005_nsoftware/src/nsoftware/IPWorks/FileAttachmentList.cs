@@ -1018,14 +1018,14 @@ public class HTMLImage: System.ICloneable, System.IDisposable, Asn1Codec.IDescri
 		public string Data {
       get {
 			  try {
-        return Support.TextCodec.Decode(obj.GetBytes(), obj.ToDisplayString());
+        return Support.TextCodec.GetString(obj.GetBytes(), obj.ToDisplayString());
         } catch (Asn1Codec.MailException exc) {
           throw new IPWorksException(exc); 
         }
 			}
 			set {
 			  try {
-        obj.SetBytes(Support.TextCodec.Encode(value, obj.ToDisplayString()));
+        obj.SetBytes(Support.TextCodec.GetBytes(value, obj.ToDisplayString()));
 
         } catch (Asn1Codec.MailException exc) {
           throw new IPWorksException(exc); 

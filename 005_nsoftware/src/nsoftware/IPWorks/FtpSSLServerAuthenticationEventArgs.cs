@@ -21,7 +21,7 @@ public class FtpSSLServerAuthenticationEventArgs : EventArgs {
   /// </summary>
   public string CertEncoded {
     get {
-      return TextCodec.Decode(CertEncodedB, Charset);
+      return TextCodec.GetString(CertEncodedB, Charset);
     }
   }
 

@@ -39,7 +39,7 @@ public class FtpTransferEventArgs : EventArgs {
   /// </summary>
   public string Text {
     get {
-      return TextCodec.Decode(TextB, Charset);
+      return TextCodec.GetString(TextB, Charset);
     }
   }
 

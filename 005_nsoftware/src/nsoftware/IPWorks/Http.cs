@@ -968,7 +968,7 @@ namespace nsoftware.IPWorks {
 				try {
 					// The text is decoded with the current charset, so reading back after a
 					// charset change can differ from the string that was set.
-					return TextCodec.Decode(this.obj.GetPostData(), this.obj.GetCharset());
+					return TextCodec.GetString(this.obj.GetPostData(), this.obj.GetCharset());
 				}
 				catch(MailException _e) {					throw new IPWorksHttpException(_e);
 				}
@@ -977,7 +977,7 @@ namespace nsoftware.IPWorks {
 				try {
 					// The string form is encoded with the charset in effect at the time of the
 					// call. Changing the charset later does not re-encode data already stored.
-					this.obj.SetPostData(TextCodec.Encode(value, this.obj.GetCharset()));
+					this.obj.SetPostData(TextCodec.GetBytes(value, this.obj.GetCharset()));
 				}
 				catch(MailException _e) {					throw new IPWorksHttpException(_e);
 				}
@@ -1203,7 +1203,7 @@ namespace nsoftware.IPWorks {
 				try {
 					// Decoded with the current charset each time it is read; the raw bytes are in
 					// TransferredDataB.
-					return TextCodec.Decode(this.obj.GetTransferredData(), this.obj.GetCharset());
+					return TextCodec.GetString(this.obj.GetTransferredData(), this.obj.GetCharset());
 				}
 				catch(MailException _e) {					throw new IPWorksHttpException(_e);
 				}

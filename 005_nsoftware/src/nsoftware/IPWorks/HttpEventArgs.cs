@@ -203,7 +203,7 @@ namespace nsoftware.IPWorks {
     public byte[] CertEncodedB { get { return _CertEncodedB; } }
     
     /// <include file='..\..\include\ipworksx\ipworksx.xml' path='//include[@name="CertEncoded"]/doc/prop/event/*' /> 
-    public string CertEncoded { get { return TextCodec.Decode(CertEncodedB, Charset); } }
+    public string CertEncoded { get { return TextCodec.GetString(CertEncodedB, Charset); } }
 
 		internal string _CertSubject;
     /// <summary> The name of the user the certificate was issued tothe certificate subject. </summary>
@@ -305,7 +305,7 @@ namespace nsoftware.IPWorks {
     public byte[] TextB { get { return _TextB; } }
 
     /// <include file='..\..\include\ipworksx\ipworksx.xml' path='//include[@name="Text"]/doc/prop/event/*' /> 
-    public string Text { get { return TextCodec.Decode(TextB, Charset); } }
+    public string Text { get { return TextCodec.GetString(TextB, Charset); } }
 
   public HttpTransferEventArgs() {}
 }

@@ -204,7 +204,7 @@ namespace nsoftware.IPWorks
 				{
 					// The text is turned into bytes with the encoding that ToDisplayString
 					// returns, and the getter decodes with the same one, so a value round-trips.
-					obj.SetEncodedValue(Support.TextCodec.Encode(value, obj.ToDisplayString()));
+					obj.SetEncodedValue(Support.TextCodec.GetBytes(value, obj.ToDisplayString()));
 				}
 				catch(Asn1Codec.MailException e)
 				{
@@ -215,7 +215,7 @@ namespace nsoftware.IPWorks
 			{
 				try
 				{
-					return Support.TextCodec.Decode(obj.GetValue(),obj.ToDisplayString());
+					return Support.TextCodec.GetString(obj.GetValue(),obj.ToDisplayString());
 				}
 				catch(Asn1Codec.MailException e)
 				{

@@ -317,7 +317,7 @@ public class LdapExtendedResponseEventArgs : EventArgs {
   /// Decoded on each read from ResponseValueB using this instance's Charset, so the string form
   /// always mirrors the raw bytes and is never cached or stored separately.
   /// </summary>
-  public string ResponseValue { get { return Support.TextCodec.Decode(ResponseValueB, Charset); } }
+  public string ResponseValue { get { return Support.TextCodec.GetString(ResponseValueB, Charset); } }
 
 }
 
@@ -696,7 +696,7 @@ public class LdapSSLServerAuthenticationEventArgs : EventArgs {
   /// Text form of CertEncodedB, decoded on every read with this instance's Charset; the byte array
   /// stays the authoritative value and this property only converts it.
   /// </summary>
-  public string CertEncoded { get { return Support.TextCodec.Decode(CertEncodedB, Charset); } }
+  public string CertEncoded { get { return Support.TextCodec.GetString(CertEncodedB, Charset); } }
 
   
   /// <summary>

@@ -184,14 +184,14 @@ namespace nsoftware.IPWorks {
     public string DecodedString {
       get {
         try {
-          return Support.TextCodec.Decode(obj.GetContentBytes(), obj.ToDisplayString());
+          return Support.TextCodec.GetString(obj.GetContentBytes(), obj.ToDisplayString());
         } catch(MailException o) {
           throw new IPWorksException(o);
         }
       }
       set {
         try {
-          obj.SetContentBytes(Support.TextCodec.Encode(value, obj.ToDisplayString()));
+          obj.SetContentBytes(Support.TextCodec.GetBytes(value, obj.ToDisplayString()));
         } catch(MailException e) {
           throw new IPWorksException(e);
         }

@@ -1147,7 +1147,7 @@ namespace nsoftware.IPWorks {
 				try {
 					// The raw bytes are decoded with the component's current charset. Reading
 					// TransferredDataB gives the same data without any decoding.
-					return(string) (Support.TextCodec.Decode((byte[]) (obj.GetTransferredData()), (string) (obj.GetCharset())));
+					return(string) (Support.TextCodec.GetString((byte[]) (obj.GetTransferredData()), (string) (obj.GetCharset())));
 				}
 				catch(Asn1Codec.MailException ex) { 
 					throw new IPWorksOauthException(ex); 

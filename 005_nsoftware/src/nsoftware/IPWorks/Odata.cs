@@ -1501,7 +1501,7 @@ namespace nsoftware.IPWorks {
         // depends on the charset in effect when it is read.
         get {
           try {
-            return TextCodec.Decode(obj.GetTransferredData(), obj.GetCharset());
+            return TextCodec.GetString(obj.GetTransferredData(), obj.GetCharset());
           } catch(MailException e) {
             throw new IPWorksOdataException(e);
           }

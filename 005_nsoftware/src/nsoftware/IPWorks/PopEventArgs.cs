@@ -255,7 +255,7 @@ public class PopSSLServerAuthenticationEventArgs : EventArgs {
 	public string CertEncoded {
 		// The conversion uses the Charset set when the event was raised; with a null Charset the
 		// result depends on the TextCodec default.
-		get { return TextCodec.Decode(CertEncodedB, Charset); }
+		get { return TextCodec.GetString(CertEncodedB, Charset); }
 	}
 
 	internal string _CertSubject;
@@ -403,7 +403,7 @@ public class PopTransferEventArgs : EventArgs {
 	public string Text {
 		// The text is decoded from TextB with the event charset on every read; if a buffer splits
 		// a multi-byte character, decoding that buffer alone can garble it.
-		get { return TextCodec.Decode(TextB, Charset); }
+		get { return TextCodec.GetString(TextB, Charset); }
 	}
 
 	/// <summary>

@@ -1567,7 +1567,7 @@ public event OnAttrCompletedHandler AttrCompleted;
         try {
           // The text view decodes the same bytes as PostDataB using the parser's current charset,
           // so changing the charset changes what this returns for the same stored data.
-          return TextCodec.Decode(obj.GetPostData(), obj.GetCharset());
+          return TextCodec.GetString(obj.GetPostData(), obj.GetCharset());
         }
         catch(MailException e) {
           throw new IPWorksRestException(e);
@@ -1578,7 +1578,7 @@ public event OnAttrCompletedHandler AttrCompleted;
         try {
           // Text is encoded with the charset in effect at the moment of setting, so setting the
           // charset afterwards does not re-encode data already stored.
-          obj.SetPostData(TextCodec.Encode(value, obj.GetCharset())); 
+          obj.SetPostData(TextCodec.GetBytes(value, obj.GetCharset())); 
           
         }
         catch(MailException e) {
@@ -1805,7 +1805,7 @@ public event OnAttrCompletedHandler AttrCompleted;
         try {
           // This decodes the raw response with the current charset, so the same bytes may read
           // differently if the charset changes between requests.
-          return TextCodec.Decode(obj.GetTransferredData(), obj.GetCharset());
+          return TextCodec.GetString(obj.GetTransferredData(), obj.GetCharset());
         }
         catch(MailException e) {
           throw new IPWorksRestException(e);

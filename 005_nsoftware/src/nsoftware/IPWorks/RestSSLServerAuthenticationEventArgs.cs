@@ -20,7 +20,7 @@ namespace nsoftware.IPWorks
 				/// Decodes CertEncodedB with Charset on each read, so the two always agree.
 				/// </summary>
 				public string CertEncoded {
-			get { return TextCodec.Decode(CertEncodedB, Charset); }
+			get { return TextCodec.GetString(CertEncodedB, Charset); }
 		}
 		internal string _CertSubject;
 		public string CertSubject {

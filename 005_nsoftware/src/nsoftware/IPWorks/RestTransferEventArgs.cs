@@ -35,7 +35,7 @@ namespace nsoftware.IPWorks
 				/// Decodes TextB with Charset on each read; use TextB for binary data.
 				/// </summary>
 				public string Text {
-			get { return TextCodec.Decode(TextB, Charset); }
+			get { return TextCodec.GetString(TextB, Charset); }
 		}
 
 		public RestTransferEventArgs()

@@ -1190,7 +1190,7 @@ namespace nsoftware.IPWorks {
 				try {
 				// The text is decoded with the charset current at the moment of the read. The byte
 				// form TransferredDataB is the same data undecoded.
-				return Support.TextCodec.Decode(obj.GetTransferredData(), obj.GetCharset());
+				return Support.TextCodec.GetString(obj.GetTransferredData(), obj.GetCharset());
 				} catch(Asn1Codec.MailException _ex) {
 					throw new IPWorksRssException(_ex);
 				}

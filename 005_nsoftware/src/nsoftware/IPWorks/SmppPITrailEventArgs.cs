@@ -42,7 +42,7 @@ namespace nsoftware.IPWorks {
         /// set before the handler reads this property.
         /// </summary>
         public string PDU {
-            get {return  Support.TextCodec.Decode(PDUB, Charset);}
+            get {return  Support.TextCodec.GetString(PDUB, Charset);}
         }
         
         internal int _CommandLength;

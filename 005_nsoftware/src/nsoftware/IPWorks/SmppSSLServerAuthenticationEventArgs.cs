@@ -33,7 +33,7 @@ namespace nsoftware.IPWorks {
         /// </summary>
         public string CertEncoded {
             // Decoding happens on each read, so reading the property repeatedly repeats the work.
-            get {return  Support.TextCodec.Decode(CertEncodedB, Charset);}
+            get {return  Support.TextCodec.GetString(CertEncodedB, Charset);}
         }
         
         internal string _CertSubject;

@@ -1067,7 +1067,7 @@ public event Smtp.OnVerifyCompletedHandler VerifyCompleted;
                   get {
                     try
                     {
-                      return TextCodec.Decode(this.obj.GetMessageBytes(), this.obj.GetCharset());
+                      return TextCodec.GetString(this.obj.GetMessageBytes(), this.obj.GetCharset());
                     }
                     catch(Asn1Codec.MailException e)
                     {
@@ -1079,7 +1079,7 @@ public event Smtp.OnVerifyCompletedHandler VerifyCompleted;
                   set {
                     try
                     {
-                      this.obj.SetMessageBytes(TextCodec.Encode(value, this.obj.GetCharset()));
+                      this.obj.SetMessageBytes(TextCodec.GetBytes(value, this.obj.GetCharset()));
                     }
                     catch(Asn1Codec.MailException e)
                     {

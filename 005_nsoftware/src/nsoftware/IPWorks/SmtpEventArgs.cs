@@ -145,7 +145,7 @@ public class SmtpSSLServerAuthenticationEventArgs : System.EventArgs {
     get {
       // Decoded fresh on every read from CertEncodedB using this event's Charset; callers needing
       // the text repeatedly should keep the result.
-      return Support.TextCodec.Decode(CertEncodedB, Charset);
+      return Support.TextCodec.GetString(CertEncodedB, Charset);
     }
   }
   

@@ -1248,7 +1248,7 @@ public class Soap : System.ComponentModel.Component, IHttpDownloadEvents, ISslEv
         // This decodes the same bytes as TransferredDataB using the charset of the current
         // connection. Binary content should be read through TransferredDataB to avoid lossy
         // decoding.
-        return TextCodec.Decode( obj.GetTransferredData(), obj.GetCharset());
+        return TextCodec.GetString( obj.GetTransferredData(), obj.GetCharset());
       }
       catch(MailException _e) {
         throw new IPWorksSoapException(_e);

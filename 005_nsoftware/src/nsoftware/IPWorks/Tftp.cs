@@ -98,7 +98,7 @@ namespace nsoftware.IPWorks {
     }
 
     public string Text {
-      get { return TextCodec.Decode(TextB, Charset); }
+      get { return TextCodec.GetString(TextB, Charset); }
     }
 
     public TftpTransferEventArgs() { }

@@ -1063,7 +1063,7 @@ namespace nsoftware.IPWorks {
 			// time of the read. Reading after the charset changes can give different text for the
 			// same data.
 			get {
-				try { return Support.TextCodec.Decode(obj.GetTransferredData(),obj.GetCharset()); }
+				try { return Support.TextCodec.GetString(obj.GetTransferredData(),obj.GetCharset()); }
 				catch(Asn1Codec.MailException ex) { throw new IPWorksWebdavException(ex); }
 				
 			}

@@ -1576,7 +1576,7 @@ namespace nsoftware.IPWorks
         {
           // The raw response bytes are decoded with the client's current charset. Use
           // TransferredDataB when the exact bytes matter.
-          return TextCodec.Decode(this.obj.GetTransferredData(), obj.GetCharset());
+          return TextCodec.GetString(this.obj.GetTransferredData(), obj.GetCharset());
         }
         catch(MailException e)
         {

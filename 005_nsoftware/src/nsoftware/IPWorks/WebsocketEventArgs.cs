@@ -81,7 +81,7 @@ namespace nsoftware.IPWorks {
 		/// TextB holds part of a multi-byte character, the decoded text of that fragment may differ
 		/// from decoding the whole message at once.
 		/// </summary>
-		public string Text { get { return TextCodec.Decode(TextB, Charset); } }
+		public string Text { get { return TextCodec.GetString(TextB, Charset); } }
 		/// <summary>
 		/// True when this DataIn call finishes a message; TextB then holds the last fragment, so a
 		/// message split across several events must be joined until EOM is set.
@@ -242,7 +242,7 @@ namespace nsoftware.IPWorks {
 		/// Decodes the certificate bytes with Charset on every read; CertEncodedB keeps the exact
 		/// bytes and is the one to use when the raw encoding matters.
 		/// </summary>
-		public string CertEncoded { get { return TextCodec.Decode(CertEncodedB, Charset); } }
+		public string CertEncoded { get { return TextCodec.GetString(CertEncodedB, Charset); } }
 		public string CertSubject { get { return _CertSubject; } }
 		public string CertIssuer { get { return _CertIssuer; } }
 		public string Status { get { return _Status; } }

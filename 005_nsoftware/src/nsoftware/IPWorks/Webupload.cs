@@ -1222,7 +1222,7 @@ namespace nsoftware.IPWorks {
 				try {
 					// The same response bytes as TransferredDataB, decoded with the component's
 					// charset. The text can differ if the server sent another encoding.
-					return TextCodec.Decode(obj.GetTransferredData(), obj.GetCharset());
+					return TextCodec.GetString(obj.GetTransferredData(), obj.GetCharset());
 				}
 				catch (MailException ex) {
 					throw new IPWorksWebuploadException(ex);
