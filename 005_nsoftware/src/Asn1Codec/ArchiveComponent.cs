@@ -532,7 +532,7 @@ internal class ArchiveComponent: ArchiveTaskBase, IArchiveComponent
       }
       else
       {
-        entry.SetLastModifiedTicks((new FilePath(path)).GetLastModified());
+        entry.SetLastModifiedTicks((new FilePath(path)).LastModified());
       }
       entry.SetAttributes(attributes);
       entry.SetComment(comment);

@@ -83,12 +83,12 @@ namespace Asn1Codec {
 		protected internal int BuildAttributeFlags(FilePath e, bool o, bool @as) {
 			int result = 0;
 			if (!@as) {
-				o = e.IsFolder();
+				o = e.IsDirectory();
 			}
 			if (o) {
 				result |= 16;
 			}
-			System.IO.FileAttributes fileAttributes = new System.IO.FileInfo(e.CanonicalPath()).Attributes;
+			System.IO.FileAttributes fileAttributes = new System.IO.FileInfo(e.GetAbsolutePath()).Attributes;
 			if ((fileAttributes & System.IO.FileAttributes.Hidden) == System.IO.FileAttributes.Hidden) {
 				result |= 2;
 			}
@@ -107,7 +107,7 @@ namespace Asn1Codec {
 		protected internal void SetFileAttributes(FilePath e, int o) {
 			// The int is cast straight to FileAttributes, so callers must pass values that line up
 			// with that enumeration.
-			new System.IO.FileInfo(e.CanonicalPath()).Attributes = (System.IO.FileAttributes)o;
+			new System.IO.FileInfo(e.GetAbsolutePath()).Attributes = (System.IO.FileAttributes)o;
 		}
 
 		public bool IsWritingToFile() {
@@ -293,7 +293,7 @@ namespace Asn1Codec {
 						// The read-only bit is cleared before the file is removed, since removal
 						// could otherwise fail.
 						fileInfo.Attributes &= ~System.IO.FileAttributes.ReadOnly;
-						transient.Remove();
+						transient.Delete();
 					} else {
 						result = false;
 						ReportError("File " + e[0] + " exists and is readonly.", 112, o, e[0]);
@@ -356,7 +356,7 @@ namespace Asn1Codec {
 
 		private bool TryCreateDirectories(string e) {
 			try {
-				System.IO.Directory.CreateDirectory(System.IO.Path.GetFullPath(new FilePath(e).CanonicalPath()));
+				System.IO.Directory.CreateDirectory(System.IO.Path.GetFullPath(new FilePath(e).GetAbsolutePath()));
 			} catch (Exception) {
 				return false;
 			}
@@ -373,7 +373,7 @@ namespace Asn1Codec {
 			if (!e.Equals("") && WriteToFile) {
 				// Paths are compared after FilePath normalization so the archive being read cannot
 				// be its own output.
-				if (!ArchivePath.Equals("") && new FilePath(e).CanonicalPath().Equals(new FilePath(ArchivePath).CanonicalPath())) {
+				if (!ArchivePath.Equals("") && new FilePath(e).GetAbsolutePath().Equals(new FilePath(ArchivePath).GetAbsolutePath())) {
 					throw new System.IO.IOException("Archive may not be overwritten when decompressing.");
 				}
 				string[] array = new string[1];
@@ -467,14 +467,14 @@ namespace Asn1Codec {
 				// failures are ignored.
 				if (Aborted && DeleteOnAbort) {
 					try {
-						new FilePath(e).Remove();
+						new FilePath(e).Delete();
 					} catch (Exception) {
 					}
 				} else if (PreserveModifiedTime) {
 					try {
 						// The third argument is applied as the modified time; failure is reported,
 						// and the error callback may let it pass.
-						if (!new FilePath(e).SetModified(by)) {
+						if (!new FilePath(e).SetLastModified(by)) {
 							ReportError("Unable to set file date.", 128, ce, e);
 						}
 					} catch (Exception) {

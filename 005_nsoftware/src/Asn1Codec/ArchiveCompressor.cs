@@ -436,10 +436,10 @@ namespace Asn1Codec {
 					ArchivePath = paths[0];
 				}
 	
-				String outputPath = new FilePath(ArchivePath).GetCanonicalPath();
+				String outputPath = new FilePath(ArchivePath).GetAbsolutePath();
 				// A stream input has no path, so the empty string never matches a canonical output
 				// path and the self-compression check passes.
-				String inputPath = inputSource == null ? new FilePath(inputFileName).GetCanonicalPath() : "";
+				String inputPath = inputSource == null ? new FilePath(inputFileName).GetAbsolutePath() : "";
 				
 				if ( outputPath.Equals(inputPath)) {
 					ThrowError(112, "File cannot be compressed to itself.");

@@ -365,8 +365,8 @@ namespace Asn1Codec
             }
             if (!base.ArchivePath.Equals(""))
             {
-                string str = new FilePath(((TarEntry)this.Entries.GetItem(indx)).GetSourcePath()).GetCanonicalPath();
-                string str2 = new FilePath(base.ArchivePath).GetCanonicalPath();
+                string str = new FilePath(((TarEntry)this.Entries.GetItem(indx)).GetSourcePath()).GetAbsolutePath();
+                string str2 = new FilePath(base.ArchivePath).GetAbsolutePath();
                 if (str.Equals(str2))
                 {
                     return true;
@@ -598,11 +598,11 @@ namespace Asn1Codec
                 p3 = new FilePath(p0);
                 p4 = p3.IsDirectory();
             }
-            string str = p3.GetCanonicalPath();
+            string str = p3.GetAbsolutePath();
             // The archive being written is never added as its own entry.
             if (!base.ArchivePath.Equals(""))
             {
-                string str2 = new FilePath(base.ArchivePath).GetCanonicalPath();
+                string str2 = new FilePath(base.ArchivePath).GetAbsolutePath();
                 if (str.Equals(str2))
                 {
                     return;
@@ -740,7 +740,7 @@ namespace Asn1Codec
             ObjectList existing = new ObjectList();
             for (int i = 0; i < this.Entries.GetCount(); i++)
             {
-                existing.Add(new FilePath(((TarEntry)this.Entries.GetItem(i)).GetSourcePath()).GetCanonicalPath());
+                existing.Add(new FilePath(((TarEntry)this.Entries.GetItem(i)).GetSourcePath()).GetAbsolutePath());
             }
             return existing;
         }
@@ -819,7 +819,7 @@ namespace Asn1Codec
                         {
                             try
                             {
-                                string str2 = new FilePath(this.GetDirectoryName(str)).GetCanonicalPath();
+                                string str2 = new FilePath(this.GetDirectoryName(str)).GetAbsolutePath();
                                 if (!this.EndsWithSeparator(str2))
                                 {
                                     str2 = str2 + ArchiveComponent3.PathSeparator;
@@ -835,7 +835,7 @@ namespace Asn1Codec
                         {
                             try
                             {
-                                string str3 = new FilePath(this.GetDirectoryName(p0)).GetCanonicalPath();
+                                string str3 = new FilePath(this.GetDirectoryName(p0)).GetAbsolutePath();
                                 if (!this.EndsWithSeparator(str3))
                                 {
                                     str3 = str3 + ArchiveComponent3.PathSeparator;

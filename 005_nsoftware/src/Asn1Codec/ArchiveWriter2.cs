@@ -521,10 +521,10 @@ namespace Asn1Codec
                     this.CheckOutputFile(strArray, 0, false);
                     base.ArchivePath = strArray[0];
                 }
-                string str = new FilePath(base.ArchivePath).GetCanonicalPath();
+                string str = new FilePath(base.ArchivePath).GetAbsolutePath();
                 if (this.sourceStream == null)
                 {
-                    str2 = new FilePath(this.outputPath).GetCanonicalPath();
+                    str2 = new FilePath(this.outputPath).GetAbsolutePath();
                 }
                 else
                 {

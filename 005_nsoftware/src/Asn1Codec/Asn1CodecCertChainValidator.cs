@@ -568,14 +568,14 @@ namespace Asn1Codec {
 			if (GetAttachmentCount() > 0) {
 				if (useTempFile) {
 					tempFile = Support.FilePath.CreateTempFile("ipw", "tmp");
-					mimeMessage.SetRootData(CodecUtilities.EncodeUtf8Bytes(tempFile.GetFullPath()));
+					mimeMessage.SetRootData(CodecUtilities.EncodeUtf8Bytes(tempFile.GetAbsolutePath()));
 					mimeMessage.RunAction(3);
 					mimeHeaders = mimeMessage.GetRootMarker();
 
 					// This preamble becomes the message text; the encoded MIME body is supplied
 					// through the temporary file named by SetFileName.
 					base.SetMessageText("\r\nThis is a message encoded in MIME format.\r\n\r\n");
-					SetFileName(tempFile.GetFullPath());
+					SetFileName(tempFile.GetAbsolutePath());
 				} else {
 					mimeMessage.SaveToMemory();
 					mimeHeaders = mimeMessage.GetRootMarker();
@@ -622,7 +622,7 @@ namespace Asn1Codec {
 					try {
 						tempFile.Delete();
 					} catch (Exception) {
-						RaiseWarning(new MailException(WarningCode, "Could not delete temporary file \"" + tempFile.GetFileName() + "\"."));
+						RaiseWarning(new MailException(WarningCode, "Could not delete temporary file \"" + tempFile.GetName() + "\"."));
 					} finally {
 						tempFile = null;
 					}
@@ -813,7 +813,7 @@ namespace Asn1Codec {
 			// The disposition file name is reduced to the last path component, while the full text
 			// is kept as the source text.
 			FilePath o = new FilePath(e);
-			SetFileName(o.GetFileName());
+			SetFileName(o.GetName());
 			SetDisposition("form-data");
 		}
 

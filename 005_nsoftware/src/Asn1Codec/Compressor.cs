@@ -256,10 +256,10 @@ internal class Compressor : ArchiveComponent3, IArchiveComponent {
 				return;
 			}
 			if (!ArchivePath.Equals("")) {
-				string archiveFullPath = new Support.FilePath(ArchivePath).GetFullPath();
+				string archiveFullPath = new Support.FilePath(ArchivePath).GetAbsolutePath();
 				// With a stream source there is no file path to compare, so the self-compression
 				// check only applies to file sources.
-				string sourceFullPath = source == null ? new Support.FilePath(decompressedFile).GetFullPath() : "";
+				string sourceFullPath = source == null ? new Support.FilePath(decompressedFile).GetAbsolutePath() : "";
 				if (archiveFullPath.Equals(sourceFullPath)) {
 					ThrowError(112, "File cannot be compressed to itself.");
 				}
@@ -689,8 +689,8 @@ internal class Compressor : ArchiveComponent3, IArchiveComponent {
 		try {
 			BytesProcessed = 0L;
 			if (!ArchivePath.Equals("")) {
-				string archiveFullPath = new Support.FilePath(ArchivePath).GetFullPath();
-				string sourceFullPath = source == null ? new Support.FilePath(decompressedFile).GetFullPath() : "";
+				string archiveFullPath = new Support.FilePath(ArchivePath).GetAbsolutePath();
+				string sourceFullPath = source == null ? new Support.FilePath(decompressedFile).GetAbsolutePath() : "";
 				if (archiveFullPath.Equals(sourceFullPath)) {
 					ThrowError(112, "File cannot be compressed to itself.");
 				}

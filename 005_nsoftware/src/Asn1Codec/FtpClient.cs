@@ -2905,7 +2905,7 @@ namespace Asn1Codec
 					}
 					if (action == ActionUpload && localFile != null && preserveFileTime)
 					{
-						DateTimeHelper fileTime = new DateTimeHelper(localFile.GetLastModified());
+						DateTimeHelper fileTime = new DateTimeHelper(localFile.LastModified());
 						string formatted = fileTime.FormatUtc("yyyyMMddHHmmss.fff");
 						// MFMT accepts a preliminary reply, so this call does not wait for a final
 						// one.

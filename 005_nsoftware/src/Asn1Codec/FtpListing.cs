@@ -59,7 +59,7 @@ namespace Asn1Codec
         errorMessage[0] = "The directory \"" + localPath + "\" does not exist.";
         return;
       }
-      else if (dir.IsFile()&&!command.Equals("MLST"))
+      else if (dir.FileExists()&&!command.Equals("MLST"))
       {
         errorCode[0] = 303;
         errorMessage[0] = "The \"" + localPath + "\" is a file, not a directory.";
@@ -110,7 +110,7 @@ namespace Asn1Codec
 			
           output.Append("type=");
 
-          if (files[i].IsFile())
+          if (files[i].FileExists())
           {
                 output.Append("file;");
                 output.Append("size="+ files[i].Length + ";");
@@ -152,7 +152,7 @@ namespace Asn1Codec
           // Every column list gets exactly one item per kept file, so index i lines up across all
           // lists in the formatting loop below.
           AddEntryColumns(files[i], entry, permissions, owners, groups);
-          sizes.Add((files[i].IsFile() ? files[i].Length : 0L) + "");
+          sizes.Add((files[i].FileExists() ? files[i].Length : 0L) + "");
           string dateFormat = "MMM dd  yyyy";
           if (ArrayUtil.CurrentTimeMillis() - files[i].LastModified()< recentSpan)
             dateFormat = "MMM dd HH:mm";
@@ -519,7 +519,7 @@ namespace Asn1Codec
       string[] errorMessage)
     {
       FilePath file = new FilePath(fileName);
-      if (!file.IsFile())
+      if (!file.FileExists())
       {
         errorMessage[0] = "The file \"" + fileName + "\" does not exist.";
         return false;
@@ -642,7 +642,7 @@ namespace Asn1Codec
 	private static void AddEntryColumns(FilePath file, FileEntry entry,
 		ObjectList permissions, ObjectList owners, ObjectList groups)
       {
-        string permissionText = file.IsFile() ? entry.GetFilePermissions() : entry.GetDirectoryPermissions();
+        string permissionText = file.FileExists() ? entry.GetFilePermissions() : entry.GetDirectoryPermissions();
         string owner = entry.GetOwner();
         string group = entry.GetGroupName();
         permissions.Add(permissionText);

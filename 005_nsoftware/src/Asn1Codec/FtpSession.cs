@@ -1376,7 +1376,7 @@ internal partial class FtpSession : ClientConnection
 		{
 			transferLocalPath = localPath[0];
 			Support.FilePath source = new Support.FilePath(localPath[0]);
-			if (source.IsFile())
+			if (source.FileExists())
 			{
 				try
 				{
@@ -1468,7 +1468,7 @@ internal partial class FtpSession : ClientConnection
 		{
 			transferLocalPath = localPath[0];
 			Support.FilePath file = new Support.FilePath(localPath[0]);
-			if (file.IsFile())
+			if (file.FileExists())
 			{
 				if (unique)
 				{
@@ -1568,7 +1568,7 @@ internal partial class FtpSession : ClientConnection
 		if (GetHomeDirectory().Length > 0)
 		{
 			Support.FilePath file = GetLocalFile(path);
-			if (file.IsFile())
+			if (file.FileExists())
 			{
 				if (!file.Delete())
 				{
@@ -1668,7 +1668,7 @@ internal partial class FtpSession : ClientConnection
 			}
 			else if (command.Equals("SIZE"))
 			{
-				result[0] = string.Concat(file.Size) ?? "";
+				result[0] = string.Concat(file.Length) ?? "";
 			}
 			else if (command.Equals("MDTM"))
 			{
@@ -1714,7 +1714,7 @@ internal partial class FtpSession : ClientConnection
 			}
 			else if (command.Equals("SIZE"))
 			{
-				result[0] = string.Concat(file.Size) ?? "";
+				result[0] = string.Concat(file.Length) ?? "";
 			}
 		}
 		if (status[0] != 0)

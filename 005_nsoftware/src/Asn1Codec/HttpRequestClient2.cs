@@ -2513,7 +2513,7 @@ namespace Asn1Codec
             try
             {
                 Support.FilePath file = new Support.FilePath(FilePath);
-                return file.FileExists() ? file.FileLength : 0L;
+                return file.FileExists() ? file.Length : 0L;
             }
             catch (Exception)
             {

@@ -590,7 +590,7 @@ namespace Asn1Codec
                 }
                 if (toFile)
                 {
-                    part.SetSourceText(tempFile.AbsolutePath());
+                    part.SetSourceText(tempFile.GetAbsolutePath());
                 }
                 else
                 {
@@ -1172,7 +1172,7 @@ namespace Asn1Codec
                         ClearParts();
                         rootPart.content = sourceData;
                         ParseMessage(source, new
-                        Support.FilePath(fileName).FileLength);
+                        Support.FilePath(fileName).Length);
                         break;
                     case 2:
                         sourceData = rootPart.content;

@@ -313,7 +313,7 @@ namespace Asn1Codec
 
 							if(ShouldUseTempFile())
 							{
-								SetFileName(tempFileHandle.AbsolutePath());
+								SetFileName(tempFileHandle.GetAbsolutePath());
 							}
 						}
 					}
@@ -442,7 +442,7 @@ namespace Asn1Codec
 
 						if(ShouldUseTempFile())
 						{
-							SetFileName(tempFileHandle.AbsolutePath());
+							SetFileName(tempFileHandle.GetAbsolutePath());
 						}
 					}
 				}
@@ -506,7 +506,7 @@ namespace Asn1Codec
 					{
 						try
 						{
-							tempFileHandle.Remove();
+							tempFileHandle.Delete();
 						}
 						catch(Exception)
 						{
@@ -904,7 +904,7 @@ namespace Asn1Codec
 
 			// Relative resource paths are resolved against the current directory, which is set
 			// from the source file's folder.
-			return (new FilePath(currentDirectory, e)).AbsolutePath();
+			return (new FilePath(currentDirectory, e)).GetAbsolutePath();
 		} // ResolvePath
 
 		// A file containing HTML.

@@ -1871,7 +1871,7 @@ namespace Asn1Codec
             try
             {
                 FilePath path = new FilePath(tokenCacheFile);
-                if (!path.Exists() || !path.IsFile())
+                if (!path.Exists() || !path.FileExists())
                 {
                     LogInfo("File '" + tokenCacheFile + "' doesn't exist.");
                     return;

@@ -175,7 +175,7 @@ namespace Asn1Codec
 				// Header line is "C", permissions, size, remote name, newline, e.g. "C0600 42
 				// out.txt\n".
 				SendAndReceive(CodecUtilities.EncodeUtf8Bytes(
-						"C" + filePermissions + " " + source.FileLength + " " + remoteFile + "\n"));
+						"C" + filePermissions + " " + source.Length + " " + remoteFile + "\n"));
 				// Any reply text at this point is treated as a server error.
 				if (ResponseText.Length > 0) { 
 					throw new MailException(ProtocolErrorCode, "RCP protocol error. "+ ResponseText + "."); }

@@ -283,7 +283,7 @@ namespace Asn1Codec{
 		public void SendQueuedFiles(string queueDir) {
 			FilePath dir = new FilePath(queueDir);
 			string[] files;
-			queueDir = dir.AbsolutePath();
+			queueDir = dir.GetAbsolutePath();
 			if(!dir.FileExists()) {
 				string message = "Could not find QueueDir \""+queueDir+"\".";
 				throw new MailException(202, message);
@@ -319,11 +319,11 @@ namespace Asn1Codec{
 				file = new FilePath(path);
 				// The file is renamed to .sending before it is read, so a second pass over the
 				// folder does not pick it up again.
-				if(!file.MoveTo(new FilePath(baseName + ".sending"))) {
+				if(!file.RenameTo(new FilePath(baseName + ".sending"))) {
 					throw new MailException(WriteError, "Could not create file \""+baseName+".sending\".");
 				}
 				file  = new FilePath(baseName + ".sending");
-				reader = new FileStreamOpener(file.AbsolutePath(), "r");
+				reader = new FileStreamOpener(file.GetAbsolutePath(), "r");
 				
 				if(sendRset) SendCommand("RSET");
 				string line = "";
@@ -362,14 +362,14 @@ namespace Asn1Codec{
 				// is renamed to .failed.
 				if(sent) {
 					if(keepQueue) {
-						if(!file.MoveTo(new FilePath(baseName + ".sent"))) {
+						if(!file.RenameTo(new FilePath(baseName + ".sent"))) {
 							throw new MailException(WriteError, "Could not create file \""+baseName+".sent\".");
 						}
-					} else if(!file.Remove()) {
+					} else if(!file.Delete()) {
 						throw new MailException(ErrorWrite, "Could not delete file \""+baseName+".sending\".");
 					}
 				} else {
-					if(!file.MoveTo(new FilePath(baseName + ".failed"))) {
+					if(!file.RenameTo(new FilePath(baseName + ".failed"))) {
 						throw new MailException(WriteError, "Could not create file \""+baseName+".failed\".");
 					}
 				}
@@ -379,7 +379,7 @@ namespace Asn1Codec{
 		public string EnqueueMessage(string fileName) {
 			FilePath file = null;
 			file = Support.FilePath.Of(fileName);
-			string path = file.AbsolutePath();
+			string path = file.GetAbsolutePath();
 			try {
 				// Send runs with the queue stream open, so the whole transaction is written to the
 				// file instead of going to a server.
@@ -392,13 +392,13 @@ namespace Asn1Codec{
 			int attempt = 0;
 			// When the .queued name is taken, suffixes _0, _1 and so on are tried, up to 10000
 			// attempts, after which the file keeps its name.
-			while(!file.MoveTo(new FilePath(queuedName + ".queued"))) {
+			while(!file.RenameTo(new FilePath(queuedName + ".queued"))) {
 				if(attempt >= 10000) {
 					break;
 				}
 				queuedName = CodecUtilities.SubstringRange(path, 0, path.LastIndexOf(".")) + "_" + (attempt++);
 			}
-			return file.AbsolutePath();
+			return file.GetAbsolutePath();
 		}
 		/// <summary>This method resets the component state.</summary>
 		public void ResetSession5() {

@@ -138,7 +138,7 @@ namespace Asn1Codec {
 				return size;
 			}
 			if (new FilePath(sourcePath).FileExists()) {
-				return new FilePath(sourcePath).FileLength;
+				return new FilePath(sourcePath).Length;
 			}
 			return -1L;
 		}

@@ -38,7 +38,7 @@ namespace Asn1Codec
 			FilePath = s;
 
 			Support.FilePath localFile = new Support.FilePath(s);
-			if (localFile.FileLength > Mask32) 
+			if (localFile.Length > Mask32) 
 			{
 				UseZip64 = true;
 			}
@@ -784,7 +784,7 @@ namespace Asn1Codec
 				throw new IOException("Delete is not currently supported for in-memory archives.");
 			}
 			// create the output file
-			Support.FilePath OutputFile = Support.FilePath.NewTempFile("ipwz", "tmp");
+			Support.FilePath OutputFile = Support.FilePath.CreateTempFile("ipwz", "tmp");
 			Support.FileSource _OutStream = new Support.FileSource(OutputFile);
 
 			// Go through the markedfiles list. For each file that's false,
@@ -826,7 +826,7 @@ namespace Asn1Codec
 					{
 						// We just canceled the file operation, delete the temp file
 						_OutStream.CloseAdapter();
-						OutputFile.Remove();
+						OutputFile.Delete();
 						return;
 					}
 					offsets[i] = datasize;
@@ -1004,7 +1004,7 @@ namespace Asn1Codec
 			Reader.CloseStream();
 			bool moveOverwrite = progressCallback.GetInheritPermissions();
 			Support.FilePath newfile = new Support.FilePath(FilePath);
-			if (!moveOverwrite && !newfile.Remove()) 
+			if (!moveOverwrite && !newfile.Delete()) 
 			{
 				throw new IOException("Unable to overwrite file " + FilePath + ".");
 			}
@@ -1030,7 +1030,7 @@ namespace Asn1Codec
 				throw new IOException("Delete is not currently supported for in-memory archives.");
 			}
 			// create the output file
-			Support.FilePath OutputFile = Support.FilePath.NewTempFile("ipwz", "tmp");
+			Support.FilePath OutputFile = Support.FilePath.CreateTempFile("ipwz", "tmp");
 
 			Support.FileSource _OutStream = new Support.FileSource(OutputFile);
 
@@ -1063,7 +1063,7 @@ namespace Asn1Codec
 					{
 						// We just canceled the file operation, delete the temp file
 						_OutStream.CloseAdapter();
-						OutputFile.Remove();
+						OutputFile.Delete();
 						return;
 					}
 					oldDataOffsets[i] = dataSize;
@@ -1316,7 +1316,7 @@ namespace Asn1Codec
 
 			Support.FilePath oldFileName = new Support.FilePath(FilePath);
 			bool moveOverwrite = progressCallback.GetInheritPermissions();
-			if (!moveOverwrite && !oldFileName.Remove()) 
+			if (!moveOverwrite && !oldFileName.Delete()) 
 			{
 				throw new IOException("Unable to overwrite file " + FilePath + ".");
 			} 
@@ -1345,12 +1345,12 @@ namespace Asn1Codec
 		{
 			if (moveOverwrite) 
 			{
-				System.IO.File.Copy(tempfile.AbsolutePath(), newFile.AbsolutePath(), true);
-				System.IO.File.Delete(tempfile.AbsolutePath());
+				System.IO.File.Copy(tempfile.GetAbsolutePath(), newFile.GetAbsolutePath(), true);
+				System.IO.File.Delete(tempfile.GetAbsolutePath());
 			} 
 			else 
 			{
-				tempfile.MoveTo(newFile);
+				tempfile.RenameTo(newFile);
 			}
 		}
 
@@ -1496,7 +1496,7 @@ namespace Asn1Codec
 				return;
 			}
 			Support.FilePath temp1 = new Support.FilePath(FilePath);
-			lastModified = temp1.ModifiedMillis();
+			lastModified = temp1.LastModified();
 		}
 
 		public void EndSuspend()
@@ -1523,7 +1523,7 @@ namespace Asn1Codec
 			Reader = new ArchiveStream(temp1, "r");
 			// A changed timestamp means the file was modified elsewhere, so the cached entries are
 			// dropped and read again.
-			if (lastModified != (new Support.FilePath(FilePath)).ModifiedMillis()) 
+			if (lastModified != (new Support.FilePath(FilePath)).LastModified()) 
 			{
 				Entries = null;
 				try 
@@ -1544,7 +1544,7 @@ namespace Asn1Codec
 			{
 				return false;
 			}
-			return (lastModified != (new Support.FilePath(FilePath)).ModifiedMillis());
+			return (lastModified != (new Support.FilePath(FilePath)).LastModified());
 		}
 	}
 

@@ -85,11 +85,6 @@ namespace Support
 			get { return File.Exists(path) ? new FileInfo(path).Length : 0L; }
 		}
 
-		public long FileLength
-		{
-			get { return Length; }
-		}
-
 		public bool RenameTo(FilePath target)
 		{
 			try
@@ -131,11 +126,6 @@ namespace Support
 			return new FilePath(name);
 		}
 
-		public static FilePath NewTempFile(string prefix, string suffix)
-		{
-			return CreateTempFile(prefix, suffix);
-		}
-
 		/// <summary>
 		/// Opens the named file as a stream.
 		/// </summary>
@@ -149,49 +139,9 @@ namespace Support
 			return Path.GetFullPath(path);
 		}
 
-		public string GetFullPath()
-		{
-			return GetAbsolutePath();
-		}
-
-		public string GetCanonicalPath()
-		{
-			return GetAbsolutePath();
-		}
-
-		public string AbsolutePath()
-		{
-			return GetAbsolutePath();
-		}
-
-		public string CanonicalPath()
-		{
-			return GetAbsolutePath();
-		}
-
 		public FilePath GetAbsoluteFile()
 		{
 			return new FilePath(GetAbsolutePath());
-		}
-
-		public string GetFileName()
-		{
-			return GetName();
-		}
-
-		public bool IsFile()
-		{
-			return File.Exists(path);
-		}
-
-		public bool IsFolder()
-		{
-			return IsDirectory();
-		}
-
-		public long Size
-		{
-			get { return Length; }
 		}
 
 		/// <summary>
@@ -205,16 +155,6 @@ namespace Support
 				return 0L;
 			}
 			return (long) (File.GetLastWriteTimeUtc(path) - Epoch).TotalMilliseconds;
-		}
-
-		public long GetLastModified()
-		{
-			return LastModified();
-		}
-
-		public long ModifiedMillis()
-		{
-			return LastModified();
 		}
 
 		public bool SetLastModified(long millis)
@@ -236,11 +176,6 @@ namespace Support
 			{
 				return false;
 			}
-		}
-
-		public bool SetModified(long millis)
-		{
-			return SetLastModified(millis);
 		}
 
 		/// <summary>
@@ -268,11 +203,6 @@ namespace Support
 			{
 			}
 			return false;
-		}
-
-		public bool Remove()
-		{
-			return Delete();
 		}
 
 		/// <summary>
@@ -393,11 +323,6 @@ namespace Support
 				files[i] = new FilePath(this, names[i]);
 			}
 			return files;
-		}
-
-		public bool MoveTo(FilePath target)
-		{
-			return RenameTo(target);
 		}
 
 		public override string ToString()
