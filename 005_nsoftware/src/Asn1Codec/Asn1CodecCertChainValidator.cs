@@ -1057,10 +1057,10 @@ namespace Asn1Codec {
 			ByteStream encoder = new ByteStream(null, new object());
 			encoder.SetFormat(1);
 			// A maximum line length of 65535 keeps the encoded value on one line.
-			encoder.SetMaxLineLength(65535);
+			encoder.SetLineLength(65535);
 			encoder.SetInput(CodecUtilities.EncodeUtf8Bytes(user + ":" + password));
 			try {
-				encoder.Process(2);
+				encoder.PerformAction(2);
 			} catch (MailException) { }
 			authorization = CodecUtilities.DecodeLatin1Bytes(encoder.GetOutput());
 		}

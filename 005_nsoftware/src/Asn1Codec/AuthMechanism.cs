@@ -67,7 +67,7 @@ namespace Asn1Codec {
 			// The codec is shared across all instances, which is why Encode and Decode lock it
 			// while setting the format and reading the result.
 			codec = new ByteStream(null, new object());
-			codec.SetUseLineBreaks(false);
+			codec.SetLineBreaks(false);
 		}
 
 		private static string DecodeString(int format, string text, string charset) {

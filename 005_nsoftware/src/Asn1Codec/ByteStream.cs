@@ -67,47 +67,12 @@ namespace Asn1Codec
 
 		// Format, flags and data.
 
-		public void UseFormat(int value)
-		{
-			format = value;
-		}
-
 		public void SetFormat(int value)
 		{
 			format = value;
 		}
 
-		public void SetEncodingFormat(int value)
-		{
-			format = value;
-		}
-
 		public void SetLineBreaks(bool value)
-		{
-			lineBreaks = value;
-		}
-
-		public void SetWrapLines(bool value)
-		{
-			lineBreaks = value;
-		}
-
-		public void SetBreakLines(bool value)
-		{
-			lineBreaks = value;
-		}
-
-		public void SetUseLineBreaks(bool value)
-		{
-			lineBreaks = value;
-		}
-
-		public void SetLineWrap(bool value)
-		{
-			lineBreaks = value;
-		}
-
-		public void SetLineWrapping(bool value)
 		{
 			lineBreaks = value;
 		}
@@ -120,17 +85,7 @@ namespace Asn1Codec
 			lineBreaks = value != 0;
 		}
 
-		public void UseLineLength(int value)
-		{
-			lineLength = value;
-		}
-
 		public void SetLineLength(int value)
-		{
-			lineLength = value;
-		}
-
-		public void SetMaxLineLength(int value)
 		{
 			lineLength = value;
 		}
@@ -167,22 +122,7 @@ namespace Asn1Codec
 			decodedData = Slice(data, offset, count);
 		}
 
-		public void SetDecoded(byte[] data)
-		{
-			decodedData = Copy(data);
-		}
-
 		public void SetDecodedData(byte[] data)
-		{
-			decodedData = Copy(data);
-		}
-
-		public void SetInputBytes(byte[] data)
-		{
-			decodedData = Copy(data);
-		}
-
-		public void SetPlainInput(byte[] data)
 		{
 			decodedData = Copy(data);
 		}
@@ -203,17 +143,7 @@ namespace Asn1Codec
 			encodedData = Slice(data, offset, count);
 		}
 
-		public void SetEncoded(byte[] data)
-		{
-			encodedData = Copy(data);
-		}
-
 		public void SetEncodedData(byte[] data)
-		{
-			encodedData = Copy(data);
-		}
-
-		public void SetEncodedBytes(byte[] data)
 		{
 			encodedData = Copy(data);
 		}
@@ -228,37 +158,12 @@ namespace Asn1Codec
 			encodedData = Copy(data);
 		}
 
-		public byte[] EncodedBytes()
-		{
-			return encodedData;
-		}
-
 		public byte[] GetEncodedData()
 		{
 			return encodedData;
 		}
 
-		public byte[] GetEncoded()
-		{
-			return encodedData;
-		}
-
-		public byte[] GetOutputBytes()
-		{
-			return encodedData;
-		}
-
-		public byte[] DecodedBytes()
-		{
-			return decodedData;
-		}
-
 		public byte[] GetDecodedData()
-		{
-			return decodedData;
-		}
-
-		public byte[] GetResultBytes()
 		{
 			return decodedData;
 		}
@@ -284,36 +189,6 @@ namespace Asn1Codec
 			{
 				Encode();
 			}
-		}
-
-		public void Transform(int action)
-		{
-			PerformAction(action);
-		}
-
-		public void Process(int action)
-		{
-			PerformAction(action);
-		}
-
-		public void SetAction(int action)
-		{
-			PerformAction(action);
-		}
-
-		public void DecodeNow()
-		{
-			Decode();
-		}
-
-		public void EncodeAll()
-		{
-			Encode();
-		}
-
-		public void Flush()
-		{
-			Encode();
 		}
 
 		public void Encode()
@@ -466,22 +341,12 @@ namespace Asn1Codec
 			return Ascii(HexString(data, upper));
 		}
 
-		public static byte[] ToHex(byte[] data, bool upper)
-		{
-			return EncodeHex(data, upper);
-		}
-
 		/// <summary>
 		/// The byte written as two hex digits at position.
 		/// </summary>
 		public static byte HexToByte(byte[] data, int position)
 		{
 			return (byte) (HexValue(data[position]) << 4 | HexValue(data[position + 1]));
-		}
-
-		public static byte DecodeHexByte(byte[] data, int position)
-		{
-			return HexToByte(data, position);
 		}
 
 		private static int HexValue(int c)

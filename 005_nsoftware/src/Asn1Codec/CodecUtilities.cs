@@ -63,10 +63,10 @@ internal static byte[] EncodeBase64WithOptions(byte[] data,int offset,int length
 /// <summary>
 /// Returns an empty array if the stream raises MailException, instead of throwing.
 /// </summary>
-internal static byte[] EncodeBase64Chunked(byte[] data,int offset,int length,bool wrap,int lineLength){using(ByteStream stream=new ByteStream(null,new object())){stream.SetLineBreaks(wrap);stream.SetUpperHex(false);stream.SetDecodedRange(data,offset,length);stream.UseFormat(1);stream.UseLineLength(lineLength);try{stream.PerformAction(2);}catch(MailException){return NoBytes;}
-return stream.EncodedBytes();}}
-internal static string DecodeToLatin1Text(byte[] data){using(ByteStream stream=new ByteStream(null,new object())){stream.SetLineBreaks(false);stream.SetDecoded(data);stream.UseFormat(14);try{stream.PerformAction(2);}catch(MailException){return EmptyString;}
-return DecodeLatin1Bytes(stream.EncodedBytes());}}
+internal static byte[] EncodeBase64Chunked(byte[] data,int offset,int length,bool wrap,int lineLength){using(ByteStream stream=new ByteStream(null,new object())){stream.SetLineBreaks(wrap);stream.SetUpperHex(false);stream.SetDecodedRange(data,offset,length);stream.SetFormat(1);stream.SetLineLength(lineLength);try{stream.PerformAction(2);}catch(MailException){return NoBytes;}
+return stream.GetEncodedData();}}
+internal static string DecodeToLatin1Text(byte[] data){using(ByteStream stream=new ByteStream(null,new object())){stream.SetLineBreaks(false);stream.SetDecodedData(data);stream.SetFormat(14);try{stream.PerformAction(2);}catch(MailException){return EmptyString;}
+return DecodeLatin1Bytes(stream.GetEncodedData());}}
 internal static byte[] EncodeUtf8ToBytes(string text){return TransformBytes(14,EncodeUtf8Bytes(text));}
 internal static string EncodePunycode(string text){if(IsNullOrEmpty(text)){return EmptyString;}return ByteStream._slA(text);}
 /// <summary>
@@ -79,7 +79,7 @@ return result;}
 internal static string TransformUtf8ToText(int mode,string text){return DecodeUtf8Bytes(TransformBytes(mode,EncodeUtf8Bytes(text)));}
 internal static string TransformUtf8ToTrimmedText(int mode,string text){return DecodeUtf8TrimNull(TransformBytes(mode,EncodeUtf8Direct(text)));}
 internal static byte[] TransformBytes(int mode,byte[] data){return TransformBytesRange(mode,data,0,data.Length);}
-internal static byte[] TransformBytesRange(int mode,byte[] data,int offset,int length){using(ByteStream stream=new ByteStream(null,new object())){stream.SetWrapLines(false);stream.SetEncodedRange(data,offset,length);stream.UseFormat(mode);try{stream.PerformAction(1);}catch(MailException){return NoBytes;}return stream.DecodedBytes();}}
+internal static byte[] TransformBytesRange(int mode,byte[] data,int offset,int length){using(ByteStream stream=new ByteStream(null,new object())){stream.SetLineBreaks(false);stream.SetEncodedRange(data,offset,length);stream.SetFormat(mode);try{stream.PerformAction(1);}catch(MailException){return NoBytes;}return stream.GetDecodedData();}}
 internal static string TransformUtf8ToString(int mode,string text){return DecodeUtf8Bytes(TransformBytesNoFlag(mode,EncodeUtf8Bytes(text)));}
 internal static string TransformUtf8ToTrimmedString(int mode,string text){return DecodeUtf8TrimNull(TransformBytesNoFlag(mode,EncodeUtf8Direct(text)));}
 internal static string TransformUtf8ToStringNoCrlf(int mode,string text){return DecodeUtf8Bytes(TransformBytesNoFlag(mode,EncodeUtf8Bytes(text))).Replace("\r\n",EmptyText);}
@@ -89,8 +89,8 @@ internal static string TransformUtf8TrimmedWithFlag(int mode,string text,bool fl
 internal static byte[] TransformBytesNoFlag(int mode,byte[] data){return TransformBytesCore(mode,data,0,data.Length,false);}
 internal static byte[] TransformBytesWithFlag(int mode,byte[] data,bool flag){return TransformBytesCore(mode,data,0,data.Length,flag);}
 internal static byte[] TransformBytesSegment(int mode,byte[] data,int offset,int length){return TransformBytesCore(mode,data,offset,length,false);}
-internal static byte[] TransformBytesCore(int mode,byte[] data,int offset,int length,bool flag){using(ByteStream stream=new ByteStream(null,new object())){stream.SetBreakLines(false);stream.SetUpperHex(flag);stream.SetDecodedRange(data,offset,length);stream.UseFormat(mode);try{stream.PerformAction(2);}catch(MailException){return NoBytes;}
-return stream.EncodedBytes();}}
+internal static byte[] TransformBytesCore(int mode,byte[] data,int offset,int length,bool flag){using(ByteStream stream=new ByteStream(null,new object())){stream.SetLineBreaks(false);stream.SetUpperHex(flag);stream.SetDecodedRange(data,offset,length);stream.SetFormat(mode);try{stream.PerformAction(2);}catch(MailException){return NoBytes;}
+return stream.GetEncodedData();}}
 /// <summary>
 /// Output goes into element 0 of each array. path[0] and query[0] must be non-null on entry,
 /// because their Length is read later.
@@ -125,10 +125,10 @@ bool escape=(relative)?escapeRelative:escapeAbsolute;if(path[0].Length==0){path[
 /// '/' is kept in paths but escaped in queries, and '=' is kept only in queries. Reconfigures the
 /// shared encoder on every call.
 /// </summary>
-internal static string ApplyUrlEscaping(ByteStream encoder,string text,bool isQuery,string charset){encoder.SetUrlKeep('/',!isQuery);encoder.SetUrlKeep('=',isQuery);encoder.SetDecoded(EncodeWithCharset(text,charset));encoder.PerformAction(2);return DecodeUtf8Bytes(encoder.EncodedBytes());}
-internal static string EscapeUrlSegment(string text,string keepChars,string escapeChars){ByteStream encoder=new ByteStream(null,new object());encoder.UseFormat(3);for(int i=0;(keepChars!=null)&&(i<keepChars.Length);i++){encoder.SetUrlKeep(keepChars[i],true);}
+internal static string ApplyUrlEscaping(ByteStream encoder,string text,bool isQuery,string charset){encoder.SetUrlKeep('/',!isQuery);encoder.SetUrlKeep('=',isQuery);encoder.SetDecodedData(EncodeWithCharset(text,charset));encoder.PerformAction(2);return DecodeUtf8Bytes(encoder.GetEncodedData());}
+internal static string EscapeUrlSegment(string text,string keepChars,string escapeChars){ByteStream encoder=new ByteStream(null,new object());encoder.SetFormat(3);for(int i=0;(keepChars!=null)&&(i<keepChars.Length);i++){encoder.SetUrlKeep(keepChars[i],true);}
 for(int i=0;(escapeChars!=null)&&(i<escapeChars.Length);i++){encoder.SetUrlKeep(escapeChars[i],false);}
-encoder.SetDecoded(EncodeUtf8Direct(text));encoder.PerformAction(2);return DecodeLatin1Bytes(encoder.EncodedBytes());}
+encoder.SetDecodedData(EncodeUtf8Direct(text));encoder.PerformAction(2);return DecodeLatin1Bytes(encoder.GetEncodedData());}
 /// <summary>
 /// Escapes everything after the first '/' past the scheme, keeping '/' in the path. In the query,
 /// '=' is kept and '/' is escaped. A URL with no path comes back unchanged.
@@ -191,7 +191,7 @@ string dashes=EmptyString;string padding=EmptyString;for(int i=0;i<dashCount;i++
 for(int i=dashCount;i<5;i++){padding+=" ";}
 // Only data with bytes above 127 (within the first 5000) is Base64-encoded here. Other data is
 // taken to be text already and is copied as is.
-byte[] beginLine=EncodeLatin1Bytes(dashes+padding+"BEGIN "+label.ToUpper(CultureInfo.InvariantCulture)+padding+dashes+"\r\n");byte[] endLine=EncodeLatin1Bytes(dashes+padding+"END "+label.ToUpper(CultureInfo.InvariantCulture)+padding+dashes+"\r\n");if(ContainsHighBytes(data)){using(ByteStream stream=new ByteStream(null,new object())){stream.SetDecodedRange(data,0,data.Length);stream.UseFormat(1);stream.UseLineLength(lineLength);stream.PerformAction(2);data=stream.EncodedBytes();}
+byte[] beginLine=EncodeLatin1Bytes(dashes+padding+"BEGIN "+label.ToUpper(CultureInfo.InvariantCulture)+padding+dashes+"\r\n");byte[] endLine=EncodeLatin1Bytes(dashes+padding+"END "+label.ToUpper(CultureInfo.InvariantCulture)+padding+dashes+"\r\n");if(ContainsHighBytes(data)){using(ByteStream stream=new ByteStream(null,new object())){stream.SetDecodedRange(data,0,data.Length);stream.SetFormat(1);stream.SetLineLength(lineLength);stream.PerformAction(2);data=stream.GetEncodedData();}
 }byte[] lineEnd=(ByteBuffer.EndsWith(data,LineBreakBytes))?NoBytes:LineBreakBytes;return new ByteBuffer().Append(beginLine).AppendString(headers).Append(data).Append(lineEnd).Append(endLine).ToArray();}
 /// <summary>
 /// Only the first 5000 bytes are inspected, to bound the cost on large inputs.
@@ -263,7 +263,7 @@ public static long ParseLongWithRadix(string text,int radix){return long.Parse(t
 internal static string EncodeBytesToLatin1Text(byte[] data){return DecodeLatin1Bytes(TransformBytesNoFlag(8,data));}
 internal static byte[] DecodeLatin1ToBytes(string text){return TransformBytes(8,EncodeLatin1Bytes(text));}
 internal static string FormatLongAsText(long value,int length){byte[] bytes=ToBytesWithLength(value,length);return DecodeUtf8Bytes(TransformBytesNoFlag(8,bytes));}
-internal static string FormatLongAsHexText(long value,int length,bool flag){return DecodeUtf8Bytes(ByteStream.ToHex(ToBytesWithLength(value,length),flag));}
+internal static string FormatLongAsHexText(long value,int length,bool flag){return DecodeUtf8Bytes(ByteStream.EncodeHex(ToBytesWithLength(value,length),flag));}
 internal static bool IsHexDigits(byte[] data){int lowerFirst=97;int lowerLast=102;int upperFirst=65;int upperLast=70;int digitFirst=48;int digitLast=57;for(int i=0;i<data.Length;i++){int value=data[i]&0xff;if(value<lowerFirst||value>lowerLast){if(value<upperFirst||value>upperLast){if(value<digitFirst||value>digitLast){return false;}}
 }}
 return true;}

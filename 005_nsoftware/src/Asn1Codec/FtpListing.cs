@@ -1055,7 +1055,7 @@ namespace Asn1Codec
         byte b = bytes[pos++];
         if (b == '%')
         {
-          b = ByteStream.DecodeHexByte(bytes, pos);
+          b = ByteStream.HexToByte(bytes, pos);
           pos += 2;
         }
         buffer.Append(b);

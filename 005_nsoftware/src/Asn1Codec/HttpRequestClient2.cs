@@ -298,7 +298,7 @@ namespace Asn1Codec
 
             // The URL encoder is set up to escape '&'. A reset replaces it.
             urlEncoder = new ByteStream(null, LockObject);
-            urlEncoder.UseFormat(3);
+            urlEncoder.SetFormat(3);
             urlEncoder.SetUrlKeep('&', true);
 
             // The HTTP/2 connection object is kept across resets, and only its state is cleared

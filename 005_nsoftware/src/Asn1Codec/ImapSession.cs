@@ -2217,15 +2217,15 @@ namespace Asn1Codec {
 			if (encoding == EncodingBase64) {
 				return CodecUtilities.Base64ToBytes(val);
 			}
-			codec.SetWrapLines(false);
-			codec.SetEncoded(TextEncoder.ToBytes(val));
-			codec.UseFormat(encoding);
+			codec.SetLineBreaks(false);
+			codec.SetEncodedData(TextEncoder.ToBytes(val));
+			codec.SetFormat(encoding);
 			try {
-				codec.DecodeNow();
+				codec.Decode();
 			} catch (MailException ) {
 				return EmptyBytes.NoBytes;
 			}
-			return codec.DecodedBytes();
+			return codec.GetDecodedData();
 		}
 
 		/// <summary>

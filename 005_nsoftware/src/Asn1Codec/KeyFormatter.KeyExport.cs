@@ -749,14 +749,14 @@ namespace Asn1Codec
           // for the Public-Lines and Private-Lines counts.
           publicEncoder.SetLineBreakMode(1);
           publicEncoder.SetLineLength(64);
-          publicEncoder.Flush();
+          publicEncoder.Encode();
 
           // encode private part in base64
           privateEncoder = new ByteStream(null, new object());
           privateEncoder.Write(privateText.GetBytes(), 0, privateText.Length());
           privateEncoder.SetLineBreakMode(1);
           privateEncoder.SetLineLength(64);
-          privateEncoder.Flush();
+          privateEncoder.Encode();
 
           string publicLines = CodecUtilities.DecodeUtf8Bytes(publicEncoder.GetOutput());
           // The encoder ends its output with a line break. It is removed here because the template

@@ -1374,10 +1374,10 @@ namespace Asn1Codec
         private string EncodeForTrail(byte[] data)
         {
             ByteStream encoder = new ByteStream(null,new object());
-            encoder.SetInputBytes(data);
-            encoder.SetEncodingFormat(8);
-            encoder.EncodeAll();
-            return CodecUtilities.DecodeLatin1Bytes(encoder.GetOutputBytes());
+            encoder.SetDecodedData(data);
+            encoder.SetFormat(8);
+            encoder.Encode();
+            return CodecUtilities.DecodeLatin1Bytes(encoder.GetEncodedData());
         }
         private void AppendOperation(string operation, int id, TextBuilder2 trail)
         {
@@ -1785,7 +1785,7 @@ namespace Asn1Codec
         {
             Support.StringTokenizer tokens = new Support.StringTokenizer(text);
             ByteStream decoder = new ByteStream(null, SyncRoot);
-            decoder.SetEncodingFormat(8);
+            decoder.SetFormat(8);
             oids.SetSize(0);
             values.SetSize(0);
             while (tokens.HasMoreTokens())
@@ -1794,9 +1794,9 @@ namespace Asn1Codec
                 byte[] value = new byte[0];
                 if (tokens.HasMoreTokens())
                 {
-                    decoder.SetEncodedBytes(CodecUtilities.EncodeLatin1Bytes(tokens.NextToken()));
-                    decoder.Transform(1);
-                    value = decoder.GetResultBytes();
+                    decoder.SetEncodedData(CodecUtilities.EncodeLatin1Bytes(tokens.NextToken()));
+                    decoder.PerformAction(1);
+                    value = decoder.GetDecodedData();
                 }
                 oids.Add(CodecUtilities.EncodeLatin1Bytes(oid));
                 values.Add(value);
@@ -1806,18 +1806,18 @@ namespace Asn1Codec
         {
             Support.TextBuilder result = new Support.TextBuilder();
             ByteStream encoder = new ByteStream(null, SyncRoot);
-            encoder.SetEncodingFormat(8);
+            encoder.SetFormat(8);
             for (int index = 0; index < oids.GetCount(); index++)
             {
                 if (index > 0)
                 {
                     result.Append(' ');
                 }
-                encoder.SetInputBytes((byte[])values.GetItem(index));
-                encoder.Transform(2);
+                encoder.SetDecodedData((byte[])values.GetItem(index));
+                encoder.PerformAction(2);
                 result.Append(CodecUtilities.DecodeLatin1Bytes((byte[])oids.GetItem(index)));
                 result.Append(' ');
-                byte[] encoded = encoder.GetOutputBytes();
+                byte[] encoded = encoder.GetEncodedData();
                 // An empty value is written as "-".
                 string text = (encoded.Length != 0) ? CodecUtilities.DecodeLatin1Bytes(encoded) : "-";
                 result.Append(text);

@@ -256,7 +256,7 @@ class MimeHeaderEncoder : CodecUtilities
         ByteBuffer line = new ByteBuffer();
         ByteStream b64 = new ByteStream(null, new object());
         b64.SetFormat(1);
-        b64.SetLineWrapping(false);
+        b64.SetLineBreaks(false);
 
         int inOff = 0;
 
@@ -531,7 +531,7 @@ class MimeHeaderEncoder : CodecUtilities
 
                 b64.SetEncodedData(CodecUtilities.EncodeLatin1Bytes(e));
                 b64.SetFormat(encoding_type);
-                b64.SetAction(1);
+                b64.PerformAction(1);
                 decoded = b64.GetDecodedData();
                 ret = ret + CodecUtilities.DecodeBytesCharsetChecked(decoded, charset);
             }

@@ -844,7 +844,7 @@ namespace Asn1Codec{
 					}
 					SendHello(hello);
 					ByteStream encoder = new ByteStream(null, LockObject); 
-					encoder.UseFormat(1);
+					encoder.SetFormat(1);
 					encoder.SetLineBreaks(false);
 					// RetryCount picks the sign-in scheme; its values match the Auth constants (0
 					// LOGIN, 1 CRAM-MD5, 2 NTLM, 4 PLAIN, 6 GSSAPI, 7 XOAUTH2), and any other
@@ -853,12 +853,12 @@ namespace Asn1Codec{
 						case 0:
 							if(userName.Length > 0 && password.Length > 0) { // A blank user name or password means no authentication.
 								SendCommand("AUTH LOGIN");
-								encoder.SetDecoded(CodecUtilities.EncodeUtf8Bytes(userName));
+								encoder.SetDecodedData(CodecUtilities.EncodeUtf8Bytes(userName));
 								encoder.PerformAction(2);
-								SendCommand(CodecUtilities.DecodeLatin1Bytes(encoder.EncodedBytes()));
-								encoder.SetDecoded(CodecUtilities.EncodeUtf8Bytes(password));
+								SendCommand(CodecUtilities.DecodeLatin1Bytes(encoder.GetEncodedData()));
+								encoder.SetDecodedData(CodecUtilities.EncodeUtf8Bytes(password));
 								encoder.PerformAction(2);
-								SendCommand(CodecUtilities.DecodeLatin1Bytes(encoder.EncodedBytes()));
+								SendCommand(CodecUtilities.DecodeLatin1Bytes(encoder.GetEncodedData()));
 							}
 							break;
 						case 1: {

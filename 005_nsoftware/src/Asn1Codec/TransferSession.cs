@@ -252,7 +252,7 @@ namespace Asn1Codec
 		{
 			ByteStream encoder = new ByteStream(null, SyncRoot);
 			encoder.SetFormat(1);
-			encoder.SetLineWrap(false);
+			encoder.SetLineBreaks(false);
 			encoder.SetInput(challenge);
 			// The challenge arrives encoded and is decoded to raw bytes before hashing.
 			encoder.Decode();
@@ -271,14 +271,14 @@ namespace Asn1Codec
 				}
 				// The reply is "user digest", encoded with the same format used to decode the
 				// challenge.
-				encoder.SetPlainInput(CodecUtilities.EncodeUtf8Bytes(user + " " + digest));
+				encoder.SetDecodedData(CodecUtilities.EncodeUtf8Bytes(user + " " + digest));
 				encoder.Encode();
 			}
 			catch (InvalidPaddingException ex)
 			{
 				throw new MailException(ex.Message);
 			}
-			return encoder.GetEncoded();
+			return encoder.GetEncodedData();
 		}
 
 		protected internal bool HasTarget()
