@@ -280,7 +280,7 @@ namespace Asn1Codec {
 		}
 
 		private void OpenConnection() {
-			tcpClient.SetPendingException(null);
+			tcpClient.SetPendingError(null);
 			if (useTcp) {
 				if (!tcpClient.IsConnected2()) {
 					tcpClient.SetTimeoutCount(GetTimeoutCount());

@@ -122,11 +122,6 @@ namespace Asn1Codec
 			get { return syncRoot; }
 		}
 
-		protected internal object LockObject
-		{
-			get { return syncRoot; }
-		}
-
 		public object GetSyncRoot()
 		{
 			return syncRoot;
@@ -166,11 +161,6 @@ namespace Asn1Codec
 			textEncoder.SetCharset(value);
 		}
 
-		public void SetEncoding(string value)
-		{
-			SetCharset(value);
-		}
-
 		/// <summary>
 		/// The charset used to turn the object's text properties into bytes and back.
 		/// </summary>
@@ -193,11 +183,6 @@ namespace Asn1Codec
 		}
 
 		public bool Disposed
-		{
-			get { return isDisposed; }
-		}
-
-		protected internal bool Finished
 		{
 			get { return isDisposed; }
 		}
@@ -328,11 +313,6 @@ namespace Asn1Codec
 			PendingError = error;
 		}
 
-		public void SetPendingException(MailException error)
-		{
-			PendingError = error;
-		}
-
 		public void SetInput(StreamAdapter input)
 		{
 			InputStream = input;
@@ -349,11 +329,6 @@ namespace Asn1Codec
 				PendingError = null;
 				throw error;
 			}
-		}
-
-		public void ThrowPendingException()
-		{
-			ThrowPendingError();
 		}
 
 		/// <summary>
@@ -498,11 +473,6 @@ namespace Asn1Codec
 		public static bool MayDeferBind()
 		{
 			return true;
-		}
-
-		public static bool IsWindows()
-		{
-			return IsWindowsPlatform();
 		}
 
 		internal static bool IsWindowsPlatform()

@@ -297,7 +297,7 @@ namespace Asn1Codec
             secureHeaderFields = "";
 
             // The URL encoder is set up to escape '&'. A reset replaces it.
-            urlEncoder = new ByteStream(null, LockObject);
+            urlEncoder = new ByteStream(null, SyncRoot);
             urlEncoder.SetFormat(3);
             urlEncoder.SetUrlKeep('&', true);
 
@@ -307,7 +307,7 @@ namespace Asn1Codec
             SetAutoRead(false);
             DefaultMode = DefaultHttpPort;
             ClearRequestSettings();
-            kerberos = new KerberosTraceForwarder(events, LockObject, this);
+            kerberos = new KerberosTraceForwarder(events, SyncRoot, this);
 
             logLevel = 1;
             lastReceivedCount = 0;
@@ -562,7 +562,7 @@ namespace Asn1Codec
                 requestBytes = EncodeRequest(method);
                 SendData(requestBytes, 1);
 
-                if (UploadStream == null) UploadStream = new ChunkedRequestStream(LockObject, transport);
+                if (UploadStream == null) UploadStream = new ChunkedRequestStream(SyncRoot, transport);
                 SetSslPendingFlag(true);
             }
 
@@ -604,7 +604,7 @@ namespace Asn1Codec
                 if (LocalStream == null)
                 {
                     RestorePreviousThread();
-                    LocalStream = new BufferedResponseStream(LockObject, transport);
+                    LocalStream = new BufferedResponseStream(SyncRoot, transport);
                 }
                 SetReadMode(true, 0);
                 while (IsConnected2() && responseState == StateStatusLine)
@@ -3661,7 +3661,7 @@ namespace Asn1Codec
 
         private string GetKerberosSecurityData()
         {
-            LenientXmlReader reader = new LenientXmlReader(null, LockObject);
+            LenientXmlReader reader = new LenientXmlReader(null, SyncRoot);
             reader.SetBuildTree(true);
             contentType = " application/soap+xml; charset=utf-8";
             IConnectionSettings settings = new IConnectionSettings(null, new object());
@@ -3725,7 +3725,7 @@ namespace Asn1Codec
             NtlmAuthenticator ntlm = new NtlmAuthenticator(false, false, false);
             ntlm.SetUseNtlmV2(GetUseNtlmV2());
             ntlm.SetUseKeyExchange(true);
-            LenientXmlReader reader = new LenientXmlReader(null, LockObject);
+            LenientXmlReader reader = new LenientXmlReader(null, SyncRoot);
             reader.SetBuildTree(true);
             // The NTLM exchange takes two POSTs: the negotiate message, then the reply to the
             // server's challenge. The issued key is then unwrapped with the session that results.

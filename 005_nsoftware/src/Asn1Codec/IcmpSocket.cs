@@ -144,7 +144,7 @@ namespace Asn1Codec
 			if (request.Matches("UseICMPDLL"))
 			{
 				if(request.IsQuery()) return IsIcmpDllEnabled().ToString() ?? "";
-				if (!EmptyBytes.IsWindows() && request.GetBool())
+				if (!EmptyBytes.IsWindowsPlatform() && request.GetBool())
 					throw new MailException(_ty, "UseICMPDLL is not supported on this operating system.");
 
 				SetIcmpDllEnabled(request.GetBool());
@@ -152,7 +152,7 @@ namespace Asn1Codec
 			else if (request.Matches("UseIPHLPDLL"))
 			{
 				if (request.IsQuery()) return IsIphlpDllEnabled().ToString() ?? "";
-				if (!EmptyBytes.IsWindows() && request.GetBool())
+				if (!EmptyBytes.IsWindowsPlatform() && request.GetBool())
 					throw new MailException(_ty, "UseIPHLPDLL is not supported on this operating system.");
 
 				SetIphlpDllEnabled(request.GetBool());
@@ -160,7 +160,7 @@ namespace Asn1Codec
 			else if (request.Matches("IcmpDllTimeout") || request.Matches("IphlpDllTimeout"))
 			{
 				if (request.IsQuery()) return (_bAA() + "") ?? "";
-				if (!EmptyBytes.IsWindows())
+				if (!EmptyBytes.IsWindowsPlatform())
 					throw new MailException(_ty, request._iz() + " is not supported on this operating system.");
 
 				_JOB(request.GetInt());

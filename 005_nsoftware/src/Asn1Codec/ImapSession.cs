@@ -1422,7 +1422,7 @@ namespace Asn1Codec {
 						// Reads are capped at GetMaxLineLength per pass and consumed from
 						// ReceiveBuffer under the session lock. Only up to the remaining count is
 						// taken, so the bytes after the literal stay for the next response line.
-						lock (LockObject) {
+						lock (SyncRoot) {
 							int total = 0;
 							while (total < n)  {
 								int r = n - total;
@@ -2726,7 +2726,7 @@ namespace Asn1Codec {
 				return;
 			}
 
-			object sc = LockObject;
+			object sc = SyncRoot;
 			bool l2 = false;
 			try {
 				System.Threading.Monitor.Enter(sc, ref l2);
@@ -3258,7 +3258,7 @@ namespace Asn1Codec {
 				}
 			}
 			finally {
-				object lockObject = LockObject;
+				object lockObject = SyncRoot;
 				bool l5 = false;
 				try {
 					System.Threading.Monitor.Enter(lockObject, ref l5);

@@ -155,7 +155,7 @@ using Support;
 			DocumentRoot = null;
 			SelectedNode = null;
 			_delimiterBuffer.Clear();
-			SetEncoding("utf-8");
+			SetCharset("utf-8");
 		}
 		public void Reset() {
 				ResetState();

@@ -675,11 +675,11 @@ namespace Asn1Codec
                 }
                 computersDn = request.GetValue();
             }
-            else if (EmptyBytes.IsWindows() && request.Matches("DomainController") && request.IsQuery())
+            else if (EmptyBytes.IsWindowsPlatform() && request.Matches("DomainController") && request.IsQuery())
             {
                 return DomainLocator.FindDomainController(null);
             }
-            else if (EmptyBytes.IsWindows() && request.Matches("UseDefaultDC"))
+            else if (EmptyBytes.IsWindowsPlatform() && request.Matches("UseDefaultDC"))
             {
                 if (request.IsQuery())
                 {

@@ -643,7 +643,7 @@ namespace Asn1Codec
 			this.namespaceDecls.Clear();
 			this.nameTable = new StringAtomizer();
 			this.buffer = new StringBuilder();
-			this.SetEncoding("utf-8");
+			this.SetCharset("utf-8");
 		}
 		internal int GetAttributeCount()
 		{
@@ -844,7 +844,7 @@ namespace Asn1Codec
 				this.DetectEncoding(stream);
 				// The encoding is applied only after DetectEncoding, because parsing the
 				// declaration may have changed documentEncoding.
-				this.SetEncoding(this.documentEncoding);
+				this.SetCharset(this.documentEncoding);
 				StreamReader reader = new StreamReader(Support.StreamAdapter.ToStream(stream), Encoding.GetEncoding(this.GetEncoding()));
 				char[] chars = new char[4096];
 				int count = 0;
@@ -867,7 +867,7 @@ namespace Asn1Codec
 			{
 				stream = new Support.FileReadStream(fileName);
 				this.DetectEncoding(stream);
-				this.SetEncoding(this.documentEncoding);
+				this.SetCharset(this.documentEncoding);
 				reader = SystemUtil.CreateTextReaderWithEncoding(Support.StreamAdapter.FromStream(new Support.BufferedReadStream(Support.StreamAdapter.ToStream(stream))), this.GetEncoding());
 				char[] chars = new char[10000];
 				int num = 0;
@@ -887,7 +887,7 @@ namespace Asn1Codec
 					this.Parse(this.bufferPos + num);
 					if (this.checkPendingException)
 					{
-						this.ThrowPendingException();
+						this.ThrowPendingError();
 					}
 				}
 				// When a tree was built, the reader is positioned at the root after parsing.
@@ -1226,7 +1226,7 @@ namespace Asn1Codec
 			this.currentXPath = "";
 			this.lastXPath = "";
 			this.lastXPathResult = null;
-			this.SetPendingException(null);
+			this.SetPendingError(null);
 		}
 		/// <summary>
 		/// Ends parsing: tokenEnd moves to bufferPos and remaining text is flushed in mode 2.
@@ -2141,7 +2141,7 @@ namespace Asn1Codec
 			this.ParseUntil(end);
 			if (this.checkPendingException)
 			{
-				this.ThrowPendingException();
+				this.ThrowPendingError();
 			}
 		}
 		/// <summary>

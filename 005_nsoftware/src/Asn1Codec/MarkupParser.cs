@@ -23,8 +23,8 @@ namespace Asn1Codec {
 
 	public MarkupParser(object owner, object context) : base(owner, context) {
 		if (owner is IXmlHttpEvents) { events = (IXmlHttpEvents)owner; }
-		xmlParser = new LenientXmlReader(this, LockObject);
-		jsonParser = new JsonDomParser(this, LockObject);
+		xmlParser = new LenientXmlReader(this, SyncRoot);
+		jsonParser = new JsonDomParser(this, SyncRoot);
 		try { Reset(); }
 		catch (MailException) { } }
 

@@ -701,7 +701,7 @@ namespace Asn1Codec
         /// </summary>
         internal void ParseMessage(Support.StreamAdapter stream, long length)
         {
-            BoundaryReader reader = new BoundaryReader(new ProgressStream(stream, length, 0, 100, this, LockObject), EmptyBytes.CrLfCrLf);
+            BoundaryReader reader = new BoundaryReader(new ProgressStream(stream, length, 0, 100, this, SyncRoot), EmptyBytes.CrLfCrLf);
             // Headers are read from the stream only when no header block was preset from the root
             // marker. The extra line ending added here terminates the block for the parser.
             if (headerBytes.Length == 0)
@@ -1003,7 +1003,7 @@ namespace Asn1Codec
                 int share = (int)(length * 100 / totalLength);
                 codec.Input = new ProgressStream(source,
                 length, progressPosition, progressPosition + share, this,
-                LockObject);
+                SyncRoot);
                 codec.Output = target;
                 progressPosition += share;
                 try
@@ -1130,7 +1130,7 @@ namespace Asn1Codec
         }
         private void PerformAction(int action)
         {
-            lock (LockObject)
+            lock (SyncRoot)
             {
                 // Only one action runs at a time; a second call made while one is in progress
                 // fails with ErrorBusy instead of waiting.

@@ -113,7 +113,7 @@ namespace Asn1Codec
 			htmlBuffer  = new TextBuilder();
 			// A fresh reader is created on each reset. Comments are reported, and a bare '<' in
 			// the text is tolerated rather than rejected.
-			htmlReader = new LenientXmlReader(this, LockObject);
+			htmlReader = new LenientXmlReader(this, SyncRoot);
 			htmlReader._l0A("HTMLComments=true");
 			htmlReader._l0A("ValidateLessThanSign=false");
 		} // InitializeDefaults
@@ -239,7 +239,7 @@ namespace Asn1Codec
 				}
 				MimeMessage mimeout = null;
 				// the outer message mime
-				MimeMessage outerMime = new MimeMessage(null, LockObject);
+				MimeMessage outerMime = new MimeMessage(null, SyncRoot);
 				// One part is reserved for the body, and one more for each image, attachment and
 				// stylesheet. For example, 2 images and 1 attachment with no stylesheets give 4.
 				int partCount = 1 + images.GetCount() + attachments.GetCount() + stylesheets.GetCount(); // total mimes
@@ -265,7 +265,7 @@ namespace Asn1Codec
 					if(htmlBuffer.Length > 0)
 					{
 						// we have html to deal with
-						mimeout = new MimeMessage(null, LockObject);  // the html mimeout
+						mimeout = new MimeMessage(null, SyncRoot);  // the html mimeout
 						// Part 0 holds the plain-text alternative and part 1 holds the HTML. Part
 						// order matters for multipart/alternative, because the last part is the
 						// preferred one.
@@ -484,7 +484,7 @@ namespace Asn1Codec
 			{
 				// Only one action may run at a time, and the check and the claim happen under the
 				// same lock. A second Send while busy raises error 166.
-				lock(LockObject)
+				lock(SyncRoot)
 				{
 					if(currentAction != ActionNone) throw new MailException(166, "Busy performing current action.");
 					ResetSession();
@@ -517,7 +517,7 @@ namespace Asn1Codec
 					}
 
 					// The idle state is restored under the same lock that guards the busy check.
-					lock(LockObject)
+					lock(SyncRoot)
 					{
 						currentAction = ActionNone;
 						RestorePreviousThread();

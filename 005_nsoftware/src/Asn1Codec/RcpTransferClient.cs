@@ -118,7 +118,7 @@ namespace Asn1Codec
 		if (action == ActionNone) { RaiseInterrupt(); return; }
 		// The busy check and the claim of currentAction happen under one lock so two callers
 		// cannot both start an action.
-		lock (LockObject) {
+		lock (SyncRoot) {
 			if (currentAction != ActionNone) {
 				throw new MailException(BusyErrorCode, "Busy performing current action."); }
 			ResetSession();
@@ -189,7 +189,7 @@ namespace Asn1Codec
 				// when the transfer itself succeeded.
 				if (statusMessage.Length > 0) {
 					KeepError(new MailException(ProtocolErrorCode, "RCP protocol error. "+ statusMessage + ".")); }
-				lock (LockObject) {	/* Close file, reset state. */
+				lock (SyncRoot) {	/* Close file, reset state. */
 					if (localFile != null) {
 						try { localFile.Close(); }
 						catch (IOException) { 

@@ -400,7 +400,7 @@ namespace Asn1Codec
 		{
 			if (interrupt)
 			{
-				if (!Finished)
+				if (!Disposed)
 				{
 					this.RaiseInterrupt();
 				}

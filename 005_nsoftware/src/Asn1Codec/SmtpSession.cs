@@ -843,7 +843,7 @@ namespace Asn1Codec{
 						SendCommand(null);
 					}
 					SendHello(hello);
-					ByteStream encoder = new ByteStream(null, LockObject); 
+					ByteStream encoder = new ByteStream(null, SyncRoot); 
 					encoder.SetFormat(1);
 					encoder.SetLineBreaks(false);
 					// RetryCount picks the sign-in scheme; its values match the Auth constants (0
@@ -943,7 +943,7 @@ namespace Asn1Codec{
 			}
 			// The busy check and the claim of currentAction share one lock, so two threads cannot
 			// both start an action; a second call gets BusyCode.
-			lock(LockObject) {
+			lock(SyncRoot) {
 				if(currentAction != 0) {
 					throw new MailException(BusyCode, "Busy performing current action.");
 				}
@@ -997,7 +997,7 @@ namespace Asn1Codec{
 				if(! stayConnected) {
 					Quit();
 				}
-				lock (LockObject) {
+				lock (SyncRoot) {
 					try {
 						if (error != null) {
 							// Error code 201 also closes the socket at once, whether or not the
@@ -1231,7 +1231,7 @@ namespace Asn1Codec{
 			useEhlo = value;
 		}
 		private void OpenQueueStream(string path) {
-			lock(LockObject) {
+			lock(SyncRoot) {
 				try {
 					CloseQueueStream();
 					queueStream = StreamAdapter.FromStream(new BufferedReaderAdapter(StreamAdapter.ToStream(new FileSource(path))));
@@ -1242,7 +1242,7 @@ namespace Asn1Codec{
 			
 		}
 		private void CloseQueueStream() {
-			lock(LockObject) {
+			lock(SyncRoot) {
 				if(queueStream !=null) {
 					try {
 						queueStream.CloseAdapter();

@@ -247,7 +247,7 @@ using Support;
 
 			// The busy check and the claim of currentAction happen under one lock, so two callers
 			// can never both start an action.
-			lock(LockObject) {
+			lock(SyncRoot) {
 				if (currentAction != 0) {
 					throw (new MailException(BusyErrorCode, "Busy performing current action."));
 				}
@@ -297,7 +297,7 @@ using Support;
 			finally {
 				// currentAction is always cleared in the finally block, even when the action
 				// throws, so the client never stays busy.
-				lock (LockObject) {
+				lock (SyncRoot) {
 					try {
 						if (BackgroundError != null) {
 							// On error code 201 the connection is also dropped; errors from that

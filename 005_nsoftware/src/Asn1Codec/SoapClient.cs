@@ -523,7 +523,7 @@ using Support;
 
 			// Only one action can run at a time; a second call while one is pending throws the
 			// busy error.
-			lock(LockObject) {
+			lock(SyncRoot) {
 				if (pendingAction != 0) {
 					throw (new MailException(BusyOperationCode, "Busy performing current operation."));
 				}
@@ -618,7 +618,7 @@ using Support;
 				return;
 			}
 			finally {
-				lock (LockObject) {
+				lock (SyncRoot) {
 					// pendingAction is always cleared, even on failure, so the client never stays
 					// busy.
 					pendingAction = 0;

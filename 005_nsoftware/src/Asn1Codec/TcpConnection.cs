@@ -11,7 +11,7 @@ namespace Asn1Codec
 	/// <summary>
 	/// TCP client connection: resolves RemoteHost and LocalHost, binds and connects on a background
 	/// task, applies socket options once connected, and sends in blocking or non-blocking mode.
-	/// Every field that the callbacks touch is guarded by LockObject.
+	/// Every field that the callbacks touch is guarded by SyncRoot.
 	/// </summary>
 	internal class TcpConnection : BufferedSocketBase, IConfigurationBag
 	{
@@ -52,7 +52,7 @@ namespace Asn1Codec
 		/// </summary>
 		private void ResolveRemoteHost(Object token)
 		{
-			lock (LockObject)
+			lock (SyncRoot)
 			{
 				if (token != remoteLookupToken)
 					return;
@@ -88,7 +88,7 @@ namespace Asn1Codec
 				}
 				// Wakes the thread waiting in SetRemoteHost, whether the lookup succeeded or
 				// failed.
-				SystemUtil.PulseAll(LockObject);
+				SystemUtil.PulseAll(SyncRoot);
 			}
 		}
 
@@ -123,7 +123,7 @@ namespace Asn1Codec
 		/// </summary>
 		private void OnReceiveCompleted(object sender, SocketAsyncEventArgs args)
 		{
-			lock (LockObject)
+			lock (SyncRoot)
 			{
 				// A completion that belongs to a socket already replaced or closed is ignored.
 				if (args.UserToken != socket)
@@ -152,7 +152,7 @@ namespace Asn1Codec
 
 		private void ResolveLocalHost(Object token)
 		{
-			lock (LockObject)
+			lock (SyncRoot)
 			{
 				if (token != localLookupToken)
 					return;
@@ -179,7 +179,7 @@ namespace Asn1Codec
 				// Unlike the remote lookup, the token is cleared here too; SetLocalHost also exits
 				// its wait loop when host.BackgroundError gets set.
 				localLookupToken = null;
-				SystemUtil.PulseAll(LockObject);
+				SystemUtil.PulseAll(SyncRoot);
 			}
 		}
 
@@ -201,7 +201,7 @@ namespace Asn1Codec
 		{
 			WriteWaitState waitState = (WriteWaitState)state;
 			Object target = waitState.socket;
-			lock (LockObject)
+			lock (SyncRoot)
 			{
 				while (!nonBlockingReady)
 				{
@@ -214,7 +214,7 @@ namespace Asn1Codec
 					try
 					{
 						nonBlockingReady = socket.Poll(1000, SelectMode.SelectWrite);
-						SystemUtil.WaitWithTimeout(LockObject, 10);
+						SystemUtil.WaitWithTimeout(SyncRoot, 10);
 						if (!waitState.keepWaiting)
 							host.WaitFor(1);
 					}
@@ -229,7 +229,7 @@ namespace Asn1Codec
 				// resume.
 				if (!waitState.keepWaiting)
 					Commit();
-				SystemUtil.PulseAll(LockObject);
+				SystemUtil.PulseAll(SyncRoot);
 			}
 		}
 
@@ -290,7 +290,7 @@ namespace Asn1Codec
 
 		public string Host()
 		{
-			lock (LockObject)
+			lock (SyncRoot)
 			{
 				if (socket != null && socket.RemoteEndPoint != null)
 				{
@@ -312,7 +312,7 @@ namespace Asn1Codec
 		/// </summary>
 		public void SetRemoteHost(String value)
 		{
-			lock (LockObject)
+			lock (SyncRoot)
 			{
 				if (socket != null)
 					throw new MailException(101, "Cannot change the RemoteHost at this time. A connection is in progress.");
@@ -356,7 +356,7 @@ namespace Asn1Codec
 
 		public int Port()
 		{
-			lock (LockObject)
+			lock (SyncRoot)
 			{
 				if (socket != null && socket.RemoteEndPoint != null)
 				{
@@ -375,7 +375,7 @@ namespace Asn1Codec
 
 		public string Label()
 		{
-			lock (LockObject)
+			lock (SyncRoot)
 			{
 				if (socket != null && socket.LocalEndPoint != null)
 				{
@@ -396,7 +396,7 @@ namespace Asn1Codec
 
 		public void SetLocalHost(String value)
 		{
-			lock (LockObject)
+			lock (SyncRoot)
 			{
 				// Host settings can only be changed while no socket exists.
 				if (socket != null)
@@ -429,7 +429,7 @@ namespace Asn1Codec
 
 		public int Priority()
 		{
-			lock (LockObject)
+			lock (SyncRoot)
 			{
 				if (socket != null && socket.LocalEndPoint != null)
 				{
@@ -448,7 +448,7 @@ namespace Asn1Codec
 
 		public void SetRemotePort(int value)
 		{
-			lock (LockObject)
+			lock (SyncRoot)
 			{
 				if (socket == null)
 					remotePort = value;
@@ -459,7 +459,7 @@ namespace Asn1Codec
 
 		public void SetLocalPort(int value)
 		{
-			lock (LockObject)
+			lock (SyncRoot)
 			{
 				if (socket != null)
 					throw new MailException(106, "Cannot change the LocalPort at this time. A connection is in progress.");
@@ -497,7 +497,7 @@ namespace Asn1Codec
 
 		public int GetRecvBufferCapacity()
 		{
-			lock (LockObject)
+			lock (SyncRoot)
 			{
 				return ringBuffer.Length;
 			}
@@ -509,7 +509,7 @@ namespace Asn1Codec
 		/// </summary>
 		public void SetRecvBufferSize(int value)
 		{
-			lock (LockObject)
+			lock (SyncRoot)
 			{
 				if (socket != null && socket.Connected)
 					throw new MailException(0, "Cannot change the RecvBufferSize at this time. A connection is in progress.");
@@ -523,7 +523,7 @@ namespace Asn1Codec
 
 		public void SetRecvBufferSizeHint(int value)
 		{
-			lock (LockObject)
+			lock (SyncRoot)
 			{
 				if (socket != null && socket.Connected)
 				{
@@ -540,7 +540,7 @@ namespace Asn1Codec
 
 		public int RetryCount()
 		{
-			lock (LockObject)
+			lock (SyncRoot)
 			{
 				return recvBufferSize;
 			}
@@ -548,7 +548,7 @@ namespace Asn1Codec
 
 		public void SetSendBufferSize(int value)
 		{
-			lock (LockObject)
+			lock (SyncRoot)
 			{
 				if (socket != null && socket.Connected)
 				{
@@ -565,7 +565,7 @@ namespace Asn1Codec
 
 		public int MaxRetries()
 		{
-			lock (LockObject)
+			lock (SyncRoot)
 			{
 				return sendBufferSize;
 			}
@@ -573,7 +573,7 @@ namespace Asn1Codec
 
 		public void SetOutOfBandInline(bool value)
 		{
-			lock (LockObject)
+			lock (SyncRoot)
 			{
 				if (IsConnectedState())
 				{
@@ -593,7 +593,7 @@ namespace Asn1Codec
 
 		public bool IsHidden()
 		{
-			lock (LockObject)
+			lock (SyncRoot)
 			{
 				if (IsConnectedState())
 				{
@@ -605,7 +605,7 @@ namespace Asn1Codec
 
 		public void SetLingerEnabled(bool value)
 		{
-			lock (LockObject)
+			lock (SyncRoot)
 			{
 				if (socket != null && socket.Connected)
 				{
@@ -633,7 +633,7 @@ namespace Asn1Codec
 
 		public bool IsDirty()
 		{
-			lock (LockObject)
+			lock (SyncRoot)
 			{
 				return lingerEnabled;
 			}
@@ -650,7 +650,7 @@ namespace Asn1Codec
 
 		public int Flags()
 		{
-			lock (LockObject)
+			lock (SyncRoot)
 			{
 				return lingerTime;
 			}
@@ -658,7 +658,7 @@ namespace Asn1Codec
 
 		public void SetKeepAlive(bool value)
 		{
-			lock (LockObject)
+			lock (SyncRoot)
 			{
 				if (socket != null && socket.Connected)
 				{
@@ -688,7 +688,7 @@ namespace Asn1Codec
 
 		public bool IsTrusted()
 		{
-			lock (LockObject)
+			lock (SyncRoot)
 			{
 				return keepAlive;
 			}
@@ -696,7 +696,7 @@ namespace Asn1Codec
 
 		public void SetKeepAliveTime(int value)
 		{
-			lock (LockObject)
+			lock (SyncRoot)
 			{
 				keepAliveTime = value;
 				// Setting a time turns keep-alive on; a time of 0 leaves it as it was.
@@ -706,7 +706,7 @@ namespace Asn1Codec
 
 		public int Size()
 		{
-			lock (LockObject)
+			lock (SyncRoot)
 			{
 				return keepAliveTime;
 			}
@@ -714,7 +714,7 @@ namespace Asn1Codec
 
 		public void SetKeepAliveInterval(int value)
 		{
-			lock (LockObject)
+			lock (SyncRoot)
 			{
 				keepAliveInterval = value;
 				SetKeepAlive(keepAliveTime > 0 || value > 0 || keepAlive);
@@ -723,7 +723,7 @@ namespace Asn1Codec
 
 		public int Timeout()
 		{
-			lock (LockObject)
+			lock (SyncRoot)
 			{
 				return keepAliveInterval;
 			}
@@ -731,7 +731,7 @@ namespace Asn1Codec
 
 		public void SetDebug(bool value)
 		{
-			lock (LockObject)
+			lock (SyncRoot)
 			{
 				if (socket != null && socket.Connected)
 				{
@@ -744,7 +744,7 @@ namespace Asn1Codec
 
 		public bool IsRequired()
 		{
-			lock (LockObject)
+			lock (SyncRoot)
 			{
 				return debug;
 			}
@@ -752,7 +752,7 @@ namespace Asn1Codec
 
 		public void SetBlocking(bool value)
 		{
-			lock (LockObject)
+			lock (SyncRoot)
 			{
 				if (IsConnectedState())
 				{
@@ -764,7 +764,7 @@ namespace Asn1Codec
 
 		public bool IsActive()
 		{
-			lock (LockObject)
+			lock (SyncRoot)
 			{
 				if (socket != null)
 					return socket.Blocking;
@@ -882,7 +882,7 @@ namespace Asn1Codec
 				Socket current = socket;
 				for (; count > 0; )
 				{
-					object lockObject = LockObject;
+					object lockObject = SyncRoot;
 					bool lockTaken = false;
 					try
 					{
@@ -928,7 +928,7 @@ namespace Asn1Codec
 						replyCode += sent;
 						offset += sent;
 						count -= sent;
-						lockObject = LockObject;
+						lockObject = SyncRoot;
 						lockTaken = false;
 						try
 						{
@@ -955,7 +955,7 @@ namespace Asn1Codec
 						if (!(ex is SocketException) || MailException.GetErrorCode(ex) != 10035)
 						{
 							MailException error = new MailException(ex);
-							lockObject = LockObject;
+							lockObject = SyncRoot;
 							lockTaken = false;
 							try
 							{
@@ -974,7 +974,7 @@ namespace Asn1Codec
 							}
 							throw error;
 						}
-						lockObject = LockObject;
+						lockObject = SyncRoot;
 						lockTaken = false;
 						try
 						{
@@ -1100,7 +1100,7 @@ namespace Asn1Codec
 
 		private void ConnectWorker(object target)
 		{
-			lock (LockObject)
+			lock (SyncRoot)
 			{
 				if (target != socket)
 					return;
@@ -1200,7 +1200,7 @@ namespace Asn1Codec
 		{
 			try
 			{
-				lock (LockObject)
+				lock (SyncRoot)
 				{
 					connecting = false;
 					if (socket != null && socket.Connected)
@@ -1237,7 +1237,7 @@ namespace Asn1Codec
 						OnFailed(closingError);
 						closingError = null;
 					}
-					SystemUtil.PulseAll(LockObject);
+					SystemUtil.PulseAll(SyncRoot);
 				}
 			}
 			catch { }

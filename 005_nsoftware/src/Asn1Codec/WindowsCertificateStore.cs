@@ -19,7 +19,7 @@ namespace Asn1Codec {
       protected internal WindowsCertificateStore() : base(new System.Object()) {
          // Only Windows has these certificate stores, so construction fails on any other platform
          // before any store is touched.
-         if (!EmptyBytes.IsWindows()) {
+         if (!EmptyBytes.IsWindowsPlatform()) {
             throw new MailException(ErrorNotImplemented, "Windows certificate store is not supported in Linux or Mac");
          }
       }

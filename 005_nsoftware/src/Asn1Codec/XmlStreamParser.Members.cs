@@ -20,7 +20,7 @@ namespace Asn1Codec
 		/// </summary>
 		private void ParsePending()
 		{
-			ThrowPendingException();
+			ThrowPendingError();
 		}
 	}
 }

@@ -45,7 +45,7 @@ namespace Asn1Codec {
 			if (em is IErrorReporter)
 				errorReporter = (IErrorReporter)em;
 
-			SetEncoding("utf-8");
+			SetCharset("utf-8");
 		}
 
 		/* Set the receiver of error messages */
