@@ -135,7 +135,7 @@ namespace Asn1Codec
 					storeType = probe.GetIterationCount();
 					// EC and Ed keys inside a PFX force the internal security API on. A config
 					// line applied after this can still override it.
-					if (probe.HasCertificateBag() && (probe.CurrentKeyContainer().IsEcKey() || probe.CurrentKeyContainer().IsEdKey()))
+					if (probe.HasCertificateBag() && (probe.CurrentKeyContainer().IsEc() || probe.CurrentKeyContainer().IsEd()))
 					{
 						_useInternalApi = true;
 					}

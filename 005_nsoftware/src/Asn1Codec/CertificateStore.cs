@@ -229,7 +229,7 @@ namespace Asn1Codec
 				// JWK attributes replace any earlier Attributes. The PEM public key is stored only
 				// when IsPrivate() returns false for the container.
 				Attributes = jwkContainer.AttributeTable;
-				if (!jwkContainer.IsPrivate()) 
+				if (!jwkContainer.HasPrivateKey()) 
 				{
 					PublicKeyData = CodecUtilities.ExtractPemBlock(CodecUtilities.EncodeLatin1Bytes(KeyFormatter.ExportPkcs8Pem(jwkContainer)), "PUBLIC KEY");
 				}
@@ -397,27 +397,27 @@ namespace Asn1Codec
 					XPathNode child = node.GetChildAt(i);
 					if (child.MatchesName("Modulus")) 
 					{
-						container.RsaKeyParameters.Modulus = CodecUtilities.Base64ToBytes(child.GetText());
+						container.RsaParameters.Modulus = CodecUtilities.Base64ToBytes(child.GetText());
 					} 
 					else if (child.MatchesName("Exponent")) 
 					{
-						container.RsaKeyParameters.Exponent = CodecUtilities.Base64ToBytes(child.GetText());
+						container.RsaParameters.Exponent = CodecUtilities.Base64ToBytes(child.GetText());
 					} 
 					else if (child.MatchesName("D")) 
 					{
-						container.RsaKeyParameters.D = CodecUtilities.Base64ToBytes(child.GetText());
+						container.RsaParameters.D = CodecUtilities.Base64ToBytes(child.GetText());
 					} 
 					else if (child.MatchesName("P")) 
 					{
-						container.RsaKeyParameters.P = CodecUtilities.Base64ToBytes(child.GetText());
+						container.RsaParameters.P = CodecUtilities.Base64ToBytes(child.GetText());
 					} 
 					else if (child.MatchesName("Q")) 
 					{
-						container.RsaKeyParameters.Q  = CodecUtilities.Base64ToBytes(child.GetText());
+						container.RsaParameters.Q  = CodecUtilities.Base64ToBytes(child.GetText());
 					} 
 					else if (child.MatchesName("InverseQ")) 
 					{
-						container.RsaKeyParameters.InverseQ = CodecUtilities.Base64ToBytes(child.GetText());
+						container.RsaParameters.InverseQ = CodecUtilities.Base64ToBytes(child.GetText());
 					}
 				}
 
@@ -433,23 +433,23 @@ namespace Asn1Codec
 					XPathNode child = node.GetChildAt(i);
 					if (child.MatchesName("P")) 
 					{
-						container.DsaKeyParameters.P =CodecUtilities.Base64ToBytes(child.GetText());
+						container.DsaParameters.P =CodecUtilities.Base64ToBytes(child.GetText());
 					} 
 					else if (child.MatchesName("Q")) 
 					{
-						container.DsaKeyParameters.Q = CodecUtilities.Base64ToBytes(child.GetText());
+						container.DsaParameters.Q = CodecUtilities.Base64ToBytes(child.GetText());
 					} 
 					else if (child.MatchesName("G")) 
 					{
-						container.DsaKeyParameters.G = CodecUtilities.Base64ToBytes(child.GetText());
+						container.DsaParameters.G = CodecUtilities.Base64ToBytes(child.GetText());
 					} 
 					else if (child.MatchesName("Y")) 
 					{
-						container.DsaKeyParameters.Y = CodecUtilities.Base64ToBytes(child.GetText());
+						container.DsaParameters.Y = CodecUtilities.Base64ToBytes(child.GetText());
 					} 
 					else if (child.MatchesName("X")) 
 					{
-						container.DsaKeyParameters.X = CodecUtilities.Base64ToBytes(child.GetText());
+						container.DsaParameters.X = CodecUtilities.Base64ToBytes(child.GetText());
 					}
 				}
 

@@ -22,13 +22,8 @@ namespace Asn1Codec
 
 		public int KeyAlgorithm { get { return KeyType; } set { KeyType = value; } }
 		public int KeyKind { get { return KeyType; } set { KeyType = value; } }
-
-		public ref RSAParameters Rsa { get { return ref RsaParams; } }
 		public ref RSAParameters RsaParameters { get { return ref RsaParams; } }
-		public ref RSAParameters RsaKeyParameters { get { return ref RsaParams; } }
-		public ref DSAParameters Dsa { get { return ref DsaParams; } }
 		public ref DSAParameters DsaParameters { get { return ref DsaParams; } }
-		public ref DSAParameters DsaKeyParameters { get { return ref DsaParams; } }
 
 		public EcKeyData EcKey { get { return ecKey; } set { ecKey = value ?? new EcKeyData(); } }
 		public EcKeyData Ecdsa { get { return ecKey; } set { EcKey = value; } }
@@ -56,11 +51,7 @@ namespace Asn1Codec
 		public bool IsRsa() { return KeyType == 1; }
 		public bool IsDsa() { return KeyType == 2; }
 		public bool IsEc() { return KeyType == 3; }
-		public bool IsEcKey() { return IsEc(); }
-		public bool IsEcdsa() { return IsEc(); }
 		public bool IsEd() { return KeyType == 4; }
-		public bool IsEdKey() { return IsEd(); }
-		public bool IsEdDsa() { return IsEd(); }
 		public bool IsOther() { return KeyType < 1 || KeyType > 4; }
 
 		public bool HasRsaParameters() { return RsaParams.Modulus != null && RsaParams.Modulus.Length > 0; }
@@ -78,11 +69,6 @@ namespace Asn1Codec
 			return false;
 		}
 
-		public bool IsPrivate()
-		{
-			return HasPrivateKey();
-		}
-
 		/// <summary>True for a private RSA, DSA or ECDSA key, which can sign a certificate.</summary>
 		public bool CanSign()
 		{
@@ -90,8 +76,6 @@ namespace Asn1Codec
 		}
 
 		public RSAParameters GetRsaParameters() { return RsaParams; }
-		public RSAParameters GetRsaPrivateParameters() { return RsaParams; }
-		public RSAParameters GetRsaPrivateKey() { return RsaParams; }
 
 		public RSAParameters GetRsaPublicParameters()
 		{
@@ -101,11 +85,7 @@ namespace Asn1Codec
 			return result;
 		}
 
-		public RSAParameters GetRsaPublicKey() { return GetRsaPublicParameters(); }
-
 		public DSAParameters GetDsaParameters() { return DsaParams; }
-		public DSAParameters GetDsaPrivateParameters() { return DsaParams; }
-		public DSAParameters GetDsaPrivateKey() { return DsaParams; }
 
 		public DSAParameters GetDsaPublicParameters()
 		{
@@ -114,17 +94,9 @@ namespace Asn1Codec
 			return result;
 		}
 
-		public DSAParameters GetDsaPublicKey() { return GetDsaPublicParameters(); }
-
 		public EcKeyData GetEcKey() { return ecKey; }
-		public EcKeyData GetEdKey() { return ecKey; }
-		public EcKeyData GetEdDsaKey() { return ecKey; }
 		public EcKeyData GetEcPrivateKey() { return CopyKey(true); }
-		public EcKeyData GetEcdsaPrivateKey() { return CopyKey(true); }
-		public EcKeyData GetEdPrivateKey() { return CopyKey(true); }
 		public EcKeyData GetEcPublicKey() { return CopyKey(false); }
-		public EcKeyData GetEcdsaPublicKey() { return CopyKey(false); }
-		public EcKeyData GetEdPublicKey() { return CopyKey(false); }
 
 		private EcKeyData CopyKey(bool includePrivate)
 		{

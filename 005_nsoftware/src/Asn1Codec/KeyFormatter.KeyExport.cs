@@ -793,7 +793,7 @@ namespace Asn1Codec
               if (includePrivate) {
                   // Including private members replaces key.RsaParams on the caller's object with
                   // the full private parameters.
-                  key.RsaParams = key.GetRsaPrivateParameters();
+                  key.RsaParams = key.GetRsaParameters();
                   json.Append(",\"d\":\"" + CodecUtilities.DecodeToLatin1Text(StripLeadingZero(key.RsaParams.D)) + "\"");
                   json.Append(",\"p\":\"" + CodecUtilities.DecodeToLatin1Text(StripLeadingZero(key.RsaParams.P)) + "\"");
                   json.Append(",\"q\":\"" + CodecUtilities.DecodeToLatin1Text(StripLeadingZero(key.RsaParams.Q)) + "\"");
@@ -945,7 +945,7 @@ namespace Asn1Codec
               case 3:               // ECDSA.
                   return ExportEcPem(key.GetEcPublicKey(), true);
               case 4:               // EdDSA.
-                  return ExportGenericKeyPem(key.GetEdPublicKey(), true);
+                  return ExportGenericKeyPem(key.GetEcPublicKey(), true);
           }
           throw new MailException(288, "Cannot export to PKCS8.");
       }
@@ -957,16 +957,16 @@ namespace Asn1Codec
           switch(key.KeyType)
           {
               case 1:               // RSA:
-                      pem = ExportRsaPkcs8Pem(key.GetRsaPrivateParameters());
+                      pem = ExportRsaPkcs8Pem(key.GetRsaParameters());
                       break;
               case 2:               // DSA:
-                      pem = ExportDsaPkcs8Pem(key.GetDsaPrivateParameters());
+                      pem = ExportDsaPkcs8Pem(key.GetDsaParameters());
                       break;
               case 3:               // ECDSA.
                       pem = ExportEcPem(key.GetEcPrivateKey(), false);
                       break;
               case 4:               // EdDSA.
-                      pem = ExportGenericKeyPem(key.GetEdPrivateKey(), false);
+                      pem = ExportGenericKeyPem(key.GetEcPrivateKey(), false);
                       break;
               default: throw new MailException(288, "Cannot export to PKCS8.");
           }
@@ -1004,14 +1004,14 @@ namespace Asn1Codec
           // The private parameters are exported first. A non-empty password then wraps that block
           // as an encrypted PEM under the same label.
           if(key.KeyType == 1) {   // RSA:
-              RSAParameters rsaParams = key.GetRsaPrivateParameters();
+              RSAParameters rsaParams = key.GetRsaParameters();
               if (CodecUtilities.IsNullOrEmpty(password))
                   return ExportRsaPem(rsaParams);
               return CodecUtilities.DecodeLatin1Bytes(WrapEncryptedPem(CodecUtilities.ExtractPemBlock(CodecUtilities.EncodeLatin1Bytes(ExportRsaPem(rsaParams)), "RSA PRIVATE KEY"), 
                                                  "RSA PRIVATE KEY", password));
           }
           if(key.KeyType == 2) {   // DSA:
-              DSAParameters dsaParams = key.GetDsaPrivateParameters();
+              DSAParameters dsaParams = key.GetDsaParameters();
               if (CodecUtilities.IsNullOrEmpty(password))
                   return ExportDsaPem(dsaParams);
               return CodecUtilities.DecodeLatin1Bytes(WrapEncryptedPem(CodecUtilities.ExtractPemBlock(CodecUtilities.EncodeLatin1Bytes(ExportDsaPem(dsaParams)), "DSA PRIVATE KEY"), 

@@ -19,16 +19,16 @@ namespace Asn1Codec {
             if (keydata.KeyAlgorithm == 1)
             {
                 string_builder.WriteString ( RsaKeyType );
-                string_builder.WriteBuffer ( keydata.Rsa.Exponent );
-                string_builder.WriteBuffer ( keydata.Rsa.Modulus );
+                string_builder.WriteBuffer ( keydata.RsaParameters.Exponent );
+                string_builder.WriteBuffer ( keydata.RsaParameters.Modulus );
             }
             else if (keydata.KeyAlgorithm == 2)
             {
                 string_builder.WriteString ( DsaKeyType );
-                string_builder.WriteBuffer ( keydata.Dsa.P );
-                string_builder.WriteBuffer ( keydata.Dsa.Q );
-                string_builder.WriteBuffer ( keydata.Dsa.G );
-                string_builder.WriteBuffer ( keydata.Dsa.Y );
+                string_builder.WriteBuffer ( keydata.DsaParameters.P );
+                string_builder.WriteBuffer ( keydata.DsaParameters.Q );
+                string_builder.WriteBuffer ( keydata.DsaParameters.G );
+                string_builder.WriteBuffer ( keydata.DsaParameters.Y );
             }
             else if (keydata.KeyAlgorithm == 3)
             {
@@ -122,34 +122,34 @@ namespace Asn1Codec {
             	// Every field is written as a bit count followed by raw bytes, the same bitmask
             	// layout that ImportSsh2EncryptedPrivate reads back. A 256-byte modulus gets the
             	// prefix 2048.
-            	derbuf.WriteInt32(8*keydata.Rsa.Exponent.Length);
-            	derbuf.WriteBytes ( keydata.Rsa.Exponent );
-                derbuf.WriteInt32(8*keydata.Rsa.D.Length);
-            	derbuf.WriteBytes ( keydata.Rsa.D );
-                derbuf.WriteInt32(8*keydata.Rsa.Modulus.Length);
-            	derbuf.WriteBytes ( keydata.Rsa.Modulus );
-                derbuf.WriteInt32(8*keydata.Rsa.InverseQ.Length);
-            	derbuf.WriteBytes ( keydata.Rsa.InverseQ );
-                derbuf.WriteInt32(8*keydata.Rsa.Q.Length);
-            	derbuf.WriteBytes ( keydata.Rsa.Q );
-                derbuf.WriteInt32(8*keydata.Rsa.P.Length);
-            	derbuf.WriteBytes ( keydata.Rsa.P );
+            	derbuf.WriteInt32(8*keydata.RsaParameters.Exponent.Length);
+            	derbuf.WriteBytes ( keydata.RsaParameters.Exponent );
+                derbuf.WriteInt32(8*keydata.RsaParameters.D.Length);
+            	derbuf.WriteBytes ( keydata.RsaParameters.D );
+                derbuf.WriteInt32(8*keydata.RsaParameters.Modulus.Length);
+            	derbuf.WriteBytes ( keydata.RsaParameters.Modulus );
+                derbuf.WriteInt32(8*keydata.RsaParameters.InverseQ.Length);
+            	derbuf.WriteBytes ( keydata.RsaParameters.InverseQ );
+                derbuf.WriteInt32(8*keydata.RsaParameters.Q.Length);
+            	derbuf.WriteBytes ( keydata.RsaParameters.Q );
+                derbuf.WriteInt32(8*keydata.RsaParameters.P.Length);
+            	derbuf.WriteBytes ( keydata.RsaParameters.P );
             }
             else if ( keydata.KeyAlgorithm == 2 )
             {
             	// DSA carries one extra zero word before its fields, and the importer skips two
             	// words for this type to match it.
             	derbuf.WriteInt32(0);
-                derbuf.WriteInt32(8*keydata.Dsa.P.Length);
-            	derbuf.WriteBytes ( keydata.Dsa.P );
-                derbuf.WriteInt32(8*keydata.Dsa.G.Length);
-            	derbuf.WriteBytes ( keydata.Dsa.G );
-                derbuf.WriteInt32(8*keydata.Dsa.Q.Length);
-            	derbuf.WriteBytes ( keydata.Dsa.Q );
-                derbuf.WriteInt32(8*keydata.Dsa.Y.Length);
-            	derbuf.WriteBytes ( keydata.Dsa.Y );
-                derbuf.WriteInt32(8*keydata.Dsa.X.Length);
-            	derbuf.WriteBytes ( keydata.Dsa.X );
+                derbuf.WriteInt32(8*keydata.DsaParameters.P.Length);
+            	derbuf.WriteBytes ( keydata.DsaParameters.P );
+                derbuf.WriteInt32(8*keydata.DsaParameters.G.Length);
+            	derbuf.WriteBytes ( keydata.DsaParameters.G );
+                derbuf.WriteInt32(8*keydata.DsaParameters.Q.Length);
+            	derbuf.WriteBytes ( keydata.DsaParameters.Q );
+                derbuf.WriteInt32(8*keydata.DsaParameters.Y.Length);
+            	derbuf.WriteBytes ( keydata.DsaParameters.Y );
+                derbuf.WriteInt32(8*keydata.DsaParameters.X.Length);
+            	derbuf.WriteBytes ( keydata.DsaParameters.X );
             }
             else if ( keydata.KeyAlgorithm == 3 )
             {
@@ -223,9 +223,9 @@ namespace Asn1Codec {
             else if (stringFormat.Equals("PKCS1")) {
                 switch (keydata.KeyAlgorithm) {
                 case 1:
-                    return ExportRsaPem(keydata.Rsa);
+                    return ExportRsaPem(keydata.RsaParameters);
                 case 2:
-                    return ExportDsaPem(keydata.Dsa);
+                    return ExportDsaPem(keydata.DsaParameters);
                 default:
                     // PKCS1 export is offered only for RSA and DSA keys; other algorithms must use
                     // PKCS8.
@@ -244,47 +244,47 @@ namespace Asn1Codec {
                 RsaKey seq = (RsaKey)der;
                 obj.KeyAlgorithm = 1;
                 if (seq.PublicExponent != null) {
-                    obj.Rsa.Exponent = seq.PublicExponent.ToByteArray();
+                    obj.RsaParameters.Exponent = seq.PublicExponent.ToByteArray();
                 }
                 if (seq.Modulus != null) {
-                    obj.Rsa.Modulus = seq.Modulus.ToByteArray();
+                    obj.RsaParameters.Modulus = seq.Modulus.ToByteArray();
                 }
                 if (seq.Prime1 != null) {
-                    obj.Rsa.P = seq.Prime1.ToByteArray();
+                    obj.RsaParameters.P = seq.Prime1.ToByteArray();
                 }
                 if (seq.Prime2 != null) {
-                    obj.Rsa.Q = seq.Prime2.ToByteArray();
+                    obj.RsaParameters.Q = seq.Prime2.ToByteArray();
                 }
                 if (seq.Exponent1 != null) {
-                    obj.Rsa.DP = seq.Exponent1.ToByteArray();
+                    obj.RsaParameters.DP = seq.Exponent1.ToByteArray();
                 }
                 if (seq.Exponent2 != null) {
-                    obj.Rsa.DQ = seq.Exponent2.ToByteArray();
+                    obj.RsaParameters.DQ = seq.Exponent2.ToByteArray();
                 }
                 if (seq.Coefficient != null) {
-                    obj.Rsa.InverseQ = seq.Coefficient.ToByteArray();
+                    obj.RsaParameters.InverseQ = seq.Coefficient.ToByteArray();
                 }
                 if (seq.PrivateExponent != null) {
-                    obj.Rsa.D = seq.PrivateExponent.ToByteArray();
+                    obj.RsaParameters.D = seq.PrivateExponent.ToByteArray();
                 }
             }
             else if (der.GetKeyType() == 2) {
                 DsaKey dsa = (DsaKey)der;
                 obj.KeyAlgorithm = 2;
                 if (dsa.P != null) {
-                    obj.Dsa.P = dsa.P.ToByteArray();
+                    obj.DsaParameters.P = dsa.P.ToByteArray();
                 }
                 if (dsa.Q != null) {
-                    obj.Dsa.Q = dsa.Q.ToByteArray();
+                    obj.DsaParameters.Q = dsa.Q.ToByteArray();
                 }
                 if (dsa.G != null) {
-                    obj.Dsa.G = dsa.G.ToByteArray();
+                    obj.DsaParameters.G = dsa.G.ToByteArray();
                 }
                 if (dsa.Y != null) {
-                    obj.Dsa.Y = dsa.Y.ToByteArray();
+                    obj.DsaParameters.Y = dsa.Y.ToByteArray();
                 }
                 if (dsa.X != null) {
-                    obj.Dsa.X = dsa.X.ToByteArray();
+                    obj.DsaParameters.X = dsa.X.ToByteArray();
                 }
             }
             else if (der.GetKeyType() == 3)
@@ -374,14 +374,14 @@ namespace Asn1Codec {
             	keydata.KeyAlgorithm = 1;
 
                 try {
-            	keydata.Rsa.Exponent = publicBlock.ReadLengthPrefixedBytes();
-            	keydata.Rsa.Modulus = publicBlock.ReadLengthPrefixedBytes();
+            	keydata.RsaParameters.Exponent = publicBlock.ReadLengthPrefixedBytes();
+            	keydata.RsaParameters.Modulus = publicBlock.ReadLengthPrefixedBytes();
             	// In this format the private section holds D, P, Q and the inverse of Q, in that
             	// order. The exponent and modulus come only from the public section.
-            	keydata.Rsa.D = privateBlock.ReadLengthPrefixedBytes();
-            	keydata.Rsa.P = privateBlock.ReadLengthPrefixedBytes();
-            	keydata.Rsa.Q = privateBlock.ReadLengthPrefixedBytes();
-            	keydata.Rsa.InverseQ = privateBlock.ReadLengthPrefixedBytes();
+            	keydata.RsaParameters.D = privateBlock.ReadLengthPrefixedBytes();
+            	keydata.RsaParameters.P = privateBlock.ReadLengthPrefixedBytes();
+            	keydata.RsaParameters.Q = privateBlock.ReadLengthPrefixedBytes();
+            	keydata.RsaParameters.InverseQ = privateBlock.ReadLengthPrefixedBytes();
                 } catch (Exception) {
 	                    throw new MailException(280, DecodeErrorMessage);
                 }
@@ -390,11 +390,11 @@ namespace Asn1Codec {
 
                 try
                 {
-            	keydata.Dsa.P = publicBlock.ReadLengthPrefixedBytes();
-            	keydata.Dsa.Q = publicBlock.ReadLengthPrefixedBytes();
-            	keydata.Dsa.G = publicBlock.ReadLengthPrefixedBytes();
-            	keydata.Dsa.Y = publicBlock.ReadLengthPrefixedBytes();
-            	keydata.Dsa.X = privateBlock.ReadLengthPrefixedBytes();
+            	keydata.DsaParameters.P = publicBlock.ReadLengthPrefixedBytes();
+            	keydata.DsaParameters.Q = publicBlock.ReadLengthPrefixedBytes();
+            	keydata.DsaParameters.G = publicBlock.ReadLengthPrefixedBytes();
+            	keydata.DsaParameters.Y = publicBlock.ReadLengthPrefixedBytes();
+            	keydata.DsaParameters.X = privateBlock.ReadLengthPrefixedBytes();
                 } catch (Exception) {
 	                    throw new MailException(280, DecodeErrorMessage);
                 }
@@ -494,21 +494,21 @@ namespace Asn1Codec {
                 {
                     byte[] bi = CodecUtilities.EncodeUtf8ToBytes ( value );
                     if ( name.Equals ( "n" ) )
-                        key.Rsa.Modulus = bi;
+                        key.RsaParameters.Modulus = bi;
                     else if ( name.Equals ( "e" ) )
-                        key.Rsa.Exponent = bi;
+                        key.RsaParameters.Exponent = bi;
                     else if ( name.Equals ( "d" ) )
-                        key.Rsa.D = bi;
+                        key.RsaParameters.D = bi;
                     else if ( name.Equals ( "p" ) )
-                        key.Rsa.P = bi;
+                        key.RsaParameters.P = bi;
                     else if ( name.Equals ( "q" ) )
-                        key.Rsa.Q = bi;
+                        key.RsaParameters.Q = bi;
                     else if ( name.Equals ( "dp" ) )
-                        key.Rsa.DP = bi;
+                        key.RsaParameters.DP = bi;
                     else if ( name.Equals ( "dq" ) )
-                        key.Rsa.DQ = bi;
+                        key.RsaParameters.DQ = bi;
                     else if ( name.Equals ( "qi" ) )
-                        key.Rsa.InverseQ = bi;
+                        key.RsaParameters.InverseQ = bi;
                 }
                 if ( key.KeyAlgorithm == 4 ) 
                 {
@@ -536,7 +536,7 @@ namespace Asn1Codec {
             }
             // Only public parts are required. A JWK without d imports as a public-only key.
             if ( key.KeyAlgorithm == 1 ) {
-                if ( key.Rsa.Modulus == null || key.Rsa.Exponent == null )
+                if ( key.RsaParameters.Modulus == null || key.RsaParameters.Exponent == null )
                     throw new MailException ( 271, "RSA's 'n' and/or 'e' header is missing.");
             }
             if ( key.KeyAlgorithm == 3 ) {
@@ -702,12 +702,12 @@ namespace Asn1Codec {
                     keydata.KeyAlgorithm = 1;
                     // This skips the leading length word that the writer patches in at offset 0.
                     keyBlock.ReadInt32 ( );
-                    keydata.Rsa.Exponent = keyBlock.ReadBitmaskBytes();
-                    keydata.Rsa.D = keyBlock.ReadBitmaskBytes();
-                    keydata.Rsa.Modulus = keyBlock.ReadBitmaskBytes();
-                    keydata.Rsa.InverseQ = keyBlock.ReadBitmaskBytes();
-                    keydata.Rsa.Q = keyBlock.ReadBitmaskBytes();
-                    keydata.Rsa.P = keyBlock.ReadBitmaskBytes();
+                    keydata.RsaParameters.Exponent = keyBlock.ReadBitmaskBytes();
+                    keydata.RsaParameters.D = keyBlock.ReadBitmaskBytes();
+                    keydata.RsaParameters.Modulus = keyBlock.ReadBitmaskBytes();
+                    keydata.RsaParameters.InverseQ = keyBlock.ReadBitmaskBytes();
+                    keydata.RsaParameters.Q = keyBlock.ReadBitmaskBytes();
+                    keydata.RsaParameters.P = keyBlock.ReadBitmaskBytes();
                 }
                 catch (Exception) {
                     string msg = "Error decoding key: Password was incorrect.";
@@ -721,11 +721,11 @@ namespace Asn1Codec {
                     // Length word, then the extra zero word written for DSA keys.
                     keyBlock.ReadInt32 ( );
                     keyBlock.ReadInt32 ( );
-                    keydata.Dsa.P = keyBlock.ReadBitmaskBytes();
-                    keydata.Dsa.G = keyBlock.ReadBitmaskBytes();
-                    keydata.Dsa.Q = keyBlock.ReadBitmaskBytes();
-                    keydata.Dsa.Y = keyBlock.ReadBitmaskBytes();
-                    keydata.Dsa.X = keyBlock.ReadBitmaskBytes();
+                    keydata.DsaParameters.P = keyBlock.ReadBitmaskBytes();
+                    keydata.DsaParameters.G = keyBlock.ReadBitmaskBytes();
+                    keydata.DsaParameters.Q = keyBlock.ReadBitmaskBytes();
+                    keydata.DsaParameters.Y = keyBlock.ReadBitmaskBytes();
+                    keydata.DsaParameters.X = keyBlock.ReadBitmaskBytes();
                 }
                 catch (Exception) {
                     string msg = "Error decoding key: Password was incorrect.";
@@ -806,8 +806,8 @@ namespace Asn1Codec {
             	key.KeyAlgorithm = 1;
 
                 try {
-            	key.Rsa.Exponent = block.ReadLengthPrefixedBytes ( );
-            	key.Rsa.Modulus = block.ReadLengthPrefixedBytes ( );
+            	key.RsaParameters.Exponent = block.ReadLengthPrefixedBytes ( );
+            	key.RsaParameters.Modulus = block.ReadLengthPrefixedBytes ( );
                 } catch (Exception) {
                     string foo = "Error decoding key: Password was incorrect.";
                     throw new MailException(280, foo);
@@ -816,10 +816,10 @@ namespace Asn1Codec {
             	key.KeyAlgorithm = 2;
 
                 try {
-            	key.Dsa.P = block.ReadLengthPrefixedBytes ( );
-            	key.Dsa.Q = block.ReadLengthPrefixedBytes ( );
-            	key.Dsa.G = block.ReadLengthPrefixedBytes ( );
-            	key.Dsa.Y = block.ReadLengthPrefixedBytes ( );
+            	key.DsaParameters.P = block.ReadLengthPrefixedBytes ( );
+            	key.DsaParameters.Q = block.ReadLengthPrefixedBytes ( );
+            	key.DsaParameters.G = block.ReadLengthPrefixedBytes ( );
+            	key.DsaParameters.Y = block.ReadLengthPrefixedBytes ( );
                 }
                 catch (Exception) {
                     string foo = "Error decoding key: Password was incorrect.";
@@ -965,20 +965,20 @@ namespace Asn1Codec {
                 // Read Public/Private keypair.
                 if (CodecUtilities.EqualsIgnoreCase ( privkeytype, RsaKeyType ) ) {
                     key.KeyAlgorithm = 1;
-                    key.Rsa.Modulus = msg.ReadLengthPrefixedBytes();
-                    key.Rsa.Exponent = msg.ReadLengthPrefixedBytes();
-                    key.Rsa.D = msg.ReadLengthPrefixedBytes();
-                    key.Rsa.InverseQ = msg.ReadLengthPrefixedBytes();
-                    key.Rsa.P = msg.ReadLengthPrefixedBytes();
-                    key.Rsa.Q = msg.ReadLengthPrefixedBytes();
+                    key.RsaParameters.Modulus = msg.ReadLengthPrefixedBytes();
+                    key.RsaParameters.Exponent = msg.ReadLengthPrefixedBytes();
+                    key.RsaParameters.D = msg.ReadLengthPrefixedBytes();
+                    key.RsaParameters.InverseQ = msg.ReadLengthPrefixedBytes();
+                    key.RsaParameters.P = msg.ReadLengthPrefixedBytes();
+                    key.RsaParameters.Q = msg.ReadLengthPrefixedBytes();
                 }
                 else if (  CodecUtilities.EqualsIgnoreCase ( privkeytype, DsaKeyType ) ) {
                     key.KeyAlgorithm = 2;
-                    key.Dsa.P = msg.ReadLengthPrefixedBytes();
-                    key.Dsa.Q = msg.ReadLengthPrefixedBytes();
-                    key.Dsa.G = msg.ReadLengthPrefixedBytes();
-                    key.Dsa.Y = msg.ReadLengthPrefixedBytes();			// Public key
-                    key.Dsa.X = msg.ReadLengthPrefixedBytes();			// Private key
+                    key.DsaParameters.P = msg.ReadLengthPrefixedBytes();
+                    key.DsaParameters.Q = msg.ReadLengthPrefixedBytes();
+                    key.DsaParameters.G = msg.ReadLengthPrefixedBytes();
+                    key.DsaParameters.Y = msg.ReadLengthPrefixedBytes();			// Public key
+                    key.DsaParameters.X = msg.ReadLengthPrefixedBytes();			// Private key
                 }
                 else if ( privkeytype.StartsWith ("ecdsa-sha2-", StringComparison.Ordinal))
                 {

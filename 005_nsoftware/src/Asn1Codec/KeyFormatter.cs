@@ -20,7 +20,7 @@ namespace Asn1Codec
             {
                if (key.IsEc() || key.IsEd())
                {
-                  privateKeyInfo = Asn1Codec.KeyFormatter.BuildAlgorithmKeyInfo(key.IsEc() ? key.GetEcKey() : key.GetEdKey());
+                  privateKeyInfo = Asn1Codec.KeyFormatter.BuildAlgorithmKeyInfo(key.IsEc() ? key.GetEcKey() : key.GetEcKey());
                }
             }
          }
@@ -302,7 +302,7 @@ namespace Asn1Codec
                      {
                         certificate.SignatureAlgorithm.Oid.OidText = signatureOid;
                         certificate.SignatureAlgorithm.Params.SetPresent(false);
-                        signature = Asn1Codec.CryptoHelper.SignData(key.GetEdKey(), certificate.TbsCertificate.Encode(), null);
+                        signature = Asn1Codec.CryptoHelper.SignData(key.GetEcKey(), certificate.TbsCertificate.Encode(), null);
                      }
                   }
                }

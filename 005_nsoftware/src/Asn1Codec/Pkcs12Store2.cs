@@ -246,12 +246,12 @@ namespace Asn1Codec
 
         public bool HasEcdsaKey()
         {
-            return CurrentKeyContainer() != null && CurrentKeyContainer().IsEcdsa();
+            return CurrentKeyContainer() != null && CurrentKeyContainer().IsEc();
         }
 
         public bool HasEdDsaKey()
         {
-            return CurrentKeyContainer() != null && CurrentKeyContainer().IsEdDsa();
+            return CurrentKeyContainer() != null && CurrentKeyContainer().IsEd();
         }
 
         public bool HasOtherKey()
@@ -265,7 +265,7 @@ namespace Asn1Codec
             {
                 throw new MailException(288, "Cannot export RSA key.");
             }
-            return CurrentKeyContainer().GetRsaPublicKey();
+            return CurrentKeyContainer().GetRsaPublicParameters();
         }
 
         public System.Security.Cryptography.RSAParameters ExportRsaPrivateKey()
@@ -274,7 +274,7 @@ namespace Asn1Codec
             {
                 throw new MailException(288, "Cannot export RSA key.");
             }
-            return CurrentKeyContainer().GetRsaPrivateKey();
+            return CurrentKeyContainer().GetRsaParameters();
         }
 
         public System.Security.Cryptography.DSAParameters ExportDsaPublicKey()
@@ -283,7 +283,7 @@ namespace Asn1Codec
             {
                 throw new MailException(288, "Cannot export DSA key.");
             }
-            return CurrentKeyContainer().GetDsaPublicKey();
+            return CurrentKeyContainer().GetDsaPublicParameters();
         }
 
         public System.Security.Cryptography.DSAParameters ExportDsaPrivateKey()
@@ -292,7 +292,7 @@ namespace Asn1Codec
             {
                 throw new MailException(288, "Cannot export DSA key.");
             }
-            return CurrentKeyContainer().GetDsaPrivateKey();
+            return CurrentKeyContainer().GetDsaParameters();
         }
 
         public EcKeyData ExportEcdsaPublicKey()
@@ -301,7 +301,7 @@ namespace Asn1Codec
             {
                 throw new MailException(288, "Cannot export ECDSA key.");
             }
-            return CurrentKeyContainer().GetEcdsaPublicKey();
+            return CurrentKeyContainer().GetEcPublicKey();
         }
 
         public EcKeyData ExportEcdsaPrivateKey()
@@ -310,7 +310,7 @@ namespace Asn1Codec
             {
                 throw new MailException(288, "Cannot export ECDSA key.");
             }
-            return CurrentKeyContainer().GetEcdsaPrivateKey();
+            return CurrentKeyContainer().GetEcPrivateKey();
         }
 
         public EcKeyData ExportEdDsaPublicKey()
@@ -319,7 +319,7 @@ namespace Asn1Codec
             {
                 throw new MailException(288, "Cannot export EdDSA key.");
             }
-            return CurrentKeyContainer().GetEdDsaKey();
+            return CurrentKeyContainer().GetEcKey();
         }
 
         /// <summary>
@@ -332,7 +332,7 @@ namespace Asn1Codec
             {
                 throw new MailException(288, "Cannot export EdDSA key.");
             }
-            return CurrentKeyContainer().GetEdDsaKey();
+            return CurrentKeyContainer().GetEcKey();
         }
 
         /// <summary>
