@@ -1351,8 +1351,8 @@ namespace Asn1Codec
 							// X and Y are padded to the curve's field size so that the point
 							// encodes at a fixed length, even when a coordinate has leading zero
 							// bytes.
-							ecData.X = EcKeyData.PadTo(CurveHelper.ToBytes(ecKey.GetStore().GetX()), ecData.GetFieldSize());
-							ecData.Y = EcKeyData.PadTo(CurveHelper.ToBytes(ecKey.GetStore().GetY()), ecData.GetFieldSize());
+							ecData.X = EcKeyData.PadToLength(CurveHelper.ToBytes(ecKey.GetStore().GetX()), ecData.GetFieldSize());
+							ecData.Y = EcKeyData.PadToLength(CurveHelper.ToBytes(ecKey.GetStore().GetY()), ecData.GetFieldSize());
 							string curveName = CurveHelper.GetCurveName(ecData.Curve);
 							buffer.WriteString("ecdsa-sha2-" + curveName);
 							buffer.WriteString(curveName);

@@ -907,12 +907,12 @@ namespace Asn1Codec
 
 					EcKeyData point = new EcKeyData();
 					point.CurveNumber = curveId;
-					point._5FB = EcKeyData._PEc(ecKey.PointX.ToByteArray(), point._9zb());
-					point._Q6b = EcKeyData._PEc(ecKey.PointY.ToByteArray(), point._9zb());
+					point._5FB = EcKeyData.PadToLength(ecKey.PointX.ToByteArray(), point.GetFieldSize());
+					point._Q6b = EcKeyData.PadToLength(ecKey.PointY.ToByteArray(), point.GetFieldSize());
 
 					// The public point is written uncompressed (argument false) in both the public
 					// and private sections.
-					byte[] pointBytes = point._GYB(false);
+					byte[] pointBytes = point.EncodePoint(false);
 					publicBlob.WriteString(curveName);
 					publicBlob.WriteBuffer(pointBytes);
 

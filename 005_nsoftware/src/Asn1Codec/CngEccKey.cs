@@ -750,7 +750,7 @@ internal class CngEccKey: AsymmetricAlgorithm{
     ms.Append("EC");
     ms.Append(forKeyAgreement ? 'K' : 'S'); // 'K' for ECDH keys, 'S' for ECDSA keys
 
-    int dwDataSize = _key.GetKeySize();
+    int dwDataSize = _key.GetFieldSize();
     if (_key.CurveId == 0) {
       ms.Append(isPrivate ? "2" : "1");
     }
@@ -766,10 +766,10 @@ internal class CngEccKey: AsymmetricAlgorithm{
 
     // key length as a 4-byte little-endian value
     ms.AppendBytes(CodecUtilities.ToBytesLittleEndian(dwDataSize, 4));
-    ms.AppendBytes(EcKeyData.PadLeft(CodecUtilities.NullToEmptyBytes(x), dwDataSize));
-    ms.AppendBytes(EcKeyData.PadLeft(CodecUtilities.NullToEmptyBytes(y), dwDataSize));
+    ms.AppendBytes(EcKeyData.PadToLength(CodecUtilities.NullToEmptyBytes(x), dwDataSize));
+    ms.AppendBytes(EcKeyData.PadToLength(CodecUtilities.NullToEmptyBytes(y), dwDataSize));
     if (isPrivate) {
-      ms.AppendBytes(EcKeyData.PadLeft(d, dwDataSize));
+      ms.AppendBytes(EcKeyData.PadToLength(d, dwDataSize));
     }
     return ms.ToByteArray();
   }
@@ -1699,7 +1699,7 @@ internal class CngEccKey: AsymmetricAlgorithm{
     if (forEncryption) {
       if (_cipherId != 2) {
         EcKeyData otherkey = EcKeyData.GenerateKey(_key.CurveId);
-        _ephemeralKey = otherkey.ExportPublicPoint(false);
+        _ephemeralKey = otherkey.EncodePoint(false);
         DeriveIesKeys(otherkey.D, _key, _ephemeralKey, true, 0);
       }
     }
@@ -1856,7 +1856,7 @@ internal class CngEccKey: AsymmetricAlgorithm{
 
         EcKeyData otherkey = new EcKeyData();
         otherkey.CurveId = _key.CurveId;
-        otherkey.ImportPublicPoint(_ephemeralKey);
+        otherkey.DecodePoint(_ephemeralKey);
         DeriveIesKeys(_key.D, otherkey, _ephemeralKey, false, 0);
       }
       int length2 = cb - length1;
@@ -2055,7 +2055,7 @@ internal class CngEccKey: AsymmetricAlgorithm{
   private byte[] EncryptXor(byte[] cipherStream) {
     int inputLength = cipherStream.Length;
     EcKeyData otherkey = EcKeyData.GenerateKey(_key.CurveId);
-    _ephemeralKey = otherkey.ExportPublicPoint(false);
+    _ephemeralKey = otherkey.EncodePoint(false);
     _ephemeralKeyLength = _ephemeralKey.Length;
     byte[] key = DeriveIesKeys(otherkey.D, _key, 
         _ephemeralKey, true, inputLength);
@@ -2091,7 +2091,7 @@ internal class CngEccKey: AsymmetricAlgorithm{
     _ephemeralKey = CodecUtilities.SliceBytes(cipherStream, 0, _ephemeralKeyLength);
     EcKeyData otherkey = new EcKeyData();
     otherkey.CurveId = _key.CurveId;
-    otherkey.ImportPublicPoint(_ephemeralKey);
+    otherkey.DecodePoint(_ephemeralKey);
     byte[] key = DeriveIesKeys(_key.D, otherkey,
         _ephemeralKey, false, encrypted);
 
@@ -2153,7 +2153,7 @@ internal class CngEccKey: AsymmetricAlgorithm{
     if(_useCng) {
       throw new InvalidPaddingException("EdDSA is not available in CNG.");
     }
-    if(_key.PublicKey == null || _key.PublicKey.Length != _key.GetKeySize()) {
+    if(_key.PublicKey == null || _key.PublicKey.Length != _key.GetFieldSize()) {
       // not valid
       return false;
     }
@@ -2305,9 +2305,9 @@ internal class CngEccKey: AsymmetricAlgorithm{
     if(!CryptoHelper.TryParseDerIntegers(sig, values)) {
       return sig;
     }
-    int keySize = EcKeyData.GetKeySizeForCurve(curveID);
-    values.R = EcKeyData.PadLeft(values.R, keySize);
-    values.S = EcKeyData.PadLeft(values.S, keySize);
+    int keySize = EcKeyData.GetFieldLength(curveID);
+    values.R = EcKeyData.PadToLength(values.R, keySize);
+    values.S = EcKeyData.PadToLength(values.S, keySize);
     byte[] result = new byte[values.R.Length + values.S.Length];
     Array.Copy(values.R, 0, result, 0, values.R.Length);
     Array.Copy(values.S, 0, result, values.R.Length, values.S.Length);

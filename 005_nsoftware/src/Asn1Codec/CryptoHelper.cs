@@ -375,7 +375,7 @@ namespace Asn1Codec {
 		public static byte[] SignDataWithHash(Object key, byte[] data, String hashAlgorithm, bool flag) {
 			if (key is EcKeyData ) {
 				EcKeyData ecKey = (EcKeyData)key;
-				if (ecKey.IsEdwards() && CodecUtilities.IsNullOrEmpty(hashAlgorithm)) {
+				if (ecKey.IsEdDsa() && CodecUtilities.IsNullOrEmpty(hashAlgorithm)) {
 					CngEccKey eccKey = (CngEccKey)CreateAsymmetricAlgorithm("EdDSA");
 					eccKey.SetUseCng(false);
 					eccKey.ImportKey(ecKey);
@@ -441,7 +441,7 @@ namespace Asn1Codec {
 			} else if (key is EcKeyData ) {
 				EcKeyData ecKey = (EcKeyData)key;
 				CngEccKey eccKey;
-				if (ecKey.IsEdwards()) {
+				if (ecKey.IsEdDsa()) {
 					eccKey = (CngEccKey)CreateAsymmetricAlgorithm("EdDSA");
 				} else {
 					eccKey = (CngEccKey)CreateAsymmetricAlgorithm("ECDSA");
@@ -468,7 +468,7 @@ namespace Asn1Codec {
 			try {
 				if (key is EcKeyData ) {
 					EcKeyData ecKey = (EcKeyData)key;
-					if (ecKey.IsEdwards() && CodecUtilities.IsNullOrEmpty(hashAlgorithm)) {
+					if (ecKey.IsEdDsa() && CodecUtilities.IsNullOrEmpty(hashAlgorithm)) {
 						CngEccKey eccKey = (CngEccKey)CreateAsymmetricAlgorithm("EdDSA");
 						eccKey.SetUseCng(false);
 						eccKey.ImportKey(ecKey);
@@ -509,7 +509,7 @@ namespace Asn1Codec {
 					rsa.ImportParameters((RSAParameters)key);
 					return rsa.VerifyHashCore(hash, hashAlgorithm, signature, flag, mgfHashAlgorithm, saltLength, useHashName);
 				} else if (key is EcKeyData ) {
-					CngEccKey eccKey = (CngEccKey)CreateAsymmetricAlgorithm(((EcKeyData)key).IsEdwards() ? "EdDSA" : "ECDSA");
+					CngEccKey eccKey = (CngEccKey)CreateAsymmetricAlgorithm(((EcKeyData)key).IsEdDsa() ? "EdDSA" : "ECDSA");
 					eccKey.ImportKey((EcKeyData)key);
 					return eccKey.VerifyHash(hash, signature);
 				}
@@ -624,7 +624,7 @@ namespace Asn1Codec {
 				eccKey.ImportKey(privateKey);
 				return eccKey.DeriveKeyMaterial(publicKey, 99, null, null, null);
 			}
-			return CngEccKey.ComputeSharedSecret(privateKey._grA() ? privateKey._8zc : privateKey._LA, publicKey, false);
+			return CngEccKey.ComputeSharedSecret(privateKey.IsMontgomeryCurve() ? privateKey._8zc : privateKey._LA, publicKey, false);
 		}
 
 		public static Object CreateEcdhPublicKey(int curve) {

@@ -107,16 +107,6 @@ namespace Asn1Codec
 			publicKey = value;
 		}
 
-		public void _vZB(byte[] value)
-		{
-			SetPublicKey(value);
-		}
-
-		public void SetPublicPoint(byte[] value)
-		{
-			SetPublicKey(value);
-		}
-
 		/// <summary>Derives the public key when only the private key is present.</summary>
 		public void CompleteKey()
 		{
@@ -169,16 +159,6 @@ namespace Asn1Codec
 			SetCurveId(id);
 		}
 
-		public void _GoC(string oid)
-		{
-			SetCurveOid(oid);
-		}
-
-		public void SetCurve(string oidOrName)
-		{
-			SetCurveOid(oidOrName);
-		}
-
 		public string GetCurveOid()
 		{
 			return IsKnownCurve(curveId) ? CurveOids[curveId] : "";
@@ -187,7 +167,7 @@ namespace Asn1Codec
 		/// <summary>The algorithm OID of a key: the curve OID for Edwards and Montgomery keys, id-ecPublicKey otherwise.</summary>
 		public string GetAlgorithmOid()
 		{
-			if (IsEdwardsCurve() || IsMontgomeryCurve())
+			if (IsEdDsa() || IsMontgomeryCurve())
 			{
 				return CurveOids[curveId];
 			}
@@ -204,10 +184,7 @@ namespace Asn1Codec
 		public bool IsX25519() { return curveId == 5; }
 		public bool IsX448() { return curveId == 6; }
 		public bool IsEdDsa() { return IsEd25519() || IsEd448(); }
-		public bool IsEdwards() { return IsEdDsa(); }
-		public bool IsEdwardsCurve() { return IsEdDsa(); }
 		public bool IsMontgomeryCurve() { return IsX25519() || IsX448(); }
-		public bool _grA() { return IsMontgomeryCurve(); }
 		public bool IsWeierstrass() { return IsKnownCurve(curveId) && !IsEdDsa() && !IsMontgomeryCurve(); }
 		/// <summary>Weierstrass keys are carried as encoded points; the others as raw bytes.</summary>
 		public bool IsPointEncoded() { return IsWeierstrass(); }
@@ -218,15 +195,7 @@ namespace Asn1Codec
 			return IsKnownCurve(curve) ? FieldLengths[curve] : 0;
 		}
 
-		public static int GetKeySizeForCurve(int curve)
-		{
-			return GetFieldLength(curve);
-		}
-
 		public int GetFieldSize() { return GetFieldLength(curveId); }
-		public int _9zb() { return GetFieldSize(); }
-		public int GetKeySize() { return GetFieldSize(); }
-		public int GetCoordinateSize() { return GetFieldSize(); }
 		public int GetKeyBits() { return GetFieldSize() * 8; }
 
 		/// <summary>
@@ -454,11 +423,6 @@ namespace Asn1Codec
 			return point;
 		}
 
-		public byte[] EncodePublicPoint(bool compressed) { return EncodePoint(compressed); }
-		public byte[] ExportPublicPoint(bool compressed) { return EncodePoint(compressed); }
-		public byte[] GetPublicPoint(bool compressed) { return EncodePoint(compressed); }
-		public byte[] _GYB(bool compressed) { return EncodePoint(compressed); }
-
 		/// <summary>Reads an encoded point into X and Y; an Edwards or Montgomery key takes the bytes as they are.</summary>
 		public void DecodePoint(byte[] data)
 		{
@@ -481,9 +445,6 @@ namespace Asn1Codec
 			x = PadToLength(point.AffineXCoord.ToBigInteger().ToByteArrayUnsigned(), length);
 			y = PadToLength(point.AffineYCoord.ToBigInteger().ToByteArrayUnsigned(), length);
 		}
-
-		public void DecodePublicPoint(byte[] data) { DecodePoint(data); }
-		public void ImportPublicPoint(byte[] data) { DecodePoint(data); }
 
 		//
 		// Padding helpers
@@ -519,10 +480,5 @@ namespace Asn1Codec
 			Array.Copy(value, start, result, length - significant, significant);
 			return result;
 		}
-
-		public static byte[] PadLeft(byte[] value, int length) { return PadToLength(value, length); }
-		public static byte[] PadTo(byte[] value, int length) { return PadToLength(value, length); }
-		public static byte[] PadToSize(byte[] value, int length) { return PadToLength(value, length); }
-		public static byte[] _PEc(byte[] value, int length) { return PadToLength(value, length); }
 	}
 }

@@ -1315,7 +1315,7 @@ namespace Asn1Codec
     {
       SignedInfoSequence keyInfo = new SignedInfoSequence();
       keyInfo.Algorithm.IntValue = 0;
-      if (keyData.IsEdwardsCurve())
+      if (keyData.IsEdDsa())
       {
         BerCodec privateEncoder = new BerCodec();
         privateEncoder.WriteOctetStringValue(keyData.PrivateKeyBytes);
@@ -1339,7 +1339,7 @@ namespace Asn1Codec
         byte[] privateValue
                     = EcKeyData.PadToLength(keyData.PrivateValue, EcKeyData.GetFieldLength(keyData.GetCurveId()));
         encoder.WriteOctetBytes(privateValue, 4);
-        byte[] publicPoint = keyData.EncodePublicPoint(false);
+        byte[] publicPoint = keyData.EncodePoint(false);
         encoder.BeginConstructed(161);
         encoder.WriteUnsignedBytes(publicPoint, 3);
         encoder.EndConstructed();

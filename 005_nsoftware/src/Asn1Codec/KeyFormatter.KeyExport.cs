@@ -822,11 +822,11 @@ namespace Asn1Codec
               }
               // EC coordinates and d are left-padded to the full coordinate size so that every
               // value has the curve's fixed length.
-              byte[] x = EcKeyData.PadToLength(key.EcKey.X, key.EcKey.GetCoordinateSize());
-              byte[] y = EcKeyData.PadToLength(key.EcKey.Y, key.EcKey.GetCoordinateSize());
+              byte[] x = EcKeyData.PadToLength(key.EcKey.X, key.EcKey.GetFieldSize());
+              byte[] y = EcKeyData.PadToLength(key.EcKey.Y, key.EcKey.GetFieldSize());
               json.Append(",\"x\":\"" + CodecUtilities.DecodeToLatin1Text(x) + "\"");
               json.Append(",\"y\":\"" + CodecUtilities.DecodeToLatin1Text(y) + "\"");
-              byte[] d = EcKeyData.PadToLength(key.EcKey.D, key.EcKey.GetCoordinateSize());
+              byte[] d = EcKeyData.PadToLength(key.EcKey.D, key.EcKey.GetFieldSize());
               if (includePrivate) {
                   json.Append(",\"d\":\"" + CodecUtilities.DecodeToLatin1Text(d) + "\"");
               }

@@ -411,7 +411,7 @@ namespace Asn1Codec
 		/// </summary>
 		public static string ExportGenericKeyPem(EcKeyData key, bool publicOnly)
 		{
-			if (!key.IsEdwardsCurve() && !key.IsMontgomeryCurve()) {
+			if (!key.IsEdDsa() && !key.IsMontgomeryCurve()) {
 				return "";
 			}
 			bool isPrivate = !publicOnly && key.RawPrivateKey != null && key.RawPrivateKey.Length > 0;
@@ -719,7 +719,7 @@ namespace Asn1Codec
 						byte[] point = CryptoHelper.TrimLeadingZero(((BitStringElement)key).RawValue);
 						EcKeyData keyData = new EcKeyData();
 						keyData.SetCurveOid(curveOid);
-						keyData.DecodePublicPoint(point);
+						keyData.DecodePoint(point);
 						result = new EcKeyHolder(new BigNumber(1, keyData.PublicX), new BigNumber(1, keyData.PublicY), domain, curveOid);
 					}
 				}

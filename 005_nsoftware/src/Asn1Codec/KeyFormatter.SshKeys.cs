@@ -46,8 +46,8 @@ namespace Asn1Codec {
                 point.Curve = keydata.Ecdsa.GetCurve ( );
                 // Both coordinates are padded to the curve field size before encoding, so values
                 // that lost leading zeros still give a point of fixed length.
-                point.X = EcKeyData.PadToSize(keydata.Ecdsa.X, point.GetFieldSize());
-                point.Y = EcKeyData.PadToSize(keydata.Ecdsa.Y, point.GetFieldSize());
+                point.X = EcKeyData.PadToLength(keydata.Ecdsa.X, point.GetFieldSize());
+                point.Y = EcKeyData.PadToLength(keydata.Ecdsa.Y, point.GetFieldSize());
                 // The point is written in uncompressed form.
                 string_builder.WriteBuffer ( point.EncodePoint ( false ) );
             }
@@ -296,13 +296,13 @@ namespace Asn1Codec {
                 if (ecpk.X != null) {
                     // Coordinates and D are padded to the field size, because the big-integer byte
                     // form may be shorter or carry an extra sign byte.
-                    obj.Ecdsa.X = EcKeyData.PadToSize(ecpk.X.ToByteArray(), obj.Ecdsa.GetFieldSize());
+                    obj.Ecdsa.X = EcKeyData.PadToLength(ecpk.X.ToByteArray(), obj.Ecdsa.GetFieldSize());
                 }
                 if (ecpk.Y != null) {
-                    obj.Ecdsa.Y = EcKeyData.PadToSize(ecpk.Y.ToByteArray(), obj.Ecdsa.GetFieldSize());
+                    obj.Ecdsa.Y = EcKeyData.PadToLength(ecpk.Y.ToByteArray(), obj.Ecdsa.GetFieldSize());
                 }
                 if (ecpk.D != null) {
-                    obj.Ecdsa.D = EcKeyData.PadToSize(ecpk.D.ToByteArray(), obj.Ecdsa.GetFieldSize());
+                    obj.Ecdsa.D = EcKeyData.PadToLength(ecpk.D.ToByteArray(), obj.Ecdsa.GetFieldSize());
                 }
             }
             else if (der.GetKeyType() == 4)
@@ -422,7 +422,7 @@ namespace Asn1Codec {
                     // The curve comes from the name string inside the public blob, not from the
                     // type prefix.
                     keydata.Ecdsa.Curve =  CurveHelper.GetCurveId ( publicBlock.ReadDefaultString() );
-                    keydata.Ecdsa.SetPublicPoint(publicBlock.ReadLengthPrefixedBytes());
+                    keydata.Ecdsa.SetPublicKey(publicBlock.ReadLengthPrefixedBytes());
                     keydata.Ecdsa.D = privateBlock.ReadLengthPrefixedBytes ( );
                 } catch (Exception) {
                     throw new MailException(280, DecodeErrorMessage);
@@ -742,7 +742,7 @@ namespace Asn1Codec {
                     keydata.Ecdsa.Curve =  CurveHelper.GetCurveId ( keyBlock.ReadDefaultString ( ) );
                     // D is padded to the curve field size, and the public point is rebuilt from it
                     // because this format stores only the private scalar.
-                    keydata.Ecdsa.D = EcKeyData.PadToSize(keyBlock.ReadBitmaskBytes(), keydata.Ecdsa.GetFieldSize());
+                    keydata.Ecdsa.D = EcKeyData.PadToLength(keyBlock.ReadBitmaskBytes(), keydata.Ecdsa.GetFieldSize());
                     keydata.Ecdsa.ComputePublicKey ( );
                 }
                 catch (Exception) {
@@ -832,7 +832,7 @@ namespace Asn1Codec {
             	// The curve comes from the name string inside the blob. The type prefix only
             	// routes it here.
             	key.Ecdsa.Curve = CurveHelper.GetCurveId ( block.ReadDefaultString ( ) );
-            	key.Ecdsa.SetPublicPoint(block.ReadLengthPrefixedBytes ( ));
+            	key.Ecdsa.SetPublicKey(block.ReadLengthPrefixedBytes ( ));
                 } catch (Exception) {
                     string foo = "Error decoding key: Password was incorrect.";
                     throw new MailException(280, foo);
@@ -984,9 +984,9 @@ namespace Asn1Codec {
                 {
                     key.KeyAlgorithm = 3;
                     key.Ecdsa.Curve = CurveHelper.GetCurveId ( msg.ReadDefaultString ( ) );
-                    key.Ecdsa.SetPublicPoint ( msg.ReadLengthPrefixedBytes ( ) );
+                    key.Ecdsa.SetPublicKey ( msg.ReadLengthPrefixedBytes ( ) );
                     // D is padded to the field size so that short scalars keep a fixed length.
-                    key.Ecdsa.D = EcKeyData.PadToSize ( msg.ReadLengthPrefixedBytes ( ), key.Ecdsa.GetFieldSize() );
+                    key.Ecdsa.D = EcKeyData.PadToLength ( msg.ReadLengthPrefixedBytes ( ), key.Ecdsa.GetFieldSize() );
                 }
                 else if ( CodecUtilities.EqualsIgnoreCase ( privkeytype, Ed25519KeyType )) {
                     byte [] pubkey = msg.ReadLengthPrefixedBytes();

@@ -2641,7 +2641,7 @@ namespace Asn1Codec
                         EcDomainParameters ai = KeyFormatter.DecodeEcdsaPublicBlob(ber.ReadValueBytes());
                         inf.CurveNumber = CurveHelper.CurveIdOf(ai);
                     }else{
-                        inf._GoC(ber.ReadOidString());   //a named curve id
+                        inf.SetCurveOid(ber.ReadOidString());   //a named curve id
                     }
                     
                     buff = new byte[res[1].Length];
@@ -2649,7 +2649,7 @@ namespace Asn1Codec
 
                     ber = new BerCodec(buff);
                     ber.ParseChildren();
-                    inf._vZB(ber.ReadValueBytes());
+                    inf.SetPublicKey(ber.ReadValueBytes());
                     return KeyFormatter.ExportEcPem(inf, true);
                 }
                 finally

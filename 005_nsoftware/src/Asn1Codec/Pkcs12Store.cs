@@ -500,7 +500,7 @@ namespace Asn1Codec
                 if (keyInfo.TrailingBytes == null || keyInfo.TrailingBytes.Length == 0)
                 {
                     EcKeyData keyData = new EcKeyData();
-                    keyData.SetCurve(keyInfo.Name.ObjectId.Text);
+                    keyData.SetCurveOid(keyInfo.Name.ObjectId.Text);
                     BerCodec keyReader = new BerCodec(edKey);
                     keyData.PrivateKey = keyReader.ReadValueBytes();
                     keyData.ComputePublicKey();

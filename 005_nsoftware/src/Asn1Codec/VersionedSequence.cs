@@ -883,7 +883,7 @@ public override void Encode(BerCodec e)
 	// coordinates are non-empty.
 	if (Key.PublicX != null && Key.PublicY != null && Key.PublicX.Length != 0 && Key.PublicY.Length != 0)
 	{
-		byte[] b = Key.GetPublicPoint(false);
+		byte[] b = Key.EncodePoint(false);
 		BerCodec cp4 = new BerCodec();
 		cp4.BeginConstructed(0xa1);
 		cp4.WriteUnsignedBytes(b, 3);
