@@ -672,9 +672,9 @@ namespace Asn1Codec
 			reader._lFA(xml, true, false);
 			if (InsertIndex > - 1)
 			{
-				parentNode.InsertAt(reader.Root, InsertIndex);
+				parentNode.InsertAt(reader.RootNode, InsertIndex);
 			}
-			EntryElement = reader.Root;
+			EntryElement = reader.RootNode;
 			cachedXml = xml;
 			IsDirty = false;
 		}

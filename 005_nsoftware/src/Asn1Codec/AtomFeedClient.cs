@@ -190,7 +190,7 @@ internal class AtomFeedClient : HttpRequestClient2 {
 
 
   public string GetPropertyValue(string name) {
-    if (FeedTree.Node == null) FeedTree.SetRoot(feed.GetRoot());
+    if (FeedTree.Node == null) FeedTree.SetRootNode(feed.GetRoot());
     // Absolute paths must start under feed or entry; relative names pass through to the XPath
     // step.
     if (name.StartsWith("/", StringComparison.Ordinal) && !name.StartsWith("/feed/", StringComparison.Ordinal) && !name.StartsWith("/entry/", StringComparison.Ordinal)) throw new MailException(InvalidArgumentCode, "Invalid property name");
@@ -226,7 +226,7 @@ internal class AtomFeedClient : HttpRequestClient2 {
       }
       value = attribute.GetValue();
     }else {
-      value = FeedTree.GetText();
+      value = FeedTree.GetCurrentText();
     }
     // The reader is put back at the document root after every lookup, so the next relative name
     // starts from there.
@@ -326,7 +326,7 @@ internal class AtomFeedClient : HttpRequestClient2 {
 
       // The server response replaces both the current entry and the whole entry list with the
       // returned entry.
-      EntryTree.Parse(TextEncoder.ToText(GetTransferredData()));
+      EntryTree.ParseText(TextEncoder.ToText(GetTransferredData()));
       currentEntry = new AtomEntry3(EntryTree.Node, EntryTree.Node.GetParent(), -1, EntryTree.GetOuterXml()); 
       entries.Clear();
       entries.Add(new AtomEntry3(EntryTree.Node, EntryTree.Node.GetParent(), -1, EntryTree.GetOuterXml()));   
@@ -352,7 +352,7 @@ internal class AtomFeedClient : HttpRequestClient2 {
       SetPostData(buffer.ToArray());
       Put(url);
 
-      EntryTree.Parse(TextEncoder.ToText(GetTransferredData()));
+      EntryTree.ParseText(TextEncoder.ToText(GetTransferredData()));
       currentEntry = new AtomEntry3(EntryTree.Node, EntryTree.Node.GetParent(), -1, EntryTree.GetOuterXml()); 
       entries.Clear();
       entries.Add(new AtomEntry3(EntryTree.Node, EntryTree.Node.GetParent(), -1, EntryTree.GetOuterXml()));   
@@ -433,7 +433,7 @@ internal class AtomFeedClient : HttpRequestClient2 {
   }
   private void ParseFeed(string xml) {
     SetModified(false);
-    FeedTree.Parse(xml);
+    FeedTree.ParseText(xml);
 
     FeedTree.SetXPath("/");
     namespaces = FeedTree.GetNamespaces();

@@ -34,8 +34,8 @@ namespace Asn1Codec {
 				// The target is reset only after the signature checks out, so a file with a bad
 				// header leaves its current tree unchanged.
 				target.ResetState();
-				target.SetBuildTree(true);
-				target.SetRoot(this.ReadNode(stream, target , null));
+				target.SetBuildDom(true);
+				target.SetRootNode(this.ReadNode(stream, target , null));
 			} catch (Exception e4) {
 				// Every failure, including bad signature and early end of file, is rethrown
 				// wrapped in a MailException.

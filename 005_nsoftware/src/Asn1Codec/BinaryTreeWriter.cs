@@ -15,7 +15,7 @@ namespace Asn1Codec {
 				// Create mode replaces an existing file.
 				buf = StreamAdapter.FromStream(FilePath.OpenStream(fileName, FileMode.Create, FileAccess.ReadWrite, FileShare.Read));
 				this.WriteSignature(buf);
-				XPathNode root = source.Root;
+				XPathNode root = source.RootNode;
 				// Layout: a 2-byte signature, then the root node written depth-first, each node
 				// followed by its children.
 				this.WriteNode(buf, root);

@@ -1146,7 +1146,7 @@ internal class CalDavClient : DavClient {
                 alarm.ReadFrom(reader, path + "/[" + i + "]");
                 alarms.AddItem(alarm);
             }else if (reader.GetElementName().Equals("FREEBUSY")) {
-                String freeBusy = reader.GetText();
+                String freeBusy = reader.GetCurrentText();
                 String busyType = reader.GetAttribute("FBTYPE");
                 freeBusyEntries.AddItem(new NameValuePair(busyType, freeBusy));
                 // Each FREEBUSY entry is both stored and reported straight away, so the host sees
@@ -1154,22 +1154,22 @@ internal class CalDavClient : DavClient {
                 RaiseFreeBusy(busyType, freeBusy);
                 ProcessPending();
             }else if (reader.GetElementName().Equals("ATTENDEE")) {
-                if (reader.GetText().Length > 0) {
+                if (reader.GetCurrentText().Length > 0) {
                     // Repeated ATTENDEE and EXDATE elements are gathered into one comma-separated
                     // string. WriteListPropertyWithParams splits this string back into separate
                     // lines when building the calendar.
                     if (attendees.Length > 0) {
                         attendees += ",";
                     }
-                    attendees += reader.GetText();
+                    attendees += reader.GetCurrentText();
                 }
             }else if (reader.GetElementName().Equals("EXDATE")) {
-                if (reader.GetText().Length > 0) {
+                if (reader.GetCurrentText().Length > 0) {
                     string exceptionDates = recurrence.GetSummary();
                     if (exceptionDates != null && exceptionDates.Length > 0) {
                         exceptionDates += ",";
                     }
-                    exceptionDates += reader.GetText();
+                    exceptionDates += reader.GetCurrentText();
                     recurrence.SetSummary(exceptionDates);
                 }
             }

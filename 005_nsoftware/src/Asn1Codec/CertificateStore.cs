@@ -96,7 +96,7 @@ namespace Asn1Codec
 			// certificate, even when earlier loads already filled the list.
 			int initialCount = Certificates.GetCount();
 
-			MatchCursor match = isStructured ? new MatchCursor("", null) : KeyFormatter.PemBlockRegex.FindAll(text);
+			MatchCursor match = isStructured ? new MatchCursor("", null) : KeyFormatter.PemBlockRegex.FindMatches(text);
 			if (match.HasAnyMatch()) 
 			{
 				do 
@@ -176,7 +176,7 @@ namespace Asn1Codec
 			{
 				// For SSH public key text, group 6 holds the key body. If the regex does not
 				// match, the raw data is used as it is.
-				match = KeyFormatter.SshKeyRegex.FindAll(text);
+				match = KeyFormatter.SshKeyRegex.FindMatches(text);
 				if (match.HasAnyMatch()) 
 				{
 					text = match.GetGroupValue(6);
@@ -199,11 +199,11 @@ namespace Asn1Codec
 				if (text.IndexOf("DSAKeyValue", StringComparison.Ordinal) >= 0 || text.IndexOf("RSAKeyValue", StringComparison.Ordinal) >= 0 || text.IndexOf("X509Data", StringComparison.Ordinal) >= 0) 
 				{
 					LenientXmlReader reader = new LenientXmlReader(null, new object());
-					reader.SetBuildTree(true);
+					reader.SetBuildDom(true);
 					reader.Process(text);
 
 					ObjectList keys = new ObjectList();
-					ParseXmlKeyInfo(reader.Root, Alias, Certificates, keys);
+					ParseXmlKeyInfo(reader.RootNode, Alias, Certificates, keys);
 
 					if (Certificates.GetCount() <= 0 && keys.GetCount() <= 0) 
 					{
@@ -1138,7 +1138,7 @@ namespace Asn1Codec
 
 				// PEM text is unwrapped before hashing; any other data is hashed as stored (after
 				// EnsureSignedPrefix). This way both forms give fingerprints of the raw key bytes.
-				if (!KeyFormatter.PemBlockRegex.FindAll(CodecUtilities.DecodeLatin1Bytes(PublicKeyData)).HasAnyMatch()) 
+				if (!KeyFormatter.PemBlockRegex.FindMatches(CodecUtilities.DecodeLatin1Bytes(PublicKeyData)).HasAnyMatch()) 
 				{
 					keyBytes = KeyFormatter.EnsureSignedPrefix(PublicKeyData);
 				} 

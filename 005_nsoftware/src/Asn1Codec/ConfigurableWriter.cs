@@ -67,7 +67,7 @@ namespace Asn1Codec {
 			return reader._WT();
 		}
 		public void SetFlushPending(bool value) {
-			reader.SetBuildTree(value);
+			reader.SetBuildDom(value);
 		}
 		public string GetInputText() {
 			return inputText;
@@ -134,13 +134,13 @@ namespace Asn1Codec {
 			return reader._TnA();
 		}
 		public void SetValue(string value) {
-			reader.SelectXPath(value);
+			reader.SetXPath(value);
 		}
 		public string GetValue() {
 			return reader._6E();
 		}
 		public string GetNamespaceUri() {
-			return reader.CurrentText();
+			return reader.GetCurrentText();
 		}
 		public void ValidateEncodingName(string value) {
 			if (!(CodecUtilities.IsNullOrEmpty(value))) {
@@ -168,7 +168,7 @@ namespace Asn1Codec {
 			return reader._L8();
 		}
 		public ObjectList GetStructure() {
-			return reader.AttributeList();
+			return reader.GetAttributes();
 		}
 
 		public WriterSettings GetWriterSettings() {

@@ -398,7 +398,7 @@ namespace Asn1Codec {
       // replaced with what the server reports, or emptied when it reports none.
       if(GetStatusCode(GetStatusLine()).Equals("200")||GetStatusCode(GetStatusLine()).Equals("201")) {
         LenientXmlReader @as=new LenientXmlReader(null,SyncRoot);
-        @as.Parse(TextEncoder.GetString(GetTransferredData()),true);
+        @as.ParseText(TextEncoder.GetString(GetTransferredData()),true);
         if(@as.HasPath("/prop/lockdiscovery/activelock/locktype/[1]")) {
           @as.SelectPath("/prop/lockdiscovery/activelock/locktype/[1]");
           lockType=@as.GetElementName();
@@ -415,21 +415,21 @@ namespace Asn1Codec {
         }
         if(@as.HasPath("/prop/lockdiscovery/activelock/owner/href")) {
           @as.SelectPath("/prop/lockdiscovery/activelock/owner/href");
-          lockOwner=@as.GetText();
+          lockOwner=@as.GetCurrentText();
         }
         else {
           lockOwner="";
         }
         if(@as.HasPath("/prop/lockdiscovery/activelock/timeout")) {
           @as.SelectPath("/prop/lockdiscovery/activelock/timeout");
-          lockTimeout=@as.GetText();
+          lockTimeout=@as.GetCurrentText();
         }
         else {
           lockTimeout="";
         }
         if(@as.HasPath("/prop/lockdiscovery/activelock/locktoken/href")) {
           @as.SelectPath("/prop/lockdiscovery/activelock/locktoken/href");
-          lockToken=@as.GetText();
+          lockToken=@as.GetCurrentText();
           return;
         }
         // A success status with no lock token is an error, since Unlock and later requests need

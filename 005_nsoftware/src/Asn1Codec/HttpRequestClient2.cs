@@ -3662,7 +3662,7 @@ namespace Asn1Codec
         private string GetKerberosSecurityData()
         {
             LenientXmlReader reader = new LenientXmlReader(null, SyncRoot);
-            reader.SetBuildTree(true);
+            reader.SetBuildDom(true);
             contentType = " application/soap+xml; charset=utf-8";
             IConnectionSettings settings = new IConnectionSettings(null, new object());
             string spn = KerberosSpn();
@@ -3703,21 +3703,21 @@ namespace Asn1Codec
             ExecuteAction(ActionPost);
             string reply = TextEncoder.ToText(GetTransferredData());
             reader.ProcessText(reply);
-            reader.SelectXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/BinaryExchange");
-            byte[] exchange = CodecUtilities.Base64ToBytes(reader.CurrentText());
+            reader.SetXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/BinaryExchange");
+            byte[] exchange = CodecUtilities.Base64ToBytes(reader.GetCurrentText());
             settings.Setting("ParseAPRep=" + CodecUtilities.DecodeUtf8Bytes(CodecUtilities.EncodeBase64Option(ParseSpnegoResponse(exchange), false)));
-            reader.SelectXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedProofToken/EncryptedKey/CipherData/CipherValue");
-            string result = settings.Setting("DecryptIssuedKey=" + reader.CurrentText());
-            reader.SelectXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedSecurityToken/SecurityContextToken");
+            reader.SetXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedProofToken/EncryptedKey/CipherData/CipherValue");
+            string result = settings.Setting("DecryptIssuedKey=" + reader.GetCurrentText());
+            reader.SetXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedSecurityToken/SecurityContextToken");
             // The result is a ';'-joined list: the key, the token's first attribute, its
             // identifier, its expiry and the response's first attribute.
-            result = result + ";" + ((PrefixedAttribute)reader.AttributeList().GetItem(0)).GetValue();
-            reader.SelectXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedSecurityToken/SecurityContextToken/Identifier");
-            result = result + ";" + reader.CurrentText();
-            reader.SelectXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/Lifetime/Expires");
-            result = result + ";" + reader.CurrentText();
-            reader.SelectXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse");
-            return result + ";" + ((PrefixedAttribute)reader.AttributeList().GetItem(0)).GetValue();
+            result = result + ";" + ((PrefixedAttribute)reader.GetAttributes().GetItem(0)).GetValue();
+            reader.SetXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedSecurityToken/SecurityContextToken/Identifier");
+            result = result + ";" + reader.GetCurrentText();
+            reader.SetXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/Lifetime/Expires");
+            result = result + ";" + reader.GetCurrentText();
+            reader.SetXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse");
+            return result + ";" + ((PrefixedAttribute)reader.GetAttributes().GetItem(0)).GetValue();
         }
 
         private string GetNtlmSecurityData()
@@ -3726,7 +3726,7 @@ namespace Asn1Codec
             ntlm.SetUseNtlmV2(GetUseNtlmV2());
             ntlm.SetUseKeyExchange(true);
             LenientXmlReader reader = new LenientXmlReader(null, SyncRoot);
-            reader.SetBuildTree(true);
+            reader.SetBuildDom(true);
             // The NTLM exchange takes two POSTs: the negotiate message, then the reply to the
             // server's challenge. The issued key is then unwrapped with the session that results.
             string token = CodecUtilities.EncodeBase64ToString(ntlm.GetToken("NTLM", username, "", password, "", EmptyBytes.NoBytes, null));
@@ -3737,8 +3737,8 @@ namespace Asn1Codec
             ExecuteAction(ActionPost);
             string reply = TextEncoder.ToText(GetTransferredData());
             reader.ProcessText(reply);
-            reader.SelectXPath("/Envelope/Body/RequestSecurityTokenResponse/BinaryExchange");
-            byte[] challenge = CodecUtilities.Base64ToBytes(reader.CurrentText());
+            reader.SetXPath("/Envelope/Body/RequestSecurityTokenResponse/BinaryExchange");
+            byte[] challenge = CodecUtilities.Base64ToBytes(reader.GetCurrentText());
             string response = CodecUtilities.EncodeBase64ToString(ntlm.GetToken("NTLM", username, "", password, "", challenge, null));
             messageId = CodecUtilities.NewGuidText();
             string responseEnvelope = "<s:Envelope xmlns:s=\"http://www.w3.org/2003/05/soap-envelope\" xmlns:a=\"http://www.w3.org/2005/08/addressing\">  <s:Header>    <a:Action s:mustUnderstand=\"1\">http://schemas.xmlsoap.org/ws/2005/02/trust/RSTR/Issue</a:Action>    <a:MessageID>urn:uuid:" + messageId + "</a:MessageID>    <a:ReplyTo>      <a:Address>http://www.w3.org/2005/08/addressing/anonymous</a:Address>    </a:ReplyTo>    <a:To s:mustUnderstand=\"1\">" + GetRequestUrl() + "</a:To>  </s:Header>  <s:Body>    <t:RequestSecurityTokenResponse Context=\"uuid-" + contextId + "-1\" xmlns:t=\"http://schemas.xmlsoap.org/ws/2005/02/trust\"  xmlns:u=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-utility-1.0.xsd\">      <t:BinaryExchange ValueType=\"http://schemas.xmlsoap.org/ws/2005/02/trust/spnego\" EncodingType=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-soap-message-security-1.0#Base64Binary\">" + response + "</t:BinaryExchange>    </t:RequestSecurityTokenResponse>  </s:Body></s:Envelope>";
@@ -3748,17 +3748,17 @@ namespace Asn1Codec
             reader.ResetState();
             reader.ProcessText(finalReply);
             bool[] secure = new bool[] { CodecUtilities.EqualsIgnoreCase(scheme, httpsScheme) };
-            reader.SelectXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedProofToken/EncryptedKey/CipherData/CipherValue");
-            byte[] cipher = CodecUtilities.Base64ToBytes(reader.CurrentText());
+            reader.SetXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedProofToken/EncryptedKey/CipherData/CipherValue");
+            byte[] cipher = CodecUtilities.Base64ToBytes(reader.GetCurrentText());
             string result = CodecUtilities.EncodeBase64ToString(ntlm.UnwrapMessage(cipher, 0, secure));
-            reader.SelectXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedSecurityToken/SecurityContextToken");
-            result = result + ";" + ((PrefixedAttribute)reader.AttributeList().GetItem(0)).GetValue();
-            reader.SelectXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedSecurityToken/SecurityContextToken/Identifier");
-            result = result + ";" + reader.CurrentText();
-            reader.SelectXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/Lifetime/Expires");
-            result = result + ";" + reader.CurrentText();
-            reader.SelectXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse");
-            return result + ";" + ((PrefixedAttribute)reader.AttributeList().GetItem(0)).GetValue();
+            reader.SetXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedSecurityToken/SecurityContextToken");
+            result = result + ";" + ((PrefixedAttribute)reader.GetAttributes().GetItem(0)).GetValue();
+            reader.SetXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedSecurityToken/SecurityContextToken/Identifier");
+            result = result + ";" + reader.GetCurrentText();
+            reader.SetXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/Lifetime/Expires");
+            result = result + ";" + reader.GetCurrentText();
+            reader.SetXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse");
+            return result + ";" + ((PrefixedAttribute)reader.GetAttributes().GetItem(0)).GetValue();
         }
 
         public void LogInfo(string message)

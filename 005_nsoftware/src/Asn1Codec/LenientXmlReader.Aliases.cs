@@ -16,45 +16,12 @@ namespace Asn1Codec
 			get { return this.rootNode; }
 		}
 
-		public XPathNode Root
-		{
-			get { return this.rootNode; }
-		}
-
 		/// <summary>
 		/// The attributes of the element just started (while parsing) or of the selected element.
 		/// </summary>
 		public ObjectList Attributes
 		{
 			get { return this.attributes; }
-		}
-
-		public ObjectList AttributeList()
-		{
-			return this.attributes;
-		}
-
-		public void SetBuildTree(bool value)
-		{
-			this.SetBuildDom(value);
-		}
-
-		public void SetBuildDocument(bool value)
-		{
-			this.SetBuildDom(value);
-		}
-
-		/// <summary>
-		/// Key files are read into a tree, so reading them builds the DOM.
-		/// </summary>
-		public void SetLenient(bool value)
-		{
-			this.SetBuildDom(value);
-		}
-
-		public void SetValidation(bool value)
-		{
-			this.SetStrictMode(value);
 		}
 
 		/// <summary>
@@ -67,47 +34,9 @@ namespace Asn1Codec
 			this.SetIgnoreBadAttributePrefixes(value);
 		}
 
-		public void SetRoot(XPathNode node)
-		{
-			this.SetRootNode(node);
-		}
-
 		public void Process(string text)
 		{
 			this.ProcessText(text);
-		}
-
-		/// <summary>
-		/// Parses a whole document, builds its tree and selects the root.
-		/// </summary>
-		public void Parse(string text, bool requireMarkup)
-		{
-			this.ParseText(text, requireMarkup);
-		}
-
-		public void SelectXPath(string xpath)
-		{
-			this.SetXPath(xpath);
-		}
-
-		public bool TryXPath(string xpath)
-		{
-			return this.XPathExists(xpath);
-		}
-
-		public string GetText()
-		{
-			return this.GetCurrentText();
-		}
-
-		public string CurrentText()
-		{
-			return this.GetCurrentText();
-		}
-
-		public string GetErrorText()
-		{
-			return this.GetCurrentText();
 		}
 
 		/// <summary>
@@ -116,11 +45,6 @@ namespace Asn1Codec
 		public string GetElementName()
 		{
 			return this.currentNode == null ? "" : this.currentNode.GetPrefix();
-		}
-
-		public string GetParentName()
-		{
-			return this.GetParentPrefix();
 		}
 
 		/// <summary>

@@ -108,8 +108,8 @@ namespace Asn1Codec {
 		// When the schema path exists in the parsed document, its value is raised as an error with
 		// code 0.
 		if (schemaUrl.Length > 0 && xmlParser._aYB(schemaUrl)) {
-			xmlParser.SelectXPath(schemaUrl);
-			throw new MailException(0, xmlParser.CurrentText()); } }
+			xmlParser.SetXPath(schemaUrl);
+			throw new MailException(0, xmlParser.GetCurrentText()); } }
 
 	private void ParseJson() {
 		useXmlParser = false;
@@ -143,7 +143,7 @@ namespace Asn1Codec {
 		return xmlParser._WT(); }
 
 	public void SetIgnoreWhitespace(bool value) {
-		xmlParser.SetBuildTree(value);
+		xmlParser.SetBuildDom(value);
 		jsonParser.SetBuildDom(value); }
 
 	public int GetStringProcessingOptions() { return stringProcessingOptions; }
@@ -190,7 +190,7 @@ namespace Asn1Codec {
 		return xmlParser._TnA(); }
 
 	public void SetValue(string path) {
-		if (useXmlParser) { xmlParser.SelectXPath(path); return; }
+		if (useXmlParser) { xmlParser.SetXPath(path); return; }
 		jsonParser.ValidatePath(path); }
 	
 	public string GetTagValue() {
@@ -203,11 +203,11 @@ namespace Asn1Codec {
 
 	public string GetErrorMessage() {
 		if (!useXmlParser) { return jsonParser.GetSelectedRawValue(); }
-		return xmlParser.CurrentText(); }
+		return xmlParser.GetCurrentText(); }
 
 	public ObjectList GetAttributes() {
 		if (!useXmlParser) { return new ObjectList(); }
-		return xmlParser.AttributeList(); }
+		return xmlParser.GetAttributes(); }
 
 	public string GetSchemaUrl() { return schemaUrl; }
 	public void SetSchemaUrl(string value) { schemaUrl = value; }

@@ -32,7 +32,7 @@ internal class OpmlReader : ScriptedSession {
 		// PrepareReader already turns DOM building on; parsing needs the DOM for the path moves in
 		// ParseDocument.
 		xmlReader.SetBuildDom(true);
-		xmlReader.Parse(o);
+		xmlReader.ParseText(o);
 		ParseDocument();
 	}
 	

@@ -110,11 +110,11 @@ namespace Asn1Codec {
 		}
 
 		public String GetXmlText() {
-			return this.xmlReader.GetText();
+			return this.xmlReader.GetCurrentText();
 		}
 
 		public String GetXmlContent() {
-			return this.xmlReader.GetText();
+			return this.xmlReader.GetCurrentText();
 		}
 
 		public String GetXmlPrefix() {
@@ -230,7 +230,7 @@ namespace Asn1Codec {
 			try {
 				if (this.partName.Length > 0) {
 					stream = OpenPartStream(this.partName);
-					xmlReader.Parse(stream);
+					xmlReader.ParseText(stream);
 				}
 			}
 			finally {
@@ -444,7 +444,7 @@ namespace Asn1Codec {
 				try {
 					LenientXmlReader reader = new LenientXmlReader(null, new System.Object());
 					reader.SetSkipWhitespace(true);
-					reader.Parse(stream);
+					reader.ParseText(stream);
 					for (XPathNode node = reader.RootNode.GetFirstChild(); node != null; node = node.GetNextSibling()) {
 						PropertyEntry entry = new PropertyEntry(node);
 						propertyEntries.Add(entry);
@@ -492,7 +492,7 @@ namespace Asn1Codec {
 			try {
 				LenientXmlReader reader = new LenientXmlReader(null, new System.Object());
 				reader.SetSkipWhitespace(true);
-				reader.Parse(stream);
+				reader.ParseText(stream);
 				reader.SelectPath("/Relationships");
 
 				// The base path is everything before "_rels", so "/word/_rels/document.xml.rels"
@@ -532,7 +532,7 @@ namespace Asn1Codec {
 				try {
 					LenientXmlReader reader = new LenientXmlReader(null, new System.Object());
 					reader.SetSkipWhitespace(true);
-					reader.Parse(stream);
+					reader.ParseText(stream);
 					for (XPathNode node = reader.RootNode.GetFirstChild(); node != null; node = node.GetNextSibling()) {
 						contentTypes.Add(new ContentTypeEntry(node));
 					}

@@ -86,8 +86,8 @@ namespace Asn1Codec {
 			// instead of appending duplicate children.
 			Reset();
 			LenientXmlReader reader = new LenientXmlReader(this, new Object());
-			reader.Parse(text, true);
-			XPathNode root = reader.Root;
+			reader.ParseText(text, true);
+			XPathNode root = reader.RootNode;
 			LoadFrom(reader, root, false);
 			for (XPathNode child = root.GetFirstChild(); child != null; child = child.GetNextSibling()) {
 				FeedElement element = new FeedElement(reader, child, true);

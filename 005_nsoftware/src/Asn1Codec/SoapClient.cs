@@ -61,7 +61,7 @@ using Support;
 			xmlReader = new LenientXmlReader(null, context);
 			try {
 				xmlReader._yK(true);
-				xmlReader.SetBuildTree(true);
+				xmlReader.SetBuildDom(true);
 				SetParameterCount(0);
 			}
 			catch (MailException ) {
@@ -341,7 +341,7 @@ using Support;
 		}
 
 		public ObjectList GetChildNodes() {
-			return xmlReader.AttributeList();
+			return xmlReader.GetAttributes();
 		}
 
 		public ObjectList GetBodyElements() {
@@ -377,7 +377,7 @@ using Support;
 		}
 
 		public void SelectPath(String path) {
-			xmlReader.SelectXPath(path);
+			xmlReader.SetXPath(path);
 		}
 
 		public string GetSelectionName() {
@@ -391,13 +391,13 @@ using Support;
 			switch (parameterEncoding) {
 				case 0 :
 				{
-						result = EscapeXml(xmlReader.CurrentText(), false);
+						result = EscapeXml(xmlReader.GetCurrentText(), false);
 						break;
 					}
 
 				case 1 :
 				{
-						result = xmlReader.CurrentText();
+						result = xmlReader.GetCurrentText();
 						break;
 					}
 
@@ -428,8 +428,8 @@ using Support;
 		}
 
 		public string BuildElementXml() {
-			if (xmlReader.CurrentText().Length>0) {
-				return "<" + xmlReader._8g() + ">" + xmlReader.CurrentText() + "</" + xmlReader._8g() + ">";
+			if (xmlReader.GetCurrentText().Length>0) {
+				return "<" + xmlReader._8g() + ">" + xmlReader.GetCurrentText() + "</" + xmlReader._8g() + ">";
 			}
 			else {
 				return "<" + xmlReader._8g() + "/>";
@@ -797,7 +797,7 @@ using Support;
 		protected internal void ParseSoapBody() {
 			LoadResponseXml();
 			if (xmlReader._aYB("/Envelope/Body/Fault")) {
-				xmlReader.SelectXPath("/Envelope/Body/Fault");
+				xmlReader.SetXPath("/Envelope/Body/Fault");
 				throw (new MailException(SoapFaultCode, "SOAP Fault. See the FaultCode or FaultString property for details."));
 			}
 
@@ -827,7 +827,7 @@ using Support;
 					first = false;
 				}
 
-				parameters.Add(new SoapParameter(xmlReader._8g(), xmlReader.CurrentText(), attributes.GetText()));
+				parameters.Add(new SoapParameter(xmlReader._8g(), xmlReader.GetCurrentText(), attributes.GetText()));
 			}
 		}
 
@@ -837,17 +837,17 @@ using Support;
 			// rpc:BadArguments".
 			if (GetSoapVersion() == 1) {
 				if (xmlReader._aYB("/Envelope/Body/Fault/Code/Value")) {
-					xmlReader.SelectXPath("/Envelope/Body/Fault/Code/Value");
-					faultCode = xmlReader.CurrentText();
+					xmlReader.SetXPath("/Envelope/Body/Fault/Code/Value");
+					faultCode = xmlReader.GetCurrentText();
 					if (xmlReader._aYB("../Subcode/Value")) {
-						xmlReader.SelectXPath("../Subcode/Value");
-						faultCode = faultCode + " " + xmlReader.CurrentText();
+						xmlReader.SetXPath("../Subcode/Value");
+						faultCode = faultCode + " " + xmlReader.GetCurrentText();
 					}
 				}
 			}
 			else if (xmlReader._aYB("/Envelope/Body/Fault/faultcode")) {
-				xmlReader.SelectXPath("/Envelope/Body/Fault/faultcode");
-				faultCode = xmlReader.CurrentText();
+				xmlReader.SetXPath("/Envelope/Body/Fault/faultcode");
+				faultCode = xmlReader.GetCurrentText();
 			}
 
 			return faultCode;
@@ -856,13 +856,13 @@ using Support;
 		public string GetFaultString() {
 			if (GetSoapVersion() == 1) {
 				if (xmlReader._aYB("/Envelope/Body/Fault/Reason/Text")) {
-					xmlReader.SelectXPath("/Envelope/Body/Fault/Reason/Text");
-					return xmlReader.CurrentText();
+					xmlReader.SetXPath("/Envelope/Body/Fault/Reason/Text");
+					return xmlReader.GetCurrentText();
 				}
 			}
 			else if (xmlReader._aYB("/Envelope/Body/Fault/faultstring")) {
-				xmlReader.SelectXPath("/Envelope/Body/Fault/faultstring");
-				return xmlReader.CurrentText();
+				xmlReader.SetXPath("/Envelope/Body/Fault/faultstring");
+				return xmlReader.GetCurrentText();
 			}
 
 			return "";
@@ -871,13 +871,13 @@ using Support;
 		public string GetFaultActor() {
 			if (GetSoapVersion() == 1) {
 				if (xmlReader._aYB("/Envelope/Body/Fault/Role")) {
-					xmlReader.SelectXPath("/Envelope/Body/Fault/Role");
-					return xmlReader.CurrentText();
+					xmlReader.SetXPath("/Envelope/Body/Fault/Role");
+					return xmlReader.GetCurrentText();
 				}
 			}
 			else if (xmlReader._aYB("/Envelope/Body/Fault/faultactor")) {
-				xmlReader.SelectXPath("/Envelope/Body/Fault/faultactor");
-				return xmlReader.CurrentText();
+				xmlReader.SetXPath("/Envelope/Body/Fault/faultactor");
+				return xmlReader.GetCurrentText();
 			}
 
 			return "";
@@ -886,13 +886,13 @@ using Support;
 		public string GetFaultDetailCode() {
 			if (GetSoapVersion() == 1) {
 				if (xmlReader._aYB("/Envelope/Body/Fault/Detail/errorcode")) {
-					xmlReader.SelectXPath("/Envelope/Body/Fault/Detail/errorcode");
-					return xmlReader.CurrentText();
+					xmlReader.SetXPath("/Envelope/Body/Fault/Detail/errorcode");
+					return xmlReader.GetCurrentText();
 				}
 			}
 			else if (xmlReader._aYB("/Envelope/Body/Fault/detail/errorcode")) {
-				xmlReader.SelectXPath("/Envelope/Body/Fault/detail/errorcode");
-				return xmlReader.CurrentText();
+				xmlReader.SetXPath("/Envelope/Body/Fault/detail/errorcode");
+				return xmlReader.GetCurrentText();
 			}
 
 			return "";
@@ -901,13 +901,13 @@ using Support;
 		public string GetFaultDetailString() {
 			if (GetSoapVersion() == 1) {
 				if (xmlReader._aYB("/Envelope/Body/Fault/Detail/errorstring")) {
-					xmlReader.SelectXPath("/Envelope/Body/Fault/Detail/errorstring");
-					return xmlReader.CurrentText();
+					xmlReader.SetXPath("/Envelope/Body/Fault/Detail/errorstring");
+					return xmlReader.GetCurrentText();
 				}
 			}
 			else if (xmlReader._aYB("/Envelope/Body/Fault/detail/errorstring")) {
-				xmlReader.SelectXPath("/Envelope/Body/Fault/detail/errorstring");
-				return xmlReader.CurrentText();
+				xmlReader.SetXPath("/Envelope/Body/Fault/detail/errorstring");
+				return xmlReader.GetCurrentText();
 			}
 
 			return "";

@@ -96,7 +96,7 @@ namespace Asn1Codec {
 				return;
 			}
 			// The reader must be positioned on the VTIMEZONE node before the raw text is captured.
-			reader.SelectXPath("/VCALENDAR/VTIMEZONE");
+			reader.SetXPath("/VCALENDAR/VTIMEZONE");
 			rawText = reader._6E();
 			tzid = values.GetValueOrEmpty(reader, "/VCALENDAR/VTIMEZONE/TZID");
 			lastModified = values.GetValueOrEmpty(reader, "/VCALENDAR/VTIMEZONE/LAST-MODIFIED");

@@ -10,7 +10,7 @@ namespace Asn1Codec {
 		private Support.TextBuilder buffer;
 
 		public XmlStreamParser(XmppAgent agent, object state) : base(null, state) {
-			this.SetValidation(false);
+			this.SetStrictMode(false);
 			this.agent = agent;
 			if (agent != null) {
 				this.buffer = new Support.TextBuilder();

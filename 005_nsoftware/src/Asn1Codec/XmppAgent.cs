@@ -186,13 +186,13 @@ namespace Asn1Codec
       TextEncoder.SetInputEncoding("utf-8");
       TextEncoder.SetOutputEncoding("utf-8");
       this.outputParser = new XmlStreamParser(null, o);
-      this.outputParser.SetValidation(false);
+      this.outputParser.SetStrictMode(false);
       this.inputParser = new XmlStreamParser(this, o);
-      this.inputParser.SetValidation(false);
+      this.inputParser.SetStrictMode(false);
       this.stanzaReader = new LenientXmlReader(null, o);
-      this.stanzaReader.SetValidation(false);
+      this.stanzaReader.SetStrictMode(false);
       this.htmlReader = new LenientXmlReader(this, o);
-      this.htmlReader.SetValidation(false);
+      this.htmlReader.SetStrictMode(false);
       try
       {
         this.Initialize();
@@ -774,14 +774,14 @@ namespace Asn1Codec
     private void ResetStreams()
     {
       this.inputParser.ResetState();
-      this.inputParser.SetBuildDocument(false);
+      this.inputParser.SetBuildDom(false);
       this.inputParser.SetStreamMode(true);
       this.outputParser.ResetState();
-      this.outputParser.SetBuildDocument(false);
+      this.outputParser.SetBuildDom(false);
       this.outputParser.SetStreamMode(true);
       this.stanzaReader.ResetState();
       this.stanzaReader.SetFragmentMode(true);
-      this.stanzaReader.SetBuildDocument(true);
+      this.stanzaReader.SetBuildDom(true);
       this.streamId = "";
       this.streamVersion = StreamVersionLegacy;
       this.bindSupported = false;
@@ -948,7 +948,7 @@ namespace Asn1Codec
           this.stanzaReader.SetXPath("/iq/query/[" + index + "]");
           string str = this.stanzaReader.GetElementName();
           if (!CodecUtilities.EqualsIgnoreCase(str, "instructions") && !this.IsElement("x", "jabber:x:data"))
-            SystemUtil.SetDictionaryValue(this.registrationFields, str, new NameValuePair2(str, this.stanzaReader.GetText()));
+            SystemUtil.SetDictionaryValue(this.registrationFields, str, new NameValuePair2(str, this.stanzaReader.GetCurrentText()));
         }
       }
       catch (MailException ex)
@@ -1015,8 +1015,8 @@ namespace Asn1Codec
       string str1 = "<iq type='get' id='" + this.NextIqId() + "'><query xmlns='jabber:iq:auth'><username>" + this.GetUserName3() + "</username></query></iq>";
       this.SendIq(str1);
       this.stanzaReader.SetXPath("/iq/query/");
-      bool flag1 = this.stanzaReader.TryXPath("digest");
-      bool flag2 = this.stanzaReader.TryXPath("password");
+      bool flag1 = this.stanzaReader.XPathExists("digest");
+      bool flag2 = this.stanzaReader.XPathExists("password");
       if (!flag1 && !flag2)
       {
         string message = "Cannot authenticate using known IQ authentication methods.";
@@ -1052,10 +1052,10 @@ namespace Asn1Codec
           builder.Append("<digest>" + this.ComputeDigest() + "</digest>");
         else if (this.IsElement("password") && !e)
           builder.Append("<password>" + this.GetPassword() + "</password>");
-        else if (this.stanzaReader.GetText().Length > 0)
+        else if (this.stanzaReader.GetCurrentText().Length > 0)
         {
           string str2 = this.stanzaReader.GetElementName();
-          builder.Append("<" + str2 + ">" + this.stanzaReader.GetText() + "</" + str2 + ">");
+          builder.Append("<" + str2 + ">" + this.stanzaReader.GetCurrentText() + "</" + str2 + ">");
         }
         this.stanzaReader.SetXPath("..");
       }
@@ -1079,7 +1079,7 @@ namespace Asn1Codec
         DigestAuthMechanism digest = new DigestAuthMechanism();
         digest.SetSecurityLayer(1);
         digest.SetDigestUri("xmpp/" + this.GetServerName());
-        digest.ProcessChallenge(this.stanzaReader.GetText());
+        digest.ProcessChallenge(this.stanzaReader.GetCurrentText());
         string str1 = digest.BuildResponse(this.GetUserName3(), this.GetPassword(), this.authorizationIdentity);
         string str2 = "<response xmlns='urn:ietf:params:xml:ns:xmpp-sasl'>";
         string str3 = str1.Replace("\r\n", "");
@@ -1087,7 +1087,7 @@ namespace Asn1Codec
         this.SendAndWait(str2 + str3 + str4, DigestResponseNames, DigestResponseNamespaces, false);
         if (this.IsElement("challenge", "urn:ietf:params:xml:ns:xmpp-sasl"))
         {
-          digest.ProcessChallenge(this.stanzaReader.GetText());
+          digest.ProcessChallenge(this.stanzaReader.GetCurrentText());
           this.serverAuth = digest.GetServerAuth();
           this.SendAndWait("<response xmlns='urn:ietf:params:xml:ns:xmpp-sasl'/>", SaslResultNames, SaslResultNamespaces, false);
         }
@@ -1097,7 +1097,7 @@ namespace Asn1Codec
         this.SendAndWaitFor("<auth xmlns='urn:ietf:params:xml:ns:xmpp-sasl' mechanism='NTLM'/>", "challenge", "urn:ietf:params:xml:ns:xmpp-sasl", false);
         while (this.IsElement("challenge", "urn:ietf:params:xml:ns:xmpp-sasl"))
         {
-          string e1 = this.stanzaReader.GetText();
+          string e1 = this.stanzaReader.GetCurrentText();
           if (e1.Equals("="))
             e1 = "";
           string str1 = this.BuildSaslToken("NTLM", this.GetUserName3(), this.GetPassword(), this.GetServerName(), e1);
@@ -1117,7 +1117,7 @@ namespace Asn1Codec
           this.SendAndWait(e2, GssapiResponseNames, GssapiResponseNamespaces, false);
           if (this.IsElement("challenge", "urn:ietf:params:xml:ns:xmpp-sasl"))
           {
-            string str1 = this.ProcessGssapiChallenge(this.stanzaReader.GetText(), this.GetUserName3());
+            string str1 = this.ProcessGssapiChallenge(this.stanzaReader.GetCurrentText(), this.GetUserName3());
             string str2 = "<response xmlns='urn:ietf:params:xml:ns:xmpp-sasl'>" + str1 + "</response>";
             this.SendAndWait(str2, GssapiResponseNames, GssapiResponseNamespaces, false);
           }
@@ -1127,7 +1127,7 @@ namespace Asn1Codec
       {
         this.SendAndWaitFor("<auth xmlns='urn:ietf:params:xml:ns:xmpp-sasl' mechanism='X-FACEBOOK-PLATFORM'/>", "challenge", "urn:ietf:params:xml:ns:xmpp-sasl", false);
         TextBuilder2 builder = new TextBuilder2();
-        builder.SetText(CodecUtilities.TransformUtf8ToTrimmedText(1, this.stanzaReader.GetText()));
+        builder.SetText(CodecUtilities.TransformUtf8ToTrimmedText(1, this.stanzaReader.GetCurrentText()));
         builder.TrimEndChar('&');
         builder.Append('&');
         builder.Append("access_token=");
@@ -1575,10 +1575,10 @@ namespace Asn1Codec
         e1 = this.stanzaReader.GetElementName();
         this.stanzaReader.SetXPath("..");
       }
-      if (this.stanzaReader.TryXPath("str:text"))
+      if (this.stanzaReader.XPathExists("str:text"))
       {
         this.stanzaReader.SetXPath("str:text");
-        e1 = (e1.Length > 0 ? e1 + ": " : "") + this.stanzaReader.GetText();
+        e1 = (e1.Length > 0 ? e1 + ": " : "") + this.stanzaReader.GetCurrentText();
         this.stanzaReader.SetXPath("..");
       }
       this.RaiseException(new MailException(code, e1));
@@ -1609,9 +1609,9 @@ namespace Asn1Codec
           XPathNode node = (XPathNode) this.stanzaReader.GetChildren().GetItem(0);
           e1 = e1 + " (" + node.GetPrefix() + ")";
         }
-        if (this.stanzaReader.TryXPath("text"))
+        if (this.stanzaReader.XPathExists("text"))
           this.stanzaReader.SetXPath("text");
-        string text = this.stanzaReader.GetText();
+        string text = this.stanzaReader.GetCurrentText();
         if (text.Length > 0)
         {
           e1 = e1 + ": " + text;
@@ -1644,7 +1644,7 @@ namespace Asn1Codec
             for (int index = 1; index <= this.stanzaReader.GetChildren().GetCount() && !this.mechanismsDone; ++index)
             {
               this.stanzaReader.SetXPath("mechanism[" + index + "]");
-              this.serverAuthMethods.Add("SASL/" + this.stanzaReader.GetText());
+              this.serverAuthMethods.Add("SASL/" + this.stanzaReader.GetCurrentText());
               this.stanzaReader.SetXPath("..");
             }
           }
@@ -1659,7 +1659,7 @@ namespace Asn1Codec
             this.sessionSupported = true;
           else if (this.IsElement("starttls", "urn:ietf:params:xml:ns:xmpp-tls"))
           {
-            if (this.stanzaReader.TryXPath("required"))
+            if (this.stanzaReader.XPathExists("required"))
             {
               if (!this.IsSslEnabled())
                 throw new MailException(TlsRequiredErrorCode, "TLS required but component is operating in plaintext mode.");
@@ -1674,7 +1674,7 @@ namespace Asn1Codec
             for (int index = 1; index <= this.stanzaReader.GetChildren().GetCount(); ++index)
             {
               this.stanzaReader.SetXPath("method[" + index + "]");
-              this.compressionMethods.Add(this.stanzaReader.GetText());
+              this.compressionMethods.Add(this.stanzaReader.GetCurrentText());
               this.stanzaReader.SetXPath("..");
             }
           }
@@ -1746,7 +1746,7 @@ namespace Asn1Codec
             string name = this.stanzaReader.GetElementName();
             if (CodecUtilities.EqualsIgnoreCase(name, "show"))
             {
-              string value = this.stanzaReader.GetText();
+              string value = this.stanzaReader.GetCurrentText();
               for (int i = 0; i < PresenceShowValues.Length; ++i)
               {
                 if (CodecUtilities.EqualsIgnoreCase(value, PresenceShowValues[i]))
@@ -1758,7 +1758,7 @@ namespace Asn1Codec
               }
             }
             else if (CodecUtilities.EqualsIgnoreCase(name, "status"))
-              status = this.stanzaReader.GetText();
+              status = this.stanzaReader.GetCurrentText();
             this.stanzaReader.SetXPath("..");
           }
           if (status.Length == 0)
@@ -1795,7 +1795,7 @@ namespace Asn1Codec
         catch (FormatException)
         {
         }
-        string errorMessage = this.stanzaReader.GetErrorText();
+        string errorMessage = this.stanzaReader.GetCurrentText();
         this.OnStatus(result, errorMessage);
         string str = "," + result + ",";
         as1 = str;
@@ -1813,13 +1813,13 @@ namespace Asn1Codec
           this.stanzaReader.SetXPath("/message/[" + index + "]");
           string e4 = this.stanzaReader.GetElementName();
           if (CodecUtilities.EqualsIgnoreCase(e4, "body"))
-            s3 = this.stanzaReader.GetText();
+            s3 = this.stanzaReader.GetCurrentText();
           else if (CodecUtilities.EqualsIgnoreCase(e4, "thread"))
-            s2 = this.stanzaReader.GetText();
+            s2 = this.stanzaReader.GetCurrentText();
           else if (CodecUtilities.EqualsIgnoreCase(e4, "html"))
             s4 = this.stanzaReader.GetInnerXml();
           else if (CodecUtilities.EqualsIgnoreCase(e4, "subject"))
-            s1 = this.stanzaReader.GetText();
+            s1 = this.stanzaReader.GetCurrentText();
           else if (this.deliveryReceipts && this.IsElement("received", "urn:xmpp:receipts"))
             this.deliveryReceiptId = this.stanzaReader.GetAttribute("id");
           else if (this.deliveryReceipts && this.IsElement("request", "urn:xmpp:receipts"))
@@ -1867,7 +1867,7 @@ namespace Asn1Codec
           else if (this.IsElement("bind", "urn:ietf:params:xml:ns:xmpp-bind"))
           {
             this.stanzaReader.SetXPath("jid");
-            this.SetJidParts(this.stanzaReader.GetText(), "", "");
+            this.SetJidParts(this.stanzaReader.GetCurrentText(), "", "");
           }
           else if (this.IsElement("query", "http://jabber.org/protocol/disco#info"))
             this.HandleDiscoInfo(str2, type, s2);
@@ -1970,7 +1970,7 @@ namespace Asn1Codec
       }
       else if (this.IsElement("data"))
       {
-        byte[] ba = CodecUtilities.Base64ToBytes(this.stanzaReader.GetText());
+        byte[] ba = CodecUtilities.Base64ToBytes(this.stanzaReader.GetCurrentText());
         bool[] o1 = new bool[1];
         this.FireTransfer(transfer.MaxLength, transfer.Encoding, transfer.FileName, transfer.BytesTransferred + ba.Length, transfer.GetPercent(transfer.BytesTransferred + ba.Length), transfer.Destination == null ? ba : EmptyBytes.Empty, o1);
         if (o1[0])
@@ -2078,7 +2078,7 @@ namespace Asn1Codec
           this.SendIqError(e, @as, "");
           return;
         }
-        this.stanzaReader.TryXPath("/iq/si/file/range");
+        this.stanzaReader.XPathExists("/iq/si/file/range");
         transfer.FileName = FileNameOnly(this.stanzaReader.GetAttribute("name"));
         transfer.LastModified = this.stanzaReader.GetAttribute("date");
         transfer.MimeType = e;
@@ -2216,7 +2216,7 @@ namespace Asn1Codec
           string message = "XML data is invalid: expected \"group\" tag but found \"" + this.stanzaReader.GetElementName() + "\".";
           throw new MailException(InvalidXmlErrorCode, message);
         }
-        p.Name = p.Name + (index > 1 ? "," : "") + this.stanzaReader.GetText();
+        p.Name = p.Name + (index > 1 ? "," : "") + this.stanzaReader.GetCurrentText();
         this.stanzaReader.SetXPath("..");
       }
       this.stanzaReader.SetXPath("..");
@@ -2292,9 +2292,9 @@ namespace Asn1Codec
     {
       this.ResponseText = e;
       this.OnMessage(1, e);
-      this.stanzaReader.Parse(e, true);
+      this.stanzaReader.ParseText(e, true);
       string str = this.stanzaReader.GetElementName();
-      string s1 = this.stanzaReader.GetParentName();
+      string s1 = this.stanzaReader.GetParentPrefix();
       string s2 = this.stanzaReader.GetNamespace();
       bool flag = false;
       if (this.awaitingResponse)
