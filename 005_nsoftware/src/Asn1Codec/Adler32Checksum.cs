@@ -26,11 +26,6 @@ namespace Asn1Codec
 			}
 		}
 
-		public void UpdateRange(byte[] buffer, int offset, int count)
-		{
-			Update(buffer, offset, count);
-		}
-
 		public long GetValue()
 		{
 			return ((long) b << 16) | a;
@@ -42,11 +37,6 @@ namespace Asn1Codec
 		public byte[] GetBytes()
 		{
 			return new byte[] { (byte) (b >> 8), (byte) b, (byte) (a >> 8), (byte) a };
-		}
-
-		public byte[] Digest()
-		{
-			return GetBytes();
 		}
 	}
 }

@@ -731,7 +731,7 @@ internal class ArchiveComponent: ArchiveTaskBase, IArchiveComponent
      }
      ZipEntryData entry = this.CreateEntryWriter (((TarEntry)Entries.GetItem(index)).GetEntryName(), ((TarEntry)Entries.GetItem(index)).GetSourcePath(), attributes,
             ((TarEntry)Entries.GetItem(index)).GetUserName(),
-            ((TarEntry)Entries.GetItem(index)).GetContentStream(), DateTimeConverter.ToArchiveTime(((TarEntry)Entries.GetItem(index)).GetModifiedTime()),
+            ((TarEntry)Entries.GetItem(index)).GetContentStream(), DateTimeConverter.FromDateTimeTicks(((TarEntry)Entries.GetItem(index)).GetModifiedTime()),
             output,
             ((TarEntry)Entries.GetItem(index)).GetEntryKind(),
             comment, 
@@ -840,7 +840,7 @@ internal class ArchiveComponent: ArchiveTaskBase, IArchiveComponent
                      if (item.GetModifiedTime() == 0)
                      {
                         long tt=ArrayUtil.CurrentTimeMillis();
-                        tt=DateTimeConverter.FromArchiveTime(tt);
+                        tt=DateTimeConverter.ToDateTimeTicks(tt);
                         item.SetModifiedTime(tt);
                      }
                   }
@@ -950,7 +950,7 @@ internal class ArchiveComponent: ArchiveTaskBase, IArchiveComponent
                      TarEntry item=(TarEntry)Entries.GetItem(j);
                      int attributes = item.GetFileMode();
                      this.CreateEntryWriter (item.GetEntryName(), item.GetSourcePath(), attributes, "",
-                          item.GetContentStream(), DateTimeConverter.ToArchiveTime(item.GetModifiedTime()),
+                          item.GetContentStream(), DateTimeConverter.FromDateTimeTicks(item.GetModifiedTime()),
                           (ZipFileWriter)this.Reader,
                           item.GetEntryKind(),
                           item.GetLinkTarget(), 
@@ -1285,7 +1285,7 @@ internal class ArchiveComponent: ArchiveTaskBase, IArchiveComponent
      {
        ZipEntryData source = archive.GetEntry (i);
        this.AddNewEntry();
-       ((TarEntry)Entries.GetItem(i)).SetModifiedTime (DateTimeConverter.FromArchiveTime(source.GetLastModifiedTicks ()));
+       ((TarEntry)Entries.GetItem(i)).SetModifiedTime (DateTimeConverter.ToDateTimeTicks(source.GetLastModifiedTicks ()));
        ((TarEntry)Entries.GetItem(i)).SetEntryName (this.NormalizeEntryName(source.GetEntryName()).Replace ('\u00A0','á'));
        ((TarEntry)Entries.GetItem(i)).SetSourcePath (this.ConvertSeparators(source.GetEntryName()).Replace ('\u00A0','á'));
        ((TarEntry)Entries.GetItem(i)).SetExplicitSize (source.GetOffset());

@@ -381,7 +381,7 @@ namespace Asn1Codec {
 					SkipEntry();
 				}
 				else {
-					long timestamp = ( DateTimeConverter.FromTicks( DateTime.Now.Ticks));
+					long timestamp = ( DateTimeConverter.FromDateTimeTicks( DateTime.Now.Ticks));
 					// The final flag is true only for a second or later entry with
 					// MergeExtractedData set, so the first entry always starts fresh output and
 					// later ones append to it.

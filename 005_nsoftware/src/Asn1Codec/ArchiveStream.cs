@@ -75,11 +75,6 @@ namespace Asn1Codec
 			}
 		}
 
-		public void SeekTo(long position)
-		{
-			Seek(position);
-		}
-
 		/// <summary>
 		/// The next byte, or -1 at the end.
 		/// </summary>
@@ -154,11 +149,6 @@ namespace Asn1Codec
 			{
 				stream.Dispose();
 			}
-		}
-
-		public void CloseStream()
-		{
-			Close();
 		}
 	}
 }

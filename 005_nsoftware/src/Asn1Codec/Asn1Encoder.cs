@@ -51,11 +51,6 @@ namespace Asn1Codec
 			present = value;
 		}
 
-		public void MarkPresent(bool value)
-		{
-			present = value;
-		}
-
 		internal bool HeaderRead { get { return headerRead; } }
 
 		public void SetTag(int tag)
@@ -63,18 +58,8 @@ namespace Asn1Codec
 			typeTag = tag;
 		}
 
-		public void SetTypeTag(int tag)
-		{
-			typeTag = tag;
-		}
-
 		/// <summary>With false, any tag is accepted when decoding and becomes this element's tag.</summary>
 		public void SetExplicit(bool value)
-		{
-			strictTag = value;
-		}
-
-		public void SetStrictTag(bool value)
 		{
 			strictTag = value;
 		}
@@ -113,11 +98,6 @@ namespace Asn1Codec
 			return codec.GetEncodedBytes();
 		}
 
-		public byte[] EncodeBytes()
-		{
-			return Encode();
-		}
-
 		/// <summary>The complete encoding of this element, as an element holding it in Bytes.</summary>
 		public Asn1Encoder GetEncoded()
 		{
@@ -141,11 +121,6 @@ namespace Asn1Codec
 			{
 				throw new MailException(BerCodec.EndOfDataCode, "No more data.");
 			}
-		}
-
-		public void Load(byte[] data)
-		{
-			Decode(data);
 		}
 
 		public int Parse(byte[] data, int offset)

@@ -32,8 +32,6 @@ namespace Asn1Codec
 		}
 
 		internal CertificateBlob Content { get { return content; } }
-		internal CertificateBlob Blob { get { return content; } }
-		internal CertificateBlob Info { get { return content; } }
 
 		/// <summary>The certificate's subject public key.</summary>
 		internal PublicKeyInfo2 SubjectPublicKeyInfo { get { return content.Certificate.TbsCertificate.SubjectPublicKeyInfo; } }
@@ -56,11 +54,6 @@ namespace Asn1Codec
 		public byte[] GetEncoded()
 		{
 			return content.GetBytes();
-		}
-
-		public byte[] EncodedBytes()
-		{
-			return GetEncoded();
 		}
 	}
 

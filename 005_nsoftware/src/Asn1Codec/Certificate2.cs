@@ -1365,7 +1365,7 @@ namespace Asn1Codec
 						if (edKey != null)
 						{
 							EcKeyData edData = new EcKeyData();
-							edData.Curve = edKey.GetParameters().GetCurveId();
+							edData.Curve = edKey.GetCurveParameters().GetCurveId();
 							edData.PublicKey = edKey.GetPublicKeyBytes();
 							// Curve id 3 gives "ssh-ed25519"; every other curve id is written as
 							// "ssh-ed448".

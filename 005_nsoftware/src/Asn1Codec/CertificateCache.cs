@@ -91,7 +91,7 @@ namespace Asn1Codec
 
 		public byte[] ReadBuffer()
 		{
-			return cipher.GetOutput();
+			return cipher.GetKey();
 		}
 
 		public void WriteInput(byte[] data)
@@ -101,7 +101,7 @@ namespace Asn1Codec
 
 		public byte[] ComputeHash()
 		{
-			return cipher.ComputeHash();
+			return cipher.GetImplicitIv();
 		}
 	}
 

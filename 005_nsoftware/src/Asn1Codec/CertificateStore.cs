@@ -358,7 +358,7 @@ namespace Asn1Codec
 		private static CertificateBlob ParseCertificate(byte[] encoded) 
 		{
 			CertificateBlob blob = new CertificateBlob();
-			blob.Load(encoded);
+			blob.Decode(encoded);
 			return blob;
 		}
 		
@@ -925,14 +925,14 @@ namespace Asn1Codec
 				else if (keyAlgorithm == 4) 
 				{
 					EdKey edKey = (EdKey) key;
-					byte[] publicBytes = ((EdKey2) edKey.PublicPart())._ZwB();
+					byte[] publicBytes = ((EdKey2) edKey.PublicPart()).GetPublicKeyBytes();
 					string algorithmName = edKey._iCc == 3 ? "ssh-ed25519" : "ssh-ed448";
 					publicBlob.WriteString(algorithmName);
 					publicBlob.WriteBuffer(publicBytes);
 
 					output.WriteBuffer(publicBlob.ToArray());
 
-					byte[] privateBytes = ((EdPrivateKey) edKey.PrivatePart())._MMb();
+					byte[] privateBytes = ((EdPrivateKey) edKey.PrivatePart()).GetPrivateKeyBytes();
 					PacketBuffer edBuffer = new PacketBuffer();
 					edBuffer.WriteString(algorithmName);
 					edBuffer.WriteBuffer(publicBytes);
@@ -1208,7 +1208,7 @@ namespace Asn1Codec
 
 		protected internal byte[] GetEncodedCertificate(CertificateBlob cert) 
 		{
-			return CodecUtilities.CopyBytesOrEmpty(cert._xub());
+			return CodecUtilities.CopyBytesOrEmpty(cert.GetBytes());
 		}
 
 		protected internal string GetValidFrom(CertificateBlob cert) 
@@ -1226,7 +1226,7 @@ namespace Asn1Codec
 			if (cert.certificate.tbsCertificate.extensions.Present) 
 			{
 				ExtensionList extensions = new ExtensionList();
-				extensions.Load(cert.certificate.tbsCertificate.extensions.contentBytes);
+				extensions.Decode(cert.certificate.tbsCertificate.extensions.contentBytes);
 
 				return KeyFormatter.ToExtensions(extensions);
 			}

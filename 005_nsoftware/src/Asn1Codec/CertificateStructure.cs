@@ -224,8 +224,6 @@ namespace Asn1Codec
 			}
 		}
 
-		internal Asn1Encoder PublicKey { get { return KeyElement; } }
-
 		/// <summary>The key size in bytes.</summary>
 		public int _6V()
 		{
@@ -283,11 +281,6 @@ namespace Asn1Codec
 				return encoded;
 			}
 			return certificate.Encode();
-		}
-
-		public byte[] _xub()
-		{
-			return GetBytes();
 		}
 
 		public override void Encode(BerCodec codec)

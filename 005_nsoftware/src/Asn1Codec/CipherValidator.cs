@@ -184,7 +184,6 @@ namespace Asn1Codec
 		public bool IsAead() { return suite.MacHash == null; }
 		public bool IsStreamCipher() { return suite.Cipher == "NULL"; }
 		public bool IsExportable() { return suite.ExportKeyLength > 0; }
-		public bool IsExport() { return IsExportable(); }
 		public int GetExportKeyLength() { return suite.ExportKeyLength; }
 		public bool IsAnonymous() { return suite.KeyExchange == KxDhAnon || suite.KeyExchange == KxEcdhAnon; }
 		public bool IsRsaSigned() { return suite.KeyExchange == KxRsaExport || suite.KeyExchange == KxDheRsa || suite.KeyExchange == KxEcdheRsa; }
@@ -248,7 +247,6 @@ namespace Asn1Codec
 		}
 
 		public byte[] GetKey() { return key; }
-		public byte[] GetOutput() { return key; }
 
 		/// <summary>Sets the MAC key.</summary>
 		public void Update(byte[] macKey) { this.macKey = macKey ?? new byte[0]; }
@@ -257,7 +255,6 @@ namespace Asn1Codec
 		/// <summary>Sets the implicit IV (the nonce salt of AEAD suites).</summary>
 		public void SetInput(byte[] value) { implicitIv = value ?? new byte[0]; }
 		public byte[] GetImplicitIv() { return implicitIv; }
-		public byte[] ComputeHash() { return implicitIv; }
 
 		public void SetAeadParameters(byte[] nonce, byte[] additionalData, byte[] tag)
 		{

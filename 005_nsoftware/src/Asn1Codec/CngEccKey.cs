@@ -2648,7 +2648,7 @@ internal class CngEccKey: AsymmetricAlgorithm{
 
     uint[] tQ = new uint[14];
     Ed448Ops.ReduceWideScalar(ref tQ, t, t.Length);
-    Ed448Ops.ScalarMultiplyBase448(point, tQ);
+    Ed448Ops.MultiplyBasePoint(point, tQ);
     Ed448Ops.EncodePoint(rgbSig, point);
 
     digest.Initialize();
@@ -2720,7 +2720,7 @@ internal class CngEccKey: AsymmetricAlgorithm{
 
     uint[] pnKakeyValue = new uint[14];
     Ed448Ops.ReduceWideScalar(ref pnKakeyValue, t, t.Length);
-    Ed448Ops.ScalarMultiplyBase448(point, pnKakeyValue);
+    Ed448Ops.MultiplyBasePoint(point, pnKakeyValue);
     Ed448Ops.EncodePoint(rgbSig, point);
 
     digest.Initialize();

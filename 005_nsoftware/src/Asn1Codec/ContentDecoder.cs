@@ -216,7 +216,7 @@ namespace Asn1Codec
                 this.decoder.SetInput(buffer, offset, count);
                 do
                 {
-                    read = this.decoder.Inflate(this.chunk, 0, this.chunk.Length);
+                    read = this.decoder.ReadOutput(this.chunk, 0, this.chunk.Length);
                     this.output.Append(this.chunk, 0, read);
                 }
                 while (this.decoder.GetAvailable() > 0);

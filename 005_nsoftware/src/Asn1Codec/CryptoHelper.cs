@@ -260,7 +260,7 @@ namespace Asn1Codec {
 		}
 
 		public static HashAlgorithm CreateHashAlgorithmByName(String name) {
-			return SignatureFactory.GetDefault().NewHash(name);
+			return SignatureFactory.GetDefault().CreateHash(name);
 		}
 
 		public static byte[] ComputeHashRange(String name, byte[] data, int offset, int count) {

@@ -24,22 +24,12 @@ namespace Asn1Codec
 			return (byte) ((temp * (temp ^ 1)) >> 8);
 		}
 
-		public byte KeyStreamByte()
-		{
-			return NextKeyByte();
-		}
-
 		public void UpdateKeys(byte plain)
 		{
 			key0 = ByteBuffer2.UpdateCrc(key0, plain);
 			key1 = key1 + (key0 & 0xff);
 			key1 = key1 * 134775813 + 1;
 			key2 = ByteBuffer2.UpdateCrc(key2, (byte) (key1 >> 24));
-		}
-
-		public void Update(byte plain)
-		{
-			UpdateKeys(plain);
 		}
 	}
 }

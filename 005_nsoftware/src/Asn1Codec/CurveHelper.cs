@@ -101,16 +101,6 @@ namespace Asn1Codec
 			return -1;
 		}
 
-		public static int FromDomainParameters(EcDomainParameters domain)
-		{
-			return GetCurveId(domain);
-		}
-
-		public static int CurveIdOf(EcDomainParameters domain)
-		{
-			return GetCurveId(domain);
-		}
-
 		/// <summary>The domain parameters of a Weierstrass curve id; null for other ids.</summary>
 		public static EcDomainParameters GetDomainParameters(int curve)
 		{

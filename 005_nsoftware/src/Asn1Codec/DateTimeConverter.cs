@@ -26,20 +26,5 @@ namespace Asn1Codec
 		{
 			return Epoch.AddMilliseconds(millis).ToLocalTime().Ticks;
 		}
-
-		public static long ToArchiveTime(long ticks)
-		{
-			return FromDateTimeTicks(ticks);
-		}
-
-		public static long FromTicks(long ticks)
-		{
-			return FromDateTimeTicks(ticks);
-		}
-
-		public static long FromArchiveTime(long millis)
-		{
-			return ToDateTimeTicks(millis);
-		}
 	}
 }

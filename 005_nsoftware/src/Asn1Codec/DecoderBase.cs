@@ -111,11 +111,6 @@ namespace Asn1Codec
 			}
 		}
 
-		public int Inflate(byte[] buffer, int offset, int count)
-		{
-			return ReadOutput(buffer, offset, count);
-		}
-
 		/// <summary>
 		/// The decoded bytes waiting to be read, after decoding what the input allows.
 		/// </summary>

@@ -51,8 +51,8 @@ internal class DeflateEngine {
       {
         // The key state is updated with the plain byte after the mask is taken, so order matters
         // for decoding.
-        byte encrypted = ( byte ) ( data [ i ] ^ cipher.KeyStreamByte () );
-        cipher.Update ( data [ i ] );
+        byte encrypted = ( byte ) ( data [ i ] ^ cipher.NextKeyByte () );
+        cipher.UpdateKeys ( data [ i ] );
         data [ i ] = encrypted;
       }
     }

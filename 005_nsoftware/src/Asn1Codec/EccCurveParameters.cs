@@ -75,11 +75,6 @@ namespace Asn1Codec
 			return value == null ? 0 : new BigNumber(1, value).BitLength();
 		}
 
-		public int GetBitLength()
-		{
-			return GetBitLength(Prime);
-		}
-
 		public int GetFieldBitLength()
 		{
 			return GetBitLength(Prime);

@@ -66,11 +66,6 @@ namespace Asn1Codec {
       IntegerToLittleEndian(WordsToInteger(words), output, 0, length);
     }
 
-    /// <summary>point = scalar * B in extended coordinates with Z = 1.</summary>
-    public static void ScalarMultiplyBase448(WordQuintet point, uint[] scalar) {
-      MultiplyBasePoint(point, scalar);
-    }
-
     /// <summary>The cached form of scalar * B, using the low bits of the scalar.</summary>
     public static void ScalarMultiplyBaseCached(ref WordFiveSet result, uint[] scalar, int bits) {
       WordQuintet basePoint = new WordQuintet();

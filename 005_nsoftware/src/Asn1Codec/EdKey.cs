@@ -85,8 +85,6 @@ namespace Asn1Codec
 		}
 
 		public byte[] GetPublicKeyBytes() { return publicKey; }
-		public byte[] _ZwB() { return publicKey; }
-		public EcCurveParameters GetParameters() { return curve; }
 		public EcCurveParameters GetCurveParameters() { return curve; }
 
 		public byte[] GetBuffer()
@@ -111,7 +109,6 @@ namespace Asn1Codec
 		}
 
 		public byte[] GetPrivateKeyBytes() { return privateKey; }
-		public byte[] _MMb() { return privateKey; }
 		public EcCurveParameters GetCurveParameters() { return curve; }
 
 		public byte[] GetBuffer()

@@ -124,10 +124,5 @@ namespace Asn1Codec
 				file = null;
 			}
 		}
-
-		public void _39c()
-		{
-			Close();
-		}
 	}
 }

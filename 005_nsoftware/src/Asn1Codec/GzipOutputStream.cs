@@ -70,7 +70,7 @@ internal class GzipOutputStream : CompressedOutputStream {
     // A zero time is replaced with the current time when the header is written.
     if ( modificationTimeSeconds == 0L )
     {
-      SetModificationTimeMillis ( DateTimeConverter.FromTicks ( DateTime.Now.Ticks ) );
+      SetModificationTimeMillis ( DateTimeConverter.FromDateTimeTicks ( DateTime.Now.Ticks ) );
     }
     WriteUInt32 ( ( int ) ( modificationTimeSeconds & 0xffffffffL ) );
     // Extra flags 0, then OS byte 255.

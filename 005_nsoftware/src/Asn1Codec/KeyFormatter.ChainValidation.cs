@@ -333,7 +333,7 @@ namespace Asn1Codec
         {
           StoreBag bag = new StoreBag();
           bag.CertificateEntry = (BcfksEntry) xmlCerts.GetItem(i);
-          bag.EncodedBytes = CodecUtilities.EncodePemLabeled(bag.CertificateEntry.EncodedBytes(), "CERTIFICATE");
+          bag.EncodedBytes = CodecUtilities.EncodePemLabeled(bag.CertificateEntry.GetEncoded(), "CERTIFICATE");
           store.AddBag(bag);
         }
         for (int j = 0; j < xmlKeys.GetCount(); j++)

@@ -105,7 +105,7 @@ namespace Asn1Codec
 					  if (reader.GetChild(0).GetChild(1).GetTag() == 48) {
 						  //the domain params are given explicitly in a sequence.
 						  EcDomainParameters domainParams = DecodeEcdsaPublicBlob(reader.GetChild(0).GetChild(1).ReadValueBytes());
-						  key.EcKey.Curve = CurveHelper.FromDomainParameters(domainParams);
+						  key.EcKey.Curve = CurveHelper.GetCurveId(domainParams);
 					  }
 					  else {
 						  //should be an Object Identifier after all is said and done
@@ -246,7 +246,7 @@ namespace Asn1Codec
 						  if (reader.GetChild(1).GetChild(1).GetTag() == 48) {
 							  //the domain params are given explicitly in a sequence.
 							  EcDomainParameters domainParams = DecodeEcdsaPublicBlob(reader.GetChild(1).GetChild(1).ReadValueBytes());
-							  key.EcKey.Curve = CurveHelper.FromDomainParameters(domainParams);
+							  key.EcKey.Curve = CurveHelper.GetCurveId(domainParams);
 						  }
 						  else {
 							  //should be an Object Identifier after all is said and done
@@ -292,7 +292,7 @@ namespace Asn1Codec
 						  if ((curveNode.GetTag() & BlockSize) == BlockSize) {
 							  //the domain params are given explicitly in a constructed element.
 							  EcDomainParameters explicitParams = DecodeEcdsaPublicBlob(curveNode.ReadValueBytes());
-							  key.EcKey.Curve = CurveHelper.FromDomainParameters(explicitParams);
+							  key.EcKey.Curve = CurveHelper.GetCurveId(explicitParams);
 						  }
 						  else {
 							  //should be an Object Identifier after all is said and done
@@ -550,7 +550,7 @@ return ExportPkcs12 (fakeCert, password, store.CurrentKeyContainer (), null);
 }
 }
 else if (store.HasDirectCertificate ()) {
-return ExportPkcs12 (store.CurrentCertificate ().Info.Certificate, password, null, null);
+return ExportPkcs12 (store.CurrentCertificate ().Content.Certificate, password, null, null);
 }
 }
 else if (CodecUtilities.EqualsIgnoreCase (format, "P7B")) {

@@ -176,7 +176,7 @@ namespace Asn1Codec
       internal static String FormatPublicKeyDetails(PublicKeyInfo2 keyInfo, String indent, int bytesPerLine, String lineEnd)
       {
           StringBuilder text = new StringBuilder();
-          Asn1Encoder publicKey = keyInfo.PublicKey;
+          Asn1Encoder publicKey = keyInfo.KeyElement;
 
           // Errors are written into the text as "Error!!!" instead of being thrown, so a damaged
           // key still lets the rest of the description print.
@@ -227,7 +227,7 @@ namespace Asn1Codec
       // when verifying say a CSR's signature.
       internal static Object GetPublicKeyParameters(PublicKeyInfo2 keyInfo)
       {
-          Asn1Encoder publicKey = keyInfo.PublicKey;
+          Asn1Encoder publicKey = keyInfo.KeyElement;
           if (publicKey is RsaPublicKeyData) {
               try {
                   return new RSAParameters {

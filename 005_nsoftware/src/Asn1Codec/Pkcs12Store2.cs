@@ -127,15 +127,15 @@ namespace Asn1Codec
                 StoreBag bag = (StoreBag)bags.GetItem(i);
                 if (bag.CertificateBagValue != null)
                 {
-                    candidates.Add(bag.CertificateBagValue.Certificate.Blob);
+                    candidates.Add(bag.CertificateBagValue.Certificate.Content);
                 }
                 if (bag.Pkcs7Value != null)
                 {
-                    candidates.Add(bag.Pkcs7Value.Certificate.Blob);
+                    candidates.Add(bag.Pkcs7Value.Certificate.Content);
                 }
                 if (bag.CertificateEntry != null)
                 {
-                    candidates.Add(bag.CertificateEntry.Blob);
+                    candidates.Add(bag.CertificateEntry.Content);
                 }
                 if (bag.KeyEntry != null)
                 {

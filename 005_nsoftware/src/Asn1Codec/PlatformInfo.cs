@@ -28,11 +28,6 @@ namespace Asn1Codec
 			return Environment.OSVersion.Version.Major;
 		}
 
-		internal static int OsMajorVersion()
-		{
-			return GetOsMajorVersion();
-		}
-
 		internal static string GetPlatformName()
 		{
 			return Environment.OSVersion.Platform.ToString();

@@ -36,7 +36,7 @@ internal class PpmdEncoder : EncoderBase {
         bitWriter.WriteBits ( header & 255, 8 );
         bitWriter.WriteBits ( header >> 8 & 255, 8 );
         model = new PpmdModel ( order, memorySize );
-        if ( !model.TryAllocate ( 0L ) )
+        if ( !model.Allocate ( 0L ) )
         {
           throw new MailException ( 153, "Memory allocation for PPMd failed!" );
         }
@@ -65,7 +65,7 @@ internal class PpmdEncoder : EncoderBase {
         if ( model == null )
         {
           model = new PpmdModel ( order, memorySize );
-          if ( !model.TryAllocate ( 0L ) )
+          if ( !model.Allocate ( 0L ) )
           {
             throw new MailException ( 153, "Memory allocation for PPMd failed!" );
           }

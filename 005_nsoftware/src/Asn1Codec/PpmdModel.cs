@@ -53,11 +53,6 @@ namespace Asn1Codec
 			return true;
 		}
 
-		public bool TryAllocate(long inputLength)
-		{
-			return Allocate(inputLength);
-		}
-
 		/// <summary>
 		/// Called when the input has ended: what is buffered is all there is.
 		/// </summary>

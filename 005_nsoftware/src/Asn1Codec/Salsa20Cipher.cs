@@ -122,7 +122,7 @@ namespace Asn1Codec
 
         protected override void TransformBuffer()
         {
-            engine.Encrypt(WorkBlock);
+            engine.Transform(WorkBlock);
         }
     }
 

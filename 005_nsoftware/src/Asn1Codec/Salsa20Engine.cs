@@ -30,11 +30,6 @@ namespace Asn1Codec
 			}
 		}
 
-		public void Encrypt(byte[] block)
-		{
-			engine.ProcessBytes(block, 0, block.Length, block, 0);
-		}
-
 		public void Transform(byte[] block)
 		{
 			engine.ProcessBytes(block, 0, block.Length, block, 0);

@@ -79,11 +79,6 @@ namespace Asn1Codec
 			throw new InvalidPaddingException("Hash algorithm \"" + name + "\" is not supported.");
 		}
 
-		public HashAlgorithm NewHash(string name)
-		{
-			return CreateHash(name);
-		}
-
 		/// <summary>An HMAC: HMACMD5, HMACRIPEMD160, HMACSHA1, HMACSHA224, HMACSHA256, HMACSHA384, HMACSHA512.</summary>
 		public KeyedHashAlgorithm CreateHmac(string name)
 		{

@@ -352,7 +352,7 @@ namespace Asn1Codec{
 				try
 				{
 					if (reader != null) {
-						reader._39c();
+						reader.Close();
 					}
 				}
 				catch (System.IO.IOException)

@@ -36,8 +36,8 @@ namespace Asn1Codec
 		/// Receive buffer defaults to 65536 bytes when PlatformInfo.OsMajorVersion() is below 6, otherwise
 		/// 1048576.
 		/// </summary>
-		private int recvBufferSize = (PlatformInfo.OsMajorVersion() < 6) ? 65536 : 1048576;
-		private int sendBufferSize = (PlatformInfo.OsMajorVersion() < 6) ? 65536 : 262144;
+		private int recvBufferSize = (PlatformInfo.GetOsMajorVersion() < 6) ? 65536 : 1048576;
+		private int sendBufferSize = (PlatformInfo.GetOsMajorVersion() < 6) ? 65536 : 262144;
 		private bool lingerEnabled = true;
 		public int pollTimeout = 1000;
 		public int selectWaitMs = -1;

@@ -223,7 +223,7 @@ namespace Asn1Codec {
 		}
 
 		public bool NeedsExportKey() {
-			if (ReadState.cipher.IsExport()) {
+			if (ReadState.cipher.IsExportable()) {
 				if (RemoteCertificate != null) {
 					try {
 						RSAParameters parameters = GetPrivateRsaParameters(RemoteCertificate);

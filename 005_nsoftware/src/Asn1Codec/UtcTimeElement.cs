@@ -12,14 +12,14 @@ namespace Asn1Codec
 		public UtcTimeElement() : base()
 		{
 			typeTag = 23; // UTCTime
-			SetStrictTag(false);
+			SetExplicit(false);
 		}
 
 		public UtcTimeElement(string t) : base()
 		{
 			typeTag = 23;
 			timeText = t;
-			SetStrictTag(false);
+			SetExplicit(false);
 		}
 
 		/* Set the value to the current UTC time. */
@@ -229,7 +229,7 @@ namespace Asn1Codec
 					children.Add(tlv);
 				}
 
-				tlv.SetStrictTag(false);
+				tlv.SetExplicit(false);
 				len = tlv.DecodeFrom(data, len);
 
 				// The child ran out of input; return now and continue on the next call with the

@@ -243,9 +243,9 @@ namespace Asn1Codec {
                // The PKCS#8 version is 0 and the algorithm is rsaEncryption. The RSAPrivateKey
                // structure goes into the octet string.
                privateKey.Name.algorithmOid.OidString = "1.2.840.113549.1.1.1";//oid: RSA/PKCS1
-               privateKey.Value.contentBytes = rsaKey.EncodeBytes();
+               privateKey.Value.contentBytes = rsaKey.Encode();
                privateKey.Flag.Present = false;
-               return CodecUtilities.DecodeUtf8Bytes(CodecUtilities.EncodePemLabeled(privateKey.EncodeBytes(),"PRIVATE KEY"));
+               return CodecUtilities.DecodeUtf8Bytes(CodecUtilities.EncodePemLabeled(privateKey.Encode(),"PRIVATE KEY"));
             }
             else if (certificate.PrivateKey is DSA) {
                DSAParameters parameters = ((DSACryptoServiceProvider)certificate.PrivateKey).ExportParameters(true);
@@ -260,11 +260,11 @@ namespace Asn1Codec {
                // The DSA form carries p, q and g as algorithm parameters, and x on its own as the
                // private value.
                privateKey.Name.algorithmOid.OidString = "1.2.840.10040.4.1";//OID:DSA
-               privateKey.Name.parameters.MarkPresent(true);
+               privateKey.Name.parameters.SetPresent(true);
                privateKey.Name.parameters = domain;
-               privateKey.Value.contentBytes = privateValue.EncodeBytes();
+               privateKey.Value.contentBytes = privateValue.Encode();
                privateKey.Flag.Present = false;
-               return CodecUtilities.DecodeUtf8Bytes(CodecUtilities.EncodePemLabeled(privateKey.EncodeBytes(),"PRIVATE KEY"));
+               return CodecUtilities.DecodeUtf8Bytes(CodecUtilities.EncodePemLabeled(privateKey.Encode(),"PRIVATE KEY"));
             }
          }
          return "";
@@ -329,14 +329,14 @@ namespace Asn1Codec {
                PublicKeyInfo2 publicKey = new PublicKeyInfo2();
                publicKey.algorithm.algorithmOid.OidString = "1.2.840.113549.1.1.1";//OID:RSA
                publicKey.subjectPublicKey.contentBytes = bitString;
-               return CodecUtilities.DecodeUtf8Bytes(CodecUtilities.EncodePemLabeled(publicKey.EncodeBytes(),"PUBLIC KEY"));
+               return CodecUtilities.DecodeUtf8Bytes(CodecUtilities.EncodePemLabeled(publicKey.Encode(),"PUBLIC KEY"));
             }
             else if (found.PublicKey.Oid.Value.Equals("1.2.840.10040.4.1")) { //DSA
                Asn1Encoder parametersEncoder = new Asn1Encoder();
                // The DSA parameters are wrapped again in a SEQUENCE (tag 0x30 = 48) before they go
                // into the algorithm identifier.
-               parametersEncoder.SetTypeTag(48); //sequence tag
-               parametersEncoder.Load(found.PublicKey.EncodedParameters.RawData);
+               parametersEncoder.SetTag(48); //sequence tag
+               parametersEncoder.Decode(found.PublicKey.EncodedParameters.RawData);
                Byte[] keyBytes = found.GetPublicKey();
                Byte[] bitString = new Byte[keyBytes.Length + 1];
                System.Array.Copy(keyBytes, 0, bitString, 1, keyBytes.Length);
@@ -346,7 +346,7 @@ namespace Asn1Codec {
                publicKey.algorithm.parameters.typeTag = 48;
                publicKey.algorithm.parameters = parametersEncoder;
                publicKey.subjectPublicKey.contentBytes = bitString;
-               return CodecUtilities.DecodeUtf8Bytes(CodecUtilities.EncodePemLabeled(publicKey.EncodeBytes(),"PUBLIC KEY"));
+               return CodecUtilities.DecodeUtf8Bytes(CodecUtilities.EncodePemLabeled(publicKey.Encode(),"PUBLIC KEY"));
             }
          }
          return "";
@@ -642,7 +642,7 @@ namespace Asn1Codec {
       public String FormatLine(Byte[] csrPem, int serialNumber, int startOffset, int validDays, String signatureAlgorithm) { //issuer csr (PEM)
          Byte[] der = CodecUtilities.ExtractPemBlock(csrPem, "NEW CERTIFICATE REQUEST");//return as DER
          ValidityDetails request = new ValidityDetails();
-         request.Load(der);
+         request.Decode(der);
          CertVersion2 version = new CertVersion2();
          // A version value of 2 encodes an X.509 v3 certificate, because the version field counts
          // from zero.
@@ -675,7 +675,7 @@ namespace Asn1Codec {
          if (requestAttributes != null && requestAttributes.GetChildCount() > 0) { //not compulsory
             tbsCertificate.tbsCertificate.extensions.Present = true;
             ExtensionList extensionList = KeyFormatter.ParseRequestAttributes(requestAttributes);
-            tbsCertificate.tbsCertificate.extensions.contentBytes = extensionList.EncodeBytes();
+            tbsCertificate.tbsCertificate.extensions.contentBytes = extensionList.Encode();
          }
          IProviderHolder privateKey = (IProviderHolder) GetSession(certificateInfo.GetSender());
          ICompositeSession publicKey = (ICompositeSession) GetCipher(subjectName, certificateData);
@@ -706,7 +706,7 @@ namespace Asn1Codec {
          Byte[] signature;
          // Only the TBS part is signed, using the hash chosen for the requested signature
          // algorithm.
-         signature = rsa.SignData(tbsCertificate.tbsCertificate.EncodeBytes(), SignatureFactory.GetDefault().CreateHash(signatureAlgorithm));
+         signature = rsa.SignData(tbsCertificate.tbsCertificate.Encode(), SignatureFactory.GetDefault().CreateHash(signatureAlgorithm));
          // A zero unused-bits octet is added in front of the signature.
          if (signature != null && signature.Length != 0) {
             Byte[] array = new Byte[signature.Length + 1];
@@ -716,7 +716,7 @@ namespace Asn1Codec {
          else {
             tbsCertificate.signatureValue.contentBytes = signature; 
          }
-         return CodecUtilities.DecodeUtf8Bytes(CodecUtilities.EncodePemLabeled(tbsCertificate.EncodeBytes(),"CERTIFICATE"));
+         return CodecUtilities.DecodeUtf8Bytes(CodecUtilities.EncodePemLabeled(tbsCertificate.Encode(),"CERTIFICATE"));
       }
       /// <summary>
       /// This binds an existing CSP key container to a certificate and adds the pair to the store.

@@ -53,7 +53,7 @@ namespace Asn1Codec
 			} 
 			catch (Exception lve) 
 			{
-				Reader.CloseStream();
+				Reader.Close();
 				throw lve;
 			}
 		}
@@ -200,7 +200,7 @@ namespace Asn1Codec
 				{
 					throw new MailException(101, "The central directory was not found.");
 				}
-				Reader.SeekTo(l);
+				Reader.Seek(l);
 				if (ReadUInt32() == 117853008) 
 				{
 					break; // found it
@@ -221,7 +221,7 @@ namespace Asn1Codec
 			{
 				throw new MailException(101, "Archives spanning multiple disks are not supported.");
 			}
-			Reader.SeekTo(l1);
+			Reader.Seek(l1);
 			i = ReadUInt32();
 			if (i != 101075792) 
 			{
@@ -394,7 +394,7 @@ namespace Asn1Codec
 
 			for (long offset = searchBeforeOffset; offset >= 0; offset--) 
 			{
-				Reader.SeekTo(offset);
+				Reader.Seek(offset);
 				if (ReadUInt32() == 33639248)
 				{
 					return offset;
@@ -414,7 +414,7 @@ namespace Asn1Codec
 			int marker = -1;
 			for (long offset = 0; offset < filesize - 4; offset++) 
 			{
-				Reader.SeekTo(offset);
+				Reader.Seek(offset);
 				if (ReadUInt32() == 67324752) 
 				{
 					marker++;
@@ -443,7 +443,7 @@ namespace Asn1Codec
 				}
 				// Post-decrement: after the break, targetSpot is one below the signature. It is
 				// then used as the start of the central header search.
-				Reader.SeekTo(targetSpot--);
+				Reader.Seek(targetSpot--);
 				if (ReadUInt32() == 101010256) 
 				{
 					break; // found it
@@ -457,9 +457,9 @@ namespace Asn1Codec
 			{
 				throw new MailException(101, "Archives spanning multiple disks are not supported.");
 			}
-			Reader.SeekTo(l + 10);
+			Reader.Seek(l + 10);
 			EntryCount = ReadUInt16();
-			Reader.SeekTo(l + 16);
+			Reader.Seek(l + 16);
 			CentralDirectoryOffset = ReadUInt32() & Mask32;
 
 			// Saturated 32-bit or 16-bit fields mean the real values are in the Zip64 records.
@@ -470,7 +470,7 @@ namespace Asn1Codec
 				ReadZip64EndOfCentralDirectory(l);
 			}
 
-			Reader.SeekTo(l + 20);
+			Reader.Seek(l + 20);
 			int sz = ReadUInt16();
 			if (sz > 0) 
 			{
@@ -478,7 +478,7 @@ namespace Asn1Codec
 			}
 
 			// read through the central directory
-			Reader.SeekTo(CentralDirectoryOffset);
+			Reader.Seek(CentralDirectoryOffset);
 			Entries = new ZipEntryData[EntryCount];
 			bool triedToFixCD = false;
 			for (int i = 0; i < EntryCount; i++) 
@@ -495,7 +495,7 @@ namespace Asn1Codec
 						if (pos2 >= 0)
 						{
 							CentralDirectoryOffset = pos2;
-							Reader.SeekTo(CentralDirectoryOffset);
+							Reader.Seek(CentralDirectoryOffset);
 							i--;
 							continue;
 						}
@@ -505,9 +505,9 @@ namespace Asn1Codec
 
 				// Fields are read at fixed offsets from each record start. After the 42-byte
 				// header offset, the stream sits at 46, where the name begins.
-				Reader.SeekTo(nextHeaderOffset + 6);
+				Reader.Seek(nextHeaderOffset + 6);
 				int flag = ReadUInt16();
-				Reader.SeekTo(nextHeaderOffset + 8);
+				Reader.Seek(nextHeaderOffset + 8);
 				int flag2 = ReadUInt16();
 				bool encrypted = ((flag2 & 1) == 1);
 				bool utf8 = ((flag2 & 2048) == 2048); //bit 11
@@ -522,7 +522,7 @@ namespace Asn1Codec
 				ReadUInt16(); // disk num
 				ReadUInt16(); // int atts
 				int xatts = ReadUInt32();
-				Reader.SeekTo(nextHeaderOffset + 42);
+				Reader.Seek(nextHeaderOffset + 42);
 				long headerOffset = ReadUInt32() & Mask32;
 
 				if (headerOffset == 0xFFFFFFFF || size == 0xFFFFFFFF || compsize == 0xFFFFFFFF)
@@ -542,7 +542,7 @@ namespace Asn1Codec
 						{
 							headerOffset = pos2;
 						}
-						Reader.SeekTo(pos1);
+						Reader.Seek(pos1);
 					}
 				}
 
@@ -640,12 +640,12 @@ namespace Asn1Codec
 		private long ValidateLocalHeader(ZipEntryData entry, int fileIndex)
 		{
 			long hoff = entry.GetRelativeOffset();
-			Reader.SeekTo(hoff);
+			Reader.Seek(hoff);
 			if (ReadUInt32() != 67324752) 
 			{
 				ReportError(false, new MailException(101, "Wrong local header signature"), fileIndex);
 			}
-			Reader.SeekTo(hoff + 6);
+			Reader.Seek(hoff + 6);
 			int locFlags = ReadUInt16();
 			if (entry.IsEncrypted() != ((locFlags & 1) == 1)) 
 			{
@@ -665,7 +665,7 @@ namespace Asn1Codec
 				ReportError(true, new MailException(101, "Dos time mismatch"), fileIndex);
 			}
 
-			Reader.SeekTo(hoff + 26);
+			Reader.Seek(hoff + 26);
 			int locFileLen = ReadUInt16(); 
 			int locExtraLen = ReadUInt16(); 
 
@@ -683,7 +683,7 @@ namespace Asn1Codec
 				return dataOffset;
 			} 
 
-			Reader.SeekTo(hoff + 14);
+			Reader.Seek(hoff + 14);
 			// GetCompressedSize holds the central CRC, so this compares CRCs.
 			if (entry.GetCompressedSize() != (ReadUInt32() & Mask32)) 
 			{
@@ -708,7 +708,7 @@ namespace Asn1Codec
 			// 8-byte values.
 			if (locComp32 == Mask32 || locSize32 == Mask32) 
 			{
-				Reader.SeekTo(hoff + 30 + locFileLen);
+				Reader.Seek(hoff + 30 + locFileLen);
 				byte[] localZip64 = new byte[locExtraLen];
 				for (int i = 0; i < locExtraLen; i++) 
 				{
@@ -789,7 +789,7 @@ namespace Asn1Codec
 
 			// Go through the markedfiles list. For each file that's false,
 			// copy it over to the new file
-			Reader.SeekTo(0);
+			Reader.Seek(0);
 			long[] offsets = new long[Entries.Length];
 			long datasize = 0;
 			int numremaining = 0;
@@ -856,14 +856,14 @@ namespace Asn1Codec
 				// After the data loop the reader is at CentralDirectoryOffset, on the first
 				// central record.
 				long recordStart = Reader.GetPosition();
-				Reader.SeekTo(recordStart + 28);		// seek to file name length
+				Reader.Seek(recordStart + 28);		// seek to file name length
 				int fnlen = ReadUInt16();					// file name len
-				Reader.SeekTo(recordStart + 32);		// seek to comment length
+				Reader.Seek(recordStart + 32);		// seek to comment length
 				int dnum = ReadUInt16();					// comment length
-				Reader.SeekTo(recordStart + 30);		// seek to extra len
+				Reader.Seek(recordStart + 30);		// seek to extra len
 				int exlen = ReadUInt16();					// extra len
 
-				Reader.SeekTo(recordStart);					// back up to start of record
+				Reader.Seek(recordStart);					// back up to start of record
 
 				if (markedfiles[i]) 
 				{
@@ -1001,7 +1001,7 @@ namespace Asn1Codec
 			CopyBytes(Reader, _OutStream, -1, null);													// copy the comment and finish
 
 			_OutStream.CloseAdapter();
-			Reader.CloseStream();
+			Reader.Close();
 			bool moveOverwrite = progressCallback.GetInheritPermissions();
 			Support.FilePath newfile = new Support.FilePath(FilePath);
 			if (!moveOverwrite && !newfile.Delete()) 
@@ -1035,7 +1035,7 @@ namespace Asn1Codec
 			Support.FileSource _OutStream = new Support.FileSource(OutputFile);
 
 			// seek to data start
-			Reader.SeekTo(0);
+			Reader.Seek(0);
 
 			// Go through the markedfiles list. For each file that's false,
 			// copy it over to the new file
@@ -1117,7 +1117,7 @@ namespace Asn1Codec
 	
 						zf.Register(outputFile);
 	
-						Reader.SeekTo(newOffset);
+						Reader.Seek(newOffset);
 	
 						CopyBytes(Reader, _OutStream, compSize, (ArchiveComponent) progressCallback);
 	
@@ -1135,7 +1135,7 @@ namespace Asn1Codec
 							packEntry.GetFileMode(), 
 							packEntry.GetUserName(), 
 							packEntry.GetContentStream(), 
-							DateTimeConverter.FromTicks(packEntry.GetModifiedTime()),
+							DateTimeConverter.FromDateTimeTicks(packEntry.GetModifiedTime()),
 							zf, 
 							packEntry.GetEntryKind(),
 							packEntry.GetLinkTarget(),
@@ -1237,13 +1237,13 @@ namespace Asn1Codec
 
 				// -- update the local record and save to output file.
 				long oldpos = Reader.GetPosition();
-				Reader.SeekTo(oldpos + 28);
+				Reader.Seek(oldpos + 28);
 				int fnlen = ReadUInt16(); //fnlen for copy
-				Reader.SeekTo(oldpos + 32);
+				Reader.Seek(oldpos + 32);
 				int oldComLen = ReadUInt16(); //comment length for skip
-				Reader.SeekTo(oldpos + 30);
+				Reader.Seek(oldpos + 30);
 				int exlen = ReadUInt16(); //ex for copy
-				Reader.SeekTo(oldpos + 42);
+				Reader.Seek(oldpos + 42);
 				Reader.Skip(4);
 				Reader.Skip(fnlen);
 				if (saveExtraLen > 0) 
@@ -1312,7 +1312,7 @@ namespace Asn1Codec
 
 			_OutStream.CloseAdapter();
 			// close the file
-			Reader.CloseStream();
+			Reader.Close();
 
 			Support.FilePath oldFileName = new Support.FilePath(FilePath);
 			bool moveOverwrite = progressCallback.GetInheritPermissions();
@@ -1333,7 +1333,7 @@ namespace Asn1Codec
 			dest.SetCompressedSize(source.GetUid());
 			dest.SetUncompressedSize(source.GetSize());
 			dest.SetOffset(source.GetExplicitSize());
-			dest.SetLastModifiedTicks(DateTimeConverter.FromTicks(source.GetModifiedTime()));
+			dest.SetLastModifiedTicks(DateTimeConverter.FromDateTimeTicks(source.GetModifiedTime()));
 			dest.SetEntryName(source.GetEntryName());
 			dest.SetAttributes(source.GetFileMode());
 			dest.SetComment(source.GetUserName());
@@ -1478,7 +1478,7 @@ namespace Asn1Codec
 		{
 			if (!suspended)
 			{
-				Reader.CloseStream();
+				Reader.Close();
 			}
 			Entries = null;
 		}
@@ -1489,7 +1489,7 @@ namespace Asn1Codec
 		/// </summary>
 		public void BeginSuspend()
 		{
-			Reader.CloseStream();
+			Reader.Close();
 			suspended = true;
 			if (Reader.IsFile() == false) 
 			{
@@ -1507,7 +1507,7 @@ namespace Asn1Codec
 			}
 			else
 			{
-				Reader.CloseStream();
+				Reader.Close();
 			}
 			lastModified = 0;
 		}
@@ -1532,7 +1532,7 @@ namespace Asn1Codec
 				} 
 				catch (IOException io) 
 				{
-					Reader.CloseStream();
+					Reader.Close();
 					throw io;
 				}
 			}
@@ -1578,7 +1578,7 @@ namespace Asn1Codec
 				int k = InnerStream.ReadByte();
 				if (i == 11)
 				{
-					byte b1 = (byte) (k ^ Keys.KeyStreamByte());
+					byte b1 = (byte) (k ^ Keys.NextKeyByte());
 					byte b2 = (byte) (CrcValue >> 24);
 					byte b3 = (byte) (TimeValue >> 8);
 	
@@ -1589,7 +1589,7 @@ namespace Asn1Codec
 				}
 				// The keys are updated with the plaintext byte, which keeps decryption in step
 				// with the writer.
-				Keys.Update((byte)(k ^ Keys.KeyStreamByte()));
+				Keys.UpdateKeys((byte)(k ^ Keys.NextKeyByte()));
 			}
 		}
 
@@ -1600,8 +1600,8 @@ namespace Asn1Codec
 			{
 				return -1;
 			}
-			int i = ((k & 0xff) ^ Keys.KeyStreamByte());
-			Keys.Update((byte) i);
+			int i = ((k & 0xff) ^ Keys.NextKeyByte());
+			Keys.UpdateKeys((byte) i);
 			return i & 0xff;
 		}
 	
@@ -1612,8 +1612,8 @@ namespace Asn1Codec
 			{
 				// The key is derived and applied before the update. The update is then fed the
 				// decrypted byte now stored in data.
-				data[offset + i] = (byte) ((data[offset + i] & 0xff) ^ Keys.KeyStreamByte());
-				Keys.Update(data[offset + i]);
+				data[offset + i] = (byte) ((data[offset + i] & 0xff) ^ Keys.NextKeyByte());
+				Keys.UpdateKeys(data[offset + i]);
 			}
 			return count;
 		}

@@ -17,7 +17,7 @@ internal class ZlibCompressStream : CompressedOutputStream
   public override void Write(Byte[] data, Int32 offset, Int32 count)
   {
     base.Write(data, offset, count);
-    checksum.UpdateRange(data, offset, count);
+    checksum.Update(data, offset, count);
   }
 
   protected internal override void WriteHeader()
@@ -27,7 +27,7 @@ internal class ZlibCompressStream : CompressedOutputStream
 
   protected internal override void WriteTrailer()
   {
-    Byte[] sum = checksum.Digest();
+    Byte[] sum = checksum.GetBytes();
     outputSinkWrapper._01b(sum, 0, sum.Length);
   }
 

@@ -41,7 +41,7 @@ internal class ZlibDeflater
     // called.
     if (!headerWritten) { WriteHeader(output); headerWritten = true; }
     // The checksum covers the uncompressed input, so it is updated before the data is fed in.
-    checksum.UpdateRange(data, offset, count);
+    checksum.Update(data, offset, count);
     while (count > 0)
     {
       // Input is fed at most 1000 bytes at a time; for example 2500 bytes go in as 1000, 1000 and
@@ -97,7 +97,7 @@ internal class ZlibDeflater
 
 	private void WriteTrailer(ByteBuffer output)
 	{
-    Byte[] sum = checksum.Digest();
+    Byte[] sum = checksum.GetBytes();
     output.Append(sum, 0, sum.Length);
   }
 
