@@ -705,7 +705,7 @@ namespace Asn1Codec {
 			}
 			mimeMessage.SetPartContentType(0, "text/plain");
 			// A null body is stored as an empty byte array.
-			mimeMessage.WritePartData(0, e == null ? EmptyBytes.Value : TextEncoder.Encode(e));
+			mimeMessage.WritePartData(0, e == null ? EmptyBytes.Value : TextEncoder.GetBytes(e));
 		}
 
 		public override void RaiseConnectionStatus(string connectionEvent, int statusCode, string e, string o) {

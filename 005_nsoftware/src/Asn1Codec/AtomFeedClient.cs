@@ -76,7 +76,7 @@ internal class AtomFeedClient : HttpRequestClient2 {
         BuildOutput();
       }
       catch (MailException ex) {
-        output = TextEncoder.ToBytes(ex.GetDescription());
+        output = TextEncoder.GetBytes(ex.GetDescription());
       }
     }
     return output;
@@ -326,7 +326,7 @@ internal class AtomFeedClient : HttpRequestClient2 {
 
       // The server response replaces both the current entry and the whole entry list with the
       // returned entry.
-      EntryTree.ParseText(TextEncoder.ToText(GetTransferredData()));
+      EntryTree.ParseText(TextEncoder.GetString(GetTransferredData()));
       currentEntry = new AtomEntry3(EntryTree.Node, EntryTree.Node.GetParent(), -1, EntryTree.GetOuterXml()); 
       entries.Clear();
       entries.Add(new AtomEntry3(EntryTree.Node, EntryTree.Node.GetParent(), -1, EntryTree.GetOuterXml()));   
@@ -352,7 +352,7 @@ internal class AtomFeedClient : HttpRequestClient2 {
       SetPostData(buffer.ToArray());
       Put(url);
 
-      EntryTree.ParseText(TextEncoder.ToText(GetTransferredData()));
+      EntryTree.ParseText(TextEncoder.GetString(GetTransferredData()));
       currentEntry = new AtomEntry3(EntryTree.Node, EntryTree.Node.GetParent(), -1, EntryTree.GetOuterXml()); 
       entries.Clear();
       entries.Add(new AtomEntry3(EntryTree.Node, EntryTree.Node.GetParent(), -1, EntryTree.GetOuterXml()));   
@@ -428,7 +428,7 @@ internal class AtomFeedClient : HttpRequestClient2 {
     if (ByteBuffer.StartsWith(data, utf8Bom)) {
       ParseFeed(TextEncoder.ToTextRange(data, utf8Bom.Length, data.Length - utf8Bom.Length));
     }else {
-      ParseFeed(TextEncoder.ToText(data));
+      ParseFeed(TextEncoder.GetString(data));
     }
   }
   private void ParseFeed(string xml) {

@@ -1051,14 +1051,14 @@ namespace Asn1Codec
             }
             // requestBytes is replaced with the text form of what HTTP/2 actually sends, so
             // SentHeaders shows the pseudo-headers as well.
-            requestBytes = TextEncoder.ToBytes(sentHeaders);
+            requestBytes = TextEncoder.GetBytes(sentHeaders);
 
             return ret;
         }
 
         protected internal byte[] EncodeRequest(string method)
         {
-            return TextEncoder.ToBytes(BuildRequestHeaders(method));
+            return TextEncoder.GetBytes(BuildRequestHeaders(method));
         }
 
         protected internal virtual void OnBuildHeaders(Support.TextBuilder sb) {}
@@ -1394,7 +1394,7 @@ namespace Asn1Codec
             }
 
             string headers = BuildRequestHeaders(method);
-            requestBytes = TextEncoder.ToBytes(headers);
+            requestBytes = TextEncoder.GetBytes(headers);
 
             LogData("Sending Headers", LogCategoryInfo);
             if (logLevel >= 3)
@@ -3303,7 +3303,7 @@ namespace Asn1Codec
                     if (preAuthenticate || wwwAuthenticate.Length > 0)
                     {
                         if (log) LogDebug("AuthScheme: Negotiate", LogCategoryInfo);
-                        string spn = KerberosSpn();
+                        string spn = GetServicePrincipalName();
                         // The SPN defaults to "HTTP/" plus the host, so "srv" gives "HTTP/srv".
                         if (spn == null || spn.Length == 0) spn = "HTTP/" + host;
                         if (useInternalKerberos || !CodecUtilities.IsNullOrEmpty(kerberos.GetKeytabFile()))
@@ -3665,7 +3665,7 @@ namespace Asn1Codec
             reader.SetBuildDom(true);
             contentType = " application/soap+xml; charset=utf-8";
             IConnectionSettings settings = new IConnectionSettings(null, new object());
-            string spn = KerberosSpn();
+            string spn = GetServicePrincipalName();
             if (CodecUtilities.IsNullOrEmpty(spn)) spn = "HTTP/" + host;
             settings.SetServicePrincipalName(spn);
             if (!CodecUtilities.IsNullOrEmpty(kerberosKdc)) settings.SetKdcHost(kerberosKdc);
@@ -3697,11 +3697,11 @@ namespace Asn1Codec
             string messageId = CodecUtilities.NewGuidText();
             string contextId = CodecUtilities.NewGuidText();
             string envelope = "<s:Envelope xmlns:s=\"http://www.w3.org/2003/05/soap-envelope\" xmlns:a=\"http://www.w3.org/2005/08/addressing\">  <s:Header>    <a:Action s:mustUnderstand=\"1\">http://schemas.xmlsoap.org/ws/2005/02/trust/RST/Issue</a:Action>    <a:MessageID>urn:uuid:" + messageId + "</a:MessageID>    <a:ReplyTo>      <a:Address>http://www.w3.org/2005/08/addressing/anonymous</a:Address>    </a:ReplyTo>    <a:To s:mustUnderstand=\"1\">" + GetRequestUrl() + "</a:To>  </s:Header>  <s:Body>    <t:RequestSecurityToken Context=\"uuid-" + contextId + "-1\" xmlns:t=\"http://schemas.xmlsoap.org/ws/2005/02/trust\">      <t:TokenType>http://schemas.xmlsoap.org/ws/2005/02/sc/sct</t:TokenType>      <t:RequestType>http://schemas.xmlsoap.org/ws/2005/02/trust/Issue</t:RequestType>      <t:KeySize>256</t:KeySize>      <t:BinaryExchange ValueType=\"http://schemas.xmlsoap.org/ws/2005/02/trust/spnego\" EncodingType=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-soap-message-security-1.0#Base64Binary\">" + token + "</t:BinaryExchange>    </t:RequestSecurityToken>  </s:Body></s:Envelope>";
-            SetPostData(TextEncoder.ToBytes(envelope));
+            SetPostData(TextEncoder.GetBytes(envelope));
             // The token exchange runs as an ordinary POST through this same client, so it changes
             // the post data, content type and transferred data of the current session.
             ExecuteAction(ActionPost);
-            string reply = TextEncoder.ToText(GetTransferredData());
+            string reply = TextEncoder.GetString(GetTransferredData());
             reader.ProcessText(reply);
             reader.SetXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/BinaryExchange");
             byte[] exchange = CodecUtilities.Base64ToBytes(reader.GetCurrentText());
@@ -3733,18 +3733,18 @@ namespace Asn1Codec
             string messageId = CodecUtilities.NewGuidText();
             string contextId = CodecUtilities.NewGuidText();
             string envelope = "<s:Envelope xmlns:s=\"http://www.w3.org/2003/05/soap-envelope\" xmlns:a=\"http://www.w3.org/2005/08/addressing\">  <s:Header>    <a:Action s:mustUnderstand=\"1\">http://schemas.xmlsoap.org/ws/2005/02/trust/RST/Issue</a:Action>    <a:MessageID>urn:uuid:" + messageId + "</a:MessageID>    <a:ReplyTo>      <a:Address>http://www.w3.org/2005/08/addressing/anonymous</a:Address>    </a:ReplyTo>    <a:To s:mustUnderstand=\"1\">" + GetRequestUrl() + "</a:To>  </s:Header>  <s:Body>    <t:RequestSecurityToken Context=\"uuid-" + contextId + "-1\" xmlns:t=\"http://schemas.xmlsoap.org/ws/2005/02/trust\">      <t:TokenType>http://schemas.xmlsoap.org/ws/2005/02/sc/sct</t:TokenType>      <t:RequestType>http://schemas.xmlsoap.org/ws/2005/02/trust/Issue</t:RequestType>      <t:KeySize>256</t:KeySize>      <t:BinaryExchange ValueType=\"http://schemas.xmlsoap.org/ws/2005/02/trust/spnego\" EncodingType=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-soap-message-security-1.0#Base64Binary\">" + token + "</t:BinaryExchange>    </t:RequestSecurityToken>  </s:Body></s:Envelope>";
-            SetPostData(TextEncoder.ToBytes(envelope));
+            SetPostData(TextEncoder.GetBytes(envelope));
             ExecuteAction(ActionPost);
-            string reply = TextEncoder.ToText(GetTransferredData());
+            string reply = TextEncoder.GetString(GetTransferredData());
             reader.ProcessText(reply);
             reader.SetXPath("/Envelope/Body/RequestSecurityTokenResponse/BinaryExchange");
             byte[] challenge = CodecUtilities.Base64ToBytes(reader.GetCurrentText());
             string response = CodecUtilities.EncodeBase64ToString(ntlm.GetToken("NTLM", username, "", password, "", challenge, null));
             messageId = CodecUtilities.NewGuidText();
             string responseEnvelope = "<s:Envelope xmlns:s=\"http://www.w3.org/2003/05/soap-envelope\" xmlns:a=\"http://www.w3.org/2005/08/addressing\">  <s:Header>    <a:Action s:mustUnderstand=\"1\">http://schemas.xmlsoap.org/ws/2005/02/trust/RSTR/Issue</a:Action>    <a:MessageID>urn:uuid:" + messageId + "</a:MessageID>    <a:ReplyTo>      <a:Address>http://www.w3.org/2005/08/addressing/anonymous</a:Address>    </a:ReplyTo>    <a:To s:mustUnderstand=\"1\">" + GetRequestUrl() + "</a:To>  </s:Header>  <s:Body>    <t:RequestSecurityTokenResponse Context=\"uuid-" + contextId + "-1\" xmlns:t=\"http://schemas.xmlsoap.org/ws/2005/02/trust\"  xmlns:u=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-utility-1.0.xsd\">      <t:BinaryExchange ValueType=\"http://schemas.xmlsoap.org/ws/2005/02/trust/spnego\" EncodingType=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-soap-message-security-1.0#Base64Binary\">" + response + "</t:BinaryExchange>    </t:RequestSecurityTokenResponse>  </s:Body></s:Envelope>";
-            SetPostData(TextEncoder.ToBytes(responseEnvelope));
+            SetPostData(TextEncoder.GetBytes(responseEnvelope));
             ExecuteAction(ActionPost);
-            string finalReply = TextEncoder.ToText(GetTransferredData());
+            string finalReply = TextEncoder.GetString(GetTransferredData());
             reader.ResetState();
             reader.ProcessText(finalReply);
             bool[] secure = new bool[] { CodecUtilities.EqualsIgnoreCase(scheme, httpsScheme) };
@@ -4293,7 +4293,7 @@ namespace Asn1Codec
 
         public override void OnData(int e, long o, byte[] data)
         {
-            RaiseTransfer(e, o, ProgressTrackers[e].PercentOf(o), data);
+            RaiseTransfer(e, o, ProgressTrackers[e].GetPercent(o), data);
         }
 
         public virtual void RaiseTransfer(int e, long o, int percent, byte[] data)

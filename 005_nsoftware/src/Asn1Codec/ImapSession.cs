@@ -1181,7 +1181,7 @@ namespace Asn1Codec {
 				if (messageTextCharset.Length > 0) {
 					return CodecUtilities.DecodeBytesCharsetChecked(messageText.ToArray(), ResolveCharsetAlias(messageTextCharset));
 				}
-				return TextEncoder.ToText(messageText.ToArray());
+				return TextEncoder.GetString(messageText.ToArray());
 			} catch (System.Exception e) {
 				MailException imapex = new MailException(e);
 				OnStatus(imapex.ErrorCode(), imapex.GetDescription());
@@ -1192,7 +1192,7 @@ namespace Asn1Codec {
 		public void SetMessageDataText(string value)
 		{
 			string str = value != null ? value : "";
-			messageText.Append(TextEncoder.ToBytes(str));
+			messageText.Append(TextEncoder.GetBytes(str));
 			messageTextCharset = "";
 		}
 
@@ -2218,7 +2218,7 @@ namespace Asn1Codec {
 				return CodecUtilities.Base64ToBytes(val);
 			}
 			codec.SetLineBreaks(false);
-			codec.SetEncodedData(TextEncoder.ToBytes(val));
+			codec.SetEncodedData(TextEncoder.GetBytes(val));
 			codec.SetFormat(encoding);
 			try {
 				codec.Decode();
@@ -2272,7 +2272,7 @@ namespace Asn1Codec {
 				return;
 			}
 			if (bts == null) {
-				bts = TextEncoder.ToBytes(str);
+				bts = TextEncoder.GetBytes(str);
 			}
 			if (addCRLF) {
 				byte[] newBts = new byte[bts.Length + 2];
@@ -2486,7 +2486,7 @@ namespace Asn1Codec {
 			if (literal != null) {
 				// The literal count is in encoded bytes, not chars, because the server counts
 				// bytes.
-				int length = TextEncoder.ToBytes(literal).Length;
+				int length = TextEncoder.GetBytes(literal).Length;
 				os.Append(" {").AddNumber(length).Append("}");
 			}
 			string rsp = os.GetText();
@@ -2891,7 +2891,7 @@ namespace Asn1Codec {
 							}
 							case AuthKerberos: {
 								RunCommand("AUTHENTICATE GSSAPI");
-								string sUserA = KerberosSpn();
+								string sUserA = GetServicePrincipalName();
 								if (sUserA == null || sUserA.Length == 0) {
 									sUserA = "IMAP4/" + GetRemoteHost();
 								}
@@ -3559,7 +3559,7 @@ namespace Asn1Codec {
 
 		public virtual void OnTransfer(int d, int nb, string st) {
 			if (events != null) {
-				events.FireTransfer(d, nb, (ProgressTrackers[d]).PercentOf(nb), st);
+				events.FireTransfer(d, nb, (ProgressTrackers[d]).GetPercent(nb), st);
 			}
 		}
 

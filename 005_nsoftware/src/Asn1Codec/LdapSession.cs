@@ -1008,7 +1008,7 @@ namespace Asn1Codec
                     {
                         servicePrincipal = "LDAP/" + GetRemoteHost();
                     }
-                    response = GenerateSaslToken(GetRetryCount() == 2 ? "NTLM" : "Kerberos", GetBaseDn(), GetPassword(), servicePrincipal, challenge);
+                    response = AuthToken(GetRetryCount() == 2 ? "NTLM" : "Kerberos", GetBaseDn(), GetPassword(), servicePrincipal, challenge);
                     break;
             }
             if (response != null)

@@ -917,7 +917,7 @@ namespace Asn1Codec
         }
         private void ParseHeaders(MimePart part)
         {
-            string text = TextEncoder.ToText(headerBytes);
+            string text = TextEncoder.GetString(headerBytes);
             Support.ObjectList headers = new Support.ObjectList();
             HeaderParser.ParseHeaderList(headers, text);
             for (int i = 0; i < headers.GetCount(); i++)

@@ -275,12 +275,12 @@ namespace Asn1Codec
 						mimeout._tjA(_uK());
 						mimeout.SetContentType("multipart/alternative");
 
-						mimeout.WritePartData(0, TextEncoder.ToBytes(textBuffer.GetText()));
+						mimeout.WritePartData(0, TextEncoder.GetBytes(textBuffer.GetText()));
 						mimeout.SetPartContentType(0, "text/plain");
 						mimeout.SetPartEncoding(0, messageTextEncoding);
 
 
-						mimeout.WritePartData(1, TextEncoder.ToBytes(htmlBuffer.GetText()));
+						mimeout.WritePartData(1, TextEncoder.GetBytes(htmlBuffer.GetText()));
 						mimeout.SetPartEncoding(1, messageTextEncoding);
 						mimeout.SetPartContentType(1, "text/html");
 
@@ -324,7 +324,7 @@ namespace Asn1Codec
 							outerMime.SetPartContentId(0, "charset=\"" + TextEncoder._HGb() + "\"");
 						}
 
-						outerMime.WritePartData(0, (textBuffer == null) ? EmptyBytes.NoBytes : TextEncoder.ToBytes(textBuffer.GetText()));
+						outerMime.WritePartData(0, (textBuffer == null) ? EmptyBytes.NoBytes : TextEncoder.GetBytes(textBuffer.GetText()));
 						outerMime.SetPartContentType(0, "text/plain");
 						outerMime.SetPartEncoding(0, messageTextEncoding);
 					}
@@ -1181,7 +1181,7 @@ namespace Asn1Codec
 		public override void OnData(int e, long o, byte[] data)
 		{
 			TransferBytes = data;
-			if(events != null)events.FireTransfer(e, o, ProgressTrackers[e].PercentOf(o));
+			if(events != null)events.FireTransfer(e, o, ProgressTrackers[e].GetPercent(o));
 		} // OnData
 
 		// --------

@@ -878,7 +878,7 @@ namespace Asn1Codec{
 							break;
 						}
 						case 6: {
-							String servicePrincipal = KerberosSpn();
+							String servicePrincipal = GetServicePrincipalName();
 							if(servicePrincipal == null || servicePrincipal.Length == 0)
 								servicePrincipal = "SMTP/" + GetRemoteHost();
 							SendCommand("AUTH GSSAPI " + AuthToken("Kerberos",userName,password,servicePrincipal,"")); // The first response gets the challenge.
@@ -1347,7 +1347,7 @@ namespace Asn1Codec{
 		public override void OnData(int direction, long bytesTransferred, byte[] text) {
 			TransferBytes = text; // exposed through the TransferText option
 			if(events != null) {
-				events.FireTransfer(direction, bytesTransferred, ProgressTrackers[direction].PercentOf(bytesTransferred));
+				events.FireTransfer(direction, bytesTransferred, ProgressTrackers[direction].GetPercent(bytesTransferred));
 			}
 		}
 		public override void OnFinished(int direction) {

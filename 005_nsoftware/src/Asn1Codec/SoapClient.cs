@@ -961,7 +961,7 @@ using Support;
 
 		public override void OnData(int direction, long bytesTransferred, byte[] data) {
 			if (direction == 1 && events != null) {
-				events.FireTransfer(direction, bytesTransferred, ProgressTrackers[direction].PercentOf(bytesTransferred));
+				events.FireTransfer(direction, bytesTransferred, ProgressTrackers[direction].GetPercent(bytesTransferred));
 			}
 		}
 

@@ -2212,7 +2212,7 @@ namespace Asn1Codec
 			readCharset = charset;
 			receivedData = null;
 			lineBuffer.Clear();
-			lineBuffer.SetEncoding(TextEncoder.DefaultEncoding());
+			lineBuffer.SetEncoding(TextEncoder.CharsetName());
 			SetAutoRead(true);
 			while (receivedData == null)
 			{

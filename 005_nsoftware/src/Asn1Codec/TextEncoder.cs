@@ -14,22 +14,7 @@ namespace Asn1Codec
 			return EncodeToBytes(text);
 		}
 
-		internal byte[] Encode(string text)
-		{
-			return EncodeToBytes(text);
-		}
-
-		internal byte[] ToBytes(string text)
-		{
-			return EncodeToBytes(text);
-		}
-
 		internal string GetString(byte[] data)
-		{
-			return GetStringFromBytes(data);
-		}
-
-		internal string ToText(byte[] data)
 		{
 			return GetStringFromBytes(data);
 		}
@@ -49,20 +34,7 @@ namespace Asn1Codec
 			return GetCharset();
 		}
 
-		/// <summary>
-		/// The charset that incoming text is decoded with.
-		/// </summary>
-		internal string DefaultEncoding()
-		{
-			return GetCharset();
-		}
-
 		internal void UseCharset(string charset)
-		{
-			SetCharset(charset);
-		}
-
-		internal void SetInputEncoding(string charset)
 		{
 			SetCharset(charset);
 		}

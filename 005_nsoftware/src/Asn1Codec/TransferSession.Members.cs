@@ -46,11 +46,6 @@ namespace Asn1Codec
 			SetNegotiatedAlpn(value);
 		}
 
-		protected internal string KerberosSpn()
-		{
-			return GetKerberosSpn();
-		}
-
 		protected internal string GetServicePrincipalName()
 		{
 			return GetKerberosSpn();
@@ -61,22 +56,7 @@ namespace Asn1Codec
 			return GetAuthToken(scheme, user, password, host, challenge);
 		}
 
-		protected internal string GenerateSaslToken(string scheme, string user, string password, string host, string challenge)
-		{
-			return GetAuthToken(scheme, user, password, host, challenge);
-		}
-
 		protected internal string SecurityLayerResponse(string challenge, string user)
-		{
-			return BuildSecurityLayerResponse(challenge, user);
-		}
-
-		protected internal string BuildSaslToken(string scheme, string user, string password, string host, string challenge)
-		{
-			return GetAuthToken(scheme, user, password, host, challenge);
-		}
-
-		protected internal string ProcessGssapiChallenge(string challenge, string user)
 		{
 			return BuildSecurityLayerResponse(challenge, user);
 		}
@@ -85,14 +65,6 @@ namespace Asn1Codec
 		/// The error code of a protocol error that carries none.
 		/// </summary>
 		protected internal const int DefaultErrorCode = 0;
-
-		/// <summary>
-		/// Keeps an error to be reported and thrown when the action ends.
-		/// </summary>
-		protected internal void RaiseException(MailException error)
-		{
-			SetPendingError(error);
-		}
 
 		protected internal MailException pendingError
 		{

@@ -152,7 +152,7 @@ namespace Asn1Codec
 
 		internal void SendText(string text, int mode)
 		{
-			SendData(TextEncoder.Encode(text), mode);
+			SendData(TextEncoder.GetBytes(text), mode);
 		}
 
 		internal void SendString(string text)
@@ -162,7 +162,7 @@ namespace Asn1Codec
 
 		internal void SendStringTo(string text, StreamAdapter target)
 		{
-			SendDataTo(TextEncoder.Encode(text), 1, target);
+			SendDataTo(TextEncoder.GetBytes(text), 1, target);
 		}
 
 		internal void SendRaw2(byte[] data)
@@ -732,6 +732,5 @@ namespace Asn1Codec
 		internal long TotalSize;
 		private int percent = -1;
 		internal long Total { get { return TotalSize; } set { TotalSize = value; } }
-		internal int PercentOf(long done) { return GetPercent(done); }
 	}
 }

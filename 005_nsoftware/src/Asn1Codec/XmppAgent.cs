@@ -183,7 +183,7 @@ namespace Asn1Codec
     {
       if (e is IChatEvents)
         this.events = (IChatEvents) e;
-      TextEncoder.SetInputEncoding("utf-8");
+      TextEncoder.UseCharset("utf-8");
       TextEncoder.SetOutputEncoding("utf-8");
       this.outputParser = new XmlStreamParser(null, o);
       this.outputParser.SetStrictMode(false);
@@ -1100,7 +1100,7 @@ namespace Asn1Codec
           string e1 = this.stanzaReader.GetCurrentText();
           if (e1.Equals("="))
             e1 = "";
-          string str1 = this.BuildSaslToken("NTLM", this.GetUserName3(), this.GetPassword(), this.GetServerName(), e1);
+          string str1 = this.AuthToken("NTLM", this.GetUserName3(), this.GetPassword(), this.GetServerName(), e1);
           this.SendAndWait("<response xmlns='urn:ietf:params:xml:ns:xmpp-sasl'>" + str1 + "</response>", NtlmResponseNames, NtlmResponseNamespaces, false);
         }
       }
@@ -1109,7 +1109,7 @@ namespace Asn1Codec
         string spn = this.GetKerberosSpn();
         if (spn == null || spn.Length == 0)
           spn = "XMPP/" + this.GetRemoteHost();
-        string str = this.BuildSaslToken("Kerberos", this.GetUserName3(), this.GetPassword(), spn, "");
+        string str = this.AuthToken("Kerberos", this.GetUserName3(), this.GetPassword(), spn, "");
         this.SendAndWaitFor("<auth xmlns='urn:ietf:params:xml:ns:xmpp-sasl' mechanism='GSSAPI'>" + str + "</auth>", "challenge", "urn:ietf:params:xml:ns:xmpp-sasl", false);
         if (this.IsElement("challenge", "urn:ietf:params:xml:ns:xmpp-sasl"))
         {
@@ -1117,7 +1117,7 @@ namespace Asn1Codec
           this.SendAndWait(e2, GssapiResponseNames, GssapiResponseNamespaces, false);
           if (this.IsElement("challenge", "urn:ietf:params:xml:ns:xmpp-sasl"))
           {
-            string str1 = this.ProcessGssapiChallenge(this.stanzaReader.GetCurrentText(), this.GetUserName3());
+            string str1 = this.SecurityLayerResponse(this.stanzaReader.GetCurrentText(), this.GetUserName3());
             string str2 = "<response xmlns='urn:ietf:params:xml:ns:xmpp-sasl'>" + str1 + "</response>";
             this.SendAndWait(str2, GssapiResponseNames, GssapiResponseNamespaces, false);
           }
@@ -1581,7 +1581,7 @@ namespace Asn1Codec
         e1 = (e1.Length > 0 ? e1 + ": " : "") + this.stanzaReader.GetCurrentText();
         this.stanzaReader.SetXPath("..");
       }
-      this.RaiseException(new MailException(code, e1));
+      this.KeepError(new MailException(code, e1));
       this.RaiseError(this.pendingError);
       if (!e)
         return;
@@ -2263,7 +2263,7 @@ namespace Asn1Codec
       }
       catch (MailException ex)
       {
-        this.RaiseException(ex);
+        this.KeepError(ex);
       }
     }
 
@@ -2335,13 +2335,13 @@ namespace Asn1Codec
         else if (CodecUtilities.EqualsIgnoreCase(s1, "stream:stream"))
         {
           string e5 = "XML data is invalid: encountered unknown root element tag \"" + this.stanzaReader.GetElementName() + "\".";
-          this.RaiseException(new MailException(InvalidXmlErrorCode, e5));
+          this.KeepError(new MailException(InvalidXmlErrorCode, e5));
         }
       }
       catch (MailException ex)
       {
         if (flag)
-          this.RaiseException(ex);
+          this.KeepError(ex);
         else
           this.RaiseError(ex);
       }
