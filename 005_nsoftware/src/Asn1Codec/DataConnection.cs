@@ -574,11 +574,11 @@ namespace Asn1Codec
                     LogDebug("DI ModeZ enabled for sending data. ModeZLevel = " + this.GetModeZLevel());
                     byte[] compressed = this.compressor.CompressChunk(this.pendingData, 0, this.pendingData.Length);
                     // The value 3 is passed the same way on every SendData call in this loop.
-                    this.SendData(compressed, 0, compressed.Length, 3);
+                    this.SendRange(compressed, 0, compressed.Length, 3);
                   }
                   else
                   {
-                    this.SendData(this.pendingData, 0, this.pendingData.Length, 3);
+                    this.SendRange(this.pendingData, 0, this.pendingData.Length, 3);
                   }
                   LogDebug("DI finished sending data.");
                 }
@@ -624,11 +624,11 @@ namespace Asn1Codec
                       // The compressed result goes to its own array, so the next Read fills the
                       // original buffer.
                       byte[] compressed = this.compressor.CompressChunk(buffer, 0, read);
-                      this.SendData(compressed, 0, compressed.Length, 3);
+                      this.SendRange(compressed, 0, compressed.Length, 3);
                     }
                     else
                     {
-                      this.SendData(buffer, 0, read, 3);
+                      this.SendRange(buffer, 0, read, 3);
                     }
                     // Progress counts uncompressed bytes read, not compressed bytes sent.
                     bytesTransferred += read;

@@ -231,7 +231,7 @@ namespace Asn1Codec
             {
                 this.deadline = (long)ArrayUtil.CurrentTimeMillis() + (long)this.readTimeout * 1000;
             }
-            this.client.SendData(buffer, offset, count, kind);
+            this.client.SendRange(buffer, offset, count, kind);
         }
 
         public void NotifyHost(int eventId, object argument)

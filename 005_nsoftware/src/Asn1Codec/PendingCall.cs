@@ -80,7 +80,7 @@ namespace Asn1Codec {
 					owner.OnSslServerAuthentication(certificate, certSubject, certIssuer, text, accept);
 					break;
 				case ActionResult:
-					owner.NotifyResult(error, firstArg, secondArg);
+					owner.OnSslClosed(error, firstArg, secondArg);
 					break;
 				case ActionSslHandshake:
 					owner.OnSslHandshakeResult(error);

@@ -5208,21 +5208,6 @@ namespace Asn1Codec
 			}
 		}
 
-		public int GetRecordLength()
-		{
-			return GetBlockSize();
-		}
-
-		public void SetRecordLength(int value)
-		{
-			SetBlockSize(value);
-		}
-
-		public void SetCustomDataSegment(byte[] data, int offset, int length)
-		{
-			SetCustomDataRange(data, offset, length);
-		}
-
 		public void FireReadyToSend()
 		{
 			RaiseReadyToSend();
@@ -5245,21 +5230,6 @@ namespace Asn1Codec
 		public void OnSslServerAuthentication(byte[] certEncoded, string subject, string issuer, string status, bool[] accept)
 		{
 			FireSSLServerAuthentication(certEncoded, subject, issuer, status, accept);
-		}
-
-		internal void NotifyResult(MailException error, object first, object second)
-		{
-			OnSslClosed(error, first, second);
-		}
-
-		internal void SendBytes(byte[] data, int offset, int length, int frameType)
-		{
-			SendRange(data, offset, length, frameType);
-		}
-
-		internal void SendData(byte[] data, int offset, int length, int frameType)
-		{
-			SendRange(data, offset, length, frameType);
 		}
 	}
 }

@@ -108,7 +108,7 @@ namespace Asn1Codec
 
 		protected internal void SendFrame(byte[] data, int offset, int count, int frameType)
 		{
-			SendData(data, offset, count, frameType);
+			SendRange(data, offset, count, frameType);
 		}
 
 		protected internal string ConfigValue(string request)

@@ -199,7 +199,7 @@ namespace Asn1Codec
 					throw new MailException(WriteErrorCode, ex.Message);
 				}
 			}
-			SendBytes(data, offset, count, mode);
+			SendRange(data, offset, count, mode);
 		}
 
 		internal virtual void Disconnect2()

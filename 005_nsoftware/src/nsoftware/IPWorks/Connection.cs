@@ -179,7 +179,7 @@ namespace nsoftware.IPWorks {
 
     public void SetEOL(byte[] EOL,int offset,int length) {
       try {
-        obj.SetCustomDataSegment(EOL,offset,length);
+        obj.SetCustomDataRange(EOL,offset,length);
       }catch(MailException ex) {
         throw new IPWorksException(ex);
       }
@@ -258,14 +258,14 @@ namespace nsoftware.IPWorks {
     public int RecordLength {
       get {
         try {
-          return obj.GetRecordLength();
+          return obj.GetBlockSize();
         }catch(MailException ex) {
           throw new IPWorksException(ex);
         }
       }
         set {
         try {
-          obj.SetRecordLength(value);
+          obj.SetBlockSize(value);
         }catch(MailException ex) {
           throw new IPWorksException(ex);
         }

@@ -891,7 +891,7 @@ namespace nsoftware.IPWorks {
     public int RecordLength {
       get {
         try {
-          return obj.GetRecordLength();
+          return obj.GetBlockSize();
         }
         catch ( Asn1Codec.MailException e1) {
           throw new IPWorksIpportException(e1);
@@ -899,7 +899,7 @@ namespace nsoftware.IPWorks {
       }
       set {
         try {
-          obj.SetRecordLength((int)value);
+          obj.SetBlockSize((int)value);
         }
         catch ( Asn1Codec.MailException e1) {
           throw new IPWorksIpportException(e1);
