@@ -14,11 +14,6 @@ namespace Asn1Codec
 		}
 
 		internal string Oid { get { return oid; } set { oid = value ?? ""; } }
-		internal string OidValue { get { return oid; } set { oid = value ?? ""; } }
-		internal string OidText { get { return oid; } set { oid = value ?? ""; } }
-		internal string OidString { get { return oid; } set { oid = value ?? ""; } }
-		internal string Text { get { return oid; } set { oid = value ?? ""; } }
-		internal new string Value { get { return oid; } set { oid = value ?? ""; } }
 
 		public override void Encode(BerCodec codec)
 		{
@@ -67,7 +62,7 @@ namespace Asn1Codec
 	{
 		internal AlgorithmIdentifierAsn algorithmOid = new AlgorithmIdentifierAsn();
 		// Parameters default to NULL; callers mark them absent where the algorithm has none.
-		internal Asn1Encoder parameters = new Asn1Encoder { Tag = BerCodec.NullTag };
+		internal Asn1Encoder parameters = new Asn1Encoder { TypeTag = BerCodec.NullTag };
 
 		public AlgorithmIdentity()
 		{
@@ -75,11 +70,7 @@ namespace Asn1Codec
 		}
 
 		internal AlgorithmIdentifierAsn AlgorithmOid { get { return algorithmOid; } set { algorithmOid = value; } }
-		internal AlgorithmIdentifierAsn Oid { get { return algorithmOid; } set { algorithmOid = value; } }
-		internal AlgorithmIdentifierAsn AlgorithmId { get { return algorithmOid; } set { algorithmOid = value; } }
-		internal AlgorithmIdentifierAsn ObjectId { get { return algorithmOid; } set { algorithmOid = value; } }
 		internal Asn1Encoder Parameters { get { return parameters; } set { parameters = value; } }
-		internal Asn1Encoder Params { get { return parameters; } set { parameters = value; } }
 
 		public override void Encode(BerCodec codec)
 		{
@@ -104,7 +95,7 @@ namespace Asn1Codec
 			{
 				if (AtContentEnd(data, offset))
 				{
-					parameters = new Asn1Encoder { Tag = BerCodec.NullTag, IsPresent = false };
+					parameters = new Asn1Encoder { TypeTag = BerCodec.NullTag, IsPresent = false };
 					return FinishDecode(data, offset);
 				}
 				if (offset >= data.Length)
@@ -151,9 +142,6 @@ namespace Asn1Codec
 			typeTag = BerCodec.IntegerTag;
 			contentBytes = new byte[] { 0 };
 		}
-
-		internal int Number { get { return DecodedValue; } set { DecodedValue = value; } }
-		internal int IntValue { get { return DecodedValue; } set { DecodedValue = value; } }
 
 		internal int DecodedValue
 		{

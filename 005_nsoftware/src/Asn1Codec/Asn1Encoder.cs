@@ -30,21 +30,15 @@ namespace Asn1Codec
 		}
 
 		internal int TypeTag { get { return typeTag; } set { typeTag = value; } }
-		internal int Tag { get { return typeTag; } set { typeTag = value; } }
 		internal int ContentLength { get { return contentLength; } set { contentLength = value; } }
 
 		internal byte[] Bytes { get { return contentBytes; } set { contentBytes = value; } }
-		internal byte[] Data { get { return contentBytes; } set { contentBytes = value; } }
-		internal byte[] RawBytes { get { return contentBytes; } set { contentBytes = value; } }
-		internal byte[] RawValue { get { return contentBytes; } set { contentBytes = value; } }
 		internal byte[] Value { get { return contentBytes; } set { contentBytes = value; } }
 
 		internal bool IsDecoded { get { return isDecoded; } set { isDecoded = value; } }
-		internal bool Decoded { get { return isDecoded; } set { isDecoded = value; } }
 
 		/// <summary>Whether an optional element is there (to be encoded, or found when decoding).</summary>
 		internal bool IsPresent { get { return present; } set { present = value; } }
-		internal bool Present { get { return present; } set { present = value; } }
 
 		public void SetPresent(bool value)
 		{

@@ -36,7 +36,7 @@ namespace Asn1Codec
             }
             AlgorithmIdentity protection = new AlgorithmIdentity();
             protection.Decode(reader.GetChild(0).GetChild(0).GetBuffer());
-            if (!protection.AlgorithmOid.Value.Equals("1.2.840.113549.1.5.13"))
+            if (!protection.AlgorithmOid.Oid.Equals("1.2.840.113549.1.5.13"))
             {
                 throw new MailException("BCFKS KeyStore cannot recognize protection algorithm.");
             }
@@ -49,7 +49,7 @@ namespace Asn1Codec
             }
             AlgorithmIdentity macInfo = new AlgorithmIdentity();
             macInfo.Decode(reader.GetChild(1).GetChild(0).GetBuffer());
-            string macOid = macInfo.AlgorithmOid.Value;
+            string macOid = macInfo.AlgorithmOid.Oid;
             macInfo = new AlgorithmIdentity();
             macInfo.Decode(reader.GetChild(1).GetChild(1).GetBuffer());
             reader.GetChild(1).GetChild(2).ParseChildren();
@@ -141,7 +141,7 @@ namespace Asn1Codec
         {
             AlgorithmIdentity protection = new AlgorithmIdentity();
             protection.Decode(entry.GetChild(0).GetBuffer());
-            if (!protection.AlgorithmOid.Value.Equals("1.2.840.113549.1.5.13"))
+            if (!protection.AlgorithmOid.Oid.Equals("1.2.840.113549.1.5.13"))
             {
                 throw new MailException("BCFKS KeyStore cannot recognize protection algorithm.");
             }
@@ -156,7 +156,7 @@ namespace Asn1Codec
         {
             AlgorithmIdentity protection = new AlgorithmIdentity();
             protection.Decode(entry.GetChild(0).GetBuffer());
-            if (!protection.AlgorithmOid.Value.Equals("1.2.840.113549.1.5.13"))
+            if (!protection.AlgorithmOid.Oid.Equals("1.2.840.113549.1.5.13"))
             {
                 throw new MailException("BCFKS KeyStore cannot recognize protection algorithm.");
             }
@@ -164,7 +164,7 @@ namespace Asn1Codec
             byte[] decryptedKey = DecryptEntry(encryptedKey, "PRIVATE_KEY_ENCRYPTION", protection.Parameters);
             SignedInfoSequence keySequence = new SignedInfoSequence();
             keySequence.Decode(decryptedKey);
-            keyAlgorithmOid = keySequence.Name.AlgorithmOid.Value;
+            keyAlgorithmOid = keySequence.Name.AlgorithmOid.Oid;
             KeyBlobs.Add(CodecUtilities.DecodeLatin1Bytes(CodecUtilities.EncodePemLabeled(keySequence.Encode(), "PRIVATE KEY")));
         }
 
@@ -174,7 +174,7 @@ namespace Asn1Codec
             int iterations = 0;
             int keyLength = 0;
             AlgorithmIdentity prf = new AlgorithmIdentity();
-            if (!macInfo.AlgorithmOid.Value.Equals("1.2.840.113549.1.5.12"))
+            if (!macInfo.AlgorithmOid.Oid.Equals("1.2.840.113549.1.5.12"))
             {
                 throw new MailException("BCFKS KeyStore: unrecognized MAC PBKD.");
             }
@@ -200,7 +200,7 @@ namespace Asn1Codec
                     throw new MailException("HMAC algorithm \"" + macOid + "\" is not supported.");
                 }
                 System.Security.Cryptography.KeyedHashAlgorithm hmac = CryptoHelper.CreateKeyedHashAlgorithm("HMACSHA512");
-                CryptoHelper.SetKeyedHashKey(hmac, DerivePasswordKey("INTEGRITY_CHECK", salt, iterations, keyLength, prf.AlgorithmOid.Value));
+                CryptoHelper.SetKeyedHashKey(hmac, DerivePasswordKey("INTEGRITY_CHECK", salt, iterations, keyLength, prf.AlgorithmOid.Oid));
                 return hmac.ComputeHash(data);
             }
             catch (Exception)
@@ -240,7 +240,7 @@ namespace Asn1Codec
                 nonce = parameterReader.GetChild(1).GetChild(1).GetChild(0).ReadValueBytes();
                 tagLength = parameterReader.GetChild(1).GetChild(1).GetChild(1).ReadInt32();
             }
-            byte[] derivedKey = DerivePasswordKey(purpose, salt, iterations, keyLength, prf.AlgorithmOid.Value);
+            byte[] derivedKey = DerivePasswordKey(purpose, salt, iterations, keyLength, prf.AlgorithmOid.Oid);
             try
             {
                 AuthenticatedCipherBase cipher = (AuthenticatedCipherBase)CryptoHelper.CreateSymmetricAlgorithm("AES-CCM");

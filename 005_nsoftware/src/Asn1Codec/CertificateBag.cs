@@ -30,7 +30,7 @@ namespace Asn1Codec
             ContentInfoCollection contentInfos = new ContentInfoCollection();
             if (pfx.AuthSafe.Content.Value is PlainBagValue)
             {
-                contentInfos.Decode(((PlainBagValue)pfx.AuthSafe.Content.Value).Data);
+                contentInfos.Decode(((PlainBagValue)pfx.AuthSafe.Content.Value).Bytes);
             }
             // Plain safe contents are parsed directly; encrypted ones are decrypted with the store
             // password first. Other content types are skipped without error.
@@ -39,14 +39,14 @@ namespace Asn1Codec
                 PkcsCollection contentInfo = (PkcsCollection)contentInfos.GetChild(i);
                 if (contentInfo.Content.Value is PlainBagValue)
                 {
-                    ParseSafeContents(((PlainBagValue)contentInfo.Content.Value).Data);
+                    ParseSafeContents(((PlainBagValue)contentInfo.Content.Value).Bytes);
                 }
                 else if (contentInfo.Content.Value is EncryptedDataInfo)
                 {
                     EncryptedDataInfo encrypted = (EncryptedDataInfo)contentInfo.Content.Value;
-                    string algorithmOid = encrypted.EncryptedContentInfo.ContentEncryptionAlgorithm.AlgorithmOid.Value;
+                    string algorithmOid = encrypted.EncryptedContentInfo.ContentEncryptionAlgorithm.AlgorithmOid.Oid;
                     Asn1Encoder parameters = encrypted.EncryptedContentInfo.ContentEncryptionAlgorithm.Parameters;
-                    byte[] decrypted = DecryptWithFallback(encrypted.EncryptedContentInfo.EncryptedContent.Data, algorithmOid, parameters);
+                    byte[] decrypted = DecryptWithFallback(encrypted.EncryptedContentInfo.EncryptedContent.Bytes, algorithmOid, parameters);
                     ParseSafeContents(decrypted);
                 }
             }
@@ -88,10 +88,10 @@ namespace Asn1Codec
                 if (bag.BagValue.Value is OidValue)
                 {
                     OidValue certBag = (OidValue)bag.BagValue.Value;
-                    if (certBag.CertType.Value.Equals("1.2.840.113549.1.9.22.1"))
+                    if (certBag.CertType.Oid.Equals("1.2.840.113549.1.9.22.1"))
                     {
                         CertificateBlob cert = new CertificateBlob();
-                        cert.Decode(((BinaryValue)certBag.CertValue.Value).Data);
+                        cert.Decode(((BinaryValue)certBag.CertValue.Value).Bytes);
                         // Names, key ids and certificates are added together, so index i refers to
                         // the same certificate in all three lists.
                         CertificateNames.Add(GetAttributeValue(bag.Attributes.children, "1.2.840.113549.1.9.21"));
@@ -115,18 +115,18 @@ namespace Asn1Codec
             for (int i = 0; i < attributes.GetCount(); i++)
             {
                 BagAttribute attribute = (BagAttribute)attributes.GetItem(i);
-                if (attribute.AttributeType.Value.Equals(oid))
+                if (attribute.AttributeType.Oid.Equals(oid))
                 {
                     Asn1Encoder value = attribute.AttributeValues.GetChild(0);
-                    byte[] bytes = value.Data;
+                    byte[] bytes = value.Bytes;
                     // A friendly name encoded as an octet string is turned into its big-endian
                     // integer value in decimal text. A key id sent as BMPString is decoded from
                     // UTF-16BE with trailing NUL characters removed.
-                    if (oid.Equals("1.2.840.113549.1.9.21") && value.Tag == 4)
+                    if (oid.Equals("1.2.840.113549.1.9.21") && value.TypeTag == 4)
                     {
                         return "" + CodecUtilities.ReadBigEndianInt(bytes, 0, bytes.Length);
                     }
-                    if (oid.Equals("1.2.840.113549.1.9.20") && value.Tag == 30)
+                    if (oid.Equals("1.2.840.113549.1.9.20") && value.TypeTag == 30)
                     {
                         string name = CodecUtilities.DecodeBytesCharsetChecked(bytes, "UTF-16BE");
                         while (name.Length > 0 && name[name.Length - 1] == 0)
@@ -181,7 +181,7 @@ namespace Asn1Codec
             // 3DES as the cipher; anything else throws.
             if (algorithmOid.Equals("1.2.840.113549.1.5.13"))
             {
-                BerCodec parameterReader = new BerCodec(parameters.Data);
+                BerCodec parameterReader = new BerCodec(parameters.Bytes);
                 BerCodec kdfParameters = parameterReader.ReadChildReaderAt(0).ReadChildReaderAt(1);
                 byte[] salt = kdfParameters.ReadValueBytes();
                 int iterations = kdfParameters.ReadInt32();
@@ -247,13 +247,13 @@ namespace Asn1Codec
             PbeParameters pbe = new PbeParameters();
             pbe.Decode(encodedParameters);
             PasswordKeyDeriver deriver = new PasswordKeyDeriver();
-            deriver.SetSalt(pbe.Salt.Data);
+            deriver.SetSalt(pbe.Salt.Bytes);
             deriver.SetHashName("SHA1");
             deriver.SetPassword(storePassword);
             try
             {
-                byte[] key = deriver.DeriveKey(pbe.Iterations.IntValue, keyBits / 8);
-                byte[] iv = deriver.DeriveIv(pbe.Iterations.IntValue, 8);
+                byte[] key = deriver.DeriveKey(pbe.Iterations.DecodedValue, keyBits / 8);
+                byte[] iv = deriver.DeriveIv(pbe.Iterations.DecodedValue, 8);
                 if (algorithmOid.Equals("1.2.840.113549.1.12.1.1") || algorithmOid.Equals("1.2.840.113549.1.12.1.2"))
                 {
                     return Rc4Stub.Decrypt(data, key);
@@ -303,9 +303,9 @@ namespace Asn1Codec
             byte[] decrypted = null;
             if (keyInfo != null)
             {
-                string algorithmOid = keyInfo.EncryptionAlgorithm.AlgorithmOid.Value;
+                string algorithmOid = keyInfo.EncryptionAlgorithm.AlgorithmOid.Oid;
                 Asn1Encoder parameters = keyInfo.EncryptionAlgorithm.Parameters;
-                decrypted = DecryptWithFallback(keyInfo.EncryptedData.Data, algorithmOid, parameters);
+                decrypted = DecryptWithFallback(keyInfo.EncryptedData.Bytes, algorithmOid, parameters);
             }
             // A null decrypted value, from a null keyInfo, is expected to fail here and is
             // reported as a parse error.
@@ -318,63 +318,63 @@ namespace Asn1Codec
             {
                 throw new MailException(500, "Private key could not be parsed.");
             }
-            keyAlgorithmOid = keySequence.Name.AlgorithmOid.Value;
+            keyAlgorithmOid = keySequence.Name.AlgorithmOid.Oid;
             // Each key is re-encoded as an unencrypted PKCS#8 structure with version 0. EdDSA uses
             // version 1 so that a public key can follow.
             if (keyAlgorithmOid.Equals("1.2.840.113549.1.1.1"))
             {
-                byte[] rsaKey = CodecUtilities.CopyBytesOrEmpty(keySequence.Value.Data);
+                byte[] rsaKey = CodecUtilities.CopyBytesOrEmpty(keySequence.Value.Bytes);
                 keySequence = new SignedInfoSequence();
-                keySequence.Algorithm.IntValue = 0;
-                keySequence.Name.AlgorithmOid.Value = keyAlgorithmOid;
-                keySequence.Value.Data = rsaKey;
+                keySequence.Algorithm.DecodedValue = 0;
+                keySequence.Name.AlgorithmOid.Oid = keyAlgorithmOid;
+                keySequence.Value.Bytes = rsaKey;
                 return CodecUtilities.CopyBytesOrEmpty(keySequence.Encode());
             }
             else if (keyAlgorithmOid.Equals("1.2.840.10040.4.1"))
             {
-                byte[] dsaKey = CodecUtilities.CopyBytesOrEmpty(keySequence.Value.Data);
+                byte[] dsaKey = CodecUtilities.CopyBytesOrEmpty(keySequence.Value.Bytes);
                 return CodecUtilities.CopyBytesOrEmpty((new SignedInfoSequence()
                 {
                     Algorithm =
                     {
-                        IntValue = 0
+                        DecodedValue = 0
                     },
                     Name = keySequence.Name,
                     Value =
                     {
-                        Data = dsaKey
+                        Bytes = dsaKey
                     }
                 }).Encode());
             }
             else if (keyAlgorithmOid.Equals("1.2.840.10045.2.1"))
             {
-                byte[] ecKey = CodecUtilities.CopyBytesOrEmpty(keySequence.Value.Data);
+                byte[] ecKey = CodecUtilities.CopyBytesOrEmpty(keySequence.Value.Bytes);
                 return CodecUtilities.CopyBytesOrEmpty((new SignedInfoSequence()
                 {
                     Algorithm =
                     {
-                        IntValue = 0
+                        DecodedValue = 0
                     },
                     Name = keySequence.Name,
                     Value =
                     {
-                        Data = ecKey
+                        Bytes = ecKey
                     }
                 }).Encode());
             }
             else if (keyAlgorithmOid.Equals("1.3.101.112") || keyAlgorithmOid.Equals("1.3.101.113"))
             {
-                byte[] edKey = CodecUtilities.CopyBytesOrEmpty(keySequence.Value.Data);
+                byte[] edKey = CodecUtilities.CopyBytesOrEmpty(keySequence.Value.Bytes);
                 SignedInfoSequence result = new SignedInfoSequence()
                 {
                     Algorithm =
                     {
-                        IntValue = 1
+                        DecodedValue = 1
                     },
                     Name = keySequence.Name,
                     Value =
                     {
-                        Data = edKey
+                        Bytes = edKey
                     }
                 };
                 // When the stored EdDSA key has no public key, it is computed from the private key
@@ -382,7 +382,7 @@ namespace Asn1Codec
                 if (keySequence.TrailingBytes == null || keySequence.TrailingBytes.Length == 0)
                 {
                     EcKeyData keyData = new EcKeyData();
-                    keyData.SetCurveOid(keySequence.Name.AlgorithmOid.Value);
+                    keyData.SetCurveOid(keySequence.Name.AlgorithmOid.Oid);
                     BerCodec keyReader = new BerCodec(edKey);
                     keyData.PrivateKey = keyReader.ReadValueBytes();
                     keyData.ComputePublicKey();

@@ -636,7 +636,7 @@ namespace Asn1Codec
 			CertificateBlob certificate = new CertificateBlob();
 			CertificateStructure structure = new CertificateStructure();
 			structure.Decode(data);
-			certificate.Structure = structure;
+			certificate.Certificate = structure;
 			obj.Certificates.Add(certificate);
 		}
 

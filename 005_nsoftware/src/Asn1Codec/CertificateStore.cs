@@ -1223,7 +1223,7 @@ namespace Asn1Codec
 
 		protected internal ObjectList GetExtensionData(CertificateBlob cert) 
 		{
-			if (cert.certificate.tbsCertificate.extensions.Present) 
+			if (cert.certificate.tbsCertificate.extensions.IsPresent) 
 			{
 				ExtensionList extensions = new ExtensionList();
 				extensions.Decode(cert.certificate.tbsCertificate.extensions.contentBytes);
@@ -1278,7 +1278,7 @@ namespace Asn1Codec
 		
 		protected internal string GetSignatureAlgorithm(CertificateBlob cert) 
 		{
-			return KeyFormatter.GetSignatureAlgorithmName(cert.certificate.signatureAlgorithm.algorithmOid.OidString);
+			return KeyFormatter.GetSignatureAlgorithmName(cert.certificate.signatureAlgorithm.algorithmOid.Oid);
 		}
 
 		protected internal static string GetSubjectName(CertificateBlob cert) 

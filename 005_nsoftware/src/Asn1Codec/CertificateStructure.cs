@@ -15,7 +15,6 @@ namespace Asn1Codec
 		}
 
 		internal TbsCertificateInfo TbsCertificate { get { return tbsCertificate; } set { tbsCertificate = value; } }
-		internal TbsCertificateInfo ToBeSigned { get { return tbsCertificate; } set { tbsCertificate = value; } }
 		internal AlgorithmIdentity SignatureAlgorithm { get { return signatureAlgorithm; } set { signatureAlgorithm = value; } }
 		internal BitStringElement SignatureValue { get { return signatureValue; } set { signatureValue = value; } }
 
@@ -64,9 +63,9 @@ namespace Asn1Codec
 		internal ValidityPeriod validity = new ValidityPeriod();
 		internal Asn1AlgorithmParameters subject = new Asn1AlgorithmParameters();
 		internal PublicKeyInfo2 subjectPublicKeyInfo = new PublicKeyInfo2();
-		internal Asn1Encoder IssuerUniqueId = new Asn1Encoder { Tag = 0x81, IsPresent = false };
-		internal Asn1Encoder SubjectUniqueId = new Asn1Encoder { Tag = 0x82, IsPresent = false };
-		internal Asn1Encoder extensions = new Asn1Encoder { Tag = 0xA3, IsPresent = false };
+		internal Asn1Encoder IssuerUniqueId = new Asn1Encoder { TypeTag = 0x81, IsPresent = false };
+		internal Asn1Encoder SubjectUniqueId = new Asn1Encoder { TypeTag = 0x82, IsPresent = false };
+		internal Asn1Encoder extensions = new Asn1Encoder { TypeTag = 0xA3, IsPresent = false };
 
 		public TbsCertificateInfo()
 		{
@@ -130,7 +129,7 @@ namespace Asn1Codec
 			Asn1Encoder[] optional = { IssuerUniqueId, SubjectUniqueId, extensions };
 			foreach (Asn1Encoder field in optional)
 			{
-				offset = DecodeOptional(field, data, offset, field.Tag);
+				offset = DecodeOptional(field, data, offset, field.TypeTag);
 				if (field.IsPresent && !field.IsDecoded)
 				{
 					return offset;
@@ -195,14 +194,13 @@ namespace Asn1Codec
 		}
 
 		internal AlgorithmIdentity Algorithm { get { return algorithm; } set { algorithm = value; } }
-		internal AlgorithmIdentity KeyAlgorithm { get { return algorithm; } set { algorithm = value; } }
 
 		internal Asn1Encoder KeyElement
 		{
 			get
 			{
 				string oid = algorithm.AlgorithmOid.Oid;
-				byte[] bits = subjectPublicKey.RawValue;
+				byte[] bits = subjectPublicKey.Bytes;
 				if (bits != null && bits.Length > 1)
 				{
 					byte[] key = new byte[bits.Length - 1];
@@ -271,7 +269,6 @@ namespace Asn1Codec
 		}
 
 		internal CertificateStructure Certificate { get { return certificate; } set { certificate = value; } }
-		internal CertificateStructure Structure { get { return certificate; } set { certificate = value; } }
 
 		/// <summary>The encoded certificate.</summary>
 		public byte[] GetBytes()

@@ -7,7 +7,7 @@ namespace Asn1Codec {
 	class ContentInfoCollection : ConstructedElement {
 
 		public ContentInfoCollection() {
-			this.Tag = 48;
+			this.TypeTag = 48;
 		}
 
 		public override void Encode(BerCodec output) {
@@ -18,7 +18,7 @@ namespace Asn1Codec {
 				}
 				((PkcsCollection) this.children.GetItem(i)).Encode(content);
 			}
-			content.SetOffset(this.Tag);
+			content.SetOffset(this.TypeTag);
 			output.WriteEncoded(content.BuildEncoded());
 		}
 

@@ -114,8 +114,8 @@ namespace Asn1Codec
 
 		internal AttributeText(Asn1Encoder value)
 		{
-			byte[] data = value == null || value.Data == null ? new byte[0] : value.Data;
-			Text = value != null && value.Tag == 30 ? Encoding.BigEndianUnicode.GetString(data) : Encoding.UTF8.GetString(data);
+			byte[] data = value == null || value.Bytes == null ? new byte[0] : value.Bytes;
+			Text = value != null && value.TypeTag == 30 ? Encoding.BigEndianUnicode.GetString(data) : Encoding.UTF8.GetString(data);
 		}
 	}
 
@@ -130,8 +130,6 @@ namespace Asn1Codec
 		}
 
 		internal DistinguishedName Entries { get { return entries; } set { entries = value; } }
-		internal DistinguishedName Names { get { return entries; } set { entries = value; } }
-		internal DistinguishedName Name { get { return entries; } set { entries = value; } }
 
 		/// <summary>The first common name (2.5.4.3) attribute, or an empty one.</summary>
 		internal AttributeTypeAndValue CommonName

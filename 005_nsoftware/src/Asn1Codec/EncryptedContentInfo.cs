@@ -15,7 +15,7 @@ namespace Asn1Codec {
 		internal CertVersion2 Attributes = new CertVersion2();
 
 		public EncryptedContentInfo() {
-			this.Tag = 48;
+			this.TypeTag = 48;
 		}
 
 		public override void Encode(BerCodec output) {
@@ -25,17 +25,17 @@ namespace Asn1Codec {
 			if (this.Attributes.IsPresent()) {
 				this.Attributes.Encode(content);
 			}
-			content.SetOffset(this.Tag);
+			content.SetOffset(this.TypeTag);
 			output.WriteEncoded(content.BuildEncoded());
 		}
 
 		protected internal override int DecodeContent(byte[] data, int offset) {
 			offset = this.Version.Parse(data, offset);
-			if (!this.Version.Decoded) {
+			if (!this.Version.IsDecoded) {
 				return offset;
 			}
 			offset = this.Content.Parse(data, offset);
-			if (!this.Content.Decoded) {
+			if (!this.Content.IsDecoded) {
 				return offset;
 			}
 			// Presence is decided once, and only when a byte follows. If the data ends here,

@@ -357,7 +357,7 @@ namespace Asn1Codec
           string oid = ReverseLookupOid(name.GetText());
           string attributeValue = value.GetText();
           attribute.AttributeType.Oid = oid;
-          attribute.AttributeValue.Tag = GetStringTagForOid(oid);
+          attribute.AttributeValue.TypeTag = GetStringTagForOid(oid);
           // Surrounding quotes are removed only when the inner text needs escaping. A value like
           // "abc" in quotes keeps its quotes, and escaped \" becomes a plain quote.
           if (attributeValue.StartsWith("\"", StringComparison.Ordinal) && attributeValue.EndsWith("\"", StringComparison.Ordinal) && NeedsDnEscaping(attributeValue, true))
@@ -369,7 +369,7 @@ namespace Asn1Codec
             }
           }
           // The value is stored as Latin-1 bytes, so characters above U+00FF cannot round-trip.
-          attribute.AttributeValue.Data = CodecUtilities.EncodeLatin1Bytes(attributeValue);
+          attribute.AttributeValue.Bytes = CodecUtilities.EncodeLatin1Bytes(attributeValue);
           RelativeDistinguishedName rdn = new RelativeDistinguishedName();
           rdn.Add(attribute);
           result.Add(rdn);
@@ -445,17 +445,17 @@ namespace Asn1Codec
     {
       // Tag 30 is BMPString, which is decoded as UTF-16 big-endian. Tag 12 is UTF8String, which
       // has trailing NULs trimmed. All other tags are decoded as UTF-8.
-      if (value.Tag == 30)
+      if (value.TypeTag == 30)
       {
-        return CodecUtilities.DecodeBytesCharsetChecked(value.Data, "UTF-16BE");
+        return CodecUtilities.DecodeBytesCharsetChecked(value.Bytes, "UTF-16BE");
       }
       else
       {
-        if (value.Tag == KeyBitsOffset)
+        if (value.TypeTag == KeyBitsOffset)
         {
-          return CodecUtilities.DecodeUtf8TrimNull(value.Data);
+          return CodecUtilities.DecodeUtf8TrimNull(value.Bytes);
         }
-        return CodecUtilities.DecodeUtf8Bytes(value.Data);
+        return CodecUtilities.DecodeUtf8Bytes(value.Bytes);
       }
     }
 
@@ -1230,27 +1230,27 @@ namespace Asn1Codec
     private static SignedInfoSequence BuildRsaPrivateKeyInfo(System.Security.Cryptography.RSAParameters parameters)
     {
       RsaPrivateKeyInfo keyInfo = new RsaPrivateKeyInfo();
-      keyInfo.Version.IntValue = 0;
-      keyInfo.Modulus.Data = EnsurePositiveInteger(parameters.Modulus);
-      keyInfo.PublicExponent.Data = EnsurePositiveInteger(parameters.Exponent);
-      keyInfo.PrivateExponent.Data = EnsurePositiveInteger(parameters.D);
-      keyInfo.Prime1.Data = EnsurePositiveInteger(parameters.P);
-      keyInfo.Prime2.Data = EnsurePositiveInteger(parameters.Q);
-      keyInfo.Exponent1.Data = EnsurePositiveInteger(parameters.DP);
-      keyInfo.Exponent2.Data = EnsurePositiveInteger(parameters.DQ);
-      keyInfo.Coefficient.Data = EnsurePositiveInteger(parameters.InverseQ);
+      keyInfo.Version.DecodedValue = 0;
+      keyInfo.Modulus.Bytes = EnsurePositiveInteger(parameters.Modulus);
+      keyInfo.PublicExponent.Bytes = EnsurePositiveInteger(parameters.Exponent);
+      keyInfo.PrivateExponent.Bytes = EnsurePositiveInteger(parameters.D);
+      keyInfo.Prime1.Bytes = EnsurePositiveInteger(parameters.P);
+      keyInfo.Prime2.Bytes = EnsurePositiveInteger(parameters.Q);
+      keyInfo.Exponent1.Bytes = EnsurePositiveInteger(parameters.DP);
+      keyInfo.Exponent2.Bytes = EnsurePositiveInteger(parameters.DQ);
+      keyInfo.Coefficient.Bytes = EnsurePositiveInteger(parameters.InverseQ);
       keyInfo.OtherPrimes.IsPresent = false;
       return
       new SignedInfoSequence
       {
         Algorithm =
             {
-                IntValue = 0
+                DecodedValue = 0
             }
         ,
         Name =
             {
-                ObjectId =
+                AlgorithmOid =
                     {
                         Oid = "1.2.840.113549.1.1.1"
                     }
@@ -1258,7 +1258,7 @@ namespace Asn1Codec
         ,
         Value =
             {
-                Data = keyInfo.Encode()
+                Bytes = keyInfo.Encode()
             }
         ,
         Flag =
@@ -1271,22 +1271,22 @@ namespace Asn1Codec
     private static SignedInfoSequence BuildDsaKeyInfo(System.Security.Cryptography.DSAParameters parameters)
     {
       IntegerTriple domain = new IntegerTriple();
-      domain.Third.Data = EnsurePositiveInteger(parameters.G);
-      domain.First.Data = EnsurePositiveInteger(parameters.P);
-      domain.Second.Data = EnsurePositiveInteger(parameters.Q);
+      domain.Third.Bytes = EnsurePositiveInteger(parameters.G);
+      domain.First.Bytes = EnsurePositiveInteger(parameters.P);
+      domain.Second.Bytes = EnsurePositiveInteger(parameters.Q);
       TaggedInteger privateValue = new TaggedInteger();
-      privateValue.Data = EnsurePositiveInteger(parameters.X);
+      privateValue.Bytes = EnsurePositiveInteger(parameters.X);
       return
       new SignedInfoSequence
       {
         Algorithm =
             {
-                IntValue = 0
+                DecodedValue = 0
             }
         ,
         Name =
             {
-                ObjectId =
+                AlgorithmOid =
                     {
                         Oid = "1.2.840.10040.4.1"
                     }
@@ -1296,7 +1296,7 @@ namespace Asn1Codec
         ,
         Value =
             {
-                Data = privateValue.Encode()
+                Bytes = privateValue.Encode()
             }
         ,
         Flag =
@@ -1314,18 +1314,18 @@ namespace Asn1Codec
     private static SignedInfoSequence BuildAlgorithmKeyInfo(EcKeyData keyData)
     {
       SignedInfoSequence keyInfo = new SignedInfoSequence();
-      keyInfo.Algorithm.IntValue = 0;
+      keyInfo.Algorithm.DecodedValue = 0;
       if (keyData.IsEdDsa())
       {
         BerCodec privateEncoder = new BerCodec();
         privateEncoder.WriteOctetStringValue(keyData.PrivateKeyBytes);
-        keyInfo.Value.Data = privateEncoder.GetEncodedBytes();
-        keyInfo.Name.ObjectId.Oid = keyData.GetCurveOid();
+        keyInfo.Value.Bytes = privateEncoder.GetEncodedBytes();
+        keyInfo.Name.AlgorithmOid.Oid = keyData.GetCurveOid();
         keyInfo.Name.Parameters.IsPresent = false;
         keyInfo.Flag.IsPresent = false;
         if (keyData.HasPublicKey())
         {
-          keyInfo.Algorithm.IntValue = 1;
+          keyInfo.Algorithm.DecodedValue = 1;
           BerCodec publicEncoder = new BerCodec();
           publicEncoder.WriteOctetBytes(keyData.PublicKeyBytes, 129);
           keyInfo.TrailingBytes = publicEncoder.GetEncodedBytes();
@@ -1344,10 +1344,10 @@ namespace Asn1Codec
         encoder.WriteUnsignedBytes(publicPoint, 3);
         encoder.EndConstructed();
         encoder.BeginSetOf();
-        keyInfo.Value.Data = encoder.GetEncodedBytes();
+        keyInfo.Value.Bytes = encoder.GetEncodedBytes();
         AlgorithmIdentifierAsn curveId = new AlgorithmIdentifierAsn();
         curveId.Oid = keyData.GetCurveOid();
-        keyInfo.Name.ObjectId.Oid = "1.2.840.10045.2.1";
+        keyInfo.Name.AlgorithmOid.Oid = "1.2.840.10045.2.1";
         keyInfo.Name.Parameters = curveId;
         keyInfo.Flag.IsPresent = true;
       }

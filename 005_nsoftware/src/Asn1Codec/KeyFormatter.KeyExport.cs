@@ -101,7 +101,7 @@ namespace Asn1Codec
               // only the signature bytes reach the verifier. The hash name is chosen from the
               // signature algorithm OID, and an unknown OID fails inside this try and is reported
               // as a verify failure.
-              if (!CryptoHelper.VerifyData(GetPublicKeyParameters(csr.Algorithm.PublicKeyInfo), CryptoHelper.TrimLeadingZero(csr.Details.Value), signedData, GetSignatureHashName(csr.Parameters.AlgorithmId.Oid)))
+              if (!CryptoHelper.VerifyData(GetPublicKeyParameters(csr.Algorithm.PublicKeyInfo), CryptoHelper.TrimLeadingZero(csr.Details.Value), signedData, GetSignatureHashName(csr.Parameters.AlgorithmOid.Oid)))
                   throw new Exception("Verify Failed.");
           } catch (Exception ex)
           {
@@ -112,10 +112,10 @@ namespace Asn1Codec
           certificate = new Certificate2(CodecUtilities.EncodeLatin1Bytes(ExportPublicKeyPem(csr.Algorithm.PublicKeyInfo)));
 
           certificate.GetKey().SetIsRequest(true);
-          certificate.GetKey().SetVersion(csr.Algorithm.Version.Number + "");
-          certificate.GetKey().SetSignatureAlgorithm(GetSignatureAlgorithmName(csr.Parameters.AlgorithmId.Oid));
-          certificate.GetKey().SetSubject(FormatDistinguishedName(csr.Algorithm.Subject.Names));
-          certificate.GetKey().SetSubjectDetails(FormatRdnSequence(csr.Algorithm.Subject.Names, true));
+          certificate.GetKey().SetVersion(csr.Algorithm.Version.DecodedValue + "");
+          certificate.GetKey().SetSignatureAlgorithm(GetSignatureAlgorithmName(csr.Parameters.AlgorithmOid.Oid));
+          certificate.GetKey().SetSubject(FormatDistinguishedName(csr.Algorithm.Subject.Entries));
+          certificate.GetKey().SetSubjectDetails(FormatRdnSequence(csr.Algorithm.Subject.Entries, true));
           Support.ObjectList extensions = ToExtensions(ParseRequestAttributes(csr.Algorithm.Attributes));
           certificate.GetKey().SetExtensions(extensions);
 
@@ -140,11 +140,11 @@ namespace Asn1Codec
             // Placeholders are filled by plain string replacement after the template is assembled.
             output[0] = template
             .Replace("{0}", certificate.GetPublicKeyParameters())
-            .Replace("{1}", CodecUtilities.FormatHexUpper(csr.Algorithm.Version.Number))
+            .Replace("{1}", CodecUtilities.FormatHexUpper(csr.Algorithm.Version.DecodedValue))
             .Replace("{2}", certificate.GetPrivateKeyName())
-            .Replace("{3}", certificate.GetKeyAlgorithmName() + " (" + csr.Algorithm.PublicKeyInfo.KeyAlgorithm.AlgorithmId.Oid + ")")
+            .Replace("{3}", certificate.GetKeyAlgorithmName() + " (" + csr.Algorithm.PublicKeyInfo.Algorithm.AlgorithmOid.Oid + ")")
             .Replace("{4}", certificate.GetKeySize() + "")
-            .Replace("{5}", certificate.GetThumbprintText() + " (" + csr.Parameters.AlgorithmId.Oid + ")");
+            .Replace("{5}", certificate.GetThumbprintText() + " (" + csr.Parameters.AlgorithmOid.Oid + ")");
           }
           return certificate;
       }
@@ -199,7 +199,7 @@ namespace Asn1Codec
           else if (publicKey is Asn1BigInteger) {
               try {
                   IntegerTriple parameters = new IntegerTriple();
-                  parameters.Decode(keyInfo.KeyAlgorithm.Parameters.Encode());
+                  parameters.Decode(keyInfo.Algorithm.Parameters.Encode());
 
                   text.Append(indent + "pub:\n");
                   text.Append(FormatHexBytes(((Asn1BigInteger)publicKey).Value, indent + "    ", ":", false, bytesPerLine, lineEnd));
@@ -242,7 +242,7 @@ namespace Asn1Codec
           else if (publicKey is Asn1BigInteger) {
               try {
                   IntegerTriple parameters = new IntegerTriple();
-                  parameters.Decode(keyInfo.KeyAlgorithm.Parameters.Encode());
+                  parameters.Decode(keyInfo.Algorithm.Parameters.Encode());
 
                   return new DSAParameters() { 
                       Y = ((Asn1BigInteger)publicKey).Value,

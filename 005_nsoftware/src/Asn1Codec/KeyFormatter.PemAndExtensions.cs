@@ -567,7 +567,7 @@ namespace Asn1Codec
 				Oid = "1.2.840.113549.1.9.14"
 			},
 			AttributeValues = {
-				RawValue = altNames.Encode()
+				Bytes = altNames.Encode()
 			}
 		};
 		}
@@ -589,15 +589,15 @@ namespace Asn1Codec
 			Asn1Encoder key = info.KeyElement;
 			if (key is RsaPublicKeyData)
 			{
-				return GetKeyBitLength(((RsaPublicKeyData)key).Modulus.RawValue);
+				return GetKeyBitLength(((RsaPublicKeyData)key).Modulus.Bytes);
 			}
 			if (key is Asn1BigInteger)
 			{
-				return GetKeyBitLength(((Asn1BigInteger)key).RawValue);
+				return GetKeyBitLength(((Asn1BigInteger)key).Bytes);
 			}
 			if (key is BitStringElement)
 			{
-				return GetKeyBitLength(((BitStringElement)key).RawValue);
+				return GetKeyBitLength(((BitStringElement)key).Bytes);
 			}
 			return 0;
 		}
@@ -658,8 +658,8 @@ namespace Asn1Codec
 					KeyFactory factory = GetCryptoAlgorithm("RSA");
 					// The sign argument 1 makes the big-endian bytes read as a positive value,
 					// even when the top bit is set.
-					BigNumber modulus = new BigNumber(1, ((RsaPublicKeyData)key).Modulus.RawValue);
-					BigNumber exponent = new BigNumber(1, ((RsaPublicKeyData)key).PublicExponent.RawValue);
+					BigNumber modulus = new BigNumber(1, ((RsaPublicKeyData)key).Modulus.Bytes);
+					BigNumber exponent = new BigNumber(1, ((RsaPublicKeyData)key).PublicExponent.Bytes);
 					result = factory.GeneratePublic(new RsaPublicKeySpec(modulus, exponent));
 				}
 				catch (Exception)
@@ -676,10 +676,10 @@ namespace Asn1Codec
 					// The algorithm parameters are re-encoded and decoded as three integers P, Q
 					// and G. Missing or malformed parameters end in the generic validation error.
 					parameters.Decode(info.Algorithm.Parameters.Encode());
-					BigNumber y = new BigNumber(1, ((Asn1BigInteger)key).RawValue);
-					BigNumber p = new BigNumber(1, parameters.First.RawValue);
-					BigNumber q = new BigNumber(1, parameters.Second.RawValue);
-					BigNumber g = new BigNumber(1, parameters.Third.RawValue);
+					BigNumber y = new BigNumber(1, ((Asn1BigInteger)key).Bytes);
+					BigNumber p = new BigNumber(1, parameters.First.Bytes);
+					BigNumber q = new BigNumber(1, parameters.Second.Bytes);
+					BigNumber g = new BigNumber(1, parameters.Third.Bytes);
 					IKeySpec spec = new DsaPublicKeySpec(y, p, q, g);
 					result = GetCryptoAlgorithm("DSA").GeneratePublic(spec);
 				}
@@ -710,13 +710,13 @@ namespace Asn1Codec
 					if (curveOid.Equals(EcKeyData.OidEd25519) || curveOid.Equals(EcKeyData.OidEd448))
 					{
 						EcCurveParameters curve = new EcCurveParameters(curveId);
-						result = new EdKey2(((BitStringElement)key).RawValue, curve);
+						result = new EdKey2(((BitStringElement)key).Bytes, curve);
 					}
 					else
 					{
 						EcDomainParameters domain = CurveHelper.GetDomainParameters(curveId);
 						// The leading zero byte is trimmed before the point is decoded.
-						byte[] point = CryptoHelper.TrimLeadingZero(((BitStringElement)key).RawValue);
+						byte[] point = CryptoHelper.TrimLeadingZero(((BitStringElement)key).Bytes);
 						EcKeyData keyData = new EcKeyData();
 						keyData.SetCurveOid(curveOid);
 						keyData.DecodePoint(point);
@@ -749,7 +749,7 @@ namespace Asn1Codec
 				Asn1Attribute attribute = (Asn1Attribute)attributes.GetChild(i);
 				if (attribute.AttributeType.Oid.Equals("1.2.840.113549.1.9.14"))
 				{
-					BerCodec reader = new BerCodec(attribute.AttributeValues.GetChild(0).RawValue);
+					BerCodec reader = new BerCodec(attribute.AttributeValues.GetChild(0).Bytes);
 					int index = 0;
 					BerCodec child = null;
 					// The loop ends only when reading the next child throws. That exception marks
@@ -768,7 +768,7 @@ namespace Asn1Codec
 						BerCodec value = child.ReadChildReaderAt(1);
 						ExtensionEntry extension = new ExtensionEntry();
 						extension.ObjectId.Oid = oid;
-						extension.Value.RawValue = value.Buffer;
+						extension.Value.Bytes = value.Buffer;
 						// The critical flag is never set here, so every extension read from a
 						// request is non-critical.
 						extension.Critical.IsPresent = false;
@@ -792,7 +792,7 @@ namespace Asn1Codec
 				if (!oid.Equals("1.2.840.113549.1.9.14"))
 				{
 					result = result + indent + oid + ":\n";
-					result += FormatHexBytes(attribute.AttributeValues.GetChild(0).RawValue, indent + "    ", ":", false, 16, "\n");
+					result += FormatHexBytes(attribute.AttributeValues.GetChild(0).Bytes, indent + "    ", ":", false, 16, "\n");
 				}
 			}
 			return result;
@@ -806,7 +806,7 @@ namespace Asn1Codec
 				ExtensionEntry extension = (ExtensionEntry)extensions.GetChild(i);
 				// An extension is critical only when the flag is present and its first byte is
 				// non-zero.
-				list.Add(new BinaryAttachment(extension.ObjectId.Oid, extension.Value.RawValue, extension.Critical.HasValue() && extension.Critical.RawValue[0] != 0));
+				list.Add(new BinaryAttachment(extension.ObjectId.Oid, extension.Value.Bytes, extension.Critical.HasValue() && extension.Critical.Bytes[0] != 0));
 			}
 			return list;
 		}
@@ -911,7 +911,7 @@ namespace Asn1Codec
 			bits.Decode(data);
 			// Reads the bit string bytes as a big-endian integer and masks the result with
 			// AllBits. An empty or null input gives 0.
-			return CodecUtilities.ReadBigEndianInt(bits.RawValue, 0, bits.RawValue.Length) & AllBits;
+			return CodecUtilities.ReadBigEndianInt(bits.Bytes, 0, bits.Bytes.Length) & AllBits;
 		}
 
 		/// <summary>

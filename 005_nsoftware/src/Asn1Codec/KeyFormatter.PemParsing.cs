@@ -210,7 +210,7 @@ namespace Asn1Codec
 			{
 				if (certificates.GetItem(i) != null)
 				{
-					string name = FormatDistinguishedName(((CertificateBlob)certificates.GetItem(i)).Certificate.ToBeSigned.Subject.Name);
+					string name = FormatDistinguishedName(((CertificateBlob)certificates.GetItem(i)).Certificate.TbsCertificate.Subject.Entries);
 					// An empty, null or "*" subject picks the first non-null certificate.
 					if (subject == null || subject.Length == 0 || subject.Equals("*"))
 					{

@@ -28,18 +28,18 @@ namespace Asn1Codec
          byte[] salt = Asn1Codec.CryptoHelper.GenerateRandomBytes(8);
          Asn1Codec.CryptoHelper.FillRandomBytes(salt);
          pbeParameters.Salt.Bytes = salt;
-         pbeParameters.Iterations.Number = 2000;
+         pbeParameters.Iterations.DecodedValue = 2000;
          Asn1Codec.PrivateKeyInfo keyBag = new Asn1Codec.PrivateKeyInfo();
-         keyBag.EncryptionAlgorithm.Oid.OidText = "1.2.840.113549.1.12.1.3";
-         keyBag.EncryptionAlgorithm.Params = pbeParameters;
-         keyBag.EncryptedData.Bytes = Asn1Codec.KeyFormatter.EncryptPkcs12Bag(privateKeyInfo.Encode(), "1.2.840.113549.1.12.1.3", pbeParameters.Salt.Bytes, pbeParameters.Iterations.Number, password);
+         keyBag.EncryptionAlgorithm.AlgorithmOid.Oid = "1.2.840.113549.1.12.1.3";
+         keyBag.EncryptionAlgorithm.Parameters = pbeParameters;
+         keyBag.EncryptedData.Bytes = Asn1Codec.KeyFormatter.EncryptPkcs12Bag(privateKeyInfo.Encode(), "1.2.840.113549.1.12.1.3", pbeParameters.Salt.Bytes, pbeParameters.Iterations.DecodedValue, password);
          Asn1Codec.BagAttribute localKeyId = new Asn1Codec.BagAttribute();
-         localKeyId.AttributeId.OidText = "1.2.840.113549.1.9.21";
+         localKeyId.AttributeId.Oid = "1.2.840.113549.1.9.21";
          Asn1Codec.OctetStringElement localKeyIdValue = new Asn1Codec.OctetStringElement();
          localKeyIdValue.Bytes = Asn1Codec.CodecUtilities.ToBytes32(16777216);
          localKeyId.Values.AddChild(localKeyIdValue);
          Asn1Codec.BagAttribute friendlyName = new Asn1Codec.BagAttribute();
-         friendlyName.AttributeId.OidText = "1.2.840.113549.1.9.20";
+         friendlyName.AttributeId.Oid = "1.2.840.113549.1.9.20";
          string friendlyNameText = "";
          System.Random random = new System.Random();
          int index;
@@ -53,7 +53,7 @@ namespace Asn1Codec
          friendlyNameValue.Bytes = Asn1Codec.CodecUtilities.EncodeWithCharset(friendlyNameText, "UTF-16BE");
          friendlyName.Values.AddChild(friendlyNameValue);
          Asn1Codec.Pkcs12Attribute shroudedKeyBag = new Asn1Codec.Pkcs12Attribute();
-         shroudedKeyBag.BagId.OidText = "1.2.840.113549.1.12.10.1.2";
+         shroudedKeyBag.BagId.Oid = "1.2.840.113549.1.12.10.1.2";
          shroudedKeyBag.BagValue.Inner = keyBag;
          shroudedKeyBag.BagAttributes.AddChild(localKeyId);
          shroudedKeyBag.BagAttributes.AddChild(friendlyName);
@@ -62,7 +62,7 @@ namespace Asn1Codec
          Asn1Codec.PlainBagValue keyData = new Asn1Codec.PlainBagValue();
          keyData.Bytes = keySafeContents.Encode();
          Asn1Codec.PkcsCollection keyContentInfo = new Asn1Codec.PkcsCollection();
-         keyContentInfo.ContentType.OidText = "1.2.840.113549.1.7.1";
+         keyContentInfo.ContentType.Oid = "1.2.840.113549.1.7.1";
          keyContentInfo.ContentValue.Inner = keyData;
          Asn1Codec.BinaryValue certificateValue = new Asn1Codec.BinaryValue();
          certificateValue.Bytes = certificate.Encode();
@@ -81,20 +81,20 @@ namespace Asn1Codec
          Asn1Codec.CryptoHelper.FillRandomBytes(salt);
          pbeParameters.Salt.Bytes = salt;
          Asn1Codec.EncryptedDataInfo encryptedData = new Asn1Codec.EncryptedDataInfo();
-         encryptedData.DataVersion.Number = 0;
-         encryptedData.EncryptedContent.ContentTypeOid.OidText = "1.2.840.113549.1.7.1";
-         encryptedData.EncryptedContent.EncryptionAlgorithm.Oid.OidText = "1.2.840.113549.1.12.1.6";
-         encryptedData.EncryptedContent.EncryptionAlgorithm.Params = pbeParameters;
-         encryptedData.EncryptedContent.EncryptedContentBytes.Bytes = Asn1Codec.KeyFormatter.EncryptPkcs12Bag(certificateSafeContents.Encode(), "1.2.840.113549.1.12.1.6", pbeParameters.Salt.Bytes, pbeParameters.Iterations.Number, password);
+         encryptedData.DataVersion.DecodedValue = 0;
+         encryptedData.EncryptedContent.ContentTypeOid.Oid = "1.2.840.113549.1.7.1";
+         encryptedData.EncryptedContent.EncryptionAlgorithm.AlgorithmOid.Oid = "1.2.840.113549.1.12.1.6";
+         encryptedData.EncryptedContent.EncryptionAlgorithm.Parameters = pbeParameters;
+         encryptedData.EncryptedContent.EncryptedContentBytes.Bytes = Asn1Codec.KeyFormatter.EncryptPkcs12Bag(certificateSafeContents.Encode(), "1.2.840.113549.1.12.1.6", pbeParameters.Salt.Bytes, pbeParameters.Iterations.DecodedValue, password);
          Asn1Codec.PkcsCollection certificateContentInfo = new Asn1Codec.PkcsCollection();
-         certificateContentInfo.ContentType.OidText = "1.2.840.113549.1.7.6";
+         certificateContentInfo.ContentType.Oid = "1.2.840.113549.1.7.6";
          certificateContentInfo.ContentValue.Inner = encryptedData;
          Asn1Codec.ContentInfoCollection authenticatedSafe = new Asn1Codec.ContentInfoCollection();
          authenticatedSafe.AddChild(keyContentInfo);
          authenticatedSafe.AddChild(certificateContentInfo);
          Asn1Codec.EncryptedContentInfo macData = new Asn1Codec.EncryptedContentInfo();
-         macData.Version.DigestAlgorithm.Oid.OidText = "1.3.14.3.2.26";
-         macData.Version.DigestAlgorithm.Params.SetPresent(false);
+         macData.Version.DigestAlgorithm.AlgorithmOid.Oid = "1.3.14.3.2.26";
+         macData.Version.DigestAlgorithm.Parameters.SetPresent(false);
          salt = new byte[Asn1Codec.KeyFormatter.Sha1Length];
          Asn1Codec.CryptoHelper.FillRandomBytes(salt);
          macData.Content.Bytes = salt;
@@ -104,13 +104,13 @@ namespace Asn1Codec
          {
             Version = 
             {
-               Number = 3
+               DecodedValue = 3
             },
             AuthSafe = 
             {
                ContentType = 
                {
-                  OidText = "1.2.840.113549.1.7.1"
+                  Oid = "1.2.840.113549.1.7.1"
                },
                ContentValue = 
                {
@@ -165,7 +165,7 @@ namespace Asn1Codec
             }
          }
          Asn1Codec.CertVersion version = new Asn1Codec.CertVersion();
-         version.Number = 2;
+         version.DecodedValue = 2;
          Asn1Codec.CertificateStructure certificate = new Asn1Codec.CertificateStructure();
          certificate.TbsCertificate.VersionHolder.Inner = version;
          certificate.TbsCertificate.SerialNumber.Bytes = new Asn1Codec.BigNumber(1, Asn1Codec.CodecUtilities.ToBytes32(serialNumber)).ToByteArray();
@@ -187,7 +187,7 @@ namespace Asn1Codec
          certificate.TbsCertificate.Subject.Entries = Asn1Codec.KeyFormatter.ParseDistinguishedName(subject);
          byte[] signature = null;
          certificate.TbsCertificate.SubjectPublicKeyInfo = Asn1Codec.KeyFormatter.ExtractPublicKey(key);
-         certificate.TbsCertificate.Signature.Oid.OidText = signatureOid;
+         certificate.TbsCertificate.Signature.AlgorithmOid.Oid = signatureOid;
          if (extensions != null && extensions.Count() > 0)
          {
             certificate.TbsCertificate.Extensions.IsPresent = true;
@@ -197,7 +197,7 @@ namespace Asn1Codec
                Asn1Codec.BinaryAttachment attachment = (Asn1Codec.BinaryAttachment)extensions.GetItem(i);
                string name = attachment.GetName();
                Asn1Codec.ExtensionEntry entry = new Asn1Codec.ExtensionEntry();
-               entry.ObjectId.OidText = name;
+               entry.ObjectId.Oid = name;
                entry.Value.Bytes = attachment.GetData();
                if (attachment.IsInline())
                {
@@ -219,14 +219,14 @@ namespace Asn1Codec
          {
             if (issuer.GetKeyType() == 1)
             {
-               certificate.SignatureAlgorithm.Oid.OidText = signatureOid;
+               certificate.SignatureAlgorithm.AlgorithmOid.Oid = signatureOid;
                signature = Asn1Codec.CryptoHelper.SignData((System.Security.Cryptography.RSAParameters)Asn1Codec.KeyFormatter.ExportRsaParameters(issuer), certificate.TbsCertificate.Encode(), Asn1Codec.KeyFormatter.HashNameFromOid(signatureOid));
             }
             else
             {
                if (issuer.GetKeyType() == 2)
                {
-                  certificate.SignatureAlgorithm.Oid.OidText = signatureOid;
+                  certificate.SignatureAlgorithm.AlgorithmOid.Oid = signatureOid;
                   byte[] dsaSignature = Asn1Codec.CryptoHelper.SignData((System.Security.Cryptography.DSAParameters)Asn1Codec.KeyFormatter.ExportDsaParameters(issuer), certificate.TbsCertificate.Encode(), "SHA1");
                   signature = new Asn1Codec.IntegerPair
                   {
@@ -257,14 +257,14 @@ namespace Asn1Codec
          {
             if (key.IsRsa())
             {
-               certificate.SignatureAlgorithm.Oid.OidText = signatureOid;
+               certificate.SignatureAlgorithm.AlgorithmOid.Oid = signatureOid;
                signature = Asn1Codec.CryptoHelper.SignData(key.GetRsaParameters(), certificate.TbsCertificate.Encode(), Asn1Codec.KeyFormatter.HashNameFromOid(signatureOid));
             }
             else
             {
                if (key.IsDsa())
                {
-                  certificate.SignatureAlgorithm.Oid.OidText = signatureOid;
+                  certificate.SignatureAlgorithm.AlgorithmOid.Oid = signatureOid;
                   byte[] keySignature = Asn1Codec.CryptoHelper.SignData(key.GetDsaParameters(), certificate.TbsCertificate.Encode(), "SHA1");
                   signature = new Asn1Codec.IntegerPair
                   {
@@ -282,7 +282,7 @@ namespace Asn1Codec
                {
                   if (key.IsEc())
                   {
-                     certificate.SignatureAlgorithm.Oid.OidText = signatureOid;
+                     certificate.SignatureAlgorithm.AlgorithmOid.Oid = signatureOid;
                      byte[] ecSignature = Asn1Codec.CryptoHelper.SignData(key.GetEcKey(), certificate.TbsCertificate.Encode(), Asn1Codec.KeyFormatter.HashNameFromEcdsaOid(signatureOid));
                      signature = new Asn1Codec.RsaPublicKey
                      {
@@ -300,8 +300,8 @@ namespace Asn1Codec
                   {
                      if (key.IsEd())
                      {
-                        certificate.SignatureAlgorithm.Oid.OidText = signatureOid;
-                        certificate.SignatureAlgorithm.Params.SetPresent(false);
+                        certificate.SignatureAlgorithm.AlgorithmOid.Oid = signatureOid;
+                        certificate.SignatureAlgorithm.Parameters.SetPresent(false);
                         signature = Asn1Codec.CryptoHelper.SignData(key.GetEcKey(), certificate.TbsCertificate.Encode(), null);
                      }
                   }
@@ -316,10 +316,10 @@ namespace Asn1Codec
       public static Asn1Codec.ValidityDetails CreateCertificateRequest(Asn1Codec.KeyContainer key, string subject, string hashName, Support.ObjectList attributes)
       {
          Asn1Codec.ValidityDetails request = new Asn1Codec.ValidityDetails();
-         request.Algorithm.Version.Number = 0;
+         request.Algorithm.Version.DecodedValue = 0;
          request.Algorithm.Subject.Entries = Asn1Codec.KeyFormatter.ParseDistinguishedName(subject);
          request.Algorithm.PublicKeyInfo = Asn1Codec.KeyFormatter.ExtractPublicKey(key);
-         request.Parameters.Oid.OidText = Asn1Codec.KeyFormatter.SignatureOidFromName(hashName);
+         request.Parameters.AlgorithmOid.Oid = Asn1Codec.KeyFormatter.SignatureOidFromName(hashName);
          if (attributes != null && attributes.Count() > 0)
          {
             request.Algorithm.Attributes.IsPresent = true;
@@ -327,26 +327,26 @@ namespace Asn1Codec
          }
          if (key.IsDsa())
          {
-            request.Parameters.Oid.OidText = "1.2.840.10040.4.3";
-            request.Parameters.Params.SetPresent(false);
+            request.Parameters.AlgorithmOid.Oid = "1.2.840.10040.4.3";
+            request.Parameters.Parameters.SetPresent(false);
          }
          if (key.IsEc())
          {
-            request.Parameters.Oid.OidText = Asn1Codec.KeyFormatter.SignatureOidForCurve(key.EcKey.CurveId);
-            request.Parameters.Params.SetPresent(false);
+            request.Parameters.AlgorithmOid.Oid = Asn1Codec.KeyFormatter.SignatureOidForCurve(key.EcKey.CurveId);
+            request.Parameters.Parameters.SetPresent(false);
          }
          else
          {
             if (key.IsEd())
             {
-               request.Parameters.Oid.OidText = key.EdKey.GetAlgorithmOid();
-               request.Parameters.Params.SetPresent(false);
+               request.Parameters.AlgorithmOid.Oid = key.EdKey.GetAlgorithmOid();
+               request.Parameters.Parameters.SetPresent(false);
             }
          }
          byte[] array = null;
          if (key.IsRsa())
          {
-            array = Asn1Codec.CryptoHelper.SignData(key.RsaParameters, request.Algorithm.Encode(), Asn1Codec.KeyFormatter.HashNameFromOid(request.Parameters.Oid.OidText));
+            array = Asn1Codec.CryptoHelper.SignData(key.RsaParameters, request.Algorithm.Encode(), Asn1Codec.KeyFormatter.HashNameFromOid(request.Parameters.AlgorithmOid.Oid));
          }
          else
          {
@@ -369,7 +369,7 @@ namespace Asn1Codec
             {
                if (key.IsEc())
                {
-                  byte[] ecSignature = Asn1Codec.CryptoHelper.SignData(key.EcKey, request.Algorithm.Encode(), Asn1Codec.KeyFormatter.HashNameFromEcdsaOid(request.Parameters.Oid.OidText));
+                  byte[] ecSignature = Asn1Codec.CryptoHelper.SignData(key.EcKey, request.Algorithm.Encode(), Asn1Codec.KeyFormatter.HashNameFromEcdsaOid(request.Parameters.AlgorithmOid.Oid));
                   array = new Asn1Codec.RsaPublicKey
                   {
                      Modulus = 
@@ -440,7 +440,7 @@ namespace Asn1Codec
       }
       public static bool VerifyCertificateSignature(Asn1Codec.CertificateStructure certificate, Asn1Codec.Certificate2 issuer)
       {
-         return Asn1Codec.KeyFormatter.VerifySignatureData(certificate.SignatureValue.Bytes, certificate.TbsCertificate.Encode(), certificate.SignatureAlgorithm.Oid.OidText, issuer);
+         return Asn1Codec.KeyFormatter.VerifySignatureData(certificate.SignatureValue.Bytes, certificate.TbsCertificate.Encode(), certificate.SignatureAlgorithm.AlgorithmOid.Oid, issuer);
       }
       public static bool VerifySignatureData(byte[] signature, byte[] data, string algorithmOid, Asn1Codec.Certificate2 certificate)
       {
@@ -786,10 +786,10 @@ namespace Asn1Codec
       private static void AddCertificateBag(Asn1Codec.SafeContentsCollection contents, Asn1Codec.BagAttribute attribute, Asn1Codec.BinaryValue certificateValue)
       {
          Asn1Codec.OidValue certBag = new Asn1Codec.OidValue();
-         certBag.CertId.OidText = "1.2.840.113549.1.9.22.1";
+         certBag.CertId.Oid = "1.2.840.113549.1.9.22.1";
          certBag.CertValue.Inner = certificateValue;
          Asn1Codec.Pkcs12Attribute bag = new Asn1Codec.Pkcs12Attribute();
-         bag.BagId.OidText = "1.2.840.113549.1.12.10.1.3";
+         bag.BagId.Oid = "1.2.840.113549.1.12.10.1.3";
          bag.BagValue.Inner = certBag;
          if (attribute != null)
          {

@@ -14,7 +14,7 @@ namespace Asn1Codec {
 		internal EncryptedContentInfo MacData = new EncryptedContentInfo();
 
 		public Pfx() {
-			this.Tag = 48;
+			this.TypeTag = 48;
 		}
 
 		public override void Encode(BerCodec output) {
@@ -24,7 +24,7 @@ namespace Asn1Codec {
 			if (this.MacData.IsPresent()) {
 				this.MacData.Encode(content);
 			}
-			content.SetOffset(this.Tag);
+			content.SetOffset(this.TypeTag);
 			output.WriteEncoded(content.BuildEncoded());
 		}
 
@@ -34,11 +34,11 @@ namespace Asn1Codec {
 		/// </summary>
 		protected internal override int DecodeContent(byte[] data, int offset) {
 			offset = this.Version.Parse(data, offset);
-			if (!this.Version.Decoded) {
+			if (!this.Version.IsDecoded) {
 				return offset;
 			}
 			offset = this.AuthSafe.Parse(data, offset);
-			if (!this.AuthSafe.Decoded) {
+			if (!this.AuthSafe.IsDecoded) {
 				return offset;
 			}
 			if (!this.macDataChecked) {
@@ -49,7 +49,7 @@ namespace Asn1Codec {
 			}
 			if (this.MacData.IsPresent()) {
 				offset = this.MacData.Parse(data, offset);
-				if (!this.MacData.Decoded) {
+				if (!this.MacData.IsDecoded) {
 					return offset;
 				}
 			}

@@ -120,7 +120,7 @@ namespace Asn1Codec
                 else if (contentInfo.Content.Inner is EncryptedDataInfo)
                 {
                     EncryptedDataInfo encryptedData = (EncryptedDataInfo)contentInfo.Content.Inner;
-                    string algorithmOid = encryptedData.EncryptedContentInfo.ContentEncryptionAlgorithm.ObjectId.Text;
+                    string algorithmOid = encryptedData.EncryptedContentInfo.ContentEncryptionAlgorithm.AlgorithmOid.Oid;
                     Asn1Encoder parameters = encryptedData.EncryptedContentInfo.ContentEncryptionAlgorithm.Parameters;
                     byte[] decrypted = DecryptContent(encryptedData.EncryptedContentInfo.EncryptedContent.Bytes, algorithmOid, parameters);
                     ParseSafeContents(decrypted);
@@ -140,7 +140,7 @@ namespace Asn1Codec
                 if (bag.BagValue.Inner is OidValue)
                 {
                     OidValue certBag = (OidValue)bag.BagValue.Inner;
-                    if (certBag.TypeId.Text.Equals("1.2.840.113549.1.9.22.1"))
+                    if (certBag.CertType.Oid.Equals("1.2.840.113549.1.9.22.1"))
                     {
                         CertificateBlob certificate = new CertificateBlob();
                         certificate.Decode(((BinaryValue)certBag.CertValue.Inner).Bytes);
@@ -177,19 +177,19 @@ namespace Asn1Codec
             for (int i = 0; i < attributes.GetCount(); i++)
             {
                 BagAttribute attribute = (BagAttribute)attributes.GetItem(i);
-                if (attribute.AttributeId.Text.Equals(oid))
+                if (attribute.AttributeId.Oid.Equals(oid))
                 {
                     Asn1Encoder value = attribute.AttributeValues.GetChild(0);
                     byte[] bytes = value.Bytes;
                     // A local key id stored as an octet string is returned as the decimal text of
                     // its big-endian integer value, e.g. bytes 01 02 give "258".
-                    if (oid.Equals("1.2.840.113549.1.9.21") && value.Tag == 4)
+                    if (oid.Equals("1.2.840.113549.1.9.21") && value.TypeTag == 4)
                     {
                         return CodecUtilities.ReadBigEndianInt(bytes, 0, bytes.Length) + "";
                     }
                     // A friendly name stored as BMPString is decoded as UTF-16BE and trailing NUL
                     // characters are removed.
-                    if (oid.Equals("1.2.840.113549.1.9.20") && value.Tag == 30)
+                    if (oid.Equals("1.2.840.113549.1.9.20") && value.TypeTag == 30)
                     {
                         string name = CodecUtilities.DecodeBytesCharsetChecked(bytes, "UTF-16BE");
                         for (; name.Length > 0 && name[name.Length - 1] == 0; name = CodecUtilities.SubstringRange(name, 0, name.Length - 1))
@@ -344,9 +344,9 @@ namespace Asn1Codec
             deriver.SetPassword(Password);
             try
             {
-                byte[] key = deriver.DeriveKey(pbeParameters.Iterations.Number, keyBits / 8);
+                byte[] key = deriver.DeriveKey(pbeParameters.Iterations.DecodedValue, keyBits / 8);
                 // An 8-byte IV is derived for every scheme; the RC4 branch does not use it.
-                byte[] iv = deriver.DeriveIv(pbeParameters.Iterations.Number, 8);
+                byte[] iv = deriver.DeriveIv(pbeParameters.Iterations.DecodedValue, 8);
                 if (algorithmOid.Equals("1.2.840.113549.1.12.1.1") || algorithmOid.Equals("1.2.840.113549.1.12.1.2"))
                 {
                     // RC4 schemes are refused when FIPS mode is on.
@@ -448,7 +448,7 @@ namespace Asn1Codec
             byte[] decrypted = null;
             if (encryptedKey != null)
             {
-                string algorithmOid = encryptedKey.EncryptionAlgorithm.ObjectId.Text;
+                string algorithmOid = encryptedKey.EncryptionAlgorithm.AlgorithmOid.Oid;
                 Asn1Encoder parameters = encryptedKey.EncryptionAlgorithm.Parameters;
                 decrypted = DecryptContent(encryptedKey.EncryptedData.Bytes, algorithmOid, parameters);
             }
@@ -460,13 +460,13 @@ namespace Asn1Codec
             keyInfo.Decode(decrypted);
             // keyAlgorithmOid is shared state; GetPath reads it right after this call to pick the
             // output form.
-            keyAlgorithmOid = keyInfo.Name.ObjectId.Text;
+            keyAlgorithmOid = keyInfo.Name.AlgorithmOid.Oid;
             if (keyAlgorithmOid.Equals("1.2.840.113549.1.1.1"))
             {
                 byte[] rsaKey = CodecUtilities.CopyBytesOrEmpty(keyInfo.Value.Bytes);
                 keyInfo = new SignedInfoSequence();
-                keyInfo.Algorithm.Number = 0;
-                keyInfo.Name.ObjectId.Text = keyAlgorithmOid;
+                keyInfo.Algorithm.DecodedValue = 0;
+                keyInfo.Name.AlgorithmOid.Oid = keyAlgorithmOid;
                 keyInfo.Value.Bytes = rsaKey;
                 return CodecUtilities.CopyBytesOrEmpty(keyInfo.Encode());
             }
@@ -474,7 +474,7 @@ namespace Asn1Codec
             {
                 byte[] dsaKey = CodecUtilities.CopyBytesOrEmpty(keyInfo.Value.Bytes);
                 SignedInfoSequence dsaInfo = new SignedInfoSequence();
-                dsaInfo.Algorithm.Number = 0;
+                dsaInfo.Algorithm.DecodedValue = 0;
                 dsaInfo.Name = keyInfo.Name;
                 dsaInfo.Value.Bytes = dsaKey;
                 return CodecUtilities.CopyBytesOrEmpty(dsaInfo.Encode());
@@ -483,7 +483,7 @@ namespace Asn1Codec
             {
                 byte[] ecKey = CodecUtilities.CopyBytesOrEmpty(keyInfo.Value.Bytes);
                 SignedInfoSequence ecInfo = new SignedInfoSequence();
-                ecInfo.Algorithm.Number = 0;
+                ecInfo.Algorithm.DecodedValue = 0;
                 ecInfo.Name = keyInfo.Name;
                 ecInfo.Value.Bytes = ecKey;
                 return CodecUtilities.CopyBytesOrEmpty(ecInfo.Encode());
@@ -492,7 +492,7 @@ namespace Asn1Codec
             {
                 byte[] edKey = CodecUtilities.CopyBytesOrEmpty(keyInfo.Value.Bytes);
                 SignedInfoSequence edInfo = new SignedInfoSequence();
-                edInfo.Algorithm.Number = 1;
+                edInfo.Algorithm.DecodedValue = 1;
                 edInfo.Name = keyInfo.Name;
                 edInfo.Value.Bytes = edKey;
                 // When no public key follows the EdDSA private key, it is computed from the
@@ -500,7 +500,7 @@ namespace Asn1Codec
                 if (keyInfo.TrailingBytes == null || keyInfo.TrailingBytes.Length == 0)
                 {
                     EcKeyData keyData = new EcKeyData();
-                    keyData.SetCurveOid(keyInfo.Name.ObjectId.Text);
+                    keyData.SetCurveOid(keyInfo.Name.AlgorithmOid.Oid);
                     BerCodec keyReader = new BerCodec(edKey);
                     keyData.PrivateKey = keyReader.ReadValueBytes();
                     keyData.ComputePublicKey();
@@ -540,7 +540,7 @@ namespace Asn1Codec
                 byte[] decrypted = null;
                 if (encryptedKey != null)
                 {
-                    string algorithmOid = encryptedKey.EncryptionAlgorithm.ObjectId.Text;
+                    string algorithmOid = encryptedKey.EncryptionAlgorithm.AlgorithmOid.Oid;
                     Asn1Encoder parameters = encryptedKey.EncryptionAlgorithm.Parameters;
                     decrypted = DecryptContent(encryptedKey.EncryptedData.Bytes, algorithmOid, parameters);
                 }
@@ -550,7 +550,7 @@ namespace Asn1Codec
                 }
                 SignedInfoSequence keyInfo = new SignedInfoSequence();
                 keyInfo.Decode(decrypted);
-                keyAlgorithmOid = keyInfo.Name.ObjectId.Text;
+                keyAlgorithmOid = keyInfo.Name.AlgorithmOid.Oid;
                 if (keyAlgorithmOid.Equals("1.2.840.113549.1.1.1"))
                 {
                     return 1;
@@ -585,7 +585,7 @@ namespace Asn1Codec
                 // An encrypted key is decrypted here; a plain key bag is used as is.
                 if (entry.EncryptedKey != null)
                 {
-                    string algorithmOid = entry.EncryptedKey.EncryptionAlgorithm.ObjectId.Text;
+                    string algorithmOid = entry.EncryptedKey.EncryptionAlgorithm.AlgorithmOid.Oid;
                     Asn1Encoder parameters = entry.EncryptedKey.EncryptionAlgorithm.Parameters;
                     decrypted = DecryptContent(entry.EncryptedKey.EncryptedData.Bytes, algorithmOid, parameters);
                 }
@@ -602,7 +602,7 @@ namespace Asn1Codec
                     keyInfo = new SignedInfoSequence();
                     keyInfo.Decode(decrypted);
                 }
-                keyAlgorithmOid = keyInfo.Name.ObjectId.Text;
+                keyAlgorithmOid = keyInfo.Name.AlgorithmOid.Oid;
                 if (keyAlgorithmOid.Equals("1.2.840.113549.1.1.1"))
                 {
                     RsaPrivateKeyInfo rsaKey = new RsaPrivateKeyInfo();

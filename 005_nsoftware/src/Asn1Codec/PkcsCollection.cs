@@ -82,12 +82,12 @@ namespace Asn1Codec
 	/// </summary>
 	internal class SignedDataContent : Asn1Encoder
 	{
-		internal CertVersion Version = new CertVersion { Number = 1 };
-		internal Asn1Encoder DigestAlgorithms = new Asn1Encoder { Tag = 0x31 };
+		internal CertVersion Version = new CertVersion { DecodedValue = 1 };
+		internal Asn1Encoder DigestAlgorithms = new Asn1Encoder { TypeTag = 0x31 };
 		internal PkcsCollection EncapsulatedContent = new PkcsCollection();
 		internal CertificateSetElement CertificateSet = new CertificateSetElement();
-		internal Asn1Encoder Crls = new Asn1Encoder { Tag = 0xA1, IsPresent = false };
-		internal Asn1Encoder SignerInfos = new Asn1Encoder { Tag = 0x31 };
+		internal Asn1Encoder Crls = new Asn1Encoder { TypeTag = 0xA1, IsPresent = false };
+		internal Asn1Encoder SignerInfos = new Asn1Encoder { TypeTag = 0x31 };
 
 		public SignedDataContent()
 		{
@@ -250,7 +250,6 @@ namespace Asn1Codec
 		}
 
 		internal AlgorithmIdentifierAsn CertType { get { return CertId; } set { CertId = value; } }
-		internal AlgorithmIdentifierAsn TypeId { get { return CertId; } set { CertId = value; } }
 
 		public override void Encode(BerCodec codec)
 		{

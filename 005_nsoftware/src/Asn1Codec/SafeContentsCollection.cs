@@ -4,7 +4,7 @@ namespace Asn1Codec {
 	class SafeContentsCollection : ConstructedElement {
 
 		public SafeContentsCollection() {
-			this.Tag = 48;
+			this.TypeTag = 48;
 		}
 
 		/// <summary>
@@ -19,7 +19,7 @@ namespace Asn1Codec {
 				}
 				((Pkcs12Attribute) this.children.GetItem(i)).Encode(content);
 			}
-			content.SetOffset(this.Tag);
+			content.SetOffset(this.TypeTag);
 			output.WriteEncoded(content.BuildEncoded());
 		}
 

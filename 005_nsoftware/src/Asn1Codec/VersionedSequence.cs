@@ -308,9 +308,9 @@ public override int Decode(byte[] e, int o)
 	
 	// Only this OtherName identifier has its text pulled out, and the cast is safe because tag 0
 	// always built an OtherName; every other OtherName is decoded from its raw bytes below.
-	if ((tag == 0) && ((OtherName)t).TypeId.OidValue.Equals("1.3.6.1.4.1.311.20.2.3") )
+	if ((tag == 0) && ((OtherName)t).TypeId.Oid.Equals("1.3.6.1.4.1.311.20.2.3") )
 	{
-		byte[] buf = ((OtherName)t).Content.Inner.RawBytes;
+		byte[] buf = ((OtherName)t).Content.Inner.Bytes;
 		int i = 0;
 		// Find end of string
 		for (i = 0; i < buf.Length; i++)
@@ -324,16 +324,16 @@ public override int Decode(byte[] e, int o)
 	{
 		// An IP address is accepted only as exactly four bytes, which is the IPv4 form; any other
 		// length throws.
-		if (t.RawBytes.Length != 4)
+		if (t.Bytes.Length != 4)
 		{
 			throw new MailException(446, "Error decoding.");
 		}
 		
-		NameValue = (t.RawBytes[0] & 0xff) + "." + (t.RawBytes[1] & 0xff) + "." + (t.RawBytes[2] & 0xff) + "." + (t.RawBytes[3] & 0xff);
+		NameValue = (t.Bytes[0] & 0xff) + "." + (t.Bytes[1] & 0xff) + "." + (t.Bytes[2] & 0xff) + "." + (t.Bytes[3] & 0xff);
 	}
 	else
 	{
-		NameValue = CodecUtilities.DecodeUtf8Bytes(t.RawBytes);
+		NameValue = CodecUtilities.DecodeUtf8Bytes(t.Bytes);
 	}
 	
 	// The span of this name is copied from the inner element, because this element does no header
@@ -376,13 +376,13 @@ protected internal override int DecodeContent(byte[] e, int o)
 	
 	// Which string type is read inside the explicit [0] wrapper depends on the type identifier, so
 	// TypeId has to be decoded first.
-	if (TypeId.OidValue.Equals("1.3.6.1.4.1.311.20.2.3"))
+	if (TypeId.Oid.Equals("1.3.6.1.4.1.311.20.2.3"))
 	{
 		o = Content.DecodeWith(e, o, new Utf8StringElement());
 		if (!Content.IsDecoded)
 			return o;
 	}
-	else if (TypeId.OidValue.Equals("1.3.6.1.4.1.311.25.1"))
+	else if (TypeId.Oid.Equals("1.3.6.1.4.1.311.25.1"))
 	{
 		o = Content.DecodeWith(e, o, new OctetStringElement());
 		if (!Content.IsDecoded)
@@ -392,7 +392,7 @@ protected internal override int DecodeContent(byte[] e, int o)
 	{
 		// This exception is constructed but never thrown, so decoding continues with Content left
 		// undecoded.
-		new MailException(224, "Unrecognized Content-Type object identifier " + TypeId.OidValue);
+		new MailException(224, "Unrecognized Content-Type object identifier " + TypeId.Oid);
 	}
 	
 	o = FinishDecode(e, o);
@@ -1030,10 +1030,7 @@ internal Asn1AlgorithmParameters Name = new Asn1AlgorithmParameters();
 internal PublicKeyInfo2 Reserved = new PublicKeyInfo2();
 internal AttributeList Tag = new AttributeList();
 internal Asn1AlgorithmParameters Subject { get { return Name; } set { Name = value; } }
-internal Asn1AlgorithmParameters _Mub { get { return Name; } set { Name = value; } }
 internal PublicKeyInfo2 PublicKeyInfo { get { return Reserved; } set { Reserved = value; } }
-internal PublicKeyInfo2 _Qqb { get { return Reserved; } set { Reserved = value; } }
-internal AttributeList _fhc { get { return Tag; } set { Tag = value; } }
 internal AttributeList Attributes { get { return Tag; } set { Tag = value; } }
 
 

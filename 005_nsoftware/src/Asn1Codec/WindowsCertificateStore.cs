@@ -237,14 +237,14 @@ namespace Asn1Codec {
                rsaKey.Exponent1.contentBytes = (new BigNumber(1, parameters.DP)).ToByteArray();
                rsaKey.Exponent2.contentBytes = (new BigNumber(1, parameters.DQ)).ToByteArray();
                rsaKey.Coefficient.contentBytes = (new BigNumber(1, parameters.InverseQ)).ToByteArray();
-               rsaKey.OtherPrimes.Present = false;
+               rsaKey.OtherPrimes.IsPresent = false;
                SignedInfoSequence privateKey = new SignedInfoSequence();
                privateKey.Algorithm.DecodedValue = 0;
                // The PKCS#8 version is 0 and the algorithm is rsaEncryption. The RSAPrivateKey
                // structure goes into the octet string.
-               privateKey.Name.algorithmOid.OidString = "1.2.840.113549.1.1.1";//oid: RSA/PKCS1
+               privateKey.Name.algorithmOid.Oid = "1.2.840.113549.1.1.1";//oid: RSA/PKCS1
                privateKey.Value.contentBytes = rsaKey.Encode();
-               privateKey.Flag.Present = false;
+               privateKey.Flag.IsPresent = false;
                return CodecUtilities.DecodeUtf8Bytes(CodecUtilities.EncodePemLabeled(privateKey.Encode(),"PRIVATE KEY"));
             }
             else if (certificate.PrivateKey is DSA) {
@@ -259,11 +259,11 @@ namespace Asn1Codec {
                privateKey.Algorithm.DecodedValue = 0;
                // The DSA form carries p, q and g as algorithm parameters, and x on its own as the
                // private value.
-               privateKey.Name.algorithmOid.OidString = "1.2.840.10040.4.1";//OID:DSA
+               privateKey.Name.algorithmOid.Oid = "1.2.840.10040.4.1";//OID:DSA
                privateKey.Name.parameters.SetPresent(true);
                privateKey.Name.parameters = domain;
                privateKey.Value.contentBytes = privateValue.Encode();
-               privateKey.Flag.Present = false;
+               privateKey.Flag.IsPresent = false;
                return CodecUtilities.DecodeUtf8Bytes(CodecUtilities.EncodePemLabeled(privateKey.Encode(),"PRIVATE KEY"));
             }
          }
@@ -327,7 +327,7 @@ namespace Asn1Codec {
                Byte[] bitString = new Byte[keyBytes.Length + 1];
                System.Array.Copy(keyBytes, 0, bitString, 1, keyBytes.Length);
                PublicKeyInfo2 publicKey = new PublicKeyInfo2();
-               publicKey.algorithm.algorithmOid.OidString = "1.2.840.113549.1.1.1";//OID:RSA
+               publicKey.algorithm.algorithmOid.Oid = "1.2.840.113549.1.1.1";//OID:RSA
                publicKey.subjectPublicKey.contentBytes = bitString;
                return CodecUtilities.DecodeUtf8Bytes(CodecUtilities.EncodePemLabeled(publicKey.Encode(),"PUBLIC KEY"));
             }
@@ -341,8 +341,8 @@ namespace Asn1Codec {
                Byte[] bitString = new Byte[keyBytes.Length + 1];
                System.Array.Copy(keyBytes, 0, bitString, 1, keyBytes.Length);
                PublicKeyInfo2 publicKey = new PublicKeyInfo2();
-               publicKey.algorithm.algorithmOid.OidString = "1.2.840.10040.4.1"; 
-               publicKey.algorithm.parameters.Present = true;
+               publicKey.algorithm.algorithmOid.Oid = "1.2.840.10040.4.1"; 
+               publicKey.algorithm.parameters.IsPresent = true;
                publicKey.algorithm.parameters.typeTag = 48;
                publicKey.algorithm.parameters = parametersEncoder;
                publicKey.subjectPublicKey.contentBytes = bitString;
@@ -652,7 +652,7 @@ namespace Asn1Codec {
          // The serial is the 32-bit value as a positive integer, so negative ints become large
          // positives.
          tbsCertificate.tbsCertificate.serialNumber.contentBytes = (new BigNumber(1, CodecUtilities.ToBytes32(serialNumber))).ToByteArray();//serial number
-         tbsCertificate.tbsCertificate.signature.algorithmOid.OidString = KeyFormatter.SignatureOidFromName(signatureAlgorithm);//signature OID
+         tbsCertificate.tbsCertificate.signature.algorithmOid.Oid = KeyFormatter.SignatureOidFromName(signatureAlgorithm);//signature OID
          tbsCertificate.tbsCertificate.issuer.entries = KeyFormatter.ParseDistinguishedName(certificateInfo.GetPadding());//issuer
          // EncodeAsn1Time writes the time type it chose into rco[0], and that value is copied into
          // the field next to the text. This is why rco is read after each call.
@@ -665,15 +665,15 @@ namespace Asn1Codec {
          tbsCertificate.tbsCertificate.validity.notAfter.typeTag = rco[0];
          // The subject and public key come from the request. The public key algorithm is always
          // set to RSA.
-         tbsCertificate.tbsCertificate.subject = request.Algorithm._Mub; //subject
-         tbsCertificate.tbsCertificate.subjectPublicKeyInfo.algorithm.algorithmOid.OidString = "1.2.840.113549.1.1.1";//OID: RSA/PKCS1
-         tbsCertificate.tbsCertificate.subjectPublicKeyInfo.subjectPublicKey = request.Algorithm._Qqb.subjectPublicKey; //public key
-         tbsCertificate.signatureAlgorithm.algorithmOid.OidString = tbsCertificate.tbsCertificate.signature.algorithmOid.OidString;//OID:Signature OID
-         AttributeList requestAttributes = request.Algorithm._fhc;
+         tbsCertificate.tbsCertificate.subject = request.Algorithm.Subject; //subject
+         tbsCertificate.tbsCertificate.subjectPublicKeyInfo.algorithm.algorithmOid.Oid = "1.2.840.113549.1.1.1";//OID: RSA/PKCS1
+         tbsCertificate.tbsCertificate.subjectPublicKeyInfo.subjectPublicKey = request.Algorithm.PublicKeyInfo.subjectPublicKey; //public key
+         tbsCertificate.signatureAlgorithm.algorithmOid.Oid = tbsCertificate.tbsCertificate.signature.algorithmOid.Oid;//OID:Signature OID
+         AttributeList requestAttributes = request.Algorithm.Attributes;
          // Request attributes are optional. The extensions field is marked present only when there
          // is at least one attribute.
          if (requestAttributes != null && requestAttributes.GetChildCount() > 0) { //not compulsory
-            tbsCertificate.tbsCertificate.extensions.Present = true;
+            tbsCertificate.tbsCertificate.extensions.IsPresent = true;
             ExtensionList extensionList = KeyFormatter.ParseRequestAttributes(requestAttributes);
             tbsCertificate.tbsCertificate.extensions.contentBytes = extensionList.Encode();
          }
