@@ -1347,13 +1347,13 @@ namespace Asn1Codec
 						if (ecKey != null)
 						{
 							EcKeyData ecData = new EcKeyData();
-							ecData.Curve = CurveHelper.GetCurveId(ecKey.GetConnection());
+							ecData.CurveId = CurveHelper.GetCurveId(ecKey.GetConnection());
 							// X and Y are padded to the curve's field size so that the point
 							// encodes at a fixed length, even when a coordinate has leading zero
 							// bytes.
 							ecData.X = EcKeyData.PadToLength(CurveHelper.ToBytes(ecKey.GetStore().GetX()), ecData.GetFieldSize());
 							ecData.Y = EcKeyData.PadToLength(CurveHelper.ToBytes(ecKey.GetStore().GetY()), ecData.GetFieldSize());
-							string curveName = CurveHelper.GetCurveName(ecData.Curve);
+							string curveName = CurveHelper.GetCurveName(ecData.CurveId);
 							buffer.WriteString("ecdsa-sha2-" + curveName);
 							buffer.WriteString(curveName);
 							buffer.WriteBuffer(ecData.EncodePoint(false));
@@ -1365,11 +1365,11 @@ namespace Asn1Codec
 						if (edKey != null)
 						{
 							EcKeyData edData = new EcKeyData();
-							edData.Curve = edKey.GetCurveParameters().GetCurveId();
+							edData.CurveId = edKey.GetCurveParameters().GetCurveId();
 							edData.PublicKey = edKey.GetPublicKeyBytes();
 							// Curve id 3 gives "ssh-ed25519"; every other curve id is written as
 							// "ssh-ed448".
-							if (edData.Curve == 3)
+							if (edData.CurveId == 3)
 							{
 								buffer.WriteString("ssh-ed25519");
 							}

@@ -228,7 +228,7 @@ namespace Asn1Codec
 
 				// JWK attributes replace any earlier Attributes. The PEM public key is stored only
 				// when IsPrivate() returns false for the container.
-				Attributes = jwkContainer.AttributeTable;
+				Attributes = jwkContainer.Attributes;
 				if (!jwkContainer.HasPrivateKey()) 
 				{
 					PublicKeyData = CodecUtilities.ExtractPemBlock(CodecUtilities.EncodeLatin1Bytes(KeyFormatter.ExportPkcs8Pem(jwkContainer)), "PUBLIC KEY");
@@ -276,7 +276,7 @@ namespace Asn1Codec
 					if (pkcs11.CurrentKeyContainer() != null) 
 					{
 						PrivateKey = KeyFormatter.ToDotNetKey(pkcs11.CurrentKeyContainer(), Alias);
-						Attributes = pkcs11.CurrentKeyContainer().AttributeTable;
+						Attributes = pkcs11.CurrentKeyContainer().Attributes;
 					}
 				} 
 				catch (MailException)
@@ -391,7 +391,7 @@ namespace Asn1Codec
 			else if (node.MatchesName("RSAKeyValue")) 
 			{
 				KeyContainer container = new KeyContainer();
-				container.KeyKind = 1;
+				container.KeyAlgorithm = 1;
 				for (int i = 0; i < node.CountChildren(); i++) 
 				{
 					XPathNode child = node.GetChildAt(i);
@@ -427,7 +427,7 @@ namespace Asn1Codec
 			else if (node.MatchesName("DSAKeyValue")) 
 			{
 				KeyContainer container = new KeyContainer();
-				container.KeyKind = 2;
+				container.KeyAlgorithm = 2;
 				for (int i = 0; i < node.CountChildren(); i++) 
 				{
 					XPathNode child = node.GetChildAt(i);
@@ -843,18 +843,18 @@ namespace Asn1Codec
 					publicBlob.WriteString("ssh-rsa");
 					// The public blob writes E then N, and the private blob writes them in
 					// the opposite order, matching the order each OpenSSH section expects.
-					publicBlob.WriteBuffer(rsa.E.ToByteArray());
+					publicBlob.WriteBuffer(rsa.PublicExponent.ToByteArray());
 					publicBlob.WriteBuffer(rsa.N.ToByteArray());
 
 					output.WriteBuffer(publicBlob.ToArray());
 
 					privateBlob.WriteString("ssh-rsa");
 					privateBlob.WriteBuffer(rsa.N.ToByteArray());
-					privateBlob.WriteBuffer(rsa.E.ToByteArray());
-					privateBlob.WriteBuffer(rsa.PrivateKeyExponent.ToByteArray());
-					privateBlob.WriteBuffer(rsa.QInverse.ToByteArray());
-					privateBlob.WriteBuffer(rsa.PrimeP.ToByteArray());
-					privateBlob.WriteBuffer(rsa.PrimeQ.ToByteArray());
+					privateBlob.WriteBuffer(rsa.PublicExponent.ToByteArray());
+					privateBlob.WriteBuffer(rsa.PrivateExponent.ToByteArray());
+					privateBlob.WriteBuffer(rsa.Coefficient.ToByteArray());
+					privateBlob.WriteBuffer(rsa.Prime1.ToByteArray());
+					privateBlob.WriteBuffer(rsa.Prime2.ToByteArray());
 				} 
 				else if (keyAlgorithm == 2) 
 				{
@@ -906,9 +906,9 @@ namespace Asn1Codec
 					}
 
 					EcKeyData point = new EcKeyData();
-					point.CurveNumber = curveId;
-					point._5FB = EcKeyData.PadToLength(ecKey.PointX.ToByteArray(), point.GetFieldSize());
-					point._Q6b = EcKeyData.PadToLength(ecKey.PointY.ToByteArray(), point.GetFieldSize());
+					point.CurveId = curveId;
+					point.X = EcKeyData.PadToLength(ecKey.PointX.ToByteArray(), point.GetFieldSize());
+					point.Y = EcKeyData.PadToLength(ecKey.PointY.ToByteArray(), point.GetFieldSize());
 
 					// The public point is written uncompressed (argument false) in both the public
 					// and private sections.
@@ -1166,7 +1166,7 @@ namespace Asn1Codec
 				{
 					bcfksStore.SelectBySubject(SubjectName);
 					PrivateKey = KeyFormatter.ToDotNetKey(bcfksStore.CurrentKeyContainer(), Alias);
-					Attributes = bcfksStore.CurrentKeyContainer().AttributeTable;
+					Attributes = bcfksStore.CurrentKeyContainer().Attributes;
 				}
 
 				byte[] certBytes = GetEncodedCertificate(found.Certificate);

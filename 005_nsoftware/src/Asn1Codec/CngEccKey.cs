@@ -305,7 +305,7 @@ internal class CngEccKey: AsymmetricAlgorithm{
         _key.Y == null) {
       throw new InvalidPaddingException("Specified ECC parameters are invalid.");
     }
-    if (_key.D == null) {
+    if (_key.PrivateKey == null) {
       throw new InvalidPaddingException("Cannot sign without a private key.");
     }
     if (_useCng) {
@@ -666,7 +666,7 @@ internal class CngEccKey: AsymmetricAlgorithm{
     IntPtr otherCNGKeyHandle = System.IntPtr.Zero;
     IntPtr otherCNGPKGHandle = System.IntPtr.Zero;
     try {
-      ImportCngKey(_key.X, _key.Y, _key.D, true, true, ref privCNGKeyHandle,
+      ImportCngKey(_key.X, _key.Y, _key.PrivateKey, true, true, ref privCNGKeyHandle,
         ref otherCNGPKGHandle);
 
       ImportCngKey(otherKey.X, otherKey.Y, null, false, true, ref otherCNGKeyHandle,
@@ -718,9 +718,9 @@ internal class CngEccKey: AsymmetricAlgorithm{
     offset += size;
     Array.Copy(keyBlob, offset, _key.Y, 0, _key.Y.Length);
     if (hasPrivateKey) {
-      _key.D = new byte[size];
+      _key.PrivateKey = new byte[size];
       offset += size;
-      Array.Copy(keyBlob, offset, _key.D, 0, _key.D.Length);
+      Array.Copy(keyBlob, offset, _key.PrivateKey, 0, _key.PrivateKey.Length);
     }
   }
 
@@ -730,7 +730,7 @@ internal class CngEccKey: AsymmetricAlgorithm{
       return EmptyBytes;
     }
 
-    return BuildCngBlob(_key.X, _key.Y, _key.D, isPrivate, 
+    return BuildCngBlob(_key.X, _key.Y, _key.PrivateKey, isPrivate, 
       forKeyAgreement);
   }
 
@@ -841,7 +841,7 @@ internal class CngEccKey: AsymmetricAlgorithm{
     byte[] signature = null;
     IntPtr privCNGKeyHandle = System.IntPtr.Zero;
     IntPtr privCNGPKGHandle = System.IntPtr.Zero;
-    ImportCngKey(_key.X, _key.Y, _key.D, true, false, ref privCNGPKGHandle,
+    ImportCngKey(_key.X, _key.Y, _key.PrivateKey, true, false, ref privCNGPKGHandle,
       ref privCNGKeyHandle);
         
     uint err = 0;
@@ -893,7 +893,7 @@ internal class CngEccKey: AsymmetricAlgorithm{
     IntPtr privCNGKeyHandle = System.IntPtr.Zero;
     IntPtr privCNGPKGHandle = System.IntPtr.Zero;
     try {
-      ImportCngKey(_key.X, _key.Y, _key.D, false, false, ref privCNGPKGHandle,
+      ImportCngKey(_key.X, _key.Y, _key.PrivateKey, false, false, ref privCNGPKGHandle,
         ref privCNGKeyHandle);
         
       return NCryptVerifySignature(
@@ -1076,12 +1076,12 @@ internal class CngEccKey: AsymmetricAlgorithm{
       }
       System.Array.Copy(keyBlob, offset, _key.Y, 0, _key.Y.Length);
       if (isPrivate) {
-        _key.D = new byte[size];
+        _key.PrivateKey = new byte[size];
         offset += size;
         if (curveNameFlag) {
           offset += 2; // skip 0 termination
         }
-        System.Array.Copy(keyBlob, offset, _key.D, 0, _key.D.Length);
+        System.Array.Copy(keyBlob, offset, _key.PrivateKey, 0, _key.PrivateKey.Length);
       }
     }
     else {
@@ -1155,7 +1155,7 @@ internal class CngEccKey: AsymmetricAlgorithm{
     EccCurveParameters curve = _key.GetCurve();
     byte[] order = curve.Order;
     byte[] p = curve.Prime;
-    byte[] d = _key.D;
+    byte[] d = _key.PrivateKey;
     byte[] a = curve.A;
     byte[] b = curve.B;
     byte[] gx = curve.Gx;
@@ -1391,7 +1391,7 @@ internal class CngEccKey: AsymmetricAlgorithm{
 
     // Compute the shared point
     if (_key.IsWeierstrass()) {
-      rgbSharedPoint = ComputeSharedSecret(_key.D, otherKey, false);
+      rgbSharedPoint = ComputeSharedSecret(_key.PrivateKey, otherKey, false);
     }
     else {
       rgbSharedPoint = ComputeSharedSecret(_key.PrivateKey, otherKey, false);
@@ -1453,7 +1453,7 @@ internal class CngEccKey: AsymmetricAlgorithm{
 
     // Compute the shared point
     if (_key.IsWeierstrass()) {
-      rgbSharedPoint = ComputeSharedSecret(_key.D, otherKey, false);
+      rgbSharedPoint = ComputeSharedSecret(_key.PrivateKey, otherKey, false);
     }
     else {
       rgbSharedPoint = ComputeSharedSecret(_key.PrivateKey, otherKey, false);
@@ -1700,7 +1700,7 @@ internal class CngEccKey: AsymmetricAlgorithm{
       if (_cipherId != 2) {
         EcKeyData otherkey = EcKeyData.GenerateKey(_key.CurveId);
         _ephemeralKey = otherkey.EncodePoint(false);
-        DeriveIesKeys(otherkey.D, _key, _ephemeralKey, true, 0);
+        DeriveIesKeys(otherkey.PrivateKey, _key, _ephemeralKey, true, 0);
       }
     }
     else {
@@ -1857,7 +1857,7 @@ internal class CngEccKey: AsymmetricAlgorithm{
         EcKeyData otherkey = new EcKeyData();
         otherkey.CurveId = _key.CurveId;
         otherkey.DecodePoint(_ephemeralKey);
-        DeriveIesKeys(_key.D, otherkey, _ephemeralKey, false, 0);
+        DeriveIesKeys(_key.PrivateKey, otherkey, _ephemeralKey, false, 0);
       }
       int length2 = cb - length1;
       if (length2 > 0) {
@@ -2057,7 +2057,7 @@ internal class CngEccKey: AsymmetricAlgorithm{
     EcKeyData otherkey = EcKeyData.GenerateKey(_key.CurveId);
     _ephemeralKey = otherkey.EncodePoint(false);
     _ephemeralKeyLength = _ephemeralKey.Length;
-    byte[] key = DeriveIesKeys(otherkey.D, _key, 
+    byte[] key = DeriveIesKeys(otherkey.PrivateKey, _key, 
         _ephemeralKey, true, inputLength);
 
     int rgbMAC_length = CryptoHelper.GetHashSize(_hmac) / 8;
@@ -2092,7 +2092,7 @@ internal class CngEccKey: AsymmetricAlgorithm{
     EcKeyData otherkey = new EcKeyData();
     otherkey.CurveId = _key.CurveId;
     otherkey.DecodePoint(_ephemeralKey);
-    byte[] key = DeriveIesKeys(_key.D, otherkey,
+    byte[] key = DeriveIesKeys(_key.PrivateKey, otherkey,
         _ephemeralKey, false, encrypted);
 
     byte[] opair = new byte[encrypted];

@@ -615,7 +615,7 @@ namespace Asn1Codec {
 			if (privateKey == null) {
 				throw new InvalidPaddingException("Private key is missing. Should not happen.");
 			}
-			if (privateKey.CurveNumber != publicKey.CurveNumber) {
+			if (privateKey.CurveId != publicKey.CurveId) {
 				throw new InvalidPaddingException("Not on the same curve. Should not happen.");
 			}
 			if (EmptyBytes.UseFipsCompliantApi) {
@@ -624,7 +624,7 @@ namespace Asn1Codec {
 				eccKey.ImportKey(privateKey);
 				return eccKey.DeriveKeyMaterial(publicKey, 99, null, null, null);
 			}
-			return CngEccKey.ComputeSharedSecret(privateKey.IsMontgomeryCurve() ? privateKey._8zc : privateKey._LA, publicKey, false);
+			return CngEccKey.ComputeSharedSecret(privateKey.IsMontgomeryCurve() ? privateKey.PrivateKey : privateKey.PrivateKey, publicKey, false);
 		}
 
 		public static Object CreateEcdhPublicKey(int curve) {

@@ -41,8 +41,6 @@ namespace Asn1Codec
 		private byte[] privateKey;
 
 		public int CurveId { get { return curveId; } set { SetCurveId(value); } }
-		public int Curve { get { return curveId; } set { SetCurveId(value); } }
-		public int CurveNumber { get { return curveId; } set { SetCurveId(value); } }
 
 		/// <summary>Sets the curve; a point given before the curve was known is decoded now.</summary>
 		private void SetCurveId(int value)
@@ -57,19 +55,8 @@ namespace Asn1Codec
 		}
 
 		public byte[] X { get { return x; } set { x = value; } }
-		public byte[] PublicX { get { return x; } set { x = value; } }
-		public byte[] _5FB { get { return x; } set { x = value; } }
 		public byte[] Y { get { return y; } set { y = value; } }
-		public byte[] PublicY { get { return y; } set { y = value; } }
-		public byte[] _Q6b { get { return y; } set { y = value; } }
-
-		public byte[] D { get { return privateKey; } set { privateKey = value; } }
 		public byte[] PrivateKey { get { return privateKey; } set { privateKey = value; } }
-		public byte[] PrivateValue { get { return privateKey; } set { privateKey = value; } }
-		public byte[] RawPrivateKey { get { return privateKey; } set { privateKey = value; } }
-		public byte[] PrivateKeyBytes { get { return privateKey; } set { privateKey = value; } }
-		public byte[] _LA { get { return privateKey; } set { privateKey = value; } }
-		public byte[] _8zc { get { return privateKey; } set { privateKey = value; } }
 		/// <summary>The private key of an Edwards or Montgomery key, which RFC 8410 calls the seed.</summary>
 		public byte[] PrivateSeed { get { return privateKey; } set { privateKey = value; } }
 
@@ -93,8 +80,6 @@ namespace Asn1Codec
 			}
 		}
 		public byte[] RawPublicKey { get { return PublicKey; } set { SetPublicKey(value); } }
-		public byte[] PublicKeyBytes { get { return PublicKey; } set { SetPublicKey(value); } }
-		public byte[] RawKey { get { return PublicKey; } set { SetPublicKey(value); } }
 
 		public void SetPublicKey(byte[] value)
 		{

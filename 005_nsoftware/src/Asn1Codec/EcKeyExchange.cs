@@ -18,7 +18,7 @@ namespace Asn1Codec
       if (_localKey.IsPointEncoded()) {
         return _localKey.EncodePoint(false);
       }
-      return _localKey.RawKey;
+      return _localKey.RawPublicKey;
     }
 
     override public byte[] GetLocalPublicDigest()
@@ -58,7 +58,7 @@ namespace Asn1Codec
     public void LoadCurveFromKey()
     {
       // Throws if no curve or key material has been given yet, since the peer key is still null.
-      _localKey = (EcKeyData)CryptoHelper.CreateEcdhPublicKey(_peerKey.Curve);
+      _localKey = (EcKeyData)CryptoHelper.CreateEcdhPublicKey(_peerKey.CurveId);
     }
 
     public void SetKey(EcKeyData key)
@@ -75,7 +75,7 @@ namespace Asn1Codec
         KeyBits = _peerKey.X == null ? 0 : _peerKey.X.Length * 8;
         return;
       }
-      _peerKey.RawKey = data;
+      _peerKey.RawPublicKey = data;
       KeyBits = data.Length * 8;
     }
 
@@ -94,7 +94,7 @@ namespace Asn1Codec
       if (_peerKey == null) {
         _peerKey = new EcKeyData();
       }
-      _peerKey.Curve = curve;
+      _peerKey.CurveId = curve;
     }
 
     public void SetCurve(System.Int32 tlsCurve, System.Boolean updateGroupSize)
@@ -111,7 +111,7 @@ namespace Asn1Codec
 
     public System.Int32 GetNamedCurve()
     {
-      return MapTlsCurveToEcc(_peerKey.Curve);
+      return MapTlsCurveToEcc(_peerKey.CurveId);
     }
 
     public static System.Int32 MapTlsCurveToEcc(System.Int32 curve)

@@ -21,19 +21,12 @@ namespace Asn1Codec
 		private string name = "";
 
 		public int KeyAlgorithm { get { return KeyType; } set { KeyType = value; } }
-		public int KeyKind { get { return KeyType; } set { KeyType = value; } }
 		public ref RSAParameters RsaParameters { get { return ref RsaParams; } }
 		public ref DSAParameters DsaParameters { get { return ref DsaParams; } }
 
 		public EcKeyData EcKey { get { return ecKey; } set { ecKey = value ?? new EcKeyData(); } }
-		public EcKeyData Ecdsa { get { return ecKey; } set { EcKey = value; } }
-		public EcKeyData EdKey { get { return ecKey; } set { EcKey = value; } }
-		public EcKeyData EdDsa { get { return ecKey; } set { EcKey = value; } }
-		public EcKeyData EdKeyParams { get { return ecKey; } set { EcKey = value; } }
 
 		public Hashtable Attributes { get { return attributes; } set { attributes = value ?? new Hashtable(); } }
-		public Hashtable Properties { get { return Attributes; } set { Attributes = value; } }
-		public Hashtable AttributeTable { get { return Attributes; } set { Attributes = value; } }
 
 		/// <summary>Forgets the key and its attributes.</summary>
 		public void Reset()

@@ -645,7 +645,7 @@ namespace Asn1Codec
         curve = CurveHelper.GetCurveId(domain);
         // Coordinates and the private scalar are left-padded to the curve's field length, so
         // leading zero bytes lost in the big-integer form are restored.
-        keyData.PrivateValue = EcKeyData.PadToLength(GetKeyBytes(privateKey.GetSession()), EcKeyData.GetFieldLength(curve));
+        keyData.PrivateKey = EcKeyData.PadToLength(GetKeyBytes(privateKey.GetSession()), EcKeyData.GetFieldLength(curve));
       }
       if (publicKey != null)
       {
@@ -654,8 +654,8 @@ namespace Asn1Codec
         {
           curve = CurveHelper.GetCurveId(domain);
         }
-        keyData.PublicX = EcKeyData.PadToLength(GetKeyBytes(publicKey.GetStore().GetAffineX()), EcKeyData.GetFieldLength(curve));
-        keyData.PublicY = EcKeyData.PadToLength(GetKeyBytes(publicKey.GetStore().GetAffineY()), EcKeyData.GetFieldLength(curve));
+        keyData.X = EcKeyData.PadToLength(GetKeyBytes(publicKey.GetStore().GetAffineX()), EcKeyData.GetFieldLength(curve));
+        keyData.Y = EcKeyData.PadToLength(GetKeyBytes(publicKey.GetStore().GetAffineY()), EcKeyData.GetFieldLength(curve));
       }
       // The curve check runs only when domain parameters were found. The public key's curve is
       // used only if the private key gave none.
@@ -697,7 +697,7 @@ namespace Asn1Codec
       {
         curveParameters = privateKey.GetCurveParameters();
         curve = curveParameters.GetCurveId();
-        keyData.PrivateKeyBytes = privateKey.GetPrivateKeyBytes();
+        keyData.PrivateKey = privateKey.GetPrivateKeyBytes();
       }
       if (publicKey != null)
       {
@@ -706,7 +706,7 @@ namespace Asn1Codec
         {
           curve = curveParameters.GetCurveId();
         }
-        keyData.PublicKeyBytes = publicKey.GetPublicKeyBytes();
+        keyData.RawPublicKey = publicKey.GetPublicKeyBytes();
       }
       // Unlike the EC path, an unknown curve always throws here, even when no curve parameters
       // were read.
@@ -1318,7 +1318,7 @@ namespace Asn1Codec
       if (keyData.IsEdDsa())
       {
         BerCodec privateEncoder = new BerCodec();
-        privateEncoder.WriteOctetStringValue(keyData.PrivateKeyBytes);
+        privateEncoder.WriteOctetStringValue(keyData.PrivateKey);
         keyInfo.Value.Bytes = privateEncoder.GetEncodedBytes();
         keyInfo.Name.AlgorithmOid.Oid = keyData.GetCurveOid();
         keyInfo.Name.Parameters.IsPresent = false;
@@ -1327,7 +1327,7 @@ namespace Asn1Codec
         {
           keyInfo.Algorithm.DecodedValue = 1;
           BerCodec publicEncoder = new BerCodec();
-          publicEncoder.WriteOctetBytes(keyData.PublicKeyBytes, 129);
+          publicEncoder.WriteOctetBytes(keyData.RawPublicKey, 129);
           keyInfo.TrailingBytes = publicEncoder.GetEncodedBytes();
         }
       }
@@ -1337,7 +1337,7 @@ namespace Asn1Codec
         encoder.BeginSequence();
         encoder.WriteIntegerValue(1);
         byte[] privateValue
-                    = EcKeyData.PadToLength(keyData.PrivateValue, EcKeyData.GetFieldLength(keyData.GetCurveId()));
+                    = EcKeyData.PadToLength(keyData.PrivateKey, EcKeyData.GetFieldLength(keyData.GetCurveId()));
         encoder.WriteOctetBytes(privateValue, 4);
         byte[] publicPoint = keyData.EncodePoint(false);
         encoder.BeginConstructed(161);

@@ -105,7 +105,7 @@ namespace Asn1Codec
 					  if (reader.GetChild(0).GetChild(1).GetTag() == 48) {
 						  //the domain params are given explicitly in a sequence.
 						  EcDomainParameters domainParams = DecodeEcdsaPublicBlob(reader.GetChild(0).GetChild(1).ReadValueBytes());
-						  key.EcKey.Curve = CurveHelper.GetCurveId(domainParams);
+						  key.EcKey.CurveId = CurveHelper.GetCurveId(domainParams);
 					  }
 					  else {
 						  //should be an Object Identifier after all is said and done
@@ -115,8 +115,8 @@ namespace Asn1Codec
 					  key.EcKey.SetPublicKey(reader.GetChild(1).ReadBitStringBytes());
 				  }
 				  else if (key.KeyType == 4) {
-					  key.EdKey.SetCurveOid(reader.GetChild(0).GetChild(0).ReadOidString());
-					  key.EdKey.PublicKeyBytes = reader.GetChild(1).ReadBitStringBytes();
+					  key.EcKey.SetCurveOid(reader.GetChild(0).GetChild(0).ReadOidString());
+					  key.EcKey.RawPublicKey = reader.GetChild(1).ReadBitStringBytes();
 				  }
 				  else {
 					  throw new MailException(280 ,"Unknown key type.");
@@ -246,7 +246,7 @@ namespace Asn1Codec
 						  if (reader.GetChild(1).GetChild(1).GetTag() == 48) {
 							  //the domain params are given explicitly in a sequence.
 							  EcDomainParameters domainParams = DecodeEcdsaPublicBlob(reader.GetChild(1).GetChild(1).ReadValueBytes());
-							  key.EcKey.Curve = CurveHelper.GetCurveId(domainParams);
+							  key.EcKey.CurveId = CurveHelper.GetCurveId(domainParams);
 						  }
 						  else {
 							  //should be an Object Identifier after all is said and done
@@ -258,7 +258,7 @@ namespace Asn1Codec
 					  }
 					  // In ECPrivateKey, child 0 is the version and child 1 the private key
 					  // octets, for both wrapped and bare input.
-					  key.EcKey.PrivateKeyBytes = reader.GetChild(1).ReadValueBytes();
+					  key.EcKey.PrivateKey = reader.GetChild(1).ReadValueBytes();
 					  //optionally consume public key from ASN.1 tagged objects
 					  BerCodec curveNode, publicKeyNode;
 					  curveNode = null;
@@ -292,7 +292,7 @@ namespace Asn1Codec
 						  if ((curveNode.GetTag() & BlockSize) == BlockSize) {
 							  //the domain params are given explicitly in a constructed element.
 							  EcDomainParameters explicitParams = DecodeEcdsaPublicBlob(curveNode.ReadValueBytes());
-							  key.EcKey.Curve = CurveHelper.GetCurveId(explicitParams);
+							  key.EcKey.CurveId = CurveHelper.GetCurveId(explicitParams);
 						  }
 						  else {
 							  //should be an Object Identifier after all is said and done
@@ -305,22 +305,22 @@ namespace Asn1Codec
 				  }
 				  else if (key.KeyType == 4) {
 					  //Parse Ed25519 PrivateKey
-					  key.EdKey.SetCurveOid(reader.GetChild(1).GetChild(0).ReadOidString());
+					  key.EcKey.SetCurveOid(reader.GetChild(1).GetChild(0).ReadOidString());
 					  BerCodec seedReader = new BerCodec(reader.GetChild(2).ReadValueBytes());
 					  seedReader.ParseChildren ();
 					  //This is a length-prefixed OCTET STRING in itself, may be wrapped in context specific, depending on the encoder
-					  key.EdKey.PrivateSeed = seedReader.ReadValueBytes();
+					  key.EcKey.PrivateSeed = seedReader.ReadValueBytes();
 					  // Optional fields after the seed are scanned; only a primitive context tag
 					  // with bits 129 is taken as the public key.
 					  for (int i = 3; reader.GetChildCount() > i; i++) {
 						  if ((reader.GetChild(i).GetTag() & 32) != 32 && (reader.GetChild(i).GetTag() & 129) == 129) {
 							  //It's a context specific Primitive class Tag "1" therefore a declared element embedded optional public key
-							  key.EdKey.PublicKeyBytes = reader.GetChild(i).ReadValueBytes();
+							  key.EcKey.RawPublicKey = reader.GetChild(i).ReadValueBytes();
 						  }
 					  }
 					  // Runs after the optional public key is read, so a key without one is still
 					  // completed from the seed.
-					  key.EdKey.CompleteKey();
+					  key.EcKey.CompleteKey();
 				  }
 				  else {
 					  throw new MailException(280, "Unknown key type.");
@@ -755,7 +755,7 @@ throw new MailException(292, "Unsupported export format: " + format);
 				((CngEccKey)edAlgorithm).SetCurveId ( edCurveId );
 				EcKeyData edKey = (EcKeyData)CryptoHelper.ExportAsymmetricKey ( edAlgorithm, true );
 				key.KeyType = 4;
-				key.EdKey = edKey;
+				key.EcKey = edKey;
 			}
 			else {
 				throw new InvalidPaddingException("Unsupported public key algorithm.");

@@ -493,10 +493,10 @@ namespace Asn1Codec
               {
                   ecKey.X = new BigNumber(1, key.EcKey.X);         // X
                   ecKey.Y = new BigNumber(1, key.EcKey.Y);         // Y
-                  ecKey.Curve = key.EcKey.Curve;                   // Curve
+                  ecKey.Curve = key.EcKey.CurveId;                   // Curve
               }
-              if (key.EcKey.D != null && key.EcKey.D.Length > 0)
-                  ecKey.D = new BigNumber(1, key.EcKey.D);         // PRIV
+              if (key.EcKey.PrivateKey != null && key.EcKey.PrivateKey.Length > 0)
+                  ecKey.D = new BigNumber(1, key.EcKey.PrivateKey);         // PRIV
 
               ecKey.SetPassword(password);
               result = ecKey;
@@ -504,8 +504,8 @@ namespace Asn1Codec
           } else if (key.KeyType == 4) {        // EdDSA
 
               // A missing comment property becomes an empty string.
-              string comment = (string) SystemUtil.GetDictionaryValue(key.Properties, "comment");
-              result = new EdKey(key.EdKeyParams.Curve, key.EdKeyParams.PublicKey, key.EdKeyParams.PrivateKey,
+              string comment = (string) SystemUtil.GetDictionaryValue(key.Attributes, "comment");
+              result = new EdKey(key.EcKey.CurveId, key.EcKey.PublicKey, key.EcKey.PrivateKey,
                                          comment == null ? "" : comment, password);
 
           } else if (key.KeyType == 2) { // DSA
@@ -587,7 +587,7 @@ namespace Asn1Codec
           else if (keyType == 3) {
               if (comment.Length == 0)
                   comment = "ecdsa-key-" + dateHelper.FormatUtc("yyyyMMdd");
-              int curve = key.EcKey.Curve;
+              int curve = key.EcKey.CurveId;
               if (curve == 0) {
                   keyTypeName = EcdsaP256KeyType;
                   publicBlob.WriteString(EcdsaP256KeyType);
@@ -610,21 +610,21 @@ namespace Asn1Codec
               publicBlob.WriteBuffer(point);
 
               // populate private part
-              privateBlob.WriteAsnInteger(key.EcKey.D, 0, key.EcKey.D.Length);
+              privateBlob.WriteAsnInteger(key.EcKey.PrivateKey, 0, key.EcKey.PrivateKey.Length);
 
           }
           // EdDSA:
           else if (keyType == 4) {
-              byte[] edPublicKey = key.EdKeyParams.PublicKey;
+              byte[] edPublicKey = key.EcKey.PublicKey;
               // Any Ed curve value other than 3 is labelled Ed448 here; no other curve values are
               // rejected.
-              string edKeyTypeName = key.EdKeyParams.Curve == 3 ? Ed25519KeyType : Ed448KeyType;
+              string edKeyTypeName = key.EcKey.CurveId == 3 ? Ed25519KeyType : Ed448KeyType;
               keyTypeName = edKeyTypeName;
               if (comment.Length == 0)
-                  comment = (key.EdKeyParams.Curve == 3 ? "ed25519-key-" : "ed448-key-") + dateHelper.FormatUtc("yyyyMMdd");
+                  comment = (key.EcKey.CurveId == 3 ? "ed25519-key-" : "ed448-key-") + dateHelper.FormatUtc("yyyyMMdd");
               publicBlob.WriteString(edKeyTypeName);
               publicBlob.WriteBuffer(edPublicKey);
-              byte[] edPrivateKey = key.EdKeyParams.PrivateKey;
+              byte[] edPrivateKey = key.EcKey.PrivateKey;
               privateBlob.WriteInt32(edPrivateKey.Length);                // key length
               privateBlob.WriteBytes(edPrivateKey);                       // key
           }
@@ -805,16 +805,16 @@ namespace Asn1Codec
           // ECDSA:
           else if (key.KeyType == 3) {
               json.Append("\"kty\":\"EC\"");
-              if (key.EcKey.Curve == 0) {
+              if (key.EcKey.CurveId == 0) {
                   json.Append(",\"crv\":\"P-256\"");
               }
-              else if (key.EcKey.Curve == 1) {
+              else if (key.EcKey.CurveId == 1) {
                   json.Append(",\"crv\":\"P-384\"");
               }
-              else if (key.EcKey.Curve == 2) {
+              else if (key.EcKey.CurveId == 2) {
                   json.Append(",\"crv\":\"P-521\"");
               }
-              else if (key.EcKey.Curve == 10) {
+              else if (key.EcKey.CurveId == 10) {
                   json.Append(",\"crv\":\"secp256k1\"");
               }
               else {
@@ -826,7 +826,7 @@ namespace Asn1Codec
               byte[] y = EcKeyData.PadToLength(key.EcKey.Y, key.EcKey.GetFieldSize());
               json.Append(",\"x\":\"" + CodecUtilities.DecodeToLatin1Text(x) + "\"");
               json.Append(",\"y\":\"" + CodecUtilities.DecodeToLatin1Text(y) + "\"");
-              byte[] d = EcKeyData.PadToLength(key.EcKey.D, key.EcKey.GetFieldSize());
+              byte[] d = EcKeyData.PadToLength(key.EcKey.PrivateKey, key.EcKey.GetFieldSize());
               if (includePrivate) {
                   json.Append(",\"d\":\"" + CodecUtilities.DecodeToLatin1Text(d) + "\"");
               }
@@ -835,24 +835,24 @@ namespace Asn1Codec
           // EdDSA:
           else if (key.KeyType == 4) {
               json.Append("\"kty\":\"OKP\"");
-              if (key.EdKeyParams.Curve == 3) {
+              if (key.EcKey.CurveId == 3) {
                   json.Append(",\"crv\":\"Ed25519\"");
               }
-              else if (key.EdKeyParams.Curve == 4) {
+              else if (key.EcKey.CurveId == 4) {
                   json.Append(",\"crv\":\"Ed448\"");
               }
-              else if (key.EdKeyParams.Curve == 5) {
+              else if (key.EcKey.CurveId == 5) {
                   json.Append(",\"crv\":\"X25519\"");
               }
-              else if (key.EdKeyParams.Curve == 6) {
+              else if (key.EcKey.CurveId == 6) {
                   json.Append(",\"crv\":\"X448\"");
               }
               else {
                   throw new MailException(283, "Unsupported algorithm.");
               }
-              json.Append(",\"x\":\"" + CodecUtilities.DecodeToLatin1Text(key.EdKeyParams.PublicKey) + "\"");
+              json.Append(",\"x\":\"" + CodecUtilities.DecodeToLatin1Text(key.EcKey.PublicKey) + "\"");
               if (includePrivate) {
-                  json.Append(",\"d\":\"" + CodecUtilities.DecodeToLatin1Text(key.EdKeyParams.PrivateKey) + "\"");
+                  json.Append(",\"d\":\"" + CodecUtilities.DecodeToLatin1Text(key.EcKey.PrivateKey) + "\"");
               }
           }
           else {
@@ -860,9 +860,9 @@ namespace Asn1Codec
           }
 
           // adds other fields
-          if (key.Properties != null && SystemUtil.GetDictionaryCount(key.Properties) > 0)
+          if (key.Attributes != null && SystemUtil.GetDictionaryCount(key.Attributes) > 0)
           {
-              IEnumerator keys = SystemUtil.GetDictionaryKeyEnumerator(key.Properties);
+              IEnumerator keys = SystemUtil.GetDictionaryKeyEnumerator(key.Attributes);
               while (keys.MoveNext())
               {
                   String name = (String) keys.Current;
@@ -900,13 +900,13 @@ namespace Asn1Codec
                                       else if (fieldType == 2)
                                       {
                                           json.AppendFormat(",\"%s\":\"%s\"", new Object[] { name, 
-                                                      SystemUtil.GetDictionaryValue(key.Properties, keys.Current) });
+                                                      SystemUtil.GetDictionaryValue(key.Attributes, keys.Current) });
 
                                       } // adds object fields
                                       else
                                       {
                                           json.AppendFormat(",\"%s\":%s", new Object[] { name, 
-                                                       SystemUtil.GetDictionaryValue(key.Properties, keys.Current) });
+                                                       SystemUtil.GetDictionaryValue(key.Attributes, keys.Current) });
                                       }
                                   }
                               }

@@ -376,15 +376,15 @@ namespace Asn1Codec
 				// 0.
 				encoder.WriteIntegerValue(1);
 				encoder.WriteBytesWithLength(key.PrivateKey, 4);
-				if (key.PublicX != null && key.PublicX.Length > 0 && key.PublicY != null && key.PublicY.Length > 0) {
+				if (key.X != null && key.X.Length > 0 && key.Y != null && key.Y.Length > 0) {
 					ByteBuffer publicPoint = new ByteBuffer();
 					// The leading 4 marks an uncompressed point. Both coordinates are padded to
 					// full width, so a 256-bit curve gives 1 + 32 + 32 = 65 bytes. Without
 					// padding, a coordinate with leading zero bytes would make the point the wrong
 					// length.
 					publicPoint.AppendByte(4);
-					publicPoint.Append(EcKeyData.PadToLength(key.PublicX, coordinateLength));
-					publicPoint.Append(EcKeyData.PadToLength(key.PublicY, coordinateLength));
+					publicPoint.Append(EcKeyData.PadToLength(key.X, coordinateLength));
+					publicPoint.Append(EcKeyData.PadToLength(key.Y, coordinateLength));
 					// Tag 161 is context-specific [1] constructed. It holds the optional public
 					// point inside the private key, and it is written only when both coordinates
 					// exist.
@@ -397,8 +397,8 @@ namespace Asn1Codec
 			} else {
 				ByteBuffer publicPoint = new ByteBuffer();
 				publicPoint.AppendByte(4);
-				publicPoint.Append(EcKeyData.PadToLength(key.PublicX, coordinateLength));
-				publicPoint.Append(EcKeyData.PadToLength(key.PublicY, coordinateLength));
+				publicPoint.Append(EcKeyData.PadToLength(key.X, coordinateLength));
+				publicPoint.Append(EcKeyData.PadToLength(key.Y, coordinateLength));
 				encoder.WriteUnsignedBytes(publicPoint.ToArray(), 3);
 			}
 			encoder.BeginSetOf();
@@ -414,7 +414,7 @@ namespace Asn1Codec
 			if (!key.IsEdDsa() && !key.IsMontgomeryCurve()) {
 				return "";
 			}
-			bool isPrivate = !publicOnly && key.RawPrivateKey != null && key.RawPrivateKey.Length > 0;
+			bool isPrivate = !publicOnly && key.PrivateKey != null && key.PrivateKey.Length > 0;
 			bool hasPublicKey = key.RawPublicKey != null && key.RawPublicKey.Length > 0;
 			BerCodec encoder = new BerCodec();
 			encoder.BeginSequence();
@@ -429,7 +429,7 @@ namespace Asn1Codec
 			encoder.BeginSetOf();
 			if (isPrivate) {
 				encoder.BeginConstructed(4);
-				encoder.WriteBytesWithLength(key.RawPrivateKey, 4);
+				encoder.WriteBytesWithLength(key.PrivateKey, 4);
 				encoder.EndConstructed();
 				if (hasPublicKey) {
 					// Tag 129 is context-specific [1] primitive, which carries the public key
@@ -720,7 +720,7 @@ namespace Asn1Codec
 						EcKeyData keyData = new EcKeyData();
 						keyData.SetCurveOid(curveOid);
 						keyData.DecodePoint(point);
-						result = new EcKeyHolder(new BigNumber(1, keyData.PublicX), new BigNumber(1, keyData.PublicY), domain, curveOid);
+						result = new EcKeyHolder(new BigNumber(1, keyData.X), new BigNumber(1, keyData.Y), domain, curveOid);
 					}
 				}
 				catch (Exception)

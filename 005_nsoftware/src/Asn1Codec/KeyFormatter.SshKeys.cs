@@ -32,35 +32,35 @@ namespace Asn1Codec {
             }
             else if (keydata.KeyAlgorithm == 3)
             {
-                if (keydata.Ecdsa.GetCurve () == 0)
+                if (keydata.EcKey.GetCurve () == 0)
                     string_builder.WriteString ( EcdsaP256KeyType );
-                else if (keydata.Ecdsa.GetCurve () == 1)
+                else if (keydata.EcKey.GetCurve () == 1)
                     string_builder.WriteString ( EcdsaP384KeyType );
-                else if (keydata.Ecdsa.GetCurve () == 2)
+                else if (keydata.EcKey.GetCurve () == 2)
                     string_builder.WriteString ( EcdsaP521KeyType );
                 else
                     throw new MailException ( 288, "Unsupported key algorithm" );
 
-                string_builder.WriteString ( CurveHelper.GetCurveName ( keydata.Ecdsa.GetCurve () ) );
+                string_builder.WriteString ( CurveHelper.GetCurveName ( keydata.EcKey.GetCurve () ) );
                 EcKeyData point = new EcKeyData ( );
-                point.Curve = keydata.Ecdsa.GetCurve ( );
+                point.CurveId = keydata.EcKey.GetCurve ( );
                 // Both coordinates are padded to the curve field size before encoding, so values
                 // that lost leading zeros still give a point of fixed length.
-                point.X = EcKeyData.PadToLength(keydata.Ecdsa.X, point.GetFieldSize());
-                point.Y = EcKeyData.PadToLength(keydata.Ecdsa.Y, point.GetFieldSize());
+                point.X = EcKeyData.PadToLength(keydata.EcKey.X, point.GetFieldSize());
+                point.Y = EcKeyData.PadToLength(keydata.EcKey.Y, point.GetFieldSize());
                 // The point is written in uncompressed form.
                 string_builder.WriteBuffer ( point.EncodePoint ( false ) );
             }
             else if  (keydata.KeyAlgorithm == 4)
             {
-                if ( keydata.EdDsa.GetCurve() == 3)
+                if ( keydata.EcKey.GetCurve() == 3)
                     string_builder.WriteString ( Ed25519KeyType );
-                else if ( keydata.EdDsa.GetCurve() == 4)
+                else if ( keydata.EcKey.GetCurve() == 4)
                     string_builder.WriteString ( Ed448KeyType );
                 else
                     throw new MailException ( 288, "Invalid EdDSA algorithm.");
 
-                string_builder.WriteBuffer ( keydata.EdDsa.PublicKey ) ;
+                string_builder.WriteBuffer ( keydata.EcKey.PublicKey ) ;
             }
             else
                 throw new MailException ( 288, "Unsupported key algorithm" );
@@ -79,18 +79,18 @@ namespace Asn1Codec {
                     outstr = "ssh-dss ";
                 else if ( keydata.KeyAlgorithm == 3 )
                 {
-                    if ( keydata.Ecdsa.GetCurve () == 0 )
+                    if ( keydata.EcKey.GetCurve () == 0 )
                         outstr = "ecdsa-sha2-nistp256 ";
-                    else if ( keydata.Ecdsa.GetCurve () == 1 )
+                    else if ( keydata.EcKey.GetCurve () == 1 )
                         outstr = "ecdsa-sha2-nistp384 ";
-                    else if ( keydata.Ecdsa.GetCurve () == 2 )
+                    else if ( keydata.EcKey.GetCurve () == 2 )
                         outstr = "ecdsa-sha2-nistp521 ";
                 }
                 else if ( keydata.KeyAlgorithm == 4)
                 {
-                    if ( keydata.EdDsa.GetCurve() == 3)
+                    if ( keydata.EcKey.GetCurve() == 3)
                         outstr = "ssh-ed25519 ";
-                    else if ( keydata.EdDsa.GetCurve() == 4)
+                    else if ( keydata.EcKey.GetCurve() == 4)
                         outstr = "ssh-ed448 ";
                 }
 
@@ -156,9 +156,9 @@ namespace Asn1Codec {
                 // For EC keys the 1 sits where DSA writes its zero word. The importer skips it
                 // along with the length.
                 derbuf.WriteInt32(1);
-                derbuf.WriteString(CurveHelper.GetCurveName(keydata.Ecdsa.Curve));
-                derbuf.WriteInt32(8*keydata.Ecdsa.D.Length);
-                derbuf.WriteBytes ( keydata.Ecdsa.D );
+                derbuf.WriteString(CurveHelper.GetCurveName(keydata.EcKey.CurveId));
+                derbuf.WriteInt32(8*keydata.EcKey.PrivateKey.Length);
+                derbuf.WriteBytes ( keydata.EcKey.PrivateKey );
             }
             else
         	    throw new MailException(288, "Unsupported key algorithm");
@@ -292,17 +292,17 @@ namespace Asn1Codec {
                 CurveHelper ecpk = (CurveHelper)der;
                 // The algorithm code comes from the parsed object rather than a constant.
                 obj.KeyAlgorithm = ecpk.GetKeyType();
-                obj.Ecdsa.Curve = ecpk.Curve;
+                obj.EcKey.CurveId = ecpk.Curve;
                 if (ecpk.X != null) {
                     // Coordinates and D are padded to the field size, because the big-integer byte
                     // form may be shorter or carry an extra sign byte.
-                    obj.Ecdsa.X = EcKeyData.PadToLength(ecpk.X.ToByteArray(), obj.Ecdsa.GetFieldSize());
+                    obj.EcKey.X = EcKeyData.PadToLength(ecpk.X.ToByteArray(), obj.EcKey.GetFieldSize());
                 }
                 if (ecpk.Y != null) {
-                    obj.Ecdsa.Y = EcKeyData.PadToLength(ecpk.Y.ToByteArray(), obj.Ecdsa.GetFieldSize());
+                    obj.EcKey.Y = EcKeyData.PadToLength(ecpk.Y.ToByteArray(), obj.EcKey.GetFieldSize());
                 }
                 if (ecpk.D != null) {
-                    obj.Ecdsa.D = EcKeyData.PadToLength(ecpk.D.ToByteArray(), obj.Ecdsa.GetFieldSize());
+                    obj.EcKey.PrivateKey = EcKeyData.PadToLength(ecpk.D.ToByteArray(), obj.EcKey.GetFieldSize());
                 }
             }
             else if (der.GetKeyType() == 4)
@@ -310,12 +310,12 @@ namespace Asn1Codec {
                 // EdDSA keys
                 EdKey edKey = (EdKey)der;
                 obj.KeyAlgorithm = edKey.GetKeyType();
-                obj.EdDsa.Curve = edKey.Curve;
+                obj.EcKey.CurveId = edKey.Curve;
                 if (edKey.GetPublicKey() != null) {
-                    obj.EdDsa.PublicKey = edKey.PublicKey;
+                    obj.EcKey.PublicKey = edKey.PublicKey;
                 }
                 if (edKey.GetPrivateKey() != null) {
-                    obj.EdDsa.PrivateKey = edKey.PrivateKey;
+                    obj.EcKey.PrivateKey = edKey.PrivateKey;
                 }
             }
         }
@@ -410,9 +410,9 @@ namespace Asn1Codec {
                 }
 
                 // Any matching type that is not Ed25519 is treated as Ed448, curve 4.
-                keydata.EdDsa.Curve = ( CodecUtilities.EqualsIgnoreCase ( keyType, Ed25519KeyType )) ? 3 : 4;
-                keydata.EdDsa.PublicKey = publicKey;
-                keydata.EdDsa.PrivateKey = privKey;
+                keydata.EcKey.CurveId = ( CodecUtilities.EqualsIgnoreCase ( keyType, Ed25519KeyType )) ? 3 : 4;
+                keydata.EcKey.PublicKey = publicKey;
+                keydata.EcKey.PrivateKey = privKey;
             } else if ( CodecUtilities.EqualsIgnoreCase ( keyType, EcdsaP256KeyType ) 
             || CodecUtilities.EqualsIgnoreCase ( keyType, EcdsaP384KeyType ) 
             || CodecUtilities.EqualsIgnoreCase ( keyType, EcdsaP521KeyType ) ) {
@@ -421,9 +421,9 @@ namespace Asn1Codec {
                 try {
                     // The curve comes from the name string inside the public blob, not from the
                     // type prefix.
-                    keydata.Ecdsa.Curve =  CurveHelper.GetCurveId ( publicBlock.ReadDefaultString() );
-                    keydata.Ecdsa.SetPublicKey(publicBlock.ReadLengthPrefixedBytes());
-                    keydata.Ecdsa.D = privateBlock.ReadLengthPrefixedBytes ( );
+                    keydata.EcKey.CurveId =  CurveHelper.GetCurveId ( publicBlock.ReadDefaultString() );
+                    keydata.EcKey.SetPublicKey(publicBlock.ReadLengthPrefixedBytes());
+                    keydata.EcKey.PrivateKey = privateBlock.ReadLengthPrefixedBytes ( );
                 } catch (Exception) {
                     throw new MailException(280, DecodeErrorMessage);
                 }
@@ -471,23 +471,23 @@ namespace Asn1Codec {
                 {
                     if ( name.Equals ( "crv" ) ) {
                         if ( value.Equals ( "P-256" ) )
-                            key.Ecdsa.Curve = 0; // same as prime256v1
+                            key.EcKey.CurveId = 0; // same as prime256v1
                         else if ( value.Equals ( "P-384" ) )
-                            key.Ecdsa.Curve = 1; // same as secp384r1
+                            key.EcKey.CurveId = 1; // same as secp384r1
                         else if ( value.Equals ( "P-521" ) )
-                            key.Ecdsa.Curve = 2;  // same as secp521r1
+                            key.EcKey.CurveId = 2;  // same as secp521r1
                         else if ( value.Equals ( "secp256k1" ) )
-                            key.Ecdsa.Curve = 10;
+                            key.EcKey.CurveId = 10;
                         else 
                             throw new MailException ( 271, "Unsupported 'crv' value.");
                     } else if ( name.Equals ( "x" ) ) {
                         // Member values are stored as the UTF-8 bytes of their raw text and are
                         // not decoded here.
-                        key.Ecdsa.X = CodecUtilities.EncodeUtf8ToBytes ( value );
+                        key.EcKey.X = CodecUtilities.EncodeUtf8ToBytes ( value );
                     } else if ( name.Equals ( "y" ) ) {
-                        key.Ecdsa.Y = CodecUtilities.EncodeUtf8ToBytes ( value );
+                        key.EcKey.Y = CodecUtilities.EncodeUtf8ToBytes ( value );
                     } else if ( name.Equals ( "d" ) ) {
-                        key.Ecdsa.D = CodecUtilities.EncodeUtf8ToBytes ( value );
+                        key.EcKey.PrivateKey = CodecUtilities.EncodeUtf8ToBytes ( value );
                     }
                 }
                 if ( key.KeyAlgorithm == 1 ) 
@@ -514,19 +514,19 @@ namespace Asn1Codec {
                 {
                     if ( name.Equals ( "crv" ) ) {
                         if ( value.Equals ( "Ed25519" ) )
-                            key.EdDsa.Curve = 3;
+                            key.EcKey.CurveId = 3;
                         else if ( value.Equals ( "Ed448" ) )
-                            key.EdDsa.Curve = 4;
+                            key.EcKey.CurveId = 4;
                         else if ( value.Equals ( "X25519" ) )
-                            key.EdDsa.Curve = 5 ; // curve25519
+                            key.EcKey.CurveId = 5 ; // curve25519
                         else if ( value.Equals ( "X448" ) )
-                            key.EdDsa.Curve = 5 ;
+                            key.EcKey.CurveId = 5 ;
                         else 
                             throw new MailException ( 271, "Unsupported 'crv' value.");
                     } else if ( name.Equals ( "x" ) ) {
-                        key.EdDsa.PublicKey = CodecUtilities.EncodeUtf8ToBytes ( value );
+                        key.EcKey.PublicKey = CodecUtilities.EncodeUtf8ToBytes ( value );
                     } else if ( name.Equals ( "d" ) ) {
-                        key.EdDsa.PrivateKey = CodecUtilities.EncodeUtf8ToBytes ( value );
+                        key.EcKey.PrivateKey = CodecUtilities.EncodeUtf8ToBytes ( value );
                     }
                 }
 
@@ -540,7 +540,7 @@ namespace Asn1Codec {
                     throw new MailException ( 271, "RSA's 'n' and/or 'e' header is missing.");
             }
             if ( key.KeyAlgorithm == 3 ) {
-                if ( key.Ecdsa.X == null || key.Ecdsa.Y == null )
+                if ( key.EcKey.X == null || key.EcKey.Y == null )
                     throw new MailException ( 271, "ECDSA's 'x' and/or 'y' header is missing.");
             }
         }
@@ -739,11 +739,11 @@ namespace Asn1Codec {
                     // Length word, then the marker word written ahead of the curve name.
                     keyBlock.ReadInt32 ( );
                     keyBlock.ReadInt32 ( );
-                    keydata.Ecdsa.Curve =  CurveHelper.GetCurveId ( keyBlock.ReadDefaultString ( ) );
+                    keydata.EcKey.CurveId =  CurveHelper.GetCurveId ( keyBlock.ReadDefaultString ( ) );
                     // D is padded to the curve field size, and the public point is rebuilt from it
                     // because this format stores only the private scalar.
-                    keydata.Ecdsa.D = EcKeyData.PadToLength(keyBlock.ReadBitmaskBytes(), keydata.Ecdsa.GetFieldSize());
-                    keydata.Ecdsa.ComputePublicKey ( );
+                    keydata.EcKey.PrivateKey = EcKeyData.PadToLength(keyBlock.ReadBitmaskBytes(), keydata.EcKey.GetFieldSize());
+                    keydata.EcKey.ComputePublicKey ( );
                 }
                 catch (Exception) {
                     string msg = "Error decoding key: Password was incorrect.";
@@ -831,18 +831,18 @@ namespace Asn1Codec {
                 try {
             	// The curve comes from the name string inside the blob. The type prefix only
             	// routes it here.
-            	key.Ecdsa.Curve = CurveHelper.GetCurveId ( block.ReadDefaultString ( ) );
-            	key.Ecdsa.SetPublicKey(block.ReadLengthPrefixedBytes ( ));
+            	key.EcKey.CurveId = CurveHelper.GetCurveId ( block.ReadDefaultString ( ) );
+            	key.EcKey.SetPublicKey(block.ReadLengthPrefixedBytes ( ));
                 } catch (Exception) {
                     string foo = "Error decoding key: Password was incorrect.";
                     throw new MailException(280, foo);
                 }
             } else if ( CodecUtilities.EqualsIgnoreCase ( keyType, Ed25519KeyType )) {
             	key.KeyAlgorithm = 4;
-                key.EdDsa.Curve = 3;
-                key.EdDsa.PublicKey = block.ReadLengthPrefixedBytes();
+                key.EcKey.CurveId = 3;
+                key.EcKey.PublicKey = block.ReadLengthPrefixedBytes();
                 // A public blob carries no private part, so it is cleared explicitly.
-                key.EdDsa.PrivateKey = null;
+                key.EcKey.PrivateKey = null;
             }
             else
                 throw new MailException ( 271, "Cannot open certificate store: Unrecognized SSH public key algorithm.");
@@ -983,10 +983,10 @@ namespace Asn1Codec {
                 else if ( privkeytype.StartsWith ("ecdsa-sha2-", StringComparison.Ordinal))
                 {
                     key.KeyAlgorithm = 3;
-                    key.Ecdsa.Curve = CurveHelper.GetCurveId ( msg.ReadDefaultString ( ) );
-                    key.Ecdsa.SetPublicKey ( msg.ReadLengthPrefixedBytes ( ) );
+                    key.EcKey.CurveId = CurveHelper.GetCurveId ( msg.ReadDefaultString ( ) );
+                    key.EcKey.SetPublicKey ( msg.ReadLengthPrefixedBytes ( ) );
                     // D is padded to the field size so that short scalars keep a fixed length.
-                    key.Ecdsa.D = EcKeyData.PadToLength ( msg.ReadLengthPrefixedBytes ( ), key.Ecdsa.GetFieldSize() );
+                    key.EcKey.PrivateKey = EcKeyData.PadToLength ( msg.ReadLengthPrefixedBytes ( ), key.EcKey.GetFieldSize() );
                 }
                 else if ( CodecUtilities.EqualsIgnoreCase ( privkeytype, Ed25519KeyType )) {
                     byte [] pubkey = msg.ReadLengthPrefixedBytes();
@@ -1003,9 +1003,9 @@ namespace Asn1Codec {
                     System.Array.Copy(privkey, 0, privkeyonly, 0, privkeyonly.Length);
 
                     key.KeyAlgorithm = 4;
-                    key.EdDsa.Curve = 3 ;
-                    key.EdDsa.PrivateKey = privkeyonly;
-                    key.EdDsa.PublicKey = pubkey;
+                    key.EcKey.CurveId = 3 ;
+                    key.EcKey.PrivateKey = privkeyonly;
+                    key.EcKey.PublicKey = pubkey;
                     SystemUtil.SetDictionaryValue ( key.Attributes, "comment", comment );
                 }
                 else if ( CodecUtilities.EqualsIgnoreCase ( privkeytype, Ed448KeyType )) {
@@ -1020,9 +1020,9 @@ namespace Asn1Codec {
                     System.Array.Copy(privkey, 0, privkeyonly, 0, privkeyonly.Length);
 
                     key.KeyAlgorithm = 4;
-                    key.EdDsa.Curve = 4 ;
-                    key.EdDsa.PrivateKey = privkeyonly;
-                    key.EdDsa.PublicKey = pubkey;
+                    key.EcKey.CurveId = 4 ;
+                    key.EcKey.PrivateKey = privkeyonly;
+                    key.EcKey.PublicKey = pubkey;
                     SystemUtil.SetDictionaryValue ( key.Attributes, "comment", comment );
                 }
             }

@@ -159,7 +159,7 @@ namespace Asn1Codec
                {
                   if (keyType == 4)
                   {
-                     signatureOid = key.EdKey.GetAlgorithmOid();
+                     signatureOid = key.EcKey.GetAlgorithmOid();
                   }
                }
             }
@@ -339,7 +339,7 @@ namespace Asn1Codec
          {
             if (key.IsEd())
             {
-               request.Parameters.AlgorithmOid.Oid = key.EdKey.GetAlgorithmOid();
+               request.Parameters.AlgorithmOid.Oid = key.EcKey.GetAlgorithmOid();
                request.Parameters.Parameters.SetPresent(false);
             }
          }
@@ -386,7 +386,7 @@ namespace Asn1Codec
                {
                   if (key.IsEd())
                   {
-                     array = Asn1Codec.CryptoHelper.SignData(key.EdKey, request.Algorithm.Encode(), null);
+                     array = Asn1Codec.CryptoHelper.SignData(key.EcKey, request.Algorithm.Encode(), null);
                   }
                }
             }

@@ -2639,7 +2639,7 @@ namespace Asn1Codec
                     if (ber.GetTag() == 0x30)
                     {
                         EcDomainParameters ai = KeyFormatter.DecodeEcdsaPublicBlob(ber.ReadValueBytes());
-                        inf.CurveNumber = CurveHelper.GetCurveId(ai);
+                        inf.CurveId = CurveHelper.GetCurveId(ai);
                     }else{
                         inf.SetCurveOid(ber.ReadOidString());   //a named curve id
                     }

@@ -24,11 +24,6 @@ namespace Asn1Codec
 		public BigNumber Exponent2 { get { return DQ; } set { DQ = value; } }
 		public BigNumber Coefficient { get { return InverseQ; } set { InverseQ = value; } }
 		public BigNumber N { get { return Modulus; } set { Modulus = value; } }
-		public BigNumber E { get { return Exponent; } set { Exponent = value; } }
-		public BigNumber PrivateKeyExponent { get { return D; } set { D = value; } }
-		public BigNumber QInverse { get { return InverseQ; } set { InverseQ = value; } }
-		public BigNumber PrimeP { get { return P; } set { P = value; } }
-		public BigNumber PrimeQ { get { return Q; } set { Q = value; } }
 
 		public override int GetKeyType()
 		{

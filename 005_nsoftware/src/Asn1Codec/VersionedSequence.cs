@@ -881,7 +881,7 @@ public override void Encode(BerCodec e)
 	
 	// The public point is written under explicit [1] as a BIT STRING (tag 3) only when both
 	// coordinates are non-empty.
-	if (Key.PublicX != null && Key.PublicY != null && Key.PublicX.Length != 0 && Key.PublicY.Length != 0)
+	if (Key.X != null && Key.Y != null && Key.X.Length != 0 && Key.Y.Length != 0)
 	{
 		byte[] b = Key.EncodePoint(false);
 		BerCodec cp4 = new BerCodec();
