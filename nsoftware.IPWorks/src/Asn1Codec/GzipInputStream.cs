@@ -192,7 +192,7 @@ internal class GzipInputStream : DecoderStream {
     byte[] trailer = ReadFooter ( TrailerSize );
     long crc = ConvertLittleEndian ( trailer, 0, 4 ) & 0xffffffffL;
     ConvertLittleEndian ( trailer, 4, 4 );
-    if ( crc != Checksum._QDb () )
+    if ( crc != Checksum.GetLength () )
     {
       throw new MailException ( 127, "The CRC-32 checksum is incorrect." );
     }
@@ -204,7 +204,7 @@ internal class GzipInputStream : DecoderStream {
     {
       return;
     }
-    if ( ExpectedCrc != 0 && Checksum != null && ( long ) ( ( uint ) ExpectedCrc ) != Checksum._QDb () )
+    if ( ExpectedCrc != 0 && Checksum != null && ( long ) ( ( uint ) ExpectedCrc ) != Checksum.GetLength () )
     {
       throw new MailException ( 127, "The CRC checksum is incorrect." );
     }

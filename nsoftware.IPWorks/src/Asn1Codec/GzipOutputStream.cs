@@ -102,7 +102,7 @@ internal class GzipOutputStream : CompressedOutputStream {
 
   protected internal override void WriteTrailer ()
   {
-    WriteUInt32 ( ( int ) ( crc._QDb () & 0xffffffffL ) );
+    WriteUInt32 ( ( int ) ( crc.GetLength () & 0xffffffffL ) );
     WriteUInt32 ( ( int ) ( bytesWritten & 0xffffffffL ) );
   }
 }

@@ -1388,7 +1388,7 @@ namespace Asn1Codec {
 		{
 
 			try {
-				transport._TEc(true);
+				transport.Configure(true);
 				// Body text and part fetches hand back only the first line here; ParseMessageText
 				// pulls the literal itself, line by line, so the bytes are not read twice.
 				if (currentAction == ActionFetchText || currentAction == ActionFetchPart) {
@@ -1427,7 +1427,7 @@ namespace Asn1Codec {
 							while (total < n)  {
 								int r = n - total;
 								r = System.Math.Min(r, GetMaxLineLength());
-								transport._4JB(r);
+								transport.SetSendLimit(r);
 								SetAutoRead(true);
 								WaitRemaining();
 								if (ReceiveBuffer.GetLength() > 0) {
@@ -1451,7 +1451,7 @@ namespace Asn1Codec {
 							OnFinished(1);
 						}
 						// Clearing the pending-byte count returns the transport to line mode.
-						transport._4JB(0);
+						transport.SetSendLimit(0);
 						SetCustomData(EmptyBytes.CrLfBytes);
 					}
 				}
@@ -1460,7 +1460,7 @@ namespace Asn1Codec {
 				ResponseText = sb2.GetText();
 			}
 			finally {
-				transport._TEc(false);
+				transport.Configure(false);
 			}
 		}
 
@@ -3448,9 +3448,9 @@ namespace Asn1Codec {
 			}
 			// Pending literal bytes are counted down by the amount received. Auto-read turns off
 			// once none are left.
-			if (transport._BeA() > 0) {
-				transport._4JB(transport._BeA() - ss.Length);
-				if (transport._BeA() == 0) {
+			if (transport.Position() > 0) {
+				transport.SetSendLimit(transport.Position() - ss.Length);
+				if (transport.Position() == 0) {
 					SetAutoRead(false);
 				}
 			}

@@ -795,9 +795,9 @@ namespace Asn1Codec
 				{
 					// When the transport already holds decoded bytes, they are copied straight in
 					// and no socket read is issued.
-					if (transport._rX())
+					if (transport.CanRead())
 					{
-						int read = transport._wBc(target, start, free);
+						int read = transport.ReadChunk(target, start, free);
 						host.SendRange(1, target, start, read);
 						writePosition = WrapIndex(writePosition, read);
 						hasReceivedData = true;

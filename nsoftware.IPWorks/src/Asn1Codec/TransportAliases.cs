@@ -15,15 +15,5 @@ namespace Asn1Codec
 		{
 			transport.SetDebug(noDelay);
 		}
-
-		public static bool _rX(this IStreamHandler handler)
-		{
-			return handler.CanRead();
-		}
-
-		public static int _wBc(this IStreamHandler handler, byte[] buffer, int offset, int count)
-		{
-			return handler.ReadChunk(buffer, offset, count);
-		}
 	}
 }

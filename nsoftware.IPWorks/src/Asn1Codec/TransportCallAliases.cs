@@ -1,8 +1,8 @@
 namespace Asn1Codec
 {
 	/// <summary>
-	/// Calls that the protocol sessions make on their transport, checksum and sink interfaces
-	/// under other names than the interfaces declare.
+	/// A call that the protocol sessions make on their transport under a name that the interface
+	/// does not declare.
 	/// </summary>
 	internal static class TransportCallAliases
 	{
@@ -16,41 +16,6 @@ namespace Asn1Codec
 			{
 				socket.TryProcess();
 			}
-		}
-
-		/// <summary>
-		/// While on, a change of the delimiter, block size or byte limit re-reads what is
-		/// buffered at once.
-		/// </summary>
-		public static void _TEc(this IConfigurationBag transport, bool enabled)
-		{
-			transport.Configure(enabled);
-		}
-
-		/// <summary>
-		/// The number of bytes the next received block is limited to (0 for no limit).
-		/// </summary>
-		public static void _4JB(this IConfigurationBag transport, int count)
-		{
-			transport.SetSendLimit(count);
-		}
-
-		public static int _BeA(this IConfigurationBag transport)
-		{
-			return transport.Position();
-		}
-
-		/// <summary>
-		/// The checksum the stream has computed so far.
-		/// </summary>
-		public static long _QDb(this IBufferedStream checksum)
-		{
-			return checksum.GetLength();
-		}
-
-		public static void _01b(this IConnectionBuffer sink, byte[] buffer, int offset, int count)
-		{
-			sink.WriteSegment(buffer, offset, count);
 		}
 	}
 }

@@ -22,13 +22,13 @@ internal class ZlibCompressStream : CompressedOutputStream
 
   protected internal override void WriteHeader()
   {
-    outputSinkWrapper._01b(ZlibHeader, 0, 2);
+    outputSinkWrapper.WriteSegment(ZlibHeader, 0, 2);
   }
 
   protected internal override void WriteTrailer()
   {
     Byte[] sum = checksum.GetBytes();
-    outputSinkWrapper._01b(sum, 0, sum.Length);
+    outputSinkWrapper.WriteSegment(sum, 0, sum.Length);
   }
 
   private static Byte[] ZlibHeader = new Byte[]{120, 156};
