@@ -32,7 +32,7 @@ namespace Asn1Codec
       {
         if(((NamedAddress) args.GetItem(index)).GetKind() == opCode)
         {
-          args.RemoveItemAt(index);
+          args.RemoveAt(index);
         }
       }
 

@@ -676,7 +676,7 @@ namespace Asn1Codec {
 		}
 
 		public void RemoveAttachment(int e) {
-			attachments.RemoveItemAt(e);
+			attachments.RemoveAt(e);
 		}
 
 		public override string GetMessageText() {

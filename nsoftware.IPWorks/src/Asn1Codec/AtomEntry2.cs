@@ -828,7 +828,7 @@ namespace Asn1Codec
 				while (openNames.GetCount() > 0)
 				{
 					writer.WriteEndElement();
-					openNames.RemoveItemAt((openNames.GetCount() - 1));
+					openNames.RemoveAt((openNames.GetCount() - 1));
 				}
 			}
 			writer.WriteEndElement();
@@ -860,7 +860,7 @@ namespace Asn1Codec
 			for (; openNames.GetCount() > depth; )
 			{
 				writer.WriteEndElement();
-				openNames.RemoveItemAt((openNames.GetCount() - 1));
+				openNames.RemoveAt((openNames.GetCount() - 1));
 			}
 			for (; depth < parts.Length; depth++)
 			{
@@ -887,7 +887,7 @@ namespace Asn1Codec
 					if (CodecUtilities.CompareOrdinalText(current.Name(), previous.Name()) < 0)
 					{
 						System.Object item = list.GetItem(j);
-						list.RemoveItemAt(j);
+						list.RemoveAt(j);
 						list.Insert(item, (j - 1));
 						swapped = true;
 					}
@@ -1199,7 +1199,7 @@ namespace Asn1Codec
 					{
 						WriteEndObject();
 					}
-					segments.RemoveItemAt((segments.GetCount() - 1));
+					segments.RemoveAt((segments.GetCount() - 1));
 				}
 			}
 			WriteEndObject();
@@ -1228,7 +1228,7 @@ namespace Asn1Codec
 					if (CodecUtilities.CompareOrdinalText(current.Name, previous.Name) < 0)
 					{
 						System.Object item = list.GetItem(j);
-						list.RemoveItemAt(j);
+						list.RemoveAt(j);
 						list.Insert(item, (j - 1));
 						swapped = true;
 					}
@@ -1284,7 +1284,7 @@ namespace Asn1Codec
 						WriteEndObject();
 					}
 				}
-				segments.RemoveItemAt((segments.GetCount() - 1));
+				segments.RemoveAt((segments.GetCount() - 1));
 			}
 			System.Int32 added = 0;
 			for (; depth < parts.Length; depth++)

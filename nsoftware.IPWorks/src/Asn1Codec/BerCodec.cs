@@ -1781,7 +1781,7 @@ namespace Asn1Codec
 				throw new MailException(EncodeErrorCode, "Asn encoding error.");
 			}
 			int offset = (int)pendingOffsets.Last();
-			pendingOffsets.RemoveItemAt(pendingOffsets.GetCount() - 1);
+			pendingOffsets.RemoveAt(pendingOffsets.GetCount() - 1);
 			return offset;
 		}
 	}

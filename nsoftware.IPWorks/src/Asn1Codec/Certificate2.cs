@@ -1225,7 +1225,7 @@ namespace Asn1Codec
 				{
 					// Only the first matching entry is removed. The loop stops straight after the
 					// removal, so the index shift from RemoveItemAt does no harm.
-					_extensions.RemoveItemAt(i);
+					_extensions.RemoveAt(i);
 					break;
 				}
 			}

@@ -1812,7 +1812,7 @@ namespace Asn1Codec
 					{
 						if (value == null || value.Length == 0)
 						{
-							customExtensions.RemoveItemAt(i);
+							customExtensions.RemoveAt(i);
 							return;
 						}
 						((BinaryAttachment)customExtensions.GetItem(i)).SetData(value);

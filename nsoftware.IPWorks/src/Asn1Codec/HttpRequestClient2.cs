@@ -3557,7 +3557,7 @@ namespace Asn1Codec
 
         public void RemoveCookie(int index)
         {
-            cookies.RemoveItemAt(index);
+            cookies.RemoveAt(index);
         }
 
         public Support.ObjectList GetResponseHeaders()

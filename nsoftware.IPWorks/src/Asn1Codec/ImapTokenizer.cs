@@ -1071,7 +1071,7 @@ namespace Asn1Codec
 				{
 					if (this.ClosingConnections.Contains(connectionId)) 
 					{
-						this.ClosingConnections.RemoveItem(connectionId);
+						this.ClosingConnections.Remove(connectionId);
 					}
 					this.Connections.Remove(connectionId);
 				}

@@ -924,7 +924,7 @@ namespace Asn1Codec
         return;
       Support.ObjectList ordered = new Support.ObjectList();
       CertificateBlob current = (CertificateBlob) certs.GetItem(0);
-      certs.RemoveItemAt(0);
+      certs.RemoveAt(0);
       ordered.Add(current);
       while (true)
       {
@@ -962,7 +962,7 @@ namespace Asn1Codec
           string candidateSubject = FormatDistinguishedName(candidate.certificate.tbsCertificate.subject.entries);
           if (issuerName.Equals(candidateSubject))
           {
-            candidates.RemoveItemAt(i);
+            candidates.RemoveAt(i);
             return candidate;
           }
         }
@@ -975,7 +975,7 @@ namespace Asn1Codec
           string candidateIssuer = FormatDistinguishedName(candidate.certificate.tbsCertificate.issuer.entries);
           if (subjectName.Equals(candidateIssuer))
           {
-            candidates.RemoveItemAt(j);
+            candidates.RemoveAt(j);
             return candidate;
           }
         }

@@ -908,7 +908,7 @@ throw new MailException(292, "Unsupported export format: " + format);
 				if (index >= pool.GetCount()) {
 					break;
 				}
-				pool.RemoveItemAt(index);
+				pool.RemoveAt(index);
 			}
 		}
 		public static bool IntegerBytesEqual(byte[] left, byte[] right){

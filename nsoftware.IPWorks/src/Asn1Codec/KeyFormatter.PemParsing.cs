@@ -69,7 +69,7 @@ namespace Asn1Codec
 				while (pending.GetCount() > 0)
 				{
 					XPathNode node = (XPathNode)pending.GetItem(pending.GetCount() - 1);
-					pending.RemoveItemAt(pending.GetCount() - 1);
+					pending.RemoveAt(pending.GetCount() - 1);
 					if (node.MatchesName("X509Data"))
 					{
 						// Only the first X509Certificate under each X509Data element is imported.

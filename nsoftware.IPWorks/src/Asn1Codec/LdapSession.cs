@@ -1620,7 +1620,7 @@ namespace Asn1Codec
         }
         public void RemoveAttribute(int index)
         {
-            attributes.RemoveItemAt(index);
+            attributes.RemoveAt(index);
         }
         public StringValue GetReference(int index)
         {

@@ -1869,7 +1869,7 @@ namespace Asn1Codec
 					{
 						throw new MailException(201, "Unbalanced element tag: " + text);
 					}
-					this.elementStack.RemoveItemAt(this.elementStack.GetCount() - 1);
+					this.elementStack.RemoveAt(this.elementStack.GetCount() - 1);
 					System.Collections.Generic.List<NamespaceNode> scope = this.namespaceStack.GetCurrentScope();
 					if (scope != null)
 					{

@@ -502,8 +502,8 @@ namespace Asn1Codec {
 			int index = prefixes.IndexOf((object)prefix);
 			if (index > -1) 
 			{
-				prefixes.RemoveItemAt(index);
-				namespaceUris.RemoveItemAt(index);
+				prefixes.RemoveAt(index);
+				namespaceUris.RemoveAt(index);
 			}
 		}
 		public override void AppendCharacters(string text) {

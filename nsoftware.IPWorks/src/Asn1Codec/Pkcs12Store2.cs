@@ -436,7 +436,7 @@ namespace Asn1Codec
                 StoreBag bag = (StoreBag)bags.GetItem(i);
                 if (bag.KeyEntry != null && bag.KeyEntry.GetName().Equals(name))
                 {
-                    bags.RemoveItemAt(i);
+                    bags.RemoveAt(i);
                     break;
                 }
             }

@@ -273,7 +273,7 @@ using Support;
 		}
 
 		public void RemoveParameter(int index) {
-			parameters.RemoveItemAt(index);
+			parameters.RemoveAt(index);
 		}
 
 		public bool HasNamespace(String path) {

@@ -2047,7 +2047,7 @@ namespace Asn1Codec
         lock (this.syncRoot)
         {
           if (this.transfers.Contains(e))
-            this.transfers.RemoveItem(e);
+            this.transfers.Remove(e);
         }
       }
     }

@@ -107,19 +107,6 @@ namespace Support
 			items.RemoveAt(index);
 		}
 
-		public void RemoveItemAt(int index)
-		{
-			items.RemoveAt(index);
-		}
-
-		/// <summary>
-		/// Removes the first element equal to the given one.
-		/// </summary>
-		public void RemoveItem(object item)
-		{
-			items.Remove(item);
-		}
-
 		/// <summary>
 		/// Removes the first element equal to the given one.
 		/// </summary>
