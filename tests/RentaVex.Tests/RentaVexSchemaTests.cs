@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using RentaVex.EnumTypes;
 using RentaVex.Types;
 using RentaVex.Utilities;
@@ -43,6 +45,16 @@ namespace RentaVex.Tests
                 typeof(Weather), typeof(TrackTemperature), typeof(Loop), typeof(TrackSolution), typeof(Track), typeof(TrackIndex),
                 typeof(Sequence), typeof(Segment), typeof(Section), typeof(MarshalSection), typeof(Series));
             Assert.Equal(RentaVexValidationResult.SchemaDoesNotMatch, RentaVexValidator.ValidateTrackData(sdk, "track-without-heartbeat"));
+        }
+
+        [Fact]
+        public void FlagsEqualByTheirTicks_AreOneEntryInAHashSet()
+        {
+            var start = new DateTimeOffset(2026, 5, 1, 12, 0, 0, TimeSpan.Zero);
+            var flag = new Flag { Id = "f1", FlagStartTimeTicks = 5, FlagStartTime = start };
+            var sameTicks = new Flag { Id = "f1", FlagStartTimeTicks = 5, FlagStartTime = start.AddHours(2) };
+
+            Assert.Single(new HashSet<Flag> { flag, sameTicks });
         }
 
         [Fact]

@@ -35,11 +35,10 @@ namespace RentaVex.Types
 
         public override int GetHashCode()
         {
-            // Each field is folded in with the same multiplier as the other types.
+            // Each field that Equals compares is folded in with the same multiplier as the other
+            // types.
             int hashCode = 1988303281;
             hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(Id);
-            hashCode = hashCode * -1521134295 + FlagStartTime.GetHashCode();
-            hashCode = hashCode * -1521134295 + FlagEndTime.GetHashCode();
             hashCode = hashCode * -1521134295 + FlagStartTimeTicks.GetHashCode();
             hashCode = hashCode * -1521134295 + FlagEndTimeTicks.GetHashCode();
             hashCode = hashCode * -1521134295 + FlagState.GetHashCode();
