@@ -745,7 +745,7 @@ namespace Asn1Codec {
 
 		public void RenameItem(String oldName, String newName) {
 			if (commands != null) {
-				RenameItem(oldName, newName);
+				commands.Copy(oldName, newName);
 			}
 		}
 
