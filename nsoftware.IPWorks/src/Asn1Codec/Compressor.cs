@@ -62,7 +62,7 @@ internal class Compressor : ArchiveComponent3, IArchiveComponent {
 
 	public long GetDecompressedSize() {
 		if (headerRead) {
-			return gzipInput.GetExpectedCrc();
+			return gzipInput.GetExpectedSize();
 		}
 		Support.FilePath file = new Support.FilePath(GetDecompressedFile());
 		if (file.Exists()) {
@@ -532,7 +532,7 @@ internal class Compressor : ArchiveComponent3, IArchiveComponent {
 				OpenGzipInput();
 				if (HasMoreData()) {
 					gzipInput.ReadHeader(EncodingName);
-					gzipInput.ReadTrailerCrc();
+					gzipInput.ReadTrailerSize();
 					fileComment = gzipInput.GetComment();
 					compressedName = gzipInput.GetFileName();
 					// If the member stores no name, one is made from the archive path only when

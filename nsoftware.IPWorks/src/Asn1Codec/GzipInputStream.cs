@@ -11,7 +11,7 @@ namespace Asn1Codec {
 internal class GzipInputStream : DecoderStream {
   private String comment = "";
   private String fileName = "";
-  private long expectedCrc = -1L;
+  private long expectedSize = -1L;
   private static int TrailerSize = 8;
   private int modificationTime;
   private StreamAdapter sourceStream;
@@ -88,24 +88,24 @@ internal class GzipInputStream : DecoderStream {
     UnderlyingStream.Skip ( skipCount );
   }
 
-  internal long GetExpectedCrc ()
+  internal long GetExpectedSize ()
   {
-    return expectedCrc;
+    return expectedSize;
   }
 
   /// <summary>
-  /// Needs a seekable source: the CRC is the first 4 of the last 8 trailer bytes, read from the
-  /// end, and the position is then restored. Failures leave the CRC at -1.
+  /// Needs a seekable source: the uncompressed size (mod 2^32) is the last 4 trailer bytes, read
+  /// from the end, and the position is then restored. Failures leave the size at -1.
   /// </summary>
-  public void ReadTrailerCrc ()
+  public void ReadTrailerSize ()
   {
     try
     {
       long position = sourceStream.BaseStream.Position;
-      sourceStream.BaseStream.Seek ( -8L, SeekOrigin.End );
+      sourceStream.BaseStream.Seek ( -4L, SeekOrigin.End );
       byte[] trailer = new byte[4];
       sourceStream.Read ( trailer, 0, 4 );
-      expectedCrc = ConvertLittleEndian ( trailer, 0, 4 ) & 0xffffffffL;
+      expectedSize = ConvertLittleEndian ( trailer, 0, 4 ) & 0xffffffffL;
       sourceStream.BaseStream.Seek ( position, SeekOrigin.Begin );
     }
     catch ( Exception )
