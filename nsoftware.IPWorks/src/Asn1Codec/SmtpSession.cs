@@ -398,7 +398,7 @@ namespace Asn1Codec{
 				}
 				queuedName = CodecUtilities.SubstringRange(path, 0, path.LastIndexOf(".")) + "_" + (attempt++);
 			}
-			return file.GetAbsolutePath();
+			return file.FileExists() ? file.GetAbsolutePath() : new FilePath(queuedName + ".queued").GetAbsolutePath();
 		}
 		/// <summary>This method resets the component state.</summary>
 		public void ResetSession5() {
