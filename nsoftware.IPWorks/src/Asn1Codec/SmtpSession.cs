@@ -284,7 +284,7 @@ namespace Asn1Codec{
 			FilePath dir = new FilePath(queueDir);
 			string[] files;
 			queueDir = dir.GetAbsolutePath();
-			if(!dir.FileExists()) {
+			if(!dir.IsDirectory()) {
 				string message = "Could not find QueueDir \""+queueDir+"\".";
 				throw new MailException(202, message);
 			}
