@@ -9,8 +9,8 @@ namespace Asn1Codec {
       LegalBlockSizesValue = new KeySizes[1];
       LegalBlockSizesValue[0] = new KeySizes(64, 64, 0);
 
-      // 0x40 = 64 rounds, passed unchanged to EncryptBlock and DecryptBlock.
-      rounds = 0x40;
+      // 32 rounds (the standard TEA cycle count), passed unchanged to EncryptBlock and DecryptBlock.
+      rounds = 32;
       BlockSizeValue = 0x40;
       FeedbackSizeValue = 0x40;
       KeySizeValue = 128;
