@@ -272,7 +272,7 @@ namespace quateVia
             Properties.Settings.Default.RISServer = edtRISServer.Text;
             Properties.Settings.Default.RISPort = edtRISPort.Text;
             Properties.Settings.Default.RISUser = edtUser.Text;
-            Properties.Settings.Default.RISPassword = edtPassword.Text;
+            Properties.Settings.Default.RISPassword = new SimpleAES().Encrypt(edtPassword.Text);
             Properties.Settings.Default.AutoSelect = ckAutoSelectSeries.Checked;
             Properties.Settings.Default.AutoSubscribe = ckAutoSubscribe.Checked;
             Properties.Settings.Default.Save();

@@ -110,7 +110,14 @@ namespace quateVia
             edtRISServer.Text = Properties.Settings.Default.RISServer;
             edtRISPort.Text = Properties.Settings.Default.RISPort;
             edtUser.Text = Properties.Settings.Default.RISUser;
-            edtPassword.Text = Properties.Settings.Default.RISPassword;
+            try
+            {
+                edtPassword.Text = new SimpleAES().Decrypt(Properties.Settings.Default.RISPassword);
+            }
+            catch
+            {
+                edtPassword.Text = string.Empty;
+            }
             ckAutoSelectSeries.Checked = Properties.Settings.Default.AutoSelect;
             ckAutoSubscribe.Checked = Properties.Settings.Default.AutoSubscribe;
         }
