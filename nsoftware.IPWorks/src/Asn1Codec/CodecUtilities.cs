@@ -374,7 +374,7 @@ public static bool IsValidUtf8(byte[] data){bool ascii=true;for(int i=0;i<data.L
 public static bool IsNonAsciiUtf8(byte[] data){bool ascii=true;for(int i=0;i<data.Length;i++){if((data[i]&0xFF)>=0x80){ascii=false;break;}}if(ascii){return false;}return ByteBuffer.AreEqual(EncodeUtf8Direct(DecodeUtf8Segment(data,0,data.Length)),data);}
 /// <summary>
 /// Returns the first character difference. When one string is a prefix of the other, it returns the
-/// next character code of the longer string, positive either way.
+/// next character code of the longer string, negative when the first string is the shorter.
 /// </summary>
-public static int CompareStringsOrdinalDiff(string first,string second){int i=0;for(;i<first.Length&&i<second.Length;i++){int diff=first[i]-second[i];if(diff!=0){return diff;}}if(i==first.Length){if(i<second.Length){return second[i]&0xFFFF;}return 0;}return first[i]&0xFFFF;}
+public static int CompareStringsOrdinalDiff(string first,string second){int i=0;for(;i<first.Length&&i<second.Length;i++){int diff=first[i]-second[i];if(diff!=0){return diff;}}if(i==first.Length){if(i<second.Length){return -(second[i]&0xFFFF);}return 0;}return first[i]&0xFFFF;}
 }}
