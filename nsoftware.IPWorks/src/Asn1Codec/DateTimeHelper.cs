@@ -73,16 +73,14 @@ namespace Asn1Codec
 				{
 					// Pairs of abbreviation and offset: even index is the name, the next index its
 					// offset. The first name that is a suffix of the text wins, so order decides
-					// overlaps; "EST" is checked before "ST"-ending names further down such as
-					// "NZST". "Z" is last so longer names ending in Z match first.
+					// overlaps; "ADT", "AST", "AT", "EST" and "Z" end longer names such as "CAST"
+					// or "MEST", so they come last and the longer names match first.
 					string[] zones = new string[]
 						{
 							"ACDT",
 							"+10:30",
 							"ACST",
 							"+09:30",
-							"ADT",
-							"-03:00",
 							"AEDT",
 							"+11:00",
 							"AEST",
@@ -91,10 +89,6 @@ namespace Asn1Codec
 							"-09:00",
 							"AHST",
 							"-10:00",
-							"AST",
-							"-04:00",
-							"AT",
-							"-02:00",
 							"AWDT",
 							"+09:00",
 							"AWST",
@@ -139,8 +133,6 @@ namespace Asn1Codec
 							"+02:00",
 							"EEST",
 							"+03:00",
-							"EST",
-							"-05:00",
 							"FST",
 							"+02:00",
 							"FWT",
@@ -243,6 +235,14 @@ namespace Asn1Codec
 							"+05:00",
 							"ZP6",
 							"+06:00",
+							"ADT",
+							"-03:00",
+							"AST",
+							"-04:00",
+							"AT",
+							"-02:00",
+							"EST",
+							"-05:00",
 							"Z",
 							"+00:00"
 						};
