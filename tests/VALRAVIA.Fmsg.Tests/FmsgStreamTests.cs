@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 using VALRAVIA.Fmsg.Networking;
 using VALRAVIA.Fmsg.Protocol;
@@ -64,6 +65,25 @@ namespace VALRAVIA.Fmsg.Tests
                 WaitFor(clientStates, FmsgStreamState.Disconnected);
                 WaitFor(serverStates, FmsgStreamState.DisconnectedEndPoint);
                 Assert.False(server.Connected);
+            }
+        }
+
+        [Fact]
+        public void AnEncryptedClientRefusesAServerCertificateThatNoAuthorityIssued()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            using (var client = new FmsgStream())
+            using (var server = new FmsgStream())
+            {
+                var clientStates = new BlockingCollection<FmsgStreamState>();
+                client.StateChanged += (s, e) => clientStates.Add(e.State);
+
+                client.Connect("localhost", ((IPEndPoint) listener.LocalEndpoint).Port, true);
+                server.Connect(listener.AcceptSocket(), new ConnectionInformation(), new X509Certificate2("localhost.pfx", ""));
+                listener.Stop();
+                WaitFor(clientStates, FmsgStreamState.Error);
+                Assert.False(client.Connected);
             }
         }
     }

@@ -307,13 +307,12 @@ namespace VALRAVIA.Fmsg.Networking
 
         bool SslValidationCallback(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
         {
-            if (sslPolicyErrors == SslPolicyErrors.RemoteCertificateChainErrors)
+            if (sslPolicyErrors == SslPolicyErrors.None)
             {
-                //Ignoring cert chain errors because the remote cert is self signed
                 return true;
             }
 
-            //Fail if any other SSL error
+            //Fail if any SSL error, a certificate chain error included
             return false;
         }
 
