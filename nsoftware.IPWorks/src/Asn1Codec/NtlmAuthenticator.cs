@@ -60,6 +60,7 @@ namespace Asn1Codec
         private byte[] _clientSealingKey;
         private byte[] _serverSigningKey;
         private byte[] _serverSealingKey;
+        private int _receiveSequence;
         private bool _useSystemCredentials;
         private bool _extendedProtection;
         private object _credentialsHandle;
@@ -383,22 +384,26 @@ namespace Asn1Codec
                 return unwrapped;
             }
 
-            // The first 16 bytes are the message signature. Only the rest is decrypted, and the
-            // signature is not checked here.
+            // The first 16 bytes are the message signature. The rest is decrypted, and the
+            // signature is then checked against it and the expected sequence number.
             byte[] messageSignature = CodecUtilities.SliceBytes(data, 0, 16); // Contains the checksum and a sequence number.
             byte[] output = new byte[data.Length - messageSignature.Length];
             ICryptoTransform cipher = null;
+            byte[] signingKey = null;
             if (_isServer)
             {
                 EnsureClientSealCipher();
                 cipher = _clientSealCipher; // The client seals what the server receives.
+                signingKey = _clientSigningKey;
             }
             else
             {
                 EnsureServerSealCipher();
                 cipher = _serverSealCipher; // The server seals what the client receives.
+                signingKey = _serverSigningKey;
             }
 
+            byte[] expected = null;
             try
             {
                 if (cipher != null)
@@ -407,11 +412,39 @@ namespace Asn1Codec
                     // unwrapped in the order they were sealed. If no sealing key exists, the
                     // returned buffer stays zero-filled.
                     cipher.TransformBlock(data, messageSignature.Length, output.Length, output, 0);
+                    byte[] sequence = new byte[] { (byte)_receiveSequence, (byte)(_receiveSequence >> 8), (byte)(_receiveSequence >> 16), (byte)(_receiveSequence >> 24) };
+                    _receiveSequence++;
+                    if (signingKey != null)
+                    {
+                        // Extended session security: the checksum is the first 8 bytes of
+                        // HMAC-MD5 over the sequence number and the message, sealed next in the
+                        // same RC4 stream when keys were exchanged.
+                        expected = CodecUtilities.SliceBytes(ComputeHmacMd5(CodecUtilities.ConcatBytes(sequence, output), signingKey), 0, 8);
+                        if ((_flags & NegotiateKeyExchange) == NegotiateKeyExchange)
+                        {
+                            cipher.TransformBlock(expected, 0, expected.Length, expected, 0);
+                        }
+                        expected = CodecUtilities.ConcatBytes(expected, sequence);
+                    }
+                    else
+                    {
+                        // Otherwise the random pad, the CRC-32 of the message and the sequence
+                        // number follow the message in the RC4 stream.
+                        cipher.TransformBlock(messageSignature, 4, 12, messageSignature, 4);
+                        ByteBuffer2 crc = new ByteBuffer2();
+                        crc.Update(output, 0, output.Length);
+                        expected = CodecUtilities.ConcatBytes(CodecUtilities.SliceBytes(messageSignature, 4, 4), CodecUtilities.ConcatBytes(crc.ReadAll(), sequence));
+                    }
                 }
             }
             catch (Exception ex)
             {
                 throw new MailException(ex);
+            }
+
+            if (expected != null && !CodecUtilities.BytesEqual(CodecUtilities.SliceBytes(messageSignature, 4, 12), expected))
+            {
+                throw new MailException(0, "The NTLM message signature is not valid.");
             }
 
             return output;
