@@ -308,6 +308,12 @@ namespace Asn1Codec
     {
       LogDebug("Begin registerSocket");
       String remoteAddress = SystemUtil.GetRemoteAddress(socket);
+      // Only the control link's peer IP may take the data channel; any other host is refused and
+      // the listener keeps waiting.
+      if (!remoteAddress.Equals(session.GetRemoteHostIp()))
+      {
+        return false;
+      }
       // For an encrypted data channel from the same peer IP as the control link, the control
       // link's host name is kept. This lets TLS host checks match the name rather than the bare
       // IP.
