@@ -488,6 +488,10 @@ internal partial class FtpSession : ClientConnection
 				{
 					SendResponse(451, "Failed to parse address \"" + parts[1] + "\".");
 				}
+				else if (!CodecUtilities.EqualsIgnoreCase(CodecUtilities.SplitByAnyChar(activeAddress, " ", true, false)[0], GetRemoteHostIp()))
+				{
+					SendResponse(504, "PORT address differs from the client's address.");
+				}
 				else
 				{
 					CreateDataConnection(false, activeAddress);
@@ -507,6 +511,10 @@ internal partial class FtpSession : ClientConnection
 				if (extendedAddress == null)
 				{
 					SendResponse(451, "Failed to parse address \"" + parts[1] + "\".");
+				}
+				else if (!CodecUtilities.EqualsIgnoreCase(CodecUtilities.SplitByAnyChar(extendedAddress, " ", true, false)[0], GetRemoteHostIp()))
+				{
+					SendResponse(504, "EPRT address differs from the client's address.");
 				}
 				else
 				{
