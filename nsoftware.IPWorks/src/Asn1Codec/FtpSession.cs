@@ -501,7 +501,11 @@ internal partial class FtpSession : ClientConnection
 		}
 		else if (command.Equals("EPRT"))
 		{
-			if (argCount != 1)
+			if (server != null && !server.IsAllowActiveMode())
+			{
+				SendResponse(421, "ActiveMode is disabled. Please enable it.");
+			}
+			else if (argCount != 1)
 			{
 				SendResponse(501, "Syntax error in parameters or arguments");
 			}
