@@ -2289,7 +2289,7 @@ internal class CngEccKey: AsymmetricAlgorithm{
       digest.TransformFinalBlock(otherInfo, 0, otherInfo.Length);
       byte[] digestBytes = CryptoHelper.GetHashValue(digest);
       if(i == iterations) {
-        Array.Copy(digestBytes, 0, rgbOutput, outOffset, length % outputLength);
+        Array.Copy(digestBytes, 0, rgbOutput, outOffset, length - outOffset);
       }
       else {
         Array.Copy(digestBytes, 0, rgbOutput, outOffset, outputLength);
