@@ -520,7 +520,7 @@ namespace Asn1Codec {
                         else if ( value.Equals ( "X25519" ) )
                             key.EcKey.CurveId = 5 ; // curve25519
                         else if ( value.Equals ( "X448" ) )
-                            key.EcKey.CurveId = 5 ;
+                            key.EcKey.CurveId = 6 ;
                         else 
                             throw new MailException ( 271, "Unsupported 'crv' value.");
                     } else if ( name.Equals ( "x" ) ) {
