@@ -177,6 +177,7 @@ class SystemUtil {
 			return s.Length-s.Position;
 		}
 		catch(System.IO.IOException) {}
+		catch(System.NotSupportedException) {}
 		try {
 			return stream.Available();
 		}
