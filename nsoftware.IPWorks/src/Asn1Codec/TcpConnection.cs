@@ -1025,18 +1025,18 @@ namespace Asn1Codec
 		public long GetBytesReceived(bool reset)
 		{
 			if (!reset)
-				return bytesSinceWindow;
-			long total = bytesSinceWindow;
-			bytesSinceWindow = 0;
+				return totalBytesReceived;
+			long total = totalBytesReceived;
+			totalBytesReceived = 0;
 			return total;
 		}
 
 		public long GetBytesSent(bool reset)
 		{
 			if (!reset)
-				return totalBytesReceived;
-			long total = totalBytesReceived;
-			totalBytesReceived = 0;
+				return bytesSinceWindow;
+			long total = bytesSinceWindow;
+			bytesSinceWindow = 0;
 			return total;
 		}
 
