@@ -41,5 +41,34 @@ namespace nsoftware.IPWorks.Tests
 				Assert.False(port.Connected);
 			}
 		}
+
+		[Fact]
+		public void ReportsATunnelProxyThatRefusesTheConnect()
+		{
+			BlockingCollection<IpportConnectedEventArgs> connected = new BlockingCollection<IpportConnectedEventArgs>();
+			TcpListener proxy = new TcpListener(IPAddress.Loopback, 0);
+			proxy.Start();
+			using (Ipport port = new Ipport())
+			{
+				port.Timeout = 0;
+				port.Firewall = new Firewall { FirewallType = FirewallTypes.fwTunnel, Host = "127.0.0.1", Port = ((IPEndPoint) proxy.LocalEndpoint).Port };
+				port.OnConnected += (s, e) => connected.Add(e);
+				port.Connect("127.0.0.1", 9);
+				using (TcpClient client = proxy.AcceptTcpClient())
+				{
+					client.ReceiveTimeout = 5000;
+					Assert.StartsWith("CONNECT 127.0.0.1:9 ", IpdaemonTests.ReadLine(client));
+					while (IpdaemonTests.ReadLine(client) != "\r\n")
+					{
+					}
+					byte[] reply = Encoding.ASCII.GetBytes("HTTP/1.1 503 Service Unavailable\r\n\r\n");
+					client.GetStream().Write(reply, 0, reply.Length);
+					IpportConnectedEventArgs e;
+					Assert.True(connected.TryTake(out e, 5000), "OnConnected did not fire");
+					Assert.Equal(118, e.StatusCode);
+				}
+				proxy.Stop();
+			}
+		}
 	}
 }

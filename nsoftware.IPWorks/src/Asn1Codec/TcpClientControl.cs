@@ -3255,19 +3255,16 @@ namespace Asn1Codec
 						try
 						{
 							// Index 9 is the first digit of the status code in "HTTP/1.x NNN". 50
-							// is '2', which means success. 52 is '4', and any parse failure such
-							// as a short line also becomes a firewall error.
+							// is '2', which means success. Any other code, and any parse failure
+							// such as a short line, becomes a firewall error.
 							if (statusLine[9] == 50)
 							{
 								OnConnectionEstablished();
 							}
 							else
 							{
-								if (statusLine[9] == 52)
-								{
-									string message = "Firewall error. " + (CodecUtilities.DecodeBytesCharsetChecked(statusLine, httpErrorEncoding) ?? "") + ".";
-									throw new MailException(ErrorFirewall, message);
-								}
+								string message = "Firewall error. " + (CodecUtilities.DecodeBytesCharsetChecked(statusLine, httpErrorEncoding) ?? "") + ".";
+								throw new MailException(ErrorFirewall, message);
 							}
 						}
 						catch (Exception )
