@@ -990,7 +990,7 @@ namespace Asn1Codec
 		{
 			if (usePss)
 			{
-				return SignPss(hash, global::Asn1Codec.RsaPkcs1KeyExchange.NoPrefix, mgfHashName, saltLength);
+				return SignPss(hash, mgfHashName, mgfHashName, saltLength);
 			}
 			return this.SignPkcs1(hash, global::Asn1Codec.RsaPkcs1KeyExchange.NoPrefix);
 		}
