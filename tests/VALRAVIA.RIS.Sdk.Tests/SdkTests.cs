@@ -184,6 +184,20 @@ namespace VALRAVIA.RIS.Sdk.Tests
         }
 
         [Fact]
+        public void AResynchronizeThatFailedLeavesTheSetUsable()
+        {
+            using var sdk = _StandIn.Connect();
+            var id = sdk.Management.CreateDataSet("G", "Gone", "");
+            using var set = new Data.ClientCustomObjectSet<Lap>(sdk, id);
+            set.Synchronize();
+            sdk.Management.DeleteDataSet(id);
+
+            Assert.Throws<RaceInformationServerException>(() => set.Resynchronize());
+            Assert.False(set.IsSynchronizing);
+            Assert.Empty(set.All());
+        }
+
+        [Fact]
         public void ClientDataSetRaisesEventsForAnotherClientsChanges()
         {
             using var writer = _StandIn.Connect();

@@ -170,31 +170,42 @@ namespace VALRAVIA.RIS.Sdk.Data
         {
             IsSynchronizing = true;
 
-            // Clearing first removes objects deleted on the server, but the set stays empty until
-            // retrieval ends.
-            _Cache.Clear();
-            var customObjects = RetrieveAllCustomObjects();
-            Cache(customObjects);
+            try
+            {
+                // Clearing first removes objects deleted on the server, but the set stays empty
+                // until retrieval ends, and after a failed retrieval.
+                _Cache.Clear();
+                var customObjects = RetrieveAllCustomObjects();
+                Cache(customObjects);
+            }
+            finally
+            {
+                // The flag is reset even when retrieval throws, so the set stays usable and the
+                // exception still reaches the caller.
+                IsSynchronizing = false;
 
-            // If retrieval throws, this flag stays true and every set operation keeps throwing.
-            IsSynchronizing = false;
-
-            // Queued events are replayed after the bulk load, so changes made during retrieval
-            // overwrite the snapshot.
-            ProcessPublishedCachedEvents();
+                // Queued events are replayed after the bulk load, so changes made during retrieval
+                // overwrite the snapshot.
+                ProcessPublishedCachedEvents();
+            }
         }
 
         public async Task ResynchronizeAsync()
         {
             IsSynchronizing = true;
 
-            _Cache.Clear();
-            var customObjects = await RetrieveAllCustomObjectsAsync().ConfigureAwait(false);
-            Cache(customObjects);
+            try
+            {
+                _Cache.Clear();
+                var customObjects = await RetrieveAllCustomObjectsAsync().ConfigureAwait(false);
+                Cache(customObjects);
+            }
+            finally
+            {
+                IsSynchronizing = false;
 
-            IsSynchronizing = false;
-
-            ProcessPublishedCachedEvents();
+                ProcessPublishedCachedEvents();
+            }
         }
 
         /// <summary>
@@ -205,30 +216,40 @@ namespace VALRAVIA.RIS.Sdk.Data
         {
             IsSynchronizing = true;
 
-            _Subscriptions.Add(_Sdk.Subscribe<T>(_DataSetId, CustomObjectEventKind.Created, CustomObjectCreatedCallback));
-            _Subscriptions.Add(_Sdk.Subscribe<T>(_DataSetId, CustomObjectEventKind.Modified, CustomObjectModifiedCallback));
-            _Subscriptions.Add(_Sdk.Subscribe<T>(_DataSetId, CustomObjectEventKind.Deleted, CustomObjectDeletedCallback));
+            try
+            {
+                _Subscriptions.Add(_Sdk.Subscribe<T>(_DataSetId, CustomObjectEventKind.Created, CustomObjectCreatedCallback));
+                _Subscriptions.Add(_Sdk.Subscribe<T>(_DataSetId, CustomObjectEventKind.Modified, CustomObjectModifiedCallback));
+                _Subscriptions.Add(_Sdk.Subscribe<T>(_DataSetId, CustomObjectEventKind.Deleted, CustomObjectDeletedCallback));
 
-            var customObjects = RetrieveAllCustomObjects();
-            Cache(customObjects);
-
-            IsSynchronizing = false;
-            ProcessPublishedCachedEvents();
+                var customObjects = RetrieveAllCustomObjects();
+                Cache(customObjects);
+            }
+            finally
+            {
+                IsSynchronizing = false;
+                ProcessPublishedCachedEvents();
+            }
         }
 
         public async Task SynchronizeAsync()
         {
             IsSynchronizing = true;
 
-            _Subscriptions.Add(await _Sdk.SubscribeAsync<T>(_DataSetId, CustomObjectEventKind.Created, CustomObjectCreatedCallback).ConfigureAwait(false));
-            _Subscriptions.Add(await _Sdk.SubscribeAsync<T>(_DataSetId, CustomObjectEventKind.Modified, CustomObjectModifiedCallback).ConfigureAwait(false));
-            _Subscriptions.Add(await _Sdk.SubscribeAsync<T>(_DataSetId, CustomObjectEventKind.Deleted, CustomObjectDeletedCallback).ConfigureAwait(false));
+            try
+            {
+                _Subscriptions.Add(await _Sdk.SubscribeAsync<T>(_DataSetId, CustomObjectEventKind.Created, CustomObjectCreatedCallback).ConfigureAwait(false));
+                _Subscriptions.Add(await _Sdk.SubscribeAsync<T>(_DataSetId, CustomObjectEventKind.Modified, CustomObjectModifiedCallback).ConfigureAwait(false));
+                _Subscriptions.Add(await _Sdk.SubscribeAsync<T>(_DataSetId, CustomObjectEventKind.Deleted, CustomObjectDeletedCallback).ConfigureAwait(false));
 
-            var customObjects = await RetrieveAllCustomObjectsAsync().ConfigureAwait(false);
-            Cache(customObjects);
-
-            IsSynchronizing = false;
-            ProcessPublishedCachedEvents();
+                var customObjects = await RetrieveAllCustomObjectsAsync().ConfigureAwait(false);
+                Cache(customObjects);
+            }
+            finally
+            {
+                IsSynchronizing = false;
+                ProcessPublishedCachedEvents();
+            }
         }
 
         /// <summary>
