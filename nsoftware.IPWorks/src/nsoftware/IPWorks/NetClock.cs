@@ -524,7 +524,7 @@ namespace nsoftware.IPWorks {
         rtk_pass = true;
       }
       try {
-        obj.Query();
+        obj.SetSystemTime();
       }
       catch(Asn1Codec.MailException e) {
         throw new IPWorksNetclockException(e);
@@ -552,7 +552,7 @@ namespace nsoftware.IPWorks {
       return System.Threading.Tasks.Task.Run(() => {
         Asn1Codec.MailException ex = null;
         try {
-          obj.Query();
+          obj.SetSystemTime();
         }
         catch (Asn1Codec.MailException e) {
           ex = e;
@@ -584,7 +584,7 @@ namespace nsoftware.IPWorks {
         rtk_pass = true;
       }
       try {
-        obj.SetSystemTime();
+        obj.Query();
       }
       catch(Asn1Codec.MailException e) {
         throw new IPWorksNetclockException(e);
@@ -610,7 +610,7 @@ namespace nsoftware.IPWorks {
       return System.Threading.Tasks.Task.Run(() => {
         Asn1Codec.MailException ex = null;
         try {
-          obj.SetSystemTime();
+          obj.Query();
         }
         catch (Asn1Codec.MailException e) {
           ex = e;
