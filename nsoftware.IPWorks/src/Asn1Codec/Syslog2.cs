@@ -470,18 +470,19 @@ internal class Syslog2 : RawDataChannel {
 	public override void OnDataIn(byte[] data, string remoteHost, int remotePort)
  	{
 		String s = CodecUtilities.DecodeBytesCharsetChecked(data, TextEncoder.GetDecodeCharset());
+		int version;
 
 		if (data.Length > 5 &&
 				((data[2] == '>' && data[3] == '1')
 				 || (data[3] == '>' && data[4] == '1')
 				 || (data[4] == '>' && data[5] == '1'))) {
-			aVersion = VersionRfc5424;
+			version = VersionRfc5424;
 		}
 		else {
-			aVersion = VersionRfc3164;
+			version = VersionRfc3164;
 		}
 
-		if (aVersion == VersionRfc5424) {
+		if (version == VersionRfc5424) {
 			String[] st = s.Split(new char[] { ' ' }, 7);
 			if (st.Length < 7) {
 				RaisePacketIn(0, 0, "", "", "", false, data, remoteHost, remotePort);
