@@ -761,7 +761,7 @@ internal class TcpTransport : IClientEventSink, ISslEvents, ISslMultiConnectionE
 	}
 
 	public Certificate2 GetSslLocalCert() {
-		return _tcpServer.GetServerCertificate();
+		return _tcpClient.GetServerCertificate();
 	}
 
 	public bool IsSslAuthenticateClients() {
