@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Net;
@@ -63,6 +64,22 @@ namespace nsoftware.IPWorks.Tests
 				}
 			}
 			listener.Stop();
+		}
+
+		[Fact]
+		public void ConnectAsyncFaultsWhenNothingListens()
+		{
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			int port = ((IPEndPoint) listener.LocalEndpoint).Port;
+			listener.Stop();
+			using (Telnet telnet = new Telnet())
+			{
+				telnet.Timeout = 10;
+				telnet.RemotePort = port;
+				AggregateException failed = Assert.Throws<AggregateException>(() => telnet.ConnectAsync("127.0.0.1").Wait(20000));
+				Assert.IsType<IPWorksTelnetException>(failed.InnerException);
+			}
 		}
 	}
 }

@@ -1636,9 +1636,8 @@ namespace nsoftware.IPWorks {
         throw new System.InvalidOperationException("The previous call to '" + _asyncMethod + "' has not yet completed.");
       }
       _asyncMethod = "ConnectAsync";
-      // A MailException inside the task is not rethrown, so the returned Task still completes
-      // successfully. The failure appears only as ErrorCode and Description in ConnectCompleted.
-      // With no subscriber, it is lost.
+      // A MailException appears as ErrorCode and Description in ConnectCompleted, and is then
+      // rethrown as IPWorksTelnetException, so the returned Task faults.
       return System.Threading.Tasks.Task.Run(() => {
         MailException sException = null;
         try {
@@ -1660,6 +1659,7 @@ namespace nsoftware.IPWorks {
             ConnectCompleted(this, ce);
           }
         }
+        if (sException != null) throw new IPWorksTelnetException(sException);
       });
     }
     #endregion
@@ -1693,8 +1693,8 @@ namespace nsoftware.IPWorks {
         throw new System.InvalidOperationException("The previous call to '" + _asyncMethod + "' has not yet completed.");
       }
       _asyncMethod = "DisconnectAsync";
-      // As with ConnectAsync, a MailException is reported only through DisconnectCompleted, and
-      // the Task itself completes without a fault.
+      // As with ConnectAsync, a MailException is reported through DisconnectCompleted and then
+      // faults the Task.
       return System.Threading.Tasks.Task.Run(() => {
         MailException sException = null;
         try {
@@ -1716,6 +1716,7 @@ namespace nsoftware.IPWorks {
             DisconnectCompleted(this, ce);
           }
         }
+        if (sException != null) throw new IPWorksTelnetException(sException);
       });
     }
     #endregion
@@ -1788,8 +1789,8 @@ namespace nsoftware.IPWorks {
         throw new System.InvalidOperationException("The previous call to '" + _asyncMethod + "' has not yet completed.");
       }
       _asyncMethod = "SendAsync";
-      // A MailException is reported only through SendCompleted. The array is not cloned, so
-      // changes the caller makes before the task runs are what get sent.
+      // A MailException is reported through SendCompleted and then faults the Task. The array is
+      // not cloned, so changes the caller makes before the task runs are what get sent.
       return System.Threading.Tasks.Task.Run(() => {
         MailException sException = null;
         try {
@@ -1811,6 +1812,7 @@ namespace nsoftware.IPWorks {
             SendCompleted(this, ce);
           }
         }
+        if (sException != null) throw new IPWorksTelnetException(sException);
       });
     }
     #endregion
