@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Sockets;
@@ -68,6 +69,20 @@ namespace nsoftware.IPWorks.Tests
 					Assert.Equal(118, e.StatusCode);
 				}
 				proxy.Stop();
+			}
+		}
+
+		[Fact]
+		public void ConnectAsyncFaultsWhenNothingListens()
+		{
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			int free = ((IPEndPoint) listener.LocalEndpoint).Port;
+			listener.Stop();
+			using (Ipport port = new Ipport())
+			{
+				AggregateException failed = Assert.Throws<AggregateException>(() => port.ConnectAsync("127.0.0.1", free).Wait(20000));
+				Assert.IsType<IPWorksIpportException>(failed.InnerException);
 			}
 		}
 	}

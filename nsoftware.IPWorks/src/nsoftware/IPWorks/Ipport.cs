@@ -1222,8 +1222,8 @@ namespace nsoftware.IPWorks {
       }
       asyncMethodName = "ConnectAsync";
       return System.Threading.Tasks.Task.Run(() => {
-        // A MailException does not fault the returned task. The failure reaches callers only
-        // through the ErrorCode and Description in ConnectCompleted's args.
+        // A MailException is given as the ErrorCode and Description in ConnectCompleted's args,
+        // and then faults the returned task.
         Asn1Codec.MailException __ex = null;
         try {
           obj.Connect((string)host, (int)port);
@@ -1245,6 +1245,7 @@ namespace nsoftware.IPWorks {
             ConnectCompleted(this, e);
           }
         }
+        if (__ex != null) throw new IPWorksIpportException(__ex);
       });
     }
     #endregion
@@ -1292,6 +1293,7 @@ namespace nsoftware.IPWorks {
             DisconnectCompleted(this, e);
           }
         }
+        if (__ex != null) throw new IPWorksIpportException(__ex);
       });
     }
     #endregion
@@ -1344,15 +1346,15 @@ namespace nsoftware.IPWorks {
       asyncMethodName = "GetLineAsync";
       return System.Threading.Tasks.Task.Run(() => {
         Asn1Codec.MailException __ex = null;
-        // result stays null when ReadLine throws, so the task then completes with null rather than
-        // faulting. The error is reported only through GetLineCompleted.
+        // When ReadLine throws, the error is reported through GetLineCompleted and then faults
+        // the task.
         string result = null;
         try {
           result = obj.ReadLine();
           return result;
         } catch (Asn1Codec.MailException _ex) { 
         __ex = _ex;
-        return result;
+        throw new IPWorksIpportException(__ex);
         } finally {
           asyncMethodName = "";
           if (GetLineCompleted != null){
@@ -1453,6 +1455,7 @@ namespace nsoftware.IPWorks {
             SendCompleted(this, e);
           }
         }
+        if (__ex != null) throw new IPWorksIpportException(__ex);
       });
     }
     #endregion
@@ -1503,6 +1506,7 @@ namespace nsoftware.IPWorks {
             SendFileCompleted(this, e);
           }
         }
+        if (__ex != null) throw new IPWorksIpportException(__ex);
       });
     }
     #endregion
@@ -1550,6 +1554,7 @@ namespace nsoftware.IPWorks {
             SendLineCompleted(this, e);
           }
         }
+        if (__ex != null) throw new IPWorksIpportException(__ex);
       });
     }
     #endregion
@@ -1598,6 +1603,7 @@ namespace nsoftware.IPWorks {
             SetReceiveStreamCompleted(this, e);
           }
         }
+        if (__ex != null) throw new IPWorksIpportException(__ex);
       });
     }
     #endregion
@@ -1646,6 +1652,7 @@ namespace nsoftware.IPWorks {
             SetSendStreamCompleted(this, e);
           }
         }
+        if (__ex != null) throw new IPWorksIpportException(__ex);
       });
     }
     #endregion
@@ -1698,6 +1705,7 @@ namespace nsoftware.IPWorks {
             StartSSLCompleted(this, e);
           }
         }
+        if (__ex != null) throw new IPWorksIpportException(__ex);
       });
     }
     #endregion
