@@ -1470,10 +1470,11 @@ namespace nsoftware.IPWorks {
 						this.AbandonCompleted(this, e);
 					}
 				}
+				if (exc != null) throw new IPWorksLdapException(exc);
 			} );
 
-			// The Task finishes normally even when the session failed. In that case the failure is
-			// visible only in the Completed event args.
+			// When the session failed, the failure is given in the Completed event args and then
+			// faults the Task.
 			return Task.Run( asyncAction );
 		
 		}
@@ -1519,6 +1520,7 @@ namespace nsoftware.IPWorks {
 						this.AddCompleted(this, e);
 					}
 				}
+				if (exc != null) throw new IPWorksLdapException(exc);
 			} );
 
 			return Task.Run( asyncAction );
@@ -1547,8 +1549,8 @@ namespace nsoftware.IPWorks {
 			
 			asyncMethodName = "AttrAsync";
 
-			// Same pattern, but it returns a value. On a MailException, result stays null, so the
-			// task's result is null and the error is reported only through AttrCompleted.
+			// Same pattern, but it returns a value. On a MailException, the error is reported
+			// through AttrCompleted and then faults the task.
 			Func<string> asyncAction = new Func<string>(() => { 
 				MailException exc = null;
 				string result = null;
@@ -1567,6 +1569,7 @@ namespace nsoftware.IPWorks {
 						this.AttrCompleted(this, e);
 					}
 				}
+				if (exc != null) throw new IPWorksLdapException(exc);
 
 				// Runs after finally, so AttrCompleted has already fired by the time the task's
 				// result is set.
@@ -1617,6 +1620,7 @@ namespace nsoftware.IPWorks {
 						this.BindCompleted(this, e);
 					}
 				}
+				if (exc != null) throw new IPWorksLdapException(exc);
 			} );
 
 			return Task.Run( asyncAction );
@@ -1663,6 +1667,7 @@ namespace nsoftware.IPWorks {
 						this.ChangePasswordCompleted(this, e);
 					}
 				}
+				if (exc != null) throw new IPWorksLdapException(exc);
 			} );
 
 			return Task.Run( asyncAction );
@@ -1709,6 +1714,7 @@ namespace nsoftware.IPWorks {
 						this.CompareCompleted(this, e);
 					}
 				}
+				if (exc != null) throw new IPWorksLdapException(exc);
 			} );
 
 			return Task.Run( asyncAction );
@@ -1776,6 +1782,7 @@ namespace nsoftware.IPWorks {
 						this.DeleteCompleted(this, e);
 					}
 				}
+				if (exc != null) throw new IPWorksLdapException(exc);
 			} );
 
 			return Task.Run( asyncAction );
@@ -1835,6 +1842,7 @@ namespace nsoftware.IPWorks {
 						this.ExtendedRequestCompleted(this, e);
 					}
 				}
+				if (exc != null) throw new IPWorksLdapException(exc);
 			} );
 
 			return Task.Run( asyncAction );
@@ -1893,6 +1901,7 @@ namespace nsoftware.IPWorks {
 						this.ListComputersCompleted(this, e);
 					}
 				}
+				if (exc != null) throw new IPWorksLdapException(exc);
 			} );
 
 			return Task.Run( asyncAction );
@@ -1939,6 +1948,7 @@ namespace nsoftware.IPWorks {
 						this.ListGroupMembersCompleted(this, e);
 					}
 				}
+				if (exc != null) throw new IPWorksLdapException(exc);
 			} );
 
 			return Task.Run( asyncAction );
@@ -1985,6 +1995,7 @@ namespace nsoftware.IPWorks {
 						this.ListGroupsCompleted(this, e);
 					}
 				}
+				if (exc != null) throw new IPWorksLdapException(exc);
 			} );
 
 			return Task.Run( asyncAction );
@@ -2033,6 +2044,7 @@ namespace nsoftware.IPWorks {
 						this.ListUserGroupsCompleted(this, e);
 					}
 				}
+				if (exc != null) throw new IPWorksLdapException(exc);
 			} );
 
 			return Task.Run( asyncAction );
@@ -2080,6 +2092,7 @@ namespace nsoftware.IPWorks {
 						this.ModifyCompleted(this, e);
 					}
 				}
+				if (exc != null) throw new IPWorksLdapException(exc);
 			} );
 
 			return Task.Run( asyncAction );
@@ -2127,6 +2140,7 @@ namespace nsoftware.IPWorks {
 						this.ModifyRDNCompleted(this, e);
 					}
 				}
+				if (exc != null) throw new IPWorksLdapException(exc);
 			} );
 
 			return Task.Run( asyncAction );
@@ -2176,6 +2190,7 @@ namespace nsoftware.IPWorks {
 						this.MoveToDNCompleted(this, e);
 					}
 				}
+				if (exc != null) throw new IPWorksLdapException(exc);
 			} );
 
 			return Task.Run( asyncAction );
@@ -2235,6 +2250,7 @@ namespace nsoftware.IPWorks {
 						this.SearchCompleted(this, e);
 					}
 				}
+				if (exc != null) throw new IPWorksLdapException(exc);
 			} );
 
 			return Task.Run( asyncAction );
@@ -2281,6 +2297,7 @@ namespace nsoftware.IPWorks {
 						this.UnbindCompleted(this, e);
 					}
 				}
+				if (exc != null) throw new IPWorksLdapException(exc);
 			} );
 
 			return Task.Run( asyncAction );
