@@ -1414,6 +1414,7 @@ namespace nsoftware.IPWorks
 						AddCompleted(this, e);
 		            }
 		        }
+		        if (ex != null) throw new IPWorksXmppException(ex);
 			});
 		}
 
@@ -1454,6 +1455,7 @@ namespace nsoftware.IPWorks
 						CancelCompleted(this, e);
 		            }
 		        }
+		        if (ex != null) throw new IPWorksXmppException(ex);
 			});
 		}
 
@@ -1494,6 +1496,7 @@ namespace nsoftware.IPWorks
 						ChangePasswordCompleted(this, e);
 		            }
 		        }
+		        if (ex != null) throw new IPWorksXmppException(ex);
 			});
 		}
 
@@ -1534,6 +1537,7 @@ namespace nsoftware.IPWorks
 						ChangePresenceCompleted(this, e);
 		            }
 		        }
+		        if (ex != null) throw new IPWorksXmppException(ex);
 			});
 		}
 
@@ -1613,6 +1617,7 @@ namespace nsoftware.IPWorks
 						ConnectCompleted(this, e);
 		            }
 		        }
+		        if (ex != null) throw new IPWorksXmppException(ex);
 			});
 		}
 
@@ -1653,6 +1658,7 @@ namespace nsoftware.IPWorks
 						DisconnectCompleted(this, e);
 		            }
 		        }
+		        if (ex != null) throw new IPWorksXmppException(ex);
 			});
 		}
 
@@ -1726,6 +1732,7 @@ namespace nsoftware.IPWorks
 						ProbePresenceCompleted(this, e);
 		            }
 		        }
+		        if (ex != null) throw new IPWorksXmppException(ex);
 			});
 		}
 
@@ -1766,6 +1773,7 @@ namespace nsoftware.IPWorks
 						QueryRegisterCompleted(this, e);
 		            }
 		        }
+		        if (ex != null) throw new IPWorksXmppException(ex);
 			});
 		}
 
@@ -1806,6 +1814,7 @@ namespace nsoftware.IPWorks
 						RegisterCompleted(this, e);
 		            }
 		        }
+		        if (ex != null) throw new IPWorksXmppException(ex);
 			});
 		}
 
@@ -1846,6 +1855,7 @@ namespace nsoftware.IPWorks
 						RemoveCompleted(this, e);
 		            }
 		        }
+		        if (ex != null) throw new IPWorksXmppException(ex);
 			});
 		}
 
@@ -1903,6 +1913,7 @@ namespace nsoftware.IPWorks
 						RetrieveRosterCompleted(this, e);
 		            }
 		        }
+		        if (ex != null) throw new IPWorksXmppException(ex);
 			});
 		}
 
@@ -1943,6 +1954,7 @@ namespace nsoftware.IPWorks
 						SendCommandCompleted(this, e);
 		            }
 		        }
+		        if (ex != null) throw new IPWorksXmppException(ex);
 			});
 		}
 
@@ -1983,6 +1995,7 @@ namespace nsoftware.IPWorks
 						SendFileCompleted(this, e);
 		            }
 		        }
+		        if (ex != null) throw new IPWorksXmppException(ex);
 			});
 		}
 
@@ -1999,8 +2012,8 @@ namespace nsoftware.IPWorks
    			} catch (MailException _e) { throw new IPWorksXmppException(_e); }
 		}
 		/// <summary>
-		/// The Task result is the message id, or null when the agent threw. Failure is reported
-		/// only through SendMessageCompleted, never as a faulted Task.
+		/// The Task result is the message id. When the agent threw, the failure is reported through
+		/// SendMessageCompleted and then faults the Task.
 		/// </summary>
 		public System.Threading.Tasks.Task<string> SendMessageAsync(string jabberId)
 		{
@@ -2028,6 +2041,7 @@ namespace nsoftware.IPWorks
 						SendMessageCompleted(this, e);
 		            }
 		        }
+		        if (ex != null) throw new IPWorksXmppException(ex);
 				// Returned after the finally block, so the Completed event has already fired by
 				// the time the Task finishes with this id.
 				return messageId;
@@ -2073,6 +2087,7 @@ namespace nsoftware.IPWorks
 						SetReceiveStreamCompleted(this, e);
 		            }
 		        }
+		        if (ex != null) throw new IPWorksXmppException(ex);
 			});
 		}
 
@@ -2115,6 +2130,7 @@ namespace nsoftware.IPWorks
 						SetSendStreamCompleted(this, e);
 		            }
 		        }
+		        if (ex != null) throw new IPWorksXmppException(ex);
 			});
 		}
 
@@ -2157,6 +2173,7 @@ namespace nsoftware.IPWorks
 						SetUserInfoFieldCompleted(this, e);
 		            }
 		        }
+		        if (ex != null) throw new IPWorksXmppException(ex);
 			});
 		}
 
@@ -2197,6 +2214,7 @@ namespace nsoftware.IPWorks
 						SubscribeToCompleted(this, e);
 		            }
 		        }
+		        if (ex != null) throw new IPWorksXmppException(ex);
 			});
 		}
 
@@ -2237,6 +2255,7 @@ namespace nsoftware.IPWorks
 						UnregisterCompleted(this, e);
 		            }
 		        }
+		        if (ex != null) throw new IPWorksXmppException(ex);
 			});
 		}
 
@@ -2277,6 +2296,7 @@ namespace nsoftware.IPWorks
 						UnsubscribeToCompleted(this, e);
 		            }
 		        }
+		        if (ex != null) throw new IPWorksXmppException(ex);
 			});
 		}
 
