@@ -615,6 +615,7 @@ public class Mime : System.ComponentModel.Component, IProgressEvents {
           DecodeFromFileCompleted(this, e);
         }
       }
+      if (ex != null) throw new BribeNexMimeException(ex);
     });
   } // DecodeFromFileAsync
 
@@ -665,6 +666,7 @@ public class Mime : System.ComponentModel.Component, IProgressEvents {
           DecodeFromStreamCompleted(this, e);
         }
       }
+      if (ex != null) throw new BribeNexMimeException(ex);
     });
   } // DecodeFromStreamAsync
 
@@ -713,6 +715,7 @@ public class Mime : System.ComponentModel.Component, IProgressEvents {
           DecodeFromStringCompleted(this, e);
         }
       }
+      if (ex != null) throw new BribeNexMimeException(ex);
     });
   } // DecodeFromStringAsync
 
@@ -760,6 +763,7 @@ public class Mime : System.ComponentModel.Component, IProgressEvents {
           EncodeToFileCompleted(this, e);
         }
       }
+      if (ex != null) throw new BribeNexMimeException(ex);
     });
   } // EncodeToFileAsync
 
@@ -807,6 +811,7 @@ public class Mime : System.ComponentModel.Component, IProgressEvents {
           EncodeToStreamCompleted(this, e);
         }
       }
+      if (ex != null) throw new BribeNexMimeException(ex);
     });
   } // EncodeToStreamAsync
 
@@ -855,6 +860,7 @@ public class Mime : System.ComponentModel.Component, IProgressEvents {
           EncodeToStringCompleted(this, e);
         }
       }
+      if (ex != null) throw new BribeNexMimeException(ex);
     });
   } // EncodeToStringAsync
 
