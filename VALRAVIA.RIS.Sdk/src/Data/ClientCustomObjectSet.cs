@@ -31,6 +31,11 @@ namespace VALRAVIA.RIS.Sdk.Data
         /// </summary>
         readonly ConcurrentQueue<(string Identifier, T CustomObject)> _PublishedEventCache = new ConcurrentQueue<(string Identifier, T CustomObject)>();
         readonly List<IEventSubscription> _Subscriptions = new List<IEventSubscription>();
+        /// <summary>
+        /// Taken by the callbacks to check the flag and queue, and by synchronization to reset the
+        /// flag and drain the queue, so no event is queued after the drain.
+        /// </summary>
+        readonly object _Sync = new object();
 
         public ClientCustomObjectSet(IRisServerSdk sdk, string dataSetId)
         {
@@ -180,13 +185,16 @@ namespace VALRAVIA.RIS.Sdk.Data
             }
             finally
             {
-                // The flag is reset even when retrieval throws, so the set stays usable and the
-                // exception still reaches the caller.
-                IsSynchronizing = false;
+                lock (_Sync)
+                {
+                    // The flag is reset even when retrieval throws, so the set stays usable and the
+                    // exception still reaches the caller.
+                    IsSynchronizing = false;
 
-                // Queued events are replayed after the bulk load, so changes made during retrieval
-                // overwrite the snapshot.
-                ProcessPublishedCachedEvents();
+                    // Queued events are replayed after the bulk load, so changes made during
+                    // retrieval overwrite the snapshot.
+                    ProcessPublishedCachedEvents();
+                }
             }
         }
 
@@ -202,9 +210,12 @@ namespace VALRAVIA.RIS.Sdk.Data
             }
             finally
             {
-                IsSynchronizing = false;
+                lock (_Sync)
+                {
+                    IsSynchronizing = false;
 
-                ProcessPublishedCachedEvents();
+                    ProcessPublishedCachedEvents();
+                }
             }
         }
 
@@ -227,8 +238,11 @@ namespace VALRAVIA.RIS.Sdk.Data
             }
             finally
             {
-                IsSynchronizing = false;
-                ProcessPublishedCachedEvents();
+                lock (_Sync)
+                {
+                    IsSynchronizing = false;
+                    ProcessPublishedCachedEvents();
+                }
             }
         }
 
@@ -247,8 +261,11 @@ namespace VALRAVIA.RIS.Sdk.Data
             }
             finally
             {
-                IsSynchronizing = false;
-                ProcessPublishedCachedEvents();
+                lock (_Sync)
+                {
+                    IsSynchronizing = false;
+                    ProcessPublishedCachedEvents();
+                }
             }
         }
 
@@ -277,10 +294,13 @@ namespace VALRAVIA.RIS.Sdk.Data
 
         private void CustomObjectCreatedCallback(CustomObjectEventSubscriptionCallbackArgs<T> args)
         {
-            if (IsSynchronizing)
+            lock (_Sync)
             {
-                _PublishedEventCache.Enqueue((args.CustomObjectIdentifier, args.CustomObject));
-                return;
+                if (IsSynchronizing)
+                {
+                    _PublishedEventCache.Enqueue((args.CustomObjectIdentifier, args.CustomObject));
+                    return;
+                }
             }
 
             Cache(args.CustomObjectIdentifier, args.CustomObject);
@@ -291,10 +311,13 @@ namespace VALRAVIA.RIS.Sdk.Data
 
         private void CustomObjectModifiedCallback(CustomObjectEventSubscriptionCallbackArgs<T> args)
         {
-            if (IsSynchronizing)
+            lock (_Sync)
             {
-                _PublishedEventCache.Enqueue((args.CustomObjectIdentifier, args.CustomObject));
-                return;
+                if (IsSynchronizing)
+                {
+                    _PublishedEventCache.Enqueue((args.CustomObjectIdentifier, args.CustomObject));
+                    return;
+                }
             }
 
             Cache(args.CustomObjectIdentifier, args.CustomObject);
@@ -306,10 +329,13 @@ namespace VALRAVIA.RIS.Sdk.Data
         {
             // A queued delete is recognised later only by a null CustomObject. If a delete carries
             // an object, the replay caches it instead of removing it.
-            if (IsSynchronizing)
+            lock (_Sync)
             {
-                _PublishedEventCache.Enqueue((args.CustomObjectIdentifier, args.CustomObject));
-                return;
+                if (IsSynchronizing)
+                {
+                    _PublishedEventCache.Enqueue((args.CustomObjectIdentifier, args.CustomObject));
+                    return;
+                }
             }
 
             _Cache.TryRemove(args.CustomObjectIdentifier, out var customObject);
