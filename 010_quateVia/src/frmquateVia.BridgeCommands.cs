@@ -330,7 +330,7 @@ namespace quateVia
                     Connection connection = GetConnection(e.ConnectionId, ipRISBridge);
                     if (TimingClientDataSet != null)
                     {
-                        var comp = TimingClientDataSet.All<Flag>().ToArray();
+                        var comp = TimingClientDataSet.All<Flag>().Where(x => x.Item2.RunId == selectedRunId).ToArray();
                         if (comp != null && comp.Count() > 0)
                         {
                             foreach (var _comp in comp)
@@ -350,7 +350,7 @@ namespace quateVia
                     Connection connection = GetConnection(e.ConnectionId, ipRISBridge);
                     if (TimingClientDataSet != null)
                     {
-                        var comp = TimingClientDataSet.All<Flag>().Where(x => x.Item2.RunId == selectedRunId).ToArray();
+                        var comp = TimingClientDataSet.All<Flag>().ToArray();
                         if (comp != null && comp.Count() > 0)
                         {
                             foreach (var _comp in comp)
