@@ -65,17 +65,17 @@ namespace quateVia
                     {
                         recvstr = recvstr.Replace("TireTypeStatus ", "");
                         string[] strvalues = recvstr.Split('�');
-                        if (strvalues.Count() > 4)
+                        if (strvalues.Count() > 4 && uint.TryParse(strvalues[4].Trim(), out uint tireid) && uint.TryParse(strvalues[1].Trim(), out uint lapno))
                         {
                             Enum.TryParse<TireState>(strvalues[2].Trim(), out TireState tirechangestate);
                             Enum.TryParse<TireType>(strvalues[3].Trim(), out TireType tirechangetype);
 
                             var newobject = new TireTypeStatus
                             {
-                                Id = uint.Parse(strvalues[4].Trim()),
+                                Id = tireid,
                                 RunId = selectedRunId,
                                 CarNo = strvalues[0].Trim(),
-                                LapNo = uint.Parse(strvalues[1].Trim()),
+                                LapNo = lapno,
                                 TireChangeState = tirechangestate,
                                 TireChangeType = tirechangetype,
                             };

@@ -211,5 +211,20 @@ namespace quateVia.Tests
                 }
                 finally { if (!program.HasExited) program.Kill(); }
         }
+
+        [Fact]
+        public void ATireTypeStatusPostWithALapThatIsNoNumberLeavesTheProgramRunning()
+        {
+            var server = "post-" + Guid.NewGuid().ToString("N");
+            using (var program = Start("--visible --ris-server=" + server))
+                try
+                {
+                    Send(server, "$POST TireTypeStatus 98\uFFFDx\uFFFDUsed\uFFFDAlternate\uFFFD7");
+                    Send(server, "$QUIT");
+                    Assert.True(program.WaitForExit(20000), "the program did not end");
+                    Assert.Equal(0, program.ExitCode);
+                }
+                finally { if (!program.HasExited) program.Kill(); }
+        }
     }
 }
