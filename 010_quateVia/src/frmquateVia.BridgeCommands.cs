@@ -32,7 +32,7 @@ namespace quateVia
                     {
                         txt = txt.Replace("TireTypeStatus ", "");
                         System.String[] parms = txt.Split("¨");
-                        if (parms.Count() > 4)
+                        if (parms.Count() > 4 && uint.TryParse(parms[4].Trim(), out uint _Id) && UInt32.TryParse(parms[1].Trim(), out uint _LapNo))
                         {
                             EnumTypes.TireState _TireState;
                             Enum.TryParse<EnumTypes.TireState>(parms[2].Trim(), out _TireState);
@@ -40,10 +40,10 @@ namespace quateVia
                             Enum.TryParse<EnumTypes.TireType>(parms[3].Trim(), out _TireType);
                             Types.TireTypeStatus _TireTypeStatus = new Types.TireTypeStatus()
                             {
-                                Id = uint.Parse(parms[4].Trim()),
+                                Id = _Id,
                                 RunId = selectedRunId,
                                 CarNo = parms[0].Trim(),
-                                LapNo = UInt32.Parse(parms[1].Trim()),
+                                LapNo = _LapNo,
                                 TireChangeState = _TireState,
                                 TireChangeType = _TireType
                             };
