@@ -185,16 +185,7 @@ namespace VALRAVIA.RIS.Sdk.Data
             }
             finally
             {
-                lock (_Sync)
-                {
-                    // The flag is reset even when retrieval throws, so the set stays usable and the
-                    // exception still reaches the caller.
-                    IsSynchronizing = false;
-
-                    // Queued events are replayed after the bulk load, so changes made during
-                    // retrieval overwrite the snapshot.
-                    ProcessPublishedCachedEvents();
-                }
+                EndSynchronization();
             }
         }
 
@@ -210,12 +201,7 @@ namespace VALRAVIA.RIS.Sdk.Data
             }
             finally
             {
-                lock (_Sync)
-                {
-                    IsSynchronizing = false;
-
-                    ProcessPublishedCachedEvents();
-                }
+                EndSynchronization();
             }
         }
 
@@ -238,11 +224,7 @@ namespace VALRAVIA.RIS.Sdk.Data
             }
             finally
             {
-                lock (_Sync)
-                {
-                    IsSynchronizing = false;
-                    ProcessPublishedCachedEvents();
-                }
+                EndSynchronization();
             }
         }
 
@@ -261,11 +243,7 @@ namespace VALRAVIA.RIS.Sdk.Data
             }
             finally
             {
-                lock (_Sync)
-                {
-                    IsSynchronizing = false;
-                    ProcessPublishedCachedEvents();
-                }
+                EndSynchronization();
             }
         }
 
@@ -388,6 +366,20 @@ namespace VALRAVIA.RIS.Sdk.Data
             } while (batch.Any());
 
             return customObjects;
+        }
+
+        /// <summary>
+        /// Resets the flag, also when retrieval threw, so the set stays usable and the exception
+        /// still reaches the caller. Queued events are then replayed after the bulk load, so
+        /// changes made during retrieval overwrite the snapshot.
+        /// </summary>
+        private void EndSynchronization()
+        {
+            lock (_Sync)
+            {
+                IsSynchronizing = false;
+                ProcessPublishedCachedEvents();
+            }
         }
 
         private void ProcessPublishedCachedEvents()
