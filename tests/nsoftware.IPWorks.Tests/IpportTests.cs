@@ -75,10 +75,7 @@ namespace nsoftware.IPWorks.Tests
 		[Fact]
 		public void ConnectAsyncFaultsWhenNothingListens()
 		{
-			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			int free = ((IPEndPoint) listener.LocalEndpoint).Port;
-			listener.Stop();
+			int free = IpdaemonTests.FreePort();
 			using (Ipport port = new Ipport())
 			{
 				AggregateException failed = Assert.Throws<AggregateException>(() => port.ConnectAsync("127.0.0.1", free).Wait(20000));

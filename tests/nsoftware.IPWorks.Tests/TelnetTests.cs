@@ -69,10 +69,7 @@ namespace nsoftware.IPWorks.Tests
 		[Fact]
 		public void ConnectAsyncFaultsWhenNothingListens()
 		{
-			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			int port = ((IPEndPoint) listener.LocalEndpoint).Port;
-			listener.Stop();
+			int port = IpdaemonTests.FreePort();
 			using (Telnet telnet = new Telnet())
 			{
 				telnet.Timeout = 10;
