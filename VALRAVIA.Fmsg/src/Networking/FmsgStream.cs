@@ -381,7 +381,8 @@ namespace VALRAVIA.Fmsg.Networking
                 {
                     this.DisposeSocket(FmsgStreamState.DisconnectedEndPoint);
                 }
-                else
+                //A read that our own Disconnect ends is no error, as with no bytes received above
+                else if (State != FmsgStreamState.Disconnecting)
                 {
                     HandleSocketError(exception:exception);
                 }
