@@ -73,6 +73,9 @@ namespace VALRAVIA.Fmsg.Tests
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
+            // Loaded before the client's connect callback creates its SslStream: Mono deadlocks when both
+            // first set up its certificate provider at once.
+            var certificate = new X509Certificate2("localhost.pfx", "");
             using (var client = new FmsgStream())
             using (var server = new FmsgStream())
             {
@@ -80,7 +83,7 @@ namespace VALRAVIA.Fmsg.Tests
                 client.StateChanged += (s, e) => clientStates.Add(e.State);
 
                 client.Connect("localhost", ((IPEndPoint) listener.LocalEndpoint).Port, true);
-                server.Connect(listener.AcceptSocket(), new ConnectionInformation(), new X509Certificate2("localhost.pfx", ""));
+                server.Connect(listener.AcceptSocket(), new ConnectionInformation(), certificate);
                 listener.Stop();
                 WaitFor(clientStates, FmsgStreamState.Error);
                 Assert.False(client.Connected);
