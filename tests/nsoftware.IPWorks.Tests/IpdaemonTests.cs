@@ -87,6 +87,15 @@ namespace nsoftware.IPWorks.Tests
 			return port;
 		}
 
+		// A port bound without listening: connects to it are refused, and no other socket can take it
+		// while this one stays open.
+		internal static Socket RefusingSocket()
+		{
+			Socket bound = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+			bound.Bind(new IPEndPoint(IPAddress.Loopback, 0));
+			return bound;
+		}
+
 		private TcpClient Connect(out string connectionId)
 		{
 			TcpClient client = new TcpClient();

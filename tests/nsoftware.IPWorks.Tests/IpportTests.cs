@@ -75,9 +75,10 @@ namespace nsoftware.IPWorks.Tests
 		[Fact]
 		public void ConnectAsyncFaultsWhenNothingListens()
 		{
-			int free = IpdaemonTests.FreePort();
+			using (Socket refusing = IpdaemonTests.RefusingSocket())
 			using (Ipport port = new Ipport())
 			{
+				int free = ((IPEndPoint) refusing.LocalEndPoint).Port;
 				AggregateException failed = Assert.Throws<AggregateException>(() => port.ConnectAsync("127.0.0.1", free).Wait(20000));
 				Assert.IsType<IPWorksIpportException>(failed.InnerException);
 			}

@@ -69,9 +69,10 @@ namespace nsoftware.IPWorks.Tests
 		[Fact]
 		public void ConnectAsyncFaultsWhenNothingListens()
 		{
-			int port = IpdaemonTests.FreePort();
+			using (Socket refusing = IpdaemonTests.RefusingSocket())
 			using (Telnet telnet = new Telnet())
 			{
+				int port = ((IPEndPoint) refusing.LocalEndPoint).Port;
 				telnet.Timeout = 10;
 				telnet.RemotePort = port;
 				AggregateException failed = Assert.Throws<AggregateException>(() => telnet.ConnectAsync("127.0.0.1").Wait(20000));
