@@ -327,7 +327,7 @@ namespace Asn1Codec
                     }
                     catch (Exception e1)
                     {
-                        ftp.OnStatus(ReadErrorCode, e1.Message);
+                        ftp.ReportError(new MailException(ReadErrorCode, e1.Message));
                     }
                     finally
                     {
