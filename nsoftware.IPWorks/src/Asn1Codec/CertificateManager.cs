@@ -500,12 +500,12 @@ namespace Asn1Codec
 					}
 					else
 					{
-						// Without a certificate, this branch reads the value as an integer flag
-						// set, just like CertUsageFlags, even though the certificate branch above
-						// takes a text description.
-						byte[] usageBytes = (request.GetInt() == 0) ? null : new BitStringElement
+						// Without a certificate, the usage names become the same flag set that
+						// CertUsageFlags takes, kept as the custom key-usage extension.
+						int usage = KeyFormatter.ParseKeyUsage(request.GetValue());
+						byte[] usageBytes = (usage == 0) ? null : new BitStringElement
 						{
-							Bits = CodecUtilities.EncodeIntFixed(request.GetInt(), 2)
+							Bits = CodecUtilities.EncodeIntFixed(usage, 2)
 						}.Encode();
 						SetCustomExtension("2.5.29.15", usageBytes);
 					}
