@@ -31,6 +31,7 @@ internal class JsonEventReader: ScriptedSession {
     /// </summary>
     private System.Text.StringBuilder buffer = new System.Text.StringBuilder();
     private StreamAdapter inputStream;
+    private Decoder utf8Decoder = Encoding.UTF8.GetDecoder();
     private System.Text.StringBuilder output = new System.Text.StringBuilder();
     private IJsonArrayEvents seh;
     public void SetInput(StreamAdapter input) {
@@ -460,13 +461,14 @@ internal class JsonEventReader: ScriptedSession {
 
     //Read Stream
     private void FillBuffer() {
-        // Reads at most 4096 bytes per call; a multibyte UTF-8 sequence split at the boundary is
-        // decoded in two halves.
+        // Reads at most 4096 bytes per call; the decoder keeps the start of a multibyte UTF-8
+        // sequence split at the boundary until the next call completes it.
         byte[] bytes = new byte[4096];
 
         try {
             inputStream.ReadBytes(bytes, 0, bytes.Length);
-            buffer.Append(CodecUtilities.DecodeUtf8TrimNull(bytes));
+            char[] chars = new char[utf8Decoder.GetCharCount(bytes, 0, bytes.Length)];
+            buffer.Append(chars, 0, utf8Decoder.GetChars(bytes, 0, bytes.Length, chars, 0));
             // Drops text before the current token so the buffer does not keep growing; position
             // moves back by the same amount.
             if (tokenStart > 0) {
