@@ -2438,18 +2438,18 @@ namespace Asn1Codec
             MechanismStruct mech = new MechanismStruct();
             // An empty parameter array sends a null parameter with length 0. Any non-empty one is
             // copied to native memory, and the caller frees it in its finally block.
-            mech.Mechanism = new IntPtr(mechType);
+            mech.Mechanism = mechType;
 
             if (parameter != null && parameter.Length != 0)
             {
                 mech.Parameter = Marshal.AllocHGlobal(parameter.Length);
                 Marshal.Copy(parameter, 0, mech.Parameter, parameter.Length);
-                mech.ParameterLength = new IntPtr(parameter.Length);
+                mech.ParameterLength = parameter.Length;
             }
             else
             {
                 mech.Parameter = IntPtr.Zero;
-                mech.ParameterLength = IntPtr.Zero;
+                mech.ParameterLength = 0;
             }
             return mech;
         }
@@ -3056,14 +3056,15 @@ namespace Asn1Codec
         }
 
         /// <summary>
-        /// Layout follows CK_MECHANISM, with mechanism, parameter pointer and parameter length.
+        /// Layout follows CK_MECHANISM, with mechanism, parameter pointer and parameter length. As in
+        /// AttributeStruct, the two CK_ULONG fields are 4 bytes, so the pointer sits at offset 4.
         /// </summary>
         [StructLayout(LayoutKind.Sequential, Pack = 1)]
         internal struct MechanismStruct
         {
-            public IntPtr Mechanism;
+            public int Mechanism;
             public IntPtr Parameter;
-            public IntPtr ParameterLength;
+            public int ParameterLength;
         }
 
         #endregion Native Structures
