@@ -73,7 +73,9 @@ namespace quateVia
             if ( SDK.ConnectionState is RisConnectionState.Disconnected
                                      or RisConnectionState.Disconnecting
                                      or RisConnectionState.Reconnecting
-                                     or RisConnectionState.Error )
+                                     or RisConnectionState.ConnectionFailed
+                                     or RisConnectionState.AuthenticationFailed
+                                     or RisConnectionState.ConnectionLost )
                 return false;
             return true;
         }
