@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -69,6 +70,35 @@ namespace nsoftware.IPWorks.Tests
 					Assert.Equal(118, e.StatusCode);
 				}
 				proxy.Stop();
+			}
+		}
+
+		[Fact]
+		public void ReportsARecordFileThatCannotBeOpenedAsAFailedConnect()
+		{
+			BlockingCollection<IpportConnectedEventArgs> connected = new BlockingCollection<IpportConnectedEventArgs>();
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			string path = Path.GetTempFileName();
+			try
+			{
+				using (new FileStream(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+				using (Ipport port = new Ipport())
+				{
+					port.Timeout = 0;
+					port.Config("RecordToFile=" + path);
+					port.OnConnected += (s, e) => connected.Add(e);
+					port.Connect("127.0.0.1", ((IPEndPoint) listener.LocalEndpoint).Port);
+					IpportConnectedEventArgs e;
+					Assert.True(connected.TryTake(out e, 5000), "OnConnected did not fire");
+					Assert.Equal(4, e.StatusCode);
+					Assert.False(port.Connected);
+				}
+			}
+			finally
+			{
+				listener.Stop();
+				File.Delete(path);
 			}
 		}
 

@@ -1214,16 +1214,12 @@ namespace Asn1Codec
 						}
 						catch (MailException ex)
 						{
-							// A missing RecordToFile file with error ErrorOpeningFile turns the connect into a
-							// failure rather than an exception.
-							if (ex.ErrorCode() == ErrorOpeningFile && host.GetRecordToFile().Length > 0 && !File.Exists(host.GetRecordToFile()))
-							{
-								try { ResetConnection(); }
-								catch { }
-								OnFailed(ex);
-								return;
-							}
-							else throw ex;
+							// An error from OnConnected, such as a RecordToFile file that cannot be opened,
+							// turns the connect into a failure rather than an exception.
+							try { ResetConnection(); }
+							catch { }
+							OnFailed(ex);
+							return;
 						}
 						// OnConnected may have closed or replaced the socket, in which case no
 						// receive is started.
