@@ -27,6 +27,7 @@ namespace nsoftware.IPWorks.Tests
 				"include /etc/ldap/schema/core.schema\n" +
 				"include /etc/ldap/schema/cosine.schema\n" +
 				"include /etc/ldap/schema/inetorgperson.schema\n" +
+				"attributetype ( 1.2.840.113556.1.4.90 NAME 'unicodePwd' SYNTAX 1.3.6.1.4.1.1466.115.121.1.40 )\n" +
 				"pidfile <dir>/slapd.pid\n" +
 				"argsfile <dir>/slapd.args\n" +
 				"modulepath /usr/lib/ldap\n" +
@@ -111,6 +112,22 @@ namespace nsoftware.IPWorks.Tests
 
 			Send(Alice, ldap.Delete);
 			Assert.Empty(SearchAlice());
+		}
+
+		[Fact]
+		public void ChangePasswordReachesTheEntryOfAUserWhoseNameHoldsAComma()
+		{
+			ldap.Config("UsersDN=" + Base);
+			Bind("secret");
+			AssertResult(0);
+			Send(Base, ldap.Add, new LDAPAttribute("objectClass", "dcObject"), new LDAPAttribute("", "organization"),
+				new LDAPAttribute("o", "Example"), new LDAPAttribute("dc", "example"));
+			Send("cn=Smith\\, John," + Base, ldap.Add, new LDAPAttribute("objectClass", "inetOrgPerson"),
+				new LDAPAttribute("", "extensibleObject"), new LDAPAttribute("cn", "Smith, John"), new LDAPAttribute("sn", "Smith"));
+			// The config declares unicodePwd and the entry is an extensibleObject, so the replace
+			// succeeds only on an existing entry: a DN naming none gives 32, a malformed DN gives 34.
+			ldap.ChangePassword("Smith, John", "", "new");
+			AssertResult(0);
 		}
 
 		[Fact]

@@ -507,8 +507,7 @@ namespace Asn1Codec
             string savedBaseDn = baseDn;
             try
             {
-                // The user name is not escaped before it is put into the DN.
-                baseDn = "CN=" + user + "," + savedBaseDn;
+                baseDn = "CN=" + EscapeDnValue(user) + "," + savedBaseDn;
                 attributes.Clear();
                 if (!CodecUtilities.IsNullOrEmpty(oldPassword))
                 {
@@ -1436,6 +1435,47 @@ namespace Asn1Codec
                         break;
                     case '\0':
                         escaped.Append("\\00");
+                        break;
+                    default:
+                        escaped.Append(character);
+                        break;
+                }
+            }
+            return escaped.ToString();
+        }
+        /// <summary>
+        /// Escapes an RDN value per RFC 4514 (backslash before " + , ; &lt; &gt; \, a leading "#" or
+        /// space and a trailing space; NUL as \00) so user text cannot change the DN's structure.
+        /// </summary>
+        private static string EscapeDnValue(string value)
+        {
+            if (value == null)
+            {
+                return "";
+            }
+            StringBuilder escaped = new StringBuilder(value.Length);
+            for (int index = 0; index < value.Length; index++)
+            {
+                char character = value[index];
+                switch (character)
+                {
+                    case '"':
+                    case '+':
+                    case ',':
+                    case ';':
+                    case '<':
+                    case '>':
+                    case '\\':
+                        escaped.Append('\\').Append(character);
+                        break;
+                    case '\0':
+                        escaped.Append("\\00");
+                        break;
+                    case '#':
+                        escaped.Append(index == 0 ? "\\#" : "#");
+                        break;
+                    case ' ':
+                        escaped.Append(index == 0 || index == value.Length - 1 ? "\\ " : " ");
                         break;
                     default:
                         escaped.Append(character);
