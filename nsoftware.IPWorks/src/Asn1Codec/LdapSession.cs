@@ -362,7 +362,7 @@ namespace Asn1Codec
                 }
                 else
                 {
-                    searchFilter = "(&(" + listGroupMembersFilter + ")(memberOf=CN=" + EscapeFilterValue(group) + "," + baseDn + "))";
+                    searchFilter = "(&(" + listGroupMembersFilter + ")(memberOf=CN=" + EscapeFilterValue(EscapeDnValue(group)) + "," + baseDn + "))";
                 }
             }
             else if (group.Equals("Domain Users"))
@@ -371,7 +371,7 @@ namespace Asn1Codec
             }
             else
             {
-                searchFilter = "(&" + listGroupMembersFilter + "(memberOf=CN=" + EscapeFilterValue(group) + "," + baseDn + "))";
+                searchFilter = "(&" + listGroupMembersFilter + "(memberOf=CN=" + EscapeFilterValue(EscapeDnValue(group)) + "," + baseDn + "))";
             }
             StartAction(ActionListGroupMembers);
         }
@@ -404,7 +404,7 @@ namespace Asn1Codec
             {
                 // Search runs the request once and StartAction(3) runs it again. The attributes of
                 // the user entry then give memberOf and primaryGroupID.
-                Search("(&(objectClass=user)(distinguishedName=CN=" + EscapeFilterValue(user) + "," + baseDn + "))");
+                Search("(&(objectClass=user)(distinguishedName=CN=" + EscapeFilterValue(EscapeDnValue(user)) + "," + baseDn + "))");
                 StartAction(3);
                 Support.ObjectList groups = new Support.ObjectList();
                 string primaryGroupId = GetAttributeValue("primaryGroupID");
