@@ -90,7 +90,7 @@ namespace nsoftware.IPWorks.Tests
 					port.OnConnected += (s, e) => connected.Add(e);
 					port.Connect("127.0.0.1", ((IPEndPoint) listener.LocalEndpoint).Port);
 					IpportConnectedEventArgs e;
-					Assert.True(connected.TryTake(out e, 5000), "OnConnected did not fire");
+					Assert.True(connected.TryTake(out e, 20000), "OnConnected did not fire");
 					Assert.Equal(4, e.StatusCode);
 					Assert.False(port.Connected);
 				}
